@@ -1,0 +1,23 @@
+namespace Ixritec.ApplicationLayer.Activities.ActivityActionsValidations
+{
+    using System.Collections.Generic;
+
+    using Ixritec.BusinessLayer.Activities;
+
+    public class CancelInProgressActivityValidation : ActivityActionValidation<CancelInProgressActivityValidationFailure>
+    {
+        /// <summary>
+        /// allowedStatusToCancel stays null unless the caller names which status the cancel may
+        /// move from.
+        /// </summary>
+        internal CancelInProgressActivityValidation(
+            IEnumerable<CancelInProgressActivityValidationFailure> cancelInProgressActivityValidations, 
+            ActivityStatus? allowedStatusToCancel = null)
+            : base(cancelInProgressActivityValidations)
+        {
+            this.StatusToCancel = allowedStatusToCancel;
+        }
+
+        internal ActivityStatus? StatusToCancel { get; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Ixritec.ApplicationLayer.Activities.ActivityActionsValidations
+{
+    using System.Collections.Generic;
+
+    public class PauseActivityValidation : ActivityActionValidation<PauseActivityValidationFailure>
+    {
+        internal PauseActivityValidation(IEnumerable<PauseActivityValidationFailure> pauseActivityValidations)
+            : base(pauseActivityValidations)
+        {
+        }
+    }
+}

@@ -1,0 +1,72 @@
+namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
+{
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.Linq;
+    using BusinessLayer.Activities;
+    using BusinessLayer.Users;
+
+    /// <summary>
+    /// Adapts the business-layer collection of attending users to IUserCollection, wrapping each
+    /// returned user in a BlWrapperUser.
+    /// </summary>
+    internal class BlWrapperUserCollection : IUserCollection
+    {
+        internal BlWrapperUserCollection(NonCustomerActivityAttendingUserCollection userCollection)
+        {
+            _userCollection = userCollection;
+        }
+
+        private readonly NonCustomerActivityAttendingUserCollection _userCollection;
+        private UserCollectionEnumerator _enumerator;
+        /// <summary>
+        /// Counted on the underlying collection at each call, so it reflects users added or removed
+        /// since loading.
+        /// </summary>
+        public int Count => _userCollection.Count();
+
+        public bool IsLoaded => _userCollection.IsLoaded;
+
+        public IEnumerator<IUser> GetEnumerator()
+        {
+            // The enumerator is created in LoadItems, so LoadItems has to run before enumeration.
+            return _enumerator;
+        }
+
+        public IUser GetUser(int userInternalId)
+        {
+            // A new wrapper is created on every call, so two lookups of the same user give
+            // distinct wrapper objects.
+            return new BlWrapperUser(_userCollection.GetAttendingUser(userInternalId));
+        }
+
+        public IUser GetUserAtIndex(int index)
+        {
+            return new BlWrapperUser(_userCollection.GetAttendingUserAtIndex(index));
+        }
+
+        public IEnumerable<int> LoadItems()
+        {
+            IEnumerable<int> itemsId = _userCollection.LoadItems();
+            // The enumerator takes the count at load time; users added or removed afterwards are
+            // not seen by it until LoadItems runs again.
+            _enumerator = new UserCollectionEnumerator(GetUserAtIndex, _userCollection.Count());
+            return itemsId;
+        }
+
+        public void AddUser(User user)
+        {
+            _userCollection.AddNewAttendingUser(user);
+        }
+
+        public void RemoveUser(User user)
+        {
+            _userCollection.RemoveAttendingUser(user);
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+    }
+}

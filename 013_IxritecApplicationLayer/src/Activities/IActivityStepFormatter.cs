@@ -1,0 +1,14 @@
+namespace Ixritec.ApplicationLayer.Activities
+{
+    /// <summary>
+    /// Supplies the display text for suggested steps.
+    /// </summary>
+    public interface IActivityStepFormatter
+    {
+        #region Public methods
+
+        string GetSuggestionActivityStepDescription();
+
+        #endregion
+    }
+}

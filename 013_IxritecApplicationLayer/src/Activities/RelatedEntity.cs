@@ -1,0 +1,11 @@
+namespace Ixritec.ApplicationLayer.Activities
+{
+    /// <summary>
+    /// Whether an activity is linked to a customer.
+    /// </summary>
+    public enum RelatedEntity
+    {
+        Customer,
+        None
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ixritec.ApplicationLayer.BookingSheets.Order
+{
+    /// <summary>
+    /// Failures for a single product line.
+    /// </summary>
+    public enum BookingSheetOrderProductValidationFailure
+    {
+        OverspentBudget,
+        ConfirmedQuantityIsDifferentThanSuggestedQuantity
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using Ixritec.ApplicationLayer.Localization;
+
+namespace Ixritec.ApplicationLayer.Core.Attributes
+{
+    /// <summary>
+    /// Marker attribute that can be applied to constructors only.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Constructor)]
+    public class ParameterlessConstructorAttribute : Attribute
+    {
+        public ParameterlessConstructorAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ixritec.ApplicationLayer.Core.Fields
+{
+    /// <summary>
+    /// Names of yes/no fields.
+    /// </summary>
+    public enum LogicalFieldName
+    {
+        GenInfo
+    }
+}

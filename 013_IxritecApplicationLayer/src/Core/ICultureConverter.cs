@@ -1,0 +1,10 @@
+namespace Ixritec.ApplicationLayer.Core
+{
+    /// <summary>
+    /// Maps one culture name to another form.
+    /// </summary>
+    public interface ICultureConverter
+    {
+        string Convert(string culture);
+    }
+}

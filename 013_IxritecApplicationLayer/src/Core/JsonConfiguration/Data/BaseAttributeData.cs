@@ -1,0 +1,7 @@
+namespace Ixritec.ApplicationLayer.Core.JsonConfiguration.Data
+{
+    public class BaseAttributeData<TKey> : BaseEmptyAttributeData
+    {
+        public TKey Value { get; set; }
+    }
+}

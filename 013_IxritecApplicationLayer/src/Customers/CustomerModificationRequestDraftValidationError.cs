@@ -1,0 +1,12 @@
+namespace Ixritec.ApplicationLayer.Customers
+{
+    /// <summary>
+    /// Reasons a customer modification draft cannot be saved.
+    /// </summary>
+    public enum CustomerModificationRequestDraftValidationError
+    {
+        NameIsMissing,
+        NoSalesTeamAssigned,
+        FormAnswerContainsError
+    }
+}

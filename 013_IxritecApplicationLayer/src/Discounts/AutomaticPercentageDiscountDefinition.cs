@@ -1,0 +1,36 @@
+using Ixritec.ApplicationLayer.Core.Attributes;
+
+namespace Ixritec.ApplicationLayer.Discounts
+{
+    /// <summary>
+    /// Automatic percentage discount, applied without user input.
+    /// </summary>
+    public class AutomaticPercentageDiscountDefinition : DiscountDefinition
+    {
+        private readonly BusinessLayer.Discounts.AutomaticPercentageDiscountDefinition _automaticPercentageDiscountDefinition;
+
+        internal AutomaticPercentageDiscountDefinition(BusinessLayer.Discounts.AutomaticPercentageDiscountDefinition automaticPercentageDiscountDefinition)
+            : base(automaticPercentageDiscountDefinition)
+        {
+            _automaticPercentageDiscountDefinition = automaticPercentageDiscountDefinition;
+        }
+
+        public override Documents.Orders.DiscountType Type => Documents.Orders.DiscountType.PercentageDiscount;
+
+        /// <summary>
+        /// The cast reads the base class member, so a hiding member on the derived business type is
+        /// not used.
+        /// </summary>
+        public override bool HasSetOfAllowedValues =>
+            ((BusinessLayer.Discounts.DiscountDefinition)_automaticPercentageDiscountDefinition).HasSetOfAllowedValues;
+
+        public override DiscountMode Mode => DiscountMode.Automatic;
+
+        /// <summary>
+        /// At most five digits, two decimals, for example 100.00 or 12.5.
+        /// </summary>
+        [MaxCountOfDigits(5)]
+        [MaxCountOfDecimalPlaces(2)]
+        public decimal? PercentageDiscount => _automaticPercentageDiscountDefinition.PercentageDiscount;
+    }
+}

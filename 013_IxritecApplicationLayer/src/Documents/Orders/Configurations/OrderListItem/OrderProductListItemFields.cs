@@ -1,0 +1,11 @@
+namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.OrderListItem
+{
+    /// <summary>
+    /// ProductName is zero.
+    /// </summary>
+    public enum OrderProductListItemFields
+    {
+        ProductName,
+        ProductInformation
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.OrderScreenFlow
+{
+    /// <summary>
+    /// CheckoutOnly is zero.
+    /// </summary>
+    public enum OrderFinalizationScreenType
+    {
+        CheckoutOnly,
+        OrderHeaderAndCheckout
+    }
+}

@@ -1,0 +1,18 @@
+namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.OrderTile.Settings
+{
+	// The arrangement of the items is meaningful for building a list of preinstalled field definition and therefore must correspond with the similar enumeration in App when defining the preinstalled field definitions in server-side SQL
+
+	/// <summary>
+	///<inheritdoc cref="Ixritec.ApplicationLayer.Domains.Configurations.OrderTile.Settings.OrderTileRowFontSize"/>
+	/// </summary>
+	public enum OrderTileRowFontSize
+	{
+		/// <summary>
+		/// Small is 0 and therefore the default for an unset value. The order must keep matching
+		/// the server-side preinstalled definitions.
+		/// </summary>
+		Small,
+		Medium,
+		Large
+	}
+}

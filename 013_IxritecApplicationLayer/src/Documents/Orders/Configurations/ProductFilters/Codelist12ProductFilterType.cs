@@ -1,0 +1,49 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Documents.Orders.Filters;
+using Ixritec.BusinessLayer.Documents.Orders;
+using Ixritec.BusinessLayer.Products;
+
+namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFilters
+{
+    /// <summary>
+    /// Offers the possible values of product code list 12 as a filter. The parameter and the draft
+    /// are not used.
+    /// </summary>
+    internal class Codelist12ProductFilterType : ConfigurationProductFilterType
+    {
+        internal Codelist12ProductFilterType()
+            : base("ProductCodelist12")
+        {
+        }
+
+        internal override OrderProductFilterBase GetFilter(string filterParameter, EditableOrderDraft editableOrderDraft)
+        {
+            var cli = Product.Codelist12PossibleValues;
+
+            // The possible values must be loaded before they are projected, or the list would hold
+            // no items.
+            cli.LoadItems();
+
+            var values
+                = cli
+                    .Select(x => new Codelists.CodelistItem(x))
+                    .ToList();
+
+            // The filter type, the label and the setter must all name code list 12. Mixing them
+            // would label one list and filter on another.
+            return new OrderProductCodelistFilter(OrderProductFilterType.Codelist12, Product.Codelist12Label, values, ExecuteSetFilter);
+        }
+
+        /// <summary>
+        /// The order is not used. Filtering completes at once, so an already completed task is
+        /// returned.
+        /// </summary>
+        private Task ExecuteSetFilter(ProductCollectionFilterBuilder filter, Order order, Codelists.CodelistItem codelistItem)
+        {
+            filter.FilterProductsWhereCodelist12ValueIs(codelistItem.BlCodelistItem);
+
+            return Task.FromResult(0);
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Documents.Orders.Filters;
+using Ixritec.BusinessLayer.Documents.Orders;
+using Ixritec.BusinessLayer.Products;
+
+namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFilters
+{
+    /// <summary>
+    /// Offers the possible values of product code list 2 as a filter. The parameter and the draft
+    /// are not used.
+    /// </summary>
+    internal class Codelist2ProductFilterType : ConfigurationProductFilterType
+    {
+        internal Codelist2ProductFilterType()
+            : base("ProductCodelist2")
+        {
+        }
+
+        internal override OrderProductFilterBase GetFilter(string filterParameter, EditableOrderDraft editableOrderDraft)
+        {
+            var cli = Product.Codelist2PossibleValues;
+
+            // The possible values must be loaded before they are projected, or the list would hold
+            // no items.
+            cli.LoadItems();
+
+            var values
+                = cli
+                    .Select(x => new Codelists.CodelistItem(x))
+                    .ToList();
+
+            // The filter type, the label and the setter must all name code list 2. Mixing them
+            // would label one list and filter on another.
+            return new OrderProductCodelistFilter(OrderProductFilterType.Codelist2, Product.Codelist2Label, values, ExecuteSetFilter);
+        }
+
+        /// <summary>
+        /// The order is not used. Filtering completes at once, so an already completed task is
+        /// returned.
+        /// </summary>
+        private Task ExecuteSetFilter(ProductCollectionFilterBuilder filter, Order order, Codelists.CodelistItem codelistItem)
+        {
+            filter.FilterProductsWhereCodelist2ValueIs(codelistItem.BlCodelistItem);
+
+            return Task.FromResult(0);
+        }
+    }
+}

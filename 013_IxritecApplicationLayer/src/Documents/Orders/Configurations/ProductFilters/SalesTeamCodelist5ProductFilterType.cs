@@ -1,0 +1,70 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Codelists;
+using Ixritec.ApplicationLayer.Documents.Orders.Filters;
+using Ixritec.BusinessLayer.Codelists;
+using Ixritec.BusinessLayer.Products;
+using BlOrder = Ixritec.BusinessLayer.Documents.Orders.Order;
+using CodelistItem = Ixritec.ApplicationLayer.Codelists.CodelistItem;
+
+namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFilters
+{
+    /// <summary>
+    /// Order products filter filtering product by
+    /// search field predefined values (values are loaded from <see cref="ProductSTData.STCodelist5PossibleValues"/>)
+    /// </summary>
+    /// <seealso cref="Ixritec.ApplicationLayer.Documents.Orders.Configurations.ConfigurationProductFilterType" />
+    internal class SalesTeamCodelist5ProductFilterType : ConfigurationProductFilterType
+    {
+        #region ctor
+
+        /// <summary>
+        /// "ProductSalesTeamCodelist5" must match its configuration file, and every codelist
+        /// reference below must use 5.
+        /// </summary>
+        internal SalesTeamCodelist5ProductFilterType() : base("ProductSalesTeamCodelist5")
+        {
+        }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// The filter parameter is not used; only the draft's sales team shapes the offered values.
+        /// </summary>
+        internal override OrderProductFilterBase GetFilter(string filterParameter, EditableOrderDraft editableOrderDraft)
+        {
+            var items = ProductSTData.STCodelist5PossibleValues;
+            var codelistItemCollectionFilterBuilder = new CodelistItemCollectionFilterBuilder();
+            // The cast to BlOrder throws if the draft's business order is another type. The values
+            // are limited to that single sales team.
+            codelistItemCollectionFilterBuilder.FilterCodelistItemForSalesTeams(new[] { ((BlOrder)editableOrderDraft.BlOrderDraft).SalesTeam });
+            // Loading happens after the builder is set up, so the collection is restricted to the
+            // sales team.
+            items.LoadItems(codelistItemCollectionFilterBuilder);
+
+            // A ToList snapshot keeps the offered values stable when the shared collection is
+            // later reloaded for another draft.
+            var possibleValues = items.Select(x => new CodelistItem(x))
+                .ToList();
+
+            return new OrderProductCodelistFilter(OrderProductFilterType.SalesTeamCodelist5,
+                ProductSTData.STCodelist5Label,
+                possibleValues,
+                ExecuteSetFilter);
+        }
+
+        /// <summary>
+        /// Narrows products to the order's sales team and the chosen codelist 5 value; it runs
+        /// synchronously and returns a completed task.
+        /// </summary>
+        private Task ExecuteSetFilter(ProductCollectionFilterBuilder filter, BlOrder order, CodelistItem codelistItem)
+        {
+            filter.FilterProductsWhereSalesTeamCodelist5ValueIs(order.SalesTeam, codelistItem.BlCodelistItem);
+            return Task.FromResult(0);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,20 @@
+using Ixritec.ApplicationLayer.Core.Presenters;
+using Ixritec.ApplicationLayer.Core.Services;
+using Ixritec.ApplicationLayer.Extensions;
+using Ixritec.ApplicationLayer.GeneralInfo;
+using Ixritec.ApplicationLayer.Infrastructure.Blobs;
+using Ixritec.BusinessLayer.Datacontract.Models.GenInfos;
+using Ixritec.BusinessLayer.Mail.Writers;
+using GenInfoModel = Ixritec.BusinessLayer.Datacontract.Models.GenInfos.GenInfo;
+
+namespace Ixritec.ApplicationLayer.Documents.Orders.Data
+{
+    /// <summary>
+    /// Describes whether a recipient is added to or removed from an order's mail recipient list.
+    /// </summary>
+    public enum OrderMailRecipientOperation
+    {
+        Add,
+        Remove
+    }
+}

@@ -1,0 +1,12 @@
+namespace Ixritec.ApplicationLayer.Documents.Orders
+{
+    /// <summary>
+    /// MissingDeliveryDate is zero.
+    /// </summary>
+    public enum DeliveryScheduleValidationFailure
+    {
+        MissingDeliveryDate,
+        DeliveryDateInThePastIsNotAllowed,
+        DeliveryDateBeyondDeliveryDaysForCustomer
+    }
+}

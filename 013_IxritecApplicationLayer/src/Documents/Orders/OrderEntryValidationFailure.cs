@@ -1,0 +1,11 @@
+namespace Ixritec.ApplicationLayer.Documents.Orders
+{
+    /// <summary>
+    /// CreateDocumentsForCustomersWithCreditBlock is zero.
+    /// </summary>
+    public enum OrderEntryValidationFailure
+    {
+        CreateDocumentsForCustomersWithCreditBlock,
+        CustomValidation
+    }
+}

@@ -1,0 +1,58 @@
+using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Gamification.Components;
+using Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Get;
+
+namespace Ixritec.ApplicationLayer.Gamification.Filters
+{
+    /// <summary>
+    /// Hands out filter and sort SQL from the SQL factory for the current gamification data.
+    /// </summary>
+    internal class CustomerFilterProvider
+    {
+        /// <summary>
+        /// Null until Invalidate is first called, so filter and sort calls before that pass null
+        /// data.
+        /// </summary>
+        private UserGamificationData _gamificationData;
+        private readonly KpiSqlFactory _kpiSqlFactory;
+
+        internal CustomerFilterProvider()
+        {
+            _kpiSqlFactory = new KpiSqlFactory();
+        }
+
+        internal async Task<bool> GetIsKpiRelevantToGameContextAsync(GameKpi gameKpi, GameContext context)
+        {
+            return await _kpiSqlFactory.TestKpiAgainstGameContextAsync(gameKpi, context);
+        }
+
+        internal async Task<bool> GetIsKpiRelevantToTempObjectAsync(GameKpi gameKpi, string tempObjectId)
+        {
+            return await _kpiSqlFactory.TestKpiTemporaryObject(gameKpi, tempObjectId);
+        }
+
+        internal async Task<string> GetFilterSqlAsync(GameContext context, bool positive)
+        {
+            return await _kpiSqlFactory.GetFilterSqlAsync(_gamificationData, context, positive);
+        }
+
+        internal async Task<string> GetFilterCustomersSqlAsync(GameKpi gameKpi, GameContext gameContext)
+        {
+            return await _kpiSqlFactory.GetFilterForCustomersKpiAsync(gameKpi, gameContext);
+        }
+
+        internal async Task<string> GetSortBySqlAsync(GameContext context)
+        {
+            return await _kpiSqlFactory.GetSortBySqlAsync(_gamificationData, context);
+        }
+
+        /// <summary>
+        /// Swaps in new data and clears the factory's state, fully or partly as requested.
+        /// </summary>
+        public void Invalidate(UserGamificationData gamificationData, bool fullInvalidate)
+        {
+            _gamificationData = gamificationData;
+            _kpiSqlFactory.Invalidate(fullInvalidate);
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Ixritec.ApplicationLayer.Gamification
+{
+    public enum QuestSortingType
+    {
+        /// <summary>
+        /// None leaves quests in their given order.
+        /// </summary>
+        HighestEarnedPointsFirst,
+        NotStartedQuestsFirst,
+        MandatoryThenOptionalThenRepetitive,
+        None
+    }
+}

@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Codelists;
+using Ixritec.ApplicationLayer.Monitorings.Filters;
+using Ixritec.ApplicationLayer.Monitorings.Questions;
+using Ixritec.BusinessLayer.Customers;
+using Ixritec.BusinessLayer.Products;
+using Ixritec.BusinessLayer.Monitorings;
+using Ixritec.BusinessLayer.SalesTeams;
+
+namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters
+{
+    /// <summary>
+    /// Filter type for product code list 8. The registered name "ProductCodelist8" is the string
+    /// that Parse matches.
+    /// </summary>
+    class Codelist8ProductFilterType : ConfigurationProductFilterType
+    {
+        internal Codelist8ProductFilterType()
+            : base("ProductCodelist8")
+        {
+        }
+
+        internal override IEnumerable<EditableMonitoringProductFilter> GetEditableFilters(string filterParameter, Customer customer, SalesTeam salesTeam, IEnumerable<MonitoringQuestion> questions)
+        {
+            var codelistItems = Product.Codelist8PossibleValues;
+
+            // The possible values must be loaded before they are enumerated, or the filter may
+            // offer an empty or partial list.
+            codelistItems.LoadItems();
+
+            // ToList copies the items once, so the filter holds a fixed list instead of
+            // re-enumerating the business-layer collection.
+            var apCodelistItems = codelistItems.Select(x => new CodelistItem(x)).ToList();
+            var monitoringFilter = new EditableMonitoringProductCodelistFilter(EditableMonitoringProductFilterType.Codelist8, Product.Codelist8Label, apCodelistItems,
+                ExecuteSetFilter);
+            return new List<EditableMonitoringProductFilter> { monitoringFilter };
+        }
+
+        internal override IEnumerable<HistoricalMonitoringProductFilter> GetHistoricalFilters(string filterParameter, Customer customer, SalesTeam salesTeam, IEnumerable<MonitoringQuestion> questions)
+        {
+            var codelistItems = Product.Codelist8PossibleValues;
+
+            codelistItems.LoadItems();
+
+            var apCodelistItems = codelistItems.Select(x => new CodelistItem(x)).ToList();
+            var monitoringFilter = new HistoricalMonitoringProductCodelistFilter(HistoricalMonitoringProductFilterType.Codelist8, Product.Codelist8Label, apCodelistItems,
+                ExecuteSetFilter);
+            return new List<HistoricalMonitoringProductFilter> { monitoringFilter };
+        }
+
+        /// <summary>
+        /// Completes synchronously. Task.FromResult(0) only satisfies the async delegate signature
+        /// the filter expects.
+        /// </summary>
+        private Task ExecuteSetFilter(MonitoringProductCollectionFilterBuilder filter, CodelistItem codelistItem)
+        {
+            filter.FilterMonitoringProductsWhereCodelist8Is(codelistItem.BlCodelistItem);
+            return Task.FromResult(0);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Ixritec.ApplicationLayer.Localization;
+using Ixritec.ApplicationLayer.Monitorings.Configurations;
+using Ixritec.BusinessLayer.Monitorings;
+using Ixritec.BusinessLayer.Monitorings.Configurations.Exceptions;
+
+namespace Ixritec.ApplicationLayer.Monitorings.Filters
+{
+	/// <summary>
+	/// All is 0, so the default applies no restriction on checked products.
+	/// </summary>
+	public enum FilterCheckedProductOption
+	{
+		All,
+		CheckedProducts,
+		NotCheckedProducts,
+	}
+}

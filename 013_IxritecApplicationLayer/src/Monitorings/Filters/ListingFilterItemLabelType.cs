@@ -1,0 +1,17 @@
+using Ixritec.ApplicationLayer.Monitorings.Configurations;
+using Ixritec.BusinessLayer.Monitorings;
+using Ixritec.BusinessLayer.Monitorings.Configurations.Exceptions;
+
+namespace Ixritec.ApplicationLayer.Monitorings.Filters
+{
+	/// <summary>
+	/// NotSpecified is last, so it is not the default: AllListedProducts is 0.
+	/// </summary>
+	public enum ListingFilterItemLabelType
+	{
+		AllListedProducts,
+		NotListedProducts,
+		ListingName,
+		NotSpecified,
+	}
+}

@@ -1,0 +1,94 @@
+namespace Ixritec.ApplicationLayer.Monitorings.Hierarchies
+{
+    using System.Collections.Generic;
+    using System.Threading.Tasks;
+    using Codelists;
+    using Core.AyncSupport;
+    using Core.Presenters;
+    using BlCollection = Ixritec.BusinessLayer.Monitorings;
+
+    /// <summary>
+    /// Wraps a business-layer code-list item with its audit answer. It exposes products only, never
+    /// sub-items.
+    /// </summary>
+    internal class HistoricalMonitoringProductCodelist : CodelistItem
+    {
+        private readonly BusinessLayer.Monitorings.HistoricalMonitoringProductCodelist _blCodelist;
+        private readonly HistoricalMonitoringAnswer _answer;
+
+        internal HistoricalMonitoringProductCodelist(BusinessLayer.Monitorings.HistoricalMonitoringProductCodelist productCodelist, HistoricalMonitoringAnswer answer)
+            : base(productCodelist)
+        {
+            this._blCodelist = productCodelist;
+            this._answer = answer;
+        }
+
+        internal BusinessLayer.Monitorings.HistoricalMonitoringProductCodelist BlMonitoringProductCodelist => this._blCodelist;
+
+        internal async Task<CollectionPresenter<HistoricalMonitoringProduct>> GetDirectChildProductsAsync()
+        {
+            var products = new List<HistoricalMonitoringProduct>();
+
+            var filters = new BlCollection.MonitoringProductCollectionFilterBuilder();
+
+            // The item's Type chooses which of the twelve code-list fields the products are
+            // matched on.
+            switch (this._blCodelist.Type)
+            {
+                case BusinessLayer.Codelists.CodelistItemId.Codelist1:
+                    filters.FilterMonitoringProductsWhereCodelist1Is(this._blCodelist);
+                    break;
+                case BusinessLayer.Codelists.CodelistItemId.Codelist2:
+                    filters.FilterMonitoringProductsWhereCodelist2Is(this._blCodelist);
+                    break;
+                case BusinessLayer.Codelists.CodelistItemId.Codelist3:
+                    filters.FilterMonitoringProductsWhereCodelist3Is(this._blCodelist);
+                    break;
+                case BusinessLayer.Codelists.CodelistItemId.Codelist4:
+                    filters.FilterMonitoringProductsWhereCodelist4Is(this._blCodelist);
+                    break;
+                case BusinessLayer.Codelists.CodelistItemId.Codelist5:
+                    filters.FilterMonitoringProductsWhereCodelist5Is(this._blCodelist);
+                    break;
+                case BusinessLayer.Codelists.CodelistItemId.Codelist6:
+                    filters.FilterMonitoringProductsWhereCodelist6Is(this._blCodelist);
+                    break;
+                case BusinessLayer.Codelists.CodelistItemId.Codelist7:
+                    filters.FilterMonitoringProductsWhereCodelist7Is(this._blCodelist);
+                    break;
+                case BusinessLayer.Codelists.CodelistItemId.Codelist8:
+                    filters.FilterMonitoringProductsWhereCodelist8Is(this._blCodelist);
+                    break;
+                case BusinessLayer.Codelists.CodelistItemId.Codelist9:
+                    filters.FilterMonitoringProductsWhereCodelist9Is(this._blCodelist);
+                    break;
+                case BusinessLayer.Codelists.CodelistItemId.Codelist10:
+                    filters.FilterMonitoringProductsWhereCodelist10Is(this._blCodelist);
+                    break;
+                case BusinessLayer.Codelists.CodelistItemId.Codelist11:
+                    filters.FilterMonitoringProductsWhereCodelist11Is(this._blCodelist);
+                    break;
+                case BusinessLayer.Codelists.CodelistItemId.Codelist12:
+                    filters.FilterMonitoringProductsWhereCodelist12Is(this._blCodelist);
+                    break;
+                    
+            }
+            // This filter is always applied, whichever code-list branch ran.
+            filters.FilterMonitoringProductsInMonitoring();
+
+            await CustomTaskScheduler.Schedule(new System.Action(() =>
+            {
+                // The answer's products are cloned before loading, so the filter applied here
+                // stays local to this call and leaves the shared collection untouched.
+                var products1 = this._answer.BlHistoricalMonitoringAnswer.MonitoringProducts.Clone();
+                products1.LoadItems(filters, new Ixritec.BusinessLayer.Monitorings.MonitoringProductSortingBuilder());
+                foreach (var childProduct in products1)
+                {
+                    products.Add(new HistoricalMonitoringProduct(childProduct, this._answer));
+                }
+            }));
+            
+            return new CollectionPresenter<HistoricalMonitoringProduct>(products);
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Core.AyncSupport;
+using Ixritec.ApplicationLayer.Monitorings.Presenters;
+using Ixritec.BusinessLayer.Monitorings;
+using Ixritec.BusinessLayer.Monitorings.Questions;
+using Ixritec.BusinessLayer.Reporting;
+using Ixritec.BusinessLayer.Reporting.Transformation;
+
+namespace Ixritec.ApplicationLayer.Monitorings.Questions.StaticColumns
+{
+    /// <summary>
+    /// Read-only date column that shows a product's stored answer to a date question.
+    /// </summary>
+    public class ProductInfoDateStaticColumn : StaticColumn
+    {
+        private readonly DateMonitoringQuestion _dateMonitoringQuestion;
+
+        internal ProductInfoDateStaticColumn(DateMonitoringQuestion dateMonitoringDateMonitoringQuestion) : base(dateMonitoringDateMonitoringQuestion)
+        {
+
+            _dateMonitoringQuestion = dateMonitoringDateMonitoringQuestion;
+        }
+
+        /// <summary>
+        /// Returns null when the product has no answer. The lookup runs on the custom scheduler and
+        /// the result comes back through the captured local.
+        /// </summary>
+        public async Task<DateTime?> GetValueAsync(HistoricalMonitoringProduct product)
+        {
+            DateTime? result = null;
+            await CustomTaskScheduler.Schedule(() => { result = product.MonitoringProduct.GetAnswer(_dateMonitoringQuestion); });
+            return result;
+        }
+        public override StaticColumnType StaticColumnType => StaticColumnType.ProductInfo;
+
+    }
+}

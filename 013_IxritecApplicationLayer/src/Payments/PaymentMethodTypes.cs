@@ -1,0 +1,11 @@
+namespace Ixritec.ApplicationLayer.Payments
+{
+	/// <summary>
+	/// NonCheck is 0 and is the default method.
+	/// </summary>
+	public enum PaymentMethodTypes
+	{
+		NonCheck,
+		Check,
+	}
+}

@@ -1,0 +1,15 @@
+using Ixritec.BusinessLayer.Payments.Configurations;
+using Ixritec.BusinessLayer.Payments.Configurations.Exceptions;
+
+namespace Ixritec.ApplicationLayer.Payments
+{
+	/// <summary>
+	/// IsValid is 0, so a default check result reads as valid.
+	/// </summary>
+	internal enum PaymentValidationCheckResult
+	{
+		IsValid,
+		ValidationStatusChanged,
+		FailedValidationsChanged,
+	}
+}

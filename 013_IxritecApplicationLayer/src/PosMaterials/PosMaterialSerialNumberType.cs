@@ -1,0 +1,11 @@
+namespace Ixritec.ApplicationLayer.PosMaterials
+{
+	/// <summary>
+	/// WithSerialNumber is 0 and is the default.
+	/// </summary>
+	public enum PosMaterialSerialNumberType
+	{
+		WithSerialNumber,
+		WithoutSerialNumber
+	}
+}

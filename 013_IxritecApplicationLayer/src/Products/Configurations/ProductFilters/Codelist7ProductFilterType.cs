@@ -1,0 +1,44 @@
+using Ixritec.ApplicationLayer.Codelists;
+using Ixritec.ApplicationLayer.Products.Filters;
+using Ixritec.BusinessLayer.Customers;
+using Ixritec.BusinessLayer.Products;
+using Ixritec.BusinessLayer.SalesTeams;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Ixritec.ApplicationLayer.Products.Configurations.ProductFilters
+{
+    /// <summary>
+    /// Registered under the name "ProductCodelist7", which Parse matches case-insensitively against
+    /// configuration text.
+    /// </summary>
+    internal class Codelist7ProductFilterType : ConfigurationProductFilterType
+    {
+        internal Codelist7ProductFilterType() : base("ProductCodelist7") { }
+
+        internal override ProductFilter GetFilter(string filterParameter, Customer customer,
+            IEnumerable<SalesTeam> salesTeams)
+        {
+            var possibleValues = BusinessLayer.Products.Product.Codelist7PossibleValues;
+            // Items are loaded before the Select below so the filter is built from the loaded code
+            // list values.
+            possibleValues.LoadItems();
+
+            var convertedPossibleValues = possibleValues.Select(x => new CodelistItem(x)).ToList();
+            
+            return new ProductCodelistFilter(ProductFilterType.Codelist7, BusinessLayer.Products.Product.Codelist7Label,
+                convertedPossibleValues, ExecuteSetFilter);
+        }
+
+        /// <summary>
+        /// The filter is applied synchronously; the completed task only satisfies the asynchronous
+        /// callback signature.
+        /// </summary>
+        private Task ExecuteSetFilter(ProductCollectionFilterBuilder filter, CodelistItem codelistItem)
+        {
+            filter.FilterProductsWhereCodelist7ValueIs(codelistItem.BlCodelistItem);
+            return Task.FromResult(0);
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using Ixritec.ApplicationLayer.Codelists;
+using Ixritec.ApplicationLayer.Configurations.Fields;
+using Ixritec.ApplicationLayer.Localization;
+using Ixritec.ApplicationLayer.Products.Entries;
+using Ixritec.BusinessLayer.Products;
+
+namespace Ixritec.ApplicationLayer.Products.Filters
+{
+	/// <summary>
+	/// AllPowerProducts is 0 and is the default label.
+	/// </summary>
+	public enum PowerProductListFilterItemLabelType
+	{
+		AllPowerProducts,
+		PowerProductsOnly,
+		PowerProductListName,
+		NotSpecified,
+	}
+}

@@ -1,0 +1,15 @@
+using Ixritec.ApplicationLayer.CellModels;
+using Ixritec.ApplicationLayer.Localization;
+using Ixritec.BusinessLayer.Finance;
+
+namespace Ixritec.ApplicationLayer.ReceivablePayments
+{
+	/// <summary>
+	/// Cash is 0 and is the default desk type.
+	/// </summary>
+	public enum CashDeskType
+	{
+		Cash,
+		Document,
+	}
+}

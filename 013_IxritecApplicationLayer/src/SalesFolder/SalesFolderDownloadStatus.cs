@@ -1,0 +1,13 @@
+namespace Ixritec.ApplicationLayer.SalesFolder
+{
+    public enum SalesFolderDownloadStatus
+    {
+        /// <summary>
+        /// Explicit zero marks a status that has not been set yet.
+        /// </summary>
+        None = 0,
+        Downloading,
+        NotDownloaded,
+        AllDone
+    }
+}

@@ -1,0 +1,13 @@
+namespace Ixritec.ApplicationLayer.Tasks
+{
+    public enum TaskStatus
+    {
+        /// <summary>
+        /// Values are spaced by ten (0, 10, 20, 40), so numeric order follows progress.
+        /// </summary>
+        NotStarted = 0,
+        InProgress = 10,
+        Completed = 20,
+        Rejected = 40
+    }
+}

@@ -1,0 +1,12 @@
+namespace Ixritec.ApplicationLayer.Users
+{
+    public enum SecurityPermissionAccessLevel
+    {
+        /// <summary>
+        /// Zero value, so an unset access level means allow.
+        /// </summary>
+        Allow,
+        Deny,
+        AllowWithApproval
+    }
+}

@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Codelists;
+using Ixritec.BusinessLayer.Products;
+
+namespace Ixritec.ApplicationLayer.Warehouses.Filters
+{
+    /// <summary>
+    /// Narrows products to those whose codelist 1 value equals the selected item; the label and
+    /// possible values come from whoever creates the filter.
+    /// </summary>
+    public class WarehouseProductCodelist1Filter : WarehouseProductCodelistFilter
+    {
+        internal WarehouseProductCodelist1Filter(string label, IEnumerable<CodelistItem> codelist1PossibleValues)
+            : base(WarehouseProductFilterType.Codelist1,
+            label,
+            codelist1PossibleValues,
+            ExecuteSetFilter)
+        { }
+
+        /// <summary>
+        /// Reached only with a non-null item, since the base treats null as inactive; returns a
+        /// completed task.
+        /// </summary>
+        private static Task ExecuteSetFilter(ProductCollectionFilterBuilder filter, CodelistItem value)
+        {
+            filter.FilterProductsWhereCodelist1ValueIs(value.BlCodelistItem);
+            return Task.FromResult(0);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ixritec.BusinessLayer.Activities
+{
+    public enum ActivityStepStatus
+    {
+        NotCompleted = 0,
+        Completed = 1
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ixritec.BusinessLayer.Activities
+{
+    public enum ActivityTimeSplit
+    {
+        No = 0,
+        Manual = 1,
+        Auto = 2
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ixritec.BusinessLayer.Activities
+{
+    public enum RelatedEntity
+    {
+        Customer = 0,
+        None = 1
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ixritec.BusinessLayer.BookingSheets.Definition
+{
+    public enum BookingSheetNoSaleReasonFailure
+    {
+        ExistsBookingSheetOrderOnActivity = 0
+    }
+}

@@ -1,0 +1,7 @@
+namespace Ixritec.BusinessLayer.BookingSheets.Order
+{
+    public enum BookingSheetOrderProductValidationFailure
+    {
+        ConfirmedQuantityIsDifferentThanSuggestedQuantity = 0
+    }
+}

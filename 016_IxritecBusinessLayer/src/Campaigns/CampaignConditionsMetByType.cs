@@ -1,0 +1,8 @@
+namespace Ixritec.BusinessLayer.Campaigns
+{
+    public enum CampaignConditionsMetByType
+    {
+        AllGroups = 0,
+        EitherGroup = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace Ixritec.BusinessLayer.Campaigns
+{
+    public enum CampaignType
+    {
+        Multiplicated = 0,
+        Scaled = 1
+    }
+}

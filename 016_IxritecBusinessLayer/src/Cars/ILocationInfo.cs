@@ -1,0 +1,10 @@
+namespace Ixritec.BusinessLayer.Cars
+{
+    public interface ILocationInfo
+    {
+        LocationInfoType Type
+        {
+            get;
+        }
+    }
+}

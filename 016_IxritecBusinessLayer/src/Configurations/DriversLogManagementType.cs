@@ -1,0 +1,12 @@
+namespace Ixritec.BusinessLayer.Configurations
+{
+    public enum DriversLogManagementType
+    {
+        /// <summary>
+        /// Zero means no cars, so an unset value turns driver-log management off.
+        /// </summary>
+        NoCars = 0,
+        Free = 1,
+        Mandatory = 2,
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ixritec.BusinessLayer.Customers
+{
+    /// <summary>
+    /// Visit priority is computed from either days left or a percentage.
+    /// </summary>
+    public enum CustomerVisitPriorityCalculationMethod
+    {
+        DaysLeft,
+        Percentage
+    }
+}

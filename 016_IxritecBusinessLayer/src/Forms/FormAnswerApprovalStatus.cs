@@ -1,0 +1,14 @@
+namespace Ixritec.BusinessLayer.Forms
+{
+    /// <summary>
+    /// NotDetermined is 0 and is therefore the default value.
+    /// </summary>
+    public enum FormAnswerApprovalStatus
+    {
+        NotDetermined,
+        WaitingForApproval,
+        Approved,
+        Rejected,
+        NotApplicable,
+    }
+}

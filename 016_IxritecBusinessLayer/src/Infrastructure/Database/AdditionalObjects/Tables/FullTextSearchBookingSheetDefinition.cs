@@ -1,0 +1,8 @@
+namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
+{
+    internal class FullTextSearchBookingSheetDefinition : FullTextSearchTable
+    {
+        public FullTextSearchBookingSheetDefinition()
+            : base("FullTextSearchBookingSheetDefinition") { }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Discounts
+{
+    /// <summary>
+    /// Values 2 and 3 are undefined, so do not renumber them.
+    /// </summary>
+    public enum DiscountIntType
+    {
+        SellPriceDiscount = 1,
+        HeaderDiscount = 4,
+        GroupDiscount = 5,
+        Subtotals = 6,
+        RoundingDifference = 7,
+    }
+}

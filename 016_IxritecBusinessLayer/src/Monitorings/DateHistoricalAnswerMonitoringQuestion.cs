@@ -1,0 +1,43 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using Ixritec.BusinessLayer.Products;
+
+namespace Ixritec.BusinessLayer.Monitorings
+{
+    /// <summary>
+    /// Past date answers per product, parsed once per product and cached for the lifetime of this
+    /// question.
+    /// </summary>
+    public class DateHistoricalAnswerMonitoringQuestion: HistoricalAnswerMonitoringQuestion
+    {
+        private readonly Dictionary<int, List<Tuple<DateTime, DateTime?>>> _values;
+
+        internal DateHistoricalAnswerMonitoringQuestion(int monitoringId, int monitoringRowId)          
+            : base(monitoringId, monitoringRowId, "text")
+        {
+            _values = new Dictionary<int, List<Tuple<DateTime, DateTime?>>>();
+        }
+        public override MonitoringQuestionDataType DataType => MonitoringQuestionDataType.Date;
+        internal IEnumerable<Tuple<DateTime, DateTime?>> GetValue(Product product, HistoricalMonitoringAnswerStorageProxy historicalMonitoringAnswerStorageProxy)
+        {
+            if (!_values.ContainsKey(product.ProductInternalId))
+            {
+                var eddd = new List<Tuple<DateTime, DateTime?>>();
+                foreach (var aaa in historicalMonitoringAnswerStorageProxy.GetLastDbAnswers(product.ProductInternalId, RelatedQuestion, IntParam))
+                {
+                    // Stored dates use the exact "yyyyMMdd" form, for example "20240131"; blank
+                    // values become null, and any other form throws FormatException.
+                    var eek = new Tuple<DateTime, DateTime?>(aaa.Item1, !string.IsNullOrWhiteSpace(aaa.Item2) ? DateTime.ParseExact(aaa.Item2, "yyyyMMdd", CultureInfo.InvariantCulture):(DateTime?)null);
+                    eddd.Add(eek);
+                }
+
+                // The cache is keyed by product internal id; a product is loaded again only if it
+                // has never been requested before.
+                _values.Add(product.ProductInternalId, eddd );
+            }
+
+            return _values[product.ProductInternalId];
+        }
+    }
+}

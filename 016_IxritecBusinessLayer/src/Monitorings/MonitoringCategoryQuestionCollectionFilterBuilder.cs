@@ -1,0 +1,9 @@
+namespace Ixritec.BusinessLayer.Monitorings
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    internal class MonitoringCategoryQuestionCollectionFilterBuilder
+    {
+    }
+}

@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using Ixritec.BusinessLayer.Products;
+using Ixritec.BusinessLayer.SalesTeams;
+
+namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
+{
+    internal class ListingLReserved2StaticColumn : IntegerStaticColumn
+    {
+        private readonly Dictionary<int, int?> _values;
+        /// <summary>
+        /// Sorts rows with a null value last: the first key is 1 for null and 0 otherwise, and the
+        /// integer cast then orders the rest. For example 7, null and 1 sort as 1, 7, null.
+        /// </summary>
+        private const string SortingStatement =
+                      @"
+      (case when(cast(ListedProducts.LReserved2 as integer) is null) THEN 1 ELSE 0 END), cast(ListedProducts.LReserved2 as integer)";
+
+        internal ListingLReserved2StaticColumn(int monitoringId, int monitoringRowId) : 
+              base(monitoringId, monitoringRowId)
+        {
+            _values = new Dictionary<int, int?>();
+        }
+
+        internal override MonitoringStaticColumnType StaticColumnType => 
+            MonitoringStaticColumnType.ListingLReserved2;
+
+        internal override string GetSortingField()
+        {
+            return SortingStatement;
+        }
+
+        /// <summary>
+        /// Loads the value once per product and caches it, so later calls for the same product
+        /// reuse it. A product not listed at the answer's customer for the definition's sales team
+        /// is cached as null.
+        /// </summary>
+        internal override int? GetValue(Product product, HistoricalMonitoringAnswerStorageProxy historicalMonitoringAnswerStorageProxy)
+        {
+            if (!_values.ContainsKey(product.ProductInternalId))
+            {
+                int? value = null;
+                // Listing data is only read when the product is listed at this customer for this
+                // sales team; otherwise the value stays null.
+                if (product.CheckIfIsListedAtCustomer(
+                  historicalMonitoringAnswerStorageProxy.MonitoringAnswer.Customer,
+                  historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam))
+                {
+                    // The listing is looked up for the single sales team of the monitoring
+                    // definition.
+                    ProductListingData productListingData = new ProductListingData(
+                      product.ProductInternalId,
+                      historicalMonitoringAnswerStorageProxy.MonitoringAnswer.Customer.CustomerInternalId,
+                      new SalesTeam[] { historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam },
+                      historicalMonitoringAnswerStorageProxy.MonitoringAnswer);
+                    if (productListingData.IntegerField2.HasValue)
+                        value = productListingData.IntegerField2;
+                }
+
+                _values.Add(product.ProductInternalId, value);
+            }
+            return _values[product.ProductInternalId];
+        }
+    }
+}

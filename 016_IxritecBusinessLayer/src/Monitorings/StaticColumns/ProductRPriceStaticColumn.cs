@@ -1,0 +1,60 @@
+namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
+{
+   using System.Linq;
+   using Ixritec.BusinessLayer.Products;
+
+   /// <summary>
+   /// A class to allow a representation of a column for the static data about from the "r" price of the product.
+   /// </summary>
+   internal class ProductRPriceStaticColumn : DecimalStaticColumn
+   {
+      /// <summary>
+      /// Initializes a new instance of the <see cref="ProductRPriceStaticColumn" /> class.
+      /// </summary>
+      /// <param name="monitoringId">The monitoring identifier.</param>
+      /// <param name="monitoringRowId">The monitoring row identifier.</param>
+      internal ProductRPriceStaticColumn(int monitoringId, int monitoringRowId)
+         : base(monitoringId, monitoringRowId)
+      {
+      }
+
+      /// <summary>
+      /// Gets the type of the static column.
+      /// </summary>
+      /// <value>
+      /// The type of the static column.
+      /// </value>
+      public override MonitoringStaticColumnType StaticColumnType
+      {
+         get
+         {
+            return MonitoringStaticColumnType.ProductRPrice;
+         }
+      }
+
+      #region Private methods
+
+      /// <summary>
+      /// Gets the field which can be used for the SQL sorting statements.
+      /// </summary>
+      /// <returns>
+      /// All sorting statements which should be inserted as a database column
+      /// </returns>
+      internal override string GetSortingField()
+      {
+         // A bare column without a null flag, so where products without this price fall follows
+         // the database's default null ordering.
+         return "Product.PRD_Price2";
+      }
+
+      /// <inheritdoc />
+      internal override decimal? GetValue(Product product, HistoricalMonitoringAnswerStorageProxy historicalMonitoringAnswerStorageProxy)
+      {
+         // Reads Price2, which pairs with the PRD_Price2 sort column. Keep the two in step when
+         // changing either.
+         return product.Price2;
+      }
+
+      #endregion Private methods
+   }
+}

@@ -1,0 +1,12 @@
+namespace Ixritec.BusinessLayer.Objectives
+{
+    /// <summary>
+    /// Spaced by tens, using the same numbers as the first three TaskStatus members.
+    /// </summary>
+    public enum ObjectiveStatus
+    {
+        NotStarted = 0,
+        InProgress = 10,
+        Completed = 20
+    }
+}

@@ -1,0 +1,11 @@
+namespace Ixritec.BusinessLayer.ReceivablePayments
+{
+    /// <summary>
+    /// Cash is 0 and the default desk type.
+    /// </summary>
+    public enum CashDeskType
+    {
+        Cash,
+        Document
+    }
+}

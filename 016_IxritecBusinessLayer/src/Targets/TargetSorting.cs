@@ -1,0 +1,13 @@
+namespace Ixritec.BusinessLayer.Targets
+{
+    public enum TargetSorting
+    {
+        /// <summary>
+        /// Ascending comes first for each key, unlike MonitoringDefinitionSorting.
+        /// </summary>
+        TargetGroupNameAscending,
+        TargetGroupNameDescending,
+        TargetSubjectAscending,
+        TargetSubjectDescending
+    }
+}

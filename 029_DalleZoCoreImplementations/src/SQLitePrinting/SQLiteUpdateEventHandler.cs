@@ -1,0 +1,4 @@
+namespace DalleZo.Core.Implementations.SQLitePrinting
+{
+    public delegate void SQLiteUpdateEventHandler(object sender, UpdateEventArgs e);
+}

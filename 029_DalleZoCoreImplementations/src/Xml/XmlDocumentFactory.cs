@@ -1,0 +1,16 @@
+using System.Xml.Linq;
+using DalleZo.Core.Interfaces.Xml;
+
+namespace DalleZo.Core.Implementations.Xml
+{
+    public class XmlDocumentFactory : IXmlDocumentFactory
+    {
+        public IXmlDocument Create(string xmlData)
+        {
+            // XDocument.Parse throws XmlException on malformed input.
+            var result = new XmlDocument(XDocument.Parse(xmlData));
+
+            return result;
+        }
+    }
+}
