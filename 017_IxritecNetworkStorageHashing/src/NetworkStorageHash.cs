@@ -10,7 +10,24 @@ namespace Ixritec.NetworkStorageHashing
             Master,
             TransactionLegal,
             TransactionMerchandising,
-            WithoutPrefix
+            WithoutPrefix,
+            Attachment,
+            B_Com,
+            CardIndividuals,
+            Documents,
+            Form,
+            FormAnswerPhoto,
+            GeneralBin,
+            Image,
+            IssueFile,
+            LocationPhoto,
+            MetaData,
+            Payment,
+            Photo,
+            PosAuditItemPhoto,
+            PosMaterialItemImage,
+            User,
+            VehiclePhoto
         }
 
         private static readonly IDictionary<ObjectType, string> ObjectToString = new Dictionary<ObjectType, string>();
@@ -22,6 +39,23 @@ namespace Ixritec.NetworkStorageHashing
             ObjectToString.Add(ObjectType.TransactionLegal, "TL");
             ObjectToString.Add(ObjectType.TransactionMerchandising, "TM");
             ObjectToString.Add(ObjectType.WithoutPrefix, string.Empty);
+            ObjectToString.Add(ObjectType.Attachment, "AT");
+            ObjectToString.Add(ObjectType.B_Com, "BC");
+            ObjectToString.Add(ObjectType.CardIndividuals, "CI");
+            ObjectToString.Add(ObjectType.Documents, "D");
+            ObjectToString.Add(ObjectType.Form, "F");
+            ObjectToString.Add(ObjectType.FormAnswerPhoto, "FAP");
+            ObjectToString.Add(ObjectType.GeneralBin, "GB");
+            ObjectToString.Add(ObjectType.Image, "I");
+            ObjectToString.Add(ObjectType.IssueFile, "IF");
+            ObjectToString.Add(ObjectType.LocationPhoto, "LP");
+            ObjectToString.Add(ObjectType.MetaData, "MD");
+            ObjectToString.Add(ObjectType.Payment, "P");
+            ObjectToString.Add(ObjectType.Photo, "PH");
+            ObjectToString.Add(ObjectType.PosAuditItemPhoto, "PAP");
+            ObjectToString.Add(ObjectType.PosMaterialItemImage, "PMI");
+            ObjectToString.Add(ObjectType.User, "U");
+            ObjectToString.Add(ObjectType.VehiclePhoto, "VP");
 
             foreach (var kvp in ObjectToString)
             {

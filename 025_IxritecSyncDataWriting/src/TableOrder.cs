@@ -6,6 +6,8 @@ namespace Ixritec.Sync.DataWriting
     public enum TableOrder
     {
         SequenceNumberAscending,
-        SequenceNumberDescending
+        SequenceNumberDescending,
+        DatabaseOrder,
+        NotDeleteOrder
     }
 }

@@ -20,7 +20,7 @@ namespace Ixritec.Sync.Client.Core.SyncTablesGetting
             this.syncTablesStatementBuilder = syncTablesStatementBuilder;
         }
 
-        public IEnumerable<SyncClientTable> GetAllSyncTables(IDatabaseConnection databaseConnection, TableOrder tableOrder = TableOrder.Ascending)
+        public IEnumerable<SyncClientTable> GetAllSyncTables(IDatabaseConnection databaseConnection, TableOrder tableOrder = TableOrder.SequenceNumberAscending)
         {
             string statement = syncTablesStatementBuilder.BuildSelectSyncTablesStatement(tableOrder);
             // The result is materialised to an array so the key loop below changes the same
@@ -33,7 +33,7 @@ namespace Ixritec.Sync.Client.Core.SyncTablesGetting
             return syncTables;
         }
 
-        public IEnumerable<SyncClientTable> GetSyncTablesToUpload(IDatabaseConnection databaseConnection, TableOrder tableOrder = TableOrder.Ascending)
+        public IEnumerable<SyncClientTable> GetSyncTablesToUpload(IDatabaseConnection databaseConnection, TableOrder tableOrder = TableOrder.SequenceNumberAscending)
         {
             // Only tables that have both upload targets set and ST_CHANGED = 1.
             string statement = syncTablesStatementBuilder.BuildSelectSyncTablesToUploadStatement(tableOrder);

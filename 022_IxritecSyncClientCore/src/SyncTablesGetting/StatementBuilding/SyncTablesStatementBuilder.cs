@@ -20,8 +20,8 @@ namespace Ixritec.Sync.Client.Core.SyncTablesGetting.StatementBuilding
         /// </summary>
         private static string BuildStatement(string baseStatement, TableOrder order)
         {
-            // Any value other than Ascending gives DESC.
-            string orderStr = order == TableOrder.Ascending ? "ASC" : "DESC";
+            // Any value other than SequenceNumberAscending gives DESC.
+            string orderStr = order == TableOrder.SequenceNumberAscending ? "ASC" : "DESC";
 
             return baseStatement + orderStr;
         }

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace DalleZo.Core.Interfaces.Xml
+{
+    public interface IXmlNodeList : IEnumerable<IXmlNodeElement>
+    {
+    }
+}
