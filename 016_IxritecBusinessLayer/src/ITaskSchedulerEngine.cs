@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Ixritec.BusinessLayer;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Infrastructure;
-using Ixritec.BusinessLayer.Infrastructure.Communication;
 
 namespace Ixritec.BusinessLayer
 {

@@ -608,10 +608,10 @@ namespace Ixritec.Sync.Client.Core
                 zipFiles = CheckAndRemoveCorruptedUploadPackages(zipFiles);
                 if (zipFiles.Any())
                 {
-                    // YesNormal is returned when any package passes IsNormalSync. YesAutomatic is
+                    // LeastOneNormal is returned when any package passes IsNormalSync. AllUploadOnly is
                     // returned only when none does.
                     noUploadPackage = zipFiles.Any(IsNormalSync)
-                        ? ExistUploadPackages.YesNormal : ExistUploadPackages.YesAutomatic;
+                        ? ExistUploadPackages.LeastOneNormal : ExistUploadPackages.AllUploadOnly;
                 }
 
                 return noUploadPackage;

@@ -11,5 +11,12 @@ namespace DalleZo.AndroidServices.Core
         SalesFolder,
         PushNotification,
         Remui,
+
+        // Names the services pass for their own slot.
+        Sync = Synchronization,
+        Monitoring = Rallato,
+        DataSync = SalesFolder,
+        Location = Printing,
+        LocationBackground = Remui,
     }
 }

@@ -224,7 +224,7 @@ namespace ExcelToIntermecPrintEngine.Intermec
                 switch (cell.Format.BorderStyle)
                 {
                     case BottomBorderStyle.Solid:
-                    case BottomBorderStyle.Medium:
+                    case BottomBorderStyle.Dashed:
                         cell.Chunks.Add(string.Join(string.Empty, Enumerable.Repeat(BorderSeparator, ScaleWidth(cell.CellWidth)).Select(x => x)));
                         break;
 

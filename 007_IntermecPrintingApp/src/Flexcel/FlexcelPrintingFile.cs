@@ -116,7 +116,7 @@ public class FlexcelPrintingFile : ExcelToIntermecPrintEngine.Core.CoreObjects.I
                 format.Font.Size20,
                 format.Font.Style == TFlxFontStyles.Bold
                     ? ExcelToIntermecPrintEngine.Core.CoreObjects.Enums.FontStyle.Bold
-                    : ExcelToIntermecPrintEngine.Core.CoreObjects.Enums.FontStyle.Regular),
+                    : ExcelToIntermecPrintEngine.Core.CoreObjects.Enums.FontStyle.Default),
             format.Format);
     }
 
@@ -159,18 +159,18 @@ public class FlexcelPrintingFile : ExcelToIntermecPrintEngine.Core.CoreObjects.I
 
     private CellType ParseCellType(TCellType cellType)
     {
-        // Formula, boolean, error and any other types fall through to Other.
-        CellType t = CellType.Other;
+        // Formula, boolean, error and any other types fall through to Empty.
+        CellType t = CellType.Empty;
         switch (cellType)
         {
             case TCellType.Text:
-                t = CellType.Text;
+                t = CellType.String;
                 break;
             case TCellType.Number:
                 t = CellType.Number;
                 break;
             case TCellType.Empty:
-                t = CellType.Other;
+                t = CellType.Empty;
                 break;
         }
 
@@ -192,17 +192,17 @@ public class FlexcelPrintingFile : ExcelToIntermecPrintEngine.Core.CoreObjects.I
                  || format.Borders.Bottom.Style == TFlxBorderStyle.Medium_dash_dot
                  || format.Borders.Bottom.Style == TFlxBorderStyle.Medium_dashed)
             {
-                // Dashed and dash-dot styles become Medium and Double becomes Hair; every other
-                // style becomes Thin.
-                borderStyle = BottomBorderStyle.Medium;
+                // Dashed and dash-dot styles become Dashed and Double stays Double; every other
+                // style becomes Solid.
+                borderStyle = BottomBorderStyle.Dashed;
             }
             else if (format.Borders.Bottom.Style == TFlxBorderStyle.Double)
             {
-                borderStyle = BottomBorderStyle.Hair;
+                borderStyle = BottomBorderStyle.Double;
             }
             else
             {
-                borderStyle = BottomBorderStyle.Thin;
+                borderStyle = BottomBorderStyle.Solid;
             }
         }
         else
@@ -215,15 +215,15 @@ public class FlexcelPrintingFile : ExcelToIntermecPrintEngine.Core.CoreObjects.I
                          || rowBelowFormat.Borders.Top.Style == TFlxBorderStyle.Medium_dash_dot
                          || rowBelowFormat.Borders.Top.Style == TFlxBorderStyle.Medium_dashed)
                 {
-                    borderStyle = BottomBorderStyle.Medium;
+                    borderStyle = BottomBorderStyle.Dashed;
                 }
                 else if (rowBelowFormat.Borders.Top.Style == TFlxBorderStyle.Double)
                 {
-                    borderStyle = BottomBorderStyle.Hair;
+                    borderStyle = BottomBorderStyle.Double;
                 }
                 else
                 {
-                    borderStyle = BottomBorderStyle.Thin;
+                    borderStyle = BottomBorderStyle.Solid;
                 }
             }
         }

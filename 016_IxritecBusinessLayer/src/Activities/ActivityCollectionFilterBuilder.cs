@@ -4,6 +4,7 @@ using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
+using Ixritec.BusinessLayer.Monitorings;
 using Ixritec.BusinessLayer.Users;
 using Ixritec.BusinessLayer.WorkingDay;
 using Ixritec.BusinessLayer.Customers;
@@ -190,7 +191,7 @@ namespace Ixritec.BusinessLayer.Activities
       /// <summary>
       /// Leave only activity with given status
       /// </summary>
-      public void FilterActivitiesWithStatuses(System.Collections.Generic.IEnumerable<ActivityStatus> statuses)
+      public void FilterActivitiesWithStatuses(params System.Collections.Generic.IEnumerable<ActivityStatus> statuses)
       {
          var parameters = new System.Collections.Generic.List<DbParameter>();
 
@@ -356,11 +357,11 @@ namespace Ixritec.BusinessLayer.Activities
          // These names include the "@" prefix, unlike the other parameters in this class, and
          // match the placeholders in the statement as written.
          var filter = new Filter(OnlyActivitiesWithFilledMonitoringContainingAtLeastOneKPIQuestion,
-                                 new DbIntParameter("@QFacings", (int)CodelistItemId.MonitoringRowAnsTypeQFacings),
-                                 new DbIntParameter("@QOutOfStock", (int)CodelistItemId.MonitoringRowAnsTypeQOutOfStock),
-                                 new DbIntParameter("@QDistribution", (int)CodelistItemId.MonitoringRowAnsTypeQDistribution),
-                                 new DbIntParameter("@QLinearSpace", (int)CodelistItemId.MonitoringRowAnsTypeQLinearSpace),
-                                 new DbIntParameter("@ShareOfShelf", (int)CodelistItemId.MonitoringRowAnsTypeQShareOfShelf));
+                                 new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
+                                 new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock),
+                                 new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution),
+                                 new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
+                                 new DbIntParameter("@ShareOfShelf", (int)MonitoringCategoryQuestionDataType.ShareOfShelf));
 
          AddFilter(filter);
       }

@@ -32,10 +32,10 @@ namespace Ixritec.BusinessLayer.Activities
 		/// can build each item against it.
 		/// </summary>
 		internal ActivityCostCenterCollection(CustomerActivity activity)
-			: base(keyObjectProperyName: "ACC_CostCenter",
-				   querySource: "AppointmentCostCenter",
-				   filter: OnlyActivityStatement,
-				   parameters: new DbIntParameter("activityId", activity.GetActivityInternalId()))
+			: base(primaryKeyFieldName: "ACC_CostCenter",
+				   dataSource: "AppointmentCostCenter",
+				   defaultConditionStatement: OnlyActivityStatement,
+				   defaultConditionParameters: new DbIntParameter("activityId", activity.GetActivityInternalId()))
 		{
 			_activity = activity;
 		}

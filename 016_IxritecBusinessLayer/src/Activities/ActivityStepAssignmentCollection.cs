@@ -5,15 +5,9 @@ using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Forms;
 using Ixritec.BusinessLayer.Groups;
-using Ixritec.BusinessLayer.Hierarchies;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Initialization;
-using Ixritec.BusinessLayer.Organization.Customers.Models;
-using Ixritec.BusinessLayer.Organization.Users;
-using Ixritec.BusinessLayer.Routes;
 using Ixritec.BusinessLayer.Tasks;
-using Ixritec.BusinessLayer.Time;
 
 namespace Ixritec.BusinessLayer.Activities
 {

@@ -1,8 +1,6 @@
 using Ixritec.BusinessLayer.Codelists;
-using Ixritec.BusinessLayer.Collections;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Caching;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 
 namespace Ixritec.BusinessLayer.Activities

@@ -1,5 +1,4 @@
 using Ixritec.BusinessLayer.Infrastructure;
-using Ixritec.BusinessLayer.Infrastructure.Caching;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Database.IdGenerator;
 using Ixritec.BusinessLayer.Forms;

@@ -1,6 +1,5 @@
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
-using Ixritec.BusinessLayer.Infrastructure.Caching;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Database.IdGenerator;
 using Ixritec.BusinessLayer.Monitorings;

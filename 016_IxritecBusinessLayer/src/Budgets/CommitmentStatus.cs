@@ -1,6 +1,3 @@
-using Ixritec.BusinessLayer.Orders;
-using Ixritec.BusinessLayer.Orders.Definition;
-using Ixritec.BusinessLayer.Orders.Order.Repository;
 using Ixritec.BusinessLayer.Users;
 
 namespace Ixritec.BusinessLayer.Budgets

@@ -88,7 +88,7 @@ namespace Ixritec.BusinessLayer.Codelists
          : base(
             documentCustomConfigurationSqlParameters.SqlField,
             "(" + documentCustomConfigurationSqlParameters.SqlStatement + ")",
-            parameters: new DbParameter[2] {
+            string.Empty, defaultConditionParameters: new DbParameter[2] {
                   new DbIntParameter("@clId", 822),
                   new DbIntParameter("@codelistSalesTeamId", orderDraft.SalesTeam.SalesTeamInternalId)
                })

@@ -10,7 +10,6 @@ using Ixritec.BusinessLayer.GeneralInfo.GenInfoDefinitions;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Utils;
 using Ixritec.BusinessLayer.SalesTeams;
 using Ixritec.BusinessLayer.StoreRatings;
 using Ixritec.BusinessLayer.Territories;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Ixritec.BusinessLayer.Forms;
-using Ixritec.BusinessLayer.Customers.Validators;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Users;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixritec.BusinessLayer.Users;
-using Ixritec.BusinessLayer.Addresses;
-using Ixritec.BusinessLayer.Catalogue;
 using Ixritec.BusinessLayer.Codelists;
-using Ixritec.BusinessLayer.Settings;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 

@@ -10,9 +10,7 @@ namespace Ixritec.BusinessLayer.Forms
     using Recommendations;
     using Infrastructure;
     using Infrastructure.Database.DbWrappers;
-    using Infrastructure.Validation;
     using Repository;
-    using Question;
 
     /// <summary>
     /// Represents form answer.

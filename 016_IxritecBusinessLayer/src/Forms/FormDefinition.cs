@@ -1,11 +1,4 @@
 using System;
-using DalleZo.Core.Interfaces.DependencyInjection;
-using DalleZo.Core.Interfaces.Forms.Answers;
-using DalleZo.Core.Interfaces.Forms.Answers.Codelists;
-using DalleZo.Core.Interfaces.Forms.Answers.Texts;
-using DalleZo.Core.Interfaces.Forms.Definitions;
-using DalleZo.Core.Interfaces.Users;
-using DalleZo.Core.Interfaces.Visits.Processes;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Customers;

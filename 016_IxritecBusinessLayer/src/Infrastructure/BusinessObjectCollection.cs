@@ -296,7 +296,7 @@ namespace Ixritec.BusinessLayer.Infrastructure
             FormatSqlStatementWithJoin();
         }
 
-        internal void SetItemsOrder(IEnumerable<SortingDescription> descriptions)
+        internal void SetItemsOrder(params IEnumerable<SortingDescription> descriptions)
         {
             var stringBuilderSortStatement = new StringBuilder();
 
@@ -583,7 +583,7 @@ namespace Ixritec.BusinessLayer.Infrastructure
                     this,
                     new BusinessCollectionChangedArgs(
                         new NotifyCollectionChangedEventArgs(
-                            NotifyCollectionChangedAction.Reset)));
+                            NotifyCollectionChangedAction.Reset), Count));
             }
         }
 

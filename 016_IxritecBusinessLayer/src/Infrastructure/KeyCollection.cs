@@ -7,6 +7,7 @@ namespace Ixritec.BusinessLayer.Infrastructure
     /// Items are kept by key, so adding a key that is already present throws.
     /// </summary>
     public abstract class KeyCollection<TKey, TItem> : IEnumerable<TItem>
+        where TItem : class
     {
         private readonly Dictionary<TKey, TItem> _items;
 

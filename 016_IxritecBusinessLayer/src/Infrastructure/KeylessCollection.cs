@@ -6,6 +6,7 @@ namespace Ixritec.BusinessLayer.Infrastructure
     /// The items keep their insertion order, and duplicates are allowed.
     /// </summary>
     public abstract class KeylessCollection<TItem> : IEnumerable<TItem>
+        where TItem : class
     {
         private readonly List<TItem> _items;
 

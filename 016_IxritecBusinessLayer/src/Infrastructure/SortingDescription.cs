@@ -5,7 +5,7 @@ namespace Ixritec.BusinessLayer.Infrastructure
     /// </summary>
     internal class SortingDescription
     {
-        public SortingDescription(string field, SortingDirection? direction)
+        public SortingDescription(string field, SortingDirection? direction = null)
         {
             Field = field;
             Direction = direction;

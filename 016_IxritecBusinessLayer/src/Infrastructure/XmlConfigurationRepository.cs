@@ -9,7 +9,6 @@ using System.Xml.Linq;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Database.IdGenerator;
-using Ixritec.BusinessLayer.Localization;
 using Ixritec.BusinessLayer.Users;
 
 namespace Ixritec.BusinessLayer.Infrastructure

@@ -1,5 +1,4 @@
 using System;
-using Ixritec.BusinessLayer.Interfaces.ProductAggregate;
 
 namespace Ixritec.BusinessLayer.Monitorings
 {

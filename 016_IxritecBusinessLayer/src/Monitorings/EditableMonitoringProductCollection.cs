@@ -10,7 +10,6 @@ using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.Users;
 using Ixritec.BusinessLayer.Monitorings;
 using Ixritec.BusinessLayer.Monitorings.Repository;
-using Ixritec.BusinessLayer.Monitorings.Captions;
 
 namespace Ixritec.BusinessLayer.Monitorings
 {
@@ -694,7 +693,7 @@ namespace Ixritec.BusinessLayer.Monitorings
 
                     using (DbDataReader reader = database.ExecuteQuery(GetBrandsToUpdateSOS, true,
                                                     new DbIntParameter("productId", productInternalId),
-                                                    new DbIntParameter("brandHierarchyIntType", (int)ProductHierarchyType.Brands),
+                                                    new DbIntParameter("brandHierarchyIntType", ProductBrand.IntType),
                                                     new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get())
                             ))
                         brandsToUpdate.UnionWith(reader.Select(dbData => dbData.GetIntValue("BrandId").Value));
@@ -795,11 +794,11 @@ namespace Ixritec.BusinessLayer.Monitorings
             int? hierarchyIntType = null;
             if (isBrandHierarchyMode)
             {
-                hierarchyIntType = (int)ProductHierarchyType.Brands;
+                hierarchyIntType = ProductBrand.IntType;
             }
             else if (isAssortmentProductHierarchyMode)
             {
-                hierarchyIntType = (int)ProductHierarchyType.AssortmentProduct;
+                hierarchyIntType = AssortmentProductCategory.IntType;
             }
             AddSortingParameter(new DbIntParameter("@hierarchyIntType", hierarchyIntType));
             AddSortingParameter(new DbGuidParameter("@monitoringAnswerTemporaryId", _editableMonitoringAnswer.TemporaryAnswerInternalId));

@@ -1,4 +1,3 @@
-using Ixritec.BusinessLayer.Domain.Assessment;
 
 namespace Ixritec.BusinessLayer.Monitorings
 {

@@ -7,7 +7,6 @@ using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Printing;
-using Ixritec.BusinessLayer.Infrastructure.ProxyPattern;
 using Ixritec.BusinessLayer.Monitorings.MonitoringQuestionExpressionParser;
 using Ixritec.BusinessLayer.Monitorings.Repository;
 using Ixritec.BusinessLayer.PrintTemplates;

@@ -77,7 +77,7 @@ namespace Ixritec.BusinessLayer.Monitorings
          _answer = monitoringAnswer;
          // The WITH clause must be set, because DataSourceStatement reads from
          // BrandsHierarchyNode.
-         SetWithStatement(WithDataStatement, new DbIntParameter("brandHierarchyType", (int)HierarchyTypeEnums.Brand));
+         SetWithStatement(WithDataStatement, new DbIntParameter("brandHierarchyType", ProductBrand.IntType));
          SetItemsOrder(new SortingDescription("Brands.HIN_Name", SortingDirection.Ascending));
       }
 
@@ -94,7 +94,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 new DbDateTimeParameter("currentDateTimeBrand", CurrentDateTime.Instance.Get()))
       {
          _answer = monitoringAnswer;
-         SetWithStatement(WithDataStatement, new DbIntParameter("brandHierarchyType", (int)HierarchyTypeEnums.Brand));
+         SetWithStatement(WithDataStatement, new DbIntParameter("brandHierarchyType", ProductBrand.IntType));
          SetItemsOrder(new SortingDescription("Brands.HIN_Name", SortingDirection.Ascending));
       }
 

@@ -5,10 +5,8 @@ using Ixritec.BusinessLayer.Monitorings.Repository;
 using Ixritec.BusinessLayer.Products;
 using System;
 using Ixritec.BusinessLayer.Activities;
-using Ixritec.BusinessLayer.Assortments;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.SalesTeams;
-using Ixritec.BusinessLayer.Users.UserAssortments;
 
 namespace Ixritec.BusinessLayer.Monitorings
 {

@@ -61,19 +61,19 @@ namespace Ixritec.BusinessLayer.Monitorings
                     questionDefinitionStatmentParameters.Add(new DbIntParameter("@mtdId", monitoringAnswer.MonitoringId));
                     questionDefinitionStatmentParameters.Add(new DbGuidParameter("@guId", monitoringAnswer.TemporaryAnswerInternalId));
                     questionDefinitionStatmentParameters.Add(new DbStringParameter("@MtFacings", _monitoringTargetTypeToDbValueConvertor.GetDbIdentifier(MonitoringTargetType.Facings), true));
-                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QText", (int)MonitoringQuestionType.Text));
-                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QDecimal", (int)MonitoringQuestionType.Decimal));
-                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QInteger", (int)MonitoringQuestionType.Integer));
-                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QLogical", (int)MonitoringQuestionType.Logical));
-                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QDate", (int)MonitoringQuestionType.Date));
-                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QOneFromMany", (int)MonitoringQuestionType.OneFromMany));
-                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QImage", (int)MonitoringQuestionType.Image));
-                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionType.LinearSpace));
-                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionType.OutOfStock));
-                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QDistribution", (int)MonitoringQuestionType.Distribution));
-                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QFacings", (int)MonitoringQuestionType.Facings));
-                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringQuestionType.ShelfLevelCompliance));
-                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QPrice", (int)MonitoringQuestionType.Price));
+                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QText", (int)MonitoringQuestionDataType.Text));
+                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QDecimal", (int)MonitoringQuestionDataType.Decimal));
+                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QInteger", (int)MonitoringQuestionDataType.Integer));
+                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QLogical", (int)MonitoringQuestionDataType.Logical));
+                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QDate", (int)MonitoringQuestionDataType.Date));
+                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QOneFromMany", (int)MonitoringQuestionDataType.OneFromMany));
+                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QImage", (int)MonitoringQuestionDataType.Image));
+                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace));
+                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock));
+                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution));
+                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings));
+                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringQuestionDataType.ShelfLevelCompliance));
+                    questionDefinitionStatmentParameters.Add(new DbIntParameter("@QPrice", (int)MonitoringQuestionDataType.Price));
                     if (productInternalId.HasValue)
                     {
                         questionDefinitionStatmentParameters.Add(new DbIntParameter("@productId", productInternalId.Value));
@@ -412,10 +412,10 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                             InitAnswersTmpMonitoringStatement.Replace(AutomaticAnswerInitStatementMacro, "NULL")
                                                             .Replace(AdditionalJoinStatementMacro, string.Empty)
                                                             .Replace(AdditionalWhereStatementMacro, string.Empty)
-                                                            , true, new DbGuidParameter("@guId", monitoringAnswer.TemporaryAnswerInternalId), new DbIntParameter("@mtdId", monitoringAnswer.MonitoringId), new DbIntParameter("@questionId", question.MonitoringQuestionInternalId), new DbStringParameter("@MtFacings", _monitoringTargetTypeToDbValueConvertor.GetDbIdentifier(MonitoringTargetType.Facings), true), new DbIntParameter("@QText", (int)MonitoringQuestionType.Text),
-                                                            new DbIntParameter("@QDecimal", (int)MonitoringQuestionType.Decimal), new DbIntParameter("@QInteger", (int)MonitoringQuestionType.Integer), new DbIntParameter("@QLogical", (int)MonitoringQuestionType.Logical), new DbIntParameter("@QDate", (int)MonitoringQuestionType.Date), new DbIntParameter("@QOneFromMany", (int)MonitoringQuestionType.OneFromMany),
-                                                            new DbIntParameter("@QImage", (int)MonitoringQuestionType.Image), new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionType.LinearSpace), new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionType.OutOfStock), new DbIntParameter("@QDistribution", (int)MonitoringQuestionType.Distribution),
-                                                            new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringQuestionType.ShelfLevelCompliance), new DbIntParameter("@QPrice", (int)MonitoringQuestionType.Price), new DbIntParameter("@QFacings", (int)MonitoringQuestionType.Facings));
+                                                            , true, new DbGuidParameter("@guId", monitoringAnswer.TemporaryAnswerInternalId), new DbIntParameter("@mtdId", monitoringAnswer.MonitoringId), new DbIntParameter("@questionId", question.MonitoringQuestionInternalId), new DbStringParameter("@MtFacings", _monitoringTargetTypeToDbValueConvertor.GetDbIdentifier(MonitoringTargetType.Facings), true), new DbIntParameter("@QText", (int)MonitoringQuestionDataType.Text),
+                                                            new DbIntParameter("@QDecimal", (int)MonitoringQuestionDataType.Decimal), new DbIntParameter("@QInteger", (int)MonitoringQuestionDataType.Integer), new DbIntParameter("@QLogical", (int)MonitoringQuestionDataType.Logical), new DbIntParameter("@QDate", (int)MonitoringQuestionDataType.Date), new DbIntParameter("@QOneFromMany", (int)MonitoringQuestionDataType.OneFromMany),
+                                                            new DbIntParameter("@QImage", (int)MonitoringQuestionDataType.Image), new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace), new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock), new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution),
+                                                            new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringQuestionDataType.ShelfLevelCompliance), new DbIntParameter("@QPrice", (int)MonitoringQuestionDataType.Price), new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings));
             }
         }
     }

@@ -171,7 +171,7 @@ namespace Ixritec.BusinessLayer.Monitorings
 			DatabaseContext.Current.Database.ExecuteNonQuery(UpdateLinearSpaceAnswerFromFacingsAutomaticAnswersFacings, false,
 			                                                 new DbIntParameter("@QFacings", (int) MonitoringQuestionDataType.Facings),
 			                                                 new DbIntParameter("@facingsInitializationType",
-			                                                                    (int) MonitoringStaticColumnType.QuestionFacings),
+			                                                                    FacingsInitializationType),
 			                                                 new DbIntParameter("@linearSpaceQuestionType",
 			                                                                    (int) MonitoringQuestionDataType.LinearSpace),
 			                                                 new DbIntParameter("@monitoringId", monitoringInternalId),
@@ -217,9 +217,7 @@ namespace Ixritec.BusinessLayer.Monitorings
 			                                                              new DbIntParameter("@QFacings",
 			                                                                                 (int) MonitoringQuestionDataType.Facings),
 			                                                              new DbIntParameter("@FacingsInitializationType",
-			                                                                                 (int)
-			                                                                                 MonitoringStaticColumnType.
-			                                                                                     QuestionFacings),
+			                                                                                 FacingsInitializationType),
 			                                                              new DbIntParameter("@QLinearSpace",
 			                                                                                 (int)
 			                                                                                 MonitoringQuestionDataType.LinearSpace)))
@@ -242,7 +240,7 @@ namespace Ixritec.BusinessLayer.Monitorings
 					// Only a linear-space question whose InitType is QuestionFacings qualifies.
 					// Other linear-space init questions are ignored.
 					if (questionType == (int) MonitoringQuestionDataType.LinearSpace &&
-					    initType == (int) MonitoringStaticColumnType.QuestionFacings)
+					    initType == FacingsInitializationType)
 					{
 						linearSpaceQuestionId = questionId;
 					}

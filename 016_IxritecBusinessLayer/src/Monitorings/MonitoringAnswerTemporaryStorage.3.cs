@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO.Compression;
 using System.Linq;
-using Ixritec.BusinessLayer.Business;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.MonitoringComplianceCalculation;
 
 namespace Ixritec.BusinessLayer.Monitorings
 {
@@ -19,10 +17,10 @@ namespace Ixritec.BusinessLayer.Monitorings
         /// </summary>
         internal void SaveMonitoringExtendedProductList(int monitoringId, int customerId, int monitoringAnswerId, Guid guId)
         {
-            // The statements in this region are run with prepareStatement false, unlike the row
-            // statements below, which are prepared.
-            DatabaseContext.Current.Database.ExecuteNonQuery(InsertMonitoringExtendedProductListStatement, prepareStatement: false,
-                 dbParameters: new DbParameter[]
+            // The statements in this region are run with cacheCommand false, unlike the row
+            // statements below, which are cached.
+            DatabaseContext.Current.Database.ExecuteNonQuery(InsertMonitoringExtendedProductListStatement, cacheCommand: false,
+                 parameters: new DbParameter[]
                     { new DbIntParameter("@mtdId",monitoringId),
                         new DbIntParameter("@customer",customerId),
                         new DbIntParameter("@answerId",monitoringAnswerId),
@@ -32,14 +30,14 @@ namespace Ixritec.BusinessLayer.Monitorings
 
             // This delete gets no answer id. It is limited by monitoring, customer and guId and by
             // the four numeric question types: decimal, integer, linear space and facings.
-            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteMonitoringExtendedProductListStatement, prepareStatement: false,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteMonitoringExtendedProductListStatement, cacheCommand: false,
+                parameters: new DbParameter[]
                     { new DbIntParameter("@mtdId",monitoringId),
                         new DbIntParameter("@customer",customerId),
-                        new DbIntParameter("@QDecimal",(int)Question.QuestionType.QDecimal),
-                        new DbIntParameter("@QInteger",(int)Question.QuestionType.QInteger),
-                        new DbIntParameter("@QLinearSpace",(int)Question.QuestionType.QLinearSpace),
-                        new DbIntParameter("@QFacings",(int)Question.QuestionType.QFacings),
+                        new DbIntParameter("@QDecimal",(int)MonitoringQuestionDataType.Decimal),
+                        new DbIntParameter("@QInteger",(int)MonitoringQuestionDataType.Integer),
+                        new DbIntParameter("@QLinearSpace",(int)MonitoringQuestionDataType.LinearSpace),
+                        new DbIntParameter("@QFacings",(int)MonitoringQuestionDataType.Facings),
                         new DbGuidParameter("@guId",guId)
                     }
                 );
@@ -51,28 +49,28 @@ namespace Ixritec.BusinessLayer.Monitorings
         /// </summary>
         internal void SaveMonitoringRestrictedProduct(int monitoringId, int customerId, int monitoringAnswerId, Guid guId)
         {
-            DatabaseContext.Current.Database.ExecuteNonQuery(InsertMonitoringRestrictedProductStatement, prepareStatement: false,
-                 dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(InsertMonitoringRestrictedProductStatement, cacheCommand: false,
+                 parameters: new DbParameter[]
                      { new DbIntParameter("@mtdId",monitoringId),
                         new DbIntParameter("@customer",customerId),
                         new DbIntParameter("@answerId",monitoringAnswerId),
-                        new DbIntParameter("@QDecimal",(int)Question.QuestionType.QDecimal),
-                        new DbIntParameter("@QInteger",(int)Question.QuestionType.QInteger),
-                        new DbIntParameter("@QLinearSpace",(int)Question.QuestionType.QLinearSpace),
-                        new DbIntParameter("@QFacings",(int)Question.QuestionType.QFacings),
+                        new DbIntParameter("@QDecimal",(int)MonitoringQuestionDataType.Decimal),
+                        new DbIntParameter("@QInteger",(int)MonitoringQuestionDataType.Integer),
+                        new DbIntParameter("@QLinearSpace",(int)MonitoringQuestionDataType.LinearSpace),
+                        new DbIntParameter("@QFacings",(int)MonitoringQuestionDataType.Facings),
                         new DbGuidParameter("@guId",guId)
                      }
                 );
 
-            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteMonitoringRestrictedProductStatement, prepareStatement: false,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteMonitoringRestrictedProductStatement, cacheCommand: false,
+                parameters: new DbParameter[]
                     { new DbIntParameter("@mtdId",monitoringId),
                         new DbIntParameter("@customer",customerId),
                         new DbIntParameter("@answerId",monitoringAnswerId),
-                        new DbIntParameter("@QDecimal",(int)Question.QuestionType.QDecimal),
-                        new DbIntParameter("@QInteger",(int)Question.QuestionType.QInteger),
-                        new DbIntParameter("@QLinearSpace",(int)Question.QuestionType.QLinearSpace),
-                        new DbIntParameter("@QFacings",(int)Question.QuestionType.QFacings),
+                        new DbIntParameter("@QDecimal",(int)MonitoringQuestionDataType.Decimal),
+                        new DbIntParameter("@QInteger",(int)MonitoringQuestionDataType.Integer),
+                        new DbIntParameter("@QLinearSpace",(int)MonitoringQuestionDataType.LinearSpace),
+                        new DbIntParameter("@QFacings",(int)MonitoringQuestionDataType.Facings),
                         new DbGuidParameter("@guId",guId)
                     }
                 );
@@ -85,19 +83,19 @@ namespace Ixritec.BusinessLayer.Monitorings
             // The photo question type, linear space answer and init types and the calculated
             // question init type are passed in. This lets the update treat those rows differently
             // from plain answers.
-            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAnswerRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAnswerRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId),
-                    new DbIntParameter("@photoQuestionType",(int)Question.QuestionType.QImage),
-                    new DbIntParameter("@linearSpaceAnsType", (int)Question.QuestionType.QLinearSpace),
-                    new DbIntParameter("@linearSpaceInitType", (int)Question.InitType.LinearSpace),
-                    new DbIntParameter("@calculatedQuestionInitType", (int)Question.InitType.CalculatedQuestion)
+                    new DbIntParameter("@photoQuestionType",(int)MonitoringQuestionDataType.Image),
+                    new DbIntParameter("@linearSpaceAnsType", (int)MonitoringQuestionDataType.LinearSpace),
+                    new DbIntParameter("@linearSpaceInitType", LinearSpaceInitializationType),
+                    new DbIntParameter("@calculatedQuestionInitType", CalculatedQuestionInitializationType)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAnswerRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAnswerRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
@@ -105,72 +103,72 @@ namespace Ixritec.BusinessLayer.Monitorings
                 );
             // Only the photo question type is passed here, so this insert can single out image
             // answers while copying the rows.
-            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAnswerRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAnswerRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
-                    new DbIntParameter("@photoQuestionType",(int)Question.QuestionType.QImage),
+                    new DbIntParameter("@photoQuestionType",(int)MonitoringQuestionDataType.Image),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAnswerProductCategoryRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
-                {
-                    new DbIntParameter("@mtaId",answerId),
-                    new DbGuidParameter("@guId",guId)
-                }
-                );
-            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAnswerProductCategoryRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAnswerProductCategoryRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAnswerProductCategoryRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAnswerProductCategoryRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAnswerProductBrandRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAnswerProductCategoryRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAnswerProductBrandRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAnswerProductBrandRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAnswerProductBrandRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAnswerProductBrandRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAnswerProductClassificationRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAnswerProductBrandRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAnswerProductClassificationRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAnswerProductClassificationRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAnswerProductClassificationRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAnswerProductClassificationRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
+                {
+                    new DbIntParameter("@mtaId",answerId),
+                    new DbGuidParameter("@guId",guId)
+                }
+                );
+            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAnswerProductClassificationRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
@@ -179,15 +177,15 @@ namespace Ixritec.BusinessLayer.Monitorings
 
             // This delete is keyed only by the answer id, with no guId. It clears the answer's
             // temporary rows before the insert below refills them from the rows staged under guId.
-            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteTemporaryMonitoringAnsRowStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteTemporaryMonitoringAnsRowStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId)
                 }
                 );
 
-            DatabaseContext.Current.Database.ExecuteNonQuery(InsertTemporaryMonitoringAnsRowStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(InsertTemporaryMonitoringAnsRowStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
@@ -202,24 +200,24 @@ namespace Ixritec.BusinessLayer.Monitorings
         /// </summary>
         internal void SaveAutomaticAnswerRows(int answerId, Guid guId)
         {
-            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAutomaticAnswerRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAutomaticAnswerRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
 
-            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAutomaticAnswerRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAutomaticAnswerRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
 
-            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAutomaticAnswerRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAutomaticAnswerRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
@@ -229,64 +227,64 @@ namespace Ixritec.BusinessLayer.Monitorings
             // The category, brand and classification steps repeat those in SaveAnswerRows. Both
             // methods share the same statements and parameters, so a change to one of those
             // statements affects both save paths.
-            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAnswerProductCategoryRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAnswerProductCategoryRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAnswerProductCategoryRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAnswerProductCategoryRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAnswerProductCategoryRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAnswerProductCategoryRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAnswerProductBrandRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAnswerProductBrandRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAnswerProductBrandRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAnswerProductBrandRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAnswerProductBrandRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAnswerProductBrandRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAnswerProductClassificationRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateAnswerProductClassificationRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAnswerProductClassificationRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteAnswerProductClassificationRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
                 }
                 );
-            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAnswerProductClassificationRowsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(InsertAnswerProductClassificationRowsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbIntParameter("@mtaId",answerId),
                     new DbGuidParameter("@guId",guId)
@@ -302,8 +300,8 @@ namespace Ixritec.BusinessLayer.Monitorings
         /// </summary>
         internal string GetAnswerFromDb(Guid guId, int productId, int questionInternalId)
         {
-            return DatabaseContext.Current.Database.ExecuteScalar<string>(TmpMonitoringRowStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            return DatabaseContext.Current.Database.ExecuteScalar<string>(TmpMonitoringRowStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbGuidParameter("@guId",guId),
                     new DbIntParameter("@questionId",questionInternalId),
@@ -316,8 +314,8 @@ namespace Ixritec.BusinessLayer.Monitorings
         /// </summary>
         internal string GetAutomaticAnswerFromDb(Guid guId, int productId, int questionInternalId)
         {
-            return DatabaseContext.Current.Database.ExecuteScalar<string>(TmpMonitoringRowAutomaticAnswerStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            return DatabaseContext.Current.Database.ExecuteScalar<string>(TmpMonitoringRowAutomaticAnswerStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                     new DbGuidParameter("@guId",guId),
                     new DbIntParameter("@questionId",questionInternalId),
@@ -332,7 +330,7 @@ namespace Ixritec.BusinessLayer.Monitorings
         internal string GetAnswerOrAutomaticAnswerFromDb(Guid guId, int productId, int questionInternalId)
         {
             return DatabaseContext.Current.Database.ExecuteScalar<string>(GetAnswerOrAutomaticAnswerStatement
-                , prepareStatement: true, dbParameters: new DbParameter[]
+                , cacheCommand: true, parameters: new DbParameter[]
                 {
                     new DbGuidParameter("@guId",guId),
                     new DbIntParameter("@questionId",questionInternalId),
@@ -347,8 +345,8 @@ namespace Ixritec.BusinessLayer.Monitorings
         internal int? GetUserActionFromDb(Guid guId, int productId, int questionInternalId)
         {
             return DatabaseContext.Current.Database.ExecuteScalar<int?>(
-                TmpMonitoringRowUserActionStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+                TmpMonitoringRowUserActionStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                         new DbGuidParameter("@guId",guId)
                         , new DbIntParameter("@questionId",questionInternalId)
@@ -363,8 +361,8 @@ namespace Ixritec.BusinessLayer.Monitorings
         internal string GetFacingOrientationsFromDb(Guid guId, int productId, int questionInternalId)
         {
             return DatabaseContext.Current.Database.ExecuteScalar<string>(
-                TmpMonitoringRowFacingOrientationsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+                TmpMonitoringRowFacingOrientationsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                         new DbGuidParameter("@guId",guId)
                         , new DbIntParameter("@questionId",questionInternalId)
@@ -381,8 +379,8 @@ namespace Ixritec.BusinessLayer.Monitorings
         /// </summary>
         internal void UpdateFacingOrientationsInTmpDb(Guid guId, int productId, int questionInternalId, string orientationsString)
         {
-            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateTmpMonitoringRowFacingOrientationsStatement, prepareStatement: true,
-                dbParameters: new DbParameter[]
+            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateTmpMonitoringRowFacingOrientationsStatement, cacheCommand: true,
+                parameters: new DbParameter[]
                 {
                         new DbGuidParameter("@guId",guId)
                         ,new DbIntParameter("@questionId",questionInternalId)
@@ -407,8 +405,8 @@ namespace Ixritec.BusinessLayer.Monitorings
             // together.
             string selectStatement = _monitoringProductRepository.GetSelectInitProductsForInsertStatement(monitoringAnswer, parameters);
             DatabaseContext.Current.Database.ExecuteNonQuery(InsertTmpMonitoringRowsAvailableProductsFromSelectStatement + selectStatement
-                , prepareStatement: true, 
-                dbParameters: parameters.ToArray()
+                , cacheCommand: true, 
+                parameters: parameters.ToArray()
                 );
             // The repository appends the parameters its select needs to this list. It must be
             // emptied here so the second statement receives only the parameters of its own select,
@@ -416,8 +414,8 @@ namespace Ixritec.BusinessLayer.Monitorings
             parameters.Clear();
             string selectAddedProductsStatement = _monitoringProductRepository.GetSelectAddedProductsForInsertStatement(monitoringAnswer, parameters);
             DatabaseContext.Current.Database.ExecuteNonQuery(InsertTmpMonitoringRowsAvailableProductsFromSelectStatement + selectAddedProductsStatement
-                , prepareStatement: true,
-                dbParameters: parameters.ToArray()
+                , cacheCommand: true,
+                parameters: parameters.ToArray()
                 );
         }
 
@@ -429,20 +427,20 @@ namespace Ixritec.BusinessLayer.Monitorings
             dbParameters.Add(new DbBoolParamter("@initPrd", false));
             dbParameters.Add(new DbBoolParamter("@productList", false));
             dbParameters.Add(new DbIntParameter("@mtdId", monitoringId));
-            dbParameters.Add(new DbIntParameter("@QText", (int)Question.QuestionType.QText));
-            dbParameters.Add(new DbIntParameter("@QDecimal", (int)Question.QuestionType.QDecimal));
-            dbParameters.Add(new DbIntParameter("@QInteger", (int)Question.QuestionType.QInteger));
-            dbParameters.Add(new DbIntParameter("@QLogical", (int)Question.QuestionType.QLogical));
-            dbParameters.Add(new DbIntParameter("@QDate", (int)Question.QuestionType.QDate));
-            dbParameters.Add(new DbIntParameter("@QOneFromMany", (int)Question.QuestionType.QOneFromMany));
-            dbParameters.Add(new DbIntParameter("@QImage", (int)Question.QuestionType.QImage));
-            dbParameters.Add(new DbIntParameter("@QFacings", (int)Question.QuestionType.QFacings));
-            dbParameters.Add(new DbIntParameter("@QLinearSpace", (int)Question.QuestionType.QLinearSpace));
-            dbParameters.Add(new DbIntParameter("@QOutOfStock", (int)Question.QuestionType.QOutOfStock));
-            dbParameters.Add(new DbIntParameter("@QDistribution", (int)Question.QuestionType.QDistribution));
-            dbParameters.Add(new DbIntParameter("@QShelfLevelCompliance", (int)Question.QuestionType.QShelfLevelCompliance));
-            dbParameters.Add(new DbIntParameter("@QPrice", (int)Question.QuestionType.QPrice));
-            dbParameters.Add(new DbIntParameter("@brandHierarchyType", (int)Question.QuestionType.QBrandHierarchy));
+            dbParameters.Add(new DbIntParameter("@QText", (int)MonitoringQuestionDataType.Text));
+            dbParameters.Add(new DbIntParameter("@QDecimal", (int)MonitoringQuestionDataType.Decimal));
+            dbParameters.Add(new DbIntParameter("@QInteger", (int)MonitoringQuestionDataType.Integer));
+            dbParameters.Add(new DbIntParameter("@QLogical", (int)MonitoringQuestionDataType.Logical));
+            dbParameters.Add(new DbIntParameter("@QDate", (int)MonitoringQuestionDataType.Date));
+            dbParameters.Add(new DbIntParameter("@QOneFromMany", (int)MonitoringQuestionDataType.OneFromMany));
+            dbParameters.Add(new DbIntParameter("@QImage", (int)MonitoringQuestionDataType.Image));
+            dbParameters.Add(new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings));
+            dbParameters.Add(new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace));
+            dbParameters.Add(new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock));
+            dbParameters.Add(new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution));
+            dbParameters.Add(new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringQuestionDataType.ShelfLevelCompliance));
+            dbParameters.Add(new DbIntParameter("@QPrice", (int)MonitoringQuestionDataType.Price));
+            dbParameters.Add(new DbIntParameter("@brandHierarchyType", BrandHierarchyTypeValue));
             // The current date and time is read once per call from the application clock, not from
             // DateTime directly. Every row inserted by this statement therefore gets the same
             // value.
@@ -462,7 +460,7 @@ namespace Ixritec.BusinessLayer.Monitorings
             // must continue that SQL as written, and every parameter it refers to must come in
             // through additionalDbParameters.
             DatabaseContext.Current.Database.ExecuteNonQuery(InsertProductTmpMonitoringRowsFromMonitoringAnsOutInitProductsStatement + additionalConditionStatement
-                , prepareStatement: true, dbParameters: dbParameters.ToArray()
+                , cacheCommand: true, parameters: dbParameters.ToArray()
                 );
 
 

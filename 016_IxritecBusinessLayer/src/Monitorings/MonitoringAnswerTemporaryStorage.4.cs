@@ -7,9 +7,6 @@ using System;
 using System.Collections.Generic;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.DataModel;
-using Ixritec.BusinessLayer.Infrastructure.DataModel.RowIds;
-using Ixritec.BusinessLayer.Infrastructure.DataModel.Values;
 
 namespace Ixritec.BusinessLayer.Monitorings
 {

@@ -2,11 +2,8 @@ using System;
 using System.Linq;
 using System.Globalization;
 using Ixritec.BusinessLayer.Products;
-using Ixritec.BusinessLayer.Questions;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Codelists;
-using Ixritec.Infrastructure;
-using Ixritec.BusinessLayer.Infrastructure.Serialization.Conversion;
 
 namespace Ixritec.BusinessLayer.Monitorings
 {
@@ -62,10 +59,10 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                      new DbGuidParameter("@guId", guId),
                                                      new DbIntParameter("@questionId", questionInternalId),
                                                      new DbIntParameter("@monitoringId", monitoringId),
-                                                     new DbIntParameter("@brandHierarchyType", (int)MonitoringDefaultHierarchyType.BROD),
-                                                     new DbIntParameter("@QShareOfShelf", QuestionConstants.ShareOfShelfTypeId),
-                                                     new DbIntParameter("@QFacings", QuestionConstants.FacingsTypeId),
-                                                     new DbIntParameter("@QLinearSpace", QuestionConstants.LinearSpaceTypeId),
+                                                     new DbIntParameter("@brandHierarchyType", BrandHierarchyTypeValue),
+                                                     new DbIntParameter("@QShareOfShelf", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
+                                                     new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
+                                                     new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
                                                      new DbIntParameter("@productBrandId", productBrandInternalId),
                                                      new DbIntParameter("@productBrandHierarchyId", productBrandHierarchyInternalId));
 
@@ -157,9 +154,9 @@ namespace Ixritec.BusinessLayer.Monitorings
           new DbGuidParameter("@guId", guId),
           new DbIntParameter("@questionId", questionInternalId),
           new DbIntParameter("@monitoringId", monitoringId),
-          new DbIntParameter("@QShareOfShelf", QuestionConstants.ShareOfShelfTypeId),
-          new DbIntParameter("@QFacings", QuestionConstants.FacingsTypeId),
-          new DbIntParameter("@QLinearSpace", QuestionConstants.LinearSpaceTypeId),
+          new DbIntParameter("@QShareOfShelf", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
+          new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
+          new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
           new DbIntParameter("@codelistId", codelistInternalId),
           new DbIntParameter("@codelistKey", codelistItemInternalId));
             }
@@ -214,11 +211,11 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                                  new DbStringParameter("@MtOutOfStock", _monitoringTargetTypeToDbValueConvertor.GetDbIdentifier(MonitoringTargetType.OutOfStock), true),
                                                                  new DbIntParameter("@categoryId", productCategoryInternalId),
                                                                  new DbGuidParameter("@guId", guId),
-                                                                 new DbIntParameter("@QFacings", QuestionConstants.FacingsTypeId),
-                                                                 new DbIntParameter("@QLinearSpace", QuestionConstants.LinearSpaceTypeId),
-                                                                 new DbIntParameter("@QShareOfShelf", QuestionConstants.ShareOfShelfTypeId),
-                                                                 new DbIntParameter("@QDistribution", QuestionConstants.DistributionTypeId),
-                                                                 new DbIntParameter("@QOutOfStock", QuestionConstants.OutOfStockTypeId));
+                                                                 new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
+                                                                 new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
+                                                                 new DbIntParameter("@QShareOfShelf", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
+                                                                 new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution),
+                                                                 new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock));
 
                 // After the row is guaranteed to exist, the manual answer is written with the same
                 // update used by the existing-row branch.
@@ -294,8 +291,8 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                                                                  true,
                                                                                                  new DbGuidParameter("guId", guId),
                                                                                                  new DbIntParameter("productCatId", category.ProductCategoryInternalId),
-                                                                                                  new DbIntParameter("initializationType", calculatedFromFacings ? (int)ProductCategoryAnswerInitializationType.SosCalculatedFromFacings : (int)ProductCategoryAnswerInitializationType.SosCalculatedFromLinearSpace),
-                                                                                                 new DbIntParameter("shareOfShelfQuestionType", QuestionConstants.ShareOfShelfTypeId),
+                                                                                                  new DbIntParameter("initializationType", calculatedFromFacings ? FacingsInitializationType : LinearSpaceInitializationType),
+                                                                                                 new DbIntParameter("shareOfShelfQuestionType", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
                                                                                                  new DbStringParameter("calculatedAnswer", productCategoryShareOfShelfAnswer.ToString("0.00",CultureInfo.InvariantCulture),true));
 
                     defaultProductCategoryAnswer = false;
@@ -311,8 +308,8 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                                                                true,
                                                                                                 new DbGuidParameter("guId", guId),
                                                                                                 new DbIntParameter("productCatId", category.ProductCategoryInternalId),
-                                                                                                 new DbIntParameter("initializationType", calculatedFromFacings ? (int)ProductCategoryAnswerInitializationType.SosCalculatedFromFacings : (int)ProductCategoryAnswerInitializationType.SosCalculatedFromLinearSpace),
-                                                                                                new DbIntParameter("shareOfShelfQuestionType", QuestionConstants.ShareOfShelfTypeId),
+                                                                                                 new DbIntParameter("initializationType", calculatedFromFacings ? FacingsInitializationType : LinearSpaceInitializationType),
+                                                                                                new DbIntParameter("shareOfShelfQuestionType", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
                                                                                             new DbStringParameter("calculatedAnswer", null, true));
             }
 
@@ -353,8 +350,8 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                                                                  new DbGuidParameter("guId", guId),
                                                                                               new DbIntParameter("productBrandId", brand.ProductBrandInternalId),
                                                                                                 new DbIntParameter("productBrandHierarchyId", brand.BrandHierarchyInternalId),
-                                                                                                 new DbIntParameter("initializationType", calculatedFromFacings ? (int)ProductCategoryAnswerInitializationType.SosCalculatedFromFacings : (int)ProductCategoryAnswerInitializationType.SosCalculatedFromLinearSpace),
-                                                                                                 new DbIntParameter("shareOfShelfQuestionType", QuestionConstants.ShareOfShelfTypeId),
+                                                                                                 new DbIntParameter("initializationType", calculatedFromFacings ? FacingsInitializationType : LinearSpaceInitializationType),
+                                                                                                 new DbIntParameter("shareOfShelfQuestionType", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
                                                                                                  new DbStringParameter("calculatedAnswer", productCategoryShareOfShelfAnswer.ToString("0.00", CultureInfo.InvariantCulture),true));
 
                     defaultProductBrandAnswer = false;
@@ -370,8 +367,8 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                                                                     new DbGuidParameter("guId", guId),
                                                                                               new DbIntParameter("productBrandId", brand.ProductBrandInternalId),
                                                                                                 new DbIntParameter("productBrandHierarchyId", brand.BrandHierarchyInternalId),
-                                                                                                 new DbIntParameter("initializationType", calculatedFromFacings ? (int)ProductCategoryAnswerInitializationType.SosCalculatedFromFacings : (int)ProductCategoryAnswerInitializationType.SosCalculatedFromLinearSpace),
-                                                                                               new DbIntParameter("shareOfShelfQuestionType", QuestionConstants.ShareOfShelfTypeId),
+                                                                                                 new DbIntParameter("initializationType", calculatedFromFacings ? FacingsInitializationType : LinearSpaceInitializationType),
+                                                                                               new DbIntParameter("shareOfShelfQuestionType", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
                                                                                             new DbStringParameter("calculatedAnswer", null, true));
             }
 
@@ -413,8 +410,8 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                                                                  new DbGuidParameter("guId", guId),
                                                                                                                               new DbIntParameter("codelistInternalId", codelistItem.CodelistInternalId),
                                                                                                                               new DbIntParameter("codelistItemInternalId", codelistItem.CodelistItemInternalId),
-                                                                                             new DbIntParameter("initializationType", calculatedFromFacings ? (int)ProductCategoryAnswerInitializationType.SosCalculatedFromFacings : (int)ProductCategoryAnswerInitializationType.SosCalculatedFromLinearSpace),
-                                                                                                 new DbIntParameter("shareOfShelfQuestionType", QuestionConstants.ShareOfShelfTypeId),
+                                                                                             new DbIntParameter("initializationType", calculatedFromFacings ? FacingsInitializationType : LinearSpaceInitializationType),
+                                                                                                 new DbIntParameter("shareOfShelfQuestionType", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
                                                                                                  new DbStringParameter("calculatedAnswer", productCategoryShareOfShelfAnswer.ToString("0.00", CultureInfo.InvariantCulture),true));
 
                     defaultProductCodelistAnswer = false;
@@ -429,8 +426,8 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                                                                     new DbGuidParameter("guId", guId),
                                                                                                                                  new DbIntParameter("codelistInternalId", codelistItem.CodelistInternalId),
                                                                                                                               new DbIntParameter("codelistItemInternalId", codelistItem.CodelistItemInternalId),
-                                                                                             new DbIntParameter("initializationType", calculatedFromFacings ? (int)ProductCategoryAnswerInitializationType.SosCalculatedFromFacings : (int)ProductCategoryAnswerInitializationType.SosCalculatedFromLinearSpace),
-                                                                                               new DbIntParameter("shareOfShelfQuestionType", QuestionConstants.ShareOfShelfTypeId),
+                                                                                             new DbIntParameter("initializationType", calculatedFromFacings ? FacingsInitializationType : LinearSpaceInitializationType),
+                                                                                               new DbIntParameter("shareOfShelfQuestionType", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
                                                                                             new DbStringParameter("calculatedAnswer", null, true));
             }
 

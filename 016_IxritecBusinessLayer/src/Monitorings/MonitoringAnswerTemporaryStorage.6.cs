@@ -4,16 +4,8 @@ using Newtonsoft.Json;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Configurations;
 using Ixritec.BusinessLayer.Infrastructure;
-using Ixritec.BusinessLayer.Infrastructure.Caching;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.DigitalMerchandising;
-using Ixritec.BusinessLayer.Infrastructure.DigitalMerchandising.Common;
-using Ixritec.BusinessLayer.Infrastructure.Errors;
-using Ixritec.BusinessLayer.Pocket;
 using Ixritec.BusinessLayer.Products;
-using Ixritec.BusinessLayer.Settings;
-using Ixritec.BusinessLayer.Settings.SettingsTypes;
-using Ixritec.BusinessLayer.StockTaking;
 using Product = Ixritec.BusinessLayer.Products.Product;
 
 namespace Ixritec.BusinessLayer.Monitorings
@@ -328,7 +320,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 new DbBoolParamter("@initPrd", false),
                 new DbBoolParamter("@productList", false),
                 new DbIntParameter("@productId", productInternalId),
-                new DbIntParameter("@brandHierarchyType", (int)BrandHierarchyType.DigitalMerchandisin),
+                new DbIntParameter("@brandHierarchyType", BrandHierarchyTypeValue),
                 new DbDateParameter("currentDateTimeBrand", CurrentDateTime.Instance.Get()));
 
             // Hold the facings question and the facings-based linear-space question found by the
@@ -343,19 +335,19 @@ namespace Ixritec.BusinessLayer.Monitorings
                                        new DbIntParameter("@mtdId", monitoringAnswer.MonitoringId),
                                        new DbGuidParameter("@guId", monitoringAnswer.TemporaryAnswerInternalId),
                                        new DbStringParameter("@MtFacings", _monitoringTargetTypeToDbValueConvertor.GetDbIdentifier(MonitoringTargetType.Facings)),
-                                       new DbIntParameter("@QText", (int)MonitoringAnswerType.Text),
-                                       new DbIntParameter("@QDecimal", (int)MonitoringAnswerType.DecimalNumber),
-                                       new DbIntParameter("@QInteger", (int)MonitoringAnswerType.IntegerNumber),
-                                       new DbIntParameter("@QLogical", (int)MonitoringAnswerType.Logical),
-                                       new DbIntParameter("@QDate", (int)MonitoringAnswerType.DateAndTime),
-                                       new DbIntParameter("@QOneFromMany", (int)MonitoringAnswerType.OneFromMany),
-                                       new DbIntParameter("@QImage", (int)MonitoringAnswerType.PhotoEvidence),
-                                       new DbIntParameter("@QLinearSpace", (int)MonitoringAnswerType.LinearSpace),
-                                       new DbIntParameter("@QOutOfStock", (int)MonitoringAnswerType.OutOfStock),
-                                       new DbIntParameter("@QDistribution", (int)MonitoringAnswerType.Distribution),
-                                       new DbIntParameter("@QFacings", (int)MonitoringAnswerType.Facings),
-                                       new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringAnswerType.ShelfLevelCompliance),
-                                       new DbIntParameter("@QPrice", (int)MonitoringAnswerType.Price),
+                                       new DbIntParameter("@QText", (int)MonitoringQuestionDataType.Text),
+                                       new DbIntParameter("@QDecimal", (int)MonitoringQuestionDataType.Decimal),
+                                       new DbIntParameter("@QInteger", (int)MonitoringQuestionDataType.Integer),
+                                       new DbIntParameter("@QLogical", (int)MonitoringQuestionDataType.Logical),
+                                       new DbIntParameter("@QDate", (int)MonitoringQuestionDataType.Date),
+                                       new DbIntParameter("@QOneFromMany", (int)MonitoringQuestionDataType.OneFromMany),
+                                       new DbIntParameter("@QImage", (int)MonitoringQuestionDataType.Image),
+                                       new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
+                                       new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock),
+                                       new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution),
+                                       new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
+                                       new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringQuestionDataType.ShelfLevelCompliance),
+                                       new DbIntParameter("@QPrice", (int)MonitoringQuestionDataType.Price),
                                        new DbIntParameter("@productId", productInternalId)
                                    };
 
@@ -369,7 +361,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                     var initType = dataReaderData.GetIntValue("InitType") ?? 0;
                     var initParam = dataReaderData.GetStringValue("InitParam");
                     var answerType = dataReaderData.GetIntValue("AnsType");
-                    if (answerType == (int)MonitoringAnswerType.Facings)
+                    if (answerType == (int)MonitoringQuestionDataType.Facings)
                     {
                         facingsQuestion = questionInternalId;
                     }
@@ -377,7 +369,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                     // A linear-space question that is computed from facings is not initialised
                     // here, because the facings answer it depends on may not exist yet. It is
                     // filled after all three passes.
-                    if (answerType == (int)MonitoringAnswerType.LinearSpace && initType == (int)QuestionInitializationType.CalculateBasedOnFacings)
+                    if (answerType == (int)MonitoringQuestionDataType.LinearSpace && initType == FacingsInitializationType)
                     {
                         linearSpaceQuestionForCalculation = questionInternalId;
                     }
@@ -407,12 +399,12 @@ namespace Ixritec.BusinessLayer.Monitorings
                     var initParam = dataReaderData.GetStringValue("InitParam");
                     var superQuestionId = dataReaderData.GetIntValue("SuperId");
                     var answerType = dataReaderData.GetIntValue("AnsType");
-                    if (answerType == (int)MonitoringAnswerType.Facings)
+                    if (answerType == (int)MonitoringQuestionDataType.Facings)
                     {
                         facingsQuestion = questionInternalId;
                     }
 
-                    if (answerType == (int)MonitoringAnswerType.LinearSpace && initType == (int)QuestionInitializationType.CalculateBasedOnFacings)
+                    if (answerType == (int)MonitoringQuestionDataType.LinearSpace && initType == FacingsInitializationType)
                     {
                         linearSpaceQuestionForCalculation = questionInternalId;
                     }
@@ -500,7 +492,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 true,
                 new DbGuidParameter("@guId", guId),
                 new DbIntParameter("@productId", productInternalId),
-                new DbIntParameter("@brandHierarchyType", (int)BrandHierarchyType.DigitalMerchandisin),
+                new DbIntParameter("@brandHierarchyType", BrandHierarchyTypeValue),
                 new DbDateParameter("currentDateTimeBrand", CurrentDateTime.Instance.Get()));
 
             DatabaseContext.Current.Database.ExecuteNonQuery(
@@ -538,7 +530,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 new DbStringParameter("@MtFacings", _monitoringTargetTypeToDbValueConvertor.GetDbIdentifier(MonitoringTargetType.Facings)),
                 new DbIntParameter("@productId", productId),
                 new DbGuidParameter("@guId", guId),
-                new DbIntParameter("@QFacings", (int)MonitoringAnswerType.Facings));
+                new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings));
         }
 
         /// <summary>
@@ -566,14 +558,14 @@ namespace Ixritec.BusinessLayer.Monitorings
                 new DbStringParameter("@MtOutOfStock", _monitoringTargetTypeToDbValueConvertor.GetDbIdentifier(MonitoringTargetType.OutOfStock)),
                 new DbIntParameter("@productId", productId),
                 new DbGuidParameter("@guId", guId),
-                new DbIntParameter("@QFacings", (int)MonitoringAnswerType.Facings),
-                new DbIntParameter("@QLinearSpace", (int)MonitoringAnswerType.LinearSpace),
-                new DbIntParameter("@QShareOfShelf", (int)MonitoringAnswerType.ShareOfShelf),
-                new DbIntParameter("@QDistribution", (int)MonitoringAnswerType.Distribution),
-                new DbIntParameter("@QOutOfStock", (int)MonitoringAnswerType.OutOfStock),
+                new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
+                new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
+                new DbIntParameter("@QShareOfShelf", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
+                new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution),
+                new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock),
                 new DbIntParameter("@cusId", customerId),
                 new DbIntParameter("@usrId", userId),
-                new DbIntParameter("@LastAnswerHierarchyInitType", (int)QuestionInitializationType.FromLastAnwser));
+                new DbIntParameter("@LastAnswerHierarchyInitType", LastAnswerHierarchyInitializationType));
         }
     }
 }

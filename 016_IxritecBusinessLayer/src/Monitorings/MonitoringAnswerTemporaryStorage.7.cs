@@ -1,15 +1,10 @@
 using System;
 using System.Linq;
-using Ixritec.BusinessLayer.Brands;
 using Ixritec.BusinessLayer.Configurations;
-using Ixritec.BusinessLayer.Consoles.Codelists.Models;
-using Ixritec.BusinessLayer.Consoles.Codelists.Services;
-using Ixritec.BusinessLayer.Environments;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Products;
-using Ixritec.BusinessLayer.PropertyBag;
 
 namespace Ixritec.BusinessLayer.Monitorings
 {
@@ -34,14 +29,14 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                              InsertTemporaryAnswerBrandOnlyWithProductsInMonitoring,
                                                              true,
                                                              new DbIntParameter("@monitoringId", monitoringId),
-                                                             new DbIntParameter("@brandHierarchyType", (int)ProductDefaultHierarchyType.Brand),
+                                                             new DbIntParameter("@brandHierarchyType", BrandHierarchyTypeValue),
                                                              new DbGuidParameter("@guId", guId),
-                                                             new DbIntParameter("@QShareOfShelf", (int)MonitoringQuestionType.ShareOfShelf),
-                                                             new DbIntParameter("@QFacings", (int)MonitoringQuestionType.Facings),
-                                                             new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionType.LinearSpace),
+                                                             new DbIntParameter("@QShareOfShelf", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
+                                                             new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
+                                                             new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
                                                              new DbIntParameter("@cusId", customerId),
                                                              new DbIntParameter("@usrId", userId),
-                                                             new DbIntParameter("@LastAnswerHierarchyInitType", (int)LastAnswerHierarchyInitType.Complete));
+                                                             new DbIntParameter("@LastAnswerHierarchyInitType", LastAnswerHierarchyInitializationType));
          }
          else
          {
@@ -80,16 +75,16 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                                   true,
                                                                   new DbIntParameter("@monitoringId", monitoringId),
                                                                   new DbIntParameter("@productId", productId),
-                                                                  new DbIntParameter("@brandHierarchyType", (int)ProductDefaultHierarchyType.Brand),
+                                                                  new DbIntParameter("@brandHierarchyType", BrandHierarchyTypeValue),
                                                                   new DbGuidParameter("@guId",
                                                                   guId),
-                                                                  new DbIntParameter("@QShareOfShelf", (int)MonitoringQuestionType.ShareOfShelf),
-                                                                  new DbIntParameter("@QFacings", (int)MonitoringQuestionType.Facings),
-                                                                  new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionType.LinearSpace),
+                                                                  new DbIntParameter("@QShareOfShelf", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
+                                                                  new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
+                                                                  new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
                                                                   new DbDateParameter("currentDateTimeBrand", CurrentDateTime.Instance.Get()),
                                                                   new DbIntParameter("@cusId", customerId),
                                                                   new DbIntParameter("@usrId", userId),
-            new DbIntParameter("@LastAnswerHierarchyInitType", (int)LastAnswerHierarchyInitType.Complete));
+            new DbIntParameter("@LastAnswerHierarchyInitType", LastAnswerHierarchyInitializationType));
          }
       }
 
@@ -115,12 +110,12 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                                 new DbIntParameter("@monitoringId", monitoringId),
                                                                 new DbIntParameter("@codelistId", codelistInternalId),
                                                                 new DbGuidParameter("@guId", guId),
-                                                                new DbIntParameter("@QShareOfShelf", (int)MonitoringQuestionType.ShareOfShelf),
-                                                                new DbIntParameter("@QFacings", (int)MonitoringQuestionType.Facings),
-                                                                new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionType.LinearSpace),
+                                                                new DbIntParameter("@QShareOfShelf", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
+                                                                new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
+                                                                new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
                                                                 new DbIntParameter("@cusId", customerId),
                                                                 new DbIntParameter("@usrId", userId),
-                                                                new DbIntParameter("@LastAnswerHierarchyInitType", (int)LastAnswerHierarchyInitType.Complete));
+                                                                new DbIntParameter("@LastAnswerHierarchyInitType", LastAnswerHierarchyInitializationType));
             }
             else
             {
@@ -140,12 +135,12 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                                 new DbIntParameter("@productId", productId),
                                                                 new DbIntParameter("@codelistId", codelistInternalId),
                                                                 new DbGuidParameter("@guId", guId),
-                                                                new DbIntParameter("@QShareOfShelf", (int)MonitoringQuestionType.ShareOfShelf),
-                                                                new DbIntParameter("@QFacings", (int)MonitoringQuestionType.Facings),
-                                                                new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionType.LinearSpace),
+                                                                new DbIntParameter("@QShareOfShelf", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
+                                                                new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
+                                                                new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
                                                                 new DbIntParameter("@cusId", customerId),
                                                                 new DbIntParameter("@usrId", userId),
-                                                                new DbIntParameter("@LastAnswerHierarchyInitType", (int)LastAnswerHierarchyInitType.Complete));
+                                                                new DbIntParameter("@LastAnswerHierarchyInitType", LastAnswerHierarchyInitializationType));
             }
          }
       }
@@ -166,7 +161,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                new DbIntParameter("questionId", question.MonitoringQuestionInternalId),
                new DbStringParameter("@MtFacings", _monitoringTargetTypeToDbValueConvertor.GetDbIdentifier(MonitoringTargetType.Facings), true),
                new DbIntParameter("productId", monitoringProduct.ProductInternalId),
-               new DbIntParameter("@QFacings", (int)MonitoringQuestionType.Facings),
+               new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
                new DbIntParameter("monitoringId", monitoringId));
          }
 
@@ -399,7 +394,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                               true,
                                                               new DbGuidParameter("@guId", guid),
                                                               new DbIntParameter("@monitoringId", monitoringInternalId),
-                                                              new DbIntParameter("@QDistribution", (int)MonitoringQuestionType.Distribution),
+                                                              new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution),
                                                               new DbIntParameter("@qustionId", question.MonitoringQuestionInternalId),
                                                               new DbIntParameter("@productId", productInternalId));
       }
@@ -436,7 +431,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                               true,
                                                               new DbGuidParameter("@guId", guid),
                                                               new DbIntParameter("@monitoringId", monitoringInternalId),
-                                                              new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionType.OutOfStock),
+                                                              new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock),
                                                               new DbIntParameter("@qustionId", question.MonitoringQuestionInternalId),
                                                               new DbIntParameter("@productId", productInternalId));
       }

@@ -1,7 +1,3 @@
-using Ixritec.BusinessLayer.Applications.MobileDataAccessLayer;
-using Ixritec.BusinessLayer.Dictionaries;
-using Ixritec.BusinessLayer.Domains;
-using Ixritec.BusinessLayer.Domains.DatabaseBuilders;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using System;
 using System.Collections.Generic;
@@ -35,7 +31,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                   new DbGuidParameter("@guId", guid),
                   new DbIntParameter("@monitoringId", monitoringInternalId),
                   new DbIntParameter("@productId", productInternalId),
-                  new DbIntParameter("@facingsInitializationType", (Int32)(MonitoringQuestionDataType.CountOfVisibleFacings)),
+                  new DbIntParameter("@facingsInitializationType", FacingsInitializationType),
                   new DbIntParameter("@linearSpaceQuestionType", (Int32)(MonitoringQuestionDataType.LinearSpace))
                }))
          {
@@ -71,7 +67,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                      {                                 
                         new DbIntParameter("@facingsQuestionId", facingsQuestionInternalId),
                         new DbGuidParameter("@guId", guid),
-                        new DbIntParameter("@QFacings", (Int32)(QuestionType.Facings)),
+                        new DbIntParameter("@QFacings", (Int32)(MonitoringQuestionDataType.Facings)),
                         new DbStringParameter("@MtFacings", _monitoringTargetTypeToDbValueConvertor.GetDbIdentifier(MonitoringTargetType.Facings)),                        
                         new DbIntParameter("@monitoringId", monitoringInternalId),
                         new DbIntParameter("@questionId", linearSpaceQuestionId),
@@ -180,7 +176,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                if (question.IntType != null)
                {
                   //LinearSpace question type check - Quickly fix for case when not yet Facings question type updated to LinearSpaceFacings type (old cases)                  
-                  if (question.IntType.Value == (Int32)(MonitoringQuestionDataType.CountOfVisibleFacings))
+                  if (question.IntType.Value == FacingsInitializationType)
                   {
                      Int32? facingsQuestionId = DatabaseContext.Current.Database.ExecuteScalar<Int32?>(
                         GetFacingsQuestionIdStatement,
@@ -188,7 +184,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                      new DbParameter[] 
                      { 
                         new DbIntParameter("monitoringId", answer.MonitoringId),
-                        new DbIntParameter("facingsDataType", (Int32)(QuestionType.Facings))
+                        new DbIntParameter("facingsDataType", (Int32)(MonitoringQuestionDataType.Facings))
                      });
 
                      // With no facings question in the monitoring, the linear space answer is left
@@ -207,19 +203,19 @@ namespace Ixritec.BusinessLayer.Monitorings
                         new DbIntParameter("@mtdId", answer.MonitoringId),
                         new DbGuidParameter("@guId", answer.TemporaryAnswerInternalId),
                         new DbStringParameter("@MtFacings", _monitoringTargetTypeToDbValueConvertor.GetDbIdentifier(MonitoringTargetType.Facings)),
-                        new DbIntParameter("@QText", (Int32)(QuestionType.Text)),
-                        new DbIntParameter("@QDecimal", (Int32)(QuestionType.Decimal)),
-                        new DbIntParameter("@QInteger", (Int32)(QuestionType.Integer)),
-                        new DbIntParameter("@QLogical", (Int32)(QuestionType.Logical)),
-                        new DbIntParameter("@QDate", (Int32)(QuestionType.Date)),
-                        new DbIntParameter("@QOneFromMany", (Int32)(QuestionType.OneFromMany)),
-                        new DbIntParameter("@QImage", (Int32)(QuestionType.Image)),
-                        new DbIntParameter("@QLinearSpace", (Int32)(QuestionType.LinearSpace)),
-                        new DbIntParameter("@QOutOfStock", (Int32)(QuestionType.OutOfStock)),
-                        new DbIntParameter("@QDistribution", (Int32)(QuestionType.Distribution)),
-                        new DbIntParameter("@QShelfLevelCompliance", (Int32)(QuestionType.ShelfLevelCompliance)),
-                        new DbIntParameter("@QPrice", (Int32)(QuestionType.Price)),
-                        new DbIntParameter("@QFacings", (Int32)(QuestionType.Facings)),                      
+                        new DbIntParameter("@QText", (Int32)(MonitoringQuestionDataType.Text)),
+                        new DbIntParameter("@QDecimal", (Int32)(MonitoringQuestionDataType.Decimal)),
+                        new DbIntParameter("@QInteger", (Int32)(MonitoringQuestionDataType.Integer)),
+                        new DbIntParameter("@QLogical", (Int32)(MonitoringQuestionDataType.Logical)),
+                        new DbIntParameter("@QDate", (Int32)(MonitoringQuestionDataType.Date)),
+                        new DbIntParameter("@QOneFromMany", (Int32)(MonitoringQuestionDataType.OneFromMany)),
+                        new DbIntParameter("@QImage", (Int32)(MonitoringQuestionDataType.Image)),
+                        new DbIntParameter("@QLinearSpace", (Int32)(MonitoringQuestionDataType.LinearSpace)),
+                        new DbIntParameter("@QOutOfStock", (Int32)(MonitoringQuestionDataType.OutOfStock)),
+                        new DbIntParameter("@QDistribution", (Int32)(MonitoringQuestionDataType.Distribution)),
+                        new DbIntParameter("@QShelfLevelCompliance", (Int32)(MonitoringQuestionDataType.ShelfLevelCompliance)),
+                        new DbIntParameter("@QPrice", (Int32)(MonitoringQuestionDataType.Price)),
+                        new DbIntParameter("@QFacings", (Int32)(MonitoringQuestionDataType.Facings)),                      
                         new DbIntParameter("@productId", productId)
             };
 
@@ -508,19 +504,19 @@ namespace Ixritec.BusinessLayer.Monitorings
                         new DbIntParameter("@mtdId", monitoringAnswer.MonitoringId),
                         new DbGuidParameter("@guId", monitoringAnswer.TemporaryAnswerInternalId),
                         new DbStringParameter("@MtFacings", _monitoringTargetTypeToDbValueConvertor.GetDbIdentifier(MonitoringTargetType.Facings)),
-                        new DbIntParameter("@QText", (Int32)(QuestionType.Text)),
-                        new DbIntParameter("@QDecimal", (Int32)(QuestionType.Decimal)),
-                        new DbIntParameter("@QInteger", (Int32)(QuestionType.Integer)),
-                        new DbIntParameter("@QLogical", (Int32)(QuestionType.Logical)),
-                        new DbIntParameter("@QDate", (Int32)(QuestionType.Date)),
-                        new DbIntParameter("@QOneFromMany", (Int32)(QuestionType.OneFromMany)),
-                        new DbIntParameter("@QImage", (Int32)(QuestionType.Image)),
-                        new DbIntParameter("@QLinearSpace", (Int32)(QuestionType.LinearSpace)),
-                        new DbIntParameter("@QOutOfStock", (Int32)(QuestionType.OutOfStock)),
-                        new DbIntParameter("@QDistribution", (Int32)(QuestionType.Distribution)),
-                        new DbIntParameter("@QShelfLevelCompliance", (Int32)(QuestionType.ShelfLevelCompliance)),
-                        new DbIntParameter("@QPrice", (Int32)(QuestionType.Price)),
-                        new DbIntParameter("@QFacings", (Int32)(QuestionType.Facings)),                      
+                        new DbIntParameter("@QText", (Int32)(MonitoringQuestionDataType.Text)),
+                        new DbIntParameter("@QDecimal", (Int32)(MonitoringQuestionDataType.Decimal)),
+                        new DbIntParameter("@QInteger", (Int32)(MonitoringQuestionDataType.Integer)),
+                        new DbIntParameter("@QLogical", (Int32)(MonitoringQuestionDataType.Logical)),
+                        new DbIntParameter("@QDate", (Int32)(MonitoringQuestionDataType.Date)),
+                        new DbIntParameter("@QOneFromMany", (Int32)(MonitoringQuestionDataType.OneFromMany)),
+                        new DbIntParameter("@QImage", (Int32)(MonitoringQuestionDataType.Image)),
+                        new DbIntParameter("@QLinearSpace", (Int32)(MonitoringQuestionDataType.LinearSpace)),
+                        new DbIntParameter("@QOutOfStock", (Int32)(MonitoringQuestionDataType.OutOfStock)),
+                        new DbIntParameter("@QDistribution", (Int32)(MonitoringQuestionDataType.Distribution)),
+                        new DbIntParameter("@QShelfLevelCompliance", (Int32)(MonitoringQuestionDataType.ShelfLevelCompliance)),
+                        new DbIntParameter("@QPrice", (Int32)(MonitoringQuestionDataType.Price)),
+                        new DbIntParameter("@QFacings", (Int32)(MonitoringQuestionDataType.Facings)),                      
                         new DbIntParameter("@productId", productId)
             };
 

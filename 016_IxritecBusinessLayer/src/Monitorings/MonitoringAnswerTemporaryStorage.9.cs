@@ -3,17 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Monitorings.History;
-using Ixritec.BusinessLayer.PointsOfSale;
-using Ixritec.BusinessLayer.PointsOfSale.Search;
 using Ixritec.BusinessLayer.Products;
-using Ixritec.BusinessLayer.Products.CurrentAssortment;
 using Ixritec.BusinessLayer.Properties;
-using Ixritec.BusinessLayer.Questions;
-using Ixritec.BusinessLayer.Questions.SpecificQuestions;
 using Ixritec.BusinessLayer.Tasks;
-using Monitoring = Ixritec.BusinessLayer.Monitorings.History.Monitoring;
-using AnswerMultiEntities = Ixritec.BusinessLayer.Monitorings.History.AnswerMultiEntities;
 using ProductCategory = Ixritec.BusinessLayer.Products.ProductCategory;
 
 namespace Ixritec.BusinessLayer.Monitorings
@@ -42,53 +34,53 @@ namespace Ixritec.BusinessLayer.Monitorings
 			// makes the query fail.
 			DbParameter[] parameters = {
 							new DbIntParameter("@mtdId", monitoringInternalId),
-			                              new DbIntParameter("@QText", QuestionType.Text),
-			                              new DbIntParameter("@QDecimal", QuestionType.Decimal), 
-							new DbIntParameter("@QInteger", QuestionType.Integer),
-			                              new DbIntParameter("@QLogical", QuestionType.Logical),
-			                              new DbIntParameter("@QDate", QuestionType.Date),
-			                              new DbIntParameter("@QOneFromMany", QuestionType.OneFromMany),
-			                              new DbIntParameter("@TConstant", TracingType.Constant),
-							new DbIntParameter("@THistorical", TracingType.Historical),
-			                              new DbIntParameter("@QFacings", QuestionType.Facings),
-			                              new DbIntParameter("@FacingsInitializationType", MonitoringQuestionInitialization.Facings),
-			                              new DbIntParameter("@QLinearSpace", QuestionType.LinearSpace),
-			                              new DbIntParameter("@QOutOfStock", QuestionType.OutOfStock),
-			                              new DbIntParameter("@QDistribution", QuestionType.Distribution),
-			                              new DbIntParameter("@QShelfLevelCompliance", QuestionType.ShelfLevelCompliance),
-			                              new DbIntParameter("@QPrice", QuestionType.Price),
-			                              new DbIntParameter("@TProductText1", TracingType.ProductText1),
-			                              new DbIntParameter("@TProductText2", TracingType.ProductText2),
-			                              new DbIntParameter("@TProductPrice", TracingType.ProductPrice),
-			                              new DbIntParameter("@TProductRPrice", TracingType.ProductRecommendedPrice),
-			                              new DbIntParameter("@TProductDecimal1", TracingType.ProductDecimal1),
-			                              new DbIntParameter("@TProductDecimal2", TracingType.ProductDecimal2),
-			                              new DbIntParameter("@TProductInteger1", TracingType.ProductInteger1),
-			                              new DbIntParameter("@TProductInteger2", TracingType.ProductInteger2),
-			                              new DbIntParameter("@TProductCodelist1", TracingType.ProductCodelist1),
-			                              new DbIntParameter("@TProductCodelist2", TracingType.ProductCodelist2),
-			                              new DbIntParameter("@TProductCodelist3", TracingType.ProductCodelist3),
-			                              new DbIntParameter("@TProductCodelist4", TracingType.ProductCodelist4),
-			                              new DbIntParameter("@TProductCodelist5", TracingType.ProductCodelist5),
-			                              new DbIntParameter("@TProductCodelist6", TracingType.ProductCodelist6),
-			                              new DbIntParameter("@TProductCodelist7", TracingType.ProductCodelist7),
-			                              new DbIntParameter("@TProductCodelist8", TracingType.ProductCodelist8),
-			                              new DbIntParameter("@TProductCodelist9", TracingType.ProductCodelist9),
-			                              new DbIntParameter("@TProductCodelist10", TracingType.ProductCodelist10),
-			                              new DbIntParameter("@TProductCodelist11", TracingType.ProductCodelist11),
-			                              new DbIntParameter("@TProductCodelist12", TracingType.ProductCodelist12),
-			                              new DbIntParameter("@TProductGenInfo", TracingType.ProductGenInfo),
-			                              new DbIntParameter("@TProductAtCustomerGenInfo", TracingType.ProductAtCustomerGenInfo),
-			                              new DbIntParameter("@TListingMinRP", TracingType.ListingMinRP),
-			                              new DbIntParameter("@TListingMaxRP", TracingType.ListingMaxRP),
-			                              new DbIntParameter("@TListingSRP", TracingType.ListingSRP),
-			                              new DbIntParameter("@TListingMustList", TracingType.ListingMustList),
-			                              new DbIntParameter("@TListingText1", TracingType.ListingText1),
-			                              new DbIntParameter("@TListingText2", TracingType.ListingText2),
-			                              new DbIntParameter("@TListingDecimal1", TracingType.ListingDecimal1),
-			                              new DbIntParameter("@TListingDecimal2", TracingType.ListingDecimal2),
-			                              new DbIntParameter("@TListingInteger1", TracingType.ListingInteger1),
-			                              new DbIntParameter("@TListingInteger2", TracingType.ListingInteger2)
+			                              new DbIntParameter("@QText", (int)MonitoringQuestionDataType.Text),
+			                              new DbIntParameter("@QDecimal", (int)MonitoringQuestionDataType.Decimal), 
+							new DbIntParameter("@QInteger", (int)MonitoringQuestionDataType.Integer),
+			                              new DbIntParameter("@QLogical", (int)MonitoringQuestionDataType.Logical),
+			                              new DbIntParameter("@QDate", (int)MonitoringQuestionDataType.Date),
+			                              new DbIntParameter("@QOneFromMany", (int)MonitoringQuestionDataType.OneFromMany),
+			                              new DbIntParameter("@TConstant", (int)MonitoringStaticColumnType.Constant),
+							new DbIntParameter("@THistorical", (int)MonitoringStaticColumnType.HistoricalAnswer),
+			                              new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
+			                              new DbIntParameter("@FacingsInitializationType", FacingsInitializationType),
+			                              new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
+			                              new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock),
+			                              new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution),
+			                              new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringQuestionDataType.ShelfLevelCompliance),
+			                              new DbIntParameter("@QPrice", (int)MonitoringQuestionDataType.Price),
+			                              new DbIntParameter("@TProductText1", (int)MonitoringStaticColumnType.ProductTReserved),
+			                              new DbIntParameter("@TProductText2", (int)MonitoringStaticColumnType.ProductTReserved2),
+			                              new DbIntParameter("@TProductPrice", (int)MonitoringStaticColumnType.ProductPrice),
+			                              new DbIntParameter("@TProductRPrice", (int)MonitoringStaticColumnType.ProductRPrice),
+			                              new DbIntParameter("@TProductDecimal1", (int)MonitoringStaticColumnType.ProductNReserved),
+			                              new DbIntParameter("@TProductDecimal2", (int)MonitoringStaticColumnType.ProductNReserved2),
+			                              new DbIntParameter("@TProductInteger1", (int)MonitoringStaticColumnType.ProductLReserved),
+			                              new DbIntParameter("@TProductInteger2", (int)MonitoringStaticColumnType.ProductLReserved2),
+			                              new DbIntParameter("@TProductCodelist1", (int)MonitoringStaticColumnType.ProductCodelist1),
+			                              new DbIntParameter("@TProductCodelist2", (int)MonitoringStaticColumnType.ProductCodelist2),
+			                              new DbIntParameter("@TProductCodelist3", (int)MonitoringStaticColumnType.ProductCodelist3),
+			                              new DbIntParameter("@TProductCodelist4", (int)MonitoringStaticColumnType.ProductCodelist4),
+			                              new DbIntParameter("@TProductCodelist5", (int)MonitoringStaticColumnType.ProductCodelist5),
+			                              new DbIntParameter("@TProductCodelist6", (int)MonitoringStaticColumnType.ProductCodelist6),
+			                              new DbIntParameter("@TProductCodelist7", (int)MonitoringStaticColumnType.ProductCodelist7),
+			                              new DbIntParameter("@TProductCodelist8", (int)MonitoringStaticColumnType.ProductCodelist8),
+			                              new DbIntParameter("@TProductCodelist9", (int)MonitoringStaticColumnType.ProductCodelist9),
+			                              new DbIntParameter("@TProductCodelist10", (int)MonitoringStaticColumnType.ProductCodelist10),
+			                              new DbIntParameter("@TProductCodelist11", (int)MonitoringStaticColumnType.ProductCodelist11),
+			                              new DbIntParameter("@TProductCodelist12", (int)MonitoringStaticColumnType.ProductCodelist12),
+			                              new DbIntParameter("@TProductGenInfo", (int)MonitoringStaticColumnType.ProductGenInfo),
+			                              new DbIntParameter("@TProductAtCustomerGenInfo", (int)MonitoringStaticColumnType.ProductAtCustomerGenInfo),
+			                              new DbIntParameter("@TListingMinRP", (int)MonitoringStaticColumnType.ListingMinRPrice),
+			                              new DbIntParameter("@TListingMaxRP", (int)MonitoringStaticColumnType.ListingMaxRPrice),
+			                              new DbIntParameter("@TListingSRP", (int)MonitoringStaticColumnType.ListingRPrice),
+			                              new DbIntParameter("@TListingMustList", (int)MonitoringStaticColumnType.ListingMustList),
+			                              new DbIntParameter("@TListingText1", (int)MonitoringStaticColumnType.ListingTReserved),
+			                              new DbIntParameter("@TListingText2", (int)MonitoringStaticColumnType.ListingTReserved2),
+			                              new DbIntParameter("@TListingDecimal1", (int)MonitoringStaticColumnType.ListingNReserved),
+			                              new DbIntParameter("@TListingDecimal2", (int)MonitoringStaticColumnType.ListingNReserved2),
+			                              new DbIntParameter("@TListingInteger1", (int)MonitoringStaticColumnType.ListingLReserved),
+			                              new DbIntParameter("@TListingInteger2", (int)MonitoringStaticColumnType.ListingLReserved2)
 			                              };
 			// The open reader is returned to the caller, which is responsible for reading and
 			// disposing it.
@@ -105,8 +97,8 @@ namespace Ixritec.BusinessLayer.Monitorings
 
 			DbParameter[] parameters = {
 									new DbIntParameter("@mtdId", monitoringInternalId), 
-									new DbIntParameter("@QDecimal", QuestionType.Decimal),
-			                              new DbIntParameter("@TCalculated", TracingType.Calculated)
+									new DbIntParameter("@QDecimal", (int)MonitoringQuestionDataType.Decimal),
+			                              new DbIntParameter("@TCalculated", (int)MonitoringStaticColumnType.Calculated)
 			                              };
 			var reader = DatabaseContext.Current.Database.ExecuteQuery(SelectAllCalculatedQuestionStatement, true, parameters);
 
@@ -270,18 +262,18 @@ namespace Ixritec.BusinessLayer.Monitorings
 
 			                new DbStringParameter("@MtFacings", _monitoringTargetTypeToDbValueConvertor.GetDbIdentifier(MonitoringTargetType.Facings), true),
 
-                            new DbIntParameter("@QText", QuestionType.Text),
-			                new DbIntParameter("@QDecimal", QuestionType.Decimal), new DbIntParameter("@QInteger", QuestionType.Integer), 
-                            new DbIntParameter("@QLogical", QuestionType.Logical),  new DbIntParameter("@QDate", QuestionType.Date),
-			                new DbIntParameter("@QOneFromMany", QuestionType.OneFromMany), new DbIntParameter("@QImage", QuestionType.Image),
+                            new DbIntParameter("@QText", (int)MonitoringQuestionDataType.Text),
+			                new DbIntParameter("@QDecimal", (int)MonitoringQuestionDataType.Decimal), new DbIntParameter("@QInteger", (int)MonitoringQuestionDataType.Integer), 
+                            new DbIntParameter("@QLogical", (int)MonitoringQuestionDataType.Logical),  new DbIntParameter("@QDate", (int)MonitoringQuestionDataType.Date),
+			                new DbIntParameter("@QOneFromMany", (int)MonitoringQuestionDataType.OneFromMany), new DbIntParameter("@QImage", (int)MonitoringQuestionDataType.Image),
 
-			                new DbIntParameter("@QLinearSpace", QuestionType.LinearSpace), new DbIntParameter("@QOutOfStock", QuestionType.OutOfStock),
-			                new DbIntParameter("@QDistribution", QuestionType.Distribution),
-			                new DbIntParameter("@QShelfLevelCompliance", QuestionType.ShelfLevelCompliance),
-			                new DbIntParameter("@QPrice", QuestionType.Price),
+			                new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace), new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock),
+			                new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution),
+			                new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringQuestionDataType.ShelfLevelCompliance),
+			                new DbIntParameter("@QPrice", (int)MonitoringQuestionDataType.Price),
 			                new DbIntParameter("@productId", productId),
 
-			new DbIntParameter("@QFacings", QuestionType.Facings));
+			new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings));
 
 
 		}

@@ -5,10 +5,7 @@ namespace Ixritec.BusinessLayer.Monitorings
 {
     using System;
     using System.Linq;
-    using Afs.Core.Types;
-    using Afs.Core.Types.Cash;
     using Repository;
-    using Monitoring;
 
     internal partial class MonitoringAnswerTemporaryStorage
     {

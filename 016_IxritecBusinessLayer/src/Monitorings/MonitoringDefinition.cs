@@ -5,13 +5,11 @@ using System.Text;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Attachments;
 using Ixritec.BusinessLayer.Codelists;
-using Ixritec.BusinessLayer.Coordinates;
 using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Interval;
 using Ixritec.BusinessLayer.Monitorings.Repository;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.SalesTeams;
@@ -401,10 +399,10 @@ namespace Ixritec.BusinessLayer.Monitorings
             {
                 new DbIntParameter("monitoringId", _monitoringDefinitionId),
                 new DbIntParameter("linearSpaceInitType", SosInitFromLinearSpace),
-                new DbIntParameter("linearSpaceAnsType", (int)MonitoringQuestionDataType.DlzsOptionalPrice),
+                new DbIntParameter("linearSpaceAnsType", (int)MonitoringQuestionDataType.LinearSpace),
                 new DbIntParameter("facingInitType", SosInitFromFacings),
-                new DbIntParameter("facingAnsType", (int)MonitoringQuestionDataType.FacingsOptionalPrice),
-                new DbIntParameter("SOSQuestionType", (int)MonitoringQuestionDataType.ShareOfShelf)
+                new DbIntParameter("facingAnsType", (int)MonitoringQuestionDataType.Facings),
+                new DbIntParameter("SOSQuestionType", (int)MonitoringCategoryQuestionDataType.ShareOfShelf)
             }))
             {
                 if (readerRows != null)

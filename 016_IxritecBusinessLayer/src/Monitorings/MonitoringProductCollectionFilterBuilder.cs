@@ -7,7 +7,6 @@ using Ixritec.BusinessLayer.Monitorings.StaticColumns;
 using Ixritec.BusinessLayer.Products.Filters;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.SalesTeams;
-using Ixritec.BusinessLayer.Infrastructure.Database.Tables;
 using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Listings;
@@ -837,7 +836,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                  new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
                  new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock),
                  new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution),
-                 new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringQuestionDataType.ShelfLevelComplianceProducts),
+                 new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringQuestionDataType.ShelfLevelCompliance),
                  new DbIntParameter("@QPrice", (int)MonitoringQuestionDataType.Price)
                };
     }
@@ -1196,7 +1195,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                   and TemporaryMonitoringActions.ActionID = MonitoringDefRow.MTDR_ID
                   and TemporaryMonitoringActions.Marked = 1
            where TemporaryMonitoringAnswer.GuID = TemporaryMonitoringAvailableProducts.GuID) ",
-        new DbIntParameter("ansType", (int)MonitoringQuestionDataType.ActionColumn),
+        new DbIntParameter("ansType", MonitoringQuestionCollection.ActionColumnType),
         new DbIntParameter("actionColumnType", (int)actionColumnType)));
     }
 
@@ -1215,7 +1214,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                   and TemporaryMonitoringActions.ActionID = MonitoringDefRow.MTDR_ID
                   and TemporaryMonitoringActions.Marked = 1
            where TemporaryMonitoringAnswer.GuID = TemporaryMonitoringAvailableProducts.GuID) ",
-        new DbIntParameter("ansType", (int)MonitoringQuestionDataType.ActionColumn),
+        new DbIntParameter("ansType", MonitoringQuestionCollection.ActionColumnType),
         new DbIntParameter("actionColumnType", (int)actionColumnType)));
     }
     #endregion

@@ -259,7 +259,7 @@ namespace Ixritec.BusinessLayer.Monitorings
           _sortings.Add(new SortingDescription(question.GetSortingField(), direction));
         }
       }
-      else if (question.Type == MonitoringQuestionType.Custom)
+      else if (question.Type == MonitoringQuestionType.Question)
       {
         _sortings.Add(new SortingDescription(question.GetSortingField(), direction));
       }
@@ -269,7 +269,7 @@ namespace Ixritec.BusinessLayer.Monitorings
     {
       // Only custom facings questions contribute a sort key. Other facings questions are silently
       // ignored.
-      if (question.Type == MonitoringQuestionType.Custom)
+      if (question.Type == MonitoringQuestionType.Question)
       {
         _sortings.Add(new SortingDescription(question.GetSortingField(), direction));
       }

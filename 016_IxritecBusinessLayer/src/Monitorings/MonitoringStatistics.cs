@@ -42,15 +42,15 @@ namespace Ixritec.BusinessLayer.Monitorings
                 new DbIntParameter("monitoringAnswerId", _monitoringAnswer.MonitoringAnswerInternalId),
                 new DbIntParameter("monitoringDefId", _monitoringAnswer.MonitoringDefinition.MonitoringDefinitionInternalId),
                 new DbStringParameter("questionRealId", questionRealId, true),
-                new DbIntParameter("QDecimal", (int)MonitoringQuestionType.Decimal),
-                new DbIntParameter("QInteger", (int)MonitoringQuestionType.Integer),
-                new DbIntParameter("QLogical", (int)MonitoringQuestionType.Logical),
-                new DbIntParameter("QLinearSpace", (int)MonitoringQuestionType.LinearSpace),
-                new DbIntParameter("QFacings", (int)MonitoringQuestionType.Facings),
-                new DbIntParameter("QOutOfStock", (int)MonitoringQuestionType.OutOfStock),
-                new DbIntParameter("QDistribution", (int)MonitoringQuestionType.Distribution),
-                new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringQuestionType.ShelfLevelCompliance),
-                new DbIntParameter("@QPrice", (int)MonitoringQuestionType.Price));
+                new DbIntParameter("QDecimal", (int)MonitoringQuestionDataType.Decimal),
+                new DbIntParameter("QInteger", (int)MonitoringQuestionDataType.Integer),
+                new DbIntParameter("QLogical", (int)MonitoringQuestionDataType.Logical),
+                new DbIntParameter("QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
+                new DbIntParameter("QFacings", (int)MonitoringQuestionDataType.Facings),
+                new DbIntParameter("QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock),
+                new DbIntParameter("QDistribution", (int)MonitoringQuestionDataType.Distribution),
+                new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringQuestionDataType.ShelfLevelCompliance),
+                new DbIntParameter("@QPrice", (int)MonitoringQuestionDataType.Price));
             
             return sum;
         }

@@ -8,9 +8,7 @@ using Ixritec.BusinessLayer.Configurations;
 using Ixritec.BusinessLayer.GeneralInfo;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
-using Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.DataTables;
 using Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables;
-using Ixritec.BusinessLayer.Infrastructure.Database.DatabaseRepository;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Products;
 
@@ -715,14 +713,14 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
             var dbParams = new DbParameter[] {
                new DbGuidParameter("guId",_editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                new DbIntParameter("questionId", question.MonitoringQuestionInternalId),
-               new DbIntParameter("sosAnsType", (int)MonitoringQuestionType.SOS),
+               new DbIntParameter("sosAnsType", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
                new DbIntParameter("initType", (int)initType),
                new DbDecimalParameter("totalSpaceNode", totalSpaceForNode),
                new DbIntParameter("brandId", brandInternalId),
                new DbIntParameter("brandHierarchyId", brandHierarchyId) };
 
             DatabaseContext.Current.Database.ExecuteNonQuery(UpdateBrandValidationStatusInTmpDb,
-               wrapValueInParenthesis: true,
+               cacheCommand: true,
                parameters: dbParams);
          }
       }
@@ -738,7 +736,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
             var dbParams = new DbParameter[] {
                new DbGuidParameter("guId", _editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                new DbIntParameter("questionId", question.MonitoringQuestionInternalId),
-               new DbIntParameter("sosAnsType", (int)MonitoringQuestionType.SOS),
+               new DbIntParameter("sosAnsType", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
                new DbIntParameter("initType", (int)initType),
                new DbDecimalParameter("totalSpaceNode", totalSpaceForNode),
                new DbIntParameter("codelistId", (int)codelistInternalId),
@@ -748,7 +746,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
             var codelistStament = UpdateCodelistValidationStatusInTmpDb.Replace("%PRODUCT_CODELIST_FIELD%", productCodelistColumn);
 
             DatabaseContext.Current.Database.ExecuteNonQuery(codelistStament,
-               wrapValueInParenthesis: true,
+               cacheCommand: true,
                parameters: dbParams);
          }
       }
@@ -773,7 +771,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                new DbIntParameter("brandHierarchyId", brandHierarchyId) };
 
             using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(GetBrandValidation + FilterBrandRowQuestionStatement,
-               wrapValueInParenthesis: false,
+               cacheCommand: false,
                parameters: dbParams))
             {
                if (row != null)
@@ -820,7 +818,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                new DbIntParameter("codelistItemInternalId", codelistItemInternalId) };
 
             using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(GetCodelistValidation + FilterCodelistRowQuestionStatement,
-               wrapValueInParenthesis: false,
+               cacheCommand: false,
                parameters: dbParams))
             {
                if (row != null)
@@ -865,7 +863,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                new DbIntParameter("categoryId", categoryInternalId) };
 
             using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(GetCategoryValidation + FilterCategoryRowQuestionStatement,
-               wrapValueInParenthesis: true,
+               cacheCommand: true,
                parameters: dbParams))
             {
                if (row != null)
@@ -905,7 +903,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
             new DbIntParameter("categoryId", categoryInternalId) };
 
          using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(GetCategoryValidation + FilterCategoryRowStatement,
-            wrapValueInParenthesis: true,
+            cacheCommand: true,
             parameters: dbParams))
          {
             // The sums are nullable, and the comparison with 0 is false for null, so a node with
@@ -942,13 +940,13 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
             var dbParams = new DbParameter[] {
                new DbGuidParameter("guId",_editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                new DbIntParameter("questionId", question.MonitoringQuestionInternalId),
-               new DbIntParameter("sosAnsType", (int)MonitoringQuestionType.SOS),
+               new DbIntParameter("sosAnsType", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
                new DbDecimalParameter("totalSpace", totalSpaceNode),
                new DbIntParameter("initType", (int)initType),
                new DbIntParameter("categoryId", categoryInternalId) };
 
             DatabaseContext.Current.Database.ExecuteNonQuery(statement,
-               wrapValueInParenthesis: true,
+               cacheCommand: true,
                parameters: dbParams);
          }
       }
@@ -961,7 +959,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
             new DbIntParameter("categoryId", categoryInternalId) };
 
          using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(GetCategoryValidation + FilterSubcategoriesStatement,
-            wrapValueInParenthesis: true,
+            cacheCommand: true,
             parameters: dbParams))
          {
             var warnings = row.GetIntValue("WarningsSum");
@@ -995,7 +993,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
          var statementStatus = GetProductValidationStatement + FilterProductsInCategoryStatement;
 
          using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(statementStatus,
-            wrapValueInParenthesis: true,
+            cacheCommand: true,
             parameters: dbParams))
          {
             var warnings = row.GetIntValue("WarningsSum");
@@ -1028,7 +1026,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
             new DbIntParameter("brandHierarchyId", brandHierarchyInternalId) };
 
          using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(GetBrandValidation + FilterBrandRowStatement,
-            wrapValueInParenthesis: true,
+            cacheCommand: true,
             parameters: dbParams))
          {
             var warnings = row.GetIntValue("WarningsSum");
@@ -1062,7 +1060,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
             new DbIntParameter("brandHierarchyId", brandHierarchyInternalId) };
 
          using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(GetBrandValidation + FilterSubbrandsStatement,
-            wrapValueInParenthesis: true,
+            cacheCommand: true,
             parameters: dbParams))
          {
             var warnings = row.GetIntValue("WarningsSum");
@@ -1095,7 +1093,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
             new DbIntParameter("codelistItemInternalId", codelistItemInternalId) };
 
          using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(GetCodelistValidation + " and CodelistRow.CodelistID = @codelistInternalId and CodelistRow.CodelistKey = @codelistItemInternalId ", 
-            wrapValueInParenthesis: true,
+            cacheCommand: true,
             parameters: dbParams))
          {
             var warnings = row.GetIntValue("WarningsSum");
@@ -1129,7 +1127,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
          var statementStatus = GetProductValidationStatement + FilterProductsInBrandStatement;
          using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(statementStatus,
-            wrapValueInParenthesis: false,
+            cacheCommand: false,
             parameters: dbParams))
          {
             var warnings = row.GetIntValue("WarningsSum");
@@ -1163,7 +1161,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
          var statementStatus = GetProductValidationStatement + FilterProductsInCodelistStatement;
          using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(statementStatus,
-            wrapValueInParenthesis: false,
+            cacheCommand: false,
             parameters: dbParams))
          {
             var warnings = row.GetIntValue("WarningsSum");
@@ -1198,7 +1196,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
             new DbGuidParameter("guId",_editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId)};
 
          using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(GetProductValidationStatement,
-            wrapValueInParenthesis: false,
+            cacheCommand: false,
             parameters: dbParams))
          {
             var warnings = row.GetIntValue("WarningsSum").GetValueOrDefault(0);
@@ -1225,7 +1223,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
             {
                count += GetHierarchyValidationCountOnBrands(question);
             }
-            else if (hierarchyType == MonitoringDefaultHierarchyType.ProductCategories)
+            else if (hierarchyType == MonitoringDefaultHierarchyType.Category)
             {
                count += GetHierarchyValidationCountOnCategories(question);
             }
@@ -1249,7 +1247,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
          {
             questionValidationNodes = ValidateQuestionOnBrands(question, product);
          }
-         else if (hierarchyType == MonitoringDefaultHierarchyType.ProductCategories)
+         else if (hierarchyType == MonitoringDefaultHierarchyType.Category)
          {
             questionValidationNodes = ValidateQuestionOnCategories(question, product);
          }
@@ -1360,8 +1358,8 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
             getQuestionValidationResultStatement = getQuestionValidationResultStatement.Replace(ProductFilterMacro, string.Empty);
          }
 
-         DatabaseContext.Current.Database.ExecuteNonQuery(updateValidationProductStatament, wrapValueInParenthesis: true, parameters: commandParams.ToArray());
-         return DatabaseContext.Current.Database.ExecuteScalar<bool>(getQuestionValidationResultStatement, wrapValueInParenthesis: true, parameters: commandParams.ToArray());
+         DatabaseContext.Current.Database.ExecuteNonQuery(updateValidationProductStatament, cacheCommand: true, parameters: commandParams.ToArray());
+         return DatabaseContext.Current.Database.ExecuteScalar<bool>(getQuestionValidationResultStatement, cacheCommand: true, parameters: commandParams.ToArray());
       }
 
       /// <summary>
@@ -2035,7 +2033,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
          {
             using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(
                MonitoringRowStatement,
-               wrapValueInParenthesis: true,
+               cacheCommand: true,
                parameters: new DbParameter[] { new DbIntParameter("@monitoringId", _editableMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringId),
                                                new DbIntParameter("@questionId", questionInternalId) }))
 
@@ -2067,7 +2065,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
             var refTab = partialValidation.Column.Equals(MonitoringQuestionValidationColumn.GenInfoProductAtCustomer) ? (int)GenInfoReference.ProductAtCustomer : (int)GenInfoReference.Product;
             using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(
                GetGenInfoQuestionTypeStatement,
-               wrapValueInParenthesis: true,
+               cacheCommand: true,
                parameters: new DbParameter[] { new DbStringParameter("@gitType", partialValidation.GenInfoId, true),
                                                new DbIntParameter("@refTab", refTab) }))
             {
@@ -2135,7 +2133,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
          List<MonitoringQuestionValidation> listMonitoringQuestionValidationOnBrand = new List<MonitoringQuestionValidation>();
          using (var rows = DatabaseContext.Current.Database.ExecuteQuery(getBadBrandsStatement,
-            wrapValueInParenthesis: true,
+            cacheCommand: true,
             parameters: listDbParameter.ToArray()))
          {
             // Rows are buffered first, because the revalidation below runs more statements while
@@ -2186,7 +2184,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
          decimal result = 0;
          var listOfChildBrandsId = new List<int>();
          using (var row = DatabaseContext.Current.Database.ExecuteQuery(GetDirectChildBrandsWithAnswers,
-               wrapValueInParenthesis: true,
+               cacheCommand: true,
                parameters: new DbParameter[] {
                   new DbGuidParameter("guId",_editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                   new DbIntParameter("questionId", questionId),
@@ -2224,7 +2222,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
          // to this node are added. Products under descendants reach the total through the child
          // rows above.
          var totalSpaceSumOfProducts = DatabaseContext.Current.Database.ExecuteScalar<decimal>(BrandTotalSpaceProductSumStatement,
-               wrapValueInParenthesis: true,
+               cacheCommand: true,
                parameters: new DbParameter[] {
                   new DbGuidParameter("guId",_editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                   new DbIntParameter("questionId", questionId),
@@ -2248,7 +2246,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
          var statementTotal = CodelistTotalSpaceProductSumStatement.Replace("%PRODUCT_CODELIST_FIELD%", productCodelistColumn);
 
          return DatabaseContext.Current.Database.ExecuteScalar<decimal>(statementTotal,
-               wrapValueInParenthesis: true,
+               cacheCommand: true,
                parameters: new DbParameter[] {
                   new DbGuidParameter("guId",_editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                   new DbIntParameter("questionId", questionId),
@@ -2283,7 +2281,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
          List<MonitoringQuestionValidation> listMonitoringQuestionValidationOnCodelist = new List<MonitoringQuestionValidation>();
          using (var rows = DatabaseContext.Current.Database.ExecuteQuery(getBadCodelistsStatement,
-            wrapValueInParenthesis: true,
+            cacheCommand: true,
             parameters: listDbParameter.ToArray()))
          {
             foreach (var row in rows)
@@ -2338,7 +2336,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
          List<MonitoringQuestionValidation> listMonitoringQuestionValidationOnCategory = new List<MonitoringQuestionValidation>();
          using (var rows = DatabaseContext.Current.Database.ExecuteQuery(getBadCategoriesStatement,
-            wrapValueInParenthesis: true,
+            cacheCommand: true,
             parameters: listDbParameter.ToArray()))
          {
             foreach (var row in rows)
@@ -2372,7 +2370,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
          decimal result = 0;
          var listOfChildCategoriesId = new List<int>();
          using (var row = DatabaseContext.Current.Database.ExecuteQuery(GetDirectChildCategoriesWithAnswers,
-               wrapValueInParenthesis: true,
+               cacheCommand: true,
                parameters: new DbParameter[] {
                   new DbGuidParameter("guId",_editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                   new DbIntParameter("questionId", questionId),
@@ -2401,7 +2399,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
          }
 
          var totalSpaceSumOfProducts = DatabaseContext.Current.Database.ExecuteScalar<decimal>(CategoryTotalSpaceProductSumStatement,
-               wrapValueInParenthesis: true,
+               cacheCommand: true,
                parameters: new DbParameter[] {
                   new DbGuidParameter("guId",_editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                   new DbIntParameter("questionId", questionId),
@@ -2418,7 +2416,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
          }
 
          DatabaseContext.Current.Database.ExecuteNonQuery(queryStatemnet,
-            wrapValueInParenthesis: true,
+            cacheCommand: true,
             parameters: new DbParameter[] {
                new DbGuidParameter("guId", _editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                new DbIntParameter("questionId", question.MonitoringQuestionInternalId),
@@ -2445,7 +2443,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                   {
                      using (var rows = DatabaseContext.Current.Database.ExecuteQuery(
                         AllMonitoringAnsweredRowsStatement,
-                        wrapValueInParenthesis: false,
+                        cacheCommand: false,
                         parameters: new DbParameter[] {
                   new DbGuidParameter("@guId", _editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                   new DbIntParameter("@questionId", question.MonitoringQuestionInternalId) }))
@@ -2477,7 +2475,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                   {
                      using (var rows = DatabaseContext.Current.Database.ExecuteQuery(
                         AllMonitoringAnsweredRowsStatement,
-                        wrapValueInParenthesis: false,
+                        cacheCommand: false,
                         parameters: new DbParameter[] {
                   new DbGuidParameter("@guId", _editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                   new DbIntParameter("@questionId", question.MonitoringQuestionInternalId) }))
@@ -2596,7 +2594,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                List<int> productIdsRowWithErrorsInTmpTable = new List<int>();
                using (var rows = DatabaseContext.Current.Database.ExecuteQuery(
                   AllAnswersForQuestionAndAvailableProductsStatement,
-                  wrapValueInParenthesis: true,
+                  cacheCommand: true,
                   parameters: new DbParameter[] {
                      new DbIntParameter("@questionId", question.MonitoringQuestionInternalId),
                      new DbGuidParameter("@guId", _editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId) }))
@@ -2695,7 +2693,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                            and MonitoringDefRow.MTDR_ID = @questionId
                            and MonitoringDefRow.MTDR_AnsType = @QFacings)
           order by MonitoringTargetValuePRD.MTTVPRD_TargetValue desc limit 1))",
-               wrapValueInParenthesis: true,
+               cacheCommand: true,
                parameters: new DbParameter[] {
                new DbGuidParameter("@guId", temporaryAnswerInternalId),
                new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
@@ -2710,7 +2708,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
          else
          {
             DatabaseContext.Current.Database.ExecuteNonQuery(UpdateErrorsValidationProductStatement,
-            wrapValueInParenthesis: true,
+            cacheCommand: true,
             parameters: new DbParameter[] {
                new DbBoolParamter("hasErrors", hasErrors),
                new DbGuidParameter("@guId", temporaryAnswerInternalId),
@@ -2743,7 +2741,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
          var getBadBrandsStatement = GetAllBrandsForAnswerValidation.Replace(OnlyProductNodesConditionMacro, " 1=1 ");
 
          using (var rows = DatabaseContext.Current.Database.ExecuteQuery(getBadBrandsStatement,
-           wrapValueInParenthesis: true,
+           cacheCommand: true,
            parameters: new DbParameter[] {
                  new DbGuidParameter("guId", _editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                  new DbIntParameter("questionId", question.MonitoringQuestionInternalId) }))
@@ -2792,7 +2790,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                new DbIntParameter("brandHierarchyId", brandHierarchyId) };
 
             using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(GetBrandValidation + FilterBrandRowQuestionStatement,
-               wrapValueInParenthesis: false,
+               cacheCommand: false,
                parameters: dbParams))
             {
                if (row != null)
@@ -2814,7 +2812,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
          var getBadCategoriesStatement = GetAllCategoriesForAnswerValidation.Replace(OnlyProductNodesConditionMacro, " 1=1 ");
 
          using (var rows = DatabaseContext.Current.Database.ExecuteQuery(getBadCategoriesStatement,
-           wrapValueInParenthesis: true,
+           cacheCommand: true,
            parameters: new DbParameter[] {
                  new DbGuidParameter("guId", _editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                  new DbIntParameter("questionId", question.MonitoringQuestionInternalId) }))
@@ -2855,7 +2853,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                new DbIntParameter("categoryId", categoryInternalId) };
 
             using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(GetCategoryValidation + FilterCategoryRowQuestionStatement, 
-               wrapValueInParenthesis: true,
+               cacheCommand: true,
                parameters: dbParams))
             {
                if (row != null)
@@ -2877,7 +2875,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
          var getBadCodelistsStatement = GetAllCodelistsForAnswerValidation.Replace(OnlyProductNodesConditionMacro, " 1=1 ");
 
          using (var rows = DatabaseContext.Current.Database.ExecuteQuery(getBadCodelistsStatement,
-           wrapValueInParenthesis: true,
+           cacheCommand: true,
            parameters: new DbParameter[] {
                  new DbGuidParameter("guId", _editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                  new DbIntParameter("questionId", question.MonitoringQuestionInternalId) }))
@@ -2925,7 +2923,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                new DbIntParameter("codelistItemInternalId", codelistItemInternalId) };
 
             using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(GetCodelistValidation + FilterCodelistRowQuestionStatement, 
-               wrapValueInParenthesis: false,
+               cacheCommand: false,
                parameters: dbParams))
             {
                if (row != null)

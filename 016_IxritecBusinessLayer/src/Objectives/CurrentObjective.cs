@@ -1,7 +1,6 @@
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
-using Ixritec.BusinessLayer.Infrastructure.Codes;
 using Ixritec.BusinessLayer.Objectives.Repository;
 using Ixritec.BusinessLayer.WorkingDay;
 using System;

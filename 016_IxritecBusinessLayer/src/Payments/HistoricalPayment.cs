@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Banks;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.SalesTeams;
 using Ixritec.BusinessLayer.Payments.Repository;

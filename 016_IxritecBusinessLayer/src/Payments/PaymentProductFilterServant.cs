@@ -129,40 +129,40 @@ namespace Ixritec.BusinessLayer.Payments
 
             switch (codelist.CodelistInternalId)
             {
-                case (int)CodelistInternalIdentifiers.ProductsCl1:
+                case (int)CodelistItemId.ProductCodelist1:
                     result = OnlyProductsWhereCodelist1Statement;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl2:
+                case (int)CodelistItemId.ProductCodelist2:
                     result = OnlyProductsWhereCodelist2Statement;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl3:
+                case (int)CodelistItemId.ProductCodelist3:
                     result = OnlyProductsWhereCodelist3Statement;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl4:
+                case (int)CodelistItemId.ProductCodelist4:
                     result = OnlyProductsWhereCodelist4Statement;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl5:
+                case (int)CodelistItemId.ProductCodelist5:
                     result = OnlyProductsWhereCodelist5Statement;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl6:
+                case (int)CodelistItemId.ProductCodelist6:
                     result = OnlyProductsWhereCodelist6Statement;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl7:
+                case (int)CodelistItemId.ProductCodelist7:
                     result = OnlyProductsWhereCodelist7Statement;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl8:
+                case (int)CodelistItemId.ProductCodelist8:
                     result = OnlyProductsWhereCodelist8Statement;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl9:
+                case (int)CodelistItemId.ProductCodelist9:
                     result = OnlyProductsWhereCodelist9Statement;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl10:
+                case (int)CodelistItemId.ProductCodelist10:
                     result = OnlyProductsWhereCodelist10Statement;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl11:
+                case (int)CodelistItemId.ProductCodelist11:
                     result = OnlyProductsWhereCodelist11Statement;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl12:
+                case (int)CodelistItemId.ProductCodelist12:
                     result = OnlyProductsWhereCodelist12Statement;
                     break;
             }
@@ -180,40 +180,40 @@ namespace Ixritec.BusinessLayer.Payments
 
             switch (codelistItem.CodelistInternalId)
             {
-                case (int)CodelistInternalIdentifiers.ProductsCl1:
+                case (int)CodelistItemId.ProductCodelist1:
                     parameterName = Codelist1ParameterName;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl2:
+                case (int)CodelistItemId.ProductCodelist2:
                     parameterName = Codelist2ParameterName;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl3:
+                case (int)CodelistItemId.ProductCodelist3:
                     parameterName = Codelist3ParameterName;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl4:
+                case (int)CodelistItemId.ProductCodelist4:
                     parameterName = Codelist4ParameterName;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl5:
+                case (int)CodelistItemId.ProductCodelist5:
                     parameterName = Codelist5ParameterName;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl6:
+                case (int)CodelistItemId.ProductCodelist6:
                     parameterName = Codelist6ParameterName;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl7:
+                case (int)CodelistItemId.ProductCodelist7:
                     parameterName = Codelist7ParameterName;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl8:
+                case (int)CodelistItemId.ProductCodelist8:
                     parameterName = Codelist8ParameterName;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl9:
+                case (int)CodelistItemId.ProductCodelist9:
                     parameterName = Codelist9ParameterName;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl10:
+                case (int)CodelistItemId.ProductCodelist10:
                     parameterName = Codelist10ParameterName;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl11:
+                case (int)CodelistItemId.ProductCodelist11:
                     parameterName = Codelist11ParameterName;
                     break;
-                case (int)CodelistInternalIdentifiers.ProductsCl12:
+                case (int)CodelistItemId.ProductCodelist12:
                     parameterName = Codelist12ParameterName;
                     break;
             }
@@ -228,18 +228,18 @@ namespace Ixritec.BusinessLayer.Payments
         private bool ValidateCodelistItem(CodelistItem codelist)
         {
             return codelist != null &&
-                (codelist.CodelistInternalId == (int)CodelistInternalIdentifiers.ProductsCl1 ||
-                codelist.CodelistInternalId == (int)CodelistInternalIdentifiers.ProductsCl2 ||
-                codelist.CodelistInternalId == (int)CodelistInternalIdentifiers.ProductsCl3 ||
-                codelist.CodelistInternalId == (int)CodelistInternalIdentifiers.ProductsCl4 ||
-                codelist.CodelistInternalId == (int)CodelistInternalIdentifiers.ProductsCl5 ||
-                codelist.CodelistInternalId == (int)CodelistInternalIdentifiers.ProductsCl6 ||
-                codelist.CodelistInternalId == (int)CodelistInternalIdentifiers.ProductsCl7 ||
-                codelist.CodelistInternalId == (int)CodelistInternalIdentifiers.ProductsCl8 ||
-                codelist.CodelistInternalId == (int)CodelistInternalIdentifiers.ProductsCl9 ||
-                codelist.CodelistInternalId == (int)CodelistInternalIdentifiers.ProductsCl10 ||
-                codelist.CodelistInternalId == (int)CodelistInternalIdentifiers.ProductsCl11 ||
-                codelist.CodelistInternalId == (int)CodelistInternalIdentifiers.ProductsCl12);
+                (codelist.CodelistInternalId == (int)CodelistItemId.ProductCodelist1 ||
+                codelist.CodelistInternalId == (int)CodelistItemId.ProductCodelist2 ||
+                codelist.CodelistInternalId == (int)CodelistItemId.ProductCodelist3 ||
+                codelist.CodelistInternalId == (int)CodelistItemId.ProductCodelist4 ||
+                codelist.CodelistInternalId == (int)CodelistItemId.ProductCodelist5 ||
+                codelist.CodelistInternalId == (int)CodelistItemId.ProductCodelist6 ||
+                codelist.CodelistInternalId == (int)CodelistItemId.ProductCodelist7 ||
+                codelist.CodelistInternalId == (int)CodelistItemId.ProductCodelist8 ||
+                codelist.CodelistInternalId == (int)CodelistItemId.ProductCodelist9 ||
+                codelist.CodelistInternalId == (int)CodelistItemId.ProductCodelist10 ||
+                codelist.CodelistInternalId == (int)CodelistItemId.ProductCodelist11 ||
+                codelist.CodelistInternalId == (int)CodelistItemId.ProductCodelist12);
         }
 
         #endregion

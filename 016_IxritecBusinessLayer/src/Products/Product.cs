@@ -6,12 +6,9 @@ using Ixritec.BusinessLayer.Users;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.SalesTeams;
 using System.Linq;
-using Ixritec.BusinessLayer.Products.Generated;
 using Ixritec.BusinessLayer.Codelists;
-using Ixritec.BusinessLayer.Infrastructure.Configuration;
 using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Products.Filters;
-using Ixritec.BusinessLayer.Campaigns.Generated;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables;
 

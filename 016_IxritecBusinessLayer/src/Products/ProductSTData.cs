@@ -9,7 +9,6 @@ using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Utility;
 using Ixritec.BusinessLayer.Products.Filters;
 using Ixritec.BusinessLayer.SalesTeams;
 using Ixritec.BusinessLayer.Users;

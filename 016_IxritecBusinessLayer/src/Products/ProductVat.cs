@@ -1,7 +1,5 @@
-using Ixritec.BusinessLayer.Countries;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Settings;
 
 namespace Ixritec.BusinessLayer.Products
 {

@@ -127,6 +127,23 @@ namespace Ixritec.BusinessLayer.Properties
       public Type[] BaseTypes { get; private set; }
    }
 
+   /// <summary>
+   /// Marks a symbol that is used without a visible reference (reflection, binding), so analysis
+   /// does not report it as unused.
+   /// </summary>
+   [AttributeUsage(AttributeTargets.All, AllowMultiple = false, Inherited = true)]
+   public sealed class UsedImplicitlyAttribute : Attribute
+   {
+   }
+
+   /// <summary>
+   /// Applied to an attribute class: symbols marked with that attribute count as implicitly used.
+   /// </summary>
+   [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = true)]
+   public sealed class MeansImplicitUseAttribute : Attribute
+   {
+   }
+
    [MeansImplicitUse]
    public sealed class PublicAPIAttribute : Attribute
    {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Ixritec.BusinessLayer.Current;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 

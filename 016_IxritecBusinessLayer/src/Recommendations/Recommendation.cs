@@ -1,10 +1,9 @@
-using JetBrains.Annotations;
+using Ixritec.BusinessLayer.Properties;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Forms;
 using Ixritec.BusinessLayer.Infrastructure;
-using Ixritec.BusinessLayer.Infrastructure.BusinessObject;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Printing;

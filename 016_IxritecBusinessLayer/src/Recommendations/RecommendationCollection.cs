@@ -73,10 +73,10 @@ namespace Ixritec.BusinessLayer.Recommendations
         /// </summary>
         public RecommendationCollection(Customer customer, User user)
             : base(
-                idExpression: "Recommendation.REC_ID",
+                primaryKeyFieldName: "Recommendation.REC_ID",
                 dataSource: DataSource, 
-                additionalFilters: OnlyCustomerStatement + OnlyFromStatement + OnlyTillStatement + OnlyUserGroupStatement + OnlyCustomerSalesTeamStatement + OnlyUserSalesTeamStatement,
-                parameters: new DbParameter[]
+                defaultConditionStatement: OnlyCustomerStatement + OnlyFromStatement + OnlyTillStatement + OnlyUserGroupStatement + OnlyCustomerSalesTeamStatement + OnlyUserSalesTeamStatement,
+                defaultConditionParameters: new DbParameter[]
                                 {
                                     new DbIntParameter("customerId", customer.CustomerInternalId),
                                     new DbIntParameter("userId", user.UserInternalId),
@@ -97,10 +97,10 @@ namespace Ixritec.BusinessLayer.Recommendations
         /// as null, so no deployment ever joins and ordering rests on priority, value and name.
         /// </summary>
         public RecommendationCollection(User user)
-            :base(idExpression: "Recommendation.REC_ID",
+            :base(primaryKeyFieldName: "Recommendation.REC_ID",
                 dataSource: DataSource,
-                additionalFilters: OnlyFromStatement + OnlyTillStatement + OnlyUserGroupStatement + OnlyUserSalesTeamStatement,
-                parameters: new DbParameter[]
+                defaultConditionStatement: OnlyFromStatement + OnlyTillStatement + OnlyUserGroupStatement + OnlyUserSalesTeamStatement,
+                defaultConditionParameters: new DbParameter[]
                     {
                         new DbIntParameter("customerId"),
                         new DbIntParameter("userId", user.UserInternalId),

@@ -1,6 +1,5 @@
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Infrastructure;
-using Ixritec.BusinessLayer.Infrastructure.BusinessObject;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
 namespace Ixritec.BusinessLayer.Recommendations

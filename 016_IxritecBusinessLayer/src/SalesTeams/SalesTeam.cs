@@ -1,4 +1,3 @@
-using Ixritec.BusinessLayer.Geodatabase;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;

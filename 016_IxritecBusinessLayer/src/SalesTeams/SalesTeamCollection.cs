@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Ixritec.BusinessLayer.Codelists;
-using Ixritec.BusinessLayer.Geodatabase;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;

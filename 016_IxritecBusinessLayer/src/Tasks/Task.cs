@@ -8,7 +8,6 @@ using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Monitorings;
 using Ixritec.BusinessLayer.SalesTeams;
-using Ixritec.BusinessLayer.Tasks.QueryFilters;
 using Ixritec.BusinessLayer.Tasks.Repository;
 using Ixritec.BusinessLayer.Users;
 using Ixritec.BusinessLayer.WorkingDay;

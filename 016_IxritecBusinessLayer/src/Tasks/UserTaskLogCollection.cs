@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Codelists;
-using Ixritec.BusinessLayer.CustomerCollections;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables;

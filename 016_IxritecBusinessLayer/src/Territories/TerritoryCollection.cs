@@ -63,7 +63,7 @@ namespace Ixritec.BusinessLayer.Territories
         /// Otherwise every territory is listed.
         /// </summary>
         public TerritoryCollection(bool hierarchy)
-            : base(propertyInternalId: "TER_ID", dataSource: "Territory")
+            : base(primaryKeyFieldName: "TER_ID", dataSource: "Territory")
         {
             if (hierarchy)
             {
@@ -76,9 +76,9 @@ namespace Ixritec.BusinessLayer.Territories
         /// application's clock.
         /// </summary>
         internal TerritoryCollection(User user)
-            : base(propertyInternalId: "TER_ID", dataSource: "Territory",
-                baseCondition: OnlyTopLevelTerritoriesForUserStatement,
-                dbParameters: new DbParameter[]
+            : base(primaryKeyFieldName: "TER_ID", dataSource: "Territory",
+                defaultConditionStatement: OnlyTopLevelTerritoriesForUserStatement,
+                defaultConditionParameters: new DbParameter[]
                 {
                     new DbIntParameter("usr_id", user.UserInternalId),
                     new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get())
@@ -90,9 +90,9 @@ namespace Ixritec.BusinessLayer.Territories
         /// Used by Territory.Subterritories to load the direct children.
         /// </summary>
         internal TerritoryCollection(Territory territory)
-            : base(propertyInternalId: "TER_ID", dataSource: "Territory",
-                baseCondition: OnlySubTerritoriesForTerritoryStatement,
-                dbParameters: new DbIntParameter("super_id", territory.TerritoryInternalId))
+            : base(primaryKeyFieldName: "TER_ID", dataSource: "Territory",
+                defaultConditionStatement: OnlySubTerritoriesForTerritoryStatement,
+                defaultConditionParameters: new DbIntParameter("super_id", territory.TerritoryInternalId))
         {
         }
 

@@ -2,8 +2,6 @@ using System;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Extensions;
-using Ixritec.BusinessLayer.Internals;
 
 namespace Ixritec.BusinessLayer.Users
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ixritec.BusinessLayer.Authorization;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 

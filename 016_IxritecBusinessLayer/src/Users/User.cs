@@ -19,7 +19,6 @@ using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Printing;
 using Ixritec.BusinessLayer.Messages;
 using Ixritec.BusinessLayer.Monitorings;
-using Ixritec.BusinessLayer.Operation;
 using Ixritec.BusinessLayer.OperationLogs;
 using Ixritec.BusinessLayer.PrintTemplates;
 using Ixritec.BusinessLayer.PrivacyPolicy;
@@ -27,7 +26,6 @@ using Ixritec.BusinessLayer.PrivacyPolicy.Repository;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.ReceivablePayments;
 using Ixritec.BusinessLayer.Recommendations;
-using Ixritec.BusinessLayer.Routes;
 using Ixritec.BusinessLayer.RouteTemplates;
 using Ixritec.BusinessLayer.SalesFolder;
 using Ixritec.BusinessLayer.SalesTeams;
@@ -36,7 +34,6 @@ using Ixritec.BusinessLayer.StoreRatings.Repository;
 using Ixritec.BusinessLayer.Tasks;
 using Ixritec.BusinessLayer.Targets;
 using Ixritec.BusinessLayer.Territories;
-using Ixritec.BusinessLayer.Users.CustomerData;
 using Ixritec.BusinessLayer.Warehouses;
 using Ixritec.BusinessLayer.WorkingDay;
 using Ixritec.BusinessLayer.Payments;
@@ -633,7 +630,7 @@ namespace Ixritec.BusinessLayer.Users
                 new PrintEngineParameter("DaysCount", daysCount),
                 new PrintEngineParameter("UserInternalID", UserInternalId));
 
-            return new PrintFile(files, printTemplate, printEngineExportType);
+            return new PrintFile(files, printTemplate, printEngineExportType, null);
         }
 
         public StoreRatingScore StoreRatingScore

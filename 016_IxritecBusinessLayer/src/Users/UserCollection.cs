@@ -52,9 +52,9 @@ namespace Ixritec.BusinessLayer.Users
         /// </summary>
         public UserCollection()
             : base(
-                propertyInternalId: "USR_ID",
+                primaryKeyFieldName: "USR_ID",
                 dataSource: "User_tab",
-                baseCondition: OnlyActiveUserStatement)
+                defaultConditionStatement: OnlyActiveUserStatement)
         {
             this.SetItemsOrder(new SortingDescription("User_tab.USR_LastName", SortingDirection.Ascending),
                 new SortingDescription("User_tab.USR_FirstName", SortingDirection.Ascending));
@@ -65,10 +65,10 @@ namespace Ixritec.BusinessLayer.Users
         /// the join brings in USR_ID from both DistributionListMember and User_tab.
         /// </summary>
         internal UserCollection(GlobalDistributionList globalDistributionList)
-            : base(propertyInternalId: "DistributionListMember.USR_ID",
+            : base(primaryKeyFieldName: "DistributionListMember.USR_ID",
                 dataSource: DistributionListMemberDataSourceStatement,
-                baseCondition: OnlyGlobalDistributionListMemberStatement + OnlyActiveUserStatement,
-                dbParameters: new DbIntParameter("distlId", globalDistributionList.DistributionListInternalId))
+                defaultConditionStatement: OnlyGlobalDistributionListMemberStatement + OnlyActiveUserStatement,
+                defaultConditionParameters: new DbIntParameter("distlId", globalDistributionList.DistributionListInternalId))
         {
         }
 
@@ -77,9 +77,9 @@ namespace Ixritec.BusinessLayer.Users
         /// the same reason as the join above.
         /// </summary>
         internal UserCollection(NonCustomerActivity activity)
-            : base(propertyInternalId: "EventUser.USR_ID", dataSource: EventUserDataSourceStatement,
-                baseCondition: OnlyEventUserStatement + OnlyActiveUserStatement,
-                dbParameters: new DbIntParameter("appId", activity.ActivityInternalId))
+            : base(primaryKeyFieldName: "EventUser.USR_ID", dataSource: EventUserDataSourceStatement,
+                defaultConditionStatement: OnlyEventUserStatement + OnlyActiveUserStatement,
+                defaultConditionParameters: new DbIntParameter("appId", activity.ActivityInternalId))
         {
         }
 
@@ -88,9 +88,9 @@ namespace Ixritec.BusinessLayer.Users
         /// without such a row are left out.
         /// </summary>
         internal UserCollection(int customerGroupId)
-            : base(propertyInternalId: "User_tab.USR_ID", dataSource: "User_tab",
-                baseCondition: OnlyGroupUsersStatement + OnlyUsersWithSTStatement + OnlyActiveUserStatement,
-                dbParameters: new DbIntParameter("grpId", customerGroupId))
+            : base(primaryKeyFieldName: "User_tab.USR_ID", dataSource: "User_tab",
+                defaultConditionStatement: OnlyGroupUsersStatement + OnlyUsersWithSTStatement + OnlyActiveUserStatement,
+                defaultConditionParameters: new DbIntParameter("grpId", customerGroupId))
         {
         }
 

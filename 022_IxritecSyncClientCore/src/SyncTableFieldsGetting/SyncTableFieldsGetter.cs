@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Ixritec.Sync.DataCommon.Database;
-using Ixritec.Sync.DataReading.Database;
-using Ixritec.Sync.DataWriting.Database;
 
 namespace Ixritec.Sync.Client.Core.SyncTableFieldsGetting
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using Ixritec.Sync.Client.Core.SyncTablesGetting.StatementBuilding;
 using Ixritec.Sync.DataCommon;
 using Ixritec.Sync.DataCommon.Database;
-using Ixritec.Sync.DataReading.Database;
 using Ixritec.Sync.DataWriting;
 
 namespace Ixritec.Sync.Client.Core.SyncTablesGetting

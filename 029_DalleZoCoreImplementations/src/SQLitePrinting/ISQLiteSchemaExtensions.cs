@@ -1,5 +1,3 @@
-using System.Data.SQLite;
-
 namespace DalleZo.Core.Implementations.SQLitePrinting
 {
     /// <summary>

@@ -1,8 +1,9 @@
 using DalleZo.Core.Interfaces.Xml;
-using Xml = System.Xml.Linq;
 
 namespace DalleZo.Core.Implementations.Xml
 {
+    using Xml = System.Xml.Linq;
+
     public class XmlNodeElementFactory : IXmlNodeElementFactory
     {
         /// <summary>

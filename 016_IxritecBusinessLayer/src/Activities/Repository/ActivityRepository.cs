@@ -4,7 +4,6 @@ using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Database.QueryBuilders;
 using Ixritec.BusinessLayer.Infrastructure.Database.IdGenerator;
 using Ixritec.BusinessLayer.Monitorings.Repository;
 using Ixritec.BusinessLayer.RouteTemplates;
@@ -517,7 +516,7 @@ namespace Ixritec.BusinessLayer.Activities.Repository
 
                         foreach (var salesTeam in salesTeamCollection)
                         {
-                            var storeRating = new StoreRating(activity.GetActivityInternalId(), userOwner, customer, salesTeam);
+                            var storeRating = new StoreRating(activity.GetActivityInternalId(), userOwner, customer, salesTeam, null);
                             storeRating.SaveInProgressStoreRating();
                         }
                     }

@@ -159,7 +159,7 @@ namespace Ixritec.BusinessLayer.Activities.Repository
                   }
                   // The position check runs before the null and flag tests. It may query the GPS
                   // provider even for non-spatial types.
-                  if (IsStartActivityOutOfPosition(activity, currentCoordinates) && activity.OutOfPositionStartReason == null && activity.Type != null && activity.Type.Flags.IsSet(CodelistItemFlags.SpatialActivity))
+                  if (IsStartActivityOutOfPosition(activity, currentCoordinates) && activity.OutOfPositionStartReason == null && activity.Type != null && activity.Type.Flags.IsSet(CustomerActivity.OnLocationFlag))
                   {
                      ValidationResultType resultType = (activity.User.Configuration.StartActivityOutOfPosition == StartActivityOutOfPosition.CanStartWithWarning)
                           ? ValidationResultType.Warning
@@ -260,7 +260,7 @@ namespace Ixritec.BusinessLayer.Activities.Repository
 
                   // This follows the same rule as the start check, driven by the separate
                   // EndActivityOutOfPosition setting and end reason.
-                  if (IsEndActivityOutOfPosition(activity, currentCoordinates) && activity.OutOfPositionEndReason == null && activity.Type != null && activity.Type.Flags.IsSet(CodelistItemFlags.SpatialActivity))
+                  if (IsEndActivityOutOfPosition(activity, currentCoordinates) && activity.OutOfPositionEndReason == null && activity.Type != null && activity.Type.Flags.IsSet(CustomerActivity.OnLocationFlag))
                   {
                      ValidationResultType resultType = (activity.User.Configuration.EndActivityOutOfPosition == EndActivityOutOfPosition.CanEndWithWarning)
                         ? ValidationResultType.Warning
@@ -324,7 +324,7 @@ namespace Ixritec.BusinessLayer.Activities.Repository
                      {
                         // A chosen reason flagged MandatoryPhoto needs a non-empty
                         // CancelReasonProof.
-                        if (activity.NoVisitReason.Flags.IsSet(NoVisitReasonFlags.MandatoryPhoto))
+                        if (activity.NoVisitReason.Flags.IsSet(CustomerActivity.MandatoryPhotoOnCancelationFlag))
                         {
                            if (string.IsNullOrEmpty(activity.CancelReasonProof))
                            {
@@ -433,7 +433,7 @@ namespace Ixritec.BusinessLayer.Activities.Repository
       {
          bool result = false;
 
-         if (activity.User.Configuration.StartActivityOutOfPosition != StartActivityOutOfPosition.Allow)
+         if (activity.User.Configuration.StartActivityOutOfPosition != StartActivityOutOfPosition.CanStart)
          {
             result = IsActivityOutOfPossition(activity, currentCoordinates);
          }
@@ -444,7 +444,7 @@ namespace Ixritec.BusinessLayer.Activities.Repository
       {
          bool result = false;
 
-         if (activity.User.Configuration.EndActivityOutOfPosition != EndActivityOutOfPosition.Allow)
+         if (activity.User.Configuration.EndActivityOutOfPosition != EndActivityOutOfPosition.CanEnd)
          {
             result = IsActivityOutOfPossition(activity, currentCoordinates);
          }
@@ -455,7 +455,7 @@ namespace Ixritec.BusinessLayer.Activities.Repository
       {
          // The cast follows RelatedEntity. An Activity whose RelatedEntity disagrees with its
          // runtime type throws InvalidCastException.
-         var user = activity.RelatedEntity == RelatedEntityType.Customer ? ((CustomerActivity)activity).User : ((NonCustomerActivity)activity).OrganizedBy;
+         var user = activity.RelatedEntity == RelatedEntity.Customer ? ((CustomerActivity)activity).User : ((NonCustomerActivity)activity).OrganizedBy;
 
          var otherActivitiesByStatus = new ActivityCollection(user, null, new List<ActivityStatus> { ActivityStatus.InProgress });
 

@@ -5,7 +5,6 @@ using System.Text;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers.ValueConverters;
 using Ixritec.BusinessLayer.BookingSheets.Definition.Repository;
 using Ixritec.BusinessLayer.SalesTeams;
 using Ixritec.BusinessLayer.Products;

@@ -24,8 +24,8 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
       /// midnight still uses the date of its creation.
       /// </summary>
       internal BookingSheetLogCollection(Customer customer, User user)
-         : base("BSL_ID", dataSource: DataSourceStatement, filter: OnlyCustomerStatement + OnlyValidBookingSheetStatement, 
-            filterParameters: new DbParameter[] { new DbIntParameter("customerId", customer.CustomerInternalId), new DbDateParameter("currentDateTimeBso", CurrentDateTime.Instance.Get()) })
+         : base("BSL_ID", dataSource: DataSourceStatement, defaultConditionStatement: OnlyCustomerStatement + OnlyValidBookingSheetStatement, 
+            defaultConditionParameters: new DbParameter[] { new DbIntParameter("customerId", customer.CustomerInternalId), new DbDateParameter("currentDateTimeBso", CurrentDateTime.Instance.Get()) })
       {
          _user = user;
 

@@ -24,7 +24,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
       /// <summary>
       /// True for an empty list.
       /// </summary>
-      public bool Result => FailedValidations.All(x => x.Type != ValidationResultType.Fail);
+      public bool Result => FailedValidations.All(x => x.Type != ValidationResultType.Error);
 
 
       public IEnumerable<BookingSheetNoSaleReasonResult> FailedValidations => _failedValidations;

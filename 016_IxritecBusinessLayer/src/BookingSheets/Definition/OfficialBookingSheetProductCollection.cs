@@ -1,6 +1,7 @@
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
+using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.SalesTeams;
 using Ixritec.BusinessLayer.Users;
 
@@ -56,7 +57,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
         /// All four conditions are joined with AND, since each fragment starts with "and".
         /// </summary>
         internal OfficialBookingSheetProductCollection(OfficialBookingSheetProductGroup bookingSheetProductGroup)
-            : base("BookingSheetProductAssignment.PRD_ID", DataSourceStatement, OfficialBookingSheetProductStatement + OnlyProductWithExistingUnitFromGroupStatement + OnlyProductWithExistingUnitStatement + OnlyNonComboProductStatement,
+            : base("BookingSheetProductAssignment.PRD_ID", DataSourceStatement, OfficialBookingSheetProductStatement + OnlyProductWithExistingUnitFromGroupStatement + OnlyProductWithExistingUnitStatement + ProductCollectionFilterBuilder.OnlyNotComboProductStatement,
                    new DbIntParameter("bookingSheetProductGroupId", bookingSheetProductGroup.ProductGroupInternalId),
                    new DbStringParameter("unitName", bookingSheetProductGroup.Unit))
 

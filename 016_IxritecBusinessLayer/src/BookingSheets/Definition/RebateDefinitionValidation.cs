@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
+using Ixritec.BusinessLayer.Infrastructure;
 
 namespace Ixritec.BusinessLayer.BookingSheets.Definition
 {
    /// <summary>
-   /// Collects validation results; only results of type Failed make Result false.
+   /// Collects validation results; only results of type Error make Result false.
    /// </summary>
    public class RebateDefinitionValidation
    {
@@ -19,7 +20,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
          get
          {
             // With no results added, Result is true.
-            return this.FailedValidations.All(x => x.Type != ValidationResultType.Failed);
+            return this.FailedValidations.All(x => x.Type != ValidationResultType.Error);
          }
       }
 

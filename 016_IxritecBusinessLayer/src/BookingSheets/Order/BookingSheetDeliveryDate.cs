@@ -1,4 +1,3 @@
-using DalleZo.Core.Implementations.Extensions;
 using Ixritec.BusinessLayer.BookingSheets.Definition;
 
 namespace Ixritec.BusinessLayer.BookingSheets.Order

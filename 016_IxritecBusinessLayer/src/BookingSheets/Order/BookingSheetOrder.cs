@@ -1,14 +1,10 @@
 using Ixritec.BusinessLayer.BookingSheets.Definition;
-using Ixritec.BusinessLayer.BookingSheets.Promotions;
-using Ixritec.BusinessLayer.Client;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Customers;
-using Ixritec.BusinessLayer.DataItems;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Database.IdGenerator;
-using Ixritec.BusinessLayer.Logging;
 using Ixritec.BusinessLayer.Users;
 using System;
 using System.Linq;

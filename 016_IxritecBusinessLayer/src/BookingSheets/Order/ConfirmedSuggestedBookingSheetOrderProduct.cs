@@ -6,9 +6,7 @@ using Ixritec.BusinessLayer.Budgets;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.ErrorManagement;
 using Ixritec.BusinessLayer.Products;
-using Ixritec.BusinessLayer.Util;
 
 namespace Ixritec.BusinessLayer.BookingSheets.Order
 {

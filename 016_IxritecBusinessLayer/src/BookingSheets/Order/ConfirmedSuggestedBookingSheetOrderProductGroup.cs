@@ -3,7 +3,6 @@ using System.Data;
 using System.Linq;
 using Ixritec.BusinessLayer.BookingSheets.Definition;
 using Ixritec.BusinessLayer.BookingSheets.Order.Repository;
-using Ixritec.BusinessLayer.Common;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 

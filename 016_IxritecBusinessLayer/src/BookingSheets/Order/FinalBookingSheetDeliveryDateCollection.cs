@@ -2,7 +2,6 @@ using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Payments;
-using Ixritec.BusinessLayer.Payments.Filters;
 
 namespace Ixritec.BusinessLayer.BookingSheets.Order
 {

@@ -4,7 +4,6 @@ using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Payments;
-using Ixritec.BusinessLayer.Payments.Filters;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.Products.Filters;
 using Ixritec.BusinessLayer.SalesTeams;

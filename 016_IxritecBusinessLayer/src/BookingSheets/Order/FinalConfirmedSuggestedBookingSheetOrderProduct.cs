@@ -6,7 +6,6 @@ using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Products;
-using Ixritec.BusinessLayer.Shiro;
 
 namespace Ixritec.BusinessLayer.BookingSheets.Order
 {

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixritec.BusinessLayer.BookingSheets.Definition;
 using Ixritec.BusinessLayer.Codelists;
-using Ixritec.BusinessLayer.CommonBusinessObjects;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Localization;
-using Ixritec.BusinessLayer.Logging;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.BusinessLayer.BookingSheets.Order

@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using Ixritec.BusinessLayer.BookingSheets.Definition;
-using Ixritec.BusinessLayer.BookingSheets.Payment;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Logging;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.BusinessLayer.BookingSheets.Order

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Database.Query;
 
 namespace Ixritec.BusinessLayer.BookingSheets.Order
 {

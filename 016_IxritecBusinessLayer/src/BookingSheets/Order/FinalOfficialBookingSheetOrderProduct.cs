@@ -3,11 +3,9 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order
     using System;
     using Budgets;
     using Codelists;
-    using Codes;
     using Definition;
     using Infrastructure;
     using Infrastructure.Database.DbWrappers;
-    using Product;
     using Products;
 
     /// <summary>

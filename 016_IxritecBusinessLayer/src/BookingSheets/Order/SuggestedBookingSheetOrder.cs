@@ -10,8 +10,6 @@ using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Printing;
-using Ixritec.BusinessLayer.Infrastructure.Security;
-using Ixritec.BusinessLayer.Infrastructure.Validation;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.PrintTemplates;
 using Ixritec.BusinessLayer.Users;

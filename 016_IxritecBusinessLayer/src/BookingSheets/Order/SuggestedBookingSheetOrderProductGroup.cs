@@ -4,8 +4,6 @@ using Ixritec.BusinessLayer.BookingSheets.Definition;
 using Ixritec.BusinessLayer.BookingSheets.Order.Repository;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Database.SpecializedFieldIterators;
-using Ixritec.BusinessLayer.Infrastructure.SubItemList;
 
 namespace Ixritec.BusinessLayer.BookingSheets.Order
 {

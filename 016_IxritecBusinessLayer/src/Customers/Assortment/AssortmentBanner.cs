@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Ixritec.BusinessLayer.Commons;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;

@@ -21,12 +21,12 @@ namespace Ixritec.BusinessLayer.Customers.Assortment
         /// names must match the placeholders in the clause text.
         /// </summary>
         internal AssortmentTypologyCollection(int hierarchyId, int parentInternalId) : 
-           base(primaryKeyColumn: "HierarchyNode.HIN_ID as HinId"
-             , tableName: "HierarchyNode"
-             , whereClause: $@"
+           base(primaryKeyFieldName: "HierarchyNode.HIN_ID as HinId"
+             , dataSource: "HierarchyNode"
+             , defaultConditionStatement: $@"
          and HierarchyNode.HIE_ID = @hierarchyId
          and HierarchyNode.HIN_SuperID = @parentInternalId"
-             , parameters: new [] 
+             , defaultConditionParameters: new [] 
             { new DbIntParameter("hierarchyId", hierarchyId)
             , new DbIntParameter("parentInternalId", parentInternalId) })
         {

@@ -1,6 +1,5 @@
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Database.Statements;
 using Ixritec.BusinessLayer.SalesTeams;
 
 namespace Ixritec.BusinessLayer.Customers.Classifications

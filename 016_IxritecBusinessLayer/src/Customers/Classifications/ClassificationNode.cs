@@ -1,5 +1,4 @@
 using System;
-using Ixritec.BusinessLayer.Commons;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;

@@ -1,7 +1,6 @@
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Database.Statements;
 
 namespace Ixritec.BusinessLayer.Customers.Classifications
 {

@@ -10,8 +10,6 @@ using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Database.QueryBuilders;
-using Ixritec.BusinessLayer.Infrastructure.File;
 using Ixritec.BusinessLayer.Infrastructure.Pricing.Documents;
 using Ixritec.BusinessLayer.Infrastructure.Printing;
 using Ixritec.BusinessLayer.PaymentTerms;
@@ -277,9 +275,9 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
 			                                       new DbStringParameter("statusDraft",
 			                                                             converter.Convert(CompensationStatus.Draft)),
 			                                       new DbIntParameter("compensationIntType",
-			                                                          (int)OrderIntType.Compensation),
+			                                                          (int)CompensationItemType.Compensation),
 			                                       new DbIntParameter("compensatedIntType",
-			                                                          (int)OrderIntType.Compensated),
+			                                                          (int)CompensationItemType.Compensated),
 			                                       new DbIntParameter("ordTid", CompensationDraftInternalId)))
 			
 			{

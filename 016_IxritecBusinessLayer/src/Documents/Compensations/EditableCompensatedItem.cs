@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Ixritec.BusinessLayer.Budgets;
 using Ixritec.BusinessLayer.Codelists;
-using Ixritec.BusinessLayer.Dates;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Products;

@@ -244,8 +244,8 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
             var database = DatabaseContext.Current.Database;
             _compensationStatusToDbValueConverter = new CompensationStatusToDbValueConverter();
             using (var dataReaderRow = database.ExecuteQueryTopOne(FinalCompensationStatement, true, 
-                new DbIntParameter("compensationIntType", (int)CompensationAndCompensatedItemType.Compensating), 
-                new DbIntParameter("compensatedIntType", (int)CompensationAndCompensatedItemType.Compensated),
+                new DbIntParameter("compensationIntType", (int)CompensationItemType.Compensation), 
+                new DbIntParameter("compensatedIntType", (int)CompensationItemType.Compensated),
                 new DbStringParameter("statusCreated", _compensationStatusToDbValueConverter.Convert(CompensationStatus.Created)),
                 new DbStringParameter("statusCancelled", _compensationStatusToDbValueConverter.Convert(CompensationStatus.Cancelled)),
                 new DbIntParameter("ordTid", compensationInternalId)))
@@ -886,9 +886,9 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
 
             var converter = new CompensationApprovalStatusToDbValueConverter();
             var approvalStatus = dataReaderRow.GetStringValue("ApprovalStatus");
-            // No approval record means the left join returned null. That case maps to NoStatus
+            // No approval record means the left join returned null. That case maps to NotApplicable
             // instead of going through the converter.
-            ApprovalStatus = approvalStatus != null ? converter.Convert(approvalStatus) : CompensationApprovalStatus.NoStatus;
+            ApprovalStatus = approvalStatus != null ? converter.Convert(approvalStatus) : CompensationApprovalStatus.NotApplicable;
 
             var rejectionReason = dataReaderRow.GetIntValue("RejectionReason");
             _rejectionReason = new Lazy<CodelistItem>(() =>

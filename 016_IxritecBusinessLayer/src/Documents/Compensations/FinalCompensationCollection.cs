@@ -8,7 +8,6 @@ using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Documents.Compensations.Repository;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables;
-using Ixritec.BusinessLayer.Infrastructure.Database.DbDataReaders;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Payments;
 using Ixritec.BusinessLayer.SalesTeams;
@@ -170,7 +169,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
                                                       where BudgetSpending.Compensation_ORD_TID = OrderRow.ORD_TID
                                                         and BudgetSpending.Compensation_ORDR_ID = OrderRow.ORDR_ID))
          and Order_tab.ORD_Status != @ordStatusCancelled",
-             new DbIntParameter("compensated", (int)CloneableOrderRowIntType.Compensated));
+             new DbIntParameter("compensated", (int)CompensationItemType.Compensated));
 
             // Replaces the default sort: first by the type's codelist CL_TParam, then newest
             // created first.
@@ -194,8 +193,8 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
                    OnlyCompensationStatement +
                    OnlyStatusCompensationIsFinalStatement,
                    new DbStringParameter("ordStatusCreated", compensationStatusToDbValueConverter.Convert(CompensationStatus.Created), isValueNull: true),
-                   new DbIntParameter("clIdComType", (int)CodelistIdComType.FinalCompensationType),
-                   new DbStringParameter("compensationOrderIntType", nameof(OrderIntType.Compensation), isValueNull: true),
+                   new DbIntParameter("clIdComType", (int)CodelistItemId.CompensationType),
+                   new DbStringParameter("compensationOrderIntType", DocumentTypes.CompensationIntType, isValueNull: true),
                    new DbStringParameter("ordStatusCancelled", compensationStatusToDbValueConverter.Convert(CompensationStatus.Cancelled), isValueNull: true),
                    new DbStringParameter("ordStatusAccepted", compensationStatusToDbValueConverter.Convert(CompensationStatus.Accepted), isValueNull: true),
                    new DbStringParameter("ordStatusDelivered", compensationStatusToDbValueConverter.Convert(CompensationStatus.Delivered), isValueNull: true)

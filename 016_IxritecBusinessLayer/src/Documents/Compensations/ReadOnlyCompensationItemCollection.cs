@@ -29,7 +29,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
 				"OrderRow",
 				OnlyCompensationRowStatement + OnlyCompensationRowTypeStatement,
 				new DbIntParameter( "ordTid", finalCompensation.CompensationInternalId ),
-				new DbIntParameter( "compensation", (int) OrderRowType.Compensation ) )
+				new DbIntParameter( "compensation", (int) CompensationItemType.Compensation ) )
 		{
 			// Index lookups follow ascending sequence number, so index 0 is the row with the
 			// lowest ORDR_SeqNo.

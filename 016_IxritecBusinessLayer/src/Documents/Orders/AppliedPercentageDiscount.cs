@@ -106,7 +106,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
       }
 
       /// <summary>
-      /// In OnePlaceMore mode the stored amount is per unit and is multiplied by the quantity;
+      /// In UNIT mode the stored amount is per unit and is multiplied by the quantity;
       /// otherwise it already covers the whole line. The sign is then inverted. Example: per-unit
       /// 0.50 and quantity 4 give -2.00.
       /// </summary>
@@ -116,7 +116,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
          switch (Configuration.CalculateAndRoundDiscounts)
          {
-            case CalculateAndRoundDiscounts.OnePlaceMore:
+            case CalculateAndRoundDiscounts.UNIT:
             {
                budgetSpending = DiscountValueForOrderedUOM * quantity;
             }

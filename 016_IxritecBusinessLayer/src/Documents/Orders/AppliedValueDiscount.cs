@@ -110,7 +110,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
          switch (Configuration.CalculateAndRoundDiscounts)
          {
-            case CalculateAndRoundDiscounts.OnePlaceMore:
+            case CalculateAndRoundDiscounts.UNIT:
             {
                budgetSpending = CalculatedValueDiscountForOrderedUOM * quantity;
             }

@@ -1,7 +1,6 @@
 using System;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Shared;
 using Ixritec.BusinessLayer.Configurations;
 
 namespace Ixritec.BusinessLayer.Documents.Orders

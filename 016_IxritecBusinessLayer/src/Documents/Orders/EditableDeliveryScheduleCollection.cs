@@ -104,7 +104,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
             // of earlier checks.
             _order.ValidationManager.ResetOrderItemValidation(_editableOrderItem.OrderItemInternalId);
             // The line quantity is rebuilt from the schedule only in Regular screen mode.
-            if (Configuration.OrderScreenMode == OrderScreenModeType.Regular)
+            if (Configuration.OrderScreenMode == OrderScreenMode.Classic)
                 _editableOrderItem.SetOrderItemQuantityByDeliverySchedule();
             return result;
         }
@@ -131,7 +131,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
             }
 
             _order.ValidationManager.ResetOrderItemValidation(_editableOrderItem.OrderItemInternalId);
-            if (Configuration.OrderScreenMode == OrderScreenModeType.Regular)
+            if (Configuration.OrderScreenMode == OrderScreenMode.Classic)
                 _editableOrderItem.SetOrderItemQuantityByDeliverySchedule();
         }
 

@@ -1028,8 +1028,8 @@ namespace Ixritec.BusinessLayer.Documents.Orders
      
       var statusConverter = new OrderApprovalStatusToDbValueConverter();
       var approvalStatus = dataReaderRow.GetStringValue("ApprovalStatus", true);          
-      // Orders with no approval row map to None instead of being passed to the converter.
-      ApprovalStatus = approvalStatus == null ? OrderApprovalStatus.None : statusConverter.Convert(approvalStatus);
+      // Orders with no approval row map to NotApplicable instead of being passed to the converter.
+      ApprovalStatus = approvalStatus == null ? OrderApprovalStatus.NotApplicable : statusConverter.Convert(approvalStatus);
       var costCenterId = dataReaderRow.GetIntValue("CostCenter");
       _costCenter = new Lazy<CodelistItem>(() =>
       {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using DalleZo.Core.Implementations.Infrastructure;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;

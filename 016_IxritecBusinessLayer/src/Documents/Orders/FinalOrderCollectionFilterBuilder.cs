@@ -145,7 +145,7 @@ and OrderRow.PRD_ID in ({0}))";
         {
             var finalOrderInArea = new FullTextSearchOrder();
 
-            var headerFilter = finalOrderInArea.GetFilter(searchText, nameof(OrderEntity.OrderInternalId), finalOrderInArea.GetFinalOrderExcludedFields());
+            var headerFilter = finalOrderInArea.GetFilter(searchText, "OrderInternalId", finalOrderInArea.GetFinalOrderExcludedFields());
             var finalFilterString = string.Format(FullFullTextStatementBaseForHeaderAndProducts,
                 headerFilter.WhereStatement,
                 GetProductsSearchStatement(searchText));

@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using Ixritec.BusinessLayer.Activities;
-using Ixritec.BusinessLayer.Banks;
-using Ixritec.BusinessLayer.BillingManagements;
-using Ixritec.BusinessLayer.Countries;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;

@@ -1,5 +1,4 @@
 using Ixritec.BusinessLayer.Customers;
-using Ixritec.BusinessLayer.IntegrationObjects;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.Users;
 

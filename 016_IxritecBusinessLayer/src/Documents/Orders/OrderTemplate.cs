@@ -7,9 +7,7 @@ using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.PaymentTerms;
-using Ixritec.BusinessLayer.SalesAssortment;
 using Ixritec.BusinessLayer.SalesTeams;
-using Ixritec.BusinessLayer.TemplateRow;
 using Ixritec.BusinessLayer.Users;
 using Ixritec.BusinessLayer.WorkingDay;
 

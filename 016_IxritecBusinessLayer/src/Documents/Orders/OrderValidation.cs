@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Ixritec.BusinessLayer.Infrastructure;
 
 namespace Ixritec.BusinessLayer.Documents.Orders
 {
@@ -20,7 +21,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
          get
          {
             // True when the list is empty or when it holds only non-error entries.
-            return FailedValidations.All(x => x.Type != OrderValidationResultType.Error);
+            return FailedValidations.All(x => x.Type != ValidationResultType.Error);
          }
       }
 

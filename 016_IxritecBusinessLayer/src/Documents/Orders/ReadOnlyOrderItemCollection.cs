@@ -51,7 +51,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
             : base("OrderRow.ORDR_ID as OrderRowId", DataSourceStatement, OnlyOrderRowStatement, new DbParameter[]
                   {
                     new DbIntParameter("ordTid", order.OrderInternalId.GetValueOrDefault()),
-                    new DbIntParameter("normalItemIntType", OrderItemIntType.NormalItem.GetHashCode())
+                    new DbIntParameter("normalItemIntType", OrderItemIntType.Normal.GetHashCode())
                   })
         {
             _onlyOrdered = onlyOrdered;

@@ -2,7 +2,6 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 {
    using Codelists;
    using Payments;
-   using ValueObjects;
    using SalesTeams;
    using Products;
    using Customers;

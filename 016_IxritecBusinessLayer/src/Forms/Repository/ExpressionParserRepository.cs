@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Ixritec.BusinessLayer.Customers;
-using Ixritec.BusinessLayer.Forms.AnswerResultEntity;
 using Ixritec.BusinessLayer.Forms.FormQuestionExpressionParser;
 
 namespace Ixritec.BusinessLayer.Forms.Repository

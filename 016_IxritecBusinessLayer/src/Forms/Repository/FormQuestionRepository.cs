@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixritec.BusinessLayer.Customers;
-using Ixritec.BusinessLayer.Forms.Repository.Interfaces;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.Laso.Core.Core;
-using Ixritec.BusinessLayer.Enums;
 
 namespace Ixritec.BusinessLayer.Forms.Repository
 {

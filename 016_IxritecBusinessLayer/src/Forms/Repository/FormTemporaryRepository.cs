@@ -4,7 +4,6 @@ using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Database.IdGenerator;
-using Ixritec.BusinessLayer.Infrastructure.Interfaces.Database.IdGenerator;
 using Ixritec.BusinessLayer.Users;
 
 namespace Ixritec.BusinessLayer.Forms.Repository

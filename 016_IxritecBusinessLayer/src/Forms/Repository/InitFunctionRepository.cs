@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Forms.FormQuestionExpressionParser;
-using Ixritec.BusinessLayer.Infrastructure.Database.DbReaders;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
 namespace Ixritec.BusinessLayer.Forms.Repository

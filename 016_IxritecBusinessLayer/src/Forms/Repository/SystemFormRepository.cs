@@ -1,5 +1,4 @@
 using Ixritec.BusinessLayer.Activities;
-using Ixritec.BusinessLayer.Infrastructure.Database.DbReaders;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.SalesTeams;
 using Ixritec.BusinessLayer.Users;

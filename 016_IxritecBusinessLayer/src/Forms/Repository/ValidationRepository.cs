@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
-using Ixritec.BusinessLayer.Infrastructure.Database.DbReaders;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
 namespace Ixritec.BusinessLayer.Forms.Repository

@@ -12,7 +12,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Printing
         /// The result is the raw bytes of a JPEG, PDF or HTML document, whichever
         /// printEngineExportType selects.
         /// </summary>
-        byte[] Print(PrintTemplate printTemplate, PrintEngineExportType printEngineExportType, IEnumerable<PrintEngineParameter> parameters);
+        byte[] Print(PrintTemplate printTemplate, PrintEngineExportType printEngineExportType, params IEnumerable<PrintEngineParameter> parameters);
     }
 
     public enum PrintEngineExportType

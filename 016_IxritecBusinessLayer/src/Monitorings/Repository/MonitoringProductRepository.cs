@@ -553,7 +553,7 @@ left outer join CustomerST
 
          // The insert column list has a brand subquery that every source shares, so its parameters
          // are added once here and not in each builder.
-         parameters.Add(new DbIntParameter("@brandHierarchyType", (int)HierarchyType.Brand));
+         parameters.Add(new DbIntParameter("@brandHierarchyType", ProductBrand.IntType));
          parameters.Add(new DbDateParameter("@currentDateTimeBrand", CurrentDateTime.Instance.Get()));
          // Used by the restricted-product join in every source. A null id for an unsaved answer
          // changes what counts as restricted, as described at the count statement.
@@ -571,7 +571,7 @@ left outer join CustomerST
       {
          string selectProductStatement = GetAddedProduct(monitoringAnswer.TemporaryAnswerInternalId, monitoringAnswer.MonitoringDefinition.MonitoringDefinitionInternalId, monitoringAnswer.Customer.CustomerInternalId, monitoringAnswer.MonitoringAnswerInternalId, parameters);
 
-         parameters.Add(new DbIntParameter("@brandHierarchyType", (int)HierarchyType.Brand));
+         parameters.Add(new DbIntParameter("@brandHierarchyType", ProductBrand.IntType));
          parameters.Add(new DbDateParameter("@currentDateTimeBrand", CurrentDateTime.Instance.Get()));
 
          return selectProductStatement;
@@ -1113,7 +1113,7 @@ left outer join CustomerST
          parameters.Add(new DbIntParameter("@salesTeamId", salesTeamId));
          parameters.Add(new DbIntParameter("@hieId", hierarchyId));
          parameters.Add(new DbIntParameter("@hinId", hierarchyNodeId));
-         parameters.Add(new DbIntParameter("@initType", (int)HierarchyType.Power));
+         parameters.Add(new DbIntParameter("@initType", MinimumMustList.IntType));
          // Only the date part is passed. The query also wraps every bound in date(), so a link
          // valid till today still counts all day.
          parameters.Add(new DbDateParameter("@currentDateTime", CurrentDateTime.Instance.Get().Date));
@@ -1136,7 +1136,7 @@ left outer join CustomerST
          parameters.Add(new DbIntParameter("@customerId", customerId));
          parameters.Add(new DbIntParameter("@hieId", hierarchyId));
          parameters.Add(new DbIntParameter("@hinId", hierarchyNodeId));
-         parameters.Add(new DbIntParameter("@initType", (int)HierarchyType.Power));
+         parameters.Add(new DbIntParameter("@initType", MinimumMustList.IntType));
          parameters.Add(new DbDateParameter("@currentDateTime", CurrentDateTime.Instance.Get().Date));
 
          return SelectPowerProductForListProductStatement + selectProductStatement;
@@ -1161,7 +1161,7 @@ left outer join CustomerST
          parameters.Add(new DbIntParameter("@customerId", customerId));
          parameters.Add(new DbIntParameter("@hieId", hierarchyId));
          parameters.Add(new DbIntParameter("@hinId", hierarchyNodeId));
-         parameters.Add(new DbIntParameter("@initType", (int)HierarchyType.Power));
+         parameters.Add(new DbIntParameter("@initType", MinimumMustList.IntType));
          parameters.Add(new DbDateParameter("@currentDateTime", CurrentDateTime.Instance.Get().Date));
 
          return SelectProductForInsertStatement.Replace(ProductIdMacro, "Prod2Hierarchy.PRD_ID") + selectProductStatement;
@@ -1200,7 +1200,7 @@ left outer join CustomerST
          parameters.Add(new DbIntParameter("@mtdId", monitoringId));
          parameters.Add(new DbIntParameter("@hieId", hierarchyId));
          parameters.Add(new DbIntParameter("@hinId", hierarchyNodeId));
-         parameters.Add(new DbIntParameter("@initType", (int)HierarchyType.Power));
+         parameters.Add(new DbIntParameter("@initType", MinimumMustList.IntType));
          parameters.Add(new DbDateParameter("@currentDateTime", CurrentDateTime.Instance.Get().Date));
 
          return SelectProductForInsertStatement.Replace(ProductIdMacro, "Prod2Hierarchy.PRD_ID") + selectProductStatement;
@@ -1213,19 +1213,19 @@ left outer join CustomerST
       /// <returns>List of parameters</returns>
       private List<DbParameter> GetQuestionParameters()
       {
-         return new List<DbParameter>{new DbIntParameter("@QText", (int)ObjectType.Text),
-            new DbIntParameter("@QDecimal", (int)ObjectType.Decimal),
-            new DbIntParameter("@QInteger", (int)ObjectType.Integer),
-            new DbIntParameter("@QLogical", (int)ObjectType.Logical),
-            new DbIntParameter("@QDate", (int)ObjectType.Date),
-            new DbIntParameter("@QOneFromMany", (int)ObjectType.OneFromMany),
-            new DbIntParameter("@QImage", (int)ObjectType.Image),
-            new DbIntParameter("@QLinearSpace", (int)ObjectType.LinearSpace),
-            new DbIntParameter("@QFacings", (int)ObjectType.Facings),
-            new DbIntParameter("@QOutOfStock", (int)ObjectType.OutOfStock),
-            new DbIntParameter("@QDistribution", (int)ObjectType.Distribution),
-            new DbIntParameter("@QShelfLevelCompliance", (int)ObjectType.ShelfLevelCompliance),
-            new DbIntParameter("@QPrice", (int)ObjectType.Price)};
+         return new List<DbParameter>{new DbIntParameter("@QText", (int)MonitoringQuestionDataType.Text),
+            new DbIntParameter("@QDecimal", (int)MonitoringQuestionDataType.Decimal),
+            new DbIntParameter("@QInteger", (int)MonitoringQuestionDataType.Integer),
+            new DbIntParameter("@QLogical", (int)MonitoringQuestionDataType.Logical),
+            new DbIntParameter("@QDate", (int)MonitoringQuestionDataType.Date),
+            new DbIntParameter("@QOneFromMany", (int)MonitoringQuestionDataType.OneFromMany),
+            new DbIntParameter("@QImage", (int)MonitoringQuestionDataType.Image),
+            new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
+            new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
+            new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock),
+            new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution),
+            new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringQuestionDataType.ShelfLevelCompliance),
+            new DbIntParameter("@QPrice", (int)MonitoringQuestionDataType.Price)};
 
       }
    }

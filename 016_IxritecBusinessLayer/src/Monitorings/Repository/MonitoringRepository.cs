@@ -1,5 +1,4 @@
 using Ixritec.BusinessLayer.Activities;
-using Ixritec.BusinessLayer.Sales;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Users;
 

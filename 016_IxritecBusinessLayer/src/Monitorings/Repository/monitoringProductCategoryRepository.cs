@@ -4,11 +4,9 @@ namespace Ixritec.BusinessLayer.Monitorings.Repository
 	using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 	using Ixritec.BusinessLayer.Products;
 	using Ixritec.BusinessLayer.Infrastructure.Database;
-	using DalleZo.Core.Implementations.Definition;
 
     using System;
     using System.Collections.Generic;
-	using DalleZo.Core.Implementations.Logger;
 
 	/// <summary>
 	/// The Monitoring Product Category repository class is used in Monitoring data access layer.

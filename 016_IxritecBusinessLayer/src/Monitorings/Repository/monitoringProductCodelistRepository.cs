@@ -6,9 +6,7 @@ namespace Ixritec.BusinessLayer.Monitorings.Repository
 	using System;
 	using System.Collections.Generic;
 	using Ixritec.BusinessLayer.Infrastructure;
-	using DalleZo.Core.Implementations.Logger;
 	using Ixritec.BusinessLayer.Infrastructure.Database;
-	using DalleZo.Core.Implementations.Definition;
 
 	/// <summary>
 	/// The Monitoring Product Codelist repository class is used in Monitoring data access layer.

@@ -48,7 +48,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
             // The query compares whole days through date(), so a row that becomes valid today does
             // not count as the next change.
             dbParameters.Add(new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get()));
-            dbParameters.Add(new DbIntParameter("typologyIntType", (int)(HierarchyIntType.Typology)));
+            dbParameters.Add(new DbIntParameter("typologyIntType", AssortmentTypology.IntType));
             dbParameters.Add(new DbIntParameter("assortmentRowStatus", (int)CodeLists.AssortmentRowStatus));
             dbParameters.Add(new DbGuidParameter("temporaryAnswerId", historicalMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId));
 
@@ -61,10 +61,10 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
                     dbParameters.Add(new DbIntParameter("hierarchyIntType", null));
                     break;
                 case AssortmentMode.BrandHierarchy:
-                    dbParameters.Add(new DbIntParameter("hierarchyIntType", (int)(HierarchyIntType.Brand)));
+                    dbParameters.Add(new DbIntParameter("hierarchyIntType", ProductBrand.IntType));
                     break;
                 case AssortmentMode.AssortmentProductHierarchy:
-                    dbParameters.Add(new DbIntParameter("hierarchyIntType", (int)(HierarchyIntType.AssortmentProduct)));
+                    dbParameters.Add(new DbIntParameter("hierarchyIntType", AssortmentProductCategory.IntType));
                     break;
             }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Ixritec.BusinessLayer.Configurations;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.KnownDbParameters;
 using Ixritec.BusinessLayer.Monitorings;
 using Ixritec.BusinessLayer.Products;
 
@@ -121,7 +120,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
          dbParameters.Add(new DbIntParameter("salesTeamId", historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam.SalesTeamInternalId));
          // Only the day of this value matters, because the query compares date() results.
          dbParameters.Add(new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get()));
-         dbParameters.Add(new DbIntParameter("typologyIntType", (int)HierarchyIntegrationType.AssortmentTypology));
+         dbParameters.Add(new DbIntParameter("typologyIntType", AssortmentTypology.IntType));
          dbParameters.Add(new DbIntParameter("assortmentRowStatus", (int)KnownCodelistIds.AssortmentRowStatus));
          // This ties in typology changes staged under this answer's temporary id. When none
          // matches, the saved change request or the current assignment applies instead.
@@ -135,10 +134,10 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
                dbParameters.Add(new DbIntParameter("hierarchyIntType", null));
                break;
             case AssortmentMode.BrandHierarchy:
-               dbParameters.Add(new DbIntParameter("hierarchyIntType", (int)HierarchyIntegrationType.AssortmentBrand));
+               dbParameters.Add(new DbIntParameter("hierarchyIntType", ProductBrand.IntType));
                break;
             case AssortmentMode.AssortmentProductHierarchy:
-               dbParameters.Add(new DbIntParameter("hierarchyIntType", (int)HierarchyIntegrationType.AssortmentProduct));
+               dbParameters.Add(new DbIntParameter("hierarchyIntType", AssortmentProductCategory.IntType));
                break;
          }
          using (var reader = DatabaseContext.Current.Database.ExecuteQueryTopOne(@"select CodelistStatus.CL_TParam as Name,
@@ -235,7 +234,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
          dbParameters.Add(new DbIntParameter("customerId", historicalMonitoringAnswerStorageProxy.MonitoringAnswer.Customer.CustomerInternalId));
          dbParameters.Add(new DbIntParameter("salesTeamId", historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam.SalesTeamInternalId));
          dbParameters.Add(new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get()));
-         dbParameters.Add(new DbIntParameter("typologyIntType", (int)HierarchyIntegrationType.AssortmentTypology));
+         dbParameters.Add(new DbIntParameter("typologyIntType", AssortmentTypology.IntType));
          dbParameters.Add(new DbIntParameter("@assortmentRowStatus", (int)KnownCodelistIds.AssortmentRowStatus));
          dbParameters.Add(new DbGuidParameter("temporaryAnswerId", historicalMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId));
          switch (Configuration.AssortmentMode)
@@ -244,10 +243,10 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
                dbParameters.Add(new DbIntParameter("hierarchyIntType", null));
                break;
             case AssortmentMode.BrandHierarchy:
-               dbParameters.Add(new DbIntParameter("hierarchyIntType", (int)HierarchyIntegrationType.AssortmentBrand));
+               dbParameters.Add(new DbIntParameter("hierarchyIntType", ProductBrand.IntType));
                break;
             case AssortmentMode.AssortmentProductHierarchy:
-               dbParameters.Add(new DbIntParameter("hierarchyIntType", (int)HierarchyIntegrationType.AssortmentProduct));
+               dbParameters.Add(new DbIntParameter("hierarchyIntType", AssortmentProductCategory.IntType));
                break;
          }
          // This is the same text as the GetValue query; here the Color column is read as well.
@@ -369,7 +368,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
                     and TemporaryAssortmentToCustomerChangeRequest.HIE_ID_Category is Prod2Hierarchy.HIE_ID
                     and TemporaryAssortmentToCustomerChangeRequest.HIN_ID_Category is Prod2Hierarchy.HIN_ID
                    join Hierarchy as TypologyHierarchy
-                     on TypologyHierarchy.HIE_IntType = {(int)HierarchyIntegrationType.AssortmentTypology}
+                     on TypologyHierarchy.HIE_IntType = {AssortmentTypology.IntType}
                     and TypologyHierarchy.ST_ID = CustomerST.ST_ID
                     and TypologyHierarchy.HIE_ID = coalesce(TemporaryAssortmentToCustomerChangeRequest.HIE_ID_Typology, 
                                                             AssortmentToCustomerChangeRequest.HIE_ID_Typology, 

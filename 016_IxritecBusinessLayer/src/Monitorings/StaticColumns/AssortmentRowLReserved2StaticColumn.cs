@@ -1,5 +1,4 @@
 using System.Linq;
-using Ixritec.BusinessLayer.Common.File;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Products;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.Linq;
-using Ixritec.BusinessLayer.Common.File;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Products;
 

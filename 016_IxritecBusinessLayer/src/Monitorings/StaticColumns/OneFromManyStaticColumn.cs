@@ -1,6 +1,4 @@
 using System.Data.SqlClient;
-using Ixritec.BusinessLayer.AFS.Services.Database;
-using Ixritec.BusinessLayer.Factories;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.BusinessLayer.Monitorings.StaticColumns

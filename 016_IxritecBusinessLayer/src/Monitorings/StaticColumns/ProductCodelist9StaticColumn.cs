@@ -1,4 +1,3 @@
-using Ixritec.BusinessLayer.Databases;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.BusinessLayer.Monitorings.StaticColumns

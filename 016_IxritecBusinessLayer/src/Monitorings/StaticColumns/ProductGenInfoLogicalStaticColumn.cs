@@ -1,4 +1,3 @@
-using Ixritec.BusinessLayer.Exceptions;
 using Ixritec.BusinessLayer.GeneralInfo;
 using Ixritec.BusinessLayer.Products;
 

@@ -1,7 +1,5 @@
 using System.Linq;
-using Ixritec.BusinessLayer.Exceptions;
 using Ixritec.BusinessLayer.GeneralInfo;
-using Ixritec.BusinessLayer.Monitorings.Answers;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.BusinessLayer.Monitorings.StaticColumns

@@ -6,7 +6,6 @@ using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure.Printing;
-using Ixritec.BusinessLayer.Internal;
 using Ixritec.BusinessLayer.PosMaterials.PosAudits.Repository;
 using Ixritec.BusinessLayer.PrintTemplates;
 using EventHandler=System.EventHandler;

@@ -1,5 +1,3 @@
-using DalleZo.Core.Implementations.Mvp;
-using DalleZo.Core.Interfaces.Mvp;
 
 namespace Ixritec.BusinessLayer.PosMaterials.PosAudits
 {

@@ -18,7 +18,7 @@ namespace Ixritec.BusinessLayer.Products.Repository
         internal ProductsModuleConfiguration()
             :base(ConfigName, 
                 ActualVersion, 
-                resourcePath: "Ixritec.BusinessLayer.Products.CommonHFEConfiguration.ProductsModuleConfiguration.ProductsModuleConfiguration.json")
+                defaultConfigPath: "Ixritec.BusinessLayer.Products.CommonHFEConfiguration.ProductsModuleConfiguration.ProductsModuleConfiguration.json")
         {
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Linq;
-using Ixritec.BusinessLayer.Exceptions;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Database.IdGenerator;

@@ -9,8 +9,6 @@ using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Exceptions.Configurations;
-using Ixritec.BusinessLayer.Infrastructure.Validations;
-using Ixritec.BusinessLayer.Orders;
 using Ixritec.BusinessLayer.Users;
 
 namespace Ixritec.BusinessLayer.ReceivablePayments.Repository

@@ -8,7 +8,6 @@ using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.GeneralInfo.GenInfoDefinitions;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Database.Statements.Statements;
 using Ixritec.BusinessLayer.Locations;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.SalesTeams;

@@ -7,7 +7,6 @@ using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Database.IdGenerator;
-using Ixritec.BusinessLayer.Sales;
 using Ixritec.BusinessLayer.WorkingDay;
 
 namespace Ixritec.BusinessLayer.Tasks.Repository

@@ -1,5 +1,4 @@
 using Ixritec.Sync.DataCommon.Database;
-using Ixritec.Sync.DataReading.Database;
 
 namespace Ixritec.Sync.Client.Core.EventRunning.EventScriptGetting
 {

@@ -89,10 +89,10 @@ namespace DalleZo.Core.Implementations.Android.NetworkCommunication
 			if (netInfo != null && netInfo.IsConnectedOrConnecting)
 			{
 				// Any connected type other than Wi-Fi, such as Ethernet or Bluetooth, is reported
-				// as ConnectedMobile.
+				// as ConnectedData.
 				status = netInfo.Type == ConnectivityType.Wifi
-					? NetworkState.ConnectedWiFi
-					: NetworkState.ConnectedMobile;
+					? NetworkState.ConnectedWifi
+					: NetworkState.ConnectedData;
 			}
 			else
 			{

@@ -8,6 +8,8 @@ namespace DalleZo.Core.Implementations.Android.NetworkCommunication
         Unknown,
         ConnectedWifi,
         ConnectedData,
-        Disconnected
+        Disconnected,
+        Unavailable = Disconnected,
+        NotReachable = Disconnected
     }
 }

@@ -13,6 +13,7 @@ namespace ExcelToIntermecPrintEngine.Core.Parsers.Date
         Hour,
         Minute,
         Second,
-        Ampm
+        Ampm,
+        Unknown
     }
 }

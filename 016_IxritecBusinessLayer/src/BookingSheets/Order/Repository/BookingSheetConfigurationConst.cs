@@ -7,6 +7,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
     internal class BookingSheetConfigurationConst
     {
         internal const string ConfigNameBookingSheet = "BookingSheet";
+        internal const string Configuration = "Configuration";
         internal const string Customization = "Customization";
         internal const string ProductList = "ProductList";
 

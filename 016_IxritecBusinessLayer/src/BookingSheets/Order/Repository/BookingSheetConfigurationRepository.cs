@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using Ixritec.BusinessLayer.BookingSheets.Order.Repository.ValidationRepository;
+using static Ixritec.BusinessLayer.BookingSheets.Order.Repository.ValidationRepository;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
@@ -39,13 +39,13 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
         internal BookingSheetConfigurationRepository()
         {
             // The embedded default document is loaded lazily, on first use only.
-            _defaultConfiguration =new Lazy<XDocument>(()=> GetDocumentXml("Ixritec.BusinessLayer.BookingSheets.CommonHFEConfiguration.BookingSheetConfiguration.xml"));
+            _defaultConfiguration =new Lazy<XDocument>(()=> XmlConfigurationRepository.GetDocumentXml("Ixritec.BusinessLayer.BookingSheets.CommonHFEConfiguration.BookingSheetConfiguration.xml"));
             InitConfiguration();
         }
 
         internal void InitConfiguration()
         {
-            var completeInit = InitConfiguration(ConfigNameBookingSheet, out _configurationDocument, out _customizationDocument);
+            var completeInit = XmlConfigurationRepository.InitConfiguration(ConfigNameBookingSheet, out _configurationDocument, out _customizationDocument);
             // A document counts as corrupted only when initialization failed and that document did
             // not load. If init failed but both documents loaded, neither flag is set.
             _corruptedConfiguration = !completeInit && _configurationDocument == null;
@@ -63,7 +63,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
         internal BookingSheetConfigurationError CheckConfigurationValidation()
         {
             var bsError = BookingSheetConfigurationError.EverythingOk;
-            var version = _configurationDocument != null? GetConfigurationVersion(_configurationDocument, Configuration): null;
+            var version = _configurationDocument != null? XmlConfigurationRepository.GetConfigurationVersion(_configurationDocument, Configuration): null;
 
             if (_corruptedConfiguration)
             {
@@ -90,7 +90,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
                 bsError = CheckMissingCustomizationOrElements();
             }
 
-            if (bsError == BookingSheetConfigurationError.EverythingOk && IsConfigurationVersionHigher(version, ActualVersion))
+            if (bsError == BookingSheetConfigurationError.EverythingOk && XmlConfigurationRepository.IsConfigurationVersionHigher(version, ActualVersion))
             {
                 bsError = BookingSheetConfigurationError.ConfigurationVersionHigherThanExpected;
             }
@@ -186,7 +186,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
                 var customElement = GetCustomInitialSetOfBasePriceElement(extensionId);
                 if (customElement != null)
                 {
-                    customSqlParameters = GetCustomConfigurationSqlParameters(customElement, null);
+                    customSqlParameters = XmlConfigurationRepository.GetCustomConfigurationSqlParameters(customElement, null);
                 }
                 else
                 {
@@ -223,7 +223,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
                             break;
                     }
 
-                    var validationResultType = GetValidationResultType(xElement.Attribute("Type"));
+                    var validationResultType = XmlConfigurationRepository.GetValidationResultType(xElement.Attribute("Type"));
 
                     if (bookingSheetOrderProductValidationFailure.HasValue && validationResultType.HasValue)
                     {

@@ -9,9 +9,6 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
     using Ixritec.BusinessLayer.BookingSheets.Definition;
     using Ixritec.BusinessLayer.Codelists;
     using Ixritec.BusinessLayer.Users;
-    using Ixritec.BusinessLayer.PrintTemplates.Definition;
-    using Ixritec.BusinessLayer.PrintTemplates.Definition.ParameterDefinitions;
-    using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers.Collections;
     using Ixritec.BusinessLayer.Infrastructure.Database.IdGenerator;
 
     /// <summary>
@@ -1114,12 +1111,12 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
                                                             new DbStringParameter("bsOrderHeaderReservedText2", tReserved2, true),
                                                             new DbIntParameter("bsOrderHeaderReservedNumber2", lReserved2),
                                                             new DbDecimalParameter("bsOrderHeaderReservedDecimal2", nReserved2),
-                                                            new DbIntParameter("bsCodelist1", (int)Codelist.CodelistOfBookingSheetInHeader1),
-                                                            new DbIntParameter("bsCodelist2", (int)Codelist.CodelistOfBookingSheetInHeader2),
-                                                            new DbIntParameter("bsCodelist3", (int)Codelist.CodelistOfBookingSheetInHeader3),
-                                                            new DbIntParameter("bsCodelist4", (int)Codelist.CodelistOfBookingSheetInHeader4),
-                                                            new DbIntParameter("bsCodelist5", (int)Codelist.CodelistOfBookingSheetInHeader5),
-                                                            new DbIntParameter("bsCodelist6", (int)Codelist.CodelistOfBookingSheetInHeader6),
+                                                            new DbIntParameter("bsCodelist1", (int)CodelistItemId.BookingSheetOrderCodelist1),
+                                                            new DbIntParameter("bsCodelist2", (int)CodelistItemId.BookingSheetOrderCodelist2),
+                                                            new DbIntParameter("bsCodelist3", (int)CodelistItemId.BookingSheetOrderCodelist3),
+                                                            new DbIntParameter("bsCodelist4", (int)CodelistItemId.BookingSheetOrderCodelist4),
+                                                            new DbIntParameter("bsCodelist5", (int)CodelistItemId.BookingSheetOrderCodelist5),
+                                                            new DbIntParameter("bsCodelist6", (int)CodelistItemId.BookingSheetOrderCodelist6),
                                                             new DbStringParameter("bsOrderStatus", status.HasValue ? bookingSheetOrderStatusToDbValueConverter.Convert(status.Value) : null, true),
                                                             new DbDateTimeParameter("bsDatetime", datetime),
                                                             new DbIntParameter("customerId", bookingSheetOrder.Customer.CustomerInternalId),
@@ -1127,17 +1124,17 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
                                                             new DbStringParameter("customerContactName", contactName, true),
                                                             new DbBlobParamter("customerContactSignature", contactSignature, true),
                                                             new DbStringParameter("bsOrderHeaderCodelist1", codelistItem1 != null ? codelistItem1.Value : null, true),
-                                                            new DbStringParameter("bsOrderHeaderCodelist1Id", codelistItem1 != null ? string.Format("{0}_{1}", (int)Codelist.CodelistOfBookingSheetInHeader1, codelistItem1.CodelistItemInternalId) : null, true),
+                                                            new DbStringParameter("bsOrderHeaderCodelist1Id", codelistItem1 != null ? string.Format("{0}_{1}", (int)CodelistItemId.BookingSheetOrderCodelist1, codelistItem1.CodelistItemInternalId) : null, true),
                                                             new DbStringParameter("bsOrderHeaderCodelist2", codelistItem2 != null ? codelistItem2.Value : null, true),
-                                                            new DbStringParameter("bsOrderHeaderCodelist2Id", codelistItem2 != null ? string.Format("{0}_{1}", (int)Codelist.CodelistOfBookingSheetInHeader2, codelistItem2.CodelistItemInternalId) : null, true),
+                                                            new DbStringParameter("bsOrderHeaderCodelist2Id", codelistItem2 != null ? string.Format("{0}_{1}", (int)CodelistItemId.BookingSheetOrderCodelist2, codelistItem2.CodelistItemInternalId) : null, true),
                                                             new DbStringParameter("bsOrderHeaderCodelist3", codelistItem3 != null ? codelistItem3.Value : null, true),
-                                                            new DbStringParameter("bsOrderHeaderCodelist3Id", codelistItem3 != null ? string.Format("{0}_{1}", (int)Codelist.CodelistOfBookingSheetInHeader3, codelistItem3.CodelistItemInternalId) : null, true),
+                                                            new DbStringParameter("bsOrderHeaderCodelist3Id", codelistItem3 != null ? string.Format("{0}_{1}", (int)CodelistItemId.BookingSheetOrderCodelist3, codelistItem3.CodelistItemInternalId) : null, true),
                                                             new DbStringParameter("bsOrderHeaderCodelist4", codelistItem4 != null ? codelistItem4.Value : null, true),
-                                                            new DbStringParameter("bsOrderHeaderCodelist4Id", codelistItem4 != null ? string.Format("{0}_{1}", (int)Codelist.CodelistOfBookingSheetInHeader4, codelistItem4.CodelistItemInternalId) : null, true),
+                                                            new DbStringParameter("bsOrderHeaderCodelist4Id", codelistItem4 != null ? string.Format("{0}_{1}", (int)CodelistItemId.BookingSheetOrderCodelist4, codelistItem4.CodelistItemInternalId) : null, true),
                                                             new DbStringParameter("bsOrderHeaderCodelist5", codelistItem5 != null ? codelistItem5.Value : null, true),
-                                                            new DbStringParameter("bsOrderHeaderCodelist5Id", codelistItem5 != null ? string.Format("{0}_{1}", (int)Codelist.CodelistOfBookingSheetInHeader5, codelistItem5.CodelistItemInternalId) : null, true),
+                                                            new DbStringParameter("bsOrderHeaderCodelist5Id", codelistItem5 != null ? string.Format("{0}_{1}", (int)CodelistItemId.BookingSheetOrderCodelist5, codelistItem5.CodelistItemInternalId) : null, true),
                                                             new DbStringParameter("bsOrderHeaderCodelist6", codelistItem6 != null ? codelistItem6.Value : null, true),
-                                                            new DbStringParameter("bsOrderHeaderCodelist6Id", codelistItem6 != null ? string.Format("{0}_{1}", (int)Codelist.CodelistOfBookingSheetInHeader6, codelistItem6.CodelistItemInternalId) : null, true),
+                                                            new DbStringParameter("bsOrderHeaderCodelist6Id", codelistItem6 != null ? string.Format("{0}_{1}", (int)CodelistItemId.BookingSheetOrderCodelist6, codelistItem6.CodelistItemInternalId) : null, true),
                                                             new DbStringParameter("bsOrderHeaderNote", note, true),
                                                             new DbDecimalParameter("bsOrderHeaderSuggestedTotal", suggestedTotal),
                                                             new DbDecimalParameter("bsOrderHeaderFinalTotal", finalTotal));
@@ -1160,12 +1157,12 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
             // matched against the same six list ids as the sheet codelists.
             DatabaseContext.Current.Database.ExecuteNonQuery(InsertPrintingFinalBookingSheetOrderHeaderViewStatement, true,
                                                             new DbIntParameter("bsOrderHeaderId", finalBookingSheetOrder.BookingSheetOrderInternalId.Value),
-                                                            new DbIntParameter("bsCodelist1", (int)Codelist.CodelistOfBookingSheetInHeader1),
-                                                            new DbIntParameter("bsCodelist2", (int)Codelist.CodelistOfBookingSheetInHeader2),
-                                                            new DbIntParameter("bsCodelist3", (int)Codelist.CodelistOfBookingSheetInHeader3),
-                                                            new DbIntParameter("bsCodelist4", (int)Codelist.CodelistOfBookingSheetInHeader4),
-                                                            new DbIntParameter("bsCodelist5", (int)Codelist.CodelistOfBookingSheetInHeader5),
-                                                            new DbIntParameter("bsCodelist6", (int)Codelist.CodelistOfBookingSheetInHeader6),
+                                                            new DbIntParameter("bsCodelist1", (int)CodelistItemId.BookingSheetOrderCodelist1),
+                                                            new DbIntParameter("bsCodelist2", (int)CodelistItemId.BookingSheetOrderCodelist2),
+                                                            new DbIntParameter("bsCodelist3", (int)CodelistItemId.BookingSheetOrderCodelist3),
+                                                            new DbIntParameter("bsCodelist4", (int)CodelistItemId.BookingSheetOrderCodelist4),
+                                                            new DbIntParameter("bsCodelist5", (int)CodelistItemId.BookingSheetOrderCodelist5),
+                                                            new DbIntParameter("bsCodelist6", (int)CodelistItemId.BookingSheetOrderCodelist6),
                                                             new DbStringParameter("bsStatusSuggested", bookingSheetOrderStatusToDbValueConverter.Convert(BookingSheetOrderStatus.Suggested), true),
                                                             new DbStringParameter("bsStatusCancelled", bookingSheetOrderStatusToDbValueConverter.Convert(BookingSheetOrderStatus.Cancelled), true));
         }
@@ -1182,12 +1179,12 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
             // chosen by the stored status.
             DatabaseContext.Current.Database.ExecuteNonQuery(InsertPrintingFinalBookingSheetOrderHeaderViewStatement, true,
                                                             new DbIntParameter("bsOrderHeaderId", finalOfficialBookingSheetOrder.BookingSheetOrderInternalId.Value),
-                                                            new DbIntParameter("bsCodelist1", (int)Codelist.CodelistOfBookingSheetInHeader1),
-                                                            new DbIntParameter("bsCodelist2", (int)Codelist.CodelistOfBookingSheetInHeader2),
-                                                            new DbIntParameter("bsCodelist3", (int)Codelist.CodelistOfBookingSheetInHeader3),
-                                                            new DbIntParameter("bsCodelist4", (int)Codelist.CodelistOfBookingSheetInHeader4),
-                                                            new DbIntParameter("bsCodelist5", (int)Codelist.CodelistOfBookingSheetInHeader5),
-                                                            new DbIntParameter("bsCodelist6", (int)Codelist.CodelistOfBookingSheetInHeader6),
+                                                            new DbIntParameter("bsCodelist1", (int)CodelistItemId.BookingSheetOrderCodelist1),
+                                                            new DbIntParameter("bsCodelist2", (int)CodelistItemId.BookingSheetOrderCodelist2),
+                                                            new DbIntParameter("bsCodelist3", (int)CodelistItemId.BookingSheetOrderCodelist3),
+                                                            new DbIntParameter("bsCodelist4", (int)CodelistItemId.BookingSheetOrderCodelist4),
+                                                            new DbIntParameter("bsCodelist5", (int)CodelistItemId.BookingSheetOrderCodelist5),
+                                                            new DbIntParameter("bsCodelist6", (int)CodelistItemId.BookingSheetOrderCodelist6),
                                                             new DbStringParameter("bsStatusSuggested", bookingSheetOrderStatusToDbValueConverter.Convert(BookingSheetOrderStatus.Suggested), true),
                                                             new DbStringParameter("bsStatusCancelled", bookingSheetOrderStatusToDbValueConverter.Convert(BookingSheetOrderStatus.Cancelled), true));
         }
@@ -1225,37 +1222,37 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
                                                              bookingSheetactGroupCodelist1Item != null ? bookingSheetactGroupCodelist1Item.Value : null, true),
                                                              new DbStringParameter("bsProductGroupCodelist1Id",
                                                              bookingSheetactGroupCodelist1Item != null ? string.Format("{0}_{1}",
-                                                             (int)Codelist.CodelistOfBookingSheetInHeader1, bookingSheetactGroupCodelist1Item.CodelistItemInternalId) :
+                                                             (int)CodelistItemId.BookingSheetOrderCodelist1, bookingSheetactGroupCodelist1Item.CodelistItemInternalId) :
                                                              null, true),
                                                              new DbStringParameter("bsProductGroupCodelist2",
                                                              bookingSheetactGroupCodelist2Item != null ? bookingSheetactGroupCodelist2Item.Value : null, true),
                                                              new DbStringParameter("bsProductGroupCodelist2Id",
                                                              bookingSheetactGroupCodelist2Item != null ? string.Format("{0}_{1}",
-                                                             (int)Codelist.CodelistOfBookingSheetInHeader2, bookingSheetactGroupCodelist2Item.CodelistItemInternalId) :
+                                                             (int)CodelistItemId.BookingSheetOrderCodelist2, bookingSheetactGroupCodelist2Item.CodelistItemInternalId) :
                                                              null, true),
                                                              new DbStringParameter("bsProductGroupCodelist3",
                                                              bookingSheetactGroupCodelist3Item != null ? bookingSheetactGroupCodelist3Item.Value : null, true),
                                                              new DbStringParameter("bsProductGroupCodelist3Id",
                                                              bookingSheetactGroupCodelist3Item != null ? string.Format("{0}_{1}",
-                                                             (int)Codelist.CodelistOfBookingSheetInHeader3, bookingSheetactGroupCodelist3Item.CodelistItemInternalId) :
+                                                             (int)CodelistItemId.BookingSheetOrderCodelist3, bookingSheetactGroupCodelist3Item.CodelistItemInternalId) :
                                                              null, true),
                                                              new DbStringParameter("bsProductGroupCodelist4",
                                                              bookingSheetactGroupCodelist4Item != null ? bookingSheetactGroupCodelist4Item.Value : null, true),
                                                              new DbStringParameter("bsProductGroupCodelist4Id",
                                                              bookingSheetactGroupCodelist4Item != null ? string.Format("{0}_{1}",
-                                                             (int)Codelist.CodelistOfBookingSheetInHeader4, bookingSheetactGroupCodelist4Item.CodelistItemInternalId) :
+                                                             (int)CodelistItemId.BookingSheetOrderCodelist4, bookingSheetactGroupCodelist4Item.CodelistItemInternalId) :
                                                              null, true),
                                                              new DbStringParameter("bsProductGroupCodelist5",
                                                              bookingSheetactGroupCodelist5Item != null ? bookingSheetactGroupCodelist5Item.Value : null, true),
                                                              new DbStringParameter("bsProductGroupCodelist5Id",
                                                              bookingSheetactGroupCodelist5Item != null ? string.Format("{0}_{1}",
-                                                             (int)Codelist.CodelistOfBookingSheetInHeader5, bookingSheetactGroupCodelist5Item.CodelistItemInternalId) :
+                                                             (int)CodelistItemId.BookingSheetOrderCodelist5, bookingSheetactGroupCodelist5Item.CodelistItemInternalId) :
                                                              null, true),
                                                              new DbStringParameter("bsProductGroupCodelist6",
                                                              bookingSheetactGroupCodelist6Item != null ? bookingSheetactGroupCodelist6Item.Value : null, true),
                                                              new DbStringParameter("bsProductGroupCodelist6Id",
                                                              bookingSheetactGroupCodelist6Item != null ? string.Format("{0}_{1}",
-                                                             (int)Codelist.CodelistOfBookingSheetInHeader6, bookingSheetactGroupCodelist6Item.CodelistItemInternalId) :
+                                                             (int)CodelistItemId.BookingSheetOrderCodelist6, bookingSheetactGroupCodelist6Item.CodelistItemInternalId) :
                                                              null, true),
                                                              new DbStringParameter("bsProductGroupReservedText", bookingSheetProductGroup.TextField, true),
                                                              new DbIntParameter("bsProductGroupReservedNumber", bookingSheetProductGroup.IntegerField),
@@ -1305,17 +1302,17 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
                                                              new DbDecimalParameter("discountValue", discountValue),
                                                              new DbDateTimeParameter("dateOfPayment", dateOfPayment),
                                                              new DbStringParameter("bsOrderItemCodelist1", bookingSheetOrderItemCodelist1Item != null ? bookingSheetOrderItemCodelist1Item.Value : null, true),
-                                                             new DbStringParameter("bsOrderItemCodelist1Id", bookingSheetOrderItemCodelist1Item != null ? string.Format("{0}_{1}", (int)Codelist.CodelistOfBookingSheetInHeader1, bookingSheetOrderItemCodelist1Item.CodelistItemInternalId) : null, true),
+                                                             new DbStringParameter("bsOrderItemCodelist1Id", bookingSheetOrderItemCodelist1Item != null ? string.Format("{0}_{1}", (int)CodelistItemId.BookingSheetOrderCodelist1, bookingSheetOrderItemCodelist1Item.CodelistItemInternalId) : null, true),
                                                              new DbStringParameter("bsOrderItemCodelist2", bookingSheetOrderItemCodelist2Item != null ? bookingSheetOrderItemCodelist2Item.Value : null, true),
-                                                             new DbStringParameter("bsOrderItemCodelist2Id", bookingSheetOrderItemCodelist2Item != null ? string.Format("{0}_{1}", (int)Codelist.CodelistOfBookingSheetInHeader2, bookingSheetOrderItemCodelist2Item.CodelistItemInternalId) : null, true),
+                                                             new DbStringParameter("bsOrderItemCodelist2Id", bookingSheetOrderItemCodelist2Item != null ? string.Format("{0}_{1}", (int)CodelistItemId.BookingSheetOrderCodelist2, bookingSheetOrderItemCodelist2Item.CodelistItemInternalId) : null, true),
                                                              new DbStringParameter("bsOrderItemCodelist3", bookingSheetOrderItemCodelist3Item != null ? bookingSheetOrderItemCodelist3Item.Value : null, true),
-                                                             new DbStringParameter("bsOrderItemCodelist3Id", bookingSheetOrderItemCodelist3Item != null ? string.Format("{0}_{1}", (int)Codelist.CodelistOfBookingSheetInHeader3, bookingSheetOrderItemCodelist3Item.CodelistItemInternalId) : null, true),
+                                                             new DbStringParameter("bsOrderItemCodelist3Id", bookingSheetOrderItemCodelist3Item != null ? string.Format("{0}_{1}", (int)CodelistItemId.BookingSheetOrderCodelist3, bookingSheetOrderItemCodelist3Item.CodelistItemInternalId) : null, true),
                                                              new DbStringParameter("bsOrderItemCodelist4", bookingSheetOrderItemCodelist4Item != null ? bookingSheetOrderItemCodelist4Item.Value : null, true),
-                                                             new DbStringParameter("bsOrderItemCodelist4Id", bookingSheetOrderItemCodelist4Item != null ? string.Format("{0}_{1}", (int)Codelist.CodelistOfBookingSheetInHeader4, bookingSheetOrderItemCodelist4Item.CodelistItemInternalId) : null, true),
+                                                             new DbStringParameter("bsOrderItemCodelist4Id", bookingSheetOrderItemCodelist4Item != null ? string.Format("{0}_{1}", (int)CodelistItemId.BookingSheetOrderCodelist4, bookingSheetOrderItemCodelist4Item.CodelistItemInternalId) : null, true),
                                                              new DbStringParameter("bsOrderItemCodelist5", bookingSheetOrderItemCodelist5Item != null ? bookingSheetOrderItemCodelist5Item.Value : null, true),
-                                                             new DbStringParameter("bsOrderItemCodelist5Id", bookingSheetOrderItemCodelist5Item != null ? string.Format("{0}_{1}", (int)Codelist.CodelistOfBookingSheetInHeader5, bookingSheetOrderItemCodelist5Item.CodelistItemInternalId) : null, true),
+                                                             new DbStringParameter("bsOrderItemCodelist5Id", bookingSheetOrderItemCodelist5Item != null ? string.Format("{0}_{1}", (int)CodelistItemId.BookingSheetOrderCodelist5, bookingSheetOrderItemCodelist5Item.CodelistItemInternalId) : null, true),
                                                              new DbStringParameter("bsOrderItemCodelist6", bookingSheetOrderItemCodelist6Item != null ? bookingSheetOrderItemCodelist6Item.Value : null, true),
-                                                             new DbStringParameter("bsOrderItemCodelist6Id", bookingSheetOrderItemCodelist6Item != null ? string.Format("{0}_{1}", (int)Codelist.CodelistOfBookingSheetInHeader6, bookingSheetOrderItemCodelist6Item.CodelistItemInternalId) : null, true),
+                                                             new DbStringParameter("bsOrderItemCodelist6Id", bookingSheetOrderItemCodelist6Item != null ? string.Format("{0}_{1}", (int)CodelistItemId.BookingSheetOrderCodelist6, bookingSheetOrderItemCodelist6Item.CodelistItemInternalId) : null, true),
                                                              new DbStringParameter("bsOrderItemReservedText", bookingSheetOrderItem.InternalTextField, true),
                                                              new DbIntParameter("bsOrderItemReservedNumber", bookingSheetOrderItem.InternalIntegerField),
                                                              new DbDecimalParameter("bsOrderItemReservedDecimal", bookingSheetOrderItem.InternalDecimalField),

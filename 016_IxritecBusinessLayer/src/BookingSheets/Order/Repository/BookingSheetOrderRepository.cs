@@ -2158,7 +2158,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
         /// value. The parameter is named for a booking sheet, but every caller here passes the
         /// order's header id.
         /// </summary>
-        internal static void DeleteBookingSheetOrderEditableRecipientsForBookingSheet(int bookingSheetInternalId)
+        internal void DeleteBookingSheetOrderEditableRecipientsForBookingSheet(int bookingSheetInternalId)
         {
             // This statement runs with the flag set to true, while the recipient statements use
             // false.

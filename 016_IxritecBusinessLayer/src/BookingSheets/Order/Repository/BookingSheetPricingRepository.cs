@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Ixritec.BusinessLayer.BookingSheets.Configuration;
 using Ixritec.BusinessLayer.BookingSheets.Definition;
-using Ixritec.BusinessLayer.GlobalSearch;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Products;
 using DbC = Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;

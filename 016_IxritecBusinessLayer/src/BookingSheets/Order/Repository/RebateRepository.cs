@@ -1,7 +1,5 @@
 using System;
-using Ixritec.BusinessLayer.BookingSheets.Configuration;
 using Ixritec.BusinessLayer.BookingSheets.Definition;
-using Ixritec.BusinessLayer.GlobalSearch;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Products;
 using DbC = Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
@@ -39,7 +37,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
                 {
                     switch (bookingSheetProductGroup.RebateType)
                     {
-                        case RebateType.Percent:
+                        case RebateType.VariableRate:
 
                             // A percent rebate applies to the quantity, capped at RebateCap. For
                             // example, with a value of 0.5, sumQty 120 and a cap of 100, the

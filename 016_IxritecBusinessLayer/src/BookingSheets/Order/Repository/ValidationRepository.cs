@@ -116,11 +116,11 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
 
                     foreach (BookingSheetOrderProductValidationParameters validation in _bookingSheetOrderProductValidationParameters)
                     {
-                        if (validation.BookingSheetOrderProductValidationFailure == BookingSheetOrderProductValidationFailure._Invalid)
+                        if (validation.BookingSheetOrderProductValidationFailure == BookingSheetOrderProductValidationFailure.ConfirmedQuantityIsDifferentThanSuggestedQuantity)
                         {
                             // The comparison is on nullable values. A product with SuggestedQty 5
                             // and no ConfirmedQty counts as different, while 5 and 5 does not.
-                            // Each parameter entry of the _Invalid kind adds its own result with
+                            // Each parameter entry of this kind adds its own result with
                             // that entry's severity.
                             if (bookingSheetOrderProduct.SuggestedQty != bookingSheetOrderProduct.ConfirmedQty)
                             {
@@ -158,7 +158,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
 
                     foreach (BookingSheetOrderProductValidationParameters validation in _bookingSheetOrderProductValidationParameters)
                     {
-                        if (validation.BookingSheetOrderProductValidationFailure == BookingSheetOrderProductValidationFailure._Invalid)
+                        if (validation.BookingSheetOrderProductValidationFailure == BookingSheetOrderProductValidationFailure.ConfirmedQuantityIsDifferentThanSuggestedQuantity)
                         {
                             if (bookingSheetOrderProduct.SuggestedQty != bookingSheetOrderProduct.ConfirmedQty)
                             {
@@ -398,9 +398,9 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
             var signatureRequired = bookingSheetOrder.BookingSheetDefinition.SignatureRequired;
 
             // Only a SuggestedBookingSheetOrder has a SaveStatus here. Every other order type
-            // falls back to None, so the signature is checked only for suggested orders being
+            // gives null, so the signature is checked only for suggested orders being
             // saved as Final on a definition that requires a signature.
-            if ((((bookingSheetOrder as SuggestedBookingSheetOrder)?.SaveStatus) ?? BookingSheetOrderStatus.None).Equals(BookingSheetOrderStatus.Final) && signatureRequired)
+            if (((bookingSheetOrder as SuggestedBookingSheetOrder)?.SaveStatus).Equals(BookingSheetOrderStatus.Final) && signatureRequired)
             {
                 // Only null is tested. An empty contact name or an empty signature array passes
                 // this check.

@@ -142,10 +142,10 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
 
 						var idGenerator = new DatabaseIdGenerator( activity.User.Device );
 						string stornoId;
-						// With Document range the cancellation number comes from the same sequence
+						// With Original range the cancellation number comes from the same sequence
 						// as compensation numbers; otherwise from a separate cancellation
 						// sequence.
-						if( Configuration.CompensationCancellationRange == CompensationCancellationRange.Document )
+						if( Configuration.CompensationCancellationRange == CancellationRange.Original )
 						{
 							stornoId = idGenerator.GenerateTabIdWithPrefix( DatabaseTable.CompensationId );
 						}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using Ixritec.BusinessLayer.Codelists;
-using Ixritec.BusinessLayer.Codelists.Repository;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
@@ -95,7 +94,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
         {
             if (_compensationType != null)
             {
-                var success = _documentConfigurationRepository.InitConfiguration((int)ConfigurationDocumentType.Compensation, _compensationType.CodelistItemInternalId, out _configurationDocument, out _customizationDocument);
+                var success = _documentConfigurationRepository.InitConfiguration((int)CodelistItemId.CompensationType, _compensationType.CodelistItemInternalId, out _configurationDocument, out _customizationDocument);
                 // A configuration counts as corrupted only when loading reported failure and also
                 // left the document null. A failed load that still produced a document keeps that
                 // document and is not flagged here.
@@ -180,8 +179,8 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
         /// into a null result, so callers cannot tell a failure apart from a query that returned no
         /// rows.
         /// </summary>
-        internal DbDataReaderRow GetResultCustomSqlStatement(string sqlStatement, int? productInternalId,
-            int? compensationItemInternalId)
+        internal DbDataReaderRow GetResultCustomSqlStatement(string sqlStatement, int? productInternalId = null,
+            int? compensationItemInternalId = null)
         {
             DbDataReaderRow result = null;
 
@@ -244,7 +243,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
         /// Returns false on any exception, including failures while preparing product data. The
         /// caller's extra parameters come first, followed by the standard set.
         /// </summary>
-        internal bool ExecuteCustomSqlStatement(string sqlStatement, int? productInternalId, int? compensationItemInternalId, params DbParameter[] addParameters)
+        internal bool ExecuteCustomSqlStatement(string sqlStatement, int? productInternalId = null, int? compensationItemInternalId = null, params DbParameter[] addParameters)
         {
             var success = true;
 

@@ -2,7 +2,6 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
 {
     using Ixritec.BusinessLayer.Customers;
     using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-    using Ixritec.BusinessLayer.Infrastructure.Database.Repository;
     using Ixritec.BusinessLayer.Products;
 
     internal class CompensationInitializationRepository

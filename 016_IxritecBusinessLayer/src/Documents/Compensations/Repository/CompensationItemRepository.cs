@@ -5,7 +5,6 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
 
     using Ixritec.BusinessLayer.Documents.Orders;
     using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-    using Ixritec.BusinessLayer.Infrastructure.Database.Repository;
     using Ixritec.BusinessLayer.Infrastructure.Pricing.Calculators;
     using Ixritec.BusinessLayer.Infrastructure.Pricing.Database.Repository;
     using Ixritec.BusinessLayer.Infrastructure.Pricing.Documents;
@@ -121,9 +120,9 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
                 {
                     // A null type counts as CompensationLine. Any other stored value, not only the
                     // return-line value, becomes CompensationReturnLine.
-                    documentItem.DocumentItemIntType = (documentItemDataRow.GetIntValue("DocumentItemIntType") ?? (int)DocumentItemIntType.CompensationLine).Equals((int)DocumentItemIntType.CompensationLine)
-                        ? DocumentItemIntType.CompensationLine
-                        : DocumentItemIntType.CompensationReturnLine;
+                    documentItem.DocumentItemIntType = (documentItemDataRow.GetIntValue("DocumentItemIntType") ?? (int)DocumentItemIntType.Compensation).Equals((int)DocumentItemIntType.Compensation)
+                        ? DocumentItemIntType.Compensation
+                        : DocumentItemIntType.Compensated;
                     documentItem.DocumentItemType = documentItemDataRow.GetIntValue("DocumentItemType");
                     documentItem.Quantity = documentItemDataRow.GetDecimalValue("Quantity") ?? decimal.Zero;
                     documentItem.EachesPerUoM = documentItemDataRow.GetDecimalValue("EachesPerUoM") ?? decimal.Zero;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using Ixritec.BusinessLayer.Activities;
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
@@ -768,7 +769,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
                                                                 new DbStringParameter("orderInternalId", compensationInternalId),
                                                                 new DbIntParameter("userInternalId", activity.User.UserInternalId),
                                                                 new DbIntParameter("activityInternalId", activity.ActivityInternalId),
-                                                                new DbIntParameter("orderType", (int)DBHELPORDTYPE.COMPENSATION),
+                                                                new DbIntParameter("orderType", (int)CodelistItemId.CompensationType),
                                                                 new DbStringParameter("compensationStatusDraft", new CompensationStatusToDbValueConverter().Convert(CompensationStatus.Draft)),
                                                                 new DbIntParameter("orderCodelist1", 186),
                                                                 new DbIntParameter("orderCodelist2", 187),
@@ -788,7 +789,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
             DatabaseContext.Current.Database.ExecuteNonQuery(InitPrintingCompensationsViewForFinalStatement,
                                                                 true,
                                                                 new DbStringParameter("orderInternalId", compensationInternalId),
-                                                                new DbIntParameter("orderType", (int)DBHELPORDTYPE.COMPENSATION),
+                                                                new DbIntParameter("orderType", (int)CodelistItemId.CompensationType),
                                                                 new DbIntParameter("orderCodelist1", 186),
                                                                 new DbIntParameter("orderCodelist2", 187),
                                                                 new DbIntParameter("orderCodelist3", 188),
@@ -812,8 +813,8 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
             DatabaseContext.Current.Database.ExecuteNonQuery(InitPrintingCompensationsItemsForDraftViewStatement,
                                                                 true,
                                                                 new DbStringParameter("orderInternalId", compensationInternalId),
-                                                                new DbIntParameter("compensationRowType", (int)DBHELPORDROWTYPE.ORDERREJECT),
-                                                                new DbIntParameter("compensatedRowType", (int)DBHELPORDROWTYPE.ORDERREJECT_ORDERED),
+                                                                new DbIntParameter("compensationRowType", (int)CodelistItemId.CompensationRowType),
+                                                                new DbIntParameter("compensatedRowType", (int)CodelistItemId.CompensatedRowType),
                                                                 new DbIntParameter("compensatedIntType", 2),
                                                                 new DbIntParameter("compensationIntType", 3),
                                                                 new DbStringParameter("compensatedItemString", CompensatedItem),
@@ -835,8 +836,8 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
             DatabaseContext.Current.Database.ExecuteNonQuery(InitPrintingCompensationsItemsForFinalViewStatement,
                                                                 true,
                                                                 new DbStringParameter("orderInternalId", compensationInternalId),
-                                                                new DbIntParameter("compensationRowType", (int)DBHELPORDROWTYPE.ORDERREJECT),
-                                                                new DbIntParameter("compensatedRowType", (int)DBHELPORDROWTYPE.ORDERREJECT_ORDERED),
+                                                                new DbIntParameter("compensationRowType", (int)CodelistItemId.CompensationRowType),
+                                                                new DbIntParameter("compensatedRowType", (int)CodelistItemId.CompensatedRowType),
                                                                 new DbIntParameter("compensatedIntType", 2),
                                                                 new DbIntParameter("compensationIntType", 3),
                                                                 new DbStringParameter("compensatedItemString", CompensatedItem),

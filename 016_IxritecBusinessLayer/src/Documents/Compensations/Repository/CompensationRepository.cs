@@ -5,8 +5,6 @@ using Ixritec.BusinessLayer.Budgets;
 using Ixritec.BusinessLayer.Budgets.Repository;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Customers;
-using Ixritec.BusinessLayer.Documents.Compensations.Repository.Converters;
-using Ixritec.BusinessLayer.Documents.Orders.Editable;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
@@ -651,7 +649,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
                     compensatedItem.VATRate, compensatedItem.VAT, compensatedItem.VAT2Rate,
                     compensatedItem.VAT2, compensatedItem.VAT3Rate, compensatedItem.VAT3,
                     compensatedItem.ValueWithoutVAT,
-                    compensatedItem.Weight, compensatedItem.Volume, (int?) OrderItemType.Exchanged, reason,
+                    compensatedItem.Weight, compensatedItem.Volume, (int?) CompensationItemType.Compensated, reason,
                     compensatedItem.GetActualDiscountDesc(), compensatedItem.Codelist1Value, compensatedItem.Codelist2Value,
                     compensatedItem.Codelist3Value, compensatedItem.Codelist4Value,
                     compensatedItem.Codelist5Value, compensatedItem.Codelist6Value,
@@ -696,7 +694,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
                     compensationItem.VATRate,compensationItem.VAT, compensationItem.VAT2Rate,
                     compensationItem.VAT2, compensationItem.VAT3Rate, compensationItem.VAT3,
                     compensationItem.ValueWithoutVAT,
-                    compensationItem.Weight, compensationItem.Volume, (int?)OrderItemType.Damaged, reason, null,
+                    compensationItem.Weight, compensationItem.Volume, (int?)CompensationItemType.Compensation, reason, null,
                     compensationItem.Codelist1Value, compensationItem.Codelist2Value, compensationItem.Codelist3Value,
                     compensationItem.Codelist4Value, compensationItem.Codelist5Value, compensationItem.Codelist6Value,
                     compensationItem.TextField, compensationItem.IntegerField, compensationItem.DecimalField,

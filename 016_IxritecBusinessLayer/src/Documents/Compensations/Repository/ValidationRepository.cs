@@ -202,7 +202,7 @@ left outer join ProdPackU as AllPPU
             CompensationValidationResult compensationItemValidationResult = null;
             using (var compensationItems = DatabaseContext.Current.Database.ExecuteQuery(NotEmptyCompensationItemsStatement, true,
                 new DbStringParameter("compensationInternalId", _compensationDraft.TemporaryCompensationInternalId, true),
-                new DbIntParameter("cmpIntType", (int)CompensationItemType.Free)))
+                new DbIntParameter("cmpIntType", (int)CompensationItemType.Compensation)))
             {
                 // Each given item goes through GetCompensationItemValidation, so cached results
                 // are reused. Scanning stops at the first item with an Error. Before that, the
@@ -244,7 +244,7 @@ left outer join ProdPackU as AllPPU
             CompensationValidationResult compensatedItemValidationResult = null;
             using (var compensationItems = DatabaseContext.Current.Database.ExecuteQuery(NotEmptyCompensationItemsStatement, true,
                 new DbStringParameter("compensationInternalId", _compensationDraft.TemporaryCompensationInternalId, true),
-                new DbIntParameter("cmpIntType", (int)CompensationItemType.Return)))
+                new DbIntParameter("cmpIntType", (int)CompensationItemType.Compensated)))
             {
                 foreach (var compensationItem in compensationItems)
                 {
@@ -553,7 +553,7 @@ left outer join ProdPackU as AllPPU
         {
             if (_compensationDraft.Payer != null)
             {
-                if (_compensationDraft.Payer.Type == CustomerType.Customer)
+                if (_compensationDraft.Payer.Type == Customers.CustomerInfoType.Customer)
                 {
                     if (_compensationDraft.Payer.GetSTData(_compensationDraft.SalesTeam).HasCompensationsBlocked)
                     {
@@ -769,7 +769,7 @@ left outer join ProdPackU as AllPPU
             {
                 new DbStringParameter("compensationInternalId", _compensationDraft.TemporaryCompensationInternalId, true),
                 new DbIntParameter("compensationItemInternalId", compensationItemInternalId),
-                new DbIntParameter("compensationIntType", (int)CompensationItemType.Return)
+                new DbIntParameter("compensationIntType", (int)CompensationItemType.Compensated)
             };
 
             using (var sqlResult = DatabaseContext.Current.Database.ExecuteQueryTopOne(MinimumUomStatement, true, dbParameters.ToArray()))
@@ -793,7 +793,7 @@ left outer join ProdPackU as AllPPU
             {
                 new DbStringParameter("compensationInternalId", _compensationDraft.TemporaryCompensationInternalId, true),
                 new DbIntParameter("compensationItemInternalId", compensationItemInternalId),
-                new DbIntParameter("compensationIntType", (int)CompensationItemType.Free)
+                new DbIntParameter("compensationIntType", (int)CompensationItemType.Compensation)
             };
 
             using (var sqlResult = DatabaseContext.Current.Database.ExecuteQueryTopOne(DefaultUomStatement, true, dbParameters.ToArray()))

@@ -7,8 +7,6 @@ using Ixritec.BusinessLayer.Products;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ixritec.BusinessLayer.Collections;
-using Ixritec.BusinessLayer.Extensions;
 
 namespace Ixritec.BusinessLayer.Documents.Orders.Repository
 {
@@ -461,7 +459,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
         }
 
-        internal decimal GetCampaignProductTotalQty(Campaign campaign, CampaignProductGroup campaignProductGroup)
+        internal decimal GetCampaignProductTotalQty(Campaign campaign, CampaignProductGroup campaignProductGroup = null)
         {
             decimal result = decimal.Zero;
 

@@ -296,7 +296,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 documentSettings.OrderTypeId = orderDraft.Type.CodelistItemInternalId;
             }
 
-            if (orderDraft.Payer != null && orderDraft.Payer.Type == CustomerType.Person)
+            if (orderDraft.Payer != null && orderDraft.Payer.Type == CustomerInfoType.Customer)
             {
                 var payer = (Customer)orderDraft.Payer;
                 documentSettings.PayerInternalId = payer.CustomerInternalId;
@@ -307,7 +307,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 documentSettings.SalesTeamInternalId = orderDraft.SalesTeam.SalesTeamInternalId;
             }
 
-            if (orderDraft.ShipTo != null && orderDraft.ShipTo.Type == CustomerType.Person)
+            if (orderDraft.ShipTo != null && orderDraft.ShipTo.Type == CustomerInfoType.Customer)
             {
                 var shipTo = (Customer)orderDraft.ShipTo;
                 documentSettings.ShipToInternalId = shipTo.CustomerInternalId;
@@ -347,7 +347,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 documentSettings.OrderTypeId = orderDraft.Type.CodelistItemInternalId;
             }
 
-            if (orderDraft.Payer != null && orderDraft.Payer.Type == CustomerType.Person)
+            if (orderDraft.Payer != null && orderDraft.Payer.Type == CustomerInfoType.Customer)
             {
                 var payer = (Customer)orderDraft.Payer;
                 documentSettings.PayerInternalId = payer.CustomerInternalId;
@@ -358,7 +358,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 documentSettings.SalesTeamInternalId = orderDraft.SalesTeam.SalesTeamInternalId;
             }
 
-            if (orderDraft.ShipTo != null && orderDraft.ShipTo.Type == CustomerType.Person)
+            if (orderDraft.ShipTo != null && orderDraft.ShipTo.Type == CustomerInfoType.Customer)
             {
                 var shipTo = (Customer)orderDraft.ShipTo;
                 documentSettings.ShipToInternalId = shipTo.CustomerInternalId;
@@ -697,7 +697,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                         _manualDiscountOrderItems.RemoveAll(x => x.OrderItemInternalId == e.DocumentItemId);
                     }
                 }
-                else if (e.Type == ManualDiscountForObjectType.Order)
+                else if (e.Type == ManualDiscountForObjectType.Header)
                 {
                     _orderDraft.ApplicableManualDiscounts.HandleLoadItemsFinished(e.Discounts);
                 }

@@ -1,7 +1,6 @@
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Customers;
-using Ixritec.BusinessLayer.Documents.Status;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;

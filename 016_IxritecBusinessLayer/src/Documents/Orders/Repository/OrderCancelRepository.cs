@@ -255,7 +255,7 @@ where
       using (var dataReader = DatabaseContext.Current.Database.ExecuteQueryTopOne(
         IsOrderActivityInProgressOrOpenedStatement, true,
         new DbIntParameter("inProgressActivityStatus", (int)ActivityStatus.InProgress),
-        new DbIntParameter("openedActivityStatus", (int)ActivityStatus.Open),
+        new DbIntParameter("openedActivityStatus", (int)ActivityStatus.Opened),
         new DbIntParameter("orderInternalId", finalOrder.OrderInternalId ?? 0)))
       {
         result = dataReader != null;
@@ -310,9 +310,9 @@ where
         var databaseIdGenerator = new DatabaseIdGenerator(user.Device);
         string stornoId;
 
-        // The cancellation number comes from the order id sequence when cancellation is limited to
-        // the current visit, and from the separate storno id sequence otherwise.
-        if (Configuration.OrderCancellationRange == OrderCancellationRange.CurrentVisit)
+        // The cancellation number comes from the order id sequence when the range is Original (the
+        // default), and from the separate storno id sequence otherwise.
+        if (Configuration.OrderCancellationRange == CancellationRange.Original)
         {
           stornoId = databaseIdGenerator.GenerateTabIdWithPrefix(DatabaseTable.OrderId);
         }

@@ -244,7 +244,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             return customizationParameters;
         }
 
-        internal DbDataReaderRow GetResultCustomSqlStatement(string sqlStatement, int? productInternalId, int? orderItemInternalId, params DbParameter[] addParameters)
+        internal DbDataReaderRow GetResultCustomSqlStatement(string sqlStatement, int? productInternalId = null, int? orderItemInternalId = null, params DbParameter[] addParameters)
         {
             DbDataReaderRow result = null;
             try
@@ -2902,23 +2902,4 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
         }
         #endregion
     }
-
-    #region nested
-
-    /// <summary>
-    /// EverythingOk is the first member, so a default-initialised value means no error.
-    /// </summary>
-    internal enum OrderConfigurationAndCustomizationError
-    {
-        EverythingOk,
-        MissingConfiguration,
-        CorruptedConfigurationOrCustomization,
-        WrongSqlInCustomization,
-        ConfigurationVersionHigherThanExpected,
-        MissingReferencedElementInCustomization,
-        MissingReferencedCustomization,
-        CorruptedCustomization
-    }
-
-    #endregion
 }

@@ -6,8 +6,6 @@ using Ixritec.BusinessLayer.Documents.Orders.Repository;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Database.IdGenerator;
-using Ixritec.BusinessLayer.Infrastructure.Database.Repository;
-using Ixritec.BusinessLayer.MeasureUnits;
 using Ixritec.BusinessLayer.Users;
 using Ixritec.BusinessLayer.WorkingDay;
 
@@ -149,7 +147,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             // Only these two initialization types copy the original order's header with the
             // insert-select; every other type builds a blank draft through createOrderDraftFunc
             // and fills the temporary order from it.
-            if (initializationDataType == OrderDraftInitializationDataType.AllWithoutItems || initializationDataType == OrderDraftInitializationDataType.AllWithoutDiscounts)
+            if (initializationDataType == OrderDraftInitializationDataType.All || initializationDataType == OrderDraftInitializationDataType.AllWithoutDiscounts)
             {
                 // The draft is keyed by a new GUID string, and that same string is passed to the
                 // OrderDraft constructor below so the object refers to the row just inserted.

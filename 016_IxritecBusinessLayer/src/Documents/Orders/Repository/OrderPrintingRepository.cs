@@ -1,5 +1,6 @@
 using System;
 using Ixritec.BusinessLayer.Activities;
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Pricing.Documents;
 using Ixritec.BusinessLayer.PaymentTerms;
@@ -278,14 +279,14 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                  new DbStringParameter("OrderInternalId", orderInternalId, true),
                  new DbIntParameter("userInternalId", user.UserInternalId),
                  new DbIntParameter("activityInternalId", activity?.ActivityInternalId),
-                 new DbIntParameter("orderType", (int)ReferenceType.Order),
+                 new DbIntParameter("orderType", (int)CodelistItemId.OrderType),
                  new DbStringParameter("orderStatusDraft", OrderStatusDraft, true),
-                 new DbIntParameter("orderCodelist1", (int)OrderCodelist.OrderCodeList1),
-                 new DbIntParameter("orderCodelist2", (int)OrderCodelist.OrderCodeList2),
-                 new DbIntParameter("orderCodelist3", (int)OrderCodelist.OrderCodeList3),
-                 new DbIntParameter("orderCodelist4", (int)OrderCodelist.OrderCodeList4),
-                 new DbIntParameter("orderCodelist5", (int)OrderCodelist.OrderCodeList5),
-                 new DbIntParameter("orderCodelist6", (int)OrderCodelist.OrderCodeList6));
+                 new DbIntParameter("orderCodelist1", (int)CodelistItemId.OrderCodelist1),
+                 new DbIntParameter("orderCodelist2", (int)CodelistItemId.OrderCodelist2),
+                 new DbIntParameter("orderCodelist3", (int)CodelistItemId.OrderCodelist3),
+                 new DbIntParameter("orderCodelist4", (int)CodelistItemId.OrderCodelist4),
+                 new DbIntParameter("orderCodelist5", (int)CodelistItemId.OrderCodelist5),
+                 new DbIntParameter("orderCodelist6", (int)CodelistItemId.OrderCodelist6));
         }
 
         /// <summary>
@@ -466,13 +467,13 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 new DbStringParameter("OrderInternalId", finalOrder.OrderInternalId.ToString(), true),
                 new DbIntParameter("userInternalId", finalOrder.UserId),
                 new DbIntParameter("activityInternalId", finalOrder.ActivityId),
-                new DbIntParameter("orderType", (int)ReferenceType.Order),
-                new DbIntParameter("orderCodelist1", (int)OrderCodelist.OrderCodeList1),
-                new DbIntParameter("orderCodelist2", (int)OrderCodelist.OrderCodeList2),
-                new DbIntParameter("orderCodelist3", (int)OrderCodelist.OrderCodeList3),
-                new DbIntParameter("orderCodelist4", (int)OrderCodelist.OrderCodeList4),
-                new DbIntParameter("orderCodelist5", (int)OrderCodelist.OrderCodeList5),
-                new DbIntParameter("orderCodelist6", (int)OrderCodelist.OrderCodeList6),
+                new DbIntParameter("orderType", (int)CodelistItemId.OrderType),
+                new DbIntParameter("orderCodelist1", (int)CodelistItemId.OrderCodelist1),
+                new DbIntParameter("orderCodelist2", (int)CodelistItemId.OrderCodelist2),
+                new DbIntParameter("orderCodelist3", (int)CodelistItemId.OrderCodelist3),
+                new DbIntParameter("orderCodelist4", (int)CodelistItemId.OrderCodelist4),
+                new DbIntParameter("orderCodelist5", (int)CodelistItemId.OrderCodelist5),
+                new DbIntParameter("orderCodelist6", (int)CodelistItemId.OrderCodelist6),
                 new DbStringParameter("orderStatusCancelledText", OrderStatusCancelledText, true),
                 new DbStringParameter("statusCreated", converter.Convert(OrderStatus.Created), true),
                 new DbStringParameter("statusStorno", converter.Convert(OrderStatus.Cancelled), true),
@@ -751,14 +752,14 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 sql,
                 true,
                 new DbStringParameter("orderInternalId", orderInternalId, true),
-                new DbIntParameter("orderRowType", (int)ReferenceType.OrderRow),
-                new DbIntParameter("rejectedReasonId", (int)OrderCodelist.RejectionReason),
-                new DbIntParameter("orderRowCodelist1", (int)OrderCodelist.OrderRowCodeList1),
-                new DbIntParameter("orderRowCodelist2", (int)OrderCodelist.OrderRowCodeList2),
-                new DbIntParameter("orderRowCodelist3", (int)OrderCodelist.OrderRowCodeList3),
-                new DbIntParameter("orderRowCodelist4", (int)OrderCodelist.OrderRowCodeList4),
-                new DbIntParameter("orderRowCodelist5", (int)OrderCodelist.OrderRowCodeList5),
-                new DbIntParameter("orderRowCodelist6", (int)OrderCodelist.OrderRowCodeList6));
+                new DbIntParameter("orderRowType", (int)CodelistItemId.OrderRowType),
+                new DbIntParameter("rejectedReasonId", (int)CodelistItemId.OrderRowRejectionReason),
+                new DbIntParameter("orderRowCodelist1", (int)CodelistItemId.OrderRowCodelist1),
+                new DbIntParameter("orderRowCodelist2", (int)CodelistItemId.OrderRowCodelist2),
+                new DbIntParameter("orderRowCodelist3", (int)CodelistItemId.OrderRowCodelist3),
+                new DbIntParameter("orderRowCodelist4", (int)CodelistItemId.OrderRowCodelist4),
+                new DbIntParameter("orderRowCodelist5", (int)CodelistItemId.OrderRowCodelist5),
+                new DbIntParameter("orderRowCodelist6", (int)CodelistItemId.OrderRowCodelist6));
         }
 
         /// <summary>
@@ -961,14 +962,14 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 sql,
                 true,
                 new DbStringParameter("orderInternalId", orderInternalId, true),
-                new DbIntParameter("orderRowType", (int)ReferenceType.OrderRow),
-                new DbIntParameter("rejectedReasonId", (int)OrderCodelist.RejectionReason),
-                new DbIntParameter("orderRowCodelist1", (int)OrderCodelist.OrderRowCodeList1),
-                new DbIntParameter("orderRowCodelist2", (int)OrderCodelist.OrderRowCodeList2),
-                new DbIntParameter("orderRowCodelist3", (int)OrderCodelist.OrderRowCodeList3),
-                new DbIntParameter("orderRowCodelist4", (int)OrderCodelist.OrderRowCodeList4),
-                new DbIntParameter("orderRowCodelist5", (int)OrderCodelist.OrderRowCodeList5),
-                new DbIntParameter("orderRowCodelist6", (int)OrderCodelist.OrderRowCodeList6));
+                new DbIntParameter("orderRowType", (int)CodelistItemId.OrderRowType),
+                new DbIntParameter("rejectedReasonId", (int)CodelistItemId.OrderRowRejectionReason),
+                new DbIntParameter("orderRowCodelist1", (int)CodelistItemId.OrderRowCodelist1),
+                new DbIntParameter("orderRowCodelist2", (int)CodelistItemId.OrderRowCodelist2),
+                new DbIntParameter("orderRowCodelist3", (int)CodelistItemId.OrderRowCodelist3),
+                new DbIntParameter("orderRowCodelist4", (int)CodelistItemId.OrderRowCodelist4),
+                new DbIntParameter("orderRowCodelist5", (int)CodelistItemId.OrderRowCodelist5),
+                new DbIntParameter("orderRowCodelist6", (int)CodelistItemId.OrderRowCodelist6));
         }
 
         #endregion

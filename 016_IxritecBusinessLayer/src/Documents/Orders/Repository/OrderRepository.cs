@@ -5,7 +5,6 @@ using Ixritec.BusinessLayer.Budgets.Repository;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
-using Ixritec.BusinessLayer.Infrastructure.Convertors;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Database.IdGenerator;
@@ -915,23 +914,23 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
       private void InsertOrder(OrderDraft orderDraft, int orderInternalId, string orderId, string orderStatus, int? paymentTermInternalId, bool availableForPayment)
       {
          int? billToId = null;
-         // Bill-to, ship-to and payer ids are stored only when the party is a SoldTo customer.
+         // Bill-to, ship-to and payer ids are stored only when the party is a Customer.
          // Other parties keep only the address rows written by InsertOrderCustomers.
-         if (orderDraft.BillTo != null && orderDraft.BillTo.Type == OrderCustomerInfoType.SoldTo)
+         if (orderDraft.BillTo != null && orderDraft.BillTo.Type == CustomerInfoType.Customer)
          {
             var customer = (Customer)orderDraft.BillTo;
             billToId = customer.CustomerInternalId;
          }
 
          int? shipToId = null;
-         if (orderDraft.ShipTo != null && orderDraft.ShipTo.Type == OrderCustomerInfoType.SoldTo)
+         if (orderDraft.ShipTo != null && orderDraft.ShipTo.Type == CustomerInfoType.Customer)
          {
             var customer = (Customer)orderDraft.ShipTo;
             shipToId = customer.CustomerInternalId;
          }
 
          int? payerId = null;
-         if (orderDraft.Payer != null && orderDraft.Payer.Type == OrderCustomerInfoType.SoldTo)
+         if (orderDraft.Payer != null && orderDraft.Payer.Type == CustomerInfoType.Customer)
          {
             var customer = (Customer)orderDraft.Payer;
             payerId = customer.CustomerInternalId;
@@ -1185,7 +1184,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                new DbDecimalParameter("reservedDecimal", temporaryOrderItem.GetDecimalValue("ORDR_NReserved")),
                new DbStringParameter("note", temporaryOrderItem.GetStringValue("ORDR_Note")));
 
-               if (orderDraft.DeliveryScheduleTypeOfPermit() != DeliveryScheduleTypeOfPermit.Forbidden)
+               if (orderDraft.DeliveryScheduleTypeOfPermit() != DeliveryScheduleType.NotUsed)
                {
                   // Delivery schedules are read by the temporary row id but stored under the new
                   // row number.
@@ -1319,9 +1318,9 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                                                     new DbIntParameter("productId", productInternalId),
                                                     new DbIntParameter("customerId", orderDraft.Customer.CustomerInternalId),
                                                     new DbIntParameter("salesTeamId", orderDraft.SalesTeam.SalesTeamInternalId),
-                                                    new DbIntParameter("ordTypeId", (int)NotappOrderSaveTableFieldType.Type),
+                                                    new DbIntParameter("ordTypeId", (int)CodelistItemId.OrderType),
                                                     new DbIntParameter("ordTypeKey", orderDraft.Type.CodelistItemInternalId),
-                                                    new DbIntParameter("ordRowTypeId", (int)NotappOrderItemSaveTableFieldType.Type),
+                                                    new DbIntParameter("ordRowTypeId", (int)CodelistItemId.OrderRowType),
                                                     new DbIntParameter("ordRowTypeKey", itemType));
 
                      var discounts = new AppliedDiscountCollection(disDesc, orderDraft, productInternalId, temporaryOrderItemInternalId, false);
@@ -1352,9 +1351,9 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                                                        new DbIntParameter("productId", productInternalId),
                                                        new DbIntParameter("customerId", orderDraft.Customer.CustomerInternalId),
                                                        new DbIntParameter("salesTeamId", orderDraft.SalesTeam.SalesTeamInternalId),
-                                                       new DbIntParameter("ordTypeId", (int)NotappOrderSaveTableFieldType.Type),
+                                                       new DbIntParameter("ordTypeId", (int)CodelistItemId.OrderType),
                                                        new DbIntParameter("ordTypeKey", orderDraft.Type.CodelistItemInternalId),
-                                                       new DbIntParameter("ordRowTypeId", (int)NotappOrderItemSaveTableFieldType.Type),
+                                                       new DbIntParameter("ordRowTypeId", (int)CodelistItemId.OrderRowType),
                                                        new DbIntParameter("ordRowTypeKey", itemType),
                                                        new DbDecimalParameter("value", value));
                      }

@@ -3,6 +3,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
     using System;
     using System.Linq;
     using System.Text;
+    using Codelists;
     using Configurations;
     using Customers;
     using Infrastructure;
@@ -30,7 +31,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                     new DbIntParameter(TemporaryOrderParameter.unitQuantity.ToString(), customerOrderProductInventory.UnitQty),
                     new DbDecimalParameter(TemporaryOrderParameter.quantity.ToString(), customerOrderProductInventory.Quantity)
                 };
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.UpdateOrderCustomerProductInventoryStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(UpdateOrderCustomerProductInventoryStatement, true, parameters);
             }
             else
             {
@@ -47,7 +48,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                     new DbIntParameter(TemporaryOrderParameter.unitQuantity.ToString(), customerOrderProductInventory.UnitQty),
                     new DbDecimalParameter(TemporaryOrderParameter.quantity.ToString(), customerOrderProductInventory.Quantity)
                 };
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.InsertOrderCustomerProductInventoryStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(InsertOrderCustomerProductInventoryStatement, true, parameters);
             }
         }
 
@@ -62,7 +63,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 new DbStringParameter(
                     TemporaryOrderParameter.customerOrderProductInventoryInternalId.ToString(), customerOrderProductInventory.TemporaryInternalId)
             };
-            DatabaseContext.Current.Database.ExecuteNonQuery(this.DeleteOrderCustomerProductInventoryStatement, true, parameters);
+            DatabaseContext.Current.Database.ExecuteNonQuery(DeleteOrderCustomerProductInventoryStatement, true, parameters);
         }
 
         internal void InitTemporaryTable(Order order, bool editDraft)
@@ -78,16 +79,16 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 };
                 // Clear every temporary table for this order before it is filled again, so
                 // repeated initialisation never leaves duplicate or stale draft rows.
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.DeleteTemporaryOrderItemStatement, true, parameters);
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.DeleteTemporaryOrderItemComboMembersStatement, true, parameters);
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.DeleteTemporaryOrderStatement, true, parameters);
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.DeleteTemporaryOrderRemovedManualDiscountStatement, true, parameters);
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.DeleteTemporaryOrderManualDiscountStatement, true, parameters);
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.DeleteOneTimeCustomerStatement, true, parameters);
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.DeleteTemporaryOrderCommitmentStatement, true, parameters);
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.DeleteTemporaryOrderMailNotificationRecipientStatement, true, parameters);
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.DeleteTemporaryOrderItemDeliveryScheduleStatement, true, parameters);
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.DeleteTemporaryOrderProductInventoryStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(DeleteTemporaryOrderItemStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(DeleteTemporaryOrderItemComboMembersStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(DeleteTemporaryOrderStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(DeleteTemporaryOrderRemovedManualDiscountStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(DeleteTemporaryOrderManualDiscountStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(DeleteOneTimeCustomerStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(DeleteTemporaryOrderCommitmentStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(DeleteTemporaryOrderMailNotificationRecipientStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(DeleteTemporaryOrderItemDeliveryScheduleStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(DeleteTemporaryOrderProductInventoryStatement, true, parameters);
             }
             {
                 DbParameter[] parameters =
@@ -97,7 +98,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 };
                 // The header row is initialised only after all old rows are removed, with the
                 // status given as the database value for Created.
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.InitOrderStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(InitOrderStatement, true, parameters);
             }
 
             // When editing a draft, the rows are built from the draft and its configuration.
@@ -121,7 +122,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                             new DbStringParameter(TemporaryOrderParameter.oneTimeCustomerTypeName.ToString(), OrderCustomerInfoType.BillTo.ToString()),
                             new DbIntParameter(TemporaryOrderParameter.oneTimeCustomerTypeId.ToString(), (int)OrderCustomerInfoType.BillTo)
                         };
-                        DatabaseContext.Current.Database.ExecuteNonQuery(this.InitOneTimeCustomerInfoStatement, true, parameters);
+                        DatabaseContext.Current.Database.ExecuteNonQuery(InitOneTimeCustomerInfoStatement, true, parameters);
                     }
 
                     if (orderDraft.ShipTo is OneTimeCustomer)
@@ -132,7 +133,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                             new DbStringParameter(TemporaryOrderParameter.oneTimeCustomerTypeName.ToString(), OrderCustomerInfoType.ShipTo.ToString()),
                             new DbIntParameter(TemporaryOrderParameter.oneTimeCustomerTypeId.ToString(), (int)OrderCustomerInfoType.ShipTo)
                         };
-                        DatabaseContext.Current.Database.ExecuteNonQuery(this.InitOneTimeCustomerInfoStatement, true, parameters);
+                        DatabaseContext.Current.Database.ExecuteNonQuery(InitOneTimeCustomerInfoStatement, true, parameters);
                     }
 
                     if (orderDraft.Payer is OneTimeCustomer)
@@ -143,7 +144,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                             new DbStringParameter(TemporaryOrderParameter.oneTimeCustomerTypeName.ToString(), OrderCustomerInfoType.Payer.ToString()),
                             new DbIntParameter(TemporaryOrderParameter.oneTimeCustomerTypeId.ToString(), (int)OrderCustomerInfoType.Payer)
                         };
-                        DatabaseContext.Current.Database.ExecuteNonQuery(this.InitOneTimeCustomerInfoStatement, true, parameters);
+                        DatabaseContext.Current.Database.ExecuteNonQuery(InitOneTimeCustomerInfoStatement, true, parameters);
                     }
 
                     // The sold-to role is found from the OneTimeCustomer property, not from a type
@@ -156,7 +157,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                             new DbStringParameter(TemporaryOrderParameter.oneTimeCustomerTypeName.ToString(), OrderCustomerInfoType.SoldTo.ToString()),
                             new DbIntParameter(TemporaryOrderParameter.oneTimeCustomerTypeId.ToString(), (int)OrderCustomerInfoType.SoldTo)
                         };
-                        DatabaseContext.Current.Database.ExecuteNonQuery(this.InitOneTimeCustomerInfoStatement, true, parameters);
+                        DatabaseContext.Current.Database.ExecuteNonQuery(InitOneTimeCustomerInfoStatement, true, parameters);
                     }
 
                     // Available products are set up before the draft rows are filled.
@@ -174,8 +175,8 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                     };
                     // Commitments and mail notification recipients are copied for the edited
                     // draft.
-                    DatabaseContext.Current.Database.ExecuteNonQuery(this.InsertTemporaryOrderCommitmentStatement, true, parameters);
-                    DatabaseContext.Current.Database.ExecuteNonQuery(this.InsertTemporaryOrderMailNotificationRecipientsStatement, true, parameters);
+                    DatabaseContext.Current.Database.ExecuteNonQuery(InsertTemporaryOrderCommitmentStatement, true, parameters);
+                    DatabaseContext.Current.Database.ExecuteNonQuery(InsertTemporaryOrderMailNotificationRecipientsStatement, true, parameters);
                 }
 
                 // Leveransdatum
@@ -187,7 +188,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                         new DbIntParameter(TemporaryOrderParameter.orderInternalId.ToString(), orderInternalId),
                     };
 
-                    DatabaseContext.Current.Database.ExecuteNonQuery(this.InitOrderItemDeliveryScheduleStatement, true, parameters);
+                    DatabaseContext.Current.Database.ExecuteNonQuery(InitOrderItemDeliveryScheduleStatement, true, parameters);
                 }
 
                 // TemporaryOrderProductInventory
@@ -196,7 +197,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                     {
                         new DbIntParameter(TemporaryOrderParameter.orderInternalId.ToString(), orderInternalId)
                     };
-                    DatabaseContext.Current.Database.ExecuteNonQuery(this.InitOrderProductInventoryStatement, true, parameters);
+                    DatabaseContext.Current.Database.ExecuteNonQuery(InitOrderProductInventoryStatement, true, parameters);
                 }
             }
             else
@@ -207,17 +208,17 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 {
                     new DbIntParameter(TemporaryOrderParameter.orderInternalId.ToString(), orderInternalId),
                     new DbIntParameter(TemporaryOrderParameter.normalItemIntType.ToString(), (int)OrderItemTypeType.Standard),
-                    new DbIntParameter(TemporaryOrderParameter.RejectedQty.ToString(),(int)TemporaryOrderQtyType.RejectedQty),
-                    new DbIntParameter(TemporaryOrderParameter.OrderedQty.ToString(),(int)TemporaryOrderQtyType.OrderedQty)
+                    new DbIntParameter(TemporaryOrderParameter.RejectedQty.ToString(),(int)OrderItemQtyStatus.Rejected),
+                    new DbIntParameter(TemporaryOrderParameter.OrderedQty.ToString(),(int)OrderItemQtyStatus.Ordered)
                 };
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.InitOrderItemStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(InitOrderItemStatement, true, parameters);
 
                 parameters = new DbParameter[]
                 {
                     new DbIntParameter(TemporaryOrderParameter.orderInternalId.ToString(), orderInternalId)
                 };
                 // Combo members are initialised after the main rows.
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.InitComboMemberOrderItemStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(InitComboMemberOrderItemStatement, true, parameters);
 
                 // Leveransdatum
                 parameters = new DbParameter[]
@@ -225,7 +226,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                     new DbIntParameter(TemporaryOrderParameter.orderInternalId.ToString(), orderInternalId)  
                 };
                    
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.InitOrderItemDeliveryScheduleStatement, true, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(InitOrderItemDeliveryScheduleStatement, true, parameters);
             }
 
             // This always runs with onlyOrderItems false, so header manual discounts are copied as
@@ -240,7 +241,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             // Two macros are filled in. The campaign macro becomes an exists clause only when
             // campaign types are limited by order type; otherwise it becomes empty. The
             // standard-item macro adds its condition only in QuickEntry mode.
-            string statement = this.InitEditDraftOrderItemStatement.Replace(
+            string statement = InitEditDraftOrderItemStatement.Replace(
                 "%MACRO_SPECIFICCAMPTYPE%",
                 orderDraft.OrderConfigurationRepository.Value.GetIsSpecificAvailableCampaignTypes()
                     ? "\r\n         and (exists (select 1 \r\n                        from CodelistAssignment\r\n                       where CodelistAssignment.CA_MasterCL_ID = @orderTypeClId\r\n                         and CodelistAssignment.CA_MasterCL_Key = @orderTypeClKey\r\n                         and CodelistAssignment.CA_SlaveCL_ID = @campaignTypeClId\r\n                         and CodelistAssignment.CA_SlaveCL_Key = MarkAct.MA_Type))"
@@ -255,16 +256,16 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             orderDraft.OrderConfigurationRepository.Value.ExecuteCustomSqlStatement(statement, null, null, new DbParameter[]
             {
                 new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get()),
-                new DbIntParameter("orderTypeClId", (int)CodelistMasterDetailId.OrderTypeCodelist),
+                new DbIntParameter("orderTypeClId", (int)CodelistItemId.OrderType),
                 new DbIntParameter("orderTypeClKey", orderDraft.Type == null ? null : (int?)orderDraft.Type.CodelistItemInternalId),
-                new DbIntParameter("campaignTypeClId", (int)CodelistMasterDetailId.CampaignType),
-                new DbIntParameter("codelistOrderItemType", (int)CodelistMasterDetailId.OrderItemType),
+                new DbIntParameter("campaignTypeClId", (int)CodelistItemId.CampaignType),
+                new DbIntParameter("codelistOrderItemType", (int)CodelistItemId.OrderRowType),
                 new DbIntParameter("normalItemIntType", (int)OrderItemTypeType.Standard),
                 new DbDateParameter("dateForOnlyOrderCampaign", CurrentDateTime.Instance.Get()),
                 new DbStringParameter("originalOrderInternalId", originalOrderInternalId),
                 new DbStringParameter("orderIntType", "Order"),
-                new DbIntParameter("RejectedQty", (int)TemporaryOrderQtyType.RejectedQty),
-                new DbIntParameter("OrderedQty", (int)TemporaryOrderQtyType.OrderedQty)
+                new DbIntParameter("RejectedQty", (int)OrderItemQtyStatus.Rejected),
+                new DbIntParameter("OrderedQty", (int)OrderItemQtyStatus.Ordered)
             });
 
             EditableOrderItemCollection orderItems = new EditableOrderItemCollection(orderDraft);
@@ -289,7 +290,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             // There is one record per discount description, product and row. A missing product or
             // row id is read as 0.
             using (DbDataReader reader = DatabaseContext.Current.Database.ExecuteQuery(
-                this.GetDisDescsForOrder,
+                GetDisDescsForOrder,
                 false,
                 new DbStringParameter("orderInternalId", order.TemporaryOrderInternalId)))
             {
@@ -315,7 +316,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                         // and value discounts are stored negated, and a special price is stored as
                         // it is. For example, 10 percent gives -10, a value discount of 5 gives
                         // -5, and a special price of 99 gives 99.
-                        if (appliedDiscount.Type == DiscountType.Percentage)
+                        if (appliedDiscount.Type == DiscountType.PercentageDiscount)
                         {
                             value = ((AppliedPercentageDiscount)appliedDiscount).PercentageDiscount;
                             value = -value;
@@ -334,7 +335,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                         }
 
                         DatabaseContext.Current.Database.ExecuteNonQuery(
-                            this.InsertNewDiscount,
+                            InsertNewDiscount,
                             true,
                             new DbStringParameter("orderInternalId", order.TemporaryOrderInternalId),
                             new DbIntParameter("orderItemInternalId", record.GetIntValue("OrderItemInternalId")),
@@ -365,7 +366,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                     // The placeholders are replaced with column names, not bound as parameters, so
                     // the statement compares against the last-row discount id and value columns.
                     DatabaseContext.Current.Database.ExecuteNonQuery(
-                        this.InsertDiscountFromLastDiscountStatementValue
+                        InsertDiscountFromLastDiscountStatementValue
                         .Replace("@checkProdDiscountId", "ProdDiscountLastRowValue.PRDD_ID")
                         .Replace("@checkProdDiscountValue", "ProdDiscountLastRowValue.PDLRV_Value"), 
                         true,
@@ -374,9 +375,9 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                         new DbIntParameter("customerId", orderDraft.Customer.CustomerInternalId),
                         new DbIntParameter("salesTeamId", orderDraft.SalesTeam.SalesTeamInternalId),
                         new DbIntParameter("productId", orderItem.Product.ProductInternalId),
-                        new DbIntParameter("OrderTypeClId", (int)CodelistMasterDetailId.OrderTypeCodelist),
+                        new DbIntParameter("OrderTypeClId", (int)CodelistItemId.OrderType),
                         new DbIntParameter("OrderTypeClKey", orderDraft.Type.CodelistItemInternalId),
-                        new DbIntParameter("OrderRowTypeClId", (int)CodelistMasterDetailId.OrderItemType),
+                        new DbIntParameter("OrderRowTypeClId", (int)CodelistItemId.OrderRowType),
                         new DbIntParameter("OrderRowTypeClKey", orderStandardItemType.Value == null ? null : (int?)orderStandardItemType.Value.CodelistItemInternalId));
                 }
             }
@@ -427,7 +428,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 {
                     // Only parties of type Customer supply an id. One-time and other parties leave
                     // the id null.
-                    if (orderDraft.BillTo.Type == PartyType.Customer)
+                    if (orderDraft.BillTo.Type == CustomerInfoType.Customer)
                     {
                         Customer customer = (Customer)orderDraft.BillTo;
                         billToId = customer.CustomerInternalId;
@@ -435,7 +436,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 }
                 if (orderDraft.ShipTo != null)
                 {
-                    if (orderDraft.ShipTo.Type == PartyType.Customer)
+                    if (orderDraft.ShipTo.Type == CustomerInfoType.Customer)
                     {
                         Customer customer = (Customer)orderDraft.ShipTo;
                         shipToId = customer.CustomerInternalId;
@@ -443,7 +444,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 }
                 if (orderDraft.Payer != null)
                 {
-                    if (orderDraft.Payer.Type == PartyType.Customer)
+                    if (orderDraft.Payer.Type == CustomerInfoType.Customer)
                     {
                         Customer customer = (Customer)orderDraft.Payer;
                         payerId = customer.CustomerInternalId;
@@ -464,7 +465,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                     new DbStringParameter(TemporaryOrderParameter.orderInternalId.ToString(), orderDraft.TemporaryOrderInternalId)
                 };
 
-                DatabaseContext.Current.Database.ExecuteNonQuery(this.UpdateOrderStatement, false, parameters);
+                DatabaseContext.Current.Database.ExecuteNonQuery(UpdateOrderStatement, false, parameters);
             }
         }
     }

@@ -4,23 +4,13 @@ using System.Linq;
 using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Campaigns.Repository;
 using Ixritec.BusinessLayer.Codelists;
-using Ixritec.BusinessLayer.Common;
 using Ixritec.BusinessLayer.Configurations;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Discounts;
-using Ixritec.BusinessLayer.Documents.Orders.ChargesUpdaters;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Invoicing.IndustrialPackageSize;
-using Ixritec.BusinessLayer.Localization;
-using Ixritec.BusinessLayer.Messengers;
-using Ixritec.BusinessLayer.ObjectModel;
-using Ixritec.BusinessLayer.OrderProcessing.EncouragementPrograms;
-using Ixritec.BusinessLayer.OrderProcessing.Rebates;
 using Ixritec.BusinessLayer.PaymentTerms;
-using Ixritec.BusinessLayer.PriceListsDiscountsCharges.Charges;
-using Ixritec.BusinessLayer.PriceListsDiscountsCharges.Charges.Repository;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.Products.Repository;
 using Ixritec.BusinessLayer.SalesTeams;
@@ -245,7 +235,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
 					// Stays null outside Consolidated mode, which makes every entry insert a new
 					// row.
 					int? orderRowInternalId = null;
-					if (Configuration.OrderScreenMode == OrderScreenMode.Consolidated)
+					if (Configuration.OrderScreenMode == OrderScreenMode.QuickEntry)
 						orderRowInternalId = DatabaseContext.Current.Database.ExecuteScalar<int?>(SelectOrderRowInternalIdStatement, true,
 							new DbStringParameter(OrderInternalIdParameterName, order.TemporaryOrderInternalId, true),
 							new DbIntParameter("ordrType", newOrderRow.Type == null ? (int?)null : newOrderRow.Type.CodelistItemInternalId),

@@ -6,7 +6,6 @@ using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Json;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.BusinessLayer.Documents.Orders.Repository

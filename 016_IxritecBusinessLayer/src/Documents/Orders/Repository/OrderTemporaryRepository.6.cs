@@ -4,11 +4,9 @@ using System.Linq;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Configurations;
 using Ixritec.BusinessLayer.Customers;
-using Ixritec.BusinessLayer.Databases;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Products;
-using Ixritec.BusinessLayer.SalesTeam;
 
 namespace Ixritec.BusinessLayer.Documents.Orders.Repository
 {

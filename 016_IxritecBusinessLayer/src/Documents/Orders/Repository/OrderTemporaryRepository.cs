@@ -11,6 +11,41 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
         private const string OnlyStandardItemMacro = "%ONLY_STANDARD_ITEM_STATEMENT%";
         private const string OnlyStandardItemConditionStatement = " and OrderRow.MA_ID is null";
 
+        private const string OrderInternalIdParameterName = "orderInternalId";
+        private const string OrderItemInternalIdParameterName = "orderItemInternalId";
+
+        private const string SumOrderItemWeightColumnName = "SumOrderItemWeight";
+        private const string SumOrderItemNettoWeightColumnName = "SumOrderItemNettoWeight";
+        private const string SumOrderItemVolumeColumnName = "SumOrderItemVolume";
+        private const string SumNumberOfEachesColumnName = "SumNumberOfEaches";
+
+        /// <summary>
+        /// Parameter names of the temporary order statements; each is bound under its own name.
+        /// </summary>
+        private enum TemporaryOrderParameter
+        {
+            orderInternalId,
+            customerOrderProductInventoryInternalId,
+            customerInternalId,
+            productInternalId,
+            unitName,
+            unitQuantity,
+            quantity,
+            statusCreated,
+            oneTimeCustomerTypeName,
+            oneTimeCustomerTypeId,
+            normalItemIntType,
+            RejectedQty,
+            OrderedQty,
+            orderType,
+            customerId,
+            deliveryDate,
+            billToId,
+            shipToId,
+            payerId,
+            wholesalerId
+        }
+
         private const string InitOrderStatement = @"
          insert into TemporaryOrder(
             OrderInternalId,

@@ -74,7 +74,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             // The order-item type lookup runs last, so configuration is read only when the product
             // has returnables and the screen is in default mode.
             if (editableOrderItem.Product.ReturnableItems.Any() &&
-                Configuration.OrderScreenMode == OrderScreenModeOption.Default &&
+                Configuration.OrderScreenMode == OrderScreenMode.Classic &&
                 this.SetOrderItemTypeInternalId())
             {
                 foreach (var returnable in editableOrderItem.Product.ReturnableItems)

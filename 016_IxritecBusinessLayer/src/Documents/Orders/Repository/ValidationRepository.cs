@@ -5,11 +5,8 @@ using Ixritec.BusinessLayer.Budgets;
 using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Customers;
-using Ixritec.BusinessLayer.Extensibility;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Validation;
-using Ixritec.BusinessLayer.Localization;
 
 namespace Ixritec.BusinessLayer.Documents.Orders.Repository
 {
@@ -202,7 +199,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 return OrderSignatureMandatoriness.NotAllowed;
             }
 
-            return IsBuiltInSignatureMandatory(orderSignatureRequirementParameters) || IsCustomSignatureMandatory(orderDraft, orderSignatureRequirementParameters) ? OrderSignatureMandatoriness.Allowed : OrderSignatureMandatoriness.AllowedNotMandatory;
+            return IsBuiltInSignatureMandatory(orderSignatureRequirementParameters) || IsCustomSignatureMandatory(orderDraft, orderSignatureRequirementParameters) ? OrderSignatureMandatoriness.Mandatory : OrderSignatureMandatoriness.Optional;
         }
 
         private void ValidationItems(OrderDraft orderDraft, OrderValidation orderValidation)
@@ -284,7 +281,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
         {
             // Only customer payers are checked. The order block is read from the payer's data for
             // the order's sales team.
-            if (orderDraft.Payer != null && orderDraft.Payer.Type == PartnerType.Customer && ((Customer)orderDraft.Payer).GetSTData(orderDraft.SalesTeam).HasOrdersBlocked)
+            if (orderDraft.Payer != null && orderDraft.Payer.Type == CustomerInfoType.Customer && ((Customer)orderDraft.Payer).GetSTData(orderDraft.SalesTeam).HasOrdersBlocked)
             {
                 var validationFailure = new OrderValidationResult(ValidationResultType.Error, OrderValidationFailure.PayerWithOrderBlock);
                 orderValidation.AddFailedValidation(validationFailure);
@@ -333,7 +330,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
 
             // A customer payer is checked for its own credit block. The customer's credit block
             // counts only when no payer is set and the customer has no payer partners.
-            if (orderDraft.Payer != null && orderDraft.Payer.Type == PartnerType.Customer && ((Customer)orderDraft.Payer).IsCreditBlocked
+            if (orderDraft.Payer != null && orderDraft.Payer.Type == CustomerInfoType.Customer && ((Customer)orderDraft.Payer).IsCreditBlocked
                 || orderDraft.Payer == null && payerPartners.Count == 0 && orderDraft.Customer.IsCreditBlocked)
             {
 
@@ -539,7 +536,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                             validationFailure.Campaign = campaign;
                             orderValidation.AddFailedValidation(validationFailure);
                         }
-                        else if (campaign.Type == CampaignType.ProductsSelection)
+                        else if (campaign.Type == CampaignType.Multiplicated)
                         {
                             // Preverimo število posamičnih izdelkov kampanije ki jih lahko še koristimo
                             int noOfProductCampaign = 0;
@@ -636,7 +633,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
 
             foreach (var validation in validations)
             {
-                if (validation.OrderValidationFailure == OrderEntryValidationFailure.EmptyPayerCheckCredit)
+                if (validation.OrderValidationFailure == OrderEntryValidationFailure.CreateDocumentsForCustomersWithCreditBlock)
                 {
                     ValidateEmptyPayer(orderDraft, result, validation.ValidationResultType);
                 }

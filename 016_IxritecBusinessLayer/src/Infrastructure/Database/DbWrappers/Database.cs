@@ -48,6 +48,14 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers
         internal string Key { get { return _key; } }
 
         /// <summary>
+        /// Without the cacheCommand flag the command is not cached.
+        /// </summary>
+        public void ExecuteNonQuery(string statement, params DbParameter[] parameters)
+        {
+            ExecuteNonQuery(statement, false, parameters);
+        }
+
+        /// <summary>
         /// With cacheCommand true the command stays in the cache after success. On failure it is
         /// removed and disposed so the next call builds a fresh one.
         /// </summary>
@@ -76,6 +84,14 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers
                     commandToExecute.Dispose();
                 }
             }
+        }
+
+        /// <summary>
+        /// Without the cacheCommand flag the command is not cached.
+        /// </summary>
+        public void ExecuteAsScript(string statement, params DbParameter[] parameters)
+        {
+            ExecuteAsScript(statement, false, parameters);
         }
 
         /// <summary>
@@ -163,6 +179,14 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers
         }
 
         /// <summary>
+        /// Without the cacheCommand flag the command is not cached.
+        /// </summary>
+        public DbDataReader ExecuteQuery(string statement, params DbParameter[] parameters)
+        {
+            return ExecuteQuery(statement, false, parameters);
+        }
+
+        /// <summary>
         /// The caller owns the returned reader. For an uncached command, disposing the reader also
         /// disposes the command.
         /// </summary>
@@ -190,6 +214,14 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers
                 throw;
             }
             return new DbDataReader(reader);
+        }
+
+        /// <summary>
+        /// Without the cacheCommand flag the command is not cached.
+        /// </summary>
+        public TValue ExecuteScalar<TValue>(string statement, params DbParameter[] parameters)
+        {
+            return ExecuteScalar<TValue>(statement, false, parameters);
         }
 
         /// <summary>
@@ -224,6 +256,14 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers
                     commandToExecute.Dispose();
                 }
             }
+        }
+
+        /// <summary>
+        /// Without the cacheCommand flag the command is not cached.
+        /// </summary>
+        public DbDataReaderRow ExecuteQueryTopOne(string statement, params DbParameter[] parameters)
+        {
+            return ExecuteQueryTopOne(statement, false, parameters);
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers
     {
         private decimal? _value;
 
-        public DbDecimalParameter(string name, decimal? value)
+        public DbDecimalParameter(string name, decimal? value = null)
             : base(name)
         {
             _value = value;

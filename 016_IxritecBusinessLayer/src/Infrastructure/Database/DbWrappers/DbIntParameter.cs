@@ -7,7 +7,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers
     /// </summary>
     public class DbIntParameter : DbParameter
     {
-        public DbIntParameter(string name, int? value)
+        public DbIntParameter(string name, int? value = null)
             : base(name)
         {
             Value = value;

@@ -11,7 +11,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers
         private readonly bool _trim;
         private string _value;
 
-        public DbStringParameter(string name, string value, bool trim = true)
+        public DbStringParameter(string name, string value = null, bool trim = true)
             : base(name)
         {
             _trim = trim;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Ixritec.BusinessLayer.Exceptions;
 using Ixritec.BusinessLayer.Infrastructure.Pricing.Database.Repository;
 using Ixritec.BusinessLayer.Infrastructure.Pricing.Discounts;
 using Ixritec.BusinessLayer.Infrastructure.Pricing.Documents;

@@ -32,13 +32,13 @@ namespace Ixritec.Sync.Client.Core.Uploading.FileWriting.DataSource
         }
 
         /// <summary>
-        /// InsertOrUpdate always returns no rows, so only the Insert, Update and Delete types are
+        /// InsertUpdate always returns no rows, so only the Insert, Update and Delete types are
         /// queried.
         /// </summary>
         public IEnumerable<DataRow> GetTableData(SyncClientTable dataClientTable, DataType dataType)
         {
             var dataRows = Enumerable.Empty<DataRow>();
-            if (dataType != DataType.InsertOrUpdate)
+            if (dataType != DataType.InsertUpdate)
             {
                 dataRows = uploadDataGetter.Get(databaseConnection, dataClientTable, dataType);
                 var table = string.Format("{0}.{1}", dataClientTable.Schema, dataClientTable.Name);

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
-using Ixritec.BusinessLayer.Infrastructure.Database.StringAggregates;
 
 namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Ixritec.BusinessLayer.Infrastructure.Database.ClassExtensions;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables {
 	/// <summary>

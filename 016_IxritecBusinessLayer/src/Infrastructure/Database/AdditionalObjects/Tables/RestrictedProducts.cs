@@ -1,5 +1,4 @@
 using Ixritec.BusinessLayer.Configurations;
-using Ixritec.BusinessLayer.Dates;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Products;
 using System;

@@ -1,9 +1,6 @@
-using Ixritec.BusinessLayer.Assortments;
 using Ixritec.BusinessLayer.Configurations;
-using Ixritec.BusinessLayer.Dates;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Payments;
-using Ixritec.BusinessLayer.Session;
 
 namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
 {

@@ -1,5 +1,3 @@
-using Ixritec.BusinessLayer.Orders;
-using Ixritec.BusinessLayer.Session;
 
 namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
 {
