@@ -143,8 +143,8 @@ namespace Ixritec.ApplicationLayer
 
         internal static async Task StopBusinessLayerAsync()
         {
-            // When the scheduler no longer accepts tasks, stopping is skipped entirely. A disposed
-            // scheduler does not throw, because of the flag below.
+            // When the scheduler no longer accepts tasks, stopping is skipped entirely. The flag
+            // below turns scheduling off once this stop is queued.
             if (CustomTaskScheduler.AllowScheduleTasks)
             {
                 var businessLayerState = ApplicationSessionContext.BusinessLayerStateAlWrapper;
@@ -154,7 +154,7 @@ namespace Ixritec.ApplicationLayer
                     {
                         businessLayerState.Stop();
                     }
-                }, throwExceptionWhenObjectDisposed: false);
+                }, allowSchedulingTasks: false);
             }
         }
 
@@ -347,7 +347,7 @@ namespace Ixritec.ApplicationLayer
 
             var extendedConfigData = await StoreExtendedConfigDataAsync(configFolder);
             await StoreApplicationModulesConfigAsync(configFolder);
-            var logger =  new AppLogger(workingFolder, nameof(IxritecSFA) + "-" + platformType);
+            var logger =  new AppLogger(workingFolder, "IxritecSFA" + "-" + platformType);
             await logger.Initialize(settings.Create());
             ApplicationSessionContext.SetAppLogger(logger);
             ApplicationSessionContext.SetStitchDirManager(stitchDirManager);

@@ -41,6 +41,7 @@ using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.StoreRatings.Repository;
 using Ixritec.Sync.Client.Core;
 using Ixritec.Updater.Contract;
+using ISynchronization = Ixritec.Sync.Client.Core.ISynchronization;
 using DalleZo.Core.Interfaces.Database;
 using DalleZo.Core.Interfaces.IO;
 using DalleZo.Core.Interfaces.NetworkCommunication;
@@ -1468,27 +1469,26 @@ namespace Ixritec.ApplicationLayer
             var mode = await GetBackgroundSynchronizationModeAsync();
             var customerModificationSynchMode = await GetCustomerModificationSynchronizationModeAsync();
 
-            if (mode != BackgroundSynchronizationMode.Off)
+            if (mode != BackgroundSynchronizationMode.Disabled)
             {
-                // On and SynchronizeAtWindowsLogon both synchronize data; only
-                // SynchronizeAtWindowsLogon also synchronizes after login. Any other mode except
-                // Off creates an instance that does not synchronize data.
-                var synchronizeData = mode == BackgroundSynchronizationMode.On || mode == BackgroundSynchronizationMode.SynchronizeAtWindowsLogon;
-                var synchronizeAfterLoggedIn = mode == BackgroundSynchronizationMode.SynchronizeAtWindowsLogon;
-                var backgroundSynchronization = new BackgroundSynchronization(synchronizeData, synchronizeAfterLoggedIn);
+                // Data may use a mobile connection in DataByAnyBlobsByWifi and AllByAny; blobs
+                // only in AllByAny. AllByWifiOnly keeps both on Wi-Fi.
+                var allowMobileConnectionForData = mode == BackgroundSynchronizationMode.DataByAnyBlobsByWifi || mode == BackgroundSynchronizationMode.AllByAny;
+                var allowMobileConnectionForBlobs = mode == BackgroundSynchronizationMode.AllByAny;
+                var backgroundSynchronization = new BackgroundSynchronization(allowMobileConnectionForData, allowMobileConnectionForBlobs);
                 _backgroundSynchronization = backgroundSynchronization;
                 _isBackgroundSyncEnabled = true;
             }
             else
             {
-                // With the mode Off, an instance is still created when the user may create or edit
+                // With the mode Disabled, an instance is still created when the user may create or edit
                 // customers and customer changes sync automatically. IsBackgroundSyncEnabled stays
                 // false in this case, so a non-null BackgroundSynchronization does not mean it is
                 // enabled.
                 var hasPermissionToCreateOrEditCustomer = await HasPermissionToCreateOrEditCustomerAsync();
                 if (hasPermissionToCreateOrEditCustomer && customerModificationSynchMode == CustomerModificationSynchronizationMode.Automatically)
                 {
-                    var backgroundSynchronization = new BackgroundSynchronization(synchronizeData: true, synchronizeAfterLoggedIn: false);
+                    var backgroundSynchronization = new BackgroundSynchronization(allowMobileConnectionForData: true, allowMobileConnectionForBlobs: false);
                     _backgroundSynchronization = backgroundSynchronization;
                 }
             }

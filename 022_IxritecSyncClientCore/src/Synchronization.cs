@@ -639,13 +639,13 @@ namespace Ixritec.Sync.Client.Core
         private bool IsNormalSync(IFile packageFile)
         {
             SyncMode package = GetSyncMode(packageFile);
-            return package == SyncMode.Automatic || package == SyncMode.Normal;
+            return package == SyncMode.AutomaticNormal || package == SyncMode.ManualNormal;
         }
 
         private bool IsAutomaticSync(IFile packageFile)
         {
             SyncMode package = GetSyncMode(packageFile);
-            return package == SyncMode.Automatic || package == SyncMode.Manual;
+            return package == SyncMode.AutomaticNormal || package == SyncMode.AutomaticUploadOnly;
         }
 
         /// <summary>
@@ -819,9 +819,9 @@ namespace Ixritec.Sync.Client.Core
             bool failedRequest = false;
             InvokeEvent(SynchronizationBeginned);
 
-            // This stays Canceled unless every step finished without throwing. The finally block
+            // This stays Failure unless every step finished without throwing. The finally block
             // sends the end acknowledgement only on Success.
-            SyncResultType endSyncMode = SyncResultType.Canceled;
+            SyncResultType endSyncMode = SyncResultType.Failure;
             try
             {
                 // A full sync skips upload and only downloads.
@@ -902,11 +902,11 @@ namespace Ixritec.Sync.Client.Core
                         if (_isCanceled)
                         {
                             // On cancel the whole download folder is removed. The server is told
-                            // Canceled only if the work itself had finished.
+                            // Failure only if the work itself had finished.
                             downloadPackageFolder.DeleteAsync(new CancellationToken(false)).Wait();
                             if (endSyncMode == SyncResultType.Success)
                             {
-                                _synchronizationEnder.End(sessionId.ToString(), syncInfo, SyncResultType.Canceled);
+                                _synchronizationEnder.End(sessionId.ToString(), syncInfo, SyncResultType.Failure);
                             }
                         }
                         else
@@ -935,12 +935,12 @@ namespace Ixritec.Sync.Client.Core
         }
 
         /// <summary>
-        /// Treats both Automatic and Manual modes as automatic. Used to choose download-only
-        /// handling.
+        /// Treats both automatic modes (normal and upload-only) as automatic. Used to choose
+        /// download-only handling.
         /// </summary>
         private bool IsAutomaticSync(SyncMode syncMode)
         {
-            return syncMode == SyncMode.Automatic || syncMode == SyncMode.Manual;
+            return syncMode == SyncMode.AutomaticNormal || syncMode == SyncMode.AutomaticUploadOnly;
         }
 
         private static bool IsNotFullSync(SyncMode syncMode)
@@ -974,7 +974,7 @@ namespace Ixritec.Sync.Client.Core
 
         private static bool IsNotUploadOnlySync(SyncMode syncMode)
         {
-            return syncMode != SyncMode.Manual && syncMode != SyncMode.UploadOnly;
+            return syncMode != SyncMode.AutomaticUploadOnly && syncMode != SyncMode.ManualUploadOnly;
         }
 
         /// <summary>

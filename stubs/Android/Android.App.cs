@@ -100,6 +100,12 @@ namespace Android.App
                         case WifiService:
                             service = new Android.Net.Wifi.WifiManager();
                             break;
+                        case InputMethodService:
+                            service = new Android.Views.InputMethods.InputMethodManager();
+                            break;
+                        case LocationService:
+                            service = new Android.Locations.LocationManager();
+                            break;
                         default:
                             return null;
                     }
@@ -412,6 +418,11 @@ namespace Android.App
 
     public abstract class Service : ContextWrapper
     {
+        public Application Application
+        {
+            get { return (Application)Application.Context; }
+        }
+
         public virtual void OnCreate()
         {
         }
@@ -504,7 +515,23 @@ namespace Android.App
     {
         public Intent Intent { get; set; }
 
+        public Application Application
+        {
+            get { return (Application)Application.Context; }
+        }
+
+        public Android.Views.Window Window { get; } = new Android.Views.Window();
+
+        public Android.Views.WindowManager WindowManager { get; } = new Android.Views.WindowManager();
+
+        public Android.Views.View ContentView { get; private set; }
+
         public bool IsFinishing { get; private set; }
+
+        public void SetContentView(Android.Views.View view)
+        {
+            ContentView = view;
+        }
 
         public Result ResultCode { get; private set; }
 

@@ -344,7 +344,7 @@ namespace Android.Content
         {
             foreach (string key in extras.KeySet())
             {
-                Put(key, extras.GetObject(key));
+                Put(key, extras.Get(key));
             }
 
             return this;
@@ -357,7 +357,7 @@ namespace Android.Content
 
         public string[] GetStringArrayExtra(string name)
         {
-            return _extras?.GetObject(name) as string[];
+            return _extras?.Get(name) as string[];
         }
 
         public int GetIntExtra(string name, int defaultValue)
@@ -382,7 +382,7 @@ namespace Android.Content
 
         public Bundle GetBundleExtra(string name)
         {
-            return _extras?.GetObject(name) as Bundle;
+            return _extras?.Get(name) as Bundle;
         }
 
         public void RemoveExtra(string name)

@@ -67,11 +67,39 @@ namespace Android.Content.Res
     {
     }
 
+    /// <summary>
+    /// The host's display; it has no system bars, so their dimensions are not found.
+    /// </summary>
     public class Resources : Java.Lang.Object
     {
+        public static Resources System { get; } = new Resources();
+
         public Configuration Configuration
         {
             get { return new Configuration(); }
+        }
+
+        public Android.Util.DisplayMetrics DisplayMetrics
+        {
+            get { return new Android.Util.DisplayMetrics(); }
+        }
+
+        public int GetIdentifier(string name, string defType, string defPackage)
+        {
+            return 0;
+        }
+
+        public int GetDimensionPixelSize(int id)
+        {
+            throw new NotFoundException("Resource ID #0x" + id.ToString("x"));
+        }
+
+        public class NotFoundException : Java.Lang.Exception
+        {
+            public NotFoundException(string message)
+                : base(message)
+            {
+            }
         }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Android.OS: bundles, the build version the host reports, the main looper, and wake locks that do nothing.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Threading;
 
 namespace Android.OS
@@ -90,15 +89,10 @@ namespace Android.OS
             _values.Clear();
         }
 
-        public Java.Lang.Object Get(string key)
+        public object Get(string key)
         {
             object value;
-            if (!_values.TryGetValue(key, out value) || value == null)
-            {
-                return null;
-            }
-
-            return value as Java.Lang.Object ?? new JavaValue(value);
+            return _values.TryGetValue(key, out value) ? value : null;
         }
 
         public string GetString(string key)
@@ -167,12 +161,6 @@ namespace Android.OS
             _values[key] = value;
         }
 
-        internal object GetObject(string key)
-        {
-            object value;
-            return _values.TryGetValue(key, out value) ? value : null;
-        }
-
         internal void PutObject(string key, object value)
         {
             _values[key] = value;
@@ -185,24 +173,6 @@ namespace Android.OS
         {
             object value;
             return _values.TryGetValue(key, out value) && value is T ? (T)value : defaultValue;
-        }
-
-        /// <summary>
-        /// A boxed extra as Java sees it; ToString gives its text.
-        /// </summary>
-        private class JavaValue : Java.Lang.Object
-        {
-            private readonly object _value;
-
-            public JavaValue(object value)
-            {
-                _value = value;
-            }
-
-            public override string ToString()
-            {
-                return _value is bool ? _value.ToString().ToLowerInvariant() : Convert.ToString(_value, CultureInfo.InvariantCulture);
-            }
         }
     }
 

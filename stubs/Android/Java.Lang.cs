@@ -19,6 +19,24 @@ namespace Java.Lang
         protected virtual void Dispose(bool disposing)
         {
         }
+
+        public static implicit operator Object(Object[] value)
+        {
+            return value == null ? null : new JavaArray(value);
+        }
+    }
+
+    /// <summary>
+    /// A Java array passed where a Java object is expected.
+    /// </summary>
+    public class JavaArray : Object
+    {
+        internal JavaArray(Object[] items)
+        {
+            Items = items;
+        }
+
+        public Object[] Items { get; private set; }
     }
 
     public class Throwable : System.Exception

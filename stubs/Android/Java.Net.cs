@@ -113,6 +113,7 @@ namespace Java.Net
         private HttpClient _client;
         private HttpResponseMessage _response;
         private Stream _responseStream;
+        private Java.IO.IOException _connectException;
 
         public HttpURLConnection(Uri uri)
             : base(uri)
@@ -281,6 +282,12 @@ namespace Java.Net
                 return;
             }
 
+            // As in Java, a failed attempt is remembered and not sent again.
+            if (_connectException != null)
+            {
+                throw _connectException;
+            }
+
             var handler = new SocketsHttpHandler();
             handler.AllowAutoRedirect = InstanceFollowRedirects;
             if (ConnectTimeout > 0)
@@ -327,11 +334,13 @@ namespace Java.Net
             }
             catch (System.Threading.Tasks.TaskCanceledException ex) when (!_cancellation.IsCancellationRequested)
             {
-                throw new SocketTimeoutException(ex.Message, ex);
+                _connectException = new SocketTimeoutException(ex.Message, ex);
+                throw _connectException;
             }
             catch (System.Exception ex) when (!(ex is Java.Lang.Throwable))
             {
-                throw new Java.IO.IOException(ex.Message, ex);
+                _connectException = new Java.IO.IOException(ex.Message, ex);
+                throw _connectException;
             }
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for the Zebra SDK's printer connection (a device): sends the bytes to the sink named by the
-// ZEBRA_PRINTER_SINK setting, either a file path (appended to) or "tcp:PORT" on 127.0.0.1.
+// ZEBRA_PRINTER_SINK setting, either a file path (appended to) or "tcp:PORT" on 127.0.0.1; without it,
+// a Bluetooth printer's bytes are appended to zebra/<address>.prn under the current folder.
 using System;
 using System.IO;
 using System.Net.Sockets;
@@ -16,7 +17,8 @@ namespace Zebra.Sdk.Comm
             var sink = Environment.GetEnvironmentVariable("ZEBRA_PRINTER_SINK");
             if (string.IsNullOrEmpty(sink))
             {
-                throw new ConnectionException("No printer sink is set (ZEBRA_PRINTER_SINK).");
+                sink = DefaultSink;
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(sink)));
             }
             try
             {
@@ -35,6 +37,8 @@ namespace Zebra.Sdk.Comm
                 throw new ConnectionException(e.Message);
             }
         }
+
+        protected abstract string DefaultSink { get; }
 
         public void Write(byte[] data)
         {
@@ -63,6 +67,8 @@ namespace Zebra.Sdk.Comm
         }
 
         public string MACAddress { get; }
+
+        protected override string DefaultSink => Path.Combine("zebra", MACAddress.Replace(":", string.Empty) + ".prn");
     }
 
     public class ConnectionException : Exception

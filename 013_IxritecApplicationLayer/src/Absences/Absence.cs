@@ -177,7 +177,7 @@ namespace Ixritec.ApplicationLayer.Absences
         /// <summary>
         /// Gets status of the absence.
         /// </summary>
-        public AbsenceStatus Status { get { return this._absenceBl.Status; } }
+        public AbsenceStatus Status { get { return (AbsenceStatus)this._absenceBl.Status; } }
 
         /// <summary>
         /// Gets the log date.

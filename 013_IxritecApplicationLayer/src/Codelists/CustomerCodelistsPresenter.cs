@@ -1,10 +1,6 @@
 using System.Threading.Tasks;
-using Ixritec.ApplicationLayer.Core.BarcodeScanning;
 using Ixritec.ApplicationLayer.Core.Presenters;
-using Ixritec.ApplicationLayer.Orders;
-using Ixritec.BusinessLayer.Core;
 using Ixritec.BusinessLayer.Customers;
-using Ixritec.BusinessLayer.Search;
 using Ixritec.ApplicationLayer.SalesTeams;
 using System;
 using Ixritec.BusinessLayer.Codelists;

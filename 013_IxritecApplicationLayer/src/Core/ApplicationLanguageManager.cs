@@ -1,9 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
-using System.Web.Services;
 using System.Xml.Linq;
-using Ixritec.BusinessLayer.Session;
 using DalleZo.Core.Interfaces.IO;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;

@@ -30,7 +30,7 @@ namespace Ixritec.ApplicationLayer.Core
 
         public BusinessLayer.Infrastructure.Pricing.ExternalPricingAvailabiltyState ExternalPricingAvailablity()
         {
-            return _externalPricing.ExternalPricingAvailablity();
+            return (BusinessLayer.Infrastructure.Pricing.ExternalPricingAvailabiltyState)_externalPricing.ExternalPricingAvailablity();
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Ixritec.ApplicationLayer.Core
             // The template is converted before the engine is called, so an unsupported type throws
             // before any printing starts. The connection string is read from the session on every
             // call.
-            return _printEngine.Print(ApplicationSessionContext.Instance.BusinessLayerStateAlWrapper.PrintingConnectionString, CreatePrintTemplate(printTemplate), printEngineExportType,
+            return _printEngine.Print(ApplicationSessionContext.Instance.BusinessLayerStateAlWrapper.PrintingConnectionString, CreatePrintTemplate(printTemplate), (Infrastructure.Printing.PrintEngineExportType)printEngineExportType,
                 ToAlParameters(parameters));
         }
 
@@ -52,31 +52,31 @@ namespace Ixritec.ApplicationLayer.Core
         {
             global::Ixritec.ApplicationLayer.PrintTemplates.PrintTemplate template;
 
-            if (printTemplate.Type == PrintTemplateType.OrderTemplate)
+            if (printTemplate.Type == PrintTemplateType.Order)
                 template = new OrderPrintTemplate((BusinessLayer.PrintTemplates.OrderPrintTemplate) printTemplate);
-            else if (printTemplate.Type == PrintTemplateType.PaymentTemplate)
+            else if (printTemplate.Type == PrintTemplateType.Payment)
                 template = new PaymentPrintTemplate((BusinessLayer.PrintTemplates.PaymentPrintTemplate)printTemplate);
-            else if (printTemplate.Type == PrintTemplateType.BookingSheetSuggestedTemplate)
+            else if (printTemplate.Type == PrintTemplateType.BookingSheetSuggested)
                 template = new BookingSheetSuggestedPrintTemplate((BusinessLayer.PrintTemplates.BookingSheetSuggestedPrintTemplate)printTemplate);
-            else if (printTemplate.Type == PrintTemplateType.BookingSheetOfficialTemplate)
+            else if (printTemplate.Type == PrintTemplateType.BookingSheetOfficial)
                 template = new BookingSheetOfficialPrintTemplate((BusinessLayer.PrintTemplates.BookingSheetOfficialPrintTemplate)printTemplate);
-            else if (printTemplate.Type == PrintTemplateType.CompensationTemplate)
+            else if (printTemplate.Type == PrintTemplateType.Compensation)
                 template = new CompensationPrintTemplate((BusinessLayer.PrintTemplates.CompensationPrintTemplate) printTemplate);
-            else if(printTemplate.Type == PrintTemplateType.MonitoringTemplate)
+            else if(printTemplate.Type == PrintTemplateType.Monitoring)
                 template = new MonitoringPrintTemplate((BusinessLayer.PrintTemplates.MonitoringPrintTemplate) printTemplate);
-            else if(printTemplate.Type == PrintTemplateType.ReceivablePaymentTemplate)
+            else if(printTemplate.Type == PrintTemplateType.ReceivablePayment)
                 template = new ReceivablePaymentPrintTemplate((BusinessLayer.PrintTemplates.ReceivablePaymentPrintTemplate) printTemplate);
-            else if(printTemplate.Type == PrintTemplateType.PosMaterialMovementTakeOutTemplate)
+            else if(printTemplate.Type == PrintTemplateType.PosMaterialMovementTake)
                 template = new PosMaterialMovementTakePrintTemplate((BusinessLayer.PrintTemplates.PosMaterialMovementTakePrintTemplate) printTemplate);
-            else if(printTemplate.Type == PrintTemplateType.PosMaterialMovementGiveOutTemplate)
+            else if(printTemplate.Type == PrintTemplateType.PosMaterialMovementGive)
                 template = new PosMaterialMovementGivePrintTemplate((BusinessLayer.PrintTemplates.PosMaterialMovementGivePrintTemplate) printTemplate);
-            else if(printTemplate.Type == PrintTemplateType.PosAuditTemplate)
+            else if(printTemplate.Type == PrintTemplateType.PosAudit)
                 template = new PosAuditPrintTemplate((BusinessLayer.PrintTemplates.PosAuditPrintTemplate) printTemplate);
-            else if (printTemplate.Type == PrintTemplateType.ActivitiesListTemplate)
+            else if (printTemplate.Type == PrintTemplateType.ActivitiesList)
                 template = new ActivitiesListPrintTemplate((BusinessLayer.PrintTemplates.ActivitiesListPrintTemplate) printTemplate);
-            else if (printTemplate.Type == PrintTemplateType.CustomerExtendedSummaryTemplate)
+            else if (printTemplate.Type == PrintTemplateType.CustomerExtendedSummary)
                 template = new CustomerExtendedSummaryPrintTemplate((BusinessLayer.PrintTemplates.CustomerExtendedSummaryPrintTemplate) printTemplate);
-            else if (printTemplate.Type == PrintTemplateType.RecommendationsTemplate)
+            else if (printTemplate.Type == PrintTemplateType.Recommendation)
                 template = new RecommendationPrintTemplate((BusinessLayer.PrintTemplates.RecommendationPrintTemplate) printTemplate);
             else
                 throw new NotSupportedException(printTemplate.Type.ToString());

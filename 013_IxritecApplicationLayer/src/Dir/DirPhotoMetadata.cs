@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using DalleZo.Dir.Contract;
-using Ixritec.ApplicationLayer.Core.Extensions;
 
 namespace Ixritec.ApplicationLayer.Dir
 {

@@ -1,10 +1,6 @@
-using BLDirSessionProduct = Ixritec.BusinessLayer.Dir.DirSessionProduct;
-using ALGeneralQuestion = Ixritec.ApplicationLayer.GeneralInfo.GenInfoQuestion;
-using Ixritec.ApplicationLayer.MediaProcessing.Utilities;
 using Ixritec.ApplicationLayer.Monitorings.Data;
 using Ixritec.BusinessLayer;
 using System.Threading.Tasks;
-using static Ixritec.ApplicationLayer.Monitorings.MonitoringsConvertor;
 using System.Collections.Generic;
 using System;
 using Ixritec.ApplicationLayer.Customers;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Users;
-using Ixritec.ApplicationLayer.Core.Helpers;
 using BlMessage = Ixritec.BusinessLayer.Messages;
 
 namespace Ixritec.ApplicationLayer.Messages
@@ -42,7 +41,7 @@ namespace Ixritec.ApplicationLayer.Messages
 
         public bool IsHighPriority { get { return _iMessage.IsHighPriority; } }
 
-        public MessageType Type { get { return _iMessage.Type; } }
+        public MessageType Type { get { return (MessageType)_iMessage.Type; } }
 
         /// <summary>
         /// Sender is read on the scheduler; a message with no sender gives null.
@@ -86,15 +85,15 @@ namespace Ixritec.ApplicationLayer.Messages
         {
             MessageBase result;
 
-            if (message.Type == BusinessLayer.Messages.MessageType.Received)
+            if (message.Type == BusinessLayer.Messages.MessageType.ReceivedMessage)
             {
                 result = new ReceivedMessage((BlMessage.ReceivedMessage)message);;
             }
-            else if (message.Type == BusinessLayer.Messages.MessageType.Sent)
+            else if (message.Type == BusinessLayer.Messages.MessageType.SentMessage)
             {
                 result = new SentMessage((BlMessage.SentMessage)message);
             }
-            else if (message.Type == BusinessLayer.Messages.MessageType.Draft)
+            else if (message.Type == BusinessLayer.Messages.MessageType.MessageDraft)
             {
                 result = new MessageDraft((BlMessage.MessageDraft)message);
             }

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.VisitModules;
 using DalleZo.Core.Interfaces.IO;
-using Ixritec.BusinessLayer.Roles;
-using Ixritec.BusinessLayer.Visits;
 
 namespace Ixritec.ApplicationLayer.Plugins
 {

@@ -5,16 +5,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Core.VisitModules;
-using Ixritec.BusinessLayer.Data;
 using Ixritec.BusinessLayer.Infrastructure;
-using DalleZo.Core.Implementations.Linq;
 using DalleZo.Core.Implementations.Xml;
 using DalleZo.Core.Interfaces.IO;
-using DalleZo.Core.Interfaces.Linq;
 using DalleZo.Core.Interfaces.Xml;
-using DalleZo.Core.Interfaces.Xml.Exceptions;
-using DalleZo.Core.Implementations.Xml.Exceptions;
-using Ixritec.BusinessLayer.Roles;
 
 namespace Ixritec.ApplicationLayer.Plugins
 {

@@ -21,7 +21,7 @@ namespace Ixritec.ApplicationLayer.PrintTemplates
 
         public string FriendlyName => _printTemplate.FriendlyName;
 
-        public PrintTemplateType Type => _printTemplate.Type;
+        public PrintTemplateType Type => (PrintTemplateType)_printTemplate.Type;
 
         /// <summary>
         /// This returns the wrapped object's array as is, so changes made through it reach the

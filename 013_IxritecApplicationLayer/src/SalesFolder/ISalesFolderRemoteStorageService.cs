@@ -1,8 +1,3 @@
-using Ixritec.BusinessLayer.ProductCatalog;
-using Ixritec.BusinessLayer.Workspaces;
-using Ixritec.BusinessLayer.CashBoxes;
-using Ixritec.BusinessLayer.Primavera.Customers;
-using Ixritec.BusinessLayer.Retail.Transportation;
 using Ixritec.BusinessLayer.SalesFolder;
 using System.Threading;
 using System.Threading.Tasks;

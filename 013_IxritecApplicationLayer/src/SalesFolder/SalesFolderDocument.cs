@@ -49,7 +49,7 @@ namespace Ixritec.ApplicationLayer.SalesFolder
         {
         }
 
-        public SalesFolderDocumentType Type => _salesFolderDocument.Type;
+        public SalesFolderDocumentType Type => (SalesFolderDocumentType)_salesFolderDocument.Type;
 
         public bool IsFavourite
         {

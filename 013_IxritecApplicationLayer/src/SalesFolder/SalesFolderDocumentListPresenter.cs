@@ -8,7 +8,6 @@ using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.NetworkCommunication;
 using Ixritec.ApplicationLayer.SalesFolder.Data;
 using Ixritec.ApplicationLayer.Users;
-using Ixritec.BusinessLayer.Exceptions;
 using DocumentBlo = Ixritec.BusinessLayer.SalesFolder.SalesFolderDocument;
 using DocumentCollectionBlo = Ixritec.BusinessLayer.SalesFolder.SalesFolderDocumentCollection;
 

@@ -8,6 +8,9 @@ using Ixritec.ApplicationLayer.ShelfAudits;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Configurations;
 using Ixritec.ApplicationLayer.Monitorings.Hierarchies;
+using PaymentMode = Ixritec.ApplicationLayer.Payments.PaymentMode;
+using TripMode = Ixritec.ApplicationLayer.WorkingDay.TripMode;
+using MonitoringResultDefaultScreen = Ixritec.ApplicationLayer.ShelfAudits.MonitoringResultDefaultScreen;
 
 namespace Ixritec.ApplicationLayer.Users
 {

@@ -36,6 +36,8 @@ using Ixritec.ApplicationLayer.Tasks;
 using Ixritec.ApplicationLayer.Targets;
 using Ixritec.ApplicationLayer.Warehouses;
 using ActivityEndSummarySection = Ixritec.ApplicationLayer.Activities.ActivityEndSummarySection;
+using ActivityEndSummarySectionType = Ixritec.BusinessLayer.Activities.ActivityEndSummarySectionType;
+using DistributionListType = Ixritec.BusinessLayer.DistributionLists.DistributionListType;
 using Customer = Ixritec.ApplicationLayer.Customers.Customer;
 using FormDefinition = Ixritec.ApplicationLayer.Forms.FormDefinition;
 using GlobalDistributionList = Ixritec.ApplicationLayer.Messages.GlobalDistributionList;

@@ -121,7 +121,7 @@ namespace Ixritec.ApplicationLayer.Users
 
                         hasPermission = permissions
                                          .Any(x => x.Id == SecurityPermissionId.ActivityCalendarPlanning &&
-                                             x.AccessLevel != SecurityPermissionAccessLevel.NoAccess);
+                                             x.AccessLevel != BusinessLayer.Users.SecurityPermissionAccessLevel.Deny);
                     }
 
                     _hasPermissionToActivityCalendarPlanning = hasPermission;
@@ -151,10 +151,10 @@ namespace Ixritec.ApplicationLayer.Users
                     var withSerialNumberPermission = _user.BlUser.Configuration.IsCreatePosMaterialDeliveryMovementWithSerialNumberAllowed;
                     var withoutSerialNumberPermission = _user.BlUser.Configuration.IsCreatePosMaterialDeliveryMovementWithoutSerialNumberAllowed;
 
-                    // This is the same as "not both NoAccess". The ternary returns true whenever
-                    // at least one of the two settings differs from NoAccess.
-                    hasPermission = (withSerialNumberPermission == PosMaterialMovementPermission.NoAccess && 
-                                     withoutSerialNumberPermission == PosMaterialMovementPermission.NoAccess) 
+                    // This is the same as "not both Disabled". The ternary returns true whenever
+                    // at least one of the two settings differs from Disabled.
+                    hasPermission = (withSerialNumberPermission == PosMaterialMovementPermission.Disabled && 
+                                     withoutSerialNumberPermission == PosMaterialMovementPermission.Disabled) 
                                      ? false : true;
                 });
 
@@ -185,8 +185,8 @@ namespace Ixritec.ApplicationLayer.Users
                     var withSerialNumberPermission = _user.BlUser.Configuration.IsCreatePosMaterialPickupMovementWithSerialNumberAllowed;
                     var withoutSerialNumberPermission = _user.BlUser.Configuration.IsCreatePosMaterialPickupMovementWithoutSerialNumberAllowed;
 
-                    hasPermission = (withSerialNumberPermission == PosMaterialMovementPermission.NoAccess &&
-                                     withoutSerialNumberPermission == PosMaterialMovementPermission.NoAccess)
+                    hasPermission = (withSerialNumberPermission == PosMaterialMovementPermission.Disabled &&
+                                     withoutSerialNumberPermission == PosMaterialMovementPermission.Disabled)
                                      ? false : true;
                 });
 
@@ -287,7 +287,7 @@ namespace Ixritec.ApplicationLayer.Users
                         // The null test covers a role that has no CreateCustomers entry at all, so
                         // a missing entry gives false rather than an exception.
                         hasPermission = permission != null &&
-                                        permission.AccessLevel != SecurityPermissionAccessLevel.NoAccess;
+                                        permission.AccessLevel != BusinessLayer.Users.SecurityPermissionAccessLevel.Deny;
                     }
 
                     _hasPermissionToCreateCustomer = hasPermission;
@@ -322,7 +322,7 @@ namespace Ixritec.ApplicationLayer.Users
                         var permission = permissions.GetSecurityPermission(SecurityPermissionId.ChangeCustomerSalesTeam);
 
                         hasPermission = permission != null &&
-                                        permission.AccessLevel != SecurityPermissionAccessLevel.NoAccess;
+                                        permission.AccessLevel != BusinessLayer.Users.SecurityPermissionAccessLevel.Deny;
                     }
 
                     _hasPermissionToChangeCustomerSalesTeam = hasPermission;
@@ -410,7 +410,7 @@ namespace Ixritec.ApplicationLayer.Users
                                                     x.Id == SecurityPermissionId.ViewCustomerPriceStrategy ||
                                                     x.Id == SecurityPermissionId.EditCustomerIndustryType ||
                                                     x.Id == SecurityPermissionId.ViewCustomerIndustryType)
-                                        .Any(x => x.AccessLevel != SecurityPermissionAccessLevel.NoAccess);
+                                        .Any(x => x.AccessLevel != BusinessLayer.Users.SecurityPermissionAccessLevel.Deny);
                     }
                     else
                     {
@@ -448,7 +448,7 @@ namespace Ixritec.ApplicationLayer.Users
                         permissions.LoadItems();
 
                         hasPermission = permissions.Any(x => x.Id == SecurityPermissionId.ApproveCustomers &&
-                                                            x.AccessLevel != SecurityPermissionAccessLevel.NoAccess);
+                                                            x.AccessLevel != BusinessLayer.Users.SecurityPermissionAccessLevel.Deny);
                     }
 
                     _hasPermissionToApproveCustomers = hasPermission;
@@ -482,7 +482,7 @@ namespace Ixritec.ApplicationLayer.Users
                         permissions.LoadItems();
 
                         hasPermission = permissions.Any(x => x.Id == SecurityPermissionId.ViewCustomerStoreRating &&
-                                                            x.AccessLevel == SecurityPermissionAccessLevel.FullAccess);
+                                                            x.AccessLevel == BusinessLayer.Users.SecurityPermissionAccessLevel.Allow);
                     }
                     else
                     {
@@ -497,7 +497,7 @@ namespace Ixritec.ApplicationLayer.Users
         }
 
         /// <summary>
-        /// Module checks grant access only at ModulePermissionAccessLevel.FullAccess. A missing
+        /// Module checks grant access only at ModulePermissionAccessLevel.Allow. A missing
         /// module entry or any lower level gives false. The answer also gates order creation
         /// outside an activity and Excel order import.
         /// </summary>
@@ -526,7 +526,7 @@ namespace Ixritec.ApplicationLayer.Users
                         // false is still cached.
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -562,7 +562,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Compensations);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -598,7 +598,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.BookingSheets);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -633,7 +633,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Monitoring);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -668,7 +668,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Locations);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -704,7 +704,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Payments);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -736,7 +736,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Planograms);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -772,7 +772,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.ReceivablesPayments);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -808,7 +808,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.POSMaterial);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -844,7 +844,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Inventory);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -984,7 +984,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Budgets);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -1019,7 +1019,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Journeys);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -1054,7 +1054,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Targets);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -1089,7 +1089,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Expenses);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -1124,7 +1124,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.SalesFolder);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -1159,7 +1159,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Statistics);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -1194,7 +1194,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Campaigns);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -1229,7 +1229,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Contracts);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -1265,7 +1265,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.ServiceRequests);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -1300,7 +1300,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Gamification);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 
@@ -1335,7 +1335,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Absences);
                         if (value != null)
                         {
-                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.FullAccess;
+                            hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
                         }
                     }
 

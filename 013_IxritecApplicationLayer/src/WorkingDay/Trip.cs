@@ -50,7 +50,7 @@ namespace Ixritec.ApplicationLayer.WorkingDay
 		
 		public decimal? DecimalField => _trip.DecimalField;
 
-		public TripStatus Status => _trip.Status;
+		public TripStatus Status => (TripStatus)_trip.Status;
 		
 		/// <summary>
 		/// Measured against the current clock rather than End, so it keeps growing even for a trip

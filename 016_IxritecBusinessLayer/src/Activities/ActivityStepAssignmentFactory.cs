@@ -60,7 +60,7 @@ namespace Ixritec.BusinessLayer.Activities
          ActivityStepAssignment assignment;
          using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(
                  SelectStatement,
-                 emptyStringIfNull: true,
+                 cacheCommand: true,
                  parameters: new DbParameter[]{
                                 new DbIntParameter("activityStepAssignmentInternalId", activityStepAssignmentInternalId),
                                 new DbIntParameter("activityInternalId", activity.GetActivityInternalId())}))

@@ -132,7 +132,7 @@ namespace Ixritec.BusinessLayer.Activities
               _bookingSheetOrderHeaderInternalId = bookingSheetOrderHeaderInternalId;
 
               DatabaseContext.Current.Database.ExecuteNonQuery(UpdateCompletedStatement,
-                                                               emptyStringIfNull: true,
+                                                               cacheCommand: true,
                                                                parameters: new DbParameter[]
                                                                {
                                                                   new DbIntParameter("activityStepFulfillmentInternalId", this.ActivityStepFulfillmentInternalId),
@@ -153,7 +153,7 @@ namespace Ixritec.BusinessLayer.Activities
             this.ActivityStepFulfillmentInternalId = idGenerator.GenerateTabId(Infrastructure.Database.IdGenerator.DatabaseTable.ActivityStepFulfillment);
 
             DatabaseContext.Current.Database.ExecuteNonQuery(MarkAsCompletedStatement,
-                                                             emptyStringIfNull: true,
+                                                             cacheCommand: true,
                                                              parameters: new DbParameter[]
                                                              {
                                                                 new DbIntParameter("activityStepFulfillmentInternalId", this.ActivityStepFulfillmentInternalId),

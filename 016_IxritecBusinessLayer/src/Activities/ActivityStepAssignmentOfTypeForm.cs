@@ -87,7 +87,7 @@ namespace Ixritec.BusinessLayer.Activities
          this.ActivityStepFulfillmentInternalId = idGenerator.GenerateTabId(Infrastructure.Database.IdGenerator.DatabaseTable.ActivityStepFulfillment);
 
          DatabaseContext.Current.Database.ExecuteNonQuery(MarkAsCompletedStatement,
-                                                          emptyStringIfNull: true,
+                                                          cacheCommand: true,
                                                           parameters: new DbParameter[]{
                                                              new DbIntParameter("activityStepFulfillmentInternalId", this.ActivityStepFulfillmentInternalId),
                                                              new DbIntParameter("activityStepInternalId", this.ActivityStepInternalId),

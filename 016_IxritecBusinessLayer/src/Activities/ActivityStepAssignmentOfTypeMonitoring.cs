@@ -95,7 +95,7 @@ namespace Ixritec.BusinessLayer.Activities
          }
 
          this.ActivityStepFulfillmentInternalId = DatabaseContext.Current.Database.ExecuteScalar<int?>(FulfillmentIdStatement,
-                                                                                                       emptyStringIfNull: true,
+                                                                                                       cacheCommand: true,
                                                                                                        parameters: new DbParameter[]{
                                                                                                           new DbIntParameter("activityStepInternalId", this.ActivityStepInternalId),
                                                                                                           new DbIntParameter("activityInternalId", this._activity.GetActivityInternalId()),
@@ -109,7 +109,7 @@ namespace Ixritec.BusinessLayer.Activities
             this.ActivityStepFulfillmentInternalId = idGenerator.GenerateTabId(Infrastructure.Database.IdGenerator.DatabaseTable.ActivityStepFulfillment);
 
             DatabaseContext.Current.Database.ExecuteNonQuery(MarkAsCompletedStatement,
-                                                             emptyStringIfNull: true,
+                                                             cacheCommand: true,
                                                              parameters: new DbParameter[]{
                                                                 new DbIntParameter("activityStepFulfillmentInternalId", this.ActivityStepFulfillmentInternalId),
                                                                 new DbIntParameter("activityStepInternalId", this.ActivityStepInternalId),

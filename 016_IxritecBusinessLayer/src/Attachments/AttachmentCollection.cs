@@ -84,7 +84,7 @@ namespace Ixritec.BusinessLayer.Attachments
         /// <param name="refId2">
         /// The second item reference identifier.
         /// </param>
-        internal AttachmentCollection(AttachmentReference refTab, int refId1, int? refId2)
+        internal AttachmentCollection(AttachmentReference refTab, int refId1, int? refId2 = null)
             : base(
                  "DocLib.DL_ID",
                  "DocLib",

@@ -435,8 +435,8 @@ namespace Ixritec.BusinessLayer.Campaigns
             Type = (CampaignType)(dataReaderRow.GetBoolValue("ScaledCampaign") == true ? 1 : 0);
 
             // MinimalQuantity, MaximalUsagePerCustomer and MinimalQuantityUnit are read only for
-            // the Advanced type; for any other type they stay null whatever the row holds.
-            if (Type == CampaignType.Advanced)
+            // the Multiplicated type; for any other type they stay null whatever the row holds.
+            if (Type == Campaigns.CampaignType.Multiplicated)
             {
                 MinimalQuantity = dataReaderRow.GetIntValue("MinimalQuantity");
                 MaximalUsagePerCustomer = dataReaderRow.GetIntValue("MaximalUsagePerCustomer");
@@ -471,12 +471,12 @@ namespace Ixritec.BusinessLayer.Campaigns
             TextField2 = dataReaderRow.GetStringValue("TReserved2", true);
 
             // Any stored value other than the exact text of AllGroups, whether empty, differently
-            // cased or unknown, maps to NotAllGroups. Renaming the enum member changes which rows
+            // cased or unknown, maps to OneGroup. Renaming the enum member changes which rows
             // match.
-            FulfillmentUsageType = dataReaderRow.GetStringValue("FulfillmentUsage", true).Equals(CampaignFulfillmentUsageType.AllGroups.ToString()) ? CampaignFulfillmentUsageType.AllGroups : CampaignFulfillmentUsageType.NotAllGroups;
+            FulfillmentUsageType = dataReaderRow.GetStringValue("FulfillmentUsage", true).Equals(CampaignFulfillmentUsageType.AllGroups.ToString()) ? CampaignFulfillmentUsageType.AllGroups : CampaignFulfillmentUsageType.OneGroup;
             // Same rule as FulfillmentUsage: only an exact match of AllGroups.ToString() yields
-            // AllGroups, and everything else falls back to NotAllGroups.
-            ConditionsMetByType = dataReaderRow.GetStringValue("ConditionsMetBy", true).Equals(CampaignConditionsMetByType.AllGroups.ToString()) ? CampaignConditionsMetByType.AllGroups : CampaignConditionsMetByType.NotAllGroups;
+            // AllGroups, and everything else falls back to EitherGroup.
+            ConditionsMetByType = dataReaderRow.GetStringValue("ConditionsMetBy", true).Equals(CampaignConditionsMetByType.AllGroups.ToString()) ? CampaignConditionsMetByType.AllGroups : CampaignConditionsMetByType.EitherGroup;
 
             _campaignProductGroupCollection = new Lazy<CampaignProductGroupCollection>(() =>
             {

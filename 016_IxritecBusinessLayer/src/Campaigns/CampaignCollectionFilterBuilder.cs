@@ -142,7 +142,7 @@ namespace Ixritec.BusinessLayer.Campaigns
 		{
 			// Only items of the campaign type codelist are accepted; an item from any other
 			// codelist throws.
-			if (campaignType.CodelistInternalId != (int)PredefinedCodelistsInternalId.CampaignType)
+			if (campaignType.CodelistInternalId != (int)CodelistItemId.CampaignType)
 				throw new InvalidOperationException();
 
 			AddFilter(new Filter(OnlyCampaignTypeStatement, new DbIntParameter("MAType", campaignType.CodelistItemInternalId)));

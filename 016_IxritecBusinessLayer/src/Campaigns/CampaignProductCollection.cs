@@ -144,7 +144,7 @@ namespace Ixritec.BusinessLayer.Campaigns
         {
             // Overloaded construction without a draft order. IsOrderable on the items loaded this
             // way is therefore based on a null order identifier.
-            return new CampaignProduct(primaryKey, _campaign);
+            return new CampaignProduct(primaryKey, _campaign.CampaignInternalId);
         }
 
         #endregion

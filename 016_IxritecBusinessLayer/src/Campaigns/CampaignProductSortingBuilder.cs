@@ -14,7 +14,7 @@ namespace Ixritec.BusinessLayer.Campaigns
 
         public void AddSortingByCustom(OrderDraft orderDraft, CustomOrderProductSorting customOrderProductSorting)
         {
-            AddSorting(new SortingDescription(customOrderProductSorting.SortingStatement), orderDraft.OrderConfigurationRepository.Value.GetDefaultParameters());
+            AddSorting(new SortingDescription(customOrderProductSorting.SortingStatement), orderDraft.OrderConfigurationRepository.Value.GetDefaultParameters(null, null));
             _isAddedSortingByCustom = true;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
@@ -1126,8 +1127,8 @@ namespace Ixritec.BusinessLayer.Configurations
             if (_orderScreenMode == null)
             {
                _orderScreenMode = OneCodebaseModulesConfiguration.Instance.IsOrdersModuleEnabled 
-                  ? OrderScreenMode.Orders 
-                  : OrderScreenMode.Feedback;
+                  ? OrderScreenMode.OneCodeBase 
+                  : OrderScreenMode.Classic;
             }
 
             return _orderScreenMode.Value;

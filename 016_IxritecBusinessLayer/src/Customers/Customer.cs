@@ -710,8 +710,8 @@ namespace Ixritec.BusinessLayer.Customers
          PosMaterialMovementPermission withSerialNumberPermission = activity.User.Configuration.IsCreatePosMaterialDeliveryMovementWithSerialNumberAllowed;
          PosMaterialMovementPermission withoutSerialNumberPermission = activity.User.Configuration.IsCreatePosMaterialDeliveryMovementWithoutSerialNumberAllowed;
 
-         if ((withSerialNumberPermission != PosMaterialMovementPermission.Enabled) &&
-             (withoutSerialNumberPermission != PosMaterialMovementPermission.Enabled))
+         if ((withSerialNumberPermission != PosMaterialMovementPermission.Movement) &&
+             (withoutSerialNumberPermission != PosMaterialMovementPermission.Movement))
          {
             throw new InvalidOperationException();
          }
@@ -727,8 +727,8 @@ namespace Ixritec.BusinessLayer.Customers
          PosMaterialMovementPermission withSerialNumberPermission = activity.User.Configuration.IsCreatePosMaterialPickupMovementWithSerialNumberAllowed;
          PosMaterialMovementPermission withoutSerialNumberPermission = activity.User.Configuration.IsCreatePosMaterialPickupMovementWithoutSerialNumberAllowed;
          
-         if ((withSerialNumberPermission != PosMaterialMovementPermission.Enabled) &&
-             (withoutSerialNumberPermission != PosMaterialMovementPermission.Enabled))
+         if ((withSerialNumberPermission != PosMaterialMovementPermission.Movement) &&
+             (withoutSerialNumberPermission != PosMaterialMovementPermission.Movement))
          {
             throw new InvalidOperationException();
          }

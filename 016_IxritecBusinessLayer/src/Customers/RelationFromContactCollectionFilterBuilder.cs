@@ -19,13 +19,13 @@ namespace Ixritec.BusinessLayer.Customers
         {
             // Relations from a contact to a customer are stored with the CustomerContact int type.
             AddFilter(new Filter(OnlyRelationsFromContactWithIntType,
-                                   new DbIntParameter[] { new DbIntParameter("int_type", (int)CusRelationship.RelationshipType.CustomerContact) }));
+                                   new DbIntParameter[] { new DbIntParameter("int_type", (int)RelationType.CustomerContact) }));
         }
 
         public void FilterRelationshipsToContact()
         {
             AddFilter(new Filter(OnlyRelationsFromContactWithIntType,
-                                 new DbIntParameter[] { new DbIntParameter("int_type", (int)CusRelationship.RelationshipType.ContactContact) }));
+                                 new DbIntParameter[] { new DbIntParameter("int_type", (int)RelationType.ContactContact) }));
         }
 
         /// <summary>

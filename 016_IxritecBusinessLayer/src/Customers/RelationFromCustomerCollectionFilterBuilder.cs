@@ -18,13 +18,13 @@ namespace Ixritec.BusinessLayer.Customers
         {
             // Customer-to-customer links use the TwoCustomer int type.
             AddFilter(new Filter(OnlyRelationsFromCustomerWithIntType,
-                new DbIntParameter[] { new DbIntParameter("int_type", (int)CusRelationship.RelationshipType.TwoCustomer) }));
+                new DbIntParameter[] { new DbIntParameter("int_type", (int)RelationType.CustomerCustomer) }));
         }
 
         public void FilterRelationshipsToContact()
         {
             AddFilter(new Filter(OnlyRelationsFromCustomerWithIntType,
-                new DbIntParameter[] { new DbIntParameter("int_type", (int)CusRelationship.RelationshipType.CustomerContact) }));
+                new DbIntParameter[] { new DbIntParameter("int_type", (int)RelationType.CustomerContact) }));
         }
 
         /// <summary>

@@ -103,10 +103,10 @@ namespace Ixritec.BusinessLayer.Customers
                    OnlyValidContactsStatement +
                    (onlyDefaultSt ? DefaultSTRelated : AllUserSTsRelated),
                    new DbIntParameter("cus_id", contact.ContactInternalId),
-                   new DbIntParameter("contactContact", (int)CusRelationship.RelationshipType.ContactContact),
-                   new DbIntParameter("customerContact", (int)CusRelationship.RelationshipType.CustomerContact),
-                   new DbIntParameter("clIdTypeContactContact", (int)SettingsManager.CodelistTypes.RelationsContactContact),
-                   new DbIntParameter("clIdTypeCustomerContact", (int)SettingsManager.CodelistTypes.RelationsCustomerContact),
+                   new DbIntParameter("contactContact", (int)RelationType.ContactContact),
+                   new DbIntParameter("customerContact", (int)RelationType.CustomerContact),
+                   new DbIntParameter("clIdTypeContactContact", (int)CodelistItemId.ContactContactRelationship),
+                   new DbIntParameter("clIdTypeCustomerContact", (int)CodelistItemId.CustomerContactRelationship),
                    new DbDateParameter("@now", CurrentDateTime.Instance.Get()),
                    new DbIntParameter("usr_id", user.UserInternalId),
                    new DbIntParameter("defaultSalesTeamId", user.DefaultSalesTeam.SalesTeamInternalId)
@@ -207,8 +207,8 @@ namespace Ixritec.BusinessLayer.Customers
 
                 // The int type is read again for each load to decide which subclass to create. The
                 // two flags cannot both be true.
-                var customerType = dataReader.GetIntValue("IntType").Equals((int)CusRelationship.RelationshipType.CustomerContact);
-                var contactType = dataReader.GetIntValue("IntType").Equals((int)CusRelationship.RelationshipType.ContactContact);
+                var customerType = dataReader.GetIntValue("IntType").Equals((int)RelationType.CustomerContact);
+                var contactType = dataReader.GetIntValue("IntType").Equals((int)RelationType.ContactContact);
 
                 if (customerType)
                 {

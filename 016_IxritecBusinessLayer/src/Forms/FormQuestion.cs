@@ -330,7 +330,7 @@ namespace Ixritec.BusinessLayer.Forms
         /// <summary>
         /// Hidden dependents are skipped, along with everything that depends only on them.
         /// </summary>
-        internal void RecalculateDependentQuestions(bool allowedEventsChanged)
+        internal void RecalculateDependentQuestions(bool allowedEventsChanged = true)
         {
             foreach (var question in _dependentQuestion.Where(x => x.Visible))
             {

@@ -14,7 +14,7 @@ namespace Ixritec.BusinessLayer.Forms
             TagId = tagId;
 
             using (var dataReaderRow = DatabaseContext.Current.Database.ExecuteQueryTopOne(TagsStatement,
-                       cached: true,
+                       cacheCommand: true,
                        parameters: new DbParameter[]
                        {
                            new DbIntParameter("formQuestionId", formQuestionId),

@@ -37,7 +37,7 @@ namespace Ixritec.BusinessLayer.Forms
                 }
 
                 using (var dataReader = DatabaseContext.Current.Database.ExecuteQuery(statement,
-                    cached: false,
+                    cacheCommand: false,
                     parameters: new DbParameter[] {
                         new DbIntParameter("answerInternalId", formAnswer.AnswerInternalId),
                         new DbStringParameter("temporaryAnswerInternalId", formAnswer.TemporaryAnswerInternalId),
@@ -134,7 +134,7 @@ namespace Ixritec.BusinessLayer.Forms
             // Rows with a null attachment id or sequence number throw here.
             return new FormAnswerRowAttachment(
                 internalId: readerRow.GetIntValue("AttachmentInternalId").Value,
-                number: readerRow.GetIntValue("SeqNo").Value,
+                seqNo: readerRow.GetIntValue("SeqNo").Value,
                 fileName: readerRow.GetStringValue("FileName"),
                 uploaded: readerRow.GetBoolValue("Uploaded"),
                 created: readerRow.GetDateTimeValue("Created"));

@@ -1,7 +1,8 @@
 namespace Ixritec.BusinessLayer.GeneralInfo
 {
     /// <summary>
-    /// Descending and ascending pairs for group and description.
+    /// Descending and ascending pairs for group and description; Group, Position, OrderPosition
+    /// and ModuleType sort ascending.
     /// </summary>
     public enum GenInfoSorting
     {
@@ -9,5 +10,9 @@ namespace Ixritec.BusinessLayer.GeneralInfo
         GenInfoGroupAscending,
         GenInfoDescriptionDescending,
         GenInfoDescriptionAscending,
+        Group,
+        Position,
+        OrderPosition,
+        ModuleType,
     }
 }

@@ -586,7 +586,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 // call is rolled back.
                 if (isFirstTimeAdding)
                 {
-                    additionalProduct.Remove();
+                    ((EditableAdditionalMonitoringProduct)this).Remove();
                 }
 
                 throw new InvalidOperationException("Question is not available for product !");
@@ -711,9 +711,9 @@ namespace Ixritec.BusinessLayer.Monitorings
             bool? result = null;
             if (answer != null)
             {
-                // Positive copies the answer and anything else inverts it; null stays null, so
+                // SameAsSource copies the answer and anything else inverts it; null stays null, so
                 // clearing one question clears its mutual questions.
-                result = (mutualQuestionDependencyDefinition == MonitoringDependencyDefinition.Positive) ? answer.Value : !answer.Value;
+                result = (mutualQuestionDependencyDefinition == MonitoringDependencyDefinition.SameAsSource) ? answer.Value : !answer.Value;
             }
 
             return result;

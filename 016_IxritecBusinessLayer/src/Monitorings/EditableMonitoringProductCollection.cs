@@ -415,7 +415,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                         // new one.
                         string previousAnswerString = GetAnswerOrAutomaticAnswerFromDb(primaryKeyProduct, question.MonitoringQuestionInternalId);
 
-                        _editableMonitoringAnswerStorageProxy.UpdateAnswer(primaryKeyProduct, question.MonitoringQuestionInternalId, answerString, false);
+                        _editableMonitoringAnswerStorageProxy.UpdateAnswer(primaryKeyProduct, question.MonitoringQuestionInternalId, answerString, false, null);
 
                         switch (question.DataType)
                         {
@@ -636,10 +636,10 @@ namespace Ixritec.BusinessLayer.Monitorings
 
             if (answer.HasValue)
             {
-                // With Normal, true stays true and false stays false; any other definition inverts
+                // With SameAsSource, true stays true and false stays false; any other definition inverts
                 // it. A null answer stays null, so clearing the source also clears the mutual
                 // question.
-                mutualAnswer = mutualQuestionDependencyDefinition == MonitoringDependencyDefinition.Normal ? answer.Value : !answer.Value;
+                mutualAnswer = mutualQuestionDependencyDefinition == MonitoringDependencyDefinition.SameAsSource ? answer.Value : !answer.Value;
             }
 
             return mutualAnswer;
@@ -760,33 +760,33 @@ namespace Ixritec.BusinessLayer.Monitorings
 
             AddSortingParameter(new DbIntParameter("@productFlagForSorting", Product.FlagOutOfStock));
 
-            AddSortingParameter(new DbIntParameter("@productCodelist1ForSorting", (int)CodelistItemIds
-                .ProductClassification1));
-            AddSortingParameter(new DbIntParameter("@productCodelist2ForSorting", (int)CodelistItemIds
-              .ProductClassification2));
-            AddSortingParameter(new DbIntParameter("@productCodelist3ForSorting", (int)CodelistItemIds
-              .ProductClassification3));
-            AddSortingParameter(new DbIntParameter("@productCodelist4ForSorting", (int)CodelistItemIds
-              .ProductClassification4));
-            AddSortingParameter(new DbIntParameter("@productCodelist5ForSorting", (int)CodelistItemIds
-              .ProductClassification5));
-            AddSortingParameter(new DbIntParameter("@productCodelist6ForSorting", (int)CodelistItemIds
-              .ProductClassification6));
-            AddSortingParameter(new DbIntParameter("@productCodelist7ForSorting", (int)CodelistItemIds
-               .ProductClassification7));
-            AddSortingParameter(new DbIntParameter("@productCodelist8ForSorting", (int)CodelistItemIds
-               .ProductClassification8));
-            AddSortingParameter(new DbIntParameter("@productCodelist9ForSorting", (int)CodelistItemIds
-               .ProductClassification9));
-            AddSortingParameter(new DbIntParameter("@productCodelist10ForSorting", (int)CodelistItemIds
-             .ProductClassification10));
-            AddSortingParameter(new DbIntParameter("@productCodelist11ForSorting", (int)CodelistItemIds
-             .ProductClassification11));
-            AddSortingParameter(new DbIntParameter("@productCodelist12ForSorting", (int)CodelistItemIds
-             .ProductClassification12));
+            AddSortingParameter(new DbIntParameter("@productCodelist1ForSorting", (int)CodelistItemId
+                .ProductCodelist1));
+            AddSortingParameter(new DbIntParameter("@productCodelist2ForSorting", (int)CodelistItemId
+              .ProductCodelist2));
+            AddSortingParameter(new DbIntParameter("@productCodelist3ForSorting", (int)CodelistItemId
+              .ProductCodelist3));
+            AddSortingParameter(new DbIntParameter("@productCodelist4ForSorting", (int)CodelistItemId
+              .ProductCodelist4));
+            AddSortingParameter(new DbIntParameter("@productCodelist5ForSorting", (int)CodelistItemId
+              .ProductCodelist5));
+            AddSortingParameter(new DbIntParameter("@productCodelist6ForSorting", (int)CodelistItemId
+              .ProductCodelist6));
+            AddSortingParameter(new DbIntParameter("@productCodelist7ForSorting", (int)CodelistItemId
+               .ProductCodelist7));
+            AddSortingParameter(new DbIntParameter("@productCodelist8ForSorting", (int)CodelistItemId
+               .ProductCodelist8));
+            AddSortingParameter(new DbIntParameter("@productCodelist9ForSorting", (int)CodelistItemId
+               .ProductCodelist9));
+            AddSortingParameter(new DbIntParameter("@productCodelist10ForSorting", (int)CodelistItemId
+             .ProductCodelist10));
+            AddSortingParameter(new DbIntParameter("@productCodelist11ForSorting", (int)CodelistItemId
+             .ProductCodelist11));
+            AddSortingParameter(new DbIntParameter("@productCodelist12ForSorting", (int)CodelistItemId
+             .ProductCodelist12));
             AddSortingParameter(new DbDateTimeParameter("@currentDateTimeSorting",
                                               CurrentDateTime.Instance.Get()));
-            AddSortingParameter(new DbIntParameter("@assortmentRowStatus", (int)CodelistItemIds.Activities));
+            AddSortingParameter(new DbIntParameter("@assortmentRowStatus", (int)CodelistItemId.AssortmentRowStatus));
             bool isAssortmentProductHierarchyMode = Configuration.AssortmentMode == AssortmentMode.AssortmentProductHierarchy;
             bool isBrandHierarchyMode = Configuration.AssortmentMode == AssortmentMode.BrandHierarchy;
             // Stays null when the assortment mode is neither brand nor assortment-product

@@ -783,7 +783,7 @@ namespace Ixritec.BusinessLayer.Monitorings
         /// Only the listed-product init types, under one of the three hierarchy assortment modes,
         /// give a status; otherwise it is None. Listed products are refreshed first. A product
         /// missing from the listing for this customer and sales team counts as Removed.
-        /// NewInListing true counts as New; false or null counts as Existing.
+        /// NewInListing true counts as Added; false or null counts as None.
         /// </summary>
         internal MonitoringProductAssortmentStatus GetProductAssortmentStatus(int productInternalId)
         {
@@ -807,7 +807,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                         if (dbDataReaderRow != null)
                         {
                             bool? newInListing = dbDataReaderRow.GetBoolValue("NewInListing");
-                            productAssortmentStatus = newInListing.HasValue && newInListing.Value ? MonitoringProductAssortmentStatus.New : MonitoringProductAssortmentStatus.Existing;
+                            productAssortmentStatus = newInListing.HasValue && newInListing.Value ? MonitoringProductAssortmentStatus.Added : MonitoringProductAssortmentStatus.None;
                         }
                         else
                         {

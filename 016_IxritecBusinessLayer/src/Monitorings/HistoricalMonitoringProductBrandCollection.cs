@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Monitorings.Repository;
+using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.BusinessLayer.Monitorings
 {

@@ -222,7 +222,7 @@ namespace Ixritec.BusinessLayer.Monitorings
 
                     calculatedAnswerSelectStatement = calculatedAnswerSelectStatement.Replace(calculationMacro.Key, statement);
                     AddUniqueParameter(new DbIntParameter("@monitoringId", monitoringAnswer.MonitoringId), uniqueParamets);
-                    AddUniqueParameter(new DbIntParameter("@refTab", (int)GenInfoReferenceTable.Product), uniqueParamets);
+                    AddUniqueParameter(new DbIntParameter("@refTab", (int)GeneralInfo.GenInfoReference.Product), uniqueParamets);
                     AddUniqueParameter(new DbStringParameter(genInfoField, calculationMacro.Value.Reference, true), uniqueParamets);
                 }
                 else if (calculationMacro.Value.Type.Is(ExpressionParserMacroType.ProductAtCustomerGenInfo))
@@ -236,7 +236,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                     calculatedAnswerSelectStatement = calculatedAnswerSelectStatement.Replace(calculationMacro.Key, statement);
                     AddUniqueParameter(new DbIntParameter("@monitoringId", monitoringAnswer.MonitoringId), uniqueParamets);
                     AddUniqueParameter(new DbIntParameter("@customerId", customerId), uniqueParamets);
-                    AddUniqueParameter(new DbIntParameter("@refTab", (int)GenInfoReferenceTable.ProductAtCustomer), uniqueParamets);
+                    AddUniqueParameter(new DbIntParameter("@refTab", (int)GeneralInfo.GenInfoReference.ProductAtCustomer), uniqueParamets);
                     AddUniqueParameter(new DbStringParameter(genInfoField, calculationMacro.Value.Reference, true), uniqueParamets);
                 }
                 else if (calculationMacro.Value.Type.Is(ExpressionParserMacroType.Listing))

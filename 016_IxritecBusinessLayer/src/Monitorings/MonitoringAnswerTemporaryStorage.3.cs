@@ -90,7 +90,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                     new DbGuidParameter("@guId",guId),
                     new DbIntParameter("@photoQuestionType",(int)MonitoringQuestionDataType.Image),
                     new DbIntParameter("@linearSpaceAnsType", (int)MonitoringQuestionDataType.LinearSpace),
-                    new DbIntParameter("@linearSpaceInitType", LinearSpaceInitializationType),
+                    new DbIntParameter("@linearSpaceInitType", FacingsInitializationType),
                     new DbIntParameter("@calculatedQuestionInitType", CalculatedQuestionInitializationType)
                 }
                 );

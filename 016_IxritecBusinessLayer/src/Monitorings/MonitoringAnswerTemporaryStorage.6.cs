@@ -86,62 +86,62 @@ namespace Ixritec.BusinessLayer.Monitorings
             // columns 7 to 12.
             switch (codelistItem.CodelistInternalId)
             {
-                case (int)BasicCodelistType.Codelist1:
+                case (int)CodelistItemId.ProductCodelist1:
                     {
                         codelistFieldName = Codelist1Field;
                         break;
                     }
-                case (int)BasicCodelistType.Codelist2:
+                case (int)CodelistItemId.ProductCodelist2:
                     {
                         codelistFieldName = Codelist2Field;
                         break;
                     }
-                case (int)BasicCodelistType.Codelist3:
+                case (int)CodelistItemId.ProductCodelist3:
                     {
                         codelistFieldName = Codelist3Field;
                         break;
                     }
-                case (int)BasicCodelistType.Codelist4:
+                case (int)CodelistItemId.ProductCodelist4:
                     {
                         codelistFieldName = Codelist4Field;
                         break;
                     }
-                case (int)BasicCodelistType.Codelist5:
+                case (int)CodelistItemId.ProductCodelist5:
                     {
                         codelistFieldName = Codelist5Field;
                         break;
                     }
-                case (int)BasicCodelistType.Codelist6:
+                case (int)CodelistItemId.ProductCodelist6:
                     {
                         codelistFieldName = Codelist6Field;
                         break;
                     }
-                case (int)CustomCodelistType.CustomCodelist1:
+                case (int)CodelistItemId.ProductCodelist7:
                     {
                         codelistFieldName = Codelist7Field;
                         break;
                     }
-                case (int)CustomCodelistType.CustomCodelist2:
+                case (int)CodelistItemId.ProductCodelist8:
                     {
                         codelistFieldName = Codelist8Field;
                         break;
                     }
-                case (int)CustomCodelistType.CustomCodelist3:
+                case (int)CodelistItemId.ProductCodelist9:
                     {
                         codelistFieldName = Codelist9Field;
                         break;
                     }
-                case (int)CustomCodelistType.CustomCodelist4:
+                case (int)CodelistItemId.ProductCodelist10:
                     {
                         codelistFieldName = Codelist10Field;
                         break;
                     }
-                case (int)CustomCodelistType.CustomCodelist5:
+                case (int)CodelistItemId.ProductCodelist11:
                     {
                         codelistFieldName = Codelist11Field;
                         break;
                     }
-                case (int)CustomCodelistType.CustomCodelist6:
+                case (int)CodelistItemId.ProductCodelist12:
                     {
                         codelistFieldName = Codelist12Field;
                         break;
@@ -540,11 +540,11 @@ namespace Ixritec.BusinessLayer.Monitorings
         internal void InsertTemporaryAnswerCategoryRows(Guid guId, int monitoringId, int userId, int customerId, int? productId)
         {
             var optionalStatement = productId.HasValue ? InsertTemporaryAnswerCategoryRowOnlyProductConditionStatement : string.Empty;
-            // When the LastAnswerFollow setting is Yes, last answers are taken only from the same
+            // When the LastAnswerFollow setting is User, last answers are taken only from the same
             // user. Otherwise the user condition is left out.
             var stmt = SelectLastAnswerProdCatStatement.Replace(
                 AutomaticAnswerForHierarchiesFollowUserMacro,
-                (int)Configuration.LastAnswerFollow == (int)CommonSettingsType.Yes ? LastAnswerProdCatFollowUserConditionStatement : string.Empty);
+                (int)Configuration.LastAnswerFollow == (int)LastAnswerFollow.User ? LastAnswerProdCatFollowUserConditionStatement : string.Empty);
 
             DatabaseContext.Current.Database.ExecuteNonQuery(
                 InsertTemporaryAnswerCategoryRowStatement.Replace(

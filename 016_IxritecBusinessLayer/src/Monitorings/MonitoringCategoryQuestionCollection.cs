@@ -26,7 +26,7 @@ namespace Ixritec.BusinessLayer.Monitorings
         /// </summary>
         internal MonitoringCategoryQuestionCollection(MonitoringDefinition monitoringDefinition) : base("MTDR_ID", "MonitoringDefRow",
                 OnlyMonitoringStatement + OnlyAllowedRowsStatement, new DbIntParameter("monitoring_id", monitoringDefinition.MonitoringDefinitionInternalId),
-                new DbIntParameter("@QShareOfShelf", (int)MonitoringCategoryQuestionDataType.QShareOfShelf))
+                new DbIntParameter("@QShareOfShelf", (int)MonitoringCategoryQuestionDataType.ShareOfShelf))
         {
             this._monitoringDefinition = monitoringDefinition;
 

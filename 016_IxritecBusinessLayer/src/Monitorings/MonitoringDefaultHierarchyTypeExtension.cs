@@ -77,10 +77,8 @@ namespace Ixritec.BusinessLayer.Monitorings
             // codelist.
             switch (hierarchyType)
             {
-                case MonitoringDefaultHierarchyType.None:
+                case MonitoringDefaultHierarchyType.Category:
                 case MonitoringDefaultHierarchyType.Brand:
-                case MonitoringDefaultHierarchyType.Subbrand:
-                case MonitoringDefaultHierarchyType.Segment:
                     break;
                 case MonitoringDefaultHierarchyType.Codelist1:
                 case MonitoringDefaultHierarchyType.Codelist2:

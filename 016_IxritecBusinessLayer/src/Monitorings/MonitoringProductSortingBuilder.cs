@@ -502,7 +502,7 @@ namespace Ixritec.BusinessLayer.Monitorings
       // This throws InvalidCastException if the answer does not implement
       // IMonitoringAnswerInternal. Each call appends the default parameters again, so adding two
       // custom sortings duplicates them.
-      var defaultParameters = ((IMonitoringAnswerInternal)monitoringAnswer).GetMonitoringConfigurationRepository().GetDefaultParameters();
+      var defaultParameters = ((IMonitoringAnswerInternal)monitoringAnswer).GetMonitoringConfigurationRepository().GetDefaultParameters(null, null);
 
       if (defaultParameters != null)
       {

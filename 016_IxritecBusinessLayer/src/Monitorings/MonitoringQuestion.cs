@@ -100,7 +100,7 @@ namespace Ixritec.BusinessLayer.Monitorings
       /// True only when the init type is present and equals Calculated; a null init type counts as
       /// not calculated.
       /// </summary>
-      public bool    IsCalculated { get { return this.IntType.HasValue ? (this.IntType.Value == (int)MonitoringQuestionSubType.Calculated) : false; } }
+      public bool    IsCalculated { get { return this.IntType.HasValue ? (this.IntType.Value == (int)MonitoringStaticColumnType.Calculated) : false; } }
       public bool    IsMandatory { get; private set; }
       /// <summary>
       /// Colour support is decided by the runtime type, not by anything in the row.

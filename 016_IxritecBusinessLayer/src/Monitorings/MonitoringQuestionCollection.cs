@@ -123,7 +123,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                               new DbStringParameter("parentQuestionRealId", parentCalculatedQuestion.Id),
                               new DbIntParameter("parentQuestionSeqNo", parentCalculatedQuestion.SeqNo),
                               new DbIntParameter("QDecimal", (Int32)MonitoringQuestionDataType.Decimal),
-                              new DbIntParameter("TCalculated", (Int32)MonitoringQuestionSubType.Calculated))
+                              new DbIntParameter("TCalculated", (Int32)MonitoringStaticColumnType.Calculated))
       {
          this.SetItemsOrder(
             new SortingDescription("MTDR_SeqNo", SortingDirection.Ascending));
@@ -173,16 +173,16 @@ namespace Ixritec.BusinessLayer.Monitorings
                {
                   monitoringQuestion = monitoringQuestionFactory
                                           .CreateStaticColumn(
-                                             internalId: primaryKey,
+                                             monitoringRowId: primaryKey,
                                              initType: (MonitoringStaticColumnType)dbRow.GetIntValue("InitType").GetValueOrDefault(),
-                                             parentQuestionTypeObject: dbRow.GetIntValue("SuperIdAnsType"),
+                                             superIdAnsType: dbRow.GetIntValue("SuperIdAnsType"),
                                              parentQuestionFlags: new Flags(dbRow.GetIntValue("ParentQuestionFlags").GetValueOrDefault()));
                }
                else if (ansType == (MonitoringQuestionDataType)MonitoringQuestionCollection.ActionColumnType)
                {
                   monitoringQuestion = monitoringQuestionFactory
                                              .CreateActionColumn(
-                                                internalId: primaryKey,
+                                                monitoringRowId: primaryKey,
                                                 initType: (ActionColumnType)dbRow.GetIntValue("InitType").GetValueOrDefault());
                }
                else

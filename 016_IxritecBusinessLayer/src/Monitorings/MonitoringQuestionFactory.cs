@@ -467,9 +467,9 @@ namespace Ixritec.BusinessLayer.Monitorings
 			var database = DatabaseContext.Current.Database;
 			MonitoringQuestion result = null;
 
-            // The customer-product kind reads attributes registered under the CustomerX reference
+            // The customer-product kind reads attributes registered under the ProductAtCustomer reference
             // table; every other kind reads the product table.
-            var genInfoReference = (intType.Equals(MonitoringStaticColumnType.ProductAtCustomerGenInfo)) ? GenInfoReference.CustomerX : GenInfoReference.Product;
+            var genInfoReference = (intType.Equals(MonitoringStaticColumnType.ProductAtCustomerGenInfo)) ? GenInfoReference.ProductAtCustomer : GenInfoReference.Product;
             // This name must match the @refTab placeholder in the query; if they differ, the
             // parameter is never bound.
             const string sqlParamname = "refTab"; // parameter 'refTab' is the same as in the sql statement above

@@ -23,10 +23,10 @@ namespace Ixritec.BusinessLayer.Monitorings
         /// </summary>
         internal MonitoringSceneCollection(IMonitoringAnswerInternal monitoringAnswer)
             : base(
-            selectFields: @"MonitoringAnsScenes.SCT_ID as SceneTypeId, MonitoringAnsScenes.SC_ID as SceneId",
-            tables: @"MonitoringAnsScenes",
-            defaultWhereClause: OnlyMonitoringAnswer,
-            defaultWhereParameters: new DbIntParameter("answerId", monitoringAnswer.MonitoringAnswerInternalId))
+            primaryKeyFieldName: @"MonitoringAnsScenes.SCT_ID as SceneTypeId, MonitoringAnsScenes.SC_ID as SceneId",
+            dataSource: @"MonitoringAnsScenes",
+            defaultConditionStatement: OnlyMonitoringAnswer,
+            defaultConditionParameters: new DbIntParameter("answerId", monitoringAnswer.MonitoringAnswerInternalId))
         {
             _monitoringAnswer = monitoringAnswer;
             _monitoringAnswerInternalId = monitoringAnswer.MonitoringAnswerInternalId.GetValueOrDefault();

@@ -443,18 +443,18 @@ namespace Ixritec.BusinessLayer.Monitorings
                            from Product
                            where TmpAvailProducts.ProductId = Product.PRD_ID
                            and @codelistitemInternalId = (case(@codelistInternalId)
-                                                               when " + (int)CodelistItemId.Product1 + @" then Product.PRD_CL1
-                                                               when " + (int)CodelistItemId.Product2 + @" then Product.PRD_CL2
-                                                               when " + (int)CodelistItemId.Product3 + @" then Product.PRD_CL3
-                                                               when " + (int)CodelistItemId.Product4 + @" then Product.PRD_CL4
-                                                               when " + (int)CodelistItemId.Product5 + @" then Product.PRD_CL5
-                                                               when " + (int)CodelistItemId.Product6 + @" then Product.PRD_CL6
-                                                               when " + (int)CodelistItemId.Product7 + @" then Product.PRD_CL7
-                                                               when " + (int)CodelistItemId.Product8 + @" then Product.PRD_CL8
-                                                               when " + (int)CodelistItemId.Product9 + @" then Product.PRD_CL9
-                                                               when " + (int)CodelistItemId.Product10 + @" then Product.PRD_CL10
-                                                               when " + (int)CodelistItemId.Product11 + @" then Product.PRD_CL11
-                                                               when " + (int)CodelistItemId.Product12 + @" then Product.PRD_CL12
+                                                               when " + (int)CodelistItemId.ProductCodelist1 + @" then Product.PRD_CL1
+                                                               when " + (int)CodelistItemId.ProductCodelist2 + @" then Product.PRD_CL2
+                                                               when " + (int)CodelistItemId.ProductCodelist3 + @" then Product.PRD_CL3
+                                                               when " + (int)CodelistItemId.ProductCodelist4 + @" then Product.PRD_CL4
+                                                               when " + (int)CodelistItemId.ProductCodelist5 + @" then Product.PRD_CL5
+                                                               when " + (int)CodelistItemId.ProductCodelist6 + @" then Product.PRD_CL6
+                                                               when " + (int)CodelistItemId.ProductCodelist7 + @" then Product.PRD_CL7
+                                                               when " + (int)CodelistItemId.ProductCodelist8 + @" then Product.PRD_CL8
+                                                               when " + (int)CodelistItemId.ProductCodelist9 + @" then Product.PRD_CL9
+                                                               when " + (int)CodelistItemId.ProductCodelist10 + @" then Product.PRD_CL10
+                                                               when " + (int)CodelistItemId.ProductCodelist11 + @" then Product.PRD_CL11
+                                                               when " + (int)CodelistItemId.ProductCodelist12 + @" then Product.PRD_CL12
                                                      end))";
 
       private const string IsSOSCalculatedFromTypeQuestionStatement = @"
@@ -2603,7 +2603,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                      _editableMonitoringAnswerStorageProxy.GetQuestionIsAvailableForMonitoringProducts(
                         question.MonitoringQuestionInternalId, 
                         question.Condition,
-                        productId: null);
+                        productInternalIds: null);
 
                   foreach (var row in rows)
                   {

@@ -111,8 +111,8 @@ namespace Ixritec.BusinessLayer.Objectives
             throw new InvalidOperationException();
          }
 
-         // Save refuses anything that does not validate to Ok instead of writing partial data.
-         if (Validate() != ObjectiveValidationResult.Ok)
+         // Save refuses anything that does not validate to IsValid instead of writing partial data.
+         if (Validate() != ObjectiveValidationResult.IsValid)
          {
             throw new InvalidOperationException();
          }

@@ -94,8 +94,8 @@ namespace Ixritec.BusinessLayer.Objectives
             throw new InvalidOperationException();
          }
 
-         // Only objectives that validate to Ok are written.
-         if (this.Validate() != ObjectiveValidationResult.Ok)
+         // Only objectives that validate to IsValid are written.
+         if (this.Validate() != ObjectiveValidationResult.IsValid)
          {
             throw new InvalidOperationException();
          }

@@ -3,13 +3,14 @@ using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
+using DbWrappers = Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
 namespace Ixritec.BusinessLayer.Objectives
 {
    /// <summary>
    /// Lists a customer's past objectives for a visit: those of the objectives type, belonging to
    /// the customer, not tied to the current activity, whose latest non-postponed status entry is
-   /// Historical, and with no route or route group set.
+   /// Completed, and with no route or route group set.
    /// </summary>
    public class HistoricalObjectiveCollection : BusinessObjectCollection<int, HistoricalObjective>
    {
@@ -41,7 +42,7 @@ namespace Ixritec.BusinessLayer.Objectives
 
       /// <summary>
       /// Objectives tied to the visit being handled are left out even when their latest status is
-      /// Historical.
+      /// Completed.
       /// </summary>
       private const string OnlyHistoricalStatement = @"
          and TaskDefinition.APP_ID <> @activityId
@@ -60,7 +61,7 @@ namespace Ixritec.BusinessLayer.Objectives
                new DbWrappers.DbParameter[] { new DbWrappers.DbIntParameter("intType", CustomerObjectives.ObjectivesInternalType),
                                               new DbWrappers.DbIntParameter("customerId", customer.CustomerInternalId),
                                               new DbWrappers.DbIntParameter("activityId", currentActivity.GetActivityInternalId()),
-                                              new DbWrappers.DbIntParameter("trStatus", (int)ObjectiveStatus.Historical) })
+                                              new DbWrappers.DbIntParameter("trStatus", (int)ObjectiveStatus.Completed) })
       {
          _customer = customer;
          _currentActivity = currentActivity;

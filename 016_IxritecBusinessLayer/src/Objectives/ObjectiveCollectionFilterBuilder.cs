@@ -1,5 +1,6 @@
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
+using DbWrappers = Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
 namespace Ixritec.BusinessLayer.Objectives
 {

@@ -124,13 +124,13 @@ namespace Ixritec.BusinessLayer.OperationLogs
                                          int? definitionRefInternalId,
                                          OperationLog startOperationLog,
                                          string applicationType,
-                                         int? activityId,
+                                         int? activityId = null,
                                          string note = null)
         {
             OperationLog log = null;
 
-            if (BusinessLayerStateInternal.Instance.PlatformType != PlatformTypes.Mobile ||
-                (BusinessLayerStateInternal.Instance.PlatformType == PlatformTypes.Mobile &&
+            if (BusinessLayerStateInternal.Instance.PlatformType != PlatformType.Mobile ||
+                (BusinessLayerStateInternal.Instance.PlatformType == PlatformType.Mobile &&
                     (operationCode != OperationCode.ApplicationStart && operationCode != OperationCode.ApplicationExit)))
             {
                 OperationLogRepository operationLogRepository;

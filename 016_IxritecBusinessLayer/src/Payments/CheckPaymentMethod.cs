@@ -24,7 +24,7 @@ namespace Ixritec.BusinessLayer.Payments {
       // Setting a field hidden by the type throws, even with null. So callers must check the
       // requirement before assigning. Fields left unset stay null.
       set {
-        if (PaymentMethodType.NumberRequirementType == RequirementType.Hidden)
+        if (PaymentMethodType.NumberRequirementType == PaymentFieldRequirementType.Hidden)
           throw new InvalidOperationException(
             "Check number has requirement type set to hidden and cannot be set in this state");
         _number = value;
@@ -36,7 +36,7 @@ namespace Ixritec.BusinessLayer.Payments {
     public string BankName {
       get => _bankName;
       set {
-        if (PaymentMethodType.BankRequirementType == RequirementType.Hidden)
+        if (PaymentMethodType.BankRequirementType == PaymentFieldRequirementType.Hidden)
           throw new InvalidOperationException(
             "Bank name has requirement type set to hidden and cannot be set in this state");
         _bankName = value;
@@ -46,7 +46,7 @@ namespace Ixritec.BusinessLayer.Payments {
     public string PhotoName {
       get => _photoName;
       set {
-        if (PaymentMethodType.PhotoRequirementType == RequirementType.Hidden)
+        if (PaymentMethodType.PhotoRequirementType == PaymentFieldRequirementType.Hidden)
           throw new InvalidOperationException(
             "Photo name has requirement type set to hidden and cannot be set in this state");
         _photoName = value;

@@ -50,7 +50,7 @@ namespace Ixritec.BusinessLayer.Payments
         /// </summary>
         internal HistoricalPaymentItemCollection(HistoricalPayment historicalPayment) 
             : base("PaymentItemType, PaymentItemId", DataSourceStatement, string.Empty,
-                new DbIntParameter("itemBSO", (int)PaymentItemType.BookkingSheetAndOrderGoods),
+                new DbIntParameter("itemBSO", (int)PaymentItemType.BookingSheet),
                 new DbIntParameter("itemORD", (int)PaymentItemType.Order),
                 new DbIntParameter("itemCOM", (int)PaymentItemType.Compensation),
                 new DbStringParameter("orderIntType", "Order", true),
@@ -84,7 +84,7 @@ namespace Ixritec.BusinessLayer.Payments
 
             switch ((PaymentItemType)paymentItemPrimaryKey.PaymentItemType)
             {
-                case PaymentItemType.BookkingSheetAndOrderGoods:
+                case PaymentItemType.BookingSheet:
                     paymentItem = new HistoricalPaymentBookingSheetItem(paymentItemPrimaryKey.PaymentItemInternalId, _historicalPayment);
                     break;
                 case PaymentItemType.Order:

@@ -3,6 +3,8 @@ using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Configurations;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
+using Ixritec.BusinessLayer.Listings;
+using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.BusinessLayer.Planograms {
   /// <summary>
@@ -23,8 +25,8 @@ namespace Ixritec.BusinessLayer.Planograms {
         SelectionSourcePart, Condition,
         new DbIntParameter("customerId", activity.Customer.CustomerInternalId),
         new DbBoolParamter("listingSalesTeamDependent", Configuration.ListingSalesTeamDependent),
-        new DbIntParameter("listingIntType", (int) Hierarchy.HInttype.Listing),
-        new DbIntParameter("mmlIntType", (int) Hierarchy.HInttype.Mml),
+        new DbIntParameter("listingIntType", Listing.IntType),
+        new DbIntParameter("mmlIntType", MinimumMustList.IntType),
         new DbDateParameter("@date", CurrentDateTime.Instance.Get()))
     {
       _activity = activity;

@@ -266,7 +266,7 @@ namespace Ixritec.BusinessLayer.PosMaterials
             // The draft is stored for printing before the engine runs, since the template is given
             // only the internal id and reads the data by it.
             _posMaterialPrintingRepository.Value.Save(this, Activity);
-            string printEngineFile = BusinessLayerStateInternal.Instance.PrintEngine.Print(printTemplate,
+            byte[] printEngineFile = BusinessLayerStateInternal.Instance.PrintEngine.Print(printTemplate,
                 printEngineExportType,
                 new PrintEngineParameter("ProdMoveID", _posMaterialMovementInternalId));
             return new PrintFile(printEngineFile, printTemplate, printEngineExportType, Customer);

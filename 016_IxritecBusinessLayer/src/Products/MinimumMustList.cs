@@ -88,22 +88,22 @@ namespace Ixritec.BusinessLayer.Products
         {
             MinimumMustListInternalId = dataReaderRow.GetIntValue("MinimumMustListInternalId").GetValueOrDefault();
             MinimumMustListNodeInternalId = dataReaderRow.GetIntValue("MinimumMustListNodeInternalId").GetValueOrDefault();
-            Id = dataReaderRow.GetStringValue("Id", nullIfEmpty: true);
-            Name = dataReaderRow.GetStringValue("Name", nullIfEmpty: true);
+            Id = dataReaderRow.GetStringValue("Id", trim: true);
+            Name = dataReaderRow.GetStringValue("Name", trim: true);
             ValidFrom = dataReaderRow.GetDateTimeValue("ValidFrom");
             ValidTill = dataReaderRow.GetDateTimeValue("ValidTill");
-            IdPath = dataReaderRow.GetStringValue("IdPath", nullIfEmpty: true);
+            IdPath = dataReaderRow.GetStringValue("IdPath", trim: true);
             SuperId = dataReaderRow.GetIntValue("SuperId");
             Flags = new Flags(dataReaderRow.GetIntValue("Flags").GetValueOrDefault());
-            TextField = dataReaderRow.GetStringValue("TReserved", nullIfEmpty: true);
+            TextField = dataReaderRow.GetStringValue("TReserved", trim: true);
             IntegerField = dataReaderRow.GetIntValue("LReserved");
             DecimalField = dataReaderRow.GetDecimalValue("NReserved");
-            TextField2 = dataReaderRow.GetStringValue("TReserved2", nullIfEmpty: true);
+            TextField2 = dataReaderRow.GetStringValue("TReserved2", trim: true);
             IntegerField2 = dataReaderRow.GetIntValue("LReserved2");
             DecimalField2 = dataReaderRow.GetDecimalValue("NReserved2");
             CustomerGroupId = dataReaderRow.GetIntValue("CustomerGroupId");
             HeadquartersId = dataReaderRow.GetIntValue("HeadquartersId");
-            Note = dataReaderRow.GetStringValue("Note", nullIfEmpty: true);
+            Note = dataReaderRow.GetStringValue("Note", trim: true);
         }
     }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
@@ -1246,7 +1247,7 @@ namespace Ixritec.BusinessLayer.Products
                     new DbIntParameter("customerId",
                         orderDraft.Customer.CustomerInternalId),
                     new DbIntParameter("statusClosed",
-                        (int) AppointmentStatus.Closed)
+                        (int) ActivityStatus.Closed)
                 ));
         }
 
@@ -1277,7 +1278,7 @@ namespace Ixritec.BusinessLayer.Products
                     new DbIntParameter("customerId",
                         orderDraft.Customer.CustomerInternalId),
                     new DbIntParameter("statusClosed",
-                        (int) AppointmentStatus.Closed)
+                        (int) ActivityStatus.Closed)
                 ));
         }
 

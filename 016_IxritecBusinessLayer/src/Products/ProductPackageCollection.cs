@@ -25,6 +25,19 @@ namespace Ixritec.BusinessLayer.Products
 
         private readonly int _productInternalId;
 
+        /// <summary>
+        /// Packages of the given product; the minimal and the default package, when given, come
+        /// first.
+        /// </summary>
+        internal ProductPackageCollection(Product product, ProductPackage minimalProductPackage, ProductPackage defaultProductPackage)
+            : base("ProdPackU.PPU_ID", "ProdPackU", OnlyProductsStatement, new DbIntParameter("prdId", product.ProductInternalId))
+        {
+            _productInternalId = product.ProductInternalId;
+            AddSortingParameter(new DbIntParameter("minimalProductPackageId", minimalProductPackage?.ProductPackageInternalId));
+            AddSortingParameter(new DbIntParameter("defaultProductPackageId", defaultProductPackage?.ProductPackageInternalId));
+            SetItemsOrder(new SortingDescription(PackageSecondarySortingStatement, SortingDirection.Ascending));
+        }
+
         public ProductPackage GetProductPackageAtIndex(int index)
         {
             return GetObjectAtIndex(index);

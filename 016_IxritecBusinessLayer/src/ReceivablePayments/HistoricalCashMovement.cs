@@ -14,7 +14,7 @@ namespace Ixritec.BusinessLayer.ReceivablePayments
 	/// </summary>
 	public abstract class HistoricalCashMovement : ICashMovement
 	{
-		int ICashMovement.CashDeskInternalId
+		int CashDeskInternalId
 		{
 			get;
 			set;

@@ -10,7 +10,6 @@ namespace Ixritec.BusinessLayer.ReceivablePayments
         /// Sum is settable on cash movements, unlike IReceivablePayment.Sum, which is get-only.
         /// </summary>
         decimal Sum { get; set; }
-        FinalOrder Order { get; }      
         string Description { get; set; }
         string Note { get; set; }
         string TextField { get; set; }

@@ -34,9 +34,9 @@ namespace Ixritec.BusinessLayer.ReceivablePayments
             // and which count as invoices in the joins below.
             using (var dataReaderRow = database.ExecuteQueryTopOne(OpenItemStatement, true,
                 new DbIntParameter("@rcvId", openItemInternalId),
-                new DbStringParameter("@orderIntType", "Order", hasToBeTrimmed: true),
-                new DbStringParameter("@replenishmentOrderIntType", "ReplenishmentOrder", hasToBeTrimmed: true),
-                new DbStringParameter("@invoiceIntType", "InvoiceWithDelivery", hasToBeTrimmed: true)))
+                new DbStringParameter("@orderIntType", "Order", trim: true),
+                new DbStringParameter("@replenishmentOrderIntType", "ReplenishmentOrder", trim: true),
+                new DbStringParameter("@invoiceIntType", "InvoiceWithDelivery", trim: true)))
             {
                 // No row means the ID does not exist; a RecordNotFoundException is thrown instead
                 // of returning a half-filled object.
@@ -453,22 +453,22 @@ namespace Ixritec.BusinessLayer.ReceivablePayments
             // Non-nullable columns fall back to defaults when the value is null: 0 for IDs and
             // sums, DateTime.MinValue for dates.
             OpenItemInternalId = dataReaderRow.GetIntValue("OpenItemInternalId").GetValueOrDefault();
-            Id = dataReaderRow.GetStringValue("Id", removeTrailingWhitespace: true);
+            Id = dataReaderRow.GetStringValue("Id", trim: true);
             SumOverall = dataReaderRow.GetDecimalValue("SumOverall").GetValueOrDefault();
             SumPaid = dataReaderRow.GetDecimalValue("SumPaid").GetValueOrDefault();
             IssuedDate = dataReaderRow.GetDateTimeValue("IssuedDate").GetValueOrDefault();
             OrderDeliveryDate = dataReaderRow.GetDateTimeValue("OrderDeliveryDate");
             OrderBillDate = dataReaderRow.GetDateTimeValue("OrderBillDate");
-            OrderUserName = dataReaderRow.GetStringValue("OrderUserName", removeTrailingWhitespace: true);
+            OrderUserName = dataReaderRow.GetStringValue("OrderUserName", trim: true);
             DueDate = dataReaderRow.GetDateTimeValue("DueDate").GetValueOrDefault();
             LastPaymentDate = dataReaderRow.GetDateTimeValue("LastPaymentDate");
-            TextField = dataReaderRow.GetStringValue("TextField", removeTrailingWhitespace: true);
+            TextField = dataReaderRow.GetStringValue("TextField", trim: true);
             IntegerField = dataReaderRow.GetIntValue("IntegerField");
             DecimalField = dataReaderRow.GetDecimalValue("DecimalField");
-            OrderNumber = dataReaderRow.GetStringValue("OrderNumber", removeTrailingWhitespace: true);
-            InvoiceNumber = dataReaderRow.GetStringValue("InvoiceNumber", removeTrailingWhitespace: true);
-            Note = dataReaderRow.GetStringValue("Note", removeTrailingWhitespace: true);
-            TransactionNumber = dataReaderRow.GetStringValue("TransactionNumber", removeTrailingWhitespace: true);
+            OrderNumber = dataReaderRow.GetStringValue("OrderNumber", trim: true);
+            InvoiceNumber = dataReaderRow.GetStringValue("InvoiceNumber", trim: true);
+            Note = dataReaderRow.GetStringValue("Note", trim: true);
+            TransactionNumber = dataReaderRow.GetStringValue("TransactionNumber", trim: true);
 
             // A null customer ID becomes 0, which the Customer getter then resolves through
             // CheckIfExists.

@@ -78,7 +78,7 @@ namespace Ixritec.BusinessLayer.Recommendations
 
             using (var recommendationDataReader = DatabaseContext.Current.Database.ExecuteQueryTopOne(
                 RecommendationStatement,
-                useParametrizedStatement: true,
+                cacheCommand: true,
                 new DbBigIntParameter("recommendationId", recommendationInternalId),
                 new DbIntParameter("customerId", customer?.CustomerInternalId),
                 new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get())))

@@ -21,7 +21,7 @@ namespace Ixritec.BusinessLayer.Recommendations
         {
             using (var recommendationCategoryDataReader = DatabaseContext.Current.Database.ExecuteQueryTopOne(
                 RecommendationCategoryStatement,
-                useParametrizedStatement: true,
+                cacheCommand: true,
                 new DbIntParameter("recommendationCategoryId", recommendationCategoryId)))
             {
                 if (recommendationCategoryDataReader == null)

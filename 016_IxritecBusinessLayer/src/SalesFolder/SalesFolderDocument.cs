@@ -109,7 +109,7 @@ namespace Ixritec.BusinessLayer.SalesFolder
 
                   // Any non-blank Url makes this a link document, even if FileName is also set. An
                   // empty or whitespace-only Url counts as a file.
-                  DataType = !string.IsNullOrWhiteSpace(Url) ? SalesFolderDocumentDataType.Url : SalesFolderDocumentDataType.File;
+                  DataType = !string.IsNullOrWhiteSpace(Url) ? SalesFolderDocumentDataType.WebLink : SalesFolderDocumentDataType.File;
 
                   // The id is read now because the reader is disposed once the constructor
                   // finishes. The lambda captures only this value.

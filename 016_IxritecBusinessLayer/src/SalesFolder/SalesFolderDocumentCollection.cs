@@ -2,6 +2,7 @@ using System.Collections.Generic;
 
 using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Customers;
+using Ixritec.BusinessLayer.Groups;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Users;
@@ -192,7 +193,7 @@ namespace Ixritec.BusinessLayer.SalesFolder
                OnlyCampaignWithNotEmptyProductGroup + OnlySalesFolderStatement,
             new DbDateParameter("currentDateTimeSalesFolder", CurrentDateTime.Instance.Get()),
             new DbIntParameter("SFSelectedRoute", user.RouteInternalId), 
-            new DbIntParameter("groupTypeRoute", GroupTypes.ControlRoute.GetHashCode()),
+            new DbIntParameter("groupTypeRoute", GroupType.Route.GetHashCode()),
             new DbIntParameter("userId", user.UserInternalId))
     {
     }
@@ -210,7 +211,7 @@ namespace Ixritec.BusinessLayer.SalesFolder
                 OnlyCustomerStatement,
              new DbDateParameter("currentDateTimeSalesFolder", CurrentDateTime.Instance.Get()),
              new DbIntParameter("SFSelectedRoute", user.RouteInternalId),
-             new DbIntParameter("groupTypeRoute", GroupTypes.ControlRoute.GetHashCode()),
+             new DbIntParameter("groupTypeRoute", GroupType.Route.GetHashCode()),
              new DbIntParameter("userId", user.UserInternalId),
              new DbIntParameter("customerId", customer.CustomerInternalId))
     {
@@ -229,7 +230,7 @@ namespace Ixritec.BusinessLayer.SalesFolder
                 OnlySalesFolderStatement + OnlyCampaignStatement,
              new DbDateParameter("currentDateTimeSalesFolder", CurrentDateTime.Instance.Get()),
              new DbIntParameter("SFSelectedRoute", user.RouteInternalId),
-             new DbIntParameter("groupTypeRoute", GroupTypes.ControlRoute.GetHashCode()),
+             new DbIntParameter("groupTypeRoute", GroupType.Route.GetHashCode()),
              new DbIntParameter("userId", user.UserInternalId),
              new DbIntParameter("campaignId", campaign.CampaignInternalId))
     {

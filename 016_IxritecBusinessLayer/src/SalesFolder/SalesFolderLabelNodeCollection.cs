@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Ixritec.BusinessLayer.Customers;
+using Ixritec.BusinessLayer.Groups;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
@@ -150,7 +151,7 @@ namespace Ixritec.BusinessLayer.SalesFolder
             JoinDataSourceStatement.Replace(SalesFolderDocumentConditionMacro, salesFolderWhereClause),
              new DbIntParameter("userId", user.UserInternalId),
              new DbIntParameter("SFSelectedRoute", user.RouteInternalId),
-             new DbIntParameter("groupTypeRoute", (int)SalesFolderDocument.SFDGroupType.Route),
+             new DbIntParameter("groupTypeRoute", (int)GroupType.Route),
              new DbDateParameter("currentDateTimeSalesFolder", CurrentDateTime.Instance.Get()));
 
          // Sorting by full tag text keeps parent paths ahead of their children in the tree.
@@ -265,7 +266,7 @@ namespace Ixritec.BusinessLayer.SalesFolder
             JoinDataSourceStatement.Replace(SalesFolderDocumentConditionMacro, salesFolderWhereClause),
              new DbDateParameter("currentDateTimeSalesFolder", CurrentDateTime.Instance.Get()),
              new DbIntParameter("SFSelectedRoute", user.RouteInternalId),
-             new DbIntParameter("groupTypeRoute", (int)SalesFolderDocument.SFDGroupType.Route),
+             new DbIntParameter("groupTypeRoute", (int)GroupType.Route),
              new DbIntParameter("customerId", customer.CustomerInternalId),
              new DbIntParameter("userId", user.UserInternalId));
 
@@ -355,7 +356,7 @@ namespace Ixritec.BusinessLayer.SalesFolder
             JoinDataSourceStatement.Replace(SalesFolderDocumentConditionMacro, salesFolderWhereClause),
              new DbDateParameter("currentDateTimeSalesFolder", CurrentDateTime.Instance.Get()),
              new DbIntParameter("SFSelectedRoute", user.RouteInternalId),
-             new DbIntParameter("groupTypeRoute", (int)SalesFolderDocument.SFDGroupType.Route),
+             new DbIntParameter("groupTypeRoute", (int)GroupType.Route),
              new DbIntParameter("campaignId", campaign.CampaignInternalId),
              new DbIntParameter("userId", user.UserInternalId));
 

@@ -146,7 +146,7 @@ namespace Ixritec.BusinessLayer.Tasks
                 new DbDateParameter(@"currentDateTime", CurrentDateTime.Instance.Get()),
                 new DbIntParameter(@"cmdMonitoring", (int)TaskCommand.MonitoringAnswer),
                 new DbIntParameter(@"cmdForm", (int)TaskCommand.FormAnswer),
-                new DbIntParameter(@"cmdBookingSheet", (int)TaskCommand.BookingSheetAnswer)))
+                new DbIntParameter(@"cmdBookingSheet", (int)TaskCommand.BookingSheet)))
             {
                 if (taskDataReader == null)
                 {
@@ -696,7 +696,7 @@ namespace Ixritec.BusinessLayer.Tasks
         public BookingSheetDefinition GetBookingSheetDefinition()
         {
             BookingSheetDefinition bookingSheetDefinition = null;
-            if (_command.HasValue && _command.Value == (int)TaskCommand.BookingSheetAnswer &&
+            if (_command.HasValue && _command.Value == (int)TaskCommand.BookingSheet &&
                 CommandParam != null)
             {
                 int formDefinitionIdFromParam;
@@ -715,7 +715,7 @@ namespace Ixritec.BusinessLayer.Tasks
         public BookingSheetDefinition GetBookingSheetDefinition(Activities.CustomerActivity activity)
         {
             BookingSheetDefinition bookingSheetDefinition = null;
-            if (_command.HasValue && _command.Value == (int)TaskCommand.BookingSheetAnswer &&
+            if (_command.HasValue && _command.Value == (int)TaskCommand.BookingSheet &&
                 CommandParam != null)
             {
                 int formDefinitionIdFromParam;
@@ -742,7 +742,7 @@ namespace Ixritec.BusinessLayer.Tasks
         public CodelistItem GetPosMaterialType()
         {
             CodelistItem codelistItem = null;
-            if (_command.HasValue && _command.Value == (int) TaskCommand.PosMaterialAnswer &&
+            if (_command.HasValue && _command.Value == (int) TaskCommand.PartialPosAudit &&
                 CommandParam != null)
             {
                 int codelistItemIdFromParam;

@@ -179,14 +179,14 @@ namespace Ixritec.BusinessLayer.Tasks
         {
             AddFilter(new Filter(OnlyTaskLinkedToSelectedDocument,
                 new DbIntParameter("taskLogRefValue", formAnswer.AnswerInternalId),
-                new DbIntParameter("taskCmd", (int)Task.TaskCmd.Form)));
+                new DbIntParameter("taskCmd", (int)TaskCommand.FormAnswer)));
         }
 
         public void FilterOnlyTaskLinkedToSpecificMonitoring(IMonitoringAnswer answer)
         {
             AddFilter(new Filter(OnlyTaskLinkedToSelectedDocument,
                 new DbIntParameter("taskLogRefValue", answer.MonitoringAnswerInternalId),
-                new DbIntParameter("taskCmd", (int)Task.TaskCmd.Monitoring)));
+                new DbIntParameter("taskCmd", (int)TaskCommand.MonitoringAnswer)));
         }
 
         public void FilterOnlyTasksWithTypes(IEnumerable<CodelistItem> types)
@@ -252,13 +252,13 @@ namespace Ixritec.BusinessLayer.Tasks
         public void FilterOnlyCompletedTasks()
         {
             AddFilter(new Filter(OnlyCompletedTaskStatement,
-                new DbIntParameter("completedTaskStatusComp", (int)TaskStatus.Finished)));
+                new DbIntParameter("completedTaskStatusComp", (int)TaskStatus.Completed)));
         }
 
         public void FilterOnlyNotCompletedTasks()
         {
             AddFilter(new Filter(OnlyNotCompletedTaskStatement,
-                new DbIntParameter("completedTaskStatusNotComp", (int)TaskStatus.Finished)));
+                new DbIntParameter("completedTaskStatusNotComp", (int)TaskStatus.Completed)));
         }
 
         public void FilterOnlyNotRejectedTasks()
@@ -363,22 +363,22 @@ namespace Ixritec.BusinessLayer.Tasks
         public void FilterOnlyEnabledTasks()
         {
             AddFilter(new Filter(OnlyEnabledTaskStatement,
-                new DbIntParameter("cmdEnabledMonitoring", (int)Task.TaskCmd.Monitoring),
-                new DbIntParameter("cmdEnabledForm", (int)Task.TaskCmd.Form),
-                new DbIntParameter("cmdEnabledBookingSheet", (int)Task.TaskCmd.BookingSheet)
+                new DbIntParameter("cmdEnabledMonitoring", (int)TaskCommand.MonitoringAnswer),
+                new DbIntParameter("cmdEnabledForm", (int)TaskCommand.FormAnswer),
+                new DbIntParameter("cmdEnabledBookingSheet", (int)TaskCommand.BookingSheet)
             ));
         }
 
         public void FilterOnlyTaskLinkedToForm()
         {
             AddFilter(new Filter(OnlyTaskLinkedToDocumentStatement,
-                new DbIntParameter("taskCmd", (int)Task.TaskCmd.Form)));
+                new DbIntParameter("taskCmd", (int)TaskCommand.FormAnswer)));
         }
 
         public void FilterOnlyTaskLinkedToMonitoring()
         {
             AddFilter(new Filter(OnlyTaskLinkedToDocumentStatement,
-                new DbIntParameter("taskCmd", (int)Task.TaskCmd.Monitoring)));
+                new DbIntParameter("taskCmd", (int)TaskCommand.MonitoringAnswer)));
         }
 
         /// <summary>
@@ -403,17 +403,17 @@ namespace Ixritec.BusinessLayer.Tasks
             if (_isOnlyMandatoryFilterUsed)
             {
                 AddFilter(new Filter(OnlyMandatoryStatement,
-                    new DbIntParameter("cmdMonitoring", (int)Task.TaskCmd.Monitoring),
-                    new DbIntParameter("cmdForm", (int)Task.TaskCmd.Form),
-                    new DbIntParameter("cmdBookingSheet", (int)Task.TaskCmd.BookingSheet)));
+                    new DbIntParameter("cmdMonitoring", (int)TaskCommand.MonitoringAnswer),
+                    new DbIntParameter("cmdForm", (int)TaskCommand.FormAnswer),
+                    new DbIntParameter("cmdBookingSheet", (int)TaskCommand.BookingSheet)));
             }
 
             if (_isOnlyNotMandatoryFilterUsed)
             {
                 AddFilter(new Filter(OnlyNotMandatoryStatement,
-                    new DbIntParameter("cmdMonitoring", (int)Task.TaskCmd.Monitoring),
-                    new DbIntParameter("cmdForm", (int)Task.TaskCmd.Form),
-                    new DbIntParameter("cmdBookingSheet", (int)Task.TaskCmd.BookingSheet)));
+                    new DbIntParameter("cmdMonitoring", (int)TaskCommand.MonitoringAnswer),
+                    new DbIntParameter("cmdForm", (int)TaskCommand.FormAnswer),
+                    new DbIntParameter("cmdBookingSheet", (int)TaskCommand.BookingSheet)));
             }
 
             if (_isOnlyUserFilterUsed)

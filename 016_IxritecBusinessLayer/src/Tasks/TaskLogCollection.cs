@@ -46,6 +46,20 @@ namespace Ixritec.BusinessLayer.Tasks
         #endregion Data-source order statments
 
 
+        /// <summary>
+        /// One key per user who may log the task: the assigned user, the members of its user group,
+        /// or the given user when neither is set; sorted by each user's latest status.
+        /// </summary>
+        internal TaskLogCollection(Task task)
+            : base("User_tab.USR_ID as UserInternalId", DataSourceStatement, OnlyTaskStatement,
+                new DbIntParameter("taskDefinitionId", task.TaskInternalId),
+                new DbIntParameter("userInternalId", task.User?.UserInternalId),
+                new DbIntParameter("customerId", task.Customer?.CustomerInternalId))
+        {
+            _task = task;
+            SetItemsOrder(new SortingDescription(OrderByStatement));
+        }
+
         public TaskLog GetTaskLog(int taskLogPrimaryKey)
         {
             return GetObjectByInternalId(taskLogPrimaryKey);

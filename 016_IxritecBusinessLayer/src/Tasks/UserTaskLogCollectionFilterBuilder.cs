@@ -100,17 +100,17 @@ namespace Ixritec.BusinessLayer.Tasks
         public void FilterOnlyMandatoryTasks()
         {
             AddFilter(new Filter(OnlyMandatoryStatement,
-                new DbIntParameter("cmdMonitoring", (int)UserTaskCommandType.Monitoring),
-                new DbIntParameter("cmdForm", (int)UserTaskCommandType.Form),
-                new DbIntParameter("cmdBookingSheet", (int)UserTaskCommandType.BookingSheet)));
+                new DbIntParameter("cmdMonitoring", (int)TaskCommand.MonitoringAnswer),
+                new DbIntParameter("cmdForm", (int)TaskCommand.FormAnswer),
+                new DbIntParameter("cmdBookingSheet", (int)TaskCommand.BookingSheet)));
         }
 
         public void FilterOnlyNotMandatoryTasks()
         {
             AddFilter(new Filter(OnlyNotMandatoryStatement,
-                new DbIntParameter("cmdMonitoring", (int)UserTaskCommandType.Monitoring),
-                new DbIntParameter("cmdForm", (int)UserTaskCommandType.Form),
-                new DbIntParameter("cmdBookingSheet", (int)UserTaskCommandType.BookingSheet)));
+                new DbIntParameter("cmdMonitoring", (int)TaskCommand.MonitoringAnswer),
+                new DbIntParameter("cmdForm", (int)TaskCommand.FormAnswer),
+                new DbIntParameter("cmdBookingSheet", (int)TaskCommand.BookingSheet)));
         }
 
         public void FilterOnlyCompletedTasks()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
+using DbWrappers = Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
 namespace Ixritec.BusinessLayer.Users
 {

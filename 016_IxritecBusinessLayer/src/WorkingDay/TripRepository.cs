@@ -78,7 +78,7 @@ namespace Ixritec.BusinessLayer.WorkingDay
             () =>
                {
                   SaveTrip(trip, user);
-                  OperationLog.CreateNewLog(OperationCode.TripBegin, trip.TripInternalId, user, trip.TripInternalId, null, null, applicationType);
+                  OperationLog.CreateNewLog(OperationCode.DayBegin, trip.TripInternalId, user, trip.TripInternalId, null, null, applicationType);
                });
       }
 
@@ -102,15 +102,15 @@ namespace Ixritec.BusinessLayer.WorkingDay
                   // when there is none.
                   var dayBeginOpLog = operationLogs.FirstOrDefault();
 
-                  OperationLog.CreateNewLog(OperationCode.TripEnd, trip.TripInternalId, user, trip.TripInternalId, null, dayBeginOpLog, applicationType);
+                  OperationLog.CreateNewLog(OperationCode.DayEnd, trip.TripInternalId, user, trip.TripInternalId, null, dayBeginOpLog, applicationType);
                });
       }
 
       internal int GetFinishedTripsCount(User user, DateTime date)
       {
-         // The result is cached by the database layer, as useCache is true.
+         // The result is cached by the database layer, as cacheCommand is true.
          var result = DatabaseContext.Current.Database.ExecuteScalar<int>(FinishedTripsForDayStatement,
-                                                                                useCache: true,
+                                                                                cacheCommand: true,
                                                                                 parameters: new DbParameter[]
                                                                                                {
                                                                                                   new DbIntParameter("usr_id", user.UserInternalId),

@@ -62,9 +62,9 @@ namespace Ixritec.Sync.Client.Core.Downloading
             {
                 using (var httpClient = httpCommunication.CreateNetworkClient(requestData))
                 {
-                    // ResponseHeadersRead lets the body be streamed to disk instead of being
+                    // Streamed lets the body be streamed to disk instead of being
                     // buffered in memory first.
-                    using (var httpResponseMessage = httpClient.GetAsync(requestData.Address, HttpCompletionOption.ResponseHeadersRead, syncInfo.CancellationTokenSource.Token).Result)
+                    using (var httpResponseMessage = httpClient.GetAsync(requestData.Address, HttpCompletionOption.Streamed, syncInfo.CancellationTokenSource.Token).Result)
                     {
                         httpResponseMessage.EnsureSuccessStatusCode();
 

@@ -321,6 +321,11 @@ namespace FlexCel.XlsAdapter
                 HAlignment = (THFlxAlignment)(int)style.Alignment,
                 Format = style.GetDataFormatString()
             };
+            if (string.Equals(result.Format, "General", StringComparison.OrdinalIgnoreCase))
+            {
+                // The general format reads as an empty format string.
+                result.Format = string.Empty;
+            }
             result.Font.Name = font.FontName;
             result.Font.Size20 = (int)font.FontHeight;
             result.Font.Style = (font.IsBold ? TFlxFontStyles.Bold : 0) | (font.IsItalic ? TFlxFontStyles.Italic : 0) | (font.IsStrikeout ? TFlxFontStyles.StrikeOut : 0);
@@ -504,8 +509,11 @@ namespace FlexCel.XlsAdapter
             var anchor = helper.CreateClientAnchor();
             anchor.Row1 = row1 - 1;
             anchor.Col1 = col1 - 1;
-            anchor.Row2 = row2;
-            anchor.Col2 = col2;
+            anchor.Row2 = row2 - 1;
+            anchor.Col2 = col2 - 1;
+            bool xlsx = _workbook is XSSFWorkbook;
+            anchor.Dx2 = xlsx ? (int)(GetColWidth(col2) / ExcelMetrics.ColMult(this) * EmuPerPixel) : 1023;
+            anchor.Dy2 = xlsx ? (int)(GetRowHeight(row2) / FlxConsts.RowMult * EmuPerPixel) : 255;
             anchor.AnchorType = AnchorType.MoveAndResize;
             int index = _workbook.AddPicture(data, PictureType.PNG);
             (Sheet.DrawingPatriarch ?? Sheet.CreateDrawingPatriarch()).CreatePicture(anchor, index);

@@ -1,5 +1,4 @@
 using System;
-using Ixritec.ApplicationLayer.Localization;
 
 namespace Ixritec.ApplicationLayer.Core.Attributes
 {

@@ -3,7 +3,6 @@ namespace Ixritec.ApplicationLayer.Core.ColorPalettes
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using DalleZo.BusinessLayer.SL.Core.Interfaces.ApplicationSettings;
 
     /// <summary>
     /// Gives each unique identifier a color from the palette, stored in application settings under

@@ -1,5 +1,4 @@
 using System;
-using DalleZo.Core.Interfaces.PersistentSettings;
 
 namespace Ixritec.ApplicationLayer.Core.Security
 {

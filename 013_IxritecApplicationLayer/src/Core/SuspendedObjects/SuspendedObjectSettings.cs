@@ -6,6 +6,9 @@ using Ixritec.ApplicationLayer.Tasks;
 using Ixritec.BusinessLayer.Documents.Orders;
 using System;
 using System.Globalization;
+using FinalOrder = Ixritec.BusinessLayer.Documents.Orders.FinalOrder;
+using OrderDraft = Ixritec.BusinessLayer.Documents.Orders.OrderDraft;
+using OrderTemplate = Ixritec.BusinessLayer.Documents.Orders.OrderTemplate;
 
 namespace Ixritec.ApplicationLayer.Core.SuspendedObjects
 {

@@ -3,7 +3,6 @@ using Ixritec.ApplicationLayer.Activities;
 using Ixritec.ApplicationLayer.Forms;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Documents.Orders;
-using Ixritec.ApplicationLayer.Exceptions;
 using Ixritec.ApplicationLayer.Monitorings;
 using Ixritec.ApplicationLayer.Tasks;
 using System;

@@ -1,12 +1,10 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Ixritec.Api;
 using Ixritec.ApplicationLayer.Core.Security;
 using DalleZo.BlobSynchronization.Core;
 using DalleZo.Core.Implementations.Logging;
 using DalleZo.Core.Interfaces.NetworkCommunication;
-using DalleZo.Core.Interfaces.NetworkCommunication.Uploading;
 using Ixritec.Sync.Client.Core;
 using Ixritec.Sync.Client.Core.Uploading;
 
@@ -25,7 +23,7 @@ namespace Ixritec.ApplicationLayer.Core.Sync
 
         private readonly INetworkConnectivity _networkConnectivity;
 
-        private readonly ISynchronization _synchronizationEngine;
+        private readonly Ixritec.Sync.Client.Core.ISynchronization _synchronizationEngine;
 
         private readonly BlobBackgroundSynchronization _blobBackgroundSynchronization;
 

@@ -1,4 +1,4 @@
-using Updater.Contract;
+using Ixritec.Updater.Contract;
 using DalleZo.BlobSynchronization.Core;
 using DalleZo.Core.Implementations.Database;
 using DalleZo.Core.Implementations.IO;
@@ -16,7 +16,6 @@ using Ixritec.ApplicationLayer.Core.Security;
 using Ixritec.ApplicationLayer.FactSheet;
 using Ixritec.ApplicationLayer.Gamification;
 using Ixritec.ApplicationLayer.Infrastructure;
-using Ixritec.ApplicationLayer.Infrastructure.DbWrappers;
 using Ixritec.ApplicationLayer.Messages;
 using Ixritec.ApplicationLayer.Monitorings;
 using Ixritec.ApplicationLayer.Monitorings.Data;
@@ -37,6 +36,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Logger = DalleZo.Core.Implementations.Logging.Logger;
+using OperationLog = Ixritec.BusinessLayer.OperationLogs.OperationLog;
 using Token = Ixritec.ApplicationLayer.Core.Security.Token;
 
 namespace Ixritec.ApplicationLayer.Core.Sync

@@ -2,33 +2,13 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.Attributes;
-using Ixritec.ApplicationLayer.Core.Localization;
-using Ixritec.ApplicationLayer.Core.Base;
 using Ixritec.ApplicationLayer.Customers;
-using Ixritec.ApplicationLayer.Licenses;
 using Ixritec.ApplicationLayer.Products;
-using Ixritec.ApplicationLayer.Templates;
 using Ixritec.ApplicationLayer.Users;
-using Ixritec.BusinessLayer.Compensations;
-using Ixritec.BusinessLayer.CompensationTypes;
-using Ixritec.BusinessLayer.DocumentProperties;
 using Ixritec.ApplicationLayer.Activities;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using Ixritec.ApplicationLayer.Core.Collections;
-using Ixritec.ApplicationLayer.Core.Extensions;
-using Ixritec.ApplicationLayer.Core.Templates;
-using Ixritec.ApplicationLayer.Core.Validation.Template;
-using Ixritec.ApplicationLayer.DocumentModel;
 using Ixritec.ApplicationLayer.Documents.Orders;
-using Ixritec.ApplicationLayer.Documents.Returns;
-using Ixritec.ApplicationLayer.Documents.SalesOrders;
-using Ixritec.ApplicationLayer.Financials.DocumentProperties;
-using Ixritec.ApplicationLayer.Routes;
-using Ixritec.ApplicationLayer.SalesChannels;
-using Ixritec.ApplicationLayer.SalesRights.BusinessRules;
 using Ixritec.ApplicationLayer.SalesTeams;
-using Ixritec.ApplicationLayer.Workflow.DocumentStates;
-using Ixritec.ApplicationLayer.Workflow.TaskPublishers;
 
 namespace Ixritec.ApplicationLayer.Documents.Compensations
 {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
-using Ixritec.ApplicationLayer.Documents.Interfaces;
 using Ixritec.BusinessLayer.Documents.Compensations;
 
 namespace Ixritec.ApplicationLayer.Documents.Compensations

@@ -7,7 +7,6 @@ using Ixritec.ApplicationLayer.Budgets;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
-using Ixritec.ApplicationLayer.Infrastructure.Authorization;
 using Ixritec.ApplicationLayer.Products;
 using Bl = Ixritec.BusinessLayer;
 

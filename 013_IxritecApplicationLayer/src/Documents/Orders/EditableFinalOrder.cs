@@ -8,7 +8,6 @@ using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Fields;
 using Ixritec.ApplicationLayer.Core.Presenters;
-using Ixritec.ApplicationLayer.Core.SyncWithCrm;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Documents.Invoices;
 using Ixritec.ApplicationLayer.Documents.Orders.Configurations;

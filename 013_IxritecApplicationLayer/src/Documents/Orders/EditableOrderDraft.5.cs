@@ -11,15 +11,10 @@ using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Documents.Orders.Data;
 using Ixritec.ApplicationLayer.Documents.Orders.Filters;
-using Ixritec.ApplicationLayer.Exceptions;
 using Ixritec.ApplicationLayer.PaymentTerms;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Budgets;
 using Ixritec.BusinessLayer.Documents.Orders;
-using Ixritec.BusinessLayer.Documents.Orders.Data;
-using Ixritec.BusinessLayer.Exceptions.Database;
-using Ixritec.BusinessLayer.Exceptions.Ordering;
-using Ixritec.BusinessLayer.Infrastructure.Values;
 using Customer = Ixritec.ApplicationLayer.Customers.Customer;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders

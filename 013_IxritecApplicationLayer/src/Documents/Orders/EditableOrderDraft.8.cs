@@ -6,49 +6,23 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 	using System.Threading.Tasks;
 	
 	using Ixritec.ApplicationLayer.Budgets;
-	using Ixritec.ApplicationLayer.ClientPayment;
 	using Ixritec.ApplicationLayer.Codelists;
 	using Ixritec.ApplicationLayer.Core;
 	using Ixritec.ApplicationLayer.Core.AyncSupport;
-	using Ixritec.ApplicationLayer.Core.Contract.Transport;
 	using Ixritec.ApplicationLayer.Core.Presenters;
-	using Ixritec.ApplicationLayer.Core.Wrappers;
-	using Ixritec.ApplicationLayer.Delivery;
 	using Ixritec.ApplicationLayer.Documents.Orders.Filters;
 	using Ixritec.ApplicationLayer.Infrastructure;
-	using Ixritec.ApplicationLayer.Infrastructure.Constants;
-	using Ixritec.ApplicationLayer.Infrastructure.Extentions;
-	using Ixritec.ApplicationLayer.Infrastructure.Print;
 	using Ixritec.ApplicationLayer.Infrastructure.Printing;
-	using Ixritec.ApplicationLayer.Inventory;
-	using Ixritec.ApplicationLayer.Partners;
 	using Ixritec.ApplicationLayer.PrintTemplates;
 	using Ixritec.ApplicationLayer.Products;
-	using Ixritec.ApplicationLayer.Products.Barcode;
-	using Ixritec.ApplicationLayer.Products.PackagingSystem;
-	using Ixritec.ApplicationLayer.Products.Pricing;
-	using Ixritec.ApplicationLayer.Survey;
-	using Ixritec.ApplicationLayer.User;
-	using Ixritec.ApplicationLayer.Workflow.Activities;
 	using Ixritec.BusinessLayer.Budgets;
 	using Ixritec.BusinessLayer.Campaigns;
 	using Ixritec.BusinessLayer.Codelists;
-	using Ixritec.BusinessLayer.Configuration;
 	using Ixritec.BusinessLayer.Contracts;
 	using Ixritec.BusinessLayer.Discounts;
-	using Ixritec.BusinessLayer.Documents.Cash;
 	using Ixritec.BusinessLayer.Documents.Orders;
-	using Ixritec.BusinessLayer.Infrastructure.ProductsLegacy;
-	using Ixritec.BusinessLayer.Partners;
-	using Ixritec.BusinessLayer.Partners.Payment;
 	using Ixritec.BusinessLayer.PrintTemplates;
-	using Ixritec.BusinessLayer.PrintTemplates.Writers;
 	using Ixritec.BusinessLayer.Products;
-	using Ixritec.BusinessLayer.Products.Barcode;
-	using Ixritec.BusinessLayer.Products.PackagingSystem;
-	using Ixritec.BusinessLayer.Products.Pricing;
-	using Ixritec.BusinessLayer.RelatedDocuments;
-	using Ixritec.BusinessLayer.Survey;
 	
 	public partial class EditableOrderDraft : Order, IDisposable
 	{

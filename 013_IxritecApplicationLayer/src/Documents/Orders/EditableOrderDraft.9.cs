@@ -5,16 +5,10 @@ using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.BusinessLayer.Codelists;
-using Ixritec.BusinessLayer.Counters;
-using Ixritec.BusinessLayer.Currencies;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Discounts;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Products;
-using Ixritec.BusinessLayer.References;
-using Ixritec.BusinessLayer.Requests;
-using Ixritec.BusinessLayer.Requests.Responses;
-using Ixritec.BusinessLayer.UserManagement;
 
 
 namespace Ixritec.ApplicationLayer.Documents.Orders

@@ -13,35 +13,22 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
     using Core;
     using Core.Attributes;
     using Core.Presenters;
-    using Core.Sorting;
     using Customers;
     using Data;
     using Filters;
-    using MailHandling;
-    using Ordering.OrderFileProcessing;
-    using ReadContexts;
     using RapidOrderTaking;
     using BusinessLayer.Documents.Orders;
     using BusinessLayer.Products;
-    using BusinessLayer.ReferenceData;
     using Activities;
-    using BusinessLayer.TechnicalIssueHandling;
-    using Campaigns.DataSources;
     using Core.Fields;
     using OperationLogs;
     using PaymentTerms;
-    using PriceListDiscounts;
     using Products;
-    using Univerzal;
     using Users;
-    using DalleZo.PriceListDiscountSearchExpressions;
-    using DalleZo.PriceListDiscountDataSources;
-    using ManualDiscounts;
     using SalesTeams;
     using Core.AyncSupport;
     using IndirectProducts = BusinessLayer.Products.IndirectProducts;
     using BusinessLayer.Users;
-    using Core.Mediator;
 
     public partial class EditableOrderDraft : Order, IDisposable
     {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Budgets;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using Ixritec.ApplicationLayer.Core.Extensions;
 using Ixritec.ApplicationLayer.Core.Fields;
 using Ixritec.ApplicationLayer.Core.Presenters;
 

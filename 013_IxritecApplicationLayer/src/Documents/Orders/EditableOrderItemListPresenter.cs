@@ -4,7 +4,6 @@ using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Products;
-using Ixritec.ApplicationLayer.Safety.Orders;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -21,7 +21,6 @@ using Ixritec.ApplicationLayer.Gamification.JsonSerializableData;
 using Ixritec.ApplicationLayer.PaymentTerms;
 using Ixritec.ApplicationLayer.SalesTeams;
 using Ixritec.ApplicationLayer.Users;
-using Ixritec.ApplicationLayer.Users.Approval;
 using Ixritec.ApplicationLayer.WorkingDay;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Documents.Orders.Repository;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using Ixritec.ApplicationLayer.Works;
 using blFinalOrder = Ixritec.BusinessLayer.Documents.Orders.FinalOrder;
 using blFinalOrderCollection = Ixritec.BusinessLayer.Documents.Orders.FinalOrderCollection;
 

@@ -4,7 +4,6 @@ using Ixritec.ApplicationLayer.Campaigns;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Products;
-using Ixritec.ApplicationLayer.Works;
 using blHistoricalProductOrderData = Ixritec.BusinessLayer.Documents.Orders.HistoricalProductOrderData;
 using blHistoricalProductOrderedQuantity = Ixritec.BusinessLayer.Documents.Orders.HistoricalProductOrderedQuantity;
 

@@ -3,7 +3,6 @@ using BLOrderItem = Ixritec.BusinessLayer.Documents.Orders.BasicOrderItem;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Budgets;
-using Ixritec.ApplicationLayer.GameConfigurations.Quests;
 using System.Threading.Tasks;
 using System;
 

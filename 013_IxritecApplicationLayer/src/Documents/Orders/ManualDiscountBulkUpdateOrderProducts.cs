@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
-using Ixritec.ApplicationLayer.Works;
 using blApplicableManualDiscount = Ixritec.BusinessLayer.Documents.Orders.ApplicableManualDiscount;
 using blApplicableManualPercentageDiscount = Ixritec.BusinessLayer.Documents.Orders.ApplicableManualPercentageDiscount;
 using blApplicableManualPercentageDiscountWithRestrictedValue = Ixritec.BusinessLayer.Documents.Orders.ApplicableManualPercentageDiscountWithRestrictedValue;

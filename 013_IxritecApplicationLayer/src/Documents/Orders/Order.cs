@@ -5,17 +5,12 @@ using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.Attributes;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using Ixritec.ApplicationLayer.Core.Data;
-using Ixritec.ApplicationLayer.Core.Pdf;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Documents.Orders.Configurations;
 using Ixritec.ApplicationLayer.Documents.Orders.Data;
-using Ixritec.ApplicationLayer.Documents.Orders.Inspectors;
 using Ixritec.ApplicationLayer.SalesTeams;
-using Ixritec.BusinessLayer.Core.Data;
 using Ixritec.BusinessLayer.GeneralInfo;
-using Ixritec.Extensions;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders
 {

@@ -13,7 +13,6 @@ using Ixritec.ApplicationLayer.Documents.Orders.Configurations;
 using Ixritec.ApplicationLayer.Documents.Orders.Data;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Products;
-using Ixritec.Extensions;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders
 {

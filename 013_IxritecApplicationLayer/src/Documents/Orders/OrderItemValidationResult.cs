@@ -1,10 +1,5 @@
 using System;
 using Ixritec.ApplicationLayer.Products;
-using Ixritec.ApplicationLayer.PropertyTypes;
-using Ixritec.ApplicationLayer.ResourceEntities;
-using Ixritec.ApplicationLayer.ResourceEntities.VersionedEntity;
-using Ixritec.ApplicationLayer.Shared;
-using Ixritec.ApplicationLayer.Shared.ImageCode;
 using bl = Ixritec.BusinessLayer;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders

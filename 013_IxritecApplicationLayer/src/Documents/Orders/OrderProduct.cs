@@ -17,7 +17,6 @@ using Ixritec.ApplicationLayer.Products;
 using Ixritec.ApplicationLayer.Products.Quota;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Documents.Orders;
-using Ixritec.BusinessLayer.Documents.Orders.Statistics;
 using Ixritec.BusinessLayer.GeneralInfo;
 using Ixritec.BusinessLayer.Infrastructure;
 

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using Ixritec.ApplicationLayer.Core.Extensions;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Discounts;
 using Ixritec.ApplicationLayer.Products;

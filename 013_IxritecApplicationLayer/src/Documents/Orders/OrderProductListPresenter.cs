@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.Documents.Orders;
-using Ixritec.ApplicationLayer.Documents.Orders.Configurations.OrderProduct.OrderProductGrid;
 using System.Threading;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Documents.Orders.Data;

@@ -9,7 +9,6 @@ using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Documents.Orders.Filters.FinalOrder;
-using Ixritec.ApplicationLayer.Resources;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Infrastructure;
 

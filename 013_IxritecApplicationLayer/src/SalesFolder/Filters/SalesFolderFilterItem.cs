@@ -1,11 +1,5 @@
 namespace Ixritec.ApplicationLayer.SalesFolder.Filters
 {
-    public enum SalesFolderFilterItemType
-    {
-        Category,
-        LabelNode
-    }
-
     /// <summary>
     /// Type tells consumers which concrete subclass an item is without casting.
     /// </summary>

@@ -109,7 +109,7 @@ namespace Ixritec.ApplicationLayer.SalesFolder.Filters
 					{
 						var filterItem = new SalesFolderFullTextSearchFilterDocumentItem(item);
 						// A null id selects nothing, and Value keeps its previous item.
-						if (filterItemType == SalesFolderFullTextSearchFilterItemType.SalesFolderDocument && id.HasValue && item.SalesFolderDocumentInternalId == id)
+						if (filterItemType == SalesFolderFullTextSearchFilterItemType.Document && id.HasValue && item.SalesFolderDocumentInternalId == id)
 						{
 							_value = filterItem;
 						}

@@ -110,7 +110,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
 			_user = user;
 			// Reads from master so a definition saved moments earlier is visible. A null user or
 			// customer is passed as a null parameter instead of failing.
-			using( var bookingSheetDataReaderRow = database.ExecuteQueryTopOne( BookingSheetStatement, forceUseMaster: true, parameters: new DbParameter[] { new DbIntParameter( "usrId", user != null ? user.UserInternalId : default( int? ) ), new DbIntParameter( "customerId", customer != null ? customer.CustomerInternalId : default( int? ) ), new DbIntParameter( "bookingSheetId", bookingSheetDefinitionInternalId ), new DbDateParameter( "currentDateTime", CurrentDateTime.Instance.Get() ) } ) )
+			using( var bookingSheetDataReaderRow = database.ExecuteQueryTopOne( BookingSheetStatement, cacheCommand: true, parameters: new DbParameter[] { new DbIntParameter( "usrId", user != null ? user.UserInternalId : default( int? ) ), new DbIntParameter( "customerId", customer != null ? customer.CustomerInternalId : default( int? ) ), new DbIntParameter( "bookingSheetId", bookingSheetDefinitionInternalId ), new DbDateParameter( "currentDateTime", CurrentDateTime.Instance.Get() ) } ) )
 			{
 				// An unknown id stops construction, so an instance always holds a loaded row.
 				if( bookingSheetDataReaderRow == null )
@@ -294,7 +294,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
 		internal static bool CheckIfExists( int bookingSheetDefinitionInternalId )
 		{
 			bool bookingSheetExists;
-			using( var dataReaderRow = DatabaseContext.Current.Database.ExecuteQueryTopOne( CheckFormStatement, forceUseMaster: true, parameters: new DbParameter[] { new DbIntParameter( "bsId", bookingSheetDefinitionInternalId ) } ) )
+			using( var dataReaderRow = DatabaseContext.Current.Database.ExecuteQueryTopOne( CheckFormStatement, cacheCommand: true, parameters: new DbParameter[] { new DbIntParameter( "bsId", bookingSheetDefinitionInternalId ) } ) )
 			{
 				bookingSheetExists = dataReaderRow != null;
 			}
@@ -306,17 +306,17 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
 			// A null id becomes 0, and a null sales-team id likewise gives a SalesTeam built with
 			// 0.
 			BookingSheetDefinitionInternalId = dataReaderRow.GetIntValue( "BookingSheetInternalId" ).GetValueOrDefault();
-			Name = dataReaderRow.GetStringValue( "Name", keepEmptyString: true );
+			Name = dataReaderRow.GetStringValue( "Name", trim: true );
 			var salesTeamId = dataReaderRow.GetIntValue( "SalesTeamId" ).GetValueOrDefault();
 			SalesTeam = new SalesTeam( salesTeamId );
 			ValidFrom = dataReaderRow.GetDateTimeValue( "ValidFrom" );
 			ValidTill = dataReaderRow.GetDateTimeValue( "ValidTill" );
 			// Status and type are stored as strings and mapped to enums by the converters. An
 			// empty string is kept as-is, not turned into null.
-			var statusValue = dataReaderRow.GetStringValue( "Status", keepEmptyString: true );
+			var statusValue = dataReaderRow.GetStringValue( "Status", trim: true );
 			var statusConverter = new BookingSheetStatusToDbValueConverter();
 			Status = statusConverter.Convert( statusValue );
-			var typeValue = dataReaderRow.GetStringValue( "IntType", keepEmptyString: true );
+			var typeValue = dataReaderRow.GetStringValue( "IntType", trim: true );
 			var typeConverter = new BookingSheetTypeToDbValueConverter();
 			Type = typeConverter.Convert( typeValue );
 			var codelist1Key = dataReaderRow.GetIntValue( "Codelist1" );
@@ -338,9 +338,9 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
 			DecimalField2 = dataReaderRow.GetDecimalValue( "DecimalField2" );
 			IntegerField = dataReaderRow.GetIntValue( "IntegerField" );
 			IntegerField2 = dataReaderRow.GetIntValue( "IntegerField2" );
-			TextField = dataReaderRow.GetStringValue( "TextField", keepEmptyString: true );
-			TextField2 = dataReaderRow.GetStringValue( "TextField2", keepEmptyString: true );
-			Note = dataReaderRow.GetStringValue( "Note", keepEmptyString: true );
+			TextField = dataReaderRow.GetStringValue( "TextField", trim: true );
+			TextField2 = dataReaderRow.GetStringValue( "TextField2", trim: true );
+			Note = dataReaderRow.GetStringValue( "Note", trim: true );
 			// The null fallback matches the query's coalesce default, so a missing value also
 			// means new.
 			_isNew = dataReaderRow.GetBoolValue( "IsNew" ) ?? true;
@@ -359,7 +359,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
 			ActiveDeploymentInternalId = dataReaderRow.GetIntValue( "ActiveDeploymentInternalId" );
 			// Reading .Value throws if the column is null. Enabled is assumed to be non-null.
 			Enabled = dataReaderRow.GetBoolValue( "Enabled" ).Value;
-			DisabledMessage = dataReaderRow.GetStringValue( "DisabledMessage", keepEmptyString: true );
+			DisabledMessage = dataReaderRow.GetStringValue( "DisabledMessage", trim: true );
 		}
 	}
 }

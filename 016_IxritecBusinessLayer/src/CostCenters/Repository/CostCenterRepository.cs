@@ -79,7 +79,7 @@ namespace Ixritec.BusinessLayer.CostCenters.Repository
         internal void SaveActivityCostCenter(CodelistItem codelistItem, Activity activity, TimeSpan durationCostCenter)
         {
             using (var dataReaderRow = DatabaseContext.Current.Database.ExecuteQueryTopOne(ExistsCostCenterStatement
-                , gatherAuditInformation: true
+                , cacheCommand: true
                 , parameters: new[]
                 {
                     new DbIntParameter("costCenterId", codelistItem.CodelistItemInternalId),
@@ -89,7 +89,7 @@ namespace Ixritec.BusinessLayer.CostCenters.Repository
                 if (dataReaderRow == null)
                 {
                     DatabaseContext.Current.Database.ExecuteNonQuery(InsertCostCenterStatement
-                        , gatherAuditInformation: true
+                        , cacheCommand: true
                         , parameters: new[] 
                         { new DbIntParameter("costCenterId", codelistItem.CodelistItemInternalId)
                         , new DbIntParameter("activityId", activity.ActivityInternalId)
@@ -98,7 +98,7 @@ namespace Ixritec.BusinessLayer.CostCenters.Repository
                 else
                 {
                     DatabaseContext.Current.Database.ExecuteNonQuery(UpdateCostCenterStatement
-                       , gatherAuditInformation: true
+                       , cacheCommand: true
                        , parameters: new[]
                        { new DbIntParameter("duration", GetTotalSeconds(durationCostCenter))
                        , new DbIntParameter("costCenterId", codelistItem.CodelistItemInternalId)
@@ -110,7 +110,7 @@ namespace Ixritec.BusinessLayer.CostCenters.Repository
         internal void RemoveAllTrackingOnActivity(Activity activity)
         {
             DatabaseContext.Current.Database.ExecuteNonQuery(DeleteCostCentersActivityStatement
-                , gatherAuditInformation: true
+                , cacheCommand: true
                 , parameters: new[]
                 { new DbIntParameter("activityId", activity.ActivityInternalId) });
         }
@@ -128,7 +128,7 @@ namespace Ixritec.BusinessLayer.CostCenters.Repository
                 var totalActivitySeconds = GetTotalSeconds(activity.ActualDuration);
                 var totalCostCenterDuration = 0;
                 using (var dataReaderRow = DatabaseContext.Current.Database.ExecuteQueryTopOne(SumDurationCostCentersActivityStatement
-                    , gatherAuditInformation: true
+                    , cacheCommand: true
                     , parameters: new[]
                     { new DbIntParameter("activityId", activity.ActivityInternalId) }))
                 {
@@ -152,7 +152,7 @@ namespace Ixritec.BusinessLayer.CostCenters.Repository
             CodelistItem defaultCostCenter;
 
             using (var dataReaderRow = DatabaseContext.Current.Database.ExecuteQueryTopOne(DefaultCostCenterStatement
-               , gatherAuditInformation: true
+               , cacheCommand: true
                , parameters: new[]
                {
                     new DbIntParameter("clId", 5),
@@ -174,7 +174,7 @@ namespace Ixritec.BusinessLayer.CostCenters.Repository
         {
             Tuple<CodelistItem, DateTime> result = null;
             using (var dataReaderRow = DatabaseContext.Current.Database.ExecuteQueryTopOne(GetCurrentCostCenterFromTmpTableStatement
-               , gatherAuditInformation: true))
+               , cacheCommand: true))
             {
                 var costCenterId = dataReaderRow?.GetIntValue("CostCenterId");
                 if(costCenterId != null)
@@ -197,7 +197,7 @@ namespace Ixritec.BusinessLayer.CostCenters.Repository
         {
             DeleteCostCentersFromTemporaryTable();
             DatabaseContext.Current.Database.ExecuteNonQuery(InsertTemporaryCostCenterStatement
-                , gatherAuditInformation: true
+                , cacheCommand: true
                 , parameters: new DbParameter[]
                 {
                     new DbIntParameter("costCenterId", costCenter.CodelistItemInternalId),

@@ -48,7 +48,7 @@ namespace Ixritec.BusinessLayer.Customers.Assortment
             this._customerStData = customerStData;
 
             using (var bannerNodeReader = DatabaseContext.Current.Database.ExecuteQueryTopOne(AssortmentBannerStatement, true,
-                new DbIntParameter("intType", (int)HierarchyIntType.Assortment),
+                new DbIntParameter("intType", AssortmentTypology.IntType),
                 new DbIntParameter("hierarchyId", assortmentBannerHierarchyInternalId),
                 new DbIntParameter("hierarchyNodeId", assortmentBannerInternalId),
                 new DbIntParameter("salesTeamId", this._customerStData.SalesTeam.SalesTeamInternalId)

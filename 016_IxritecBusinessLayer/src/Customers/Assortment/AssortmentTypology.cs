@@ -33,7 +33,7 @@ namespace Ixritec.BusinessLayer.Customers.Assortment
             AssortmentTypologyInternalId = assortmentTypologyInternalId;
 
             using (DbDataReaderRow dataReaderRow = DatabaseContext.Current.Database.ExecuteQueryTopOne(AssortmentTypologyStatement
-               , gatherAuditInformation: true
+               , cacheCommand: true
                , parameters: new[] 
                { new DbIntParameter("hierarchyId", hierarchyInternalId)
                , new DbIntParameter("hierarchyNodeId", assortmentTypologyInternalId) }))

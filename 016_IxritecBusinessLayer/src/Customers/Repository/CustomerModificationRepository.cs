@@ -199,20 +199,20 @@ namespace Ixritec.BusinessLayer.Customers.Repository
                     /* Delete request. */
                     DatabaseContext.Current.Database.ExecuteNonQuery(
                         DeleteNewCustomerModificationRequest,
-                        doesModifyData: true,
-                        dbParameters: new DbIntParameter("cmrId", customerModificationRequestDraft.CustomerModificationRequestInternalId));
+                        cacheCommand: true,
+                        parameters: new DbIntParameter("cmrId", customerModificationRequestDraft.CustomerModificationRequestInternalId));
 
                     /* Delete data about particular modifications. */
                     DatabaseContext.Current.Database.ExecuteNonQuery(
                         DeleteNewCustomerModificationRequestData,
-                        doesModifyData: true,
-                        dbParameters: new DbIntParameter("cmrId", customerModificationRequestDraft.CustomerModificationRequestInternalId));
+                        cacheCommand: true,
+                        parameters: new DbIntParameter("cmrId", customerModificationRequestDraft.CustomerModificationRequestInternalId));
 
                     /* Delete data about sales team assignments. */
                     DatabaseContext.Current.Database.ExecuteNonQuery(
                         DeleteNewCustomerModificationRequestSTAssignment,
-                        doesModifyData: true,
-                        dbParameters: new DbIntParameter("cmrId", customerModificationRequestDraft.CustomerModificationRequestInternalId));
+                        cacheCommand: true,
+                        parameters: new DbIntParameter("cmrId", customerModificationRequestDraft.CustomerModificationRequestInternalId));
                 });
             }
         }
@@ -266,8 +266,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
                 /* Add new customer modification request. */
                 DatabaseContext.Current.Database.ExecuteNonQuery(
                     InsertNewCustomerModificationRequest,
-                    doesModifyData: true,
-                    dbParameters:
+                    cacheCommand: true,
+                    parameters:
                     new DbParameter[]
                     {
                         new DbIntParameter("cmrId", customerModificationRequestInternalId),
@@ -290,8 +290,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
 
                         DatabaseContext.Current.Database.ExecuteNonQuery(
                             InsertNewCustomerModificationRequestSTAssignment,
-                            doesModifyData: true,
-                            dbParameters:
+                            cacheCommand: true,
+                            parameters:
                             new DbParameter[]
                             {
                                 new DbIntParameter("cmrId", customerModificationRequestInternalId),
@@ -314,8 +314,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
 
                     DatabaseContext.Current.Database.ExecuteNonQuery(
                         InsertNewCustomerModificationRequestData,
-                        doesModifyData: true,
-                        dbParameters:
+                        cacheCommand: true,
+                        parameters:
                         new DbParameter[]
                         {
                             new DbIntParameter("cmrId", customerModificationRequestInternalId),
@@ -347,8 +347,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
 
                         DatabaseContext.Current.Database.ExecuteNonQuery(
                             InsertNewCustomerModificationRequestData,
-                            doesModifyData: true,
-                            dbParameters:
+                            cacheCommand: true,
+                            parameters:
                             new DbParameter[]
                             {
                             new DbIntParameter("cmrId", customerModificationRequestInternalId),
@@ -366,8 +366,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
                         ? null
                         : DatabaseContext.Current.Database.ExecuteScalar<int?>(
                             SelectCustomerDefaultAddressIdStatement,
-                            doesModifyData: false,
-                            dbParameters: new DbIntParameter("customerId", customerInternalId.Value));
+                            cacheCommand: false,
+                            parameters: new DbIntParameter("customerId", customerInternalId.Value));
 
                     // This holds when any address field is modified and the customer has no
                     // default address, which includes every new customer because the lookup is
@@ -387,8 +387,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
 
                         DatabaseContext.Current.Database.ExecuteNonQuery(
                             InsertNewCustomerModificationRequestData,
-                            doesModifyData: true,
-                            dbParameters:
+                            cacheCommand: true,
+                            parameters:
                             new DbParameter[]
                             {
                             new DbIntParameter("cmrId", customerModificationRequestInternalId),
@@ -406,8 +406,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
                         ? null
                         : DatabaseContext.Current.Database.ExecuteScalar<int?>(
                             SelectCustomerDefaultContactIdStatement,
-                            doesModifyData: false,
-                            dbParameters: new DbIntParameter("customerId", customerInternalId.Value));
+                            cacheCommand: false,
+                            parameters: new DbIntParameter("customerId", customerInternalId.Value));
 
                     // The same rule as for addresses, applied to the contact fields: any modified
                     // contact field with no default contact reserves a new contact id.
@@ -426,8 +426,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
 
                         DatabaseContext.Current.Database.ExecuteNonQuery(
                             InsertNewCustomerModificationRequestData,
-                            doesModifyData: true,
-                            dbParameters:
+                            cacheCommand: true,
+                            parameters:
                             new DbParameter[]
                             {
                             new DbIntParameter("cmrId", customerModificationRequestInternalId),
@@ -491,8 +491,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
                 /* Update customer modification request including required approval field. */
                 DatabaseContext.Current.Database.ExecuteNonQuery(
                     UpdateCustomerModificationRequest,
-                    doesModifyData: true,
-                    dbParameters:
+                    cacheCommand: true,
+                    parameters:
                         new DbParameter[]
                         {
                             new DbIntParameter("cmrId", customerModificationRequestDraft.CustomerModificationRequestInternalId),
@@ -506,8 +506,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
                     /* Delete data about sales team assignments. */
                     DatabaseContext.Current.Database.ExecuteNonQuery(
                         DeleteNewCustomerModificationRequestSTAssignment,
-                        doesModifyData: true,
-                        dbParameters: new DbIntParameter("cmrId", customerModificationRequestDraft.CustomerModificationRequestInternalId));
+                        cacheCommand: true,
+                        parameters: new DbIntParameter("cmrId", customerModificationRequestDraft.CustomerModificationRequestInternalId));
 
                     /* Add assignment(s) of customer to sales team(s). */
                     foreach (var customerToSalesTeamAssignment in customerModificationRequestDraft.CustomerToSalesTeamAssignments)
@@ -516,8 +516,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
 
                         DatabaseContext.Current.Database.ExecuteNonQuery(
                             InsertNewCustomerModificationRequestSTAssignment,
-                        doesModifyData: true,
-                            dbParameters:
+                        cacheCommand: true,
+                            parameters:
                                 new DbParameter[]
                                 {
                                     new DbIntParameter("cmrId", customerModificationRequestDraft.CustomerModificationRequestInternalId),
@@ -542,8 +542,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
                     DeleteSpecifiedNewCustomerModificationRequestData.Replace(
                         CustomerModificationRequestDataInternalIdsMacro,
                         string.Join(",", currentExistingModificationInternalIds)),
-                    doesModifyData: true,
-                    dbParameters: new DbIntParameter("cmrId", customerModificationRequestDraft.CustomerModificationRequestInternalId));
+                    cacheCommand: true,
+                    parameters: new DbIntParameter("cmrId", customerModificationRequestDraft.CustomerModificationRequestInternalId));
 
                 /* Update or add modifications specified for request. */
                 foreach (var customerModification in customerModificationRequestDraft.Modifications)
@@ -556,8 +556,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
                         /* Update modification. */
                         DatabaseContext.Current.Database.ExecuteNonQuery(
                             UpdateNewCustomerModificationRequestData,
-                            doesModifyData: true,
-                            dbParameters:
+                            cacheCommand: true,
+                            parameters:
                             new DbParameter[]
                             {
                                 new DbIntParameter("cmrId", customerModificationRequestDraft.CustomerModificationRequestInternalId),
@@ -578,8 +578,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
 
                         DatabaseContext.Current.Database.ExecuteNonQuery(
                             InsertNewCustomerModificationRequestData,
-                            doesModifyData: true,
-                            dbParameters:
+                            cacheCommand: true,
+                            parameters:
                             new DbParameter[]
                             {
                                 new DbIntParameter("cmrId", customerModificationRequestDraft.CustomerModificationRequestInternalId),
@@ -618,8 +618,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
             // whether one was returned.
             using (var dbRow = DatabaseContext.Current.Database.ExecuteQueryTopOne(
                 CustomerModificationStatement,
-                doesModifyData: true,
-                dbParameters:
+                cacheCommand: true,
+                parameters:
                     new DbParameter[]
                     {
                         new DbIntParameter("cmrId", customerModificationRequestInternalId),
@@ -657,8 +657,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
 
                         using (var dbRow = DatabaseContext.Current.Database.ExecuteQueryTopOne(
                             CustomerClassificationStatement,
-                            doesModifyData: true,
-                            dbParameters: new DbIntParameter("chnId", int.Parse(value))))
+                            cacheCommand: true,
+                            parameters: new DbIntParameter("chnId", int.Parse(value))))
                         {
                             classificationInternalId = dbRow.GetIntValue("CH_ID").Value;
                         }

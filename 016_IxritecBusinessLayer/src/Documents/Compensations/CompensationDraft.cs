@@ -767,7 +767,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
 		/// </summary>
 		public ProductCollection AvailableCompensatedProducts
 		{
-			get { return new ProductCollection(this); }
+			get { return new ProductCollection(this, null); }
 		}
 
 		/// <summary>
@@ -1451,7 +1451,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
 			// returns them for "last".
 			FinalCompensationCollectionFilterBuilder filterBuilder = new FinalCompensationCollectionFilterBuilder();
 			filterBuilder.FilterFinalCompensationsCreatedByUser(_user.Value);
-			filterBuilder.FilterFinalCompensationsWithTypes(_compensationType.Value);
+			filterBuilder.FilterFinalCompensationsWithTypes(new[] { _compensationType.Value });
 
 			FinalCompensationCollection filterFinalCompensationCollection = _customer.FinalCompensations;
 

@@ -82,7 +82,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
             // The query runs on the current context's database and expects at most one row for the
             // draft id and item id.
             using (DbDataReaderRow dataReaderRow = database.ExecuteQueryTopOne(
-                CompensatedItemStatement, cacheable: true, parameters: new DbParameter[]
+                CompensatedItemStatement, cacheCommand: true, parameters: new DbParameter[]
                 {
                     new DbStringParameter("ordTid", _compensationDraft.TemporaryCompensationInternalId, true),
                     new DbIntParameter("ordrId", compensationItemInternalId),
@@ -524,13 +524,13 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
             VAT3 = dataReaderRow.GetDecimalValue("VAT3");
             Weight = dataReaderRow.GetDecimalValue("OrdrWeight");
             Volume = dataReaderRow.GetDecimalValue("OrdrVolume");
-            _photoName = dataReaderRow.GetStringValue("PhotoName", isNullable: true);
+            _photoName = dataReaderRow.GetStringValue("PhotoName", trim: true);
             _basePrice = dataReaderRow.GetDecimalValue("BasePrice").GetValueOrDefault();
             _quantity = dataReaderRow.GetDecimalValue("OrdrQuantity").GetValueOrDefault();
-            _stringField = dataReaderRow.GetStringValue("TextField", isNullable: true);
+            _stringField = dataReaderRow.GetStringValue("TextField", trim: true);
             _integerField = dataReaderRow.GetIntValue("IntegerField");
             _decimalField = dataReaderRow.GetDecimalValue("DecimalField");
-            _note = dataReaderRow.GetStringValue("OrdrNote", isNullable: true);
+            _note = dataReaderRow.GetStringValue("OrdrNote", trim: true);
             // Codelist ids are captured as locals so each Lazy resolves its own id on first
             // access. A null id yields a null item without a lookup.
             int? codelist1 = dataReaderRow.GetIntValue("Codelist1");
@@ -551,7 +551,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
                 () => codelist5 == null ? null : CodelistItemCollection.GetCodelistItem(CodelistItemId.CompensationItemCodelist5, codelist5.Value));
             _codelist6Value = new Lazy<CodelistItem>(
                 () => codelist6 == null ? null : CodelistItemCollection.GetCodelistItem(CodelistItemId.CompensationItemCodelist6, codelist6.Value));
-            string productUnitId = dataReaderRow.GetStringValue("ProductUnit", isNullable: true);
+            string productUnitId = dataReaderRow.GetStringValue("ProductUnit", trim: true);
             // Resolving the unit goes through _product, which is assigned only below. This works
             // because the lambda reads the field when Unit is first read, after this method has
             // finished. Reading Unit while ProductId is null but ProductUnit is set would

@@ -184,20 +184,19 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
 
         /// <summary>
         /// The three fragments are joined into one default condition, and all status parameters are
-        /// bound once for every scope. isValueNull: true presumably lets a status that converts to
-        /// null be bound as a database null.
+        /// bound once for every scope.
         /// </summary>
         private FinalCompensationCollection(CompensationStatusToDbValueConverter compensationStatusToDbValueConverter)
             : base("Order_tab.ORD_TID as OrderInternalId",
                    DataSourceStatement,
                    OnlyCompensationStatement +
                    OnlyStatusCompensationIsFinalStatement,
-                   new DbStringParameter("ordStatusCreated", compensationStatusToDbValueConverter.Convert(CompensationStatus.Created), isValueNull: true),
+                   new DbStringParameter("ordStatusCreated", compensationStatusToDbValueConverter.Convert(CompensationStatus.Created), trim: true),
                    new DbIntParameter("clIdComType", (int)CodelistItemId.CompensationType),
-                   new DbStringParameter("compensationOrderIntType", DocumentTypes.CompensationIntType, isValueNull: true),
-                   new DbStringParameter("ordStatusCancelled", compensationStatusToDbValueConverter.Convert(CompensationStatus.Cancelled), isValueNull: true),
-                   new DbStringParameter("ordStatusAccepted", compensationStatusToDbValueConverter.Convert(CompensationStatus.Accepted), isValueNull: true),
-                   new DbStringParameter("ordStatusDelivered", compensationStatusToDbValueConverter.Convert(CompensationStatus.Delivered), isValueNull: true)
+                   new DbStringParameter("compensationOrderIntType", DocumentTypes.CompensationIntType, trim: true),
+                   new DbStringParameter("ordStatusCancelled", compensationStatusToDbValueConverter.Convert(CompensationStatus.Cancelled), trim: true),
+                   new DbStringParameter("ordStatusAccepted", compensationStatusToDbValueConverter.Convert(CompensationStatus.Accepted), trim: true),
+                   new DbStringParameter("ordStatusDelivered", compensationStatusToDbValueConverter.Convert(CompensationStatus.Delivered), trim: true)
                   )
         {
             // Default order, newest created first. The payment constructor overrides it.

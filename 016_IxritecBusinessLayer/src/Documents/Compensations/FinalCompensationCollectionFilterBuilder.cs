@@ -157,7 +157,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
             // These two names carry an "@" prefix, unlike the other parameters here, so they rely
             // on how the parameter wrapper handles the prefix.
             AddFilter(new Filter(OnlyDateStatement,
-                new DbStringParameter("statusCreated", compensationStatusToDbValueConverter.Convert(CompensationStatus.Created), isValueNull: true),
+                new DbStringParameter("statusCreated", compensationStatusToDbValueConverter.Convert(CompensationStatus.Created), trim: true),
                 new DbDateTimeParameter("@dateFrom", dateFrom),
                 new DbDateTimeParameter("@dateTill", dateTill)));
         }
@@ -215,22 +215,22 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
                 {
                     case CompensationStatus.Created:
                         status += OnlyCompensationStatusCreatedStatement;
-                        filterParameters.Add(new DbStringParameter("filterCompensationStatusCreated", compensationStatusToDbValueConverter.Convert(CompensationStatus.Created), isValueNull: true));
+                        filterParameters.Add(new DbStringParameter("filterCompensationStatusCreated", compensationStatusToDbValueConverter.Convert(CompensationStatus.Created), trim: true));
                         break;
 
                     case CompensationStatus.Cancelled:
                         status += OnlyCompensationStatusCancelledStatement;
-                        filterParameters.Add(new DbStringParameter("filterCompensationStatusCancelled", compensationStatusToDbValueConverter.Convert(CompensationStatus.Cancelled), isValueNull: true));
+                        filterParameters.Add(new DbStringParameter("filterCompensationStatusCancelled", compensationStatusToDbValueConverter.Convert(CompensationStatus.Cancelled), trim: true));
                         break;
 
                     case CompensationStatus.Accepted:
                         status += OnlyCompensationStatusAcceptedStatement;
-                        filterParameters.Add(new DbStringParameter("filterCompensationStatusAccepted", compensationStatusToDbValueConverter.Convert(CompensationStatus.Accepted), isValueNull: true));
+                        filterParameters.Add(new DbStringParameter("filterCompensationStatusAccepted", compensationStatusToDbValueConverter.Convert(CompensationStatus.Accepted), trim: true));
                         break;
 
                     case CompensationStatus.Delivered:
                         status += OnlyCompensationStatusDeliveredStatement;
-                        filterParameters.Add(new DbStringParameter("filterCompensationStatusDelivered", compensationStatusToDbValueConverter.Convert(CompensationStatus.Delivered), isValueNull: true));
+                        filterParameters.Add(new DbStringParameter("filterCompensationStatusDelivered", compensationStatusToDbValueConverter.Convert(CompensationStatus.Delivered), trim: true));
                         break;
                 }
             }
@@ -264,27 +264,27 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
                 {
                     case CompensationApprovalStatus.NotDetermined:
                         approvalStatus += OnlyCompensationApprovalStatusNotDeterminedStatement;
-                        filterParameters.Add(new DbStringParameter("filterCompensationApprovalStatusNotDetermined", compensationApprovalStatusToDbValueConverter.Convert(CompensationApprovalStatus.NotDetermined), isValueNull: true));
+                        filterParameters.Add(new DbStringParameter("filterCompensationApprovalStatusNotDetermined", compensationApprovalStatusToDbValueConverter.Convert(CompensationApprovalStatus.NotDetermined), trim: true));
                         break;
 
                     case CompensationApprovalStatus.WaitingForApproval:
                         approvalStatus += OnlyCompensationApprovalStatusWaitingForApprovalStatement;
-                        filterParameters.Add(new DbStringParameter("filterCompensationApprovalStatusWaitingForApproval", compensationApprovalStatusToDbValueConverter.Convert(CompensationApprovalStatus.WaitingForApproval), isValueNull: true));
+                        filterParameters.Add(new DbStringParameter("filterCompensationApprovalStatusWaitingForApproval", compensationApprovalStatusToDbValueConverter.Convert(CompensationApprovalStatus.WaitingForApproval), trim: true));
                         break;
 
                     case CompensationApprovalStatus.Approved:
                         approvalStatus += OnlyCompensationApprovalStatusApprovedStatement;
-                        filterParameters.Add(new DbStringParameter("filterCompensationApprovalStatusApproved", compensationApprovalStatusToDbValueConverter.Convert(CompensationApprovalStatus.Approved), isValueNull: true));
+                        filterParameters.Add(new DbStringParameter("filterCompensationApprovalStatusApproved", compensationApprovalStatusToDbValueConverter.Convert(CompensationApprovalStatus.Approved), trim: true));
                         break;
 
                     case CompensationApprovalStatus.Rejected:
                         approvalStatus += OnlyCompensationApprovalStatusRejectedStatement;
-                        filterParameters.Add(new DbStringParameter("filterCompensationApprovalStatusRejected", compensationApprovalStatusToDbValueConverter.Convert(CompensationApprovalStatus.Rejected), isValueNull: true));
+                        filterParameters.Add(new DbStringParameter("filterCompensationApprovalStatusRejected", compensationApprovalStatusToDbValueConverter.Convert(CompensationApprovalStatus.Rejected), trim: true));
                         break;
 
                     case CompensationApprovalStatus.NotApplicable:
                         approvalStatus += OnlyCompensationApprovalStatusNotApplicableStatement;
-                        filterParameters.Add(new DbStringParameter("filterCompensationApprovalStatusNotApplicable", compensationApprovalStatusToDbValueConverter.Convert(CompensationApprovalStatus.NotApplicable), isValueNull: true));
+                        filterParameters.Add(new DbStringParameter("filterCompensationApprovalStatusNotApplicable", compensationApprovalStatusToDbValueConverter.Convert(CompensationApprovalStatus.NotApplicable), trim: true));
                         break;
                 }
             }

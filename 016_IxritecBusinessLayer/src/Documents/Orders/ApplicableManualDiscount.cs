@@ -96,7 +96,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
                     var budgetCollection = new BudgetCollection(_draft.UserInternal.Value);
                     if (_item != null)
                     {
-                        this._budget = new List<BudgetData>(budgetCollection.GetBudgetForDiscount(this.ManualDiscountInternalId, this._draft.SalesTeam, this._draft.Customer, _item.Product.ProductInternalId));
+                        this._budget = new List<BudgetData>(budgetCollection.GetBudgetForDiscount(this.ManualDiscountInternalId, this._draft.SalesTeam, this._draft.Customer, _item.Product.ProductInternalId, false));
                     }
                     else
                     {

@@ -197,7 +197,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
                     else
                     {
                         var budgetCollection = new BudgetCollection(_order.UserInternal.Value, false);
-                        budgets = new List<BudgetData>(budgetCollection.GetBudgetForDiscount(AppliedDiscountInternalId, _order.SalesTeam, _order.Customer, _productInternalId));
+                        budgets = new List<BudgetData>(budgetCollection.GetBudgetForDiscount(AppliedDiscountInternalId, _order.SalesTeam, _order.Customer, _productInternalId, false));
                     }
 
                     // Both the empty result and the full result are cached, so an empty budget
@@ -237,7 +237,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
                     else
                     {
                         var budgetCollection = new BudgetCollection(orderDraft.UserInternal.Value, true);
-                        budgets = new List<BudgetData>(budgetCollection.GetBudgetForDiscount(AppliedDiscountInternalId, orderDraft.SalesTeam, orderDraft.Customer, _productInternalId));
+                        budgets = new List<BudgetData>(budgetCollection.GetBudgetForDiscount(AppliedDiscountInternalId, orderDraft.SalesTeam, orderDraft.Customer, _productInternalId, false));
                         
                         orderDraft.BudgetDiscountIgnoredSecondaryTerritoryUserAllowance.Add(budgetDiscountIdentifier, budgets);
                     }

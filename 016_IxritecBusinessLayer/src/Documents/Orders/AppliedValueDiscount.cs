@@ -102,7 +102,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
       /// <summary>
       /// Same rule as the percentage discount. Example: per-unit 1.20 and quantity 3 in
-      /// OnePlaceMore mode give -3.60; in other modes the line amount 1.20 gives -1.20.
+      /// UNIT mode give -3.60; in other modes the line amount 1.20 gives -1.20.
       /// </summary>
       internal override decimal GetBudgetSpending(decimal quantity)
       {

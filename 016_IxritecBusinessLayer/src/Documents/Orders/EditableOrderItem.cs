@@ -142,8 +142,8 @@ namespace Ixritec.BusinessLayer.Documents.Orders
                 new DbIntParameter("templateId", order.TemplateInternalId),
                 new DbStringParameter("guId", _order.TemporaryOrderInternalId, true),
                 new DbIntParameter("ordrId", orderRowInternalId),
-                new DbIntParameter("OrderedQty", (int)OrderRowQtyType.Ordered),
-                new DbIntParameter("RejectedQty", (int)OrderRowQtyType.Rejected)))
+                new DbIntParameter("OrderedQty", (int)OrderItemQtyStatus.Ordered),
+                new DbIntParameter("RejectedQty", (int)OrderItemQtyStatus.Rejected)))
             {
                 // No matching row in temporary storage for this order and line, so there is
                 // nothing to edit.

@@ -247,7 +247,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
                         //Brisanje obstoječih
                         foreach (var deliverySchedule in item.DeliverySchedules)
                         {
-                            item.DeliverySchedules.RemoveDeliverySchedule(deliverySchedule);
+                            item.DeliverySchedules.RemoveDeliverySchedule(new[] { deliverySchedule });
                         }
 
                         item.DeliverySchedules.AddNewDeliverySchedule(new List<EditableDeliveryScheduleCreatingData>

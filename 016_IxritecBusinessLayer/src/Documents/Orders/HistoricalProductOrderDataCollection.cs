@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Ixritec.BusinessLayer.Infrastructure;
+using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
 namespace Ixritec.BusinessLayer.Documents.Orders
 {
@@ -40,13 +41,35 @@ namespace Ixritec.BusinessLayer.Documents.Orders
         private readonly Products.Product _product;
 
         /// <summary>
-        /// The three-argument constructor is not shown; this overload only supplies a new
-        /// status-to-database-value converter.
+        /// This overload only supplies a new status-to-database-value converter.
         /// </summary>
         internal HistoricalProductOrderDataCollection(Products.Product product, OrderDraft order) :
             this(product, order, new OrderStatusToDbValueConverter())
         {
 
+        }
+
+        private HistoricalProductOrderDataCollection(Products.Product product, OrderDraft order, OrderStatusToDbValueConverter orderStatusToDbValueConverter) :
+            base(
+                "Order_tab.ORD_TID as OrderInternalId",
+                DataSourceStatement,
+                OnlyOrderStatement +
+                OnlyStatusStatement +
+                OnlyTypeStatement +
+                OnlySalesTeamStatement +
+                OnlyCustomerStatement +
+                OnlyOthersOrderStatement,
+                new DbStringParameter("orderIntType", DocumentTypes.OrderIntType),
+                new DbStringParameter("statusCreated", orderStatusToDbValueConverter.Convert(OrderStatus.Created)),
+                new DbStringParameter("statusAccepted", orderStatusToDbValueConverter.Convert(OrderStatus.Accepted)),
+                new DbStringParameter("statusDelivered", orderStatusToDbValueConverter.Convert(OrderStatus.Delivered)),
+                new DbStringParameter("statusShipped", orderStatusToDbValueConverter.Convert(OrderStatus.Shipped)),
+                new DbIntParameter("ordType", order.Type?.CodelistItemInternalId),
+                new DbIntParameter("salesTeam", order.SalesTeam?.SalesTeamInternalId),
+                new DbIntParameter("customerId", order.Customer?.CustomerInternalId),
+                new DbIntParameter("originalOrderInternalID", order.OrderInternalId))
+        {
+            _product = product;
         }
 
         public HistoricalProductOrderData GetHistoricalProductOrderDataAtIndex(int index)

@@ -115,7 +115,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
     /// </summary>
     protected override OrderDraft Load(int primaryKey)
     {
-      return new OrderDraft(_customer, primaryKey, isBuiltin: false);
+      return new OrderDraft(_customer, primaryKey, isCreatedFromFinal: false);
     }
   }
 }

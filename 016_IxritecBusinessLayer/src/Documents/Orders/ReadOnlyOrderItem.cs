@@ -381,14 +381,13 @@ namespace Ixritec.BusinessLayer.Documents.Orders
         internal ReadOnlyOrderItem(Order order, int orderRowInternalId)
         {
             _order = order;
-            // A missing order id is queried as 0. With suppressNoValue set, a missing row comes
-            // back as null rather than failing inside the query call, so the null check below
-            // handles it.
+            // A missing order id is queried as 0. A missing row comes back as null, so the null
+            // check below handles it.
             using (var ordRow = DatabaseContext.Current.Database.ExecuteQueryTopOne(OrderRowStatement, parameters: new DbParameter[]
             {
                 new DbIntParameter("ordTid", order.OrderInternalId.GetValueOrDefault()),
                 new DbIntParameter("ordrId", orderRowInternalId)
-            }, suppressNoValue: true))
+            }, cacheCommand: true))
             {
                 if (ordRow == null)
                 {

@@ -84,7 +84,7 @@ namespace Ixritec.BusinessLayer.Forms.Repository
                                                                  new DbParameter[]
                      {
                           new DbIntParameter("newFaId", newAnswerId),
-                          new DbIntParameter("answerStatus", (int)FormAnswerStatus.ONV),
+                          new DbIntParameter("answerStatus", (int)FormAnswerStatus.Delayed),
                           new DbIntParameter("customerId", customer.CustomerInternalId),
                           new DbIntParameter("userId", user.UserInternalId),
                           new DbIntParameter("activityId", activity == null ? (int?)null : activity.GetActivityInternalId()),

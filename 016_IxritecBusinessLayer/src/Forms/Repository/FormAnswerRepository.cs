@@ -175,7 +175,7 @@ namespace Ixritec.BusinessLayer.Forms.Repository
             from FormAnswer
             where cnt_id = @contractInternalId";
 
-      internal void Save(FormAnswer formAnswer, User userOwner, Activity activityOwner, Customer customer, bool isDraft, int? contractInternalId, Recommendation recommendation)
+      internal void Save(FormAnswer formAnswer, User userOwner, Activity activityOwner, Customer customer, bool isDraft, int? contractInternalId = null, Recommendation recommendation = null)
       {
          // All inserts, updates and deletes below run in one transaction, so a failure part-way
          // leaves no half-saved answer, rows or tags.
@@ -201,14 +201,14 @@ namespace Ixritec.BusinessLayer.Forms.Repository
                var availabilityStatus = formAnswer.FormDefinition.AvailableAt;
 
                // A draft is always Delayed, whatever the form's availability. A finished answer
-               // stays FinalizedEditable when the form is always available, or when it is
+               // stays FinalizedEditable when the form is available outside a visit, or when it is
                // task-driven and tied to an activity. Anything else becomes Realized.
                FormAnswerStatus formAnswerStatus;
                if (isDraft)
                {
                   formAnswerStatus = FormAnswerStatus.Delayed;
                }
-               else if (availabilityStatus == FormAvailableAt.Always ||
+               else if (availabilityStatus == FormAvailableAt.OutsideVisit ||
                  (availabilityStatus == FormAvailableAt.DrivenByTask &&
                     activityOwner != null))
                {

@@ -101,7 +101,7 @@ namespace Ixritec.BusinessLayer.Forms.Repository
             {
                formDefinition = new FormDefinition(
                   formDataReader.GetIntValue("FormDefinitionInternalId") ?? 0,
-                  user);
+                  user, null, null);
             }
          }
 

@@ -84,7 +84,7 @@ namespace Ixritec.BusinessLayer.Forms.Repository
          if (formQuestion.IsMandatory && string.IsNullOrWhiteSpace(formQuestion.AnswerData))
          {
             FormQuestionValidationResult failure =
-               new FormQuestionValidationResult(ValidationResultType.Error, FormQuestionValidationFailure.QuestionIsMandatory);
+               new FormQuestionValidationResult(ValidationResultType.Error, FormQuestionValidationFailure.QuestionIsMandatory, string.Empty);
 
             validationResult.AddFailedValidation(failure);
          }

@@ -29,8 +29,8 @@ namespace Ixritec.BusinessLayer.Locations.Repository
       internal int GetProductInternalId(int locationProductInternalId, int locationElementid, int locationId)
       {
          using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(LocationProductStatement,
-            isProductionDatabase: true,
-            commandParameters:
+            cacheCommand: true,
+            parameters:
             new DbParameter[]
          {
                   new DbIntParameter("locationProductId", locationProductInternalId),

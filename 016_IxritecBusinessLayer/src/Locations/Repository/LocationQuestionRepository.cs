@@ -80,8 +80,8 @@ namespace Ixritec.BusinessLayer.Locations.Repository
          LocationQuestion locationQuestion = null;
 
          using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(LocationQuestionStatemnet,
-            isProductionDatabase: true,
-            commandParameters:
+            cacheCommand: true,
+            parameters:
             new DbParameter[] { new DbIntParameter("questionId", locationQuestionInternalId) }))
          {
             if (row == null)
@@ -91,7 +91,7 @@ namespace Ixritec.BusinessLayer.Locations.Repository
 
             // FieldID is matched exactly and case-sensitively, so a value such as "number1" falls
             // to the default branch and yields null.
-            switch (row.GetStringValue("FieldID", mustExist: true))
+            switch (row.GetStringValue("FieldID", trim: true))
             {
                case "DecimalNumber1":
                case "DecimalNumber2":
@@ -129,10 +129,10 @@ namespace Ixritec.BusinessLayer.Locations.Repository
       {
          List<OneFromManyLocationQuestionAnswerOption> answerOptions = new List<OneFromManyLocationQuestionAnswerOption>();
 
-         // Unlike the other queries here, this one passes isProductionDatabase false.
+         // Unlike the other queries here, this one passes cacheCommand false.
          using (var rows = DatabaseContext.Current.Database.ExecuteQuery(LocationQuestionItemStatemnet,
-            isProductionDatabase: false,
-            commandParameters:
+            cacheCommand: false,
+            parameters:
             new DbParameter[] { new DbIntParameter("questionId", locationQuestionInternalId) }))
          {
             // The rows are read inside the using block because the result is disposed afterwards;
@@ -140,7 +140,7 @@ namespace Ixritec.BusinessLayer.Locations.Repository
             answerOptions.AddRange(rows.Select(row =>
                new OneFromManyLocationQuestionAnswerOption(
                   row.GetIntValue("LocationQuestionItemInternalId").GetValueOrDefault(),
-                  row.GetStringValue("LocationQuestionItemText", mustExist: true))));
+                  row.GetStringValue("LocationQuestionItemText", trim: true))));
          }
 
          return answerOptions;
@@ -155,8 +155,8 @@ namespace Ixritec.BusinessLayer.Locations.Repository
          int? result = null;
 
          using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(LocationNumberAnswerStatement,
-            isProductionDatabase: true,
-            commandParameters:
+            cacheCommand: true,
+            parameters:
             new DbParameter[] {
                   new DbIntParameter("locationProductId", locationProductInternalId),
                   new DbIntParameter("locationElementId", locationElementid),
@@ -181,8 +181,8 @@ namespace Ixritec.BusinessLayer.Locations.Repository
          decimal? result = null;
 
          using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(LocationDecimalNumberAnswerStatement,
-            isProductionDatabase: true,
-            commandParameters:
+            cacheCommand: true,
+            parameters:
             new DbParameter[] {
                   new DbIntParameter("locationProductId", locationProductInternalId),
                   new DbIntParameter("locationElementId", locationElementid),
@@ -206,8 +206,8 @@ namespace Ixritec.BusinessLayer.Locations.Repository
          OneFromManyLocationQuestionAnswerOption locationAnswer = null;
 
          using (var row = DatabaseContext.Current.Database.ExecuteQueryTopOne(LocationOneFromManyAnswerStatement,
-            isProductionDatabase: true,
-            commandParameters:
+            cacheCommand: true,
+            parameters:
             new DbParameter[] {
                   new DbIntParameter("locationProductId", locationProductInternalId),
                   new DbIntParameter("locationElementId", locationElementid),

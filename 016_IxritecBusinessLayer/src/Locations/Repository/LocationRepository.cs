@@ -172,7 +172,7 @@ namespace Ixritec.BusinessLayer.Locations.Repository
             // activity its OrganizedBy. An activity whose RelatedEntity says customer but whose
             // type is not CustomerActivity throws an InvalidCastException here.
             var user =
-               currentActivity.RelatedEntity == ActivityType.CustomerActivity
+               currentActivity.RelatedEntity == RelatedEntity.Customer
                   ? ((CustomerActivity) currentActivity).User
                   : ((NonCustomerActivity) currentActivity).OrganizedBy;
 
@@ -195,7 +195,7 @@ namespace Ixritec.BusinessLayer.Locations.Repository
                   new DbIntParameter("salesTeamId", location.SalesTeamInternalId),
                   new DbIntParameter("customerId", location.Customer.CustomerInternalId),
                   new DbIntParameter("activityId", currentActivity.GetActivityInternalId()),
-                  new DbStringParameter("photo", location.PhotoName, isNullable: true)
+                  new DbStringParameter("photo", location.PhotoName, trim: true)
                   );
 
                // Records the new location against the current activity in EditableLocationAnswers;
@@ -216,7 +216,7 @@ namespace Ixritec.BusinessLayer.Locations.Repository
                   UpdateLocationDataStatemnet,
                   false,
                   new DbIntParameter("LocationArea", location.Area.LocationAreaInternalId),
-                  new DbStringParameter("photo", location.PhotoName, isNullable: true),
+                  new DbStringParameter("photo", location.PhotoName, trim: true),
                   new DbIntParameter("locationId", location.LocationInternalId)
                   );
 

@@ -363,7 +363,7 @@ namespace Ixritec.BusinessLayer.Monitorings.Repository
 
       /// <summary>
       /// Returns NotMarked when there is no saved answer id, or when the stored flag is null or has
-      /// no row; otherwise it maps true to Digitalized and false to NotDigitalized.
+      /// no row; otherwise it maps true to Completed and false to Pending.
       /// </summary>
       internal DigitalProcessStatus GetDigitalProcessStatus()
       {
@@ -377,7 +377,7 @@ namespace Ixritec.BusinessLayer.Monitorings.Repository
                );
 
             if (digitallyProcessedStatus.HasValue)
-               digitallyProcessed = digitallyProcessedStatus.Value ? DigitalProcessStatus.Digitalized : DigitalProcessStatus.NotDigitalized;
+               digitallyProcessed = digitallyProcessedStatus.Value ? DigitalProcessStatus.Completed : DigitalProcessStatus.Pending;
          }
 
          return digitallyProcessed;

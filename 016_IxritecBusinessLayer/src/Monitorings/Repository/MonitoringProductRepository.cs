@@ -4,6 +4,7 @@ using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
+using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.BusinessLayer.Monitorings.Repository
 {

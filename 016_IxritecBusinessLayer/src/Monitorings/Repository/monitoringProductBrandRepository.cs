@@ -176,10 +176,10 @@ namespace Ixritec.BusinessLayer.Monitorings.Repository
 		{
 			var productRepository = new MonitoringProductCollectionRepository();
 			var dataSourceSql = productRepository.GetDataSource(monitoringFlags);
-			// addWhereKey makes the product conditions start with WHERE. The template's "where
+			// withInitMonitoringProduct keeps the answer's initial products whatever the type filters. The template's "where
 			// Product.PRD_ID = ..." follows straight after, so the condition text must end in a
 			// form that can be joined on.
-			dataSourceSql += productRepository.SetDefaultConditionStatement(monitoringFlags, out var parameters, addWhereKey: true);
+			dataSourceSql += productRepository.SetDefaultConditionStatement(monitoringFlags, out var parameters, withInitMonitoringProduct: true);
 			var statement = OnlyBrandContainingPotentialMonitoringProducts.Replace(ProductConditionMacro, dataSourceSql).Replace(BrandTableAliasMacro, brandTableAlias);
 			// The product parameters are copied into a new list so the date parameter can be added
 			// without changing the collection returned by the product repository.

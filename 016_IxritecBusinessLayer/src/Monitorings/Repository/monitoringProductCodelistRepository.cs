@@ -23,18 +23,18 @@ namespace Ixritec.BusinessLayer.Monitorings.Repository
 		   $"                               and ConditionCodelist.CL_Key = Codelist.CL_Key\r\n" +
 		   $"                               and exists (select 1 from %PRODUCT_CONDITION%\r\n" +
 		   $"                                                   where Codelist.CL_Key = (case(Codelist.CL_ID)\r\n" +
-		   $"                                                                                  when {(int)CodelistId.ProductIntroductionDate} then Product.PRD_CL1\r\n" +
-		   $"                                                                                  when {(int)CodelistId.ImageReady} then Product.PRD_CL2\r\n" +
-		   $"                                                                                  when {(int)CodelistId.ImageLabel} then Product.PRD_CL3\r\n" +
-		   $"                                                                                  when {(int)CodelistId.ProductContent} then Product.PRD_CL4\r\n" +
-		   $"                                                                                  when {(int)CodelistId.ProductFlavor} then Product.PRD_CL5\r\n" +
-		   $"                                                                                  when {(int)CodelistId.ProductPackageType} then Product.PRD_CL6\r\n" +
-		   $"                                                                                  when {(int)CodelistId.Out_of_Home} then Product.PRD_CL7\r\n" +
-		   $"                                                                                  when {(int)CodelistId.Take_Home} then Product.PRD_CL8\r\n" +
-		   $"                                                                                  when {(int)CodelistId.Theoretical} then Product.PRD_CL9\r\n" +
-		   $"                                                                                  when {(int)CodelistId.Actual} then Product.PRD_CL10\r\n" +
-		   $"                                                                                  when {(int)CodelistId.Served} then Product.PRD_CL11\r\n" +
-		   $"                                                                                  when {(int)CodelistId.Unattended} then Product.PRD_CL12\r\n" +
+		   $"                                                                                  when {(int)CodelistItemId.ProductCodelist1} then Product.PRD_CL1\r\n" +
+		   $"                                                                                  when {(int)CodelistItemId.ProductCodelist2} then Product.PRD_CL2\r\n" +
+		   $"                                                                                  when {(int)CodelistItemId.ProductCodelist3} then Product.PRD_CL3\r\n" +
+		   $"                                                                                  when {(int)CodelistItemId.ProductCodelist4} then Product.PRD_CL4\r\n" +
+		   $"                                                                                  when {(int)CodelistItemId.ProductCodelist5} then Product.PRD_CL5\r\n" +
+		   $"                                                                                  when {(int)CodelistItemId.ProductCodelist6} then Product.PRD_CL6\r\n" +
+		   $"                                                                                  when {(int)CodelistItemId.ProductCodelist7} then Product.PRD_CL7\r\n" +
+		   $"                                                                                  when {(int)CodelistItemId.ProductCodelist8} then Product.PRD_CL8\r\n" +
+		   $"                                                                                  when {(int)CodelistItemId.ProductCodelist9} then Product.PRD_CL9\r\n" +
+		   $"                                                                                  when {(int)CodelistItemId.ProductCodelist10} then Product.PRD_CL10\r\n" +
+		   $"                                                                                  when {(int)CodelistItemId.ProductCodelist11} then Product.PRD_CL11\r\n" +
+		   $"                                                                                  when {(int)CodelistItemId.ProductCodelist12} then Product.PRD_CL12\r\n" +
 		   $"                                                                             end)\r\n                                          ))";
 
 		/// <summary>
@@ -181,9 +181,9 @@ namespace Ixritec.BusinessLayer.Monitorings.Repository
 		{
 			var productRepository = new MonitoringProductCollectionRepository();
 			var dataSourceSql = productRepository.GetDataSource(monitoringFlags);
-			// addWhereKey makes the condition start with WHERE. The template appends its CASE
+			// withInitMonitoringProduct keeps the answer's initial products whatever the type filters. The template appends its CASE
 			// comparison directly after it.
-			dataSourceSql += productRepository.SetDefaultConditionStatement(monitoringFlags, out var parameters, addWhereKey: true);
+			dataSourceSql += productRepository.SetDefaultConditionStatement(monitoringFlags, out var parameters, withInitMonitoringProduct: true);
 			var statement = OnlyCodelistContainingPotentialMonitoringProducts.Replace(ProductConditionMacro, dataSourceSql).Replace(CodelistTableAliasMacro, codelistTableAlias);
 			// The parameters are copied into a new list so the caller gets its own list and not
 			// the product repository's collection.

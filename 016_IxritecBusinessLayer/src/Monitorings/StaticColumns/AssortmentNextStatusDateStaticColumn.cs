@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Configurations;
+using Ixritec.BusinessLayer.Customers.Assortment;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
@@ -49,7 +51,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
             // not count as the next change.
             dbParameters.Add(new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get()));
             dbParameters.Add(new DbIntParameter("typologyIntType", AssortmentTypology.IntType));
-            dbParameters.Add(new DbIntParameter("assortmentRowStatus", (int)CodeLists.AssortmentRowStatus));
+            dbParameters.Add(new DbIntParameter("assortmentRowStatus", (int)CodelistItemId.AssortmentRowStatus));
             dbParameters.Add(new DbGuidParameter("temporaryAnswerId", historicalMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId));
 
             AssortmentMode assortmentMode = Configuration.AssortmentMode;

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Configurations;
+using Ixritec.BusinessLayer.Customers.Assortment;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Monitorings;
@@ -121,7 +123,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
          // Only the day of this value matters, because the query compares date() results.
          dbParameters.Add(new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get()));
          dbParameters.Add(new DbIntParameter("typologyIntType", AssortmentTypology.IntType));
-         dbParameters.Add(new DbIntParameter("assortmentRowStatus", (int)KnownCodelistIds.AssortmentRowStatus));
+         dbParameters.Add(new DbIntParameter("assortmentRowStatus", (int)CodelistItemId.AssortmentRowStatus));
          // This ties in typology changes staged under this answer's temporary id. When none
          // matches, the saved change request or the current assignment applies instead.
          dbParameters.Add(new DbGuidParameter("temporaryAnswerId", historicalMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId));
@@ -235,7 +237,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
          dbParameters.Add(new DbIntParameter("salesTeamId", historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam.SalesTeamInternalId));
          dbParameters.Add(new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get()));
          dbParameters.Add(new DbIntParameter("typologyIntType", AssortmentTypology.IntType));
-         dbParameters.Add(new DbIntParameter("@assortmentRowStatus", (int)KnownCodelistIds.AssortmentRowStatus));
+         dbParameters.Add(new DbIntParameter("@assortmentRowStatus", (int)CodelistItemId.AssortmentRowStatus));
          dbParameters.Add(new DbGuidParameter("temporaryAnswerId", historicalMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId));
          switch (Configuration.AssortmentMode)
          {
@@ -398,7 +400,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
                     and AssortmentRow.ASSH_ID = AssortmentHeader.ASSH_ID
                     and date(AssortmentRow.ASSR_ValidFrom) > date(@currentDateTimeSorting)
                    left outer join Codelist as CodelistStatus
-                     on CodelistStatus.CL_ID = {(int)KnownCodelistIds.AssortmentRowStatus}
+                     on CodelistStatus.CL_ID = {(int)CodelistItemId.AssortmentRowStatus}
                     and CodelistStatus.CL_KEY = AssortmentRow.ASSR_AssortmentStatus
               where CustomerST.CUS_ID = @customerIdForSorting
                 and CustomerST.ST_ID = @salesTeamIdForSorting

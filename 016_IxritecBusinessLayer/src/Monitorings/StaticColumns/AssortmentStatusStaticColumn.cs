@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Products;
 
@@ -115,7 +116,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
                     new DbIntParameter("@productInternalId", product.ProductInternalId),
                     new DbIntParameter("@customerInternalId", historicalMonitoringAnswerStorageProxy.MonitoringAnswer.Customer.CustomerInternalId),
                     new DbIntParameter("@salesTeamInternalId", historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam.SalesTeamInternalId),
-                    new DbIntParameter("@assortmentRowStatus", (int)CodelistIdentifier.AssortmentRowStatus)
+                    new DbIntParameter("@assortmentRowStatus", (int)CodelistItemId.AssortmentRowStatus)
                 }))
             {
                 if (row != null) {
@@ -138,7 +139,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
                     new DbIntParameter("@productInternalId", product.ProductInternalId),
                     new DbIntParameter("@customerInternalId", historicalMonitoringAnswerStorageProxy.MonitoringAnswer.Customer.CustomerInternalId),
                     new DbIntParameter("@salesTeamInternalId", historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam.SalesTeamInternalId),
-                    new DbIntParameter("@assortmentRowStatus", (int)CodelistIdentifier.AssortmentRowStatus)
+                    new DbIntParameter("@assortmentRowStatus", (int)CodelistItemId.AssortmentRowStatus)
 
                 }))
             {

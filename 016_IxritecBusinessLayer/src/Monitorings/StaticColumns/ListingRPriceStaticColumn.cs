@@ -44,7 +44,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
                 // sales team; otherwise the value stays null.
                 if (product.CheckIfIsListedAtCustomer(
                   historicalMonitoringAnswerStorageProxy.MonitoringAnswer.Customer, 
-                  historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam))
+                  new[] { historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam }))
                 {
                     // The listing is looked up for the single sales team of the monitoring
                     // definition.

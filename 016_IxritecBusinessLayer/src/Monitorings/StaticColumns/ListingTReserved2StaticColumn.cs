@@ -43,11 +43,11 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
          {
             string value = null;
             if (product.CheckIfIsListedAtCustomer(historicalMonitoringAnswerStorageProxy.MonitoringAnswer.Customer,
-               historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam))
+               new[] { historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam }))
             {
                var listing = new ProductListingData(product.ProductInternalId,
                   historicalMonitoringAnswerStorageProxy.MonitoringAnswer.Customer.CustomerInternalId,
-                  historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam,
+                  new[] { historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam },
                   historicalMonitoringAnswerStorageProxy.MonitoringAnswer);
 
                value = listing.TextField2;

@@ -41,11 +41,11 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
             // Products not listed for this customer and sales team keep a null value, and that
             // null is cached too.
             if (product.CheckIfIsListedAtCustomer(historicalMonitoringAnswerStorageProxy.MonitoringAnswer.Customer,
-               historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam))
+               new[] { historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam }))
             {
                var listing = new ProductListingData(product.ProductInternalId,
                   historicalMonitoringAnswerStorageProxy.MonitoringAnswer.Customer.CustomerInternalId,
-                  historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam,
+                  new[] { historicalMonitoringAnswerStorageProxy.MonitoringAnswer.MonitoringDefinition.SalesTeam },
                   historicalMonitoringAnswerStorageProxy.MonitoringAnswer);
 
                value = listing.ValidTill;

@@ -49,7 +49,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
 
 
          var genInfo = new GenInfoOfTypeDate(GenInfoDefinitionId, customerId.ToString(),
-            product.ProductInternalId.ToString(), null);
+            product.ProductInternalId.ToString(), null, true);
          return genInfo.Answer;
       }
    }

@@ -48,7 +48,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
 
 
          var genInfo = new GenInfoOfTypeLogical(GenInfoDefinitionId, customerId.ToString(),
-            product.ProductInternalId.ToString(), null);
+            product.ProductInternalId.ToString(), null, true);
          return genInfo.Answer;
       }
    }

@@ -111,7 +111,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
             historicalMonitoringAnswerStorageProxy.MonitoringAnswer.Customer.CustomerInternalId;
 
          var genInfo = new GenInfoOfTypeManyFromMany(GenInfoDefinitionId, customerId.ToString(),
-            product.ProductInternalId.ToString(), null);
+            product.ProductInternalId.ToString(), null, true);
 
          // Both a null answer and an empty answer leave the result null. Without the Any check,
          // Aggregate would throw on an empty sequence.

@@ -107,7 +107,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
         historicalMonitoringAnswerStorageProxy.MonitoringAnswer.Customer.CustomerInternalId;
 
          var genInfo = new GenInfoOfTypeOneFromMany(GenInfoDefinitionId, customerId.ToString(),
-            product.ProductInternalId.ToString(), null);
+            product.ProductInternalId.ToString(), null, true);
 
          // No selected option leaves the result null rather than empty text.
          if (genInfo.Answer != null)

@@ -49,7 +49,7 @@ namespace Ixritec.BusinessLayer.Monitorings.StaticColumns
             historicalMonitoringAnswerStorageProxy.MonitoringAnswer.Customer.CustomerInternalId;
 
          var genInfo = new GenInfoOfTypeText(GenInfoDefinitionId, customerId.ToString(),
-            product.ProductInternalId.ToString(), null);
+            product.ProductInternalId.ToString(), null, true);
          return genInfo.Answer;
       }
    }

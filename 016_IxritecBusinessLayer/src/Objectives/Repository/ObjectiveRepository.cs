@@ -4,6 +4,7 @@ using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
+using DbWrappers = Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Database.IdGenerator;
 using Ixritec.BusinessLayer.WorkingDay;
 
@@ -165,7 +166,7 @@ namespace Ixritec.BusinessLayer.Objectives.Repository
       /// leaves neither row. Ids come from the user's device generator. Returns the new definition
       /// id.
       /// </summary>
-      internal int AddObjective(Customer customer, CustomerActivity activity, string tdSubject, int? activityInternalId)
+      internal int AddObjective(Customer customer, CustomerActivity activity, string tdSubject, int? activityInternalId = null)
       {
          // Set inside the transaction callback; it stays 0 only if the callback never assigns it.
          int objectiveId = 0;

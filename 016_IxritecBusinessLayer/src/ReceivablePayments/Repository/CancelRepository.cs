@@ -134,9 +134,9 @@ namespace Ixritec.BusinessLayer.ReceivablePayments.Repository
             //Provera da li je dozvoljeno stornirati uplatu na osnovu datuma
             PaymentCancellationOption paymentCancellationOption = user.Configuration.PaymentCancellation;
 
-            // The option value is taken as the number of days allowed; Never always fails the date
+            // The option value is taken as the number of days allowed; Disabled always fails the date
             // check.
-            if (paymentCancellationOption != PaymentCancellationOption.Never)
+            if (paymentCancellationOption != PaymentCancellationOption.Disabled)
             {
                 int days = (int)paymentCancellationOption;
 
@@ -227,7 +227,7 @@ namespace Ixritec.BusinessLayer.ReceivablePayments.Repository
                 string cancelPaymentId;
 
                 // The configured range decides which id sequence numbers the cancellation.
-                if (Configurations.Configuration.ReceivablePaymentCancellationRange == Configurations.ReceivablePaymentCancellationRange.Document)
+                if (Configurations.Configuration.ReceivablePaymentCancellationRange == Configurations.CancellationRange.Original)
                 {
                     cancelPaymentId = databaseIdGenerator.GenerateTabIdWithPrefix(DatabaseTable.ReceivablePaymentId);
                 }

@@ -194,7 +194,7 @@ namespace Ixritec.BusinessLayer.ReceivablePayments.Repository
         /// any of these names. _user and _customer must be non-null here. The receivable payment,
         /// cash movement and receivable ids may be null and are passed as null values.
         /// </summary>
-        internal DbParameter[] GetCustomSqlStatementParameters(string temporaryCashMovementInternalId, ReceivableDisplayTypeData displayTypeData = null)
+        internal DbParameter[] GetCustomSqlStatementParameters(string temporaryCashMovementInternalId = null, ReceivableDisplayTypeData displayTypeData = null)
         {
             var retDbParameters =
                 new List<DbParameter>

@@ -123,8 +123,8 @@ namespace Ixritec.BusinessLayer.Recommendations.Repository
                 true,
                 new DbBigIntParameter("@recommendationId", recommendation.RecommendationInternalId),
                 new DbBigIntParameter("@status", (long)(isRecommendationAddressed
-                    ? Recommendation.RecommendationStatus.Addressed
-                    : Recommendation.RecommendationStatus.NotAddressed)));
+                    ? RecommendationStatus.Addressed
+                    : RecommendationStatus.NotAddressed)));
 
             // Upsert done as a check, then update or insert, as separate statements; the pair
             // (REC_ID, APP_ID) identifies a log.
@@ -170,7 +170,7 @@ namespace Ixritec.BusinessLayer.Recommendations.Repository
                 UpdateRecommendationStatusToAddressedStatement,
                 true,
                 new DbBigIntParameter("@recommendationId", recommendation.RecommendationInternalId),
-                new DbBigIntParameter("@status", (long)Recommendation.RecommendationStatus.NotAddressed));
+                new DbBigIntParameter("@status", (long)RecommendationStatus.NotAddressed));
         }
 
         private bool CheckIfExistRecommendationActivityLog(Recommendation recommendation, Activity activity)

@@ -1,3 +1,4 @@
+using System;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Database.IdGenerator;

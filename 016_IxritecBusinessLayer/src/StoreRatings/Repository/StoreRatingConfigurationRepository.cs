@@ -234,8 +234,8 @@ namespace Ixritec.BusinessLayer.StoreRatings.Repository
                             {
                                 note = XmlConfigurationRepository.GetLocalization(xNote);
                             }
-                            // Any CreationType other than the exact text "Manual" becomes Task.
-                            CustomKpiExceptionAction taskAction = new CustomKpiExceptionAction(creationType == CustomKpiExceptionActionCreationType.Manual.ToString() ? CustomKpiExceptionActionCreationType.Manual : CustomKpiExceptionActionCreationType.Task);
+                            // Any CreationType other than the exact text "Manual" becomes Automatic.
+                            CustomKpiExceptionAction taskAction = new CustomKpiExceptionAction(creationType == CustomKpiExceptionActionCreationType.Manual.ToString() ? CustomKpiExceptionActionCreationType.Manual : CustomKpiExceptionActionCreationType.Automatic);
                             taskAction.Note = note;
                             taskAction.Subject = subject;
                             taskAction.Priority = (TaskPriority?)Convert.ToInt32(priority);
@@ -429,7 +429,7 @@ namespace Ixritec.BusinessLayer.StoreRatings.Repository
                             _rating = (_rating ?? 0) + (keyPerformanceIndicator.ImpactValue / 100 * keyPerformanceIndicator.KpiAchievement);
                             denominator += keyPerformanceIndicator.ImpactValue;
                         }
-                        else if (calculationMode == StoreRatingCalculationMode.AchievementKpisAsTargetWhenNotCalculated)
+                        else if (calculationMode == StoreRatingCalculationMode.AllKpis)
                         {
                             _rating = (_rating ?? 0) + (keyPerformanceIndicator.ImpactValue / 100 * (keyPerformanceIndicator.KpiAchievement ?? 0));
                             denominator += keyPerformanceIndicator.ImpactValue;
@@ -504,7 +504,7 @@ namespace Ixritec.BusinessLayer.StoreRatings.Repository
                         kpiAchievement = (kpiAchievement ?? 0) + (keyPerformanceIndicator.ImpactValue / 100 * keyPerformanceIndicator.KpiAchievement);
                         denominator += keyPerformanceIndicator.ImpactValue;
                     }
-                    else if (calculationMode == StoreRatingCalculationMode.AchievementKpisAsTargetWhenNotCalculated)
+                    else if (calculationMode == StoreRatingCalculationMode.AllKpis)
                     {
                         kpiAchievement = (kpiAchievement ?? 0) + (keyPerformanceIndicator.ImpactValue / 100 * (keyPerformanceIndicator.KpiAchievement ?? 0));
                         denominator += keyPerformanceIndicator.ImpactValue;

@@ -259,7 +259,7 @@ namespace Ixritec.BusinessLayer.Tasks.Repository
                        new DbBoolParamter("recurAfterCompletion", false),//TD_RecurAfterCompletion
                        new DbIntParameter("recurId", (int?)null),
                        new DbIntParameter("value", (int?)null),//TD_Value
-                       new DbIntParameter("cmd", (task.Command == TaskCommand.None) ? (int?)null : ((int)task.Command)),  //server will translate 0 to NULL
+                       new DbIntParameter("cmd", (task.Command == TaskCommand.Empty) ? (int?)null : ((int)task.Command)),  //server will translate 0 to NULL
                        new DbStringParameter("cmdParam", task.CommandParam),
                        new DbIntParameter("costCenter", (int?)null),//TD_CostCenter
                        new DbIntParameter("flags", 0),//TD_Flags
@@ -308,7 +308,7 @@ namespace Ixritec.BusinessLayer.Tasks.Repository
                       new DbDateParameter("validFrom", task.ValidFrom),
                       new DbDateParameter("validTill", task.ValidTill),
                       new DbDateParameter("deadline", task.Deadline),
-                      new DbIntParameter("cmd", task.Command == TaskCommand.None ? (int?)null : ((int)task.Command)), //server will translate 0 to NULL,
+                      new DbIntParameter("cmd", task.Command == TaskCommand.Empty ? (int?)null : ((int)task.Command)), //server will translate 0 to NULL,
                       new DbStringParameter("cmdParam", task.CommandParam),
                       new DbIntParameter("userInternalId", userId),
                       new DbIntParameter("userGroupInternalId", task.UserGroup?.GroupInternalId),
@@ -343,11 +343,11 @@ namespace Ixritec.BusinessLayer.Tasks.Repository
       {
          var editableTaskLog = task.GetEditableTaskLog();
          // A status change is logged when the stored status exists, differs from the current one
-         // and is not Rejected, or when nothing is stored yet and the status is not None. Once a
+         // and is not Rejected, or when nothing is stored yet and the status is not NotStarted. Once a
          // log is stored as Rejected, this method never writes another row for it.
          if (editableTaskLog != null
             && ((editableTaskLog.StatusDb != null && editableTaskLog.StatusDb != editableTaskLog.Status && editableTaskLog.StatusDb != TaskStatus.Rejected)
-               || (editableTaskLog.StatusDb == null && editableTaskLog.Status != TaskStatus.None)))
+               || (editableTaskLog.StatusDb == null && editableTaskLog.Status != TaskStatus.NotStarted)))
          {
             SaveTaskLog(task, editableTaskLog, activity?.GetActivityInternalId(), trip?.TripInternalId, customerOwner);
          }
@@ -481,7 +481,7 @@ namespace Ixritec.BusinessLayer.Tasks.Repository
                   new DbBoolParamter("recurAfterCompletion", true),//TD_RecurAfterCompletion
                   new DbIntParameter("recurId", parentTask.TaskInternalId),
                   new DbDecimalParameter("value", parentTask.Value),//TD_Value
-                  new DbIntParameter("cmd", (parentTask.Command == TaskCommand.None) ? (int?)null : ((int)parentTask.Command)),  //server will not translate 0 to NULL
+                  new DbIntParameter("cmd", (parentTask.Command == TaskCommand.Empty) ? (int?)null : ((int)parentTask.Command)),  //server will not translate 0 to NULL
                   new DbStringParameter("cmdParam", parentTask.CommandParam),
                   new DbIntParameter("costCenter", parentTask.CostCenter?.CodelistItemInternalId),//TD_CostCenter
                   new DbIntParameter("flags", parentTask.Flags),//TD_Flags

@@ -35,15 +35,15 @@ namespace Ixritec.Sync.Client.Core.Downloading.PackageProcessing
 
             IFile downloadPackage = null;
 
-            // Full sync only takes names containing the InitialSync mode; other syncs take every
+            // Full sync only takes names containing the Full mode; other syncs take every
             // other package.
             lock (downloadPackageFolderSyncKey)
             {
                 var files = downloadPackageFolder.GetFilesAsync(CancellationToken.None, ".xml").Result;
 
                 var exisingPackages = isFullSync ?
-                    files.Where(x => x.Name.Contains(SyncMode.InitialSync.ToString())).OrderByDescending(x => x.DateCreated).ToList() :
-                    files.Where(x => !x.Name.Contains(SyncMode.InitialSync.ToString())).OrderByDescending(x => x.DateCreated).ToList();
+                    files.Where(x => x.Name.Contains(SyncMode.Full.ToString())).OrderByDescending(x => x.DateCreated).ToList() :
+                    files.Where(x => !x.Name.Contains(SyncMode.Full.ToString())).OrderByDescending(x => x.DateCreated).ToList();
                 if (exisingPackages.Count > 1)
                 {
                     var packages = exisingPackages.Select(x => x.Name);

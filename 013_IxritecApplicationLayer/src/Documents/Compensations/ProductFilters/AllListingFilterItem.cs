@@ -1,6 +1,5 @@
 #region
 
-using Ixritec.ApplicationLayer.Infrastructure.Authorization;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.SalesTeams;

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using Ixritec.ApplicationLayer.Campaigns;
-using Ixritec.ApplicationLayer.Infrastructure.Authorization;
 
 #endregion
 

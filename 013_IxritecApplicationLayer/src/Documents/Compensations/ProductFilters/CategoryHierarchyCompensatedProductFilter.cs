@@ -3,7 +3,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Ixritec.ApplicationLayer.Infrastructure.Authorization;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Products;
 

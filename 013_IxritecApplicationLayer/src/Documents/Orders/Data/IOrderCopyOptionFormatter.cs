@@ -1,4 +1,3 @@
-using Ixritec.ApplicationLayer.Infrastructure.Configurations;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Data
 {

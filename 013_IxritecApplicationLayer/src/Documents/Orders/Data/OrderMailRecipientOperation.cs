@@ -1,10 +1,6 @@
 using Ixritec.ApplicationLayer.Core.Presenters;
-using Ixritec.ApplicationLayer.Core.Services;
-using Ixritec.ApplicationLayer.Extensions;
 using Ixritec.ApplicationLayer.GeneralInfo;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;
-using Ixritec.BusinessLayer.Datacontract.Models.GenInfos;
-using Ixritec.BusinessLayer.Mail.Writers;
 using GenInfoModel = Ixritec.BusinessLayer.Datacontract.Models.GenInfos.GenInfo;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Data

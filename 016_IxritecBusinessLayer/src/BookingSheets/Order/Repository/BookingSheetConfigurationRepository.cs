@@ -301,7 +301,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
                         bsError = GetOrderConfigurationAndCustomizationError(new List<XElement>()
                         {
                             defaultBasePriceElement
-                        }, null, GetCustomInitialSetOfBasePriceElement, GetCustomConfigurationSqlParameters);
+                        }, null, GetCustomInitialSetOfBasePriceElement, XmlConfigurationRepository.GetCustomConfigurationSqlParameters);
                     }
                 }
                 

@@ -205,7 +205,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             _pricing.WaitUntilAllOperationsFinish();
         }
 
-        internal OrderItemPricingData GetActualOrderItemPricingData(int orderItemInternalId, int? comboMemberInternalId)
+        internal OrderItemPricingData GetActualOrderItemPricingData(int orderItemInternalId, int? comboMemberInternalId = null)
         {
             OrderItemPricingData orderItemPricingData = null;
             var key = GetDocumentItemKey(orderItemInternalId, comboMemberInternalId);

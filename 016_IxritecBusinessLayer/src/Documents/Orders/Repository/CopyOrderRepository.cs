@@ -205,7 +205,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
         /// user, and its internal id is stored in APP_ID.
         /// </summary>
         internal OrderDraft OrderCopyToOrderDraft(Order originalOrder, CodelistItem orderType,
-            CustomerActivity activity, int? templateInternalId)
+            CustomerActivity activity, int? templateInternalId = null)
         {
             return OrderCopyToOrderDraft(originalOrder, orderType, activity.Customer, activity.Trip,
                 activity.User, activity.GetActivityInternalId(), templateInternalId);
@@ -215,7 +215,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
         /// Overload for copying without an activity. APP_ID is always written as null.
         /// </summary>
         internal OrderDraft OrderCopyToOrderDraft(Order originalOrder, CodelistItem orderType,
-            Customer customer, Trip trip, User user, int? templateInternalId)
+            Customer customer, Trip trip, User user, int? templateInternalId = null)
         {
             return OrderCopyToOrderDraft(originalOrder, orderType, customer, trip, user, null,
                 templateInternalId);

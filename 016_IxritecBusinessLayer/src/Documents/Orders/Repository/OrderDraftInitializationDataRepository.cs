@@ -89,14 +89,14 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                    on Order_tabExt.ORD_TID = Order_tab.ORD_TID
          where Order_tab.ORD_TID = @originalOrderInternalId";
 
-        internal OrderDraft InitializeOrderDraft(Order order, CodelistItem orderType, CustomerActivity activity, OrderDraftInitializationDataType initializationDataType, int? templateInternalId,CodelistItem parentCostCenter=null)
+        internal OrderDraft InitializeOrderDraft(Order order, CodelistItem orderType, CustomerActivity activity, OrderDraftInitializationDataType initializationDataType, int? templateInternalId = null,CodelistItem parentCostCenter=null)
         {
             // Wraps the draft constructor in a factory, so a blank draft is only built when the
             // initialization type does not copy the header.
             return InitializeOrderDraft(order, orderType, activity.Customer, initializationDataType, templateInternalId, () => new OrderDraft(activity.Customer, order.SalesTeam, orderType, activity,parentCostCenter),parentCostCenter);
         }
 
-        internal OrderDraft InitializeOrderDraft(Order order, CodelistItem orderType, Customer customer, Trip trip, User user, OrderDraftInitializationDataType initializationDataType, int? templateInternalId)
+        internal OrderDraft InitializeOrderDraft(Order order, CodelistItem orderType, Customer customer, Trip trip, User user, OrderDraftInitializationDataType initializationDataType, int? templateInternalId = null)
         {
             return InitializeOrderDraft(order, orderType, customer, initializationDataType, templateInternalId, () => new OrderDraft(customer, order.SalesTeam, orderType, trip, user),null);
         }

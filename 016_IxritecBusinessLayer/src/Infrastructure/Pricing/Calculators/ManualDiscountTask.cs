@@ -57,9 +57,9 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Calculators
                 switch (documentItem.Type)
                 {
                     // calc document item specific discounts
-                    case DocumentItemType.Item:
+                    case DocumentItemType.Row:
                     // Combo members are treated as rows, the same as normal lines.
-                    case DocumentItemType.ComboMember:
+                    case DocumentItemType.ComboMemberRow:
                         forObjectType = ManualDiscountForObjectType.Row;
                         break;
 

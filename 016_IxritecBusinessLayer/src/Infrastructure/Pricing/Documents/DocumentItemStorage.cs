@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixritec.BusinessLayer.Codelists;
+using Ixritec.BusinessLayer.Infrastructure.Pricing.Calculators;
 using Ixritec.BusinessLayer.Infrastructure.Pricing.Database.Repository;
 using Ixritec.BusinessLayer.Infrastructure.Pricing.Products;
 using Ixritec.BusinessLayer.Infrastructure.Pricing.Settings;

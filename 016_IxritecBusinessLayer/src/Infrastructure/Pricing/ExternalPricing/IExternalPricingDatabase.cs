@@ -101,6 +101,20 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.ExternalPricing
     }
 
     /// <summary>
+    /// Rows of a query, read while enumerated; disposing it releases the reader.
+    /// </summary>
+    public interface IExternalPricingDbDataReader : IEnumerable<IExternalPricingDbDataReaderData>, IDisposable
+    {
+    }
+
+    /// <summary>
+    /// The single row of ExecuteQueryTopOne; it must be disposed.
+    /// </summary>
+    public interface IExternalPricingDbDataReaderRow : IExternalPricingDbDataReaderData, IDisposable
+    {
+    }
+
+    /// <summary>
     /// Name and value of a statement parameter.
     /// </summary>
     public interface IExternalPricingDbParameter

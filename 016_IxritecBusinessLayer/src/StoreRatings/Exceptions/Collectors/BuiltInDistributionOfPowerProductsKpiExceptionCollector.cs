@@ -87,7 +87,7 @@ namespace Ixritec.BusinessLayer.StoreRatings.Exceptions.Collectors
                           true,
                           new DbIntParameter(
                               "questionDataType",
-                              (int)MonitoringDefinitionRow.MonitoringDefinitionRowAnswerType.Checkbox),
+                              (int)Monitorings.MonitoringQuestionDataType.Distribution),
                           new DbIntParameter("customerId", this.StoreRating.Customer.CustomerInternalId),
                           new DbIntParameter("flagCompetetive", Product.FlagCompetetive),
                           new DbIntParameter("salesTeamId", this.StoreRating.SalesTeam.SalesTeamInternalId),

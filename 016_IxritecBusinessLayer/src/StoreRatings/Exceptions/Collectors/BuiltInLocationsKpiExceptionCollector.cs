@@ -61,7 +61,7 @@ namespace Ixritec.BusinessLayer.StoreRatings.Exceptions.Collectors
                 // ordering and for the query.
                 var currentActivity = new CustomerActivity(this.StoreRating.ActivityInternalId.Value);
                 CustomerActivity previousActivity = null;
-                var allCustomerActivities = new ActivityCollection(this.StoreRating.User, this.StoreRating.Customer);
+                var allCustomerActivities = new ActivityCollection(this.StoreRating.User, this.StoreRating.Customer, null);
                 // All of this customer's activities for the rating user are loaded, in order to
                 // find the one before the current one.
                 allCustomerActivities.LoadItems();

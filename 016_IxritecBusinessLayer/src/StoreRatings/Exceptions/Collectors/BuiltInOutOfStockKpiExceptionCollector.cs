@@ -78,7 +78,7 @@ namespace Ixritec.BusinessLayer.StoreRatings.Exceptions.Collectors
                 true,
                 new DbIntParameter(
                     "questionDataType",
-                    (int)MonitoringDefinitionRow.MonitoringDefinitionRowAnswerType.Boolean),
+                    (int)Monitorings.MonitoringQuestionDataType.OutOfStock),
                 new DbIntParameter("customerId", this.StoreRating.Customer.CustomerInternalId),
                 new DbIntParameter("flagCompetetive", Product.FlagCompetetive),
                 new DbIntParameter("prodCategoryId", productCategoryId)))

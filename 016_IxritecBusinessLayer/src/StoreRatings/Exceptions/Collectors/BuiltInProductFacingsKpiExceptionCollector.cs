@@ -80,7 +80,7 @@ namespace Ixritec.BusinessLayer.StoreRatings.Exceptions.Collectors
                                               where ProdCategory.PRC_ID= @prodCategoryId)"
                         : string.Empty),
                 true,
-                new DbIntParameter("questionDataType", (int)MonitoringDefinitionRow.MonitoringDefinitionRowAnswerType.Number),
+                new DbIntParameter("questionDataType", (int)Monitorings.MonitoringQuestionDataType.Facings),
                 new DbIntParameter("customerId", StoreRating.Customer.CustomerInternalId),
                 new DbIntParameter("flagCompetetive", Product.FlagCompetetive),
                 new DbIntParameter("prodCategoryId", productCategoryId)))

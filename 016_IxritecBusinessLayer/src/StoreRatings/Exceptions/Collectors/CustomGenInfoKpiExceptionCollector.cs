@@ -49,7 +49,7 @@ namespace Ixritec.BusinessLayer.StoreRatings.Exceptions.Collectors
              var sqlField = Parameters.SqlField;
            // The configured statement gets the category ID; how the category is applied is left to
            // the repository.
-           using (var exceptionGenInfosReader = _storeRatingConfigurationRepository.GetResultCustomSqlStatementAsDbDataReader(sqlStatement, productCategoryId))
+           using (var exceptionGenInfosReader = _storeRatingConfigurationRepository.GetResultCustomSqlStatementAsDbDataReader(sqlStatement, productCategoryId, null))
             {
                 // A null reader yields no exception instead of a failure.
                 if(exceptionGenInfosReader != null)

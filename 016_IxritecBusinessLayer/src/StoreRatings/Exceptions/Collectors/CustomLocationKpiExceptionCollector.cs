@@ -59,7 +59,7 @@ namespace Ixritec.BusinessLayer.StoreRatings.Exceptions.Collectors
             var sqlStatement = Parameters.SqlStatement;
             var sqlField = Parameters.SqlField;
             // The repository may return null, in which case no exception is produced.
-            using (var exceptionLocationsReader = _storeRatingConfigurationRepository.GetResultCustomSqlStatementAsDbDataReader(sqlStatement, productCategoryId))
+            using (var exceptionLocationsReader = _storeRatingConfigurationRepository.GetResultCustomSqlStatementAsDbDataReader(sqlStatement, productCategoryId, null))
             {
                 if (exceptionLocationsReader != null)
                 {

@@ -1,7 +1,6 @@
 using Ixritec.ApplicationLayer.Core.Fields;
 using Ixritec.ApplicationLayer.Core.Language;
 using Ixritec.BusinessLayer.Documents.Orders;
-using Ixritec.BusinessLayer.Documents.Orders.Validations;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
 {

@@ -6,7 +6,6 @@ using Ixritec.ApplicationLayer.Core.Fields;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Customers;
-using Ixritec.ApplicationLayer.Documents.Orders.ManualDiscount;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
 {

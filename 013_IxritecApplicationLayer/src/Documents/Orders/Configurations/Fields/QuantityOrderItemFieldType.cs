@@ -2,7 +2,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Fields;
-using Ixritec.ApplicationLayer.Core.Utilities;
 using Ixritec.ApplicationLayer.PaymentTerms;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.PaymentTerms;

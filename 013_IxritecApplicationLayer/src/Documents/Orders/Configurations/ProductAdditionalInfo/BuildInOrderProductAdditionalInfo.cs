@@ -1,12 +1,9 @@
 using System;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using Ixritec.ApplicationLayer.Core.ExtensionMethods;
 using Ixritec.ApplicationLayer.Documents.Orders.Configurations.Xml;
 using Ixritec.BusinessLayer.Documents.Orders;
-using Ixritec.BusinessLayer.Documents.Orders.ProductListingPrices;
 using Ixritec.BusinessLayer.Products;
-using Ixritec.Localization;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductAdditionalInfo
 {

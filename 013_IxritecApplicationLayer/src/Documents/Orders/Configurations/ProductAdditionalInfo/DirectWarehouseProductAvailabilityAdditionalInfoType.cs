@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Products;
-using Ixritec.Localization;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductAdditionalInfo
 {

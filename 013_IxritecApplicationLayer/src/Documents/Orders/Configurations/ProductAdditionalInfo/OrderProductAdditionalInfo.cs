@@ -1,7 +1,6 @@
 using Ixritec.ApplicationLayer.Documents.Orders.Configurations.Xml;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Documents.Orders;
-using Ixritec.BusinessLayer.Documents.Orders.ProductListingPrices;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductAdditionalInfo

@@ -7,7 +7,6 @@ using Ixritec.BusinessLayer.Configurations;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.SalesTeams;
-using Ixritec.Localization;
 using CodelistItem = Ixritec.ApplicationLayer.Codelists.CodelistItem;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFilters

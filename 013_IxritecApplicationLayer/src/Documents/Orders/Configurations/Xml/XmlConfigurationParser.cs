@@ -9,7 +9,6 @@ using Ixritec.BusinessLayer.Infrastructure;
 using DalleZo.Core.Implementations;
 using DalleZo.Core.Implementations.Logging;
 using DalleZo.Core.Implementations.Xml;
-using DalleZo.Core.Interfaces.Logging;
 using DalleZo.Core.Interfaces.Xml;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Xml

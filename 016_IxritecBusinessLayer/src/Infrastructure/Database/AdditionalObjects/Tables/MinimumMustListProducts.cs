@@ -196,7 +196,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
 			   InsertMinimumMustListProductsStatement
 			 , false
 			 , new DbDateParameter( "currentDateTime" , dateTime )
-			 , new DbIntParameter( "hierarchyId" , (int)globalEnums.HierarchyPresentation.Product )
+			 , new DbIntParameter( "hierarchyId" , Products.MinimumMustList.IntType )
 			 , new DbIntParameter( "customerId" , customerInternalId )
 			);
 

@@ -235,7 +235,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
                         new DbIntParameter("customerId", customerInternalId),
                         new DbIntParameter("salesTeamId", salesTeamInternalId));
 
-                if (Configuration.AssortmentMode == Enumerations.AssortmentMode.Mode0)
+                if (Configuration.AssortmentMode == AssortmentMode.Listings)
                 {
                     // Must run before InsertRestrictedProductsStatement2, which excludes products
                     // found in ListedProducts for the pair.

@@ -972,7 +972,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Database.Repository
                     }
                     else
                     {
-                        discount.ValueType = discountReader.GetBoolValue("RelativeDiscount") == true ? DiscountValueType.PricePerQuantity : DiscountValueType.Absolute;
+                        discount.ValueType = discountReader.GetBoolValue("RelativeDiscount") == true ? DiscountValueType.Relative : DiscountValueType.Absolute;
                     }
 
                     discount.PriceQty = discountReader.GetDecimalValue("PriceQty");

@@ -234,8 +234,8 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Database.Repository
                         {
                             // set document item int type to condition product for campaign condition products, otherwise action product
                             item.DocumentItemIntType = "ConditionProduct".Equals(row.GetStringValue("CampaignItemType", true))
-                                ? DocumentItemIntType.CampaignConditionProduct
-                                : DocumentItemIntType.CampaignActionProduct;
+                                ? DocumentItemIntType.OrderCondition
+                                : DocumentItemIntType.OrderCampaign;
 
                             // set campaign internal id 
                             item.CampaignInternalId = row.GetIntValue("CampaignInternalId");
@@ -322,8 +322,8 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Database.Repository
                     {
                         // set document item int type to condition product for campaign condition products, otherwise action product
                         member.DocumentItemIntType = "ConditionProduct".Equals(dr.GetStringValue("CampaignItemType", true))
-                            ? DocumentItemIntType.CampaignConditionProduct
-                            : DocumentItemIntType.CampaignActionProduct;
+                            ? DocumentItemIntType.OrderCondition
+                            : DocumentItemIntType.OrderCampaign;
 
                         // set campaign internal id 
                         member.CampaignInternalId = dr.GetIntValue("CampaignInternalId");

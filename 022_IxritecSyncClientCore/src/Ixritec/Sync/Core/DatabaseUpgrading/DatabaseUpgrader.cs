@@ -196,9 +196,9 @@ namespace Ixritec.Sync.Core.DatabaseUpgrading
                 serverUploadUri,
                 syncInfo.ServerCredential,
                 syncInfo.Certificate);
-            // keepExisting keeps an existing file of the same name instead of replacing it; names
-            // differ by second-resolution timestamp.
-            var file = tempFolder.CreateFileAsync(fileName, keepExisting : true).Result;
+            // An existing file of the same name is replaced; names differ by second-resolution
+            // timestamp.
+            var file = tempFolder.CreateFileAsync(fileName, replaceExisting : true).Result;
 
             var packageGenerator = new NetworkDataSerializer();
             try

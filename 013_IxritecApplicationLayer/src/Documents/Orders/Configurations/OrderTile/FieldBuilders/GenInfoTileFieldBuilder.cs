@@ -5,7 +5,6 @@ using System.Linq;
 
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Documents.Orders.Configurations.OrderTile.Fields;
-using Ixritec.ApplicationLayer.Extensions;
 using Ixritec.ApplicationLayer.GeneralInfo;
 using Ixritec.BusinessLayer.GeneralInfo;
 using _GenInfo = Ixritec.BusinessLayer.GeneralInfo.GenInfo;

@@ -1,0 +1,2 @@
+-- Runs before the upgrade scripts, after the business layer structures are dropped.
+-- Nothing needs preparing, so it holds no statement.

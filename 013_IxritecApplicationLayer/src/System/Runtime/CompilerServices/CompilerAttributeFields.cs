@@ -1,0 +1,18 @@
+namespace System.Runtime.CompilerServices
+{
+    // The fields the constructors of these compiler attributes set, as the compiler emits them.
+    internal sealed partial class NullableAttribute
+    {
+        public readonly byte[] NullableFlags;
+    }
+
+    internal sealed partial class NullableContextAttribute
+    {
+        public readonly byte Flag;
+    }
+
+    internal sealed partial class RefSafetyRulesAttribute
+    {
+        public readonly int Version;
+    }
+}

@@ -1,0 +1,34 @@
+// Stand-in for the outside HTTP services the app calls (sync service, storage manager), bound to 127.0.0.1.
+using System;
+using System.IO;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Configuration;
+
+namespace Servers
+{
+    public static class ServersHost
+    {
+        /// <summary>
+        /// Builds the server; Port and DataFolder come from appsettings.json, the command line
+        /// (--Port=..., --DataFolder=...) or the environment.
+        /// </summary>
+        public static WebApplication Create(string[] args)
+        {
+            var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
+            var port = builder.Configuration.GetValue<int>("Port");
+            var dataFolder = Path.GetFullPath(builder.Configuration["DataFolder"] ?? "data");
+            Directory.CreateDirectory(dataFolder);
+            builder.WebHost.UseUrls("http://127.0.0.1:" + port);
+            var app = builder.Build();
+            new SyncService(dataFolder, builder.Configuration["SyncSchema"] ?? "dbo").Map(app);
+            new StorageManagerService(dataFolder).Map(app);
+            return app;
+        }
+
+        public static void Main(string[] args)
+        {
+            Create(args).Run();
+        }
+    }
+}

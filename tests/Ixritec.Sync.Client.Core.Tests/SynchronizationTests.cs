@@ -1,0 +1,167 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using DalleZo.Core.Implementations.Android.IO;
+using DalleZo.Core.Implementations.Logging;
+using Ixritec.SQLite;
+using Ixritec.Sync.Client.Core;
+using Ixritec.Sync.Client.MonoAndroid;
+using Ixritec.Sync.Client.MonoAndroid.ClientDatabase;
+using Ixritec.Sync.Client.MonoAndroid.HttpCommunication;
+using Ixritec.Sync.CommonImplementations.Compression;
+using Ixritec.Sync.Contract;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+
+namespace Ixritec.Sync.Client.Core.Tests
+{
+    public class SynchronizationTests : IDisposable
+    {
+        private const string ClientKey = "client key";
+
+        // The server's upgrade script for SD_default: the upload table, the synchronized table with
+        // its key, and the trigger that records local changes.
+        private const string UpgradeScript =
+            "CREATE TABLE Upload_Customer (CU_ID INTEGER, CU_NAME INTEGER, Action TEXT)\r\n" +
+            ";\r\n" +
+            "INSERT INTO SyncTable (ST_ID, SD_ID, ST_SCHEMA, ST_TABLE, ST_UPLOADSCHEMA, ST_UPLOADTABLE, ST_SEQNO) SELECT 1, SD_ID, 'dbo', 'Customer', 'dbo', 'Upload_Customer', 1 FROM SyncDefinition WHERE SD_DEFINITION = 'SD_default'\r\n" +
+            ";\r\n" +
+            "INSERT INTO SyncTableKey (ST_ID, STK_FIELD) VALUES (1, 'CU_ID')\r\n" +
+            ";\r\n" +
+            "CREATE TRIGGER Customer_Update AFTER UPDATE OF CU_NAME ON Customer BEGIN INSERT INTO Upload_Customer (CU_ID, CU_NAME, Action) VALUES (new.CU_ID, 1, 'U'); UPDATE SyncTable SET ST_CHANGED = 1 WHERE ST_ID = 1; END\r\n" +
+            ";\r\n" +
+            "UPDATE DatabaseInfo SET DI_Version = 1 WHERE DI_SyncDefinition = 'SD_default'\r\n";
+
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "synctest-" + Guid.NewGuid().ToString("N"));
+        private readonly WebApplication _server;
+        private readonly string _serverUri;
+
+        public SynchronizationTests()
+        {
+            var dataFolder = Path.Combine(_root, "server");
+            Directory.CreateDirectory(Path.Combine(dataFolder, "upgrades"));
+            File.WriteAllText(Path.Combine(dataFolder, "upgrades", "SD_default_1_0.sql"), UpgradeScript);
+            Execute(Path.Combine(dataFolder, "sync.db"), null,
+                "CREATE TABLE Customer (CU_ID INTEGER PRIMARY KEY, CU_NAME TEXT)",
+                "INSERT INTO Customer VALUES (1, 'Alpha')",
+                "INSERT INTO Customer VALUES (2, 'Beta')");
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            _server = Servers.ServersHost.Create(new[] { "--Port=" + port, "--DataFolder=" + dataFolder });
+            _server.StartAsync().Wait();
+            _serverUri = "http://127.0.0.1:" + port + "/Synchronization/SyncService.svc";
+        }
+
+        public void Dispose()
+        {
+            _server.StopAsync().Wait();
+            try
+            {
+                Directory.Delete(_root, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        private static void Execute(string path, string key, params string[] statements)
+        {
+            using (var connection = new SQLiteConnection(path, null))
+            {
+                connection.Open();
+                if (key != null)
+                {
+                    connection.Key(key);
+                }
+                foreach (var statement in statements)
+                {
+                    using (var command = connection.CreateCommand())
+                    {
+                        command.CommandText = statement;
+                        command.ExecuteNonQuery();
+                    }
+                }
+            }
+        }
+
+        private static List<string> Names(string path, string key)
+        {
+            var result = new List<string>();
+            using (var connection = new SQLiteConnection(path, null))
+            {
+                connection.Open();
+                if (key != null)
+                {
+                    connection.Key(key);
+                }
+                using (var command = connection.CreateCommand())
+                {
+                    command.CommandText = "SELECT CU_NAME FROM Customer ORDER BY CU_ID";
+                    using (var reader = command.ExecuteQuery())
+                    {
+                        while (reader.Read())
+                        {
+                            result.Add(reader.GetText(0));
+                        }
+                    }
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Builds the engine the way the Android application layer's factory does.
+        /// </summary>
+        private ISynchronization CreateEngine()
+        {
+            var workingFolder = Path.Combine(_root, "client");
+            Directory.CreateDirectory(Path.Combine(workingFolder, "temp"));
+            return new Synchronization(new AndroidBufferedStreamFactory(), new SqliteMonoConnectionFactory(Path.Combine(workingFolder, "temp")),
+                new AndroidHttpCommunication(), new NetAndMonoAndroidCompressionStream(), new AndroidFolder(workingFolder), LogLevel.Debug);
+        }
+
+        private string CreateClientDatabase()
+        {
+            var path = Path.Combine(_root, "client.db");
+            string script;
+            using (var reader = new StreamReader(typeof(SynchronizationTests).Assembly.GetManifestResourceStream("createSyncTables.sql")))
+            {
+                script = reader.ReadToEnd();
+            }
+            var statements = new List<string> { "CREATE TABLE Customer (CU_ID INTEGER PRIMARY KEY, CU_NAME TEXT)" };
+            foreach (var statement in Regex.Split(script, "\r\n[\t ]*;"))
+            {
+                if (statement.Trim().Length > 0)
+                {
+                    statements.Add(statement);
+                }
+            }
+            Execute(path, ClientKey, statements.ToArray());
+            return path;
+        }
+
+        [Fact]
+        public void FullSyncDownloadsTheServerRowsAndNormalSyncUploadsALocalChange()
+        {
+            var database = CreateClientDatabase();
+            var engine = CreateEngine();
+
+            var full = engine.Start(new SyncInfo(database, ClientKey, _serverUri, null, null, SyncMode.Full, "7"));
+            Assert.True(full.ReturnCode == 0, full.ReturnCodeDetails);
+            engine.ProcessDownloadPackage(database, ClientKey, true, true);
+            Assert.Equal(new[] { "Alpha", "Beta" }, Names(database, ClientKey));
+
+            Execute(database, ClientKey, "UPDATE Customer SET CU_NAME = 'Gamma' WHERE CU_ID = 2");
+            engine.CreateUploadPackage(database, ClientKey, SyncMode.ManualNormal, true);
+            var normal = engine.Start(new SyncInfo(database, ClientKey, _serverUri, null, null, SyncMode.ManualNormal, "7"));
+            Assert.True(normal.ReturnCode == 0, normal.ReturnCodeDetails);
+            Assert.Equal(new[] { "Alpha", "Gamma" }, Names(Path.Combine(_root, "server", "sync.db"), null));
+        }
+    }
+}
