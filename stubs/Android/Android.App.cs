@@ -364,6 +364,23 @@ namespace Android.App
             RaiseIfAllStopped();
         }
 
+        /// <summary>
+        /// Destroys every running service and activity, as when the process is ended.
+        /// </summary>
+        public void StopAll()
+        {
+            List<Service> services;
+            List<Activity> activities;
+            lock (_services)
+            {
+                services = _services.Values.ToList();
+                activities = _activities.ToList();
+            }
+
+            activities.ForEach(Finish);
+            services.ForEach(Stop);
+        }
+
         private void RaiseIfAllStopped()
         {
             if (!IsAnyRunning)

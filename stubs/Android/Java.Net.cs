@@ -241,7 +241,8 @@ namespace Java.Net
                     result[header.Key] = header.Value.ToList();
                 }
 
-                return result;
+                // The response's headers, read-only as in Java.
+                return new System.Collections.ObjectModel.ReadOnlyDictionary<string, IList<string>>(result);
             }
         }
 

@@ -8,6 +8,7 @@ using DalleZo.Core.Implementations.Android.IO;
 using DalleZo.Core.Implementations.Logging;
 using Ixritec.SQLite;
 using Ixritec.Sync.Client.Core;
+using Ixritec.Sync.Client.Core.Uploading;
 using Ixritec.Sync.Client.MonoAndroid;
 using Ixritec.Sync.Client.MonoAndroid.ClientDatabase;
 using Ixritec.Sync.Client.MonoAndroid.HttpCommunication;
@@ -146,15 +147,20 @@ namespace Ixritec.Sync.Client.Core.Tests
             return path;
         }
 
+        private void FullSync(ISynchronization engine, string database)
+        {
+            var full = engine.Start(new SyncInfo(database, ClientKey, _serverUri, null, null, SyncMode.Full, "7"));
+            Assert.True(full.ReturnCode == 0, full.ReturnCodeDetails);
+            engine.ProcessDownloadPackage(database, ClientKey, true, true);
+        }
+
         [Fact]
         public void FullSyncDownloadsTheServerRowsAndNormalSyncUploadsALocalChange()
         {
             var database = CreateClientDatabase();
             var engine = CreateEngine();
 
-            var full = engine.Start(new SyncInfo(database, ClientKey, _serverUri, null, null, SyncMode.Full, "7"));
-            Assert.True(full.ReturnCode == 0, full.ReturnCodeDetails);
-            engine.ProcessDownloadPackage(database, ClientKey, true, true);
+            FullSync(engine, database);
             Assert.Equal(new[] { "Alpha", "Beta" }, Names(database, ClientKey));
 
             Execute(database, ClientKey, "UPDATE Customer SET CU_NAME = 'Gamma' WHERE CU_ID = 2");
@@ -162,6 +168,24 @@ namespace Ixritec.Sync.Client.Core.Tests
             var normal = engine.Start(new SyncInfo(database, ClientKey, _serverUri, null, null, SyncMode.ManualNormal, "7"));
             Assert.True(normal.ReturnCode == 0, normal.ReturnCodeDetails);
             Assert.Equal(new[] { "Alpha", "Gamma" }, Names(Path.Combine(_root, "server", "sync.db"), null));
+        }
+
+        [Fact]
+        public void UploadOnlySyncUploadsWithoutDownloading()
+        {
+            var database = CreateClientDatabase();
+            var engine = CreateEngine();
+            FullSync(engine, database);
+
+            Execute(database, ClientKey, "UPDATE Customer SET CU_NAME = 'Delta' WHERE CU_ID = 1");
+            engine.CreateUploadPackage(database, ClientKey, SyncMode.ManualUploadOnly, true);
+            Assert.Equal(ExistUploadPackages.AllUploadOnly, engine.ExistsNotProcessedUploadPackage());
+            var result = engine.Start(new SyncInfo(database, ClientKey, _serverUri, null, null, SyncMode.ManualUploadOnly, "7"));
+
+            Assert.True(result.ReturnCode == 0, result.ReturnCodeDetails);
+            Assert.Equal(new[] { "Delta", "Beta" }, Names(Path.Combine(_root, "server", "sync.db"), null));
+            Assert.Equal(ExistUploadPackages.No, engine.ExistsNotProcessedUploadPackage());
+            Assert.False(engine.ExistsNotProcessedDownloadPackage());
         }
     }
 }

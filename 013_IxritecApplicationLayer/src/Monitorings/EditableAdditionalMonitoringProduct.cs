@@ -6,7 +6,6 @@ using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;
 using Ixritec.ApplicationLayer.Monitorings.Data;
 using Ixritec.ApplicationLayer.Monitorings.Questions;
-using Ixritec.ApplicationLayer.Photos;
 using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Monitorings;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 
-using Ixritec.ApplicationLayer.BusinessProcesses.Data;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;

@@ -21,7 +21,6 @@ using Ixritec.ApplicationLayer.Monitorings.Hierarchies;
 using Ixritec.ApplicationLayer.Monitorings.Import;
 using Ixritec.ApplicationLayer.Monitorings.Questions;
 using Ixritec.ApplicationLayer.PrintTemplates;
-using Ixritec.ApplicationLayer.Security;
 using Ixritec.ApplicationLayer.Tasks;
 using DalleZo.Dir.Contract;
 using DalleZo.PushNotifications.Contract;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Ixritec.BusinessLayer.Monitorings;
-using Ixritec.ApplicationLayer.Monitorings.Setting;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Core.ProductBasket;
@@ -12,13 +11,11 @@ using Ixritec.ApplicationLayer.Monitorings.Data;
 using Ixritec.ApplicationLayer.Monitorings.Filters;
 using Ixritec.ApplicationLayer.Monitorings.Hierarchies;
 using Ixritec.ApplicationLayer.Monitorings.Questions;
-using Ixritec.ApplicationLayer.Monitorings.Statistics;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.SalesTeams;
-using Ixritec.BusinessLayer.Infrastructure.SqlTypes;
 
 namespace Ixritec.ApplicationLayer.Monitorings
 {
@@ -1491,56 +1488,56 @@ namespace Ixritec.ApplicationLayer.Monitorings
             // InvalidOperationException when the node is null.
             var codelistType = codelistToFilter?.Type ?? monitoringHierarchyNodeType switch
             {
-                MonitoringHierarchyNodeType.Codelist1 => CodelistItemId.Codelist1,
-                MonitoringHierarchyNodeType.Codelist2 => CodelistItemId.Codelist2,
-                MonitoringHierarchyNodeType.Codelist3 => CodelistItemId.Codelist3,
-                MonitoringHierarchyNodeType.Codelist4 => CodelistItemId.Codelist4,
-                MonitoringHierarchyNodeType.Codelist5 => CodelistItemId.Codelist5,
-                MonitoringHierarchyNodeType.Codelist6 => CodelistItemId.Codelist6,
-                MonitoringHierarchyNodeType.Codelist7 => CodelistItemId.Codelist7,
-                MonitoringHierarchyNodeType.Codelist8 => CodelistItemId.Codelist8,
-                MonitoringHierarchyNodeType.Codelist9 => CodelistItemId.Codelist9,
-                MonitoringHierarchyNodeType.Codelist10 => CodelistItemId.Codelist10,
-                MonitoringHierarchyNodeType.Codelist11 => CodelistItemId.Codelist11,
-                MonitoringHierarchyNodeType.Codelist12 => CodelistItemId.Codelist12,
+                MonitoringHierarchyNodeType.Codelist1 => CodelistItemId.ProductCodelist1,
+                MonitoringHierarchyNodeType.Codelist2 => CodelistItemId.ProductCodelist2,
+                MonitoringHierarchyNodeType.Codelist3 => CodelistItemId.ProductCodelist3,
+                MonitoringHierarchyNodeType.Codelist4 => CodelistItemId.ProductCodelist4,
+                MonitoringHierarchyNodeType.Codelist5 => CodelistItemId.ProductCodelist5,
+                MonitoringHierarchyNodeType.Codelist6 => CodelistItemId.ProductCodelist6,
+                MonitoringHierarchyNodeType.Codelist7 => CodelistItemId.ProductCodelist7,
+                MonitoringHierarchyNodeType.Codelist8 => CodelistItemId.ProductCodelist8,
+                MonitoringHierarchyNodeType.Codelist9 => CodelistItemId.ProductCodelist9,
+                MonitoringHierarchyNodeType.Codelist10 => CodelistItemId.ProductCodelist10,
+                MonitoringHierarchyNodeType.Codelist11 => CodelistItemId.ProductCodelist11,
+                MonitoringHierarchyNodeType.Codelist12 => CodelistItemId.ProductCodelist12,
                 _ => throw new InvalidOperationException(),
             };
             switch (codelistType)
             {
-                case CodelistItemId.Codelist1:
+                case CodelistItemId.ProductCodelist1:
                     filters.FilterMonitoringProductsWhereCodelist1Is(codelistToFilter);
                     break;
-                case CodelistItemId.Codelist2:
+                case CodelistItemId.ProductCodelist2:
                     filters.FilterMonitoringProductsWhereCodelist2Is(codelistToFilter);
                     break;
-                case CodelistItemId.Codelist3:
+                case CodelistItemId.ProductCodelist3:
                     filters.FilterMonitoringProductsWhereCodelist3Is(codelistToFilter);
                     break;
-                case CodelistItemId.Codelist4:
+                case CodelistItemId.ProductCodelist4:
                     filters.FilterMonitoringProductsWhereCodelist4Is(codelistToFilter);
                     break;
-                case CodelistItemId.Codelist5:
+                case CodelistItemId.ProductCodelist5:
                     filters.FilterMonitoringProductsWhereCodelist5Is(codelistToFilter);
                     break;
-                case CodelistItemId.Codelist6:
+                case CodelistItemId.ProductCodelist6:
                     filters.FilterMonitoringProductsWhereCodelist6Is(codelistToFilter);
                     break;
-                case CodelistItemId.Codelist7:
+                case CodelistItemId.ProductCodelist7:
                     filters.FilterMonitoringProductsWhereCodelist7Is(codelistToFilter);
                     break;
-                case CodelistItemId.Codelist8:
+                case CodelistItemId.ProductCodelist8:
                     filters.FilterMonitoringProductsWhereCodelist8Is(codelistToFilter);
                     break;
-                case CodelistItemId.Codelist9:
+                case CodelistItemId.ProductCodelist9:
                     filters.FilterMonitoringProductsWhereCodelist9Is(codelistToFilter);
                     break;
-                case CodelistItemId.Codelist10:
+                case CodelistItemId.ProductCodelist10:
                     filters.FilterMonitoringProductsWhereCodelist10Is(codelistToFilter);
                     break;
-                case CodelistItemId.Codelist11:
+                case CodelistItemId.ProductCodelist11:
                     filters.FilterMonitoringProductsWhereCodelist11Is(codelistToFilter);
                     break;
-                case CodelistItemId.Codelist12:
+                case CodelistItemId.ProductCodelist12:
                     filters.FilterMonitoringProductsWhereCodelist12Is(codelistToFilter);
                     break;
             }

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using Ixritec.ApplicationLayer.Core.Excepctions;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;
 using Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFlags;
 using Ixritec.ApplicationLayer.Monitorings.Questions;
 using Ixritec.ApplicationLayer.Monitorings.Questions.ActionColumns;
 using Ixritec.ApplicationLayer.Products;
-using Ixritec.BusinessLayer.Core.Excepctions;
 using Ixritec.BusinessLayer.Monitorings;
 using Ixritec.BusinessLayer.Infrastructure;
 

@@ -523,40 +523,40 @@ namespace Ixritec.ApplicationLayer.Monitorings
                 // code-list condition.
                 switch (monitoringProductCodelist?.Type)
                 {
-                    case CodelistItemId.Codelist1:
+                    case CodelistItemId.ProductCodelist1:
                         filters.FilterMonitoringProductsWhereCodelist1Is(monitoringProductCodelist);
                         break;
-                    case CodelistItemId.Codelist2:
+                    case CodelistItemId.ProductCodelist2:
                         filters.FilterMonitoringProductsWhereCodelist2Is(monitoringProductCodelist);
                         break;
-                    case CodelistItemId.Codelist3:
+                    case CodelistItemId.ProductCodelist3:
                         filters.FilterMonitoringProductsWhereCodelist3Is(monitoringProductCodelist);
                         break;
-                    case CodelistItemId.Codelist4:
+                    case CodelistItemId.ProductCodelist4:
                         filters.FilterMonitoringProductsWhereCodelist4Is(monitoringProductCodelist);
                         break;
-                    case CodelistItemId.Codelist5:
+                    case CodelistItemId.ProductCodelist5:
                         filters.FilterMonitoringProductsWhereCodelist5Is(monitoringProductCodelist);
                         break;
-                    case CodelistItemId.Codelist6:
+                    case CodelistItemId.ProductCodelist6:
                         filters.FilterMonitoringProductsWhereCodelist6Is(monitoringProductCodelist);
                         break;
-                    case CodelistItemId.Codelist7:
+                    case CodelistItemId.ProductCodelist7:
                         filters.FilterMonitoringProductsWhereCodelist7Is(monitoringProductCodelist);
                         break;
-                    case CodelistItemId.Codelist8:
+                    case CodelistItemId.ProductCodelist8:
                         filters.FilterMonitoringProductsWhereCodelist8Is(monitoringProductCodelist);
                         break;
-                    case CodelistItemId.Codelist9:
+                    case CodelistItemId.ProductCodelist9:
                         filters.FilterMonitoringProductsWhereCodelist9Is(monitoringProductCodelist);
                         break;
-                    case CodelistItemId.Codelist10:
+                    case CodelistItemId.ProductCodelist10:
                         filters.FilterMonitoringProductsWhereCodelist10Is(monitoringProductCodelist);
                         break;
-                    case CodelistItemId.Codelist11:
+                    case CodelistItemId.ProductCodelist11:
                         filters.FilterMonitoringProductsWhereCodelist11Is(monitoringProductCodelist);
                         break;
-                    case CodelistItemId.Codelist12:
+                    case CodelistItemId.ProductCodelist12:
                         filters.FilterMonitoringProductsWhereCodelist12Is(monitoringProductCodelist);
                         break;
                 }

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Dir;
 using Ixritec.ApplicationLayer.Monitorings.Data;
-using Ixritec.BusinessLayer.Dir;
 
 namespace Ixritec.ApplicationLayer.Monitorings
 {

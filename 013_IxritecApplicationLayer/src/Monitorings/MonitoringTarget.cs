@@ -2,8 +2,6 @@ using System;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.ProductBasket;
 using Ixritec.ApplicationLayer.Codelists;
-using Ixritec.ApplicationLayer.Cooperators;
-using Ixritec.ApplicationLayer.Load.Json;
 using Ixritec.ApplicationLayer.Products;
 using System.Threading.Tasks;
 

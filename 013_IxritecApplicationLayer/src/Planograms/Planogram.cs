@@ -4,7 +4,6 @@ using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Attributes;
 using Ixritec.ApplicationLayer.Forms;
 using Ixritec.ApplicationLayer.Forms.Data;
-using Ixritec.ApplicationLayer.Groups;
 using Ixritec.ApplicationLayer.Planograms.Data;
 using Ixritec.ApplicationLayer.SalesTeams;
 using Ixritec.BusinessLayer.Planograms;

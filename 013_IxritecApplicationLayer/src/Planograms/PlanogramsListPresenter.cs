@@ -3,10 +3,7 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Activities;
 using Ixritec.ApplicationLayer.Core.Presenters;
-using Ixritec.ApplicationLayer.Groups;
 using Ixritec.BusinessLayer.Planograms;
-using Ixritec.BusinessLayer.Rules.Violations;
-using Ixritec.BusinessLayer.VariousTasks;
 using PlanogramCollection = Ixritec.BusinessLayer.Planograms.PlanogramCollection;
 
 namespace Ixritec.ApplicationLayer.Planograms

@@ -8,7 +8,6 @@ using Ixritec.ApplicationLayer.Monitorings;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Monitorings;
-using Ixritec.BusinessLayer.Monitorings.KeyPerformanceIndicator;
 using HistoricalMonitoringAnswer = Ixritec.ApplicationLayer.Monitorings.HistoricalMonitoringAnswer;
 using EditableMonitoringAnswer = Ixritec.ApplicationLayer.Monitorings.EditableMonitoringAnswer;
 

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Ixritec.ApplicationLayer.Articles;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.ApplicationLayer.StoreRatings.Exceptions;
-using Ixritec.ApplicationLayer.TaskManagement;
 using BlKeyPerformanceIndicator = Ixritec.BusinessLayer.StoreRatings.KeyPerformanceIndicator;
 using BlKeyPerformanceIndicatorType = Ixritec.BusinessLayer.StoreRatings.KeyPerformanceIndicatorType;
 using BlTarget = Ixritec.BusinessLayer.StoreRatings.TargetOperator;

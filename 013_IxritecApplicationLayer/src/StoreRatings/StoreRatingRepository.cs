@@ -7,9 +7,7 @@ using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Products;
-using Ixritec.ApplicationLayer.Sales;
 using Ixritec.BusinessLayer.Customers;
-using Ixritec.BusinessLayer.Extensions;
 using Ixritec.BusinessLayer.StoreRatings;
 
 namespace Ixritec.ApplicationLayer.StoreRatings

@@ -273,6 +273,37 @@ namespace Ixritec.BusinessLayer.Forms
       }
 
 
+      /// <summary>
+      /// <para>A constructor for previewing forms of a customer. </para>
+      /// <para>It's fetching forms available at formAvailableAt for the customer and the user's sales
+      /// teams, valid at validAt (now when null), with hidden ones only when assigned to the activity
+      /// type.</para>
+      /// </summary>
+      internal FormDefinitionCollection(User user,
+                                        Customer customer,
+                                        FormAvailableAt formAvailableAt,
+                                        Codelists.CodelistItem activityType,
+                                        DateTime? validAt) : base("FRM_ID",
+                                                                  "Form",
+                                                                  string.Concat(OnlyValidFormStatement,
+                                                                                OnlyCustomerStatement,
+                                                                                OnlyFormDefinitionSTStatement,
+                                                                                OnlyAvailableAtStatement,
+                                                                                OnlyVisibleFormForActivityTypeStatement,
+                                                                                OnlyFormNotAssignedToRoute),
+                                                                  new DbDateParameter("currentDateTimeForm", validAt ?? CurrentDateTime.Instance.Get()),
+                                                                  new DbIntParameter("customerId", customer.CustomerInternalId),
+                                                                  new DbIntParameter("userId", user.UserInternalId),
+                                                                  new DbIntParameter("appType", activityType?.CodelistItemInternalId),
+                                                                  new DbStringParameter("availableAtVisit", FormAvailableAtToDbValueConverter.GetDbIdentifier(FormAvailableAt.Visit)),
+                                                                  new DbStringParameter("listAvailableAt", FormAvailableAtToDbValueConverter.GetDbIdentifier(formAvailableAt)))
+      {
+         _customer = customer;
+         CurrentActivity = null;
+         _user = user;
+      }
+
+
       internal CustomerActivity CurrentActivity { get; }
 
 

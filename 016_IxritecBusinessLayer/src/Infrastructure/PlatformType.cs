@@ -12,5 +12,12 @@ namespace Ixritec.BusinessLayer.Infrastructure
         iOS,
         Net,
         UWP,
+        /// <summary>
+        /// Names some callers use for the same platforms: the mobile client is Android, the
+        /// Windows client is UWP and the server is Net.
+        /// </summary>
+        Mobile = Android,
+        Windows = UWP,
+        Server = Net,
     }
 }

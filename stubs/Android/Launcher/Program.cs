@@ -62,6 +62,8 @@ namespace Launcher
                     stopped.Wait();
                 }
 
+                Application.Components.StopAll();
+
                 Console.WriteLine("Stopped.");
                 return 0;
             }
@@ -173,7 +175,7 @@ namespace Launcher
         private static void PrintBroadcast(Intent intent)
         {
             var extras = intent.Extras;
-            string text = extras == null ? string.Empty : string.Join(", ", extras.KeySet().Select(x => x + "=" + extras.Get(x)));
+            string text = extras == null ? string.Empty : string.Join(", ", extras.KeySet().Select(x => x + "=" + (extras.Get(x) is bool ? extras.Get(x).ToString().ToLowerInvariant() : extras.Get(x))));
             Console.WriteLine("Broadcast: act=" + intent.Action + " pkg=" + intent.Package + " extras={" + text + "}");
         }
     }

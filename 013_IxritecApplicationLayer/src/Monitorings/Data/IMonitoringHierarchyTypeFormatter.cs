@@ -1,4 +1,3 @@
-using Ixritec.ApplicationLayer.Localization;
 using Ixritec.ApplicationLayer.Monitorings.Hierarchies;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Data

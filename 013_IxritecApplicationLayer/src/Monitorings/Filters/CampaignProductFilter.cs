@@ -1,6 +1,5 @@
 using Ixritec.ApplicationLayer.Core.Logging;
 using Ixritec.ApplicationLayer.Monitorings.Configurations;
-using Ixritec.ApplicationLayer.Products.Entries;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Filters

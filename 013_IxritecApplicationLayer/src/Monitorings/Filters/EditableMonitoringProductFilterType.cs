@@ -1,5 +1,3 @@
-using Ixritec.ApplicationLayer.Configurations.Fields;
-using Ixritec.ApplicationLayer.Localization;
 using Ixritec.BusinessLayer.Monitorings;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Filters

@@ -1,4 +1,3 @@
-using Ixritec.BusinessLayer.Monitorings.Configurations;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Filters
 {

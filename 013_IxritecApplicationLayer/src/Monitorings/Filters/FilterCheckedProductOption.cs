@@ -1,7 +1,5 @@
-using Ixritec.ApplicationLayer.Localization;
 using Ixritec.ApplicationLayer.Monitorings.Configurations;
 using Ixritec.BusinessLayer.Monitorings;
-using Ixritec.BusinessLayer.Monitorings.Configurations.Exceptions;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Filters
 {

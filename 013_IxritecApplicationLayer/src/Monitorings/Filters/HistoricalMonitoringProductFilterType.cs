@@ -1,4 +1,3 @@
-using Ixritec.ApplicationLayer.Configurations.Fields;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Filters
 {

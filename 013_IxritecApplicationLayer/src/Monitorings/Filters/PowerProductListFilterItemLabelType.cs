@@ -1,8 +1,6 @@
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Monitorings.Configurations;
-using Ixritec.ApplicationLayer.Products.Entries;
 using Ixritec.BusinessLayer.Monitorings;
-using Ixritec.BusinessLayer.Monitorings.Configurations.Exceptions;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Filters
 {

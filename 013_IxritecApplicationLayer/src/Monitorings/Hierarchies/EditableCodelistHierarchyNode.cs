@@ -296,40 +296,40 @@ namespace Ixritec.ApplicationLayer.Monitorings.Hierarchies
 
             switch (codelist.BlMonitoringProductCodelist.Type)
             {
-                case Ixritec.BusinessLayer.Codelists.CodelistItemId.Codelist1:
+                case Ixritec.BusinessLayer.Codelists.CodelistItemId.ProductCodelist1:
                     nodeType = MonitoringHierarchyNodeType.Codelist1;
                     break;
-                case Ixritec.BusinessLayer.Codelists.CodelistItemId.Codelist2:
+                case Ixritec.BusinessLayer.Codelists.CodelistItemId.ProductCodelist2:
                     nodeType = MonitoringHierarchyNodeType.Codelist2;
                     break;
-                case Ixritec.BusinessLayer.Codelists.CodelistItemId.Codelist3:
+                case Ixritec.BusinessLayer.Codelists.CodelistItemId.ProductCodelist3:
                     nodeType = MonitoringHierarchyNodeType.Codelist3;
                     break;
-                case Ixritec.BusinessLayer.Codelists.CodelistItemId.Codelist4:
+                case Ixritec.BusinessLayer.Codelists.CodelistItemId.ProductCodelist4:
                     nodeType = MonitoringHierarchyNodeType.Codelist4;
                     break;
-                case Ixritec.BusinessLayer.Codelists.CodelistItemId.Codelist5:
+                case Ixritec.BusinessLayer.Codelists.CodelistItemId.ProductCodelist5:
                     nodeType = MonitoringHierarchyNodeType.Codelist5;
                     break;
-                case Ixritec.BusinessLayer.Codelists.CodelistItemId.Codelist6:
+                case Ixritec.BusinessLayer.Codelists.CodelistItemId.ProductCodelist6:
                     nodeType = MonitoringHierarchyNodeType.Codelist6;
                     break;
-                case Ixritec.BusinessLayer.Codelists.CodelistItemId.Codelist7:
+                case Ixritec.BusinessLayer.Codelists.CodelistItemId.ProductCodelist7:
                     nodeType = MonitoringHierarchyNodeType.Codelist7;
                     break;
-                case Ixritec.BusinessLayer.Codelists.CodelistItemId.Codelist8:
+                case Ixritec.BusinessLayer.Codelists.CodelistItemId.ProductCodelist8:
                     nodeType = MonitoringHierarchyNodeType.Codelist8;
                     break;
-                case Ixritec.BusinessLayer.Codelists.CodelistItemId.Codelist9:
+                case Ixritec.BusinessLayer.Codelists.CodelistItemId.ProductCodelist9:
                     nodeType = MonitoringHierarchyNodeType.Codelist9;
                     break;
-                case Ixritec.BusinessLayer.Codelists.CodelistItemId.Codelist10:
+                case Ixritec.BusinessLayer.Codelists.CodelistItemId.ProductCodelist10:
                     nodeType = MonitoringHierarchyNodeType.Codelist10;
                     break;
-                case Ixritec.BusinessLayer.Codelists.CodelistItemId.Codelist11:
+                case Ixritec.BusinessLayer.Codelists.CodelistItemId.ProductCodelist11:
                     nodeType = MonitoringHierarchyNodeType.Codelist11;
                     break;
-                case Ixritec.BusinessLayer.Codelists.CodelistItemId.Codelist12:
+                case Ixritec.BusinessLayer.Codelists.CodelistItemId.ProductCodelist12:
                     nodeType = MonitoringHierarchyNodeType.Codelist12;
                     break;
                 // Any code-list type outside the twelve supported ones cannot be mapped to a node

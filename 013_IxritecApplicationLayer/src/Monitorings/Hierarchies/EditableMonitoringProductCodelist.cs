@@ -48,40 +48,40 @@ namespace Ixritec.ApplicationLayer.Monitorings.Hierarchies
             // Codelist12 adds no code-list filter, so only the in-monitoring filter applies.
             switch (_blCodelist.Type)
             {
-                case BusinessLayer.Codelists.CodelistItemId.Codelist1:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist1:
                     filters.FilterMonitoringProductsWhereCodelist1Is(_blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist2:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist2:
                     filters.FilterMonitoringProductsWhereCodelist2Is(_blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist3:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist3:
                     filters.FilterMonitoringProductsWhereCodelist3Is(_blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist4:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist4:
                     filters.FilterMonitoringProductsWhereCodelist4Is(_blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist5:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist5:
                     filters.FilterMonitoringProductsWhereCodelist5Is(_blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist6:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist6:
                     filters.FilterMonitoringProductsWhereCodelist6Is(_blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist7:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist7:
                     filters.FilterMonitoringProductsWhereCodelist7Is(_blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist8:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist8:
                     filters.FilterMonitoringProductsWhereCodelist8Is(_blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist9:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist9:
                     filters.FilterMonitoringProductsWhereCodelist9Is(_blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist10:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist10:
                     filters.FilterMonitoringProductsWhereCodelist10Is(_blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist11:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist11:
                     filters.FilterMonitoringProductsWhereCodelist11Is(_blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist12:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist12:
                     filters.FilterMonitoringProductsWhereCodelist12Is(_blCodelist);
                     break;
             }

@@ -35,40 +35,40 @@ namespace Ixritec.ApplicationLayer.Monitorings.Hierarchies
             // matched on.
             switch (this._blCodelist.Type)
             {
-                case BusinessLayer.Codelists.CodelistItemId.Codelist1:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist1:
                     filters.FilterMonitoringProductsWhereCodelist1Is(this._blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist2:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist2:
                     filters.FilterMonitoringProductsWhereCodelist2Is(this._blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist3:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist3:
                     filters.FilterMonitoringProductsWhereCodelist3Is(this._blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist4:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist4:
                     filters.FilterMonitoringProductsWhereCodelist4Is(this._blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist5:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist5:
                     filters.FilterMonitoringProductsWhereCodelist5Is(this._blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist6:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist6:
                     filters.FilterMonitoringProductsWhereCodelist6Is(this._blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist7:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist7:
                     filters.FilterMonitoringProductsWhereCodelist7Is(this._blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist8:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist8:
                     filters.FilterMonitoringProductsWhereCodelist8Is(this._blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist9:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist9:
                     filters.FilterMonitoringProductsWhereCodelist9Is(this._blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist10:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist10:
                     filters.FilterMonitoringProductsWhereCodelist10Is(this._blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist11:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist11:
                     filters.FilterMonitoringProductsWhereCodelist11Is(this._blCodelist);
                     break;
-                case BusinessLayer.Codelists.CodelistItemId.Codelist12:
+                case BusinessLayer.Codelists.CodelistItemId.ProductCodelist12:
                     filters.FilterMonitoringProductsWhereCodelist12Is(this._blCodelist);
                     break;
                     

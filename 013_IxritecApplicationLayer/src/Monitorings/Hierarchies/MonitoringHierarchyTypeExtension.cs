@@ -18,29 +18,29 @@ namespace Ixritec.ApplicationLayer.Monitorings.Hierarchies
             switch (hierarchyType)
             {
                 case MonitoringHierarchyType.Codelist1:
-                    return BlCodelists.CodelistItemId.Codelist1;
+                    return BlCodelists.CodelistItemId.ProductCodelist1;
                 case MonitoringHierarchyType.Codelist2:
-                    return BlCodelists.CodelistItemId.Codelist2;
+                    return BlCodelists.CodelistItemId.ProductCodelist2;
                 case MonitoringHierarchyType.Codelist3:
-                    return BlCodelists.CodelistItemId.Codelist3;
+                    return BlCodelists.CodelistItemId.ProductCodelist3;
                 case MonitoringHierarchyType.Codelist4:
-                    return BlCodelists.CodelistItemId.Codelist4;
+                    return BlCodelists.CodelistItemId.ProductCodelist4;
                 case MonitoringHierarchyType.Codelist5:
-                    return BlCodelists.CodelistItemId.Codelist5;
+                    return BlCodelists.CodelistItemId.ProductCodelist5;
                 case MonitoringHierarchyType.Codelist6:
-                    return BlCodelists.CodelistItemId.Codelist6;
+                    return BlCodelists.CodelistItemId.ProductCodelist6;
                 case MonitoringHierarchyType.Codelist7:
-                    return BlCodelists.CodelistItemId.Codelist7;
+                    return BlCodelists.CodelistItemId.ProductCodelist7;
                 case MonitoringHierarchyType.Codelist8:
-                    return BlCodelists.CodelistItemId.Codelist8;
+                    return BlCodelists.CodelistItemId.ProductCodelist8;
                 case MonitoringHierarchyType.Codelist9:
-                    return BlCodelists.CodelistItemId.Codelist9;
+                    return BlCodelists.CodelistItemId.ProductCodelist9;
                 case MonitoringHierarchyType.Codelist10:
-                    return BlCodelists.CodelistItemId.Codelist10;
+                    return BlCodelists.CodelistItemId.ProductCodelist10;
                 case MonitoringHierarchyType.Codelist11:
-                    return BlCodelists.CodelistItemId.Codelist11;
+                    return BlCodelists.CodelistItemId.ProductCodelist11;
                 case MonitoringHierarchyType.Codelist12:
-                    return BlCodelists.CodelistItemId.Codelist12;
+                    return BlCodelists.CodelistItemId.ProductCodelist12;
                 default:
                     throw new System.InvalidOperationException();
             }

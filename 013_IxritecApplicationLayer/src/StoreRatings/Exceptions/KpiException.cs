@@ -1,7 +1,6 @@
 using System;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Products;
-using Ixritec.ApplicationLayer.Stores;
 using Ixritec.ApplicationLayer.Tasks;
 
 namespace Ixritec.ApplicationLayer.StoreRatings.Exceptions

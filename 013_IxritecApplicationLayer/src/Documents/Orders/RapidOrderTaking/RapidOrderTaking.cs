@@ -22,6 +22,10 @@ using IFolder = DalleZo.Core.Interfaces.IO.IFolder;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.RapidOrderTaking
 {
+    using DiscountType = Ixritec.BusinessLayer.Documents.Orders.DiscountType;
+    using OrderDraft = Ixritec.BusinessLayer.Documents.Orders.OrderDraft;
+    using OrderProduct = Ixritec.BusinessLayer.Documents.Orders.OrderProduct;
+
     public class RapidOrderTaking
     {
         private const string EmailPattern = @"^(?!\.)(""([^""\r\\]|\\[""\r\\])*""|([-a-z0-9!#$%&'*+/=?^_`{|}~]|(?<!\.)\.)*)(?<!\.)@[a-z0-9][\w\.-]*[a-z0-9]\.[a-z][a-z\.]*[a-z]$";
@@ -645,7 +649,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.RapidOrderTaking
                                                     // picked. Example: priorities 1, 1, 3 give the
                                                     // same-priority error, while 1, 2, 2 use the
                                                     // priority-1 definition.
-                                                    var validType = manualProductRowDiscounts.Where(x => x.Type == DiscountType.Percentage && (x.IntType == DiscountIntType.AbsoluteManual || x.IntType == DiscountIntType.RelativeManual)).ToList();
+                                                    var validType = manualProductRowDiscounts.Where(x => x.Type == DiscountType.PercentageDiscount && (x.IntType == DiscountIntType.AbsoluteManual || x.IntType == DiscountIntType.RelativeManual)).ToList();
                                                     var validDiscounts = validType.OrderBy(x => x.Priority).ToList();
 
                                                     if (!validDiscounts.Any())

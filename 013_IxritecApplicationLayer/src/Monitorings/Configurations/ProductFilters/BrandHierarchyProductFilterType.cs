@@ -4,7 +4,6 @@ using Ixritec.ApplicationLayer.Monitorings.Filters;
 using Ixritec.ApplicationLayer.Monitorings.Questions;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Customers;
-using Ixritec.BusinessLayer.Identity;
 using Ixritec.BusinessLayer.SalesTeams;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters

@@ -1,4 +1,3 @@
-using Ixritec.BusinessLayer.Monitorings.Configurations.ProductFlags;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFlags
 {

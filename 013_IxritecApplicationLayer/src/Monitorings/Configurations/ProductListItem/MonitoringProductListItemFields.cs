@@ -1,5 +1,3 @@
-using Ixritec.ApplicationLayer.Monitorings.Configurations.Exceptions;
-using Ixritec.ApplicationLayer.Monitorings.Configurations.Validation;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Monitorings;
 

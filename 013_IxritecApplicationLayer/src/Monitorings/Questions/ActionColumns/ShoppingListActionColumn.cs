@@ -1,5 +1,3 @@
-using Ixritec.ApplicationLayer.Monitorings.Presenters;
-using Ixritec.BusinessLayer.Monitorings.Questions;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Questions.ActionColumns
 {

@@ -1,6 +1,4 @@
-using Ixritec.ApplicationLayer.Monitorings.Presenters;
 using Ixritec.ApplicationLayer.Products;
-using Ixritec.BusinessLayer.Monitorings.Questions;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Questions.ActionColumns
 {

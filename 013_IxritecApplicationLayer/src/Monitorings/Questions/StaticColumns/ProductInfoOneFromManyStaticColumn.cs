@@ -2,11 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
-using Ixritec.ApplicationLayer.Monitorings.Presenters;
 using Ixritec.BusinessLayer.Monitorings;
-using Ixritec.BusinessLayer.Monitorings.Questions;
-using Ixritec.BusinessLayer.Reporting;
-using Ixritec.BusinessLayer.Reporting.Transformation;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Questions.StaticColumns
 {

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Ixritec.ApplicationLayer.Monitorings.Presenters;
 using Ixritec.BusinessLayer.Monitorings;
-using Ixritec.BusinessLayer.Monitorings.Questions;
-using Ixritec.BusinessLayer.Reporting;
-using Ixritec.BusinessLayer.Reporting.Transformation;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Questions.StaticColumns
 {
