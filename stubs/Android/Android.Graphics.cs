@@ -240,14 +240,19 @@ namespace Android.Graphics
         /// </summary>
         public static Bitmap DecodeByteArray(byte[] data, int offset, int length)
         {
-            SKBitmap bitmap = SKBitmap.Decode(new System.ReadOnlySpan<byte>(data, offset, length));
-            return bitmap == null ? null : new Bitmap(bitmap);
+            using (SKData skData = SKData.CreateCopy(new System.ReadOnlySpan<byte>(data, offset, length)))
+            using (SKCodec codec = SKCodec.Create(skData))
+            {
+                return codec == null ? null : new Bitmap(SKBitmap.Decode(codec));
+            }
         }
 
         public static Bitmap DecodeFile(string pathName)
         {
-            SKBitmap bitmap = SKBitmap.Decode(pathName);
-            return bitmap == null ? null : new Bitmap(bitmap);
+            using (SKCodec codec = SKCodec.Create(pathName))
+            {
+                return codec == null ? null : new Bitmap(SKBitmap.Decode(codec));
+            }
         }
     }
 

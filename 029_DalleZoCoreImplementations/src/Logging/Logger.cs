@@ -29,8 +29,6 @@ namespace DalleZo.Core.Implementations.Logging
             _logLevel = logLevel;
         }
 
-        public LogLevel LogLevel => _logLevel;
-
         protected string FileName => _logName + "." + LogFileExtension;
 
         public Task LogTraceAsync(string message, params object[] args)

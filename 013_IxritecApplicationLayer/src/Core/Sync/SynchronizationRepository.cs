@@ -166,12 +166,11 @@ namespace Ixritec.ApplicationLayer.Core.Sync
 		}
 
 		/// <summary>
-		/// DownloadDeviceOnly writes into a database under the temp folder instead of the live
-		/// database.
+		/// A full sync writes into a database under the temp folder instead of the live database.
 		/// </summary>
 		internal async Task<SyncInfo> CreateSyncInfoAsync(Token token, SyncMode mode)
 		{
-			string synchronizationDatabasePath = mode == SyncMode.DownloadDeviceOnly ? CreateTempDbConnectionString() : CreateConnectionString();
+			string synchronizationDatabasePath = mode == SyncMode.Full ? CreateTempDbConnectionString() : CreateConnectionString();
 			var currentLanguage = await ApplicationSessionContext.Instance.ApplicationLanguageManager.GetActualLanguageAsync();
 			var lastSyncLanguage = ApplicationSessionContext.Instance.ApplicationLanguageManager.GetLastSyncLanguage();
 			var deviceInformation = ApplicationSessionContext.Instance.DeviceInformation;
