@@ -15,6 +15,9 @@ using Ixritec.ApplicationLayer.Infrastructure.Blobs;
 using Ixritec.ApplicationLayer.Tasks;
 using Ixritec.BusinessLayer.Forms;
 using Ixritec.BusinessLayer.Infrastructure;
+using FormAnswerValidationResult = Ixritec.ApplicationLayer.Forms.Data.FormAnswerValidationResult;
+using FormQuestion = Ixritec.BusinessLayer.Forms.FormQuestion;
+using GroupFormQuestion = Ixritec.ApplicationLayer.Forms.Questions.GroupFormQuestion;
 
 namespace Ixritec.ApplicationLayer.Forms
 {

@@ -11,6 +11,7 @@ using Ixritec.ApplicationLayer.Tasks;
 using Ixritec.ApplicationLayer.Users;
 using Ixritec.ApplicationLayer.WorkingDay;
 using Ixritec.BusinessLayer.Tasks;
+using TaskSorting = Ixritec.BusinessLayer.Tasks.TaskSorting;
 
 namespace Ixritec.ApplicationLayer.Forms
 {

@@ -10,6 +10,8 @@ using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Monitorings;
 using Ixritec.BusinessLayer.SalesTeams;
+using MonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.MonitoringQuestion;
+using ValidationStatus = Ixritec.ApplicationLayer.Monitorings.Data.ValidationStatus;
 
 namespace Ixritec.ApplicationLayer.Monitorings
 {

@@ -16,6 +16,7 @@ using CodelistItem = Ixritec.ApplicationLayer.Codelists.CodelistItem;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.ApplicationLayer.Codelists;
 using System.Diagnostics;
+using DistributionMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.DistributionMonitoringQuestion;
 
 namespace Ixritec.ApplicationLayer.Monitorings
 {

@@ -11,6 +11,7 @@ using Ixritec.ApplicationLayer.Monitorings.Questions;
 using Ixritec.BusinessLayer.Monitorings;
 using Ixritec.BusinessLayer.Products;
 using System.Diagnostics;
+using FacingsMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.FacingsMonitoringQuestion;
 
 namespace Ixritec.ApplicationLayer.Monitorings
 {

@@ -10,6 +10,7 @@ using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.ApplicationLayer.Monitorings.Data;
 using BusinessLayerSalesTeam = Ixritec.BusinessLayer.SalesTeams.SalesTeam;
 using Ixritec.BusinessLayer.Customers;
+using ValidationStatus = Ixritec.ApplicationLayer.Monitorings.Data.ValidationStatus;
 
 namespace Ixritec.ApplicationLayer.Monitorings
 {

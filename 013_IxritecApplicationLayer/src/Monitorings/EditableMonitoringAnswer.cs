@@ -25,6 +25,7 @@ using Ixritec.ApplicationLayer.Tasks;
 using DalleZo.Dir.Contract;
 using DalleZo.PushNotifications.Contract;
 using BusinessLayerMonitorings = Ixritec.BusinessLayer.Monitorings;
+using ValidationStatus = Ixritec.ApplicationLayer.Monitorings.Data.ValidationStatus;
 
 namespace Ixritec.ApplicationLayer.Monitorings
 {

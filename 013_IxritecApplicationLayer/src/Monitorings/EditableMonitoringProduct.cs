@@ -30,6 +30,7 @@ using PriceMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.P
 using SalesTeam = Ixritec.BusinessLayer.SalesTeams.SalesTeam;
 using ShelfLevelComplianceMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.ShelfLevelComplianceMonitoringQuestion;
 using TextMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.TextMonitoringQuestion;
+using ValidationStatus = Ixritec.ApplicationLayer.Monitorings.Data.ValidationStatus;
 
 namespace Ixritec.ApplicationLayer.Monitorings
 {

@@ -16,6 +16,20 @@ using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.SalesTeams;
+using DateMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.DateMonitoringQuestion;
+using DecimalMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.DecimalMonitoringQuestion;
+using DistributionMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.DistributionMonitoringQuestion;
+using FacingsMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.FacingsMonitoringQuestion;
+using IntegerMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.IntegerMonitoringQuestion;
+using LinearSpaceMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.LinearSpaceMonitoringQuestion;
+using LogicalMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.LogicalMonitoringQuestion;
+using MonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.MonitoringQuestion;
+using OneFromManyMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.OneFromManyMonitoringQuestion;
+using OneFromManyMonitoringQuestionOption = Ixritec.ApplicationLayer.Monitorings.Questions.OneFromManyMonitoringQuestionOption;
+using OutOfStockMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.OutOfStockMonitoringQuestion;
+using PriceMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.PriceMonitoringQuestion;
+using ShelfLevelComplianceMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.ShelfLevelComplianceMonitoringQuestion;
+using TextMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.TextMonitoringQuestion;
 
 namespace Ixritec.ApplicationLayer.Monitorings
 {

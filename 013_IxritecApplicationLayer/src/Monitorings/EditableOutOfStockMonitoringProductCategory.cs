@@ -8,6 +8,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 	using Ixritec.ApplicationLayer.Core.Presenters;
 	using Ixritec.ApplicationLayer.Monitorings.Questions;
 	using Ixritec.BusinessLayer.Monitorings;
+	using OutOfStockMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.OutOfStockMonitoringQuestion;
 
 	/// <summary>
 	/// An editable monitoring product category for the Out of Stock report.

@@ -8,6 +8,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
     using Core.Presenters;
     using Ixritec.ApplicationLayer.Monitorings.Questions;
     using Ixritec.BusinessLayer.Monitorings;
+    using OutOfStockMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.OutOfStockMonitoringQuestion;
 
     /// <summary>
     /// Out-of-stock view of one business-layer category inside a past audit answer; every read is

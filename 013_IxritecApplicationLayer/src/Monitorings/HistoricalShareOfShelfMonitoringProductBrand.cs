@@ -6,6 +6,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
     using Core.Presenters;
     using Ixritec.ApplicationLayer.Monitorings.CategoryQuestions;
     using Ixritec.BusinessLayer.Monitorings;
+    using ShareOfShelfMonitoringCategoryQuestion = Ixritec.ApplicationLayer.Monitorings.CategoryQuestions.ShareOfShelfMonitoringCategoryQuestion;
 
     /// <summary>
     /// Share-of-shelf view of one brand in a past audit; equality with another brand view goes by

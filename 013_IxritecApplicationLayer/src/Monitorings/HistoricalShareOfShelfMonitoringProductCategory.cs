@@ -7,6 +7,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
     using Core.Presenters;
     using Ixritec.ApplicationLayer.Monitorings.CategoryQuestions;
     using Ixritec.BusinessLayer.Monitorings;
+    using ShareOfShelfMonitoringCategoryQuestion = Ixritec.ApplicationLayer.Monitorings.CategoryQuestions.ShareOfShelfMonitoringCategoryQuestion;
 
     /// <summary>
     /// Share-of-shelf view of one category in a past audit; the answer is per category rather than

@@ -5,6 +5,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
     using Core.AyncSupport;
     using Ixritec.ApplicationLayer.Monitorings.CategoryQuestions;
     using Ixritec.BusinessLayer.Monitorings;
+    using ShareOfShelfMonitoringCategoryQuestion = Ixritec.ApplicationLayer.Monitorings.CategoryQuestions.ShareOfShelfMonitoringCategoryQuestion;
 
     /// <summary>
     /// Share-of-shelf view of one attribute value in a past audit; Name shows the business-layer

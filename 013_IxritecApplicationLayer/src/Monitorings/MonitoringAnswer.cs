@@ -34,6 +34,9 @@ using ShelfLevelComplianceMonitoringQuestion = Ixritec.ApplicationLayer.Monitori
 using PriceMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.PriceMonitoringQuestion;
 using FacingsMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.FacingsMonitoringQuestion;
 using LinearSpaceMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.LinearSpaceMonitoringQuestion;
+using PrintTemplate = Ixritec.BusinessLayer.PrintTemplates.PrintTemplate;
+using ShareOfShelfMonitoringCategoryQuestion = Ixritec.ApplicationLayer.Monitorings.CategoryQuestions.ShareOfShelfMonitoringCategoryQuestion;
+using TaskSorting = Ixritec.BusinessLayer.Tasks.TaskSorting;
 
 namespace Ixritec.ApplicationLayer.Monitorings
 {

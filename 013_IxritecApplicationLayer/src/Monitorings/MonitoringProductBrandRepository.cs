@@ -4,6 +4,7 @@ using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Monitorings.CategoryQuestions;
 using Ixritec.BusinessLayer.Monitorings;
+using ShareOfShelfMonitoringCategoryQuestion = Ixritec.ApplicationLayer.Monitorings.CategoryQuestions.ShareOfShelfMonitoringCategoryQuestion;
 
 namespace Ixritec.ApplicationLayer.Monitorings
 {

@@ -4,6 +4,9 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
+    using DigitalProcessStatus = Ixritec.BusinessLayer.Monitorings.DigitalProcessStatus;
+    using MonitoringCategoryQuestionDataType = Ixritec.BusinessLayer.Monitorings.MonitoringCategoryQuestionDataType;
+    using MonitoringQuestionDataType = Ixritec.BusinessLayer.Monitorings.MonitoringQuestionDataType;
 
     using global::Ixritec.ApplicationLayer.Core.AyncSupport;
     using global::Ixritec.ApplicationLayer.Core.Presenters;

@@ -10,6 +10,7 @@ using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Monitorings;
 using HistoricalMonitoringAnswer = Ixritec.ApplicationLayer.Monitorings.HistoricalMonitoringAnswer;
 using EditableMonitoringAnswer = Ixritec.ApplicationLayer.Monitorings.EditableMonitoringAnswer;
+using MonitoringQuestionDataType = Ixritec.BusinessLayer.Monitorings.MonitoringQuestionDataType;
 
 namespace Ixritec.ApplicationLayer.ShelfAudits
 {

@@ -11,6 +11,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
     using Core.AyncSupport;
     using Core.Presenters;
     using Monitorings;
+    using MonitoringQuestionDataType = Ixritec.BusinessLayer.Monitorings.MonitoringQuestionDataType;
 
     /// <summary>
     /// Facings KPI for one customer activity; counts products whose facing target was missed, per

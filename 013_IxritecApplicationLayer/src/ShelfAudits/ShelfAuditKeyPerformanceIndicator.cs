@@ -9,6 +9,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
     using Core.AyncSupport;
     using Core.Presenters;
     using Monitorings;
+    using DigitalProcessStatus = Ixritec.BusinessLayer.Monitorings.DigitalProcessStatus;
 
     /// <summary>
     /// Base for shelf-audit KPIs of one customer activity; holds the analysed answers and finds

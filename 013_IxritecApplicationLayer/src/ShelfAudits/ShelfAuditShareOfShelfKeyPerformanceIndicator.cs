@@ -12,6 +12,8 @@ using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Monitorings;
 using HistoricalMonitoringAnswer = Ixritec.ApplicationLayer.Monitorings.HistoricalMonitoringAnswer;
 using EditableMonitoringAnswer = Ixritec.ApplicationLayer.Monitorings.EditableMonitoringAnswer;
+using CustomerActivity = Ixritec.BusinessLayer.Activities.CustomerActivity;
+using MonitoringCategoryQuestionDataType = Ixritec.BusinessLayer.Monitorings.MonitoringCategoryQuestionDataType;
 
 namespace Ixritec.ApplicationLayer.ShelfAudits
 {

@@ -9,6 +9,8 @@ using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.StoreRatings;
+using Customer = Ixritec.ApplicationLayer.Customers.Customer;
+using CustomerSTData = Ixritec.BusinessLayer.Customers.CustomerSTData;
 
 namespace Ixritec.ApplicationLayer.StoreRatings
 {

@@ -17,6 +17,11 @@ namespace DalleZo.Core.Implementations.Logging
     {
         private const string LogFileExtension = "log";
 
+        /// <summary>
+        /// Written names by level value (LogLevel has alias names, so ToString is not used).
+        /// </summary>
+        private static readonly string[] LevelNames = { "ROOT", "TRACE", "DEBUG", "INFO", "NOTICE", "WARNING", "ERROR", "CRITICAL", "ALERT", "FATAL" };
+
         private readonly IFolder _logFolder;
         private readonly string _logName;
         private readonly LogLevel _logLevel;
@@ -99,7 +104,7 @@ namespace DalleZo.Core.Implementations.Logging
             // Without arguments the message is written as it is, so braces in it (e.g. from an
             // exception text) need no escaping.
             string text = args == null || args.Length == 0 ? message : string.Format(CultureInfo.InvariantCulture, message, args);
-            string line = string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}{3}", DateTime.Now, level.ToString().ToUpperInvariant(), text, Environment.NewLine);
+            string line = string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd HH:mm:ss.fff} [{1}] {2}{3}", DateTime.Now, LevelNames[(int)level], text, Environment.NewLine);
             byte[] bytes = Encoding.UTF8.GetBytes(line);
 
             await _writeLock.WaitAsync().ConfigureAwait(false);

@@ -34,6 +34,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 {
     public partial class EditableOrderDraft
     {
+        private Ixritec.BusinessLayer.Documents.Orders.OrderDraft _blOrderDraft => _orderDraft;
+
         /// <summary>
         /// Rebuilds the ordered-product presenter on every call. The previous presenter is unhooked
         /// and disposed first, so a caller that kept the old instance gets no more change events

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Products;
+using ProductBrand = Ixritec.ApplicationLayer.Products.ProductBrand;
 
 namespace Ixritec.ApplicationLayer.Locations.Filters
 {

@@ -16,6 +16,7 @@ using DalleZo.Core.Implementations.Xml;
 using DalleZo.Core.Interfaces.Xml;
 using DalleZo.Core.Implementations.Logging;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
+using MonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.MonitoringQuestion;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Configurations
 {

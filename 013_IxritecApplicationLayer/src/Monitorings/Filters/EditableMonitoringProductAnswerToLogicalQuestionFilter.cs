@@ -4,6 +4,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Monitorings.Questions;
 using Ixritec.BusinessLayer.Monitorings;
+using DistributionMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.DistributionMonitoringQuestion;
+using LogicalMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.LogicalMonitoringQuestion;
+using MonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.MonitoringQuestion;
+using OutOfStockMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.OutOfStockMonitoringQuestion;
+using ShelfLevelComplianceMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.ShelfLevelComplianceMonitoringQuestion;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Filters
 {

@@ -7,6 +7,8 @@ using Ixritec.ApplicationLayer.Monitorings.Questions;
 using Ixritec.ApplicationLayer.Monitorings.Questions.StaticColumns;
 using Ixritec.BusinessLayer.Monitorings;
 using OneFromManyMonitoringQuestionOption = Ixritec.ApplicationLayer.Monitorings.Questions.OneFromManyMonitoringQuestionOption;
+using MonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.MonitoringQuestion;
+using OneFromManyMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.OneFromManyMonitoringQuestion;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Filters
 {

@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using System.Linq;
 using Ixritec.ApplicationLayer.Monitorings.Questions;
 using Ixritec.BusinessLayer.Monitorings;
+using OutOfStockMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.OutOfStockMonitoringQuestion;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Filters
 {

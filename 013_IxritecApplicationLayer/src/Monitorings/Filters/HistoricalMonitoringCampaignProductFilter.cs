@@ -9,6 +9,7 @@ using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Monitorings;
 using Ixritec.BusinessLayer.Users;
+using CurrentDateTime = Ixritec.ApplicationLayer.Core.CurrentDateTime;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Filters
 {

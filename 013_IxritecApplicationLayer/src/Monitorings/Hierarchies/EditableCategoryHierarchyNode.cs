@@ -9,6 +9,9 @@ namespace Ixritec.ApplicationLayer.Monitorings.Hierarchies
     using Data;
     using Questions;
     using Ixritec.BusinessLayer.Monitorings;
+    using FacingsMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.FacingsMonitoringQuestion;
+    using LinearSpaceMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.LinearSpaceMonitoringQuestion;
+    using MonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.MonitoringQuestion;
 
     /// <summary>
     /// Hierarchy node for a product category. It reads and writes the category's answers, sums

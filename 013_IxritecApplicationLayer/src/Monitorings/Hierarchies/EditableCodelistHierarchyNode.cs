@@ -6,6 +6,9 @@ using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Monitorings.Data;
 using Ixritec.ApplicationLayer.Monitorings.Questions;
 using Ixritec.BusinessLayer.Monitorings;
+using FacingsMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.FacingsMonitoringQuestion;
+using LinearSpaceMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.LinearSpaceMonitoringQuestion;
+using MonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.MonitoringQuestion;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Hierarchies
 {

@@ -12,6 +12,8 @@ using Ixritec.BusinessLayer.SalesTeams;
 namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters
 {
     using BusinessCodelists = BusinessLayer.Codelists;
+    using MonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.MonitoringQuestion;
+    using OneFromManyMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.OneFromManyMonitoringQuestion;
 
     /// <summary>
     /// Offers product filters built from the audit's questions: one per yes/no-style or

@@ -12,6 +12,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters
     using ApplicationCodelists = ApplicationLayer.Codelists;
     using BusinessCodelists = BusinessLayer.Codelists;
     using BusinessProducts = BusinessLayer.Products;
+    using MonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.MonitoringQuestion;
 
     /// <summary>
     /// Offers one filter over all values of product codelist 11, labelled with that codelist's

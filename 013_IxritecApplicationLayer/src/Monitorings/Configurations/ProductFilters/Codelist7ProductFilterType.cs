@@ -8,6 +8,7 @@ using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.Monitorings;
 using Ixritec.BusinessLayer.SalesTeams;
+using MonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.MonitoringQuestion;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters
 {
