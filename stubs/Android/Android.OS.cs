@@ -208,7 +208,18 @@ namespace Android.OS
         {
             lock (_syncKey)
             {
-                _last = _last.ContinueWith(t => action());
+                _last = _last.ContinueWith(t =>
+                {
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception ex)
+                    {
+                        // On a device this ends the app; the host logs it and goes on.
+                        Android.Util.Log.Error("AndroidRuntime", ex.ToString());
+                    }
+                });
             }
         }
     }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Activities.ActivityActionsValidations;
 using Ixritec.ApplicationLayer.Activities.ExternalActivitySupport;
-using Ixritec.ApplicationLayer.Activities.ExternalActivitySynchronization;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;

@@ -1,5 +1,4 @@
 using System;
-using Ixritec.ApplicationLayer.Arrivals;
 using Ixritec.BusinessLayer.Activities;
 
 namespace Ixritec.ApplicationLayer.Activities

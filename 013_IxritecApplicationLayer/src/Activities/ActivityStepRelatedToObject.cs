@@ -1,10 +1,8 @@
 using System;
 using System.Threading.Tasks;
-using Ixritec.ApplicationLayer.Configurations;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Configurations;
-using Ixritec.BusinessLayer.DomainCommons;
 
 namespace Ixritec.ApplicationLayer.Activities
 {

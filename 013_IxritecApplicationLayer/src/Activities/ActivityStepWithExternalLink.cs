@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Infrastructure;
 using Ixritec.ApplicationLayer.Plugins;
-using Ixritec.Business.Shared.Core;
 using Ixritec.BusinessLayer.Activities;
 using DalleZo.Core.Implementations;
 

@@ -20,13 +20,10 @@ using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Locations;
 using BlLocations = Ixritec.BusinessLayer.Locations;
 using Ixritec.BusinessLayer.Codelists;
-using Ixritec.BusinessLayer.Codelists.ExternalActivityEvaluationSupport;
 using System;
 using OperationCode = Ixritec.BusinessLayer.OperationLogs.OperationCode;
 using Ixritec.ApplicationLayer.Planograms;
-using Ixritec.BusinessLayer.ApplicationSettings;
 using BlPlanograms = Ixritec.BusinessLayer.Planograms;
-using Ixritec.ApplicationLayer.Codelists.DefaultValuesSupport;
 using CodelistItem = Ixritec.ApplicationLayer.Codelists.CodelistItem;
 using Location = Ixritec.ApplicationLayer.Locations.Location;
 using FinalOrder = Ixritec.ApplicationLayer.Documents.Orders.FinalOrder;
@@ -34,7 +31,6 @@ using FinalOrder = Ixritec.ApplicationLayer.Documents.Orders.FinalOrder;
 using BlUsers = Ixritec.BusinessLayer.Users;
 using Ixritec.ApplicationLayer.Forms;
 using BlForms = Ixritec.BusinessLayer.Forms;
-using Ixritec.BusinessLayer.Planograms.SaveActivityCounts;
 
 namespace Ixritec.ApplicationLayer.Activities
 {

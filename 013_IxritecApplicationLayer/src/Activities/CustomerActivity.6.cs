@@ -7,28 +7,17 @@ using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Forms;
 using Ixritec.BusinessLayer.Monitorings;
-using Ixritec.BusinessLayer.Reservation;
 using Ixritec.BusinessLayer.Tasks;
 using Ixritec.BusinessLayer.Users;
 using Ixritec.ApplicationLayer.Codelists;
-using Ixritec.ApplicationLayer.Commons;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
-using Ixritec.ApplicationLayer.Core.IxritecInternalBrowser;
 using Ixritec.ApplicationLayer.Forms;
-using Ixritec.ApplicationLayer.Key;
 using Ixritec.ApplicationLayer.Monitorings;
 using Ixritec.ApplicationLayer.Tasks;
 using Ixritec.ApplicationLayer.Users;
 using FlexCel.Core;
-using DalleZo.BlobSynchronization.Core.Implementations;
-using DalleZo.Dir.Contract.DmSqlImplementation;
-using DalleZo.PushNotifications.Contract.MessageTypes;
-using DateTime = Ixritec.BusinessLayer.Core.ValueTypes.DateTime;
-using Group = Ixritec.BusinessLayer.Users.Group;
-using Ixritec.BusinessLayer.Activities.ActivityStepCommands;
-using TimeSpan = Ixritec.BusinessLayer.Core.ValueTypes.TimeSpan;
 using Azure.AI.FormRecognizer.DocumentAnalysis;
 
 namespace Ixritec.ApplicationLayer.Activities

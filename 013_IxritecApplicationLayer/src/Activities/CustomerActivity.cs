@@ -17,10 +17,8 @@ using Ixritec.ApplicationLayer.Tasks;
 using Ixritec.ApplicationLayer.Users;
 using Ixritec.ApplicationLayer.WorkingDay;
 using Ixritec.BusinessLayer.Activities;
-using Ixritec.BusinessLayer.Activities.FilterExpressions;
 using Ixritec.BusinessLayer.Monitorings;
 using Ixritec.BusinessLayer.Recommendations;
-using Ixritec.BusinessLayer.Recommendations.Filtering;
 using Ixritec.BusinessLayer.Tasks;
 
 namespace Ixritec.ApplicationLayer.Activities

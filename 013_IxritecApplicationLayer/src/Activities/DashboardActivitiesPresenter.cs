@@ -6,10 +6,8 @@ using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Users;
-using Ixritec.ApplicationLayer.Values;
 using Ixritec.ApplicationLayer.WorkingDay;
 using Ixritec.BusinessLayer.Activities;
-using Ixritec.Database.DbObjects;
 
 namespace Ixritec.ApplicationLayer.Activities
 {

@@ -1,5 +1,4 @@
 using System;
-using Ixritec.ApplicationLayer.Activities.CalendarData;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;

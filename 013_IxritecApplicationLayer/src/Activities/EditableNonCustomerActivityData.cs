@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ixritec.ApplicationLayer.Activities.CalendarData;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Users;

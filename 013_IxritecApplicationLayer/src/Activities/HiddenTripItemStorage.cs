@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using Ixritec.ApplicationLayer.Extensions;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
 namespace Ixritec.ApplicationLayer.Activities

@@ -19,7 +19,6 @@ using TerritoryFilterType = Ixritec.ApplicationLayer.Customers.Filters.Territory
 using Ixritec.ApplicationLayer.Campaigns.Data;
 using Ixritec.BusinessLayer.Campaigns;
 using CustomerDirectFilter = Ixritec.ApplicationLayer.Customers.Filters.CustomerDirectFilter;
-using Ixritec.ApplicationLayer.GamingSystem;
 using ContractType = Ixritec.ApplicationLayer.Contracts.ContractType;
 using CodelistItem = Ixritec.ApplicationLayer.Codelists.CodelistItem;
 using Territory = Ixritec.ApplicationLayer.Territories.Territory;

@@ -1,4 +1,3 @@
-using BLBase = Ixritec.BusinessLayer.Base;
 using BlCustomers = Ixritec.BusinessLayer.Customers;
 
 namespace Ixritec.ApplicationLayer.Customers

@@ -4,14 +4,10 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using VA = Ixritec.ApplicationLayer.Users;
-using VAL = Ixritec.ApplicationLayer.Location;
 using VAS = Ixritec.ApplicationLayer.SalesTeams;
 using VAF = Ixritec.ApplicationLayer.Forms;
 using VAC = Ixritec.ApplicationLayer.Codelists;
-using VAI = Ixritec.ApplicationLayer.Images;
 using VAD = Ixritec.ApplicationLayer.Documents;
-using VAV = Ixritec.ApplicationLayer.Visits;
-using VACC = Ixritec.ApplicationLayer.Core.Context;
 using VABL = Ixritec.BusinessLayer;
 using VABLC = Ixritec.BusinessLayer.Customers;
 using VACR = Ixritec.ApplicationLayer.Core.Attributes;

@@ -1,5 +1,4 @@
 using System;
-using Ixritec.ApplicationLayer.Core.Settings;
 using DalleZo.Core.Interfaces.IO;
 using System.Linq;
 using System.Threading.Tasks;

@@ -8,7 +8,6 @@ using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Users;
-using Ixritec.BusinessLayer.Utilities;
 
 namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
 {

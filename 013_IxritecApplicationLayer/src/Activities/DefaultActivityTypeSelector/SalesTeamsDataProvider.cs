@@ -28,7 +28,7 @@ namespace Ixritec.ApplicationLayer.Activities.DefaultActivityTypeSelector
         /// </summary>
         private IEnumerable<ApplicationLayer.SalesTeams.SalesTeam> _userCustomerSalesTeams;
 
-        public IEnumerable<Core.Interfaces.DataSources.ICodelistItem> GetAllAvailableActivityTypes()
+        public IEnumerable<ICodelistItem> GetAllAvailableActivityTypes()
         {
             IEnumerable<ApplicationLayer.SalesTeams.SalesTeam> salesTeams = GetSalesTeamsForUserAndCustomer();
             // The available activity types are limited to those the presenter returns for the
@@ -37,7 +37,7 @@ namespace Ixritec.ApplicationLayer.Activities.DefaultActivityTypeSelector
             return activityTypes;
         }
 
-        public IEnumerable<Core.Interfaces.DataSources.ISalesTeam> GetAvailableSalesTeams()
+        public IEnumerable<ISalesTeam> GetAvailableSalesTeams()
         {
             return GetSalesTeamsForUserAndCustomer();
         }
@@ -53,14 +53,14 @@ namespace Ixritec.ApplicationLayer.Activities.DefaultActivityTypeSelector
             return _userCustomerSalesTeams;
         }
 
-        public Core.Interfaces.DataSources.ISalesTeam GetDefaultSalesTeam()
+        public ISalesTeam GetDefaultSalesTeam()
         {
             // A new wrapper is built on each call, so the selector's match against the shared
             // teams depends on SalesTeam.Equals rather than on object identity.
             return new ApplicationLayer.SalesTeams.SalesTeam(_user.BlUser.DefaultSalesTeam);
         }
 
-        public Core.Interfaces.DataSources.ICodelistItem GetSalesTeamDefaultActivityType(Core.Interfaces.DataSources.ISalesTeam salesTeam)
+        public ICodelistItem GetSalesTeamDefaultActivityType(ISalesTeam salesTeam)
         {
             // The cast assumes the team came from this provider, since only ApplicationLayer
             // SalesTeam instances are handled here.

@@ -1,9 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.Attributes;
-using Ixritec.ApplicationLayer.Core.Cache.Multidimensional;
-using Ixritec.ApplicationLayer.Core.Resources;
-using Ixritec.ApplicationLayer.Infrastructure.Localization;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.SalesTeams;

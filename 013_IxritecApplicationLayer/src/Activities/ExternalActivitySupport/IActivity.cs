@@ -2,7 +2,6 @@ using Ixritec.ApplicationLayer.Infrastructure;
 using Ixritec.BusinessLayer;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Codelists;
-using Ixritec.BusinessLayer.RepositoryStorage;
 using System;
 using System.Threading.Tasks;
 

@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
-using Ixritec.ApplicationLayer.Common;
-using Ixritec.ApplicationLayer.Common.ValueTypes;
 using Ixritec.ApplicationLayer.Contracts;
 using Ixritec.ApplicationLayer.Core.Filters;
 

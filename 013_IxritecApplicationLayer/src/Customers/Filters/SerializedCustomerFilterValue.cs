@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using System.Linq;
 using Newtonsoft.Json;
 
-using Ixritec.ApplicationLayer.GenInfos;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Recommendations;
 
