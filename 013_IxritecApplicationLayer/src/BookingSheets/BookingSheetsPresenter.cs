@@ -9,7 +9,6 @@ using Ixritec.ApplicationLayer.BookingSheets.Order;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using Ixritec.ApplicationLayer.Core.Domain;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Users;

@@ -5,8 +5,6 @@ using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Attributes;
-using Ixritec.ApplicationLayer.Core.Extensions;
-using Ixritec.ApplicationLayer.Core.ExtensionUtilities;
 using Ixritec.ApplicationLayer.SalesTeams;
 using Ixritec.ApplicationLayer.Territories;
 

@@ -1,7 +1,6 @@
 using System;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core.Attributes;
-using Ixritec.ApplicationLayer.Core.Extensions;
 using Ixritec.ApplicationLayer.SalesTeams;
 
 namespace Ixritec.ApplicationLayer.Budgets

@@ -19,7 +19,6 @@ using Ixritec.ApplicationLayer.SalesTeams;
 using Ixritec.ApplicationLayer.Documents.Orders;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Codelists;
-using Ixritec.ApplicationLayer.Groups;
 using Ixritec.ApplicationLayer.Core.ColorPalettes;
 
 namespace Ixritec.ApplicationLayer.Campaigns

@@ -14,7 +14,6 @@ using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.PrimaryKeys;
 using Ixritec.BusinessLayer.Infrastructure.Exceptions;
-using Ixritec.BusinessLayer.Infrastructure.Extensions;
 
 namespace Ixritec.ApplicationLayer.Campaigns
 {

@@ -3,12 +3,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Attributes;
-using Ixritec.ApplicationLayer.Core.Exceptions;
 using Ixritec.ApplicationLayer.Documents.Orders;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Documents.Orders;
-using Ixritec.BusinessLayer.Modules;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Campaigns

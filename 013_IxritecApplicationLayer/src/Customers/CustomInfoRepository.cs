@@ -11,6 +11,7 @@ using Ixritec.ApplicationLayer.SalesTeams;
 using Ixritec.ApplicationLayer.Users;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.GeneralInfo;
+using GenInfoType = Ixritec.BusinessLayer.GeneralInfo.GenInfoType;
 
 namespace Ixritec.ApplicationLayer.Customers
 {
@@ -75,8 +76,8 @@ namespace Ixritec.ApplicationLayer.Customers
                         // configured type. Only the decimal-typed parameter marks the line as
                         // filled; the description variant replaces the placeholder but leaves the
                         // flag as it was.
-                        case CustomerInfoParameterType.GenInfoOfTypeDescription:
-                        case CustomerInfoParameterType.GenInfoOfTypeDecimal:
+                        case CustomerInfoParameterType.BuiltInValueGenInfoLabel:
+                        case CustomerInfoParameterType.BuiltInValueGenInfoValue:
                             {
                                 var geninfoParameter = (CustomerInfoGenInfoParameter)parameter;
                                 // The lookup runs again for every gen-info parameter, even when
@@ -89,7 +90,7 @@ namespace Ixritec.ApplicationLayer.Customers
                                 valueIsFilled = replace.Item2;
                             }
                             break;
-                        case CustomerInfoParameterType.CustomParameter:
+                        case CustomerInfoParameterType.CustomValue:
                             // Custom values come from the session's current user, not from the
                             // user argument of this method.
                             var customerInfoCustomParameter = (CustomerInfoCustomParameter)parameter;
@@ -195,7 +196,7 @@ namespace Ixritec.ApplicationLayer.Customers
             {
                 // The description variant inserts the gen-info's description, not its answer, and
                 // does not touch the filled flag.
-                if (parameterType.Equals(CustomerInfoParameterType.GenInfoOfTypeDescription))
+                if (parameterType.Equals(CustomerInfoParameterType.BuiltInValueGenInfoLabel))
                 {
                     customerInfoText = ReplaceMacro(customerInfoText, macroId, geninfo.Description);
                 }
@@ -275,47 +276,47 @@ namespace Ixritec.ApplicationLayer.Customers
             {
                 // Labels fill in captions only. They never mark a line as filled, so a line needs
                 // at least one value placeholder to be shown.
-                case CustomerInfoParameterType.Codelist1Label:
-                case CustomerInfoParameterType.Codelist2Label:
-                case CustomerInfoParameterType.Codelist3Label:
-                case CustomerInfoParameterType.Codelist4Label:
-                case CustomerInfoParameterType.Codelist5Label:
-                case CustomerInfoParameterType.Codelist6Label:
-                case CustomerInfoParameterType.Codelist7Label:
-                case CustomerInfoParameterType.Codelist8Label:
-                case CustomerInfoParameterType.Codelist9Label:
-                case CustomerInfoParameterType.Codelist10Label:
-                case CustomerInfoParameterType.Codelist11Label:
-                case CustomerInfoParameterType.Codelist12Label:
-                case CustomerInfoParameterType.TextField1Label:
-                case CustomerInfoParameterType.IntegerField1Label:
-                case CustomerInfoParameterType.DecimalField1Label:
-                case CustomerInfoParameterType.TextField2Label:
-                case CustomerInfoParameterType.IntegerField2Label:
-                case CustomerInfoParameterType.DecimalField2Label:
-                case CustomerInfoParameterType.STCodelist1Label:
-                case CustomerInfoParameterType.STCodelist2Label:
-                case CustomerInfoParameterType.STCodelist3Label:
-                case CustomerInfoParameterType.STCodelist4Label:
-                case CustomerInfoParameterType.STCodelist5Label:
-                case CustomerInfoParameterType.STCodelist6Label:
-                case CustomerInfoParameterType.STCodelist7Label:
-                case CustomerInfoParameterType.STCodelist8Label:
-                case CustomerInfoParameterType.STCodelist9Label:
-                case CustomerInfoParameterType.STCodelist10Label:
-                case CustomerInfoParameterType.STCodelist11Label:
-                case CustomerInfoParameterType.STCodelist12Label:
-                case CustomerInfoParameterType.STTextFieldLabel:
-                case CustomerInfoParameterType.STIntegerFieldLabel:
-                case CustomerInfoParameterType.STDecimalFieldLabel:
-                case CustomerInfoParameterType.STTextField2Label:
-                case CustomerInfoParameterType.STIntegerField2Label:
-                case CustomerInfoParameterType.STDecimalField2Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist1Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist2Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist3Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist4Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist5Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist6Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist7Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist8Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist9Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist10Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist11Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist12Label:
+                case CustomerInfoParameterType.BuiltInValueTReservedLabel:
+                case CustomerInfoParameterType.BuiltInValueLReservedLabel:
+                case CustomerInfoParameterType.BuiltInValueNReservedLabel:
+                case CustomerInfoParameterType.BuiltInValueTReserved2Label:
+                case CustomerInfoParameterType.BuiltInValueLReserved2Label:
+                case CustomerInfoParameterType.BuiltInValueNReserved2Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist1Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist2Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist3Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist4Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist5Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist6Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist7Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist8Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist9Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist10Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist11Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist12Label:
+                case CustomerInfoParameterType.BuiltInValueStTReservedLabel:
+                case CustomerInfoParameterType.BuiltInValueStLReservedLabel:
+                case CustomerInfoParameterType.BuiltInValueStNReservedLabel:
+                case CustomerInfoParameterType.BuiltInValueStTReserved2Label:
+                case CustomerInfoParameterType.BuiltInValueStLReserved2Label:
+                case CustomerInfoParameterType.BuiltInValueStNReserved2Label:
                     {
                         result = ReplaceMacro(result, macroId, await GetLabelAsync(parameterType));
                         break;
                     }
-                case CustomerInfoParameterType.Codelist1Value:
+                case CustomerInfoParameterType.BuiltInValueCodelist1Value:
                     {
                         // A codelist value counts as filled when the codelist entry exists, even
                         // if its Value text is null or empty.
@@ -325,7 +326,7 @@ namespace Ixritec.ApplicationLayer.Customers
                         valueIsFilled = codelist1Value != null || valueIsFilled;
                     }
                     break;
-                case CustomerInfoParameterType.Codelist2Value:
+                case CustomerInfoParameterType.BuiltInValueCodelist2Value:
                     {
                         var codelist2Value = await _customer.GetCodelist2ValueAsync();
 
@@ -333,7 +334,7 @@ namespace Ixritec.ApplicationLayer.Customers
                         valueIsFilled = codelist2Value != null || valueIsFilled;
                     }
                     break;
-                case CustomerInfoParameterType.Codelist3Value:
+                case CustomerInfoParameterType.BuiltInValueCodelist3Value:
                     {
                         var codelist3Value = await _customer.GetCodelist3ValueAsync();
 
@@ -341,7 +342,7 @@ namespace Ixritec.ApplicationLayer.Customers
                         valueIsFilled = codelist3Value != null || valueIsFilled;
                     }
                     break;
-                case CustomerInfoParameterType.Codelist4Value:
+                case CustomerInfoParameterType.BuiltInValueCodelist4Value:
                     {
                         var codelist4Value = await _customer.GetCodelist4ValueAsync();
 
@@ -349,7 +350,7 @@ namespace Ixritec.ApplicationLayer.Customers
                         valueIsFilled = codelist4Value != null || valueIsFilled;
                     }
                     break;
-                case CustomerInfoParameterType.Codelist5Value:
+                case CustomerInfoParameterType.BuiltInValueCodelist5Value:
                     {
                         var codelist5Value = await _customer.GetCodelist5ValueAsync();
 
@@ -357,7 +358,7 @@ namespace Ixritec.ApplicationLayer.Customers
                         valueIsFilled = codelist5Value != null || valueIsFilled;
                     }
                     break;
-                case CustomerInfoParameterType.Codelist6Value:
+                case CustomerInfoParameterType.BuiltInValueCodelist6Value:
                     {
                         var codelist6Value = await _customer.GetCodelist6ValueAsync();
 
@@ -365,7 +366,7 @@ namespace Ixritec.ApplicationLayer.Customers
                         valueIsFilled = codelist6Value != null || valueIsFilled;
                     }
                     break;
-                case CustomerInfoParameterType.Codelist7Value:
+                case CustomerInfoParameterType.BuiltInValueCodelist7Value:
                     {
                         var codelist7Value = await _customer.GetCodelist7ValueAsync();
 
@@ -373,7 +374,7 @@ namespace Ixritec.ApplicationLayer.Customers
                         valueIsFilled = codelist7Value != null || valueIsFilled;
                     }
                     break;
-                case CustomerInfoParameterType.Codelist8Value:
+                case CustomerInfoParameterType.BuiltInValueCodelist8Value:
                     {
                         var codelist8Value = await _customer.GetCodelist8ValueAsync();
 
@@ -381,7 +382,7 @@ namespace Ixritec.ApplicationLayer.Customers
                         valueIsFilled = codelist8Value != null || valueIsFilled;
                     }
                     break;
-                case CustomerInfoParameterType.Codelist9Value:
+                case CustomerInfoParameterType.BuiltInValueCodelist9Value:
                     {
                         var codelist9Value = await _customer.GetCodelist9ValueAsync();
 
@@ -389,7 +390,7 @@ namespace Ixritec.ApplicationLayer.Customers
                         valueIsFilled = codelist9Value != null || valueIsFilled;
                     }
                     break;
-                case CustomerInfoParameterType.Codelist10Value:
+                case CustomerInfoParameterType.BuiltInValueCodelist10Value:
                     {
                         var codelist10Value = await _customer.GetCodelist10ValueAsync();
 
@@ -397,7 +398,7 @@ namespace Ixritec.ApplicationLayer.Customers
                         valueIsFilled = codelist10Value != null || valueIsFilled;
                     }
                     break;
-                case CustomerInfoParameterType.Codelist11Value:
+                case CustomerInfoParameterType.BuiltInValueCodelist11Value:
                     {
                         var codelist11Value = await _customer.GetCodelist11ValueAsync();
 
@@ -405,7 +406,7 @@ namespace Ixritec.ApplicationLayer.Customers
                         valueIsFilled = codelist11Value != null || valueIsFilled;
                     }
                     break;
-                case CustomerInfoParameterType.Codelist12Value:
+                case CustomerInfoParameterType.BuiltInValueCodelist12Value:
                     {
                         var codelist12Value = await _customer.GetCodelist12ValueAsync();
 
@@ -413,13 +414,13 @@ namespace Ixritec.ApplicationLayer.Customers
                         valueIsFilled = codelist12Value != null || valueIsFilled;
                     }
                     break;
-                case CustomerInfoParameterType.TextField1:
+                case CustomerInfoParameterType.BuiltInValueTReservedValue:
                     // Text fields count as filled whenever they are not null, so an empty string
                     // still counts.
                     result = ReplaceMacro(result, macroId, _customer.TextField1);
                     valueIsFilled = _customer.TextField1 != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.IntegerField1:
+                case CustomerInfoParameterType.BuiltInValueLReservedValue:
                     // The cast is reached only after the null check, so a null field inserts an
                     // empty string instead of throwing.
                     result = ReplaceMacro(result, macroId,
@@ -428,111 +429,111 @@ namespace Ixritec.ApplicationLayer.Customers
                             : null);
                     valueIsFilled = _customer.IntegerField1 != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.DecimalField1:
+                case CustomerInfoParameterType.BuiltInValueNReservedValue:
                     result = ReplaceMacro(result, macroId,
                         _customer.DecimalField1 != null
                             ? customInfoFormater.GetValueForReserved((decimal)_customer.DecimalField1)
                             : null);
                     valueIsFilled = _customer.DecimalField1 != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.TextField2:
+                case CustomerInfoParameterType.BuiltInValueTReserved2Value:
                     result = ReplaceMacro(result, macroId, _customer.TextField2);
                     valueIsFilled = _customer.TextField2 != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.IntegerField2:
+                case CustomerInfoParameterType.BuiltInValueLReserved2Value:
                     result = ReplaceMacro(result, macroId,
                         _customer.IntegerField2 != null
                             ? customInfoFormater.GetValueForReserved((int)_customer.IntegerField2)
                             : null);
                     valueIsFilled = _customer.IntegerField2 != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.DecimalField2:
+                case CustomerInfoParameterType.BuiltInValueNReserved2Value:
                     result = ReplaceMacro(result, macroId,
                         _customer.DecimalField2 != null
                             ? customInfoFormater.GetValueForReserved((decimal)_customer.DecimalField2)
                             : null);
                     valueIsFilled = _customer.DecimalField2 != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STCodelist1Value:
+                case CustomerInfoParameterType.BuiltInValueStCodelist1Value:
                     // ST codelist values follow the same rule as customer codelists, but read from
                     // the sales-team data loaded once in GetCustomInfoAsync.
                     result = ReplaceMacro(result, macroId, customerStData.STCodelist1Value?.Value);
                     valueIsFilled = customerStData.STCodelist1Value != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STCodelist2Value:
+                case CustomerInfoParameterType.BuiltInValueStCodelist2Value:
                     result = ReplaceMacro(result, macroId, customerStData.STCodelist2Value?.Value);
                     valueIsFilled = customerStData.STCodelist2Value != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STCodelist3Value:
+                case CustomerInfoParameterType.BuiltInValueStCodelist3Value:
                     result = ReplaceMacro(result, macroId, customerStData.STCodelist3Value?.Value);
                     valueIsFilled = customerStData.STCodelist3Value != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STCodelist4Value:
+                case CustomerInfoParameterType.BuiltInValueStCodelist4Value:
                     result = ReplaceMacro(result, macroId, customerStData.STCodelist4Value?.Value);
                     valueIsFilled = customerStData.STCodelist4Value != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STCodelist5Value:
+                case CustomerInfoParameterType.BuiltInValueStCodelist5Value:
                     result = ReplaceMacro(result, macroId, customerStData.STCodelist5Value?.Value);
                     valueIsFilled = customerStData.STCodelist5Value != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STCodelist6Value:
+                case CustomerInfoParameterType.BuiltInValueStCodelist6Value:
                     result = ReplaceMacro(result, macroId, customerStData.STCodelist6Value?.Value);
                     valueIsFilled = customerStData.STCodelist6Value != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STCodelist7Value:
+                case CustomerInfoParameterType.BuiltInValueStCodelist7Value:
                     result = ReplaceMacro(result, macroId, customerStData.STCodelist7Value?.Value);
                     valueIsFilled = customerStData.STCodelist7Value != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STCodelist8Value:
+                case CustomerInfoParameterType.BuiltInValueStCodelist8Value:
                     result = ReplaceMacro(result, macroId, customerStData.STCodelist8Value?.Value);
                     valueIsFilled = customerStData.STCodelist8Value != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STCodelist9Value:
+                case CustomerInfoParameterType.BuiltInValueStCodelist9Value:
                     result = ReplaceMacro(result, macroId, customerStData.STCodelist9Value?.Value);
                     valueIsFilled = customerStData.STCodelist9Value != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STCodelist10Value:
+                case CustomerInfoParameterType.BuiltInValueStCodelist10Value:
                     result = ReplaceMacro(result, macroId, customerStData.STCodelist10Value?.Value);
                     valueIsFilled = customerStData.STCodelist10Value != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STCodelist11Value:
+                case CustomerInfoParameterType.BuiltInValueStCodelist11Value:
                     result = ReplaceMacro(result, macroId, customerStData.STCodelist11Value?.Value);
                     valueIsFilled = customerStData.STCodelist11Value != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STCodelist12Value:
+                case CustomerInfoParameterType.BuiltInValueStCodelist12Value:
                     result = ReplaceMacro(result, macroId, customerStData.STCodelist12Value?.Value);
                     valueIsFilled = customerStData.STCodelist12Value != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STTextField:
+                case CustomerInfoParameterType.BuiltInValueStTReservedValue:
                     result = ReplaceMacro(result, macroId, customerStData.STTextField);
                     valueIsFilled = customerStData.STTextField != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STIntegerField:
+                case CustomerInfoParameterType.BuiltInValueStLReservedValue:
                     result = ReplaceMacro(result, macroId,
                         customerStData.STIntegerField != null
                             ? customInfoFormater.GetValueForReserved((int)customerStData.STIntegerField)
                             : null);
                     valueIsFilled = customerStData.STIntegerField != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STDecimalField:
+                case CustomerInfoParameterType.BuiltInValueStNReservedValue:
                     result = ReplaceMacro(result, macroId,
                         customerStData.STDecimalField != null
                             ? customInfoFormater.GetValueForReserved((decimal)customerStData.STDecimalField)
                             : null);
                     valueIsFilled = customerStData.STDecimalField != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STTextField2:
+                case CustomerInfoParameterType.BuiltInValueStTReserved2Value:
                     result = ReplaceMacro(result, macroId, customerStData.STTextField2);
                     valueIsFilled = customerStData.STTextField2 != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STIntegerField2:
+                case CustomerInfoParameterType.BuiltInValueStLReserved2Value:
                     result = ReplaceMacro(result, macroId,
                         customerStData.STIntegerField2 != null
                             ? customInfoFormater.GetValueForReserved((int)customerStData.STIntegerField2)
                             : null);
                     valueIsFilled = customerStData.STIntegerField2 != null || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.STDecimalField2:
+                case CustomerInfoParameterType.BuiltInValueStNReserved2Value:
                     result = ReplaceMacro(result, macroId,
                         customerStData.STDecimalField2 != null
                             ? customInfoFormater.GetValueForReserved((decimal)customerStData.STDecimalField2)
@@ -542,52 +543,52 @@ namespace Ixritec.ApplicationLayer.Customers
                 // Block and type flags insert the formatter's caption only when the flag is true.
                 // When it is false, the placeholder is removed and the line is not marked as
                 // filled by this parameter.
-                case CustomerInfoParameterType.IsActivityBlocked:
+                case CustomerInfoParameterType.BuiltInValueActivityBlock:
                     // Activity, credit and wholesaler flags are read from the customer, while the
                     // others come from the sales-team data.
                     result = ReplaceMacro(result, macroId, _customer.IsActivityBlocked ? customInfoFormater.ActivityBlock : null);
                     valueIsFilled = _customer.IsActivityBlocked || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.HasOrdersBlocked:
+                case CustomerInfoParameterType.BuiltInValueDocumentBlock:
                     result = ReplaceMacro(result, macroId, customerStData.HasOrdersBlocked ? customInfoFormater.DocumentBlock : null);
                     valueIsFilled = customerStData.HasOrdersBlocked || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.IsCreditBlocked:
+                case CustomerInfoParameterType.BuiltInValueCreditBlock:
                     result = ReplaceMacro(result, macroId, _customer.IsCreditBlocked ? customInfoFormater.CreditBlock : null);
                     valueIsFilled = _customer.IsCreditBlocked || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.IsCashPaymentOnly:
+                case CustomerInfoParameterType.BuiltInValueCashOnly:
                     result = ReplaceMacro(result, macroId, customerStData.IsCashPaymentOnly ? customInfoFormater.CashOnly : null);
                     valueIsFilled = customerStData.IsCashPaymentOnly || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.IsUsingHardListing:
+                case CustomerInfoParameterType.BuiltInValueHardListing:
                     result = ReplaceMacro(result, macroId, customerStData.IsUsingHardListing ? customInfoFormater.HardListing : null);
                     valueIsFilled = customerStData.IsUsingHardListing || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.IsUsingSoftListing:
+                case CustomerInfoParameterType.BuiltInValueSoftListing:
                     result = ReplaceMacro(result, macroId, customerStData.IsUsingSoftListing ? customInfoFormater.SoftListing : null);
                     valueIsFilled = customerStData.IsUsingSoftListing || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.IsWholesaler:
+                case CustomerInfoParameterType.BuiltInValueWholesaler:
                     result = ReplaceMacro(result, macroId, _customer.IsWholesaler ? customInfoFormater.Wholesaler : null);
                     valueIsFilled = _customer.IsWholesaler || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.IsUsingAggregatedInvoices:
+                case CustomerInfoParameterType.BuiltInValueAggregateInvoice:
                     result = ReplaceMacro(result, macroId, customerStData.IsUsingAggregatedInvoices ? customInfoFormater.AggregateInvoice : null);
                     valueIsFilled = customerStData.IsUsingAggregatedInvoices || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.IsIndirect:
+                case CustomerInfoParameterType.BuiltInValueIndirect:
                     result = ReplaceMacro(result, macroId, customerStData.IsIndirect ? customInfoFormater.Indirect : null);
                     valueIsFilled = customerStData.IsIndirect || valueIsFilled;
                     break;
-                case CustomerInfoParameterType.IsProspect:
+                case CustomerInfoParameterType.BuiltInValueProspect:
                     result = ReplaceMacro(result, macroId, customerStData.IsProspect ? customInfoFormater.Prospect : null);
                     valueIsFilled = customerStData.IsProspect || valueIsFilled;
                     break;
                 // This parameter always marks the line as filled. It replaces the whole text with
                 // a date sentence, dropping the template and any placeholders already filled.
                 // Later parameters in the same item then work on that sentence.
-                case CustomerInfoParameterType.NextPlanedActivity:
+                case CustomerInfoParameterType.BuiltInValueLastVisitDate:
                 {
                     valueIsFilled = true;
                     DateTime? nextPlannedActivityDate = null;
@@ -599,7 +600,7 @@ namespace Ixritec.ApplicationLayer.Customers
                     // through to the last-visit lookup in the same way as a missing next activity.
                     if (
                         plannedResult.Type ==
-                        Activities.RequestActivityServiceResult<Activities.CustomerActivity>.ResultType.Success &&
+                        Activities.RequestActivityServiceResultType.Successful &&
                         plannedResult.Value != null)
                     {
                         var nextPlannedActivity = plannedResult.Value;
@@ -650,112 +651,112 @@ namespace Ixritec.ApplicationLayer.Customers
 
             switch (parameterLabelType)
             {
-                case CustomerInfoParameterType.Codelist1Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist1Label:
                     result = _customerCodelistsPresenter.Codelist1Label;
                     break;
-                case CustomerInfoParameterType.Codelist2Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist2Label:
                     result = _customerCodelistsPresenter.Codelist2Label;
                     break;
-                case CustomerInfoParameterType.Codelist3Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist3Label:
                     result = _customerCodelistsPresenter.Codelist3Label;
                     break;
-                case CustomerInfoParameterType.Codelist4Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist4Label:
                     result = _customerCodelistsPresenter.Codelist4Label;
                     break;
-                case CustomerInfoParameterType.Codelist5Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist5Label:
                     result = _customerCodelistsPresenter.Codelist5Label;
                     break;
-                case CustomerInfoParameterType.Codelist6Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist6Label:
                     result = _customerCodelistsPresenter.Codelist6Label;
                     break;
-                case CustomerInfoParameterType.Codelist7Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist7Label:
                     result = _customerCodelistsPresenter.Codelist7Label;
                     break;
-                case CustomerInfoParameterType.Codelist8Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist8Label:
                     result = _customerCodelistsPresenter.Codelist8Label;
                     break;
-                case CustomerInfoParameterType.Codelist9Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist9Label:
                     result = _customerCodelistsPresenter.Codelist9Label;
                     break;
-                case CustomerInfoParameterType.Codelist10Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist10Label:
                     result = _customerCodelistsPresenter.Codelist10Label;
                     break;
-                case CustomerInfoParameterType.Codelist11Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist11Label:
                     result = _customerCodelistsPresenter.Codelist11Label;
                     break;
-                case CustomerInfoParameterType.Codelist12Label:
+                case CustomerInfoParameterType.BuiltInValueCodelist12Label:
                     result = _customerCodelistsPresenter.Codelist12Label;
                     break;
-                case CustomerInfoParameterType.TextField1Label:
+                case CustomerInfoParameterType.BuiltInValueTReservedLabel:
                     result = _customerCodelistsPresenter.TextField1Label;
                     break;
-                case CustomerInfoParameterType.IntegerField1Label:
+                case CustomerInfoParameterType.BuiltInValueLReservedLabel:
                     result = _customerCodelistsPresenter.IntegerField1Label;
                     break;
-                case CustomerInfoParameterType.DecimalField1Label:
+                case CustomerInfoParameterType.BuiltInValueNReservedLabel:
                     result = _customerCodelistsPresenter.DecimalField1Label;
                     break;
-                case CustomerInfoParameterType.TextField2Label:
+                case CustomerInfoParameterType.BuiltInValueTReserved2Label:
                     result = _customerCodelistsPresenter.TextField2Label;
                     break;
-                case CustomerInfoParameterType.IntegerField2Label:
+                case CustomerInfoParameterType.BuiltInValueLReserved2Label:
                     result = _customerCodelistsPresenter.IntegerField2Label;
                     break;
-                case CustomerInfoParameterType.DecimalField2Label:
+                case CustomerInfoParameterType.BuiltInValueNReserved2Label:
                     result = _customerCodelistsPresenter.DecimalField2Label;
                     break;
-                case CustomerInfoParameterType.STCodelist1Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist1Label:
                     result = _customerCodelistsPresenter.STCodelist1Label;
                     break;
-                case CustomerInfoParameterType.STCodelist2Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist2Label:
                     result = _customerCodelistsPresenter.STCodelist2Label;
                     break;
-                case CustomerInfoParameterType.STCodelist3Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist3Label:
                     result = _customerCodelistsPresenter.STCodelist3Label;
                     break;
-                case CustomerInfoParameterType.STCodelist4Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist4Label:
                     result = _customerCodelistsPresenter.STCodelist4Label;
                     break;
-                case CustomerInfoParameterType.STCodelist5Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist5Label:
                     result = _customerCodelistsPresenter.STCodelist5Label;
                     break;
-                case CustomerInfoParameterType.STCodelist6Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist6Label:
                     result = _customerCodelistsPresenter.STCodelist6Label;
                     break;
-                case CustomerInfoParameterType.STCodelist7Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist7Label:
                     result = _customerCodelistsPresenter.STCodelist7Label;
                     break;
-                case CustomerInfoParameterType.STCodelist8Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist8Label:
                     result = _customerCodelistsPresenter.STCodelist8Label;
                     break;
-                case CustomerInfoParameterType.STCodelist9Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist9Label:
                     result = _customerCodelistsPresenter.STCodelist9Label;
                     break;
-                case CustomerInfoParameterType.STCodelist10Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist10Label:
                     result = _customerCodelistsPresenter.STCodelist10Label;
                     break;
-                case CustomerInfoParameterType.STCodelist11Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist11Label:
                     result = _customerCodelistsPresenter.STCodelist11Label;
                     break;
-                case CustomerInfoParameterType.STCodelist12Label:
+                case CustomerInfoParameterType.BuiltInValueStCodelist12Label:
                     result = _customerCodelistsPresenter.STCodelist12Label;
                     break;
-                case CustomerInfoParameterType.STTextFieldLabel:
+                case CustomerInfoParameterType.BuiltInValueStTReservedLabel:
                     result = _customerCodelistsPresenter.STTextFieldLabel;
                     break;
-                case CustomerInfoParameterType.STIntegerFieldLabel:
+                case CustomerInfoParameterType.BuiltInValueStLReservedLabel:
                     result = _customerCodelistsPresenter.STIntegerFieldLabel;
                     break;
-                case CustomerInfoParameterType.STDecimalFieldLabel:
+                case CustomerInfoParameterType.BuiltInValueStNReservedLabel:
                     result = _customerCodelistsPresenter.STDecimalFieldLabel;
                     break;
-                case CustomerInfoParameterType.STTextField2Label:
+                case CustomerInfoParameterType.BuiltInValueStTReserved2Label:
                     result = _customerCodelistsPresenter.STTextField2Label;
                     break;
-                case CustomerInfoParameterType.STIntegerField2Label:
+                case CustomerInfoParameterType.BuiltInValueStLReserved2Label:
                     result = _customerCodelistsPresenter.STIntegerField2Label;
                     break;
-                case CustomerInfoParameterType.STDecimalField2Label:
+                case CustomerInfoParameterType.BuiltInValueStNReserved2Label:
                     result = _customerCodelistsPresenter.STDecimalField2Label;
                     break;
 

@@ -9,7 +9,6 @@ using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Attributes;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;
-using Ixritec.ApplicationLayer.Infrastructure.Validations;
 using Ixritec.ApplicationLayer.SalesTeams;
 using Ixritec.BusinessLayer.Expenses;
 using Ixritec.BusinessLayer.Users;

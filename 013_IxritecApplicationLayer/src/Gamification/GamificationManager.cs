@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Ixritec.ApplicationLayer.Authentication;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Gamification.Components;
 using Ixritec.ApplicationLayer.Gamification.Filters;

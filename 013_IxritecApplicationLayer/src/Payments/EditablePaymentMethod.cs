@@ -1,5 +1,4 @@
 using System;
-using Ixritec.ApplicationLayer.Common;
 using Ixritec.BusinessLayer.Payments;
 
 namespace Ixritec.ApplicationLayer.Payments

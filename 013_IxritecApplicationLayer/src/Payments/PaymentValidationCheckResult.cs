@@ -1,5 +1,3 @@
-using Ixritec.BusinessLayer.Payments.Configurations;
-using Ixritec.BusinessLayer.Payments.Configurations.Exceptions;
 
 namespace Ixritec.ApplicationLayer.Payments
 {

@@ -9,8 +9,6 @@ using Ixritec.ApplicationLayer.SalesTeams;
 using Ixritec.BusinessLayer.Documents.Compensations;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Payments;
-using Ixritec.BusinessLayer.Payments.InOut;
-using Ixritec.BusinessLayer.Core;
 
 namespace Ixritec.ApplicationLayer.Payments
 {

@@ -5,7 +5,6 @@ using DalleZo.Core.Interfaces.Xml;
 using DalleZo.Core.Implementations.Xml;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using Ixritec.BusinessLayer.Core;
 using Ixritec.ApplicationLayer.Payments.Configuration;
 using Ixritec.ApplicationLayer.Payments.Configuration.ProductFilters;
 using Ixritec.BusinessLayer.Payments;

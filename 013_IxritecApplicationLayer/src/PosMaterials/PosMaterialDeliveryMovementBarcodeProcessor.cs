@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Barcodes;
-using Ixritec.ApplicationLayer.Infrastructure.DAL;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.PosMaterials

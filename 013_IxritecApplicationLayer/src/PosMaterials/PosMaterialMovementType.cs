@@ -1,4 +1,3 @@
-using Ixritec.ApplicationLayer.MovementsOfPosMaterial;
 using Ixritec.BusinessLayer.PosMaterials;
 
 namespace Ixritec.ApplicationLayer.PosMaterials

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
-using Ixritec.ApplicationLayer.Exceptions;
 using Ixritec.ApplicationLayer.Infrastructure.Printing;
 using Ixritec.ApplicationLayer.PrintTemplates;
-using Ixritec.BusinessLayer.Exceptions;
 using Ixritec.BusinessLayer.PosMaterials;
 
 namespace Ixritec.ApplicationLayer.PosMaterials

@@ -1,7 +1,4 @@
-using Ixritec.ApplicationLayer.Configurations.Fields;
 using Ixritec.ApplicationLayer.Core;
-using Ixritec.ApplicationLayer.Cultures;
-using Ixritec.ApplicationLayer.Localization;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Products

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Ixritec.BusinessLayer.Workplace;
 using Ixritec.ApplicationLayer.Core.Attributes;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using BlCashDeskOfTypeCash = Ixritec.BusinessLayer.ReceivablePayments.CashDeskOfTypeCash;

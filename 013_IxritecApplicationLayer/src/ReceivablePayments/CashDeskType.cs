@@ -1,6 +1,3 @@
-using Ixritec.ApplicationLayer.CellModels;
-using Ixritec.ApplicationLayer.Localization;
-using Ixritec.BusinessLayer.Finance;
 
 namespace Ixritec.ApplicationLayer.ReceivablePayments
 {

@@ -1,5 +1,3 @@
-using Ixritec.ApplicationLayer.CellModels;
-using Ixritec.BusinessLayer.Finance;
 using Ixritec.BusinessLayer.ReceivablePayments;
 
 namespace Ixritec.ApplicationLayer.ReceivablePayments

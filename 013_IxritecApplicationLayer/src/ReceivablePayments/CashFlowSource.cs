@@ -1,4 +1,3 @@
-using Ixritec.BusinessLayer.Finance;
 using Ixritec.BusinessLayer.ReceivablePayments;
 
 namespace Ixritec.ApplicationLayer.ReceivablePayments

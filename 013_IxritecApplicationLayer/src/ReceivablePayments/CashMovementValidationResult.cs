@@ -1,7 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.CompilerServices;
-using Ixritec.ApplicationLayer.Budgets.Objectives;
-using Ixritec.ApplicationLayer.Core.ControlProxies;
 using Ixritec.BusinessLayer.ReceivablePayments;
 
 namespace Ixritec.ApplicationLayer.ReceivablePayments

@@ -1,5 +1,4 @@
 using Ixritec.ApplicationLayer.Core.Presenters;
-using Ixritec.ApplicationLayer.CashFlow;
 using Ixritec.ApplicationLayer.Customers;
 using Customer = Ixritec.ApplicationLayer.Customers.Customer;
 

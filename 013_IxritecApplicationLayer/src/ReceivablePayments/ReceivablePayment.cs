@@ -9,14 +9,9 @@ using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Infrastructure;
 using Ixritec.ApplicationLayer.PrintTemplates;
 using Ixritec.ApplicationLayer.ReceivablePayments.Data;
-using Ixritec.ApplicationLayer.ReceivablePayments.Filters;
-using Ixritec.ApplicationLayer.ReceivablePayments.Infrastructure;
-using Ixritec.ApplicationLayer.ReceivablePayments.ReceivablePaymentItems;
-using Ixritec.ApplicationLayer.ReceivablePayments.ValidationResults;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.PrintTemplates;
 using Ixritec.BusinessLayer.ReceivablePayments;
-using Ixritec.BusinessLayer.ReceivablePayments.ReceivablePaymentItems;
 using Ixritec.BusinessLayer.Users;
 using ReceivablePaymentPrintTemplate = Ixritec.ApplicationLayer.PrintTemplates.ReceivablePaymentPrintTemplate;
 

@@ -1,4 +1,3 @@
-using Ixritec.BusinessLayer.OpenItems.Receivables;
 
 namespace Ixritec.ApplicationLayer.ReceivablePayments
 {

@@ -1,8 +1,6 @@
 using System;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core.Presenters;
-using Ixritec.ApplicationLayer.CustomerReminders;
-using Ixritec.ApplicationLayer.FormDefinitions;
 using Ixritec.ApplicationLayer.Statistics.Filters;
 using Ixritec.ApplicationLayer.Statistics.StatisticsDataRestrictions;
 using Ixritec.ApplicationLayer.Users;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using Ixritec.ApplicationLayer.Core.Contracts;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using BlProducts = Ixritec.BusinessLayer.Products;
 using BlWarehouses = Ixritec.BusinessLayer.Warehouses;

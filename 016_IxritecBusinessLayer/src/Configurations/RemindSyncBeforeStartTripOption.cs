@@ -20,5 +20,13 @@ namespace Ixritec.BusinessLayer.Configurations
         /// </summary>
         Forced = 8,
         ForcedSuccessful = 9,
+        OncePerDay = Today,
+        BeforeOneHour = OneHourFromLast,
+        BeforeTwoHours = TwoHoursFromLast,
+        BeforeThreeHours = ThreeHoursFromLast,
+        BeforeFourHours = FourHoursFromLast,
+        BeforeFiveHours = FiveHoursFromLast,
+        BeforeSixHours = SixHoursFromLast,
+        After12Hours = 10,
     }
 }

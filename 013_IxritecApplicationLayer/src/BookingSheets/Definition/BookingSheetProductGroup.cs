@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.BusinessLayer.BookingSheets.Definition;
-using Ixritec.ApplicationLayer.BookingSheets.Order.Adjustments.RebatesClaim;
 
 namespace Ixritec.ApplicationLayer.BookingSheets.Definition
 {

@@ -5,7 +5,6 @@ using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Attributes;
 using Ixritec.ApplicationLayer.Core.Presenters;
-using Ixritec.ApplicationLayer.User;
 using Ixritec.BusinessLayer.BookingSheets.Definition;
 using Ixritec.BusinessLayer.Customers;
 using System.Threading.Tasks;

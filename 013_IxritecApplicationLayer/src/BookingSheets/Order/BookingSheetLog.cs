@@ -1,6 +1,5 @@
 using Ixritec.ApplicationLayer.BookingSheets.Definition;
 using Ixritec.ApplicationLayer.Core.Attributes;
-using Ixritec.ApplicationLayer.BookingSheets.Presenter;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Activities;
 using Ixritec.BusinessLayer.BookingSheets.Definition;

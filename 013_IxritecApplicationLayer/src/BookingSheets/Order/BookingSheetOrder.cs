@@ -1,5 +1,4 @@
 using Ixritec.ApplicationLayer.BookingSheets.Definition;
-using Ixritec.ApplicationLayer.BookingSheets.Presenter;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Attributes;

@@ -11,7 +11,6 @@ using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport; 
 using Ixritec.ApplicationLayer.Core.Attributes;
-using Ixritec.ApplicationLayer.Core.Extensions;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Infrastructure;

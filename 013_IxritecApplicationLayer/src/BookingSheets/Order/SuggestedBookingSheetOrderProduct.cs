@@ -13,7 +13,6 @@ using Ixritec.ApplicationLayer.Core.Attributes;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Core.ProductBasket;
 using Ixritec.ApplicationLayer.Infrastructure;
-using Ixritec.ApplicationLayer.Infrastructure.Extensions;
 using Ixritec.ApplicationLayer.Products;
 using BlSuggestedBookingSheetOrderProduct = Ixritec.BusinessLayer.BookingSheets.Order.SuggestedBookingSheetOrderProduct;
 using BlBookingSheetOrderProduct = Ixritec.BusinessLayer.BookingSheets.Order.BookingSheetOrderProduct;

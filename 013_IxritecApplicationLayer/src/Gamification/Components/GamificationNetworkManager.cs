@@ -5,8 +5,6 @@ using System.Net;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using DalleZo.Core.Interfaces.NetworkCommunication;
-using Ixritec.ApplicationLayer.Core.Services;
-using Ixritec.ApplicationLayer.Core.Settings;
 using Ixritec.ApplicationLayer.Core.Sync;
 using Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Get;
 using Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Post;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using Ixritec.ApplicationLayer.Core.Extensions;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Gamification.Components;
 using Ixritec.ApplicationLayer.Gamification.Filters;

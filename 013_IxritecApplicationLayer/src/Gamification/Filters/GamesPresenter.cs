@@ -8,7 +8,6 @@ using Ixritec.ApplicationLayer.Documents.Orders;
 using Ixritec.ApplicationLayer.Forms;
 using Ixritec.ApplicationLayer.Gamification;
 using Ixritec.ApplicationLayer.Gamification.Components;
-using Ixritec.ApplicationLayer.Gamification.JournalFact;
 using Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Get;
 using Ixritec.ApplicationLayer.Gamification.Teams;
 using Ixritec.ApplicationLayer.Monitorings;

@@ -2,7 +2,6 @@ using DalleZo.Core.Interfaces.Xml;
 using DalleZo.Core.Implementations.Xml;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using Ixritec.BusinessLayer.Core;
 
 namespace Ixritec.ApplicationLayer.Payments.Configuration
 {

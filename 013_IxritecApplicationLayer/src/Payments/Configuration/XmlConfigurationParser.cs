@@ -1,7 +1,6 @@
 using DalleZo.Core.Interfaces.Xml;
 using DalleZo.Core.Implementations.Xml;
 using System.Collections.Generic;
-using Ixritec.BusinessLayer.Core;
 using Ixritec.ApplicationLayer.Payments.Configuration.ProductFilters;
 using System;
 

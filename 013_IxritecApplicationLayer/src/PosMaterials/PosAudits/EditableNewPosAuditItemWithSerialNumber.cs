@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Forms.Data;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;
-using Ixritec.ApplicationLayer.InstantMessages;
-using Ixritec.ApplicationLayer.Media;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.PosMaterials.PosAudits;
 using Ixritec.NetworkStorageHashing;

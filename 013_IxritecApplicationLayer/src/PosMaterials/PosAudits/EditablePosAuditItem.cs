@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using Ixritec.ApplicationLayer.Infrastructure.SerialNumbers;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Forms;
 using Ixritec.BusinessLayer.PosMaterials;

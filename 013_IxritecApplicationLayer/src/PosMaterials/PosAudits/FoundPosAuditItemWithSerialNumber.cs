@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;
-using Ixritec.ApplicationLayer.Infrastructure.SerialNumbers;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.PosMaterials.PosAudits;
 

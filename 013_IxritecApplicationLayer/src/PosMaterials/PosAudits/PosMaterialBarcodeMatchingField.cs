@@ -1,4 +1,3 @@
-using Ixritec.ApplicationLayer.Products.Entries;
 using PosMaterialBusinessLayer = Ixritec.BusinessLayer.PosMaterials;
 
 namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Barcodes;
 using Ixritec.BusinessLayer.Customers;
-using Ixritec.BusinessLayer.Exceptions;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.SalesTeams;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Barcodes;
-using Ixritec.BusinessLayer.Exceptions;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.ApplicationLayer.Core;
 

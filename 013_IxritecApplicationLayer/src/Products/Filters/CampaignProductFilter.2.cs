@@ -1,9 +1,6 @@
 using Ixritec.ApplicationLayer.Codelists;
-using Ixritec.ApplicationLayer.Configurations.Fields;
 using Ixritec.ApplicationLayer.Core.Logging;
-using Ixritec.ApplicationLayer.Localization;
 using Ixritec.ApplicationLayer.Products.Configurations;
-using Ixritec.ApplicationLayer.Products.Entries;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Products.Filters

@@ -1,4 +1,3 @@
-using Ixritec.ApplicationLayer.Localization;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Products.Filters

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Ixritec.BusinessLayer.Customers;
-using Ixritec.BusinessLayer.Exceptions;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.SalesTeams;
 

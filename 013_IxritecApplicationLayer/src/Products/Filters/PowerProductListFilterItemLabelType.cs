@@ -1,7 +1,4 @@
 using Ixritec.ApplicationLayer.Codelists;
-using Ixritec.ApplicationLayer.Configurations.Fields;
-using Ixritec.ApplicationLayer.Localization;
-using Ixritec.ApplicationLayer.Products.Entries;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Products.Filters

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Ixritec.ApplicationLayer.Exceptions;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Products.Filters

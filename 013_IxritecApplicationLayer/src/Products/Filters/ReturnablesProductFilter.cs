@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Filters;
-using Ixritec.ApplicationLayer.Localization;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Products.Filters

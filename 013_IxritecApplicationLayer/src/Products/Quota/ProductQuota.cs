@@ -2,7 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using Ixritec.ApplicationLayer.Groups;
 using Ixritec.ApplicationLayer.Territories;
 using Ixritec.BusinessLayer.Products.Quota;
 

@@ -1,5 +1,4 @@
 using System;
-using Ixritec.DataLayer;
 
 namespace Ixritec.ApplicationLayer.Statistics.Filters
 {

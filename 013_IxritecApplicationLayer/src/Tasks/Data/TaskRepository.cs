@@ -8,7 +8,6 @@ using Ixritec.ApplicationLayer.Core.Security;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Forms;
 using Ixritec.ApplicationLayer.Monitorings;
-using Ixritec.ApplicationLayer.Tasks.CustomTasks;
 using Ixritec.BusinessLayer.BookingSheets.Definition;
 using Ixritec.BusinessLayer.Tasks;
 using BlFormDefinition = Ixritec.BusinessLayer.Forms.FormDefinition;

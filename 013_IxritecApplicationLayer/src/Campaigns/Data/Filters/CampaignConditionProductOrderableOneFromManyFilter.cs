@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Ixritec.ApplicationLayer.Data.Filters;
 using Ixritec.ApplicationLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Campaigns;
-using Ixritec.BusinessLayer.DataClasses.Filters;
 
 namespace Ixritec.ApplicationLayer.Campaigns.Data.Filters
 {

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System;
 using Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Config;
-using Ixritec.ApplicationLayer.Gamification.KPIDataConfig;
 
 namespace Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Get
 {

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using Ixritec.ApplicationLayer.Gamification.Utils;
 
 namespace Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Get
 {

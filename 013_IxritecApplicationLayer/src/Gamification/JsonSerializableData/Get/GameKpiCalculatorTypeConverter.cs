@@ -1,5 +1,4 @@
 using System;
-using Ixritec.ApplicationLayer.Gamification.Utils;
 
 namespace Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Get
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ixritec.ApplicationLayer.Gamification.Components;
-using Ixritec.BusinessLayer.Gamification.KPIFilter;
 
 namespace Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Get
 {

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Gamification.Components;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;
-using Ixritec.BusinessLayer.Gamification.Leaderboard;
 
 namespace Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Get
 {

@@ -1,9 +1,6 @@
 using Ixritec.ApplicationLayer.Codelists;
-using Ixritec.ApplicationLayer.Configurations.Fields;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Infrastructure;
-using Ixritec.ApplicationLayer.Localization;
-using Ixritec.ApplicationLayer.Payments.Configuration.Creator;
 using Ixritec.ApplicationLayer.Products.Configurations;
 using Ixritec.BusinessLayer.Products;
 

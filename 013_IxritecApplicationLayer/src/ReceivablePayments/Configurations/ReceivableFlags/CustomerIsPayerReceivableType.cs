@@ -1,5 +1,4 @@
 using Ixritec.ApplicationLayer.ReceivablePayments.Configurations.Xml;
-using Ixritec.BusinessLayer.OpenItems;
 
 namespace Ixritec.ApplicationLayer.ReceivablePayments.Configurations.ReceivableFlags
 {

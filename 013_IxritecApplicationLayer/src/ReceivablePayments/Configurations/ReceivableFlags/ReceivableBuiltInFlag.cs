@@ -1,5 +1,4 @@
 using System;
-using Ixritec.BusinessLayer.OpenItems;
 
 namespace Ixritec.ApplicationLayer.ReceivablePayments.Configurations.ReceivableFlags
 {
