@@ -26,7 +26,7 @@ namespace Ixritec.ApplicationLayer.Activities
 			{
 				var blCustomerActivity = ((CustomerActivity)activity).CustomerActivityBl.Copy();
 				SetNewActivityTimes(blCustomerActivity, activity.ActivityBl, destinationDay);
-				blCustomerActivity.Save(user, null);
+				blCustomerActivity.Save(user);
 				copiedActivity = new CustomerActivity(blCustomerActivity, removeFromFutureActivitiesList, null, null);
 				if (addToFutureActivitiesList != null)
 				{
@@ -60,8 +60,8 @@ namespace Ixritec.ApplicationLayer.Activities
 				// HTTP 401 means the session must log in again; every other status code is treated
 				// as a failed synchronization and logged as a warning.
 				resultType = ex.HttpStatusCode == UnauthorizedStatusCode
-					? RequestActivityServiceResultType.AuthenticationNeeded
-					: RequestActivityServiceResultType.DataSynchronizationFailed;
+					? RequestActivityServiceResultType.Unauthorized
+					: RequestActivityServiceResultType.ActivityServiceError;
 				await ApplicationSessionContext.Instance.Logger.LogWarningAsync($"ActivityService NetworkCommunicationException({ex.HttpStatusCode}) : {ex.Message}");
 			}
 			catch (InternetNotAvailableException)

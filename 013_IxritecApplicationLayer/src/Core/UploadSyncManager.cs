@@ -38,7 +38,7 @@ namespace Ixritec.ApplicationLayer.Core
                 {
                     if (await this.ExistsDataToUploadInDatabaseAsync())
                     {
-                        await backgroundSynchronization.SynchronizeAsync(SyncMode.UploadOnly);
+                        await backgroundSynchronization.SynchronizeAsync(SyncMode.AutomaticUploadOnly);
                     }
                     else if (await ExistsNotProcessedUploadPackageAsync())
                     {

@@ -395,7 +395,7 @@ namespace Ixritec.ApplicationLayer.WorkingDay
 				
 				if (isEnabledStartEndTripSync)
 				{
-					await backgroundSynchronization.SynchronizeAsync(Sync.Contract.SyncMode.SilentUser);
+					await backgroundSynchronization.SynchronizeAsync(Sync.Contract.SyncMode.AutomaticNormal);
 				}
 			}
 		}

@@ -10,5 +10,7 @@ namespace Ixritec.BusinessLayer.Configurations
         /// normal background sync
         /// </summary>
         Normal = 1,
+        Sync = Normal,
+        Both = 2,
     }
 }

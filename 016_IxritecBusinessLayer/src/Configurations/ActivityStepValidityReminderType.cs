@@ -17,5 +17,7 @@ namespace Ixritec.BusinessLayer.Configurations
         /// Always separately.
         /// </summary>
         Always = 100,
+        Off = Disabled,
+        ShowAlways = Always,
     }
 }

@@ -10,5 +10,7 @@ namespace Ixritec.BusinessLayer.Configurations
         AllByWifiOnly = 1,
         DataByAnyBlobsByWifi = 2,
         AllByAny = 3,
+        Off = Disabled,
+        NoSynchronization = Disabled,
     }
 }

@@ -8,5 +8,7 @@ namespace Ixritec.BusinessLayer.Configurations
         /// </summary>
         FollowBackgroundSynchronization = 0,
         ForceBackgroundSynchronization = 1,
+        Automatically = ForceBackgroundSynchronization,
+        OnlyAddedCustomers = 2,
     }
 }

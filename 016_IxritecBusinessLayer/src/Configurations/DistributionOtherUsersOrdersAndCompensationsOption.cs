@@ -9,5 +9,7 @@ namespace Ixritec.BusinessLayer.Configurations
         Territory = 0,
         Creator = 1,
         Customer = 2,
+        OnlyWhenDocumentsAreAllowedToBeEdited = 3,
+        HideOthersData = 4,
     }
 }

@@ -8,5 +8,10 @@ namespace Ixritec.BusinessLayer.Configurations
         No = 0,
         WifiOnly = 1,
         WifiAndData = 2,
+        None = No,
+        Wifi = WifiOnly,
+        WifiAndMobile = WifiAndData,
+        All = 3,
+        ReturnFromServerDirectly = 4,
     }
 }

@@ -8,5 +8,10 @@ namespace Ixritec.BusinessLayer.Configurations
         NoCars = 0,
         Free = 1,
         Mandatory = 2,
+        JourneyMandatory = Mandatory,
+        MandatoryTracking = Mandatory,
+        Driver = 3,
+        StartFromDriversLogModule = 4,
+        VisitBased = 5,
     }
 }

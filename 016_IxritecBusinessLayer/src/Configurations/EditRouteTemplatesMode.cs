@@ -8,5 +8,7 @@ namespace Ixritec.BusinessLayer.Configurations
         /// </summary>
         All = 0,
         OnlyCreator = 1,
+        Restricted = OnlyCreator,
+        AllSchedulesOnUndelivered = 2,
     }
 }

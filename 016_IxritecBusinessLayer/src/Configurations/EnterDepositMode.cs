@@ -10,5 +10,9 @@ namespace Ixritec.BusinessLayer.Configurations
         Both = 1,
         DuringTrip = 2,
         EndOfTrip = 3,
+        DayStartAndEnd = Both,
+        DayStart = DuringTrip,
+        DayEnd = EndOfTrip,
+        OrderOnly = 4,
     }
 }

@@ -8,5 +8,12 @@ namespace Ixritec.BusinessLayer.Configurations
         Classic = 0,
         QuickEntry = 1,
         OneCodeBase = 2,
+        Normal = Classic,
+        QuickOrder = QuickEntry,
+        Windows = OneCodeBase,
+        Quicksales = 3,
+        QuicksalesFromOverview = 4,
+        OrderSuggestion = 5,
+        MerchandisingPlacement = 6,
     }
 }

@@ -8,5 +8,8 @@ namespace Ixritec.BusinessLayer.Configurations
         NoInventory = 0,
         InventoryWithNoParLevels = 1,
         InventoryWithParLevels = 2,
+        VanInventoryOnly = InventoryWithNoParLevels,
+        VanInventoryAndSmartComments = InventoryWithParLevels,
+        AllocateInventoryAscendingRemainderQuantityFirst = 3,
     }
 }

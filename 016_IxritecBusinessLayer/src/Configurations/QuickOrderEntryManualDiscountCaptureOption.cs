@@ -7,5 +7,6 @@ namespace Ixritec.BusinessLayer.Configurations
         /// </summary>
         NoDiscountCapture = 0,
         DiscountCapture = 1,
+        SmartManualDiscountOnly = DiscountCapture,
     }
 }

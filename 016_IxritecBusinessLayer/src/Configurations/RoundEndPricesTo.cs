@@ -11,5 +11,9 @@ namespace Ixritec.BusinessLayer.Configurations
         Two = 2,
         Three = 3,
         Four = 4,
+        OneDecimal = One,
+        TwoDecimal = Two,
+        ThreeDecimal = Three,
+        FourDecimal = Four,
     }
 }

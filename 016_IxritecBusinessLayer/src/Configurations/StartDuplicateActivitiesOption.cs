@@ -8,5 +8,10 @@ namespace Ixritec.BusinessLayer.Configurations
         Disabled = 0,
         WarnButAllow = 1,
         ProhibitStarting = 2,
+        NoCheck = Disabled,
+        DoNothing = Disabled,
+        ErrorMessage = ProhibitStarting,
+        ShowError = ProhibitStarting,
+        AddNameAndTimeToTheActivity = 3,
     }
 }

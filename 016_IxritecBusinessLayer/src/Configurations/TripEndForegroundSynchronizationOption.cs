@@ -8,5 +8,7 @@ namespace Ixritec.BusinessLayer.Configurations
         Disabled = 0,
         Proposed = 1,
         Forced = 2,
+        Remind = Proposed,
+        Regular = 3,
     }
 }

@@ -311,17 +311,17 @@ namespace Ixritec.ApplicationLayer.Core.Sync
                         {
                             if (IsNetworkAvailableForData() && !_isStopped && _synchronizationEngine.ExistsNotProcessedAutomaticUploadPackage())
                             {
-                                ExistUploadPackages existUploadPackages = ExistUploadPackages.None;
+                                ExistUploadPackages existUploadPackages = ExistUploadPackages.No;
                                 await Task.Run(() => existUploadPackages = _synchronizationEngine.ExistsNotProcessedUploadPackage());
 
-                                if (existUploadPackages != ExistUploadPackages.None)
+                                if (existUploadPackages != ExistUploadPackages.No)
                                 {
                                     var existDownloadPackages = false;
                                     await Task.Run(() => existDownloadPackages = _synchronizationEngine.ExistsNotProcessedDownloadPackage());
 
-                                    // Uses UploadData when the pending upload is Data or a
-                                    // download package is also pending. Otherwise it uses Data.
-                                    var syncMode = (existUploadPackages == ExistUploadPackages.Data || existDownloadPackages) ? Ixritec.Sync.Contract.SyncMode.UploadData : Ixritec.Sync.Contract.SyncMode.Data;
+                                    // Uses AutomaticUploadOnly when the pending uploads are all upload-only
+                                    // or a download package is also pending. Otherwise it uses AutomaticNormal.
+                                    var syncMode = (existUploadPackages == ExistUploadPackages.AllUploadOnly || existDownloadPackages) ? Ixritec.Sync.Contract.SyncMode.AutomaticUploadOnly : Ixritec.Sync.Contract.SyncMode.AutomaticNormal;
 
                                     await _logger.LogNoticeAsync("Network connectivity status changed. Background synchronization started SyncMode: {0}", syncMode);
 
@@ -430,7 +430,7 @@ namespace Ixritec.ApplicationLayer.Core.Sync
                 var result = _synchronizationEngine.Start(syncInfo, resetCancelToken, true);
                 // Return code 0 counts as success. Downloads are recorded only for modes other
                 // than UploadData.
-                if (syncMode != Ixritec.Sync.Contract.SyncMode.UploadData && result.ReturnCode == 0)
+                if (syncMode != Ixritec.Sync.Contract.SyncMode.AutomaticUploadOnly && result.ReturnCode == 0)
                 {
                     HandleOnPackageDownloaded();
                 }

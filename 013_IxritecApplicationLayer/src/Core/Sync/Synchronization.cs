@@ -164,7 +164,7 @@ namespace Ixritec.ApplicationLayer.Core.Sync
                 if (allowUpload && ApplicationSessionContext.Instance.IsUploadDataBeforeFullSyncForced)
                 {
                     _synchronizationType = SynchronizationType.UploadOnly;
-                    var uploadOnlySyncInfo = await _synchronizationRepository.CreateSyncInfoAsync(token, SyncMode.UploadOnly);
+                    var uploadOnlySyncInfo = await _synchronizationRepository.CreateSyncInfoAsync(token, SyncMode.ManualUploadOnly);
                     // A download package left unprocessed by an earlier run is applied before
                     // uploading; the flag later decides whether caches are cleared and the
                     // application layer restarts with download data.
@@ -328,7 +328,7 @@ namespace Ixritec.ApplicationLayer.Core.Sync
 
                 ApplicationSessionContext.Instance.DisposeBackgroundSynchronization();
 
-                SyncInfo syncInfo = await _synchronizationRepository.CreateSyncInfoAsync(token, SyncMode.Normal);
+                SyncInfo syncInfo = await _synchronizationRepository.CreateSyncInfoAsync(token, SyncMode.ManualNormal);
                 isDownloadPackageProcessed = await ProcessNotProcessedDonwloadPackagesAsync(syncInfo.ConnectionString, syncInfo.Key);
                 int uploadBlobsResult = await UploadBlobsAsync(syncInfo.ConnectionString, syncInfo.Key, token.SessionId, _downloadUploadBlobsCancellationToken.Token);
                 result = new SynchronizationResult(new CoreSyncResult(uploadBlobsResult));
@@ -387,7 +387,7 @@ namespace Ixritec.ApplicationLayer.Core.Sync
                 RecommendationsDownloadManager.Instance.DownloadDocumentsInternal(await userRepostitory.GetSynchronizedUser(), false);
             }
 
-            await LogSyncResult(result, logger, SyncMode.Normal);
+            await LogSyncResult(result, logger, SyncMode.ManualNormal);
             _synchronizationRepository.SaveLastSyncResult(result);
             await DownloadBlobsAndDocumentsAsync(result, token, blobsForDownload);
             ContinueBackgroundSynchronization();
@@ -429,7 +429,7 @@ namespace Ixritec.ApplicationLayer.Core.Sync
 
                 ApplicationSessionContext.Instance.DisposeBackgroundSynchronization();
 
-                SyncInfo syncInfo = await _synchronizationRepository.CreateSyncInfoAsync(token, SyncMode.UploadOnly);
+                SyncInfo syncInfo = await _synchronizationRepository.CreateSyncInfoAsync(token, SyncMode.ManualUploadOnly);
                 var isDownloadPackageProcessed = await ProcessNotProcessedDonwloadPackagesAsync(syncInfo.ConnectionString, syncInfo.Key);
                 int uploadBlobsResult = await UploadBlobsAsync(syncInfo.ConnectionString, syncInfo.Key, token.SessionId, _downloadUploadBlobsCancellationToken.Token);
                 result = new SynchronizationResult(new CoreSyncResult(uploadBlobsResult));
@@ -473,7 +473,7 @@ namespace Ixritec.ApplicationLayer.Core.Sync
                 RecommendationsDownloadManager.Instance.DownloadDocumentsInternal(await userRepostitory.GetSynchronizedUser(), false);
             }
 
-            await LogSyncResult(result, logger, SyncMode.UploadOnly);
+            await LogSyncResult(result, logger, SyncMode.ManualUploadOnly);
             _synchronizationRepository.SaveLastSyncResult(result);
             ContinueBackgroundSynchronization();
             

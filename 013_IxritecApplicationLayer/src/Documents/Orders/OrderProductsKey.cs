@@ -10,7 +10,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         /// <summary>
         /// OrderItemInternalId is null when the product has no order item.
         /// </summary>
-        internal OrderProductsKey(int productInternalId, int? orderItemInternalId)
+        internal OrderProductsKey(int productInternalId, int? orderItemInternalId = null)
         {
             ProductInternalId = productInternalId;
             OrderItemInternalId = orderItemInternalId;
