@@ -1,6 +1,7 @@
 using Android.Content;
 using AndroidRallatoService.Communication;
 using AndroidRallatoService.Monitorings;
+using REMUI.Android.Lib;
 using REMUI.Android.Lib.Infrastructure;
 using REMUI.Modules.Monitorings.Data;
 using System;
@@ -209,7 +210,7 @@ namespace AndroidRallatoService
                 MonitoringMetaDataResponseXml monitoringMetaWrapper = new MonitoringMetaDataResponseXml();
                 foreach (KeyValuePair<int, UploadMetaData> tmp in monitorings)
                 {
-                    string xml = monitoringMetaWrapper.GetXmlAsString(tmp.Key, tmp.Value);
+                    string xml = monitoringMetaWrapper.GetXmlAsString(tmp.Key, tmp.Value, null);
                     SendCustomBroadcast(xml, "ixritec.rallato.client.monitoringProgress");
                 }
             }

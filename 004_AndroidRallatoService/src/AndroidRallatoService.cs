@@ -1,5 +1,4 @@
 using Android.App;
-using Android.Appwidget;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
@@ -186,14 +185,14 @@ namespace AndroidRallatoService
                     if (intent.Action == "ixritec.rallato.client.submitScene")
                     {
                         if (!isSceneWasCreated) {
-                            AndroidRallato.Instance.InitializeAfterKilledBySystem(initialize: true, clear: false);
+                            AndroidRallato.Instance.InitializeAfterKilledBySystem(waitForTaskConect: true, openUploadUploadRequests: false);
                         }
                         AndroidRallato.Instance.SubmitScene(intent);
                     }
                     else if (intent.Action == "ixritec.rallato.client.submitMonitoring")
                     {
                         if (!isSceneWasCreated) {
-                            AndroidRallato.Instance.InitializeAfterKilledBySystem(initialize: true, clear: false);
+                            AndroidRallato.Instance.InitializeAfterKilledBySystem(waitForTaskConect: true, openUploadUploadRequests: false);
                         }
                         AndroidRallato.Instance.SubmitMonitoring(intent);
                     }
@@ -204,14 +203,14 @@ namespace AndroidRallatoService
                     else if (intent.Action == "ixritec.rallato.client.monitoringProgress")
                     {
                         if (!isSceneWasCreated) {
-                            AndroidRallato.Instance.InitializeAfterKilledBySystem(initialize: true, clear: false);
+                            AndroidRallato.Instance.InitializeAfterKilledBySystem(waitForTaskConect: true, openUploadUploadRequests: false);
                         }
                         AndroidRallato.Instance.MonitoringProcess(intent);
                     }
                     else if (intent.Action == "ixritec.rallato.client.sendMergedResult")
                     {
                         if (!isSceneWasCreated) {
-                            AndroidRallato.Instance.InitializeAfterKilledBySystem(initialize: true, clear: false);
+                            AndroidRallato.Instance.InitializeAfterKilledBySystem(waitForTaskConect: true, openUploadUploadRequests: false);
                         }
                         AndroidRallato.Instance.SendMergedResult(intent);
                     }
@@ -226,7 +225,7 @@ namespace AndroidRallatoService
                 }
                 else
                 {
-                    AndroidRallato.Instance.InitializeAfterKilledBySystem(initialize: false, clear: true);
+                    AndroidRallato.Instance.InitializeAfterKilledBySystem(waitForTaskConect: false, openUploadUploadRequests: true);
                 }
             }
             catch (System.Exception ex)

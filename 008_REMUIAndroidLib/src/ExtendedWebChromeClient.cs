@@ -4,7 +4,6 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Runtime;
 using Android.Webkit;
-using Android.Widget;
 using AndroidX.Core.Content;
 using Application = Android.App.Application;
 

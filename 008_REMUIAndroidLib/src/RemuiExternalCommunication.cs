@@ -11,7 +11,7 @@ using Ixritec.ApplicationLayer.Core;
 using REMUI.Modules.SalesFolder.Data.Helpers;
 using Ixritec.ApplicationLayer.PushNotifications;
 
-namespace REMUI.Android.Lib
+namespace REMUI.Android.Lib.Infrastructure
 {
     public static class RemuiExternalCommunication
     {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using REMUI.Common.Pages;
+using REMUI.Android.Lib.Navigation;
 
 namespace REMUI.Android.Lib
 {

@@ -42,6 +42,7 @@ using Ixritec.BusinessLayer.StoreRatings.Repository;
 using Ixritec.Sync.Client.Core;
 using Ixritec.Updater.Contract;
 using ISynchronization = Ixritec.Sync.Client.Core.ISynchronization;
+using IAesEncryption = Ixritec.ApplicationLayer.Core.IAesEncryption;
 using DalleZo.Core.Interfaces.Database;
 using DalleZo.Core.Interfaces.IO;
 using DalleZo.Core.Interfaces.NetworkCommunication;

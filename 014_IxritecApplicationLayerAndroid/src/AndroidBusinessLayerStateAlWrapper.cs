@@ -8,7 +8,6 @@ using Ixritec.BusinessLayer.Infrastructure.Printing;
 namespace Ixritec.ApplicationLayer.Android
 {
 	using System;
-	using Ixritec.ApplicationLayer.Context;
 	using DalleZo.Core.Implementations.Logging;
 
 	public class AndroidBusinessLayerStateAlWrapper : IBusinessLayerStateAlWrapper

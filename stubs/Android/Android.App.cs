@@ -528,6 +528,17 @@ namespace Android.App
         FirstUser = 1,
     }
 
+    /// <summary>The host has no screen: hiding the action bar only records it.</summary>
+    public class ActionBar : Java.Lang.Object
+    {
+        public bool IsShowing { get; private set; } = true;
+
+        public void Hide()
+        {
+            IsShowing = false;
+        }
+    }
+
     public class Activity : ContextWrapper
     {
         public Intent Intent { get; set; }
@@ -540,6 +551,8 @@ namespace Android.App
         public Android.Views.Window Window { get; } = new Android.Views.Window();
 
         public Android.Views.WindowManager WindowManager { get; } = new Android.Views.WindowManager();
+
+        public ActionBar ActionBar { get; } = new ActionBar();
 
         public Android.Views.View ContentView { get; private set; }
 

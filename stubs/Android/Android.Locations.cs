@@ -185,6 +185,11 @@ namespace Android.Gms.Location
         {
             return this;
         }
+
+        public LocationRequest SetSmallestDisplacement(float meters)
+        {
+            return this;
+        }
     }
 
     public class LocationAvailability : Java.Lang.Object

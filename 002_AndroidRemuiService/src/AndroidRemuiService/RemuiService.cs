@@ -5,7 +5,6 @@ using System;
 using DalleZo.AndroidServices.Core;
 
 // logging
-using DalleZo.Core.Abstractions.Logging;
 using DalleZo.Core.Implementations.Logging;
 using REMUI.Android.Lib.Infrastructure;
 using System.Threading;
@@ -126,7 +125,7 @@ internal class RemuiService : Service
 
         var notification = notificationsManager.GetUpdatedNotification(
             Application, notificationManager, AndroidServiceType.LocationBackground,
-            isStarted: true, notificationDescription, _logger);
+            isActive: true, notificationDescription, _logger);
 
         StartForeground(notificationsManager.NotificationId, notification);
     }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AndroidRallatoService.Communication;
+using REMUI.Android.Lib;
 using REMUI.Android.Lib.Infrastructure;
 using REMUI.Modules.Monitorings.Data;
 using DalleZo.AndroidServices.Core;

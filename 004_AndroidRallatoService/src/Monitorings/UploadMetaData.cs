@@ -98,7 +98,7 @@ namespace AndroidRallatoService.Monitorings
         }
 
         /// <summary>
-        /// Stitched photos are attached only for MobileStitch. For worker-side stitching, a
+        /// Stitched photos are attached only for FrontendSideStitch. For worker-side stitching, a
         /// StitchedImage in the XML is ignored.
         /// </summary>
         private List<UploadMetaDataScene> GetScenes()
@@ -124,7 +124,7 @@ namespace AndroidRallatoService.Monitorings
                 }
 
                 BlobDirStitchedPhoto blobDirStitchedPhoto = null;
-                if (item.StitchedPhoto != null && stitchType == StitchType.MobileStitch)
+                if (item.StitchedPhoto != null && stitchType == StitchType.FrontendSideStitch)
                 {
                     AndroidFile androidFile = new AndroidFile(item.StitchedPhoto.FilePath);
                     blobDirStitchedPhoto = new BlobDirStitchedPhoto(androidFile, item.SceneId, item.StitchedPhoto.PhotoId, MonitoringDefinition, MonitoringAnswerId);
@@ -206,7 +206,7 @@ namespace AndroidRallatoService.Monitorings
                 // The name stays null for worker-side stitching, or when the scene has no usable
                 // stitched image.
                 string stitchedPhotoNameOrEmpty = null;
-                if(stitchType == StitchType.MobileStitch)
+                if(stitchType == StitchType.FrontendSideStitch)
                 {
                     stitchedPhotoNameOrEmpty = scene.StitchedPhoto?.FileName;
                 }

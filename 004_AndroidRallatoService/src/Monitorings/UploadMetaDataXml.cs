@@ -70,20 +70,20 @@ namespace AndroidRallatoService.Monitorings
 
         /// <summary>
         /// Without a StitchMode element, the presence of Scenes alone decides the type: Scenes
-        /// present means MobileStitch, absent means WorkerSideStitch. An explicit StitchMode
+        /// present means FrontendSideStitch, absent means ServerSideStitch. An explicit StitchMode
         /// overrides this and matches "Mobile" case-insensitively, so any other value, such as
-        /// "mobile2", means WorkerSideStitch.
+        /// "mobile2", means ServerSideStitch.
         /// </summary>
         internal StitchType GetStitchType()
         {
             XElement stitchmode = _xmlReader.GetElement(_mainElement, ElementStitchMode);
-            StitchType result = _xmlReader.GetElement(_mainElement, ElementScenes) == null ? StitchType.WorkerSideStitch : StitchType.MobileStitch;
+            StitchType result = _xmlReader.GetElement(_mainElement, ElementScenes) == null ? StitchType.ServerSideStitch : StitchType.FrontendSideStitch;
 
             if (stitchmode != null)
             {
                 result = _xmlReader.GetElementStringValue(stitchmode).Equals(MobileStitchMode, StringComparison.InvariantCultureIgnoreCase)
-                    ? StitchType.MobileStitch
-                    : StitchType.WorkerSideStitch;
+                    ? StitchType.FrontendSideStitch
+                    : StitchType.ServerSideStitch;
             }
 
             return result;

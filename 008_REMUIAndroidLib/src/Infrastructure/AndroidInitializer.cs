@@ -13,6 +13,7 @@ using REMUI.Common.Infrastructure.Web.IO;
 using REMUI.Android.Lib.Infrastructure.IO;
 using REMUI.Common.Media;
 using REMUI.Common.Navigation;
+using REMUI.Common.Pages;
 
 namespace REMUI.Android.Lib.Infrastructure
 {

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Linq;
 using System.Collections.Generic;
 using Ixritec.ApplicationLayer.Monitorings;
-using Ixritec.BusinessLayer.DataTransferObjects;
 using DalleZo.Dir.Contract;
 using Ixritec.ApplicationLayer;
 

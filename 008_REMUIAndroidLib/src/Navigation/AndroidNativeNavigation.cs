@@ -7,12 +7,10 @@ using Android.Runtime;
 using REMUI.Common.Navigation;
 using Ixritec.ApplicationLayer.Activities;
 using Ixritec.ApplicationLayer.Documents.Orders;
-using REMUI.Android.Lib.Activities;
 using Ixritec.ApplicationLayer.Core.VisitModules;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.SalesTeams;
 using Ixritec.ApplicationLayer.StoreRatings;
-using DalleZo.Core.Interfaces.Logging;
 using REMUI.Common.Pages;
 using REMUI.Modules.Monitorings.Data;
 

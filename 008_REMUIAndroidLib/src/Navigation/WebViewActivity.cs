@@ -19,8 +19,6 @@ using REMUI.Common.Infrastructure.Web.Contexts;
 using REMUI.Common.Infrastructure.Web.Data;
 using REMUI.Common.Infrastructure.Web.Notifications;
 using REMUI.Common.Navigation;
-using DalleZo.Core.Interfaces.Logging;
-using AndroidX.Core.View;
 using Ixritec.ApplicationLayer;
 using Ixritec.ApplicationLayer.Android;
 using Xamarin.Essentials;

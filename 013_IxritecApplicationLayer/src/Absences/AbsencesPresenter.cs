@@ -133,6 +133,18 @@ namespace Ixritec.ApplicationLayer.Absences
             return filterBuilder;
         }
 
+        /// <summary>
+        /// Absences already decided by the approver, approved or rejected, sorted by date
+        /// ascending.
+        /// </summary>
+        private AbsenceCollectionFilterBuilder GetProcessedFilterBuilder()
+        {
+            var filterBuilder = new AbsenceCollectionFilterBuilder();
+            filterBuilder.FilterOnlyAbsencesWithStatuses(BusinessLayer.Absences.AbsenceStatus.Approved, BusinessLayer.Absences.AbsenceStatus.Rejected);
+            filterBuilder.OrderByDateDirection(BusinessLayer.Infrastructure.SortingDirection.Ascending);
+            return filterBuilder;
+        }
+
         #endregion
     }
 }

@@ -32,6 +32,7 @@ using ActivitiesListPrintTemplate = Ixritec.ApplicationLayer.PrintTemplates.Acti
 using CodelistItem = Ixritec.ApplicationLayer.Codelists.CodelistItem;
 using Customer = Ixritec.ApplicationLayer.Customers.Customer;
 using Token = Ixritec.ApplicationLayer.Core.Security.Token;
+using TripMode = Ixritec.ApplicationLayer.WorkingDay.TripMode;
 using User = Ixritec.ApplicationLayer.Users.User;
 
 namespace Ixritec.ApplicationLayer.Activities
@@ -224,8 +225,7 @@ namespace Ixritec.ApplicationLayer.Activities
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                // True is passed to GetAllContacts. The results are ordered by name, primary
-                // address and birthday flag.
+                // True is passed to GetAllContacts. The results are ordered by surname.
                 var customerContacts = ApplicationSessionContext.Instance.CurrentUser.BlUser.GetAllContacts(true);
 
                 var filter = new CustomerContactCollectionFilterBuilder();
@@ -235,7 +235,7 @@ namespace Ixritec.ApplicationLayer.Activities
                     filter.FilterCustomersUsingFulltext(searchText);
                 }
 
-                customerContacts.LoadItems(filter, CustomerContactSorting.Name, CustomerContactSorting.PrimaryAddress, CustomerContactSorting.HasBirthday);
+                customerContacts.LoadItems(filter, BusinessLayer.Customers.CustomerContactSorting.SurnameAscending);
                 contacts.AddRange(customerContacts.Select(customerContact => new ActivityContact(customerContact)));
             });
 
@@ -248,9 +248,8 @@ namespace Ixritec.ApplicationLayer.Activities
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                // Historical relationships are loaded when no active one exists. The cast below
-                // assumes that the relationship filter returns only customer-to-contact relations.
-                var contactRelationships = customer.BlCustomer.GetRelationsFromCustomer(ApplicationSessionContext.Instance.CurrentUser.BlUser, loadHistoricalRelationshipsIfNoActiveExists: true);
+                // The cast below assumes that the relationship filter returns only customer-to-contact relations.
+                var contactRelationships = customer.BlCustomer.GetRelationsFromCustomer(ApplicationSessionContext.Instance.CurrentUser.BlUser, true);
 
                 var filter = new RelationFromCustomerCollectionFilterBuilder();
                 filter.FilterRelationshipsToContact();
@@ -697,7 +696,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 try
                 {
                     var user = ApplicationSessionContext.Instance.CurrentUser.BlUser;
-                    printFile = user.PrintActivities(dateTime, daysCount, printTemplate.BlActivitiesListPrintTemplate, printEngineExportType);
+                    printFile = user.PrintActivities(dateTime, daysCount, printTemplate.BlActivitiesListPrintTemplate, (BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception ex) { exception = ex; }
             });
@@ -1123,7 +1122,7 @@ namespace Ixritec.ApplicationLayer.Activities
             {
                 foreach (var ssStatus in statuses)
                 {
-                    blStatuses.Add(ssStatus);
+                    blStatuses.Add((Ixritec.BusinessLayer.Activities.ActivityStatus)ssStatus);
                 }
             }
 

@@ -83,13 +83,13 @@ namespace Ixritec.ApplicationLayer.Activities
 
 		public TimeSpan PlannedDuration => End.Subtract(Start);
 
-		public ActivityPriority Priority => SourceActivity.Priority;
+		public ActivityPriority Priority => (ActivityPriority)SourceActivity.Priority;
 
 		public ActivitySourceType SourceType => SourceActivity.SourceType;
 
 		public DateTime Start => SourceActivity.Start!.Value;
 
-		public ActivityStatus Status => SourceActivity.Status;
+		public ActivityStatus Status => (ActivityStatus)SourceActivity.Status;
 
 		public virtual string UniqueIdentifier => SourceActivity.UniqueIdentifier;
 
@@ -97,7 +97,7 @@ namespace Ixritec.ApplicationLayer.Activities
 
 		public int? ActivityInternalId => SourceActivity.ActivityInternalId;
 
-		public RelatedEntity RelatedEntity => SourceActivity.RelatedEntity;
+		public RelatedEntity RelatedEntity => (RelatedEntity)SourceActivity.RelatedEntity;
 
 		internal BusinessLayer.Activities.Activity? ActivityBl { get; }
 

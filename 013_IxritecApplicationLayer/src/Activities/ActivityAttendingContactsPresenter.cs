@@ -112,7 +112,7 @@ namespace Ixritec.ApplicationLayer.Activities
 					allContactsFilter.FilterCustomersUsingFulltext(searchText);
 				}
 
-				allAvailableContacts.LoadItems(allContactsFilter, new[] { BlCustomers.CustomerContactSorting.LastName, BlCustomers.CustomerContactSorting.FirstName, BlCustomers.CustomerContactSorting.ContactInternalId });
+				allAvailableContacts.LoadItems(allContactsFilter, new[] { BlCustomers.CustomerContactSorting.SurnameAscending, BlCustomers.CustomerContactSorting.NameAscending });
 				foreach (var blCustomerContactt in allAvailableContacts)
 				{
 					// Contacts not seen during initialization are added, and known ones are
@@ -193,7 +193,7 @@ namespace Ixritec.ApplicationLayer.Activities
 			{
 				// Persists through the owning customer activity, so attendance changes are saved
 				// together with that activity.
-				_activity.CustomerActivityBl!.Save(ApplicationSessionContext.Instance.CurrentUser.BlUser, null);
+				_activity.CustomerActivityBl!.Save(ApplicationSessionContext.Instance.CurrentUser.BlUser);
 			});
 		}
 
@@ -210,7 +210,7 @@ namespace Ixritec.ApplicationLayer.Activities
 				var allAvailableContacts = ((BlActivities.CustomerActivity)_activity.ActivityBl!).User.GetAllContacts(true);
 
 				// Sorting by internal id last makes the order stable when names are the same.
-				allAvailableContacts.LoadItems(new BlCustomers.CustomerContactCollectionFilterBuilder(), new[] { BlCustomers.CustomerContactSorting.LastName, BlCustomers.CustomerContactSorting.FirstName, BlCustomers.CustomerContactSorting.ContactInternalId });
+				allAvailableContacts.LoadItems(new BlCustomers.CustomerContactCollectionFilterBuilder(), new[] { BlCustomers.CustomerContactSorting.SurnameAscending, BlCustomers.CustomerContactSorting.NameAscending });
 				foreach (var blCustomerContactt in allAvailableContacts)
 				{
 					_activityContacts.Add(blCustomerContactt.ContactInternalId.GetValueOrDefault(), new ActivityContact(blCustomerContactt));

@@ -72,7 +72,7 @@ namespace Ixritec.ApplicationLayer.Activities
 
         public ActivityPriority Priority
         {
-            get { return _activity.Priority; }
+            get { return (ActivityPriority)_activity.Priority; }
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace Ixritec.ApplicationLayer.Activities
 
         public ActivityStatus Status
         {
-            get { return _activity.Status; }
+            get { return (ActivityStatus)_activity.Status; }
         }
 
         public string TextField
@@ -276,7 +276,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 currentObjectives.LoadItems();
                 foreach (var current in currentObjectives)
                 {
-                    if (current.Status == BusinessLayer.Objectives.ObjectiveStatus.Complete)
+                    if (current.Status == BusinessLayer.Objectives.ObjectiveStatus.Completed)
                     {
                         objectives.Add(new CurrentObjective(current));
                     }
@@ -439,13 +439,13 @@ namespace Ixritec.ApplicationLayer.Activities
             var planograms = new System.Collections.Generic.List<Planograms.Planogram>();
             await CustomTaskScheduler.Schedule(() =>
             {
-                if (_activity.Status == BusinessLayer.Activities.ActivityStatus.Executed)
+                if (_activity.Status == BusinessLayer.Activities.ActivityStatus.Closed)
                 {
                     var planograms1 = _activity.Customer.GetPlanograms(_activity);
                     planograms1.LoadItems();
                     foreach (var planogram in planograms1)
                     {
-                        if (planogram.Status == BusinessLayer.Planograms.PlanogramStatus.Out_of_stock || planogram.Status == BusinessLayer.Planograms.PlanogramStatus.Full)
+                        if (planogram.Status == BusinessLayer.Planograms.PlanogramStatus.Compliant || planogram.Status == BusinessLayer.Planograms.PlanogramStatus.NonCompliant)
                         {
                             planograms.Add(new Planograms.Planogram(planogram));
                         }
@@ -624,13 +624,13 @@ namespace Ixritec.ApplicationLayer.Activities
         }
 
         /// <summary>
-        /// Delivery and Refurbish movements both become delivery movements. Every other type,
+        /// Delivery and DeliveryRequest movements both become delivery movements. Every other type,
         /// including any type added later, falls through to the pickup wrapper.
         /// </summary>
         static PosMaterialMovement CreatePosMaterialMovement(BusinessLayer.PosMaterials.PosMaterialMovement posMaterialMovement)
         {
             PosMaterialMovement result;
-            if (posMaterialMovement.Type == BusinessLayer.PosMaterials.PosMaterialMovementType.Delivery || posMaterialMovement.Type == BusinessLayer.PosMaterials.PosMaterialMovementType.Refurbish)
+            if (posMaterialMovement.Type == BusinessLayer.PosMaterials.PosMaterialMovementType.Delivery || posMaterialMovement.Type == BusinessLayer.PosMaterials.PosMaterialMovementType.DeliveryRequest)
             {
                 result = new PosMaterialDeliveryMovement(posMaterialMovement);
             }

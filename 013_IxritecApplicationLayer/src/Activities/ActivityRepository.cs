@@ -81,9 +81,9 @@ namespace Ixritec.ApplicationLayer.Activities
 			// Passing the same activity as source and target works because start and end are read
 			// before Start is overwritten.
 			SetNewActivityTimes(activity, activity, destinationStartTime);
-			if (activity.RelatedEntity == RelatedEntity.Customer)
+			if (activity.RelatedEntity == BusinessLayer.Activities.RelatedEntity.Customer)
 			{
-				((BusinessLayer.Activities.CustomerActivity)activity).Save(user, null);
+				((BusinessLayer.Activities.CustomerActivity)activity).Save(user);
 				return;
 			}
 

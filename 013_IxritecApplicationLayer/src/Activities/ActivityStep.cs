@@ -109,9 +109,9 @@ namespace Ixritec.ApplicationLayer.Activities
         {
             get
             {
-                var status = _activityStep.Status == BusinessLayer.Activities.ActivityStepStatus.Completed ? ActivityStepStatus.Completed : ActivityStepStatus.ToDo;
+                var status = _activityStep.Status == BusinessLayer.Activities.ActivityStepStatus.Completed ? ActivityStepStatus.Completed : ActivityStepStatus.NotCompleted;
                 
-                return IsMarkedAsTodo && status == ActivityStepStatus.ToDo ? ActivityStepStatus.MarkedAsTodo : status;
+                return IsMarkedAsTodo && status == ActivityStepStatus.NotCompleted ? ActivityStepStatus.MarkedAsTodo : status;
             }
         }
 

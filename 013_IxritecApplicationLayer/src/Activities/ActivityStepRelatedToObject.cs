@@ -48,7 +48,7 @@ namespace Ixritec.ApplicationLayer.Activities
         {
             // Only an unlocked step still in to-do status can be marked, and then only if its
             // linked object is enabled.
-            var result = this.Status == ActivityStepStatus.ToDo && this.IsLocked == false;
+            var result = this.Status == ActivityStepStatus.NotCompleted && this.IsLocked == false;
 
             if (result == true)
             {

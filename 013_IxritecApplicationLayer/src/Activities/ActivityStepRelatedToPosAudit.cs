@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.PosMaterials.PosAudits;
 using Ixritec.BusinessLayer.PosMaterials.PosAudits;
+using EditablePosAudit = Ixritec.ApplicationLayer.PosMaterials.PosAudits.EditablePosAudit;
 
 namespace Ixritec.ApplicationLayer.Activities
 {

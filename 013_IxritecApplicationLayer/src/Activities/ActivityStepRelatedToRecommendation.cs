@@ -5,6 +5,8 @@ using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Forms;
 using Ixritec.ApplicationLayer.Recommendations;
 using Ixritec.BusinessLayer.Forms;
+using FormAnswer = Ixritec.ApplicationLayer.Forms.FormAnswer;
+using FormDefinition = Ixritec.ApplicationLayer.Forms.FormDefinition;
 
 namespace Ixritec.ApplicationLayer.Activities
 {

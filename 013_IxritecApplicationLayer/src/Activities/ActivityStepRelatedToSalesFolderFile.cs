@@ -30,7 +30,7 @@ namespace Ixritec.ApplicationLayer.Activities
     /// </summary>
     private readonly SemaphoreSlim _semaphoreSlim;
 
-    internal ActivityStepRelatedToSalesFolderFile(ActivityStepAssignmentOfTypeSalesFolder activityStepAssignmentOfTypeSalesFolder, ActivityStepWithCommand parentActivityStepWithCommand,
+    internal ActivityStepRelatedToSalesFolderFile(ActivityStepAssignmentOfTypeSalesFolder activityStepAssignmentOfTypeSalesFolder, Ixritec.BusinessLayer.Activities.ActivityStepWithCommand parentActivityStepWithCommand,
       CustomerActivity activity)
       : base(activityStepAssignmentOfTypeSalesFolder, parentActivityStepWithCommand, activity)
     {
@@ -90,9 +90,9 @@ namespace Ixritec.ApplicationLayer.Activities
         _salesFolderFileDocument.UpdatingCancelled += HandleSalesFolderFileDocumentOnUpdatingCancelled;
         _downloadTaskCompletionSource = new TaskCompletionSource<SalesFolderFileDocumentDownloadResult>();
 
-        // A download is only started when the document reports Updated; in any other state this
+        // A download is only started when the document reports NotUpdating; in any other state this
         // call waits for an update already in progress to raise its events.
-        if (_salesFolderFileDocument.UpdateStatus == UpdateStatus.Updated)
+        if (_salesFolderFileDocument.UpdateStatus == SalesFolderDocumentUpdateStatus.NotUpdating)
         {
           SalesFolderDownloadManager.Instance.DownloadDocument(_salesFolderFileDocument);
         }

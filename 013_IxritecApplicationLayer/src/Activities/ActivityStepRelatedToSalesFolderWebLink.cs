@@ -17,7 +17,7 @@ namespace Ixritec.ApplicationLayer.Activities
         private readonly ActivityStepAssignmentOfTypeSalesFolder _activityStepAssignmentOfTypeSalesFolder;
         private SalesFolderWebLinkDocument _salesFolderWebLinkDocument;
 
-        internal ActivityStepRelatedToSalesFolderWebLink(ActivityStepAssignmentOfTypeSalesFolder activityStepAssignmentOfTypeSalesFolder, ActivityStepWithCommand parentActivityStepWithCommand,
+        internal ActivityStepRelatedToSalesFolderWebLink(ActivityStepAssignmentOfTypeSalesFolder activityStepAssignmentOfTypeSalesFolder, Ixritec.BusinessLayer.Activities.ActivityStepWithCommand parentActivityStepWithCommand,
           CustomerActivity activity)
           : base(activityStepAssignmentOfTypeSalesFolder, parentActivityStepWithCommand, activity)
         {

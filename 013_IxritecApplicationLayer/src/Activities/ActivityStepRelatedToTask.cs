@@ -21,7 +21,7 @@ namespace Ixritec.ApplicationLayer.Activities
 
     private ExecutionTask _executionTask;
 
-    internal ActivityStepRelatedToTask(ActivityStepAssignmentOfTypeTask activityStepAssignmentOfTypeTask, ActivityStepWithCommand parentActivityStepWithCommand,
+    internal ActivityStepRelatedToTask(ActivityStepAssignmentOfTypeTask activityStepAssignmentOfTypeTask, Ixritec.BusinessLayer.Activities.ActivityStepWithCommand parentActivityStepWithCommand,
       CustomerActivity activity)
       : base(activityStepAssignmentOfTypeTask, parentActivityStepWithCommand, activity)
     {

@@ -92,7 +92,7 @@ namespace Ixritec.ApplicationLayer.Activities
         internal void ClearActivityStepRelatedObjectStatesSettings(CustomerActivity customerActivity)
         {
             // Remove all states from settings for active activity
-            foreach (var key in _applicationSettings.GetSettingKeysStartingOn($"{ActivityStepsGroupCollapsedSettingsPrefix}_{((Activity)customerActivity.CustomerActivityBl).ActivityInternalId}_"))
+            foreach (var key in _applicationSettings.GetSettingKeysStartingOn($"{ActivityStepsGroupCollapsedSettingsPrefix}_{((BusinessLayer.Activities.Activity)customerActivity.CustomerActivityBl).ActivityInternalId}_"))
             {
                 // The trailing '_' keeps activity 12 from matching the keys of activity 123.
                 _applicationSettings.DiscardSetting(key);
@@ -109,7 +109,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 var activities = new ActivityCollection(ApplicationSessionContext.Instance.CurrentUser.BlUser);
                 var filterBuilder = new ActivityCollectionFilterBuilder();
                 filterBuilder.FilterCustomerActivites();
-                filterBuilder.FilterActivitiesWithStatuses(new[] { ActivityStatus.Created });
+                filterBuilder.FilterActivitiesWithStatuses(new[] { BusinessLayer.Activities.ActivityStatus.Scheduled });
                 activities.LoadItems(filterBuilder);
 
                 // An id is returned once per stored key, so an activity with several entries is
@@ -209,7 +209,7 @@ namespace Ixritec.ApplicationLayer.Activities
             }
         }
 
-        private List<string> UpdateActivityStepStateInSettings(Activity activity)
+        private List<string> UpdateActivityStepStateInSettings(BusinessLayer.Activities.Activity activity)
         {
             var groups = ((Ixritec.BusinessLayer.Activities.CustomerActivity)activity).ActivityStepGroups;
             groups.LoadItems();

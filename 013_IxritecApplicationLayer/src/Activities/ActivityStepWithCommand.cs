@@ -78,11 +78,11 @@ namespace Ixritec.ApplicationLayer.Activities
         /// </summary>
         private ActivityStepWithCommandType GetActivityStepWithCommandType(BusinessLayer.Activities.ActivityStepType type)
         {
-            if (type == BusinessLayer.Activities.ActivityStepType.ActionsList)
+            if (type == BusinessLayer.Activities.ActivityStepType.ActivitiesList)
             {
                 return ActivityStepWithCommandType.ActivitiesList;
             }
-            if (type == BusinessLayer.Activities.ActivityStepType.EndCustomerSurvey)
+            if (type == BusinessLayer.Activities.ActivityStepType.ActivityFinish)
             {
                 return ActivityStepWithCommandType.ActivityFinish;
             }
@@ -98,15 +98,15 @@ namespace Ixritec.ApplicationLayer.Activities
             {
                 return ActivityStepWithCommandType.ContactsList;
             }
-            if (type == BusinessLayer.Activities.ActivityStepType.CreateOrder)
+            if (type == BusinessLayer.Activities.ActivityStepType.CreateNewOrder)
             {
                 return ActivityStepWithCommandType.CreateNewOrder;
             }
-            if (type == BusinessLayer.Activities.ActivityStepType.AuditTradeAssets)
+            if (type == BusinessLayer.Activities.ActivityStepType.TradeAssetAudit)
             {
                 return ActivityStepWithCommandType.TradeAssetAudit;
             }
-            if (type == BusinessLayer.Activities.ActivityStepType.ListOfTradeAssets)
+            if (type == BusinessLayer.Activities.ActivityStepType.TradeAssetList)
             {
                 return ActivityStepWithCommandType.TradeAssetList;
             }
@@ -154,7 +154,7 @@ namespace Ixritec.ApplicationLayer.Activities
             {
                 return ActivityStepWithCommandType.ReceivablesList;
             }
-            if (type == BusinessLayer.Activities.ActivityStepType.InvoicesList)
+            if (type == BusinessLayer.Activities.ActivityStepType.SalesFolderDocumentsList)
             {
                 return ActivityStepWithCommandType.SalesFolderDocumentsList;
             }
@@ -166,7 +166,7 @@ namespace Ixritec.ApplicationLayer.Activities
             {
                 return ActivityStepWithCommandType.TasksList;
             }
-            if (type == BusinessLayer.Activities.ActivityStepType.GeneralInformation)
+            if (type == BusinessLayer.Activities.ActivityStepType.CustomerGenInfo)
             {
                 return ActivityStepWithCommandType.CustomerGenInfo;
             }
@@ -174,7 +174,7 @@ namespace Ixritec.ApplicationLayer.Activities
             {
                 return ActivityStepWithCommandType.HistoricalActivitiesList;
             }
-            if (type == BusinessLayer.Activities.ActivityStepType.ListOfAddresses)
+            if (type == BusinessLayer.Activities.ActivityStepType.LocationList)
             {
                 return ActivityStepWithCommandType.LocationList;
             }
@@ -182,7 +182,7 @@ namespace Ixritec.ApplicationLayer.Activities
             {
                 return ActivityStepWithCommandType.CompensationsList;
             }
-            if (type == BusinessLayer.Activities.ActivityStepType.CreateCompensation)
+            if (type == BusinessLayer.Activities.ActivityStepType.CreateNewCompensation)
             {
                 return ActivityStepWithCommandType.CreateNewCompensation;
             }

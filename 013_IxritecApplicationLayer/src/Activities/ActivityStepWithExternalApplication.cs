@@ -36,7 +36,7 @@ namespace Ixritec.ApplicationLayer.Activities
                     param = JsonConvert.DeserializeObject<ActivityStepExternalApplicationParameter>(_activityStepWithCommand.Parameter);
                     var platform = ApplicationSessionContext.Instance.PlatformType;
                     // Both iOS platform types use the iOS value.
-                    if (platform == PlatformType.MobileClientIos || platform == PlatformType.iOS)
+                    if (platform == PlatformType.iPad || platform == PlatformType.iPhone)
                     {
                         platformParam = param?.iOS;
                     }

@@ -32,6 +32,10 @@ using FormDefinition = Ixritec.ApplicationLayer.Forms.FormDefinition;
 using HistoricalPayment = Ixritec.BusinessLayer.Payments.HistoricalPayment;
 using MonitoringDefinition = Ixritec.ApplicationLayer.Monitorings.MonitoringDefinition;
 using Planogram = Ixritec.ApplicationLayer.Planograms.Planogram;
+using OrderStatus = Ixritec.BusinessLayer.Documents.Orders.OrderStatus;
+using BookingSheetOrderStatus = Ixritec.BusinessLayer.BookingSheets.Order.BookingSheetOrderStatus;
+using ApprovalPaymentStatus = Ixritec.BusinessLayer.Payments.ApprovalPaymentStatus;
+using PaymentMethodTypes = Ixritec.BusinessLayer.Payments.PaymentMethodTypes;
 
 namespace Ixritec.ApplicationLayer.Activities
 {
@@ -120,7 +124,7 @@ namespace Ixritec.ApplicationLayer.Activities
             // customer from other visits, or with other statuses, are excluded.
             var ordersFilter = new FinalOrderCollectionFilterBuilder();
             ordersFilter.FilterFinalOrdersCreatedOnActivity(_activity.CustomerActivityBl);
-            ordersFilter.FilterFinalOrdersWithStatuses(new OrderStatus[] { OrderStatus.Open });
+            ordersFilter.FilterFinalOrdersWithStatuses(new OrderStatus[] { OrderStatus.Created });
 
             // The customer's FinalOrders collection is loaded with the filter and then returned.
             // The count and list methods each call this, so each call reloads it.
@@ -247,9 +251,9 @@ namespace Ixritec.ApplicationLayer.Activities
         {
             var ordersFilter = new BookingSheetOrderCollectionFilterBuilder();
             ordersFilter.FilterBookingSheetOrderCreatedOnActivity(_activity.CustomerActivityBl);
-            // Both Open and Pending booking sheet orders count as created. Any other status is
+            // Both Suggested and Final booking sheet orders count as created. Any other status is
             // left out of both the count and the list.
-            ordersFilter.FilterOrdersWithStatuses(new[] { BookingSheetOrderStatus.Open, BookingSheetOrderStatus.Pending });
+            ordersFilter.FilterOrdersWithStatuses(new[] { BookingSheetOrderStatus.Suggested, BookingSheetOrderStatus.Final });
 
             // Booking sheet orders are fetched for the activity's user, not for the customer
             // alone.
@@ -567,7 +571,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 var locations = GetAuditedLocationsCollection();
 
                 // Each EditableLocation gets the same loaded collection that it was taken from.
-                var locationsOnActivity = locations.Select(l => new EditableLocation(l, locations)).ToList();
+                var locationsOnActivity = locations.Select(l => new EditableLocation(l, locations, false)).ToList();
                 result = new CollectionPresenter<EditableLocation>(locationsOnActivity);
             };
 
@@ -672,13 +676,12 @@ namespace Ixritec.ApplicationLayer.Activities
             // Maps one business payment to the presenter type that matches its approval state.
             var appPayment = default(HistoricalPaymentBase);
 
-            // Both conditions must hold: status Approved or Closed, and a Cash or Bank payment
-            // method. For example, an Approved payment with any other method type falls through to
-            // the waiting-for-approval branch.
+            // Both conditions must hold: status Approved or NotApplicable, and a NonCheck or Check
+            // payment method.
             if (((historicalPayment.ApprovalStatus == ApprovalPaymentStatus.Approved) ||
-                (historicalPayment.ApprovalStatus == ApprovalPaymentStatus.Closed)) &&
-                ((historicalPayment.PaymentMethod.Type == PaymentMethodTypes.Cash) ||
-                (historicalPayment.PaymentMethod.Type == PaymentMethodTypes.Bank)))
+                (historicalPayment.ApprovalStatus == ApprovalPaymentStatus.NotApplicable)) &&
+                ((historicalPayment.PaymentMethod.Type == PaymentMethodTypes.NonCheck) ||
+                (historicalPayment.PaymentMethod.Type == PaymentMethodTypes.Check)))
             {
                 appPayment = Payments.HistoricalPayment.Create(historicalPayment, new Customer(historicalPayment.Customer));
             }

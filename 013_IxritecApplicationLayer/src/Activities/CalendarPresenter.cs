@@ -434,9 +434,9 @@ namespace Ixritec.ApplicationLayer.Activities
                 var currentTrip = ApplicationSessionContext.Instance.CurrentTrip;
                 var calendarDate = currentTrip != null ? currentTrip.CalendarDate : CalendarDateStorage.Instance.GetCalendarDate(user, CurrentDateTime.Instance.Get());
                 // An activity qualifies only if it is a customer activity, is not cancelled, has a
-                // type with the IsReq flag, and is dated no earlier than the running trip's date,
+                // type with the Dispatching flag, and is dated no earlier than the running trip's date,
                 // or today's calendar date when there is no trip.
-                activityForTravelTime = activity.Status != ActivityStatus.Cancelled && activityType != null && activityType.Flags.IsSet(ActivityTypeCodelistItemFlags.IsReq) && activity.CalendarDate >= calendarDate;
+                activityForTravelTime = activity.Status != ActivityStatus.Cancelled && activityType != null && activityType.Flags.IsSet(ActivityTypeFlags.Dispatching) && activity.CalendarDate >= calendarDate;
             }
             return activityForTravelTime;
         }

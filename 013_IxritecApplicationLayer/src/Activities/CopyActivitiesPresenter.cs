@@ -170,7 +170,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 {
                     // Any related entity other than Customer is cast to NonCustomerActivity; a
                     // different type would throw here.
-                    var nonCustomerActivity = (NonCustomerActivity)blActivity;
+                    var nonCustomerActivity = (BusinessLayer.Activities.NonCustomerActivity)blActivity;
                     if (GetIsSingleUserEvent(nonCustomerActivity))
                     {
                         var activity = _activityFactory.CreateActivity(blActivity,
@@ -212,7 +212,7 @@ namespace Ixritec.ApplicationLayer.Activities
         /// <summary>
         /// Loads attending users on every call, one load per non-customer activity.
         /// </summary>
-        bool GetIsSingleUserEvent(NonCustomerActivity nonCustomerActivity)
+        bool GetIsSingleUserEvent(BusinessLayer.Activities.NonCustomerActivity nonCustomerActivity)
         {
             var attendingUserCollection = nonCustomerActivity.GetAttendingUsers();
             attendingUserCollection.LoadItems();

@@ -341,8 +341,8 @@ namespace Ixritec.ApplicationLayer.Activities
             ActivityTypeCodelistItem result = null;
             await CustomTaskScheduler.Schedule(() =>
             {
-                // The item carries whether the type has the MonitoringSalesEntry flag set.
-                result = (CustomerActivityWrapper.Type != null) ? new ActivityTypeCodelistItem(CustomerActivityWrapper.Type, CustomerActivityWrapper.Type.Flags.IsSet(ActivityTypeFlags.MonitoringSalesEntry)) : null;
+                // The item carries whether the type has the OnLocation flag set.
+                result = (CustomerActivityWrapper.Type != null) ? new ActivityTypeCodelistItem(CustomerActivityWrapper.Type, CustomerActivityWrapper.Type.Flags.IsSet(ActivityTypeFlags.OnLocation)) : null;
             });
             return result;
         }
@@ -390,20 +390,20 @@ namespace Ixritec.ApplicationLayer.Activities
             {
                 // An already cancelled activity fails with WrongActivityStatus, and no further
                 // validation runs.
-                if (CustomerActivityWrapper.Status == ActivityStatus.Resign)
+                if (CustomerActivityWrapper.Status == BusinessLayer.Activities.ActivityStatus.Cancelled)
                 {
                     failedValidations.Add(CancelActivityValidationFailure.WrongActivityStatus);
                     return;
                 }
 
-                var result = CustomerActivityWrapper.Validate(ActivityStatus.Resign, null);
+                var result = CustomerActivityWrapper.Validate(BusinessLayer.Activities.ActivityStatus.Cancelled, null);
                 if (!result.Result)
                 {
                     failedValidations.AddRange(result.FailedValidations.Select(x =>
                     {
                         switch (x.Identification)
                         {
-                            case BlActivities.CustomerActivityValidationFailure.WrongActivityStatus:
+                            case BlActivities.CustomerActivityValidationFailure.WrongActivityStatusOperation:
                                 return CancelActivityValidationFailure.WrongActivityStatus;
                             case BlActivities.CustomerActivityValidationFailure.NoVisitReasonNotFilled:
                                 return CancelActivityValidationFailure.NoVisitReasonNotFilled;
@@ -436,16 +436,16 @@ namespace Ixritec.ApplicationLayer.Activities
                 var validatedResult = false;
                 // Defined is tried first and Unprocessed second, so Defined wins when both are
                 // allowed.
-                var firstStatusValidation = CustomerActivityWrapper.Validate(ActivityStatus.Defined, null);
+                var firstStatusValidation = CustomerActivityWrapper.Validate(BusinessLayer.Activities.ActivityStatus.Scheduled, null);
 
                 if (firstStatusValidation.Result)
                 {
-                    statusToCancel = ActivityStatus.Defined;
+                    statusToCancel = BusinessLayer.Activities.ActivityStatus.Scheduled;
                     validatedResult = true;
                 }
-                else if (CustomerActivityWrapper.Validate(ActivityStatus.Unprocessed, null).Result)
+                else if (CustomerActivityWrapper.Validate(BusinessLayer.Activities.ActivityStatus.Confirmed, null).Result)
                 {
-                    statusToCancel = ActivityStatus.Unprocessed;
+                    statusToCancel = BusinessLayer.Activities.ActivityStatus.Confirmed;
                     validatedResult = true;
                 }
 
@@ -457,7 +457,7 @@ namespace Ixritec.ApplicationLayer.Activities
                     {
                         switch (x.Identification)
                         {
-                            case BlActivities.CustomerActivityValidationFailure.WrongActivityStatus:
+                            case BlActivities.CustomerActivityValidationFailure.WrongActivityStatusOperation:
                                 return CancelInProgressActivityValidationFailure.WrongActivityStatus;
                             case BlActivities.CustomerActivityValidationFailure.CannotRevertActivityDueToAlreadyExistingRelatedObjects:
                                 return CancelInProgressActivityValidationFailure.CannotRevertActivityDueToAlreadyExistingRelatedObjects;
@@ -489,7 +489,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 previousStatus = CustomerActivityWrapper.Status;
                 // This is assigned on the first step of the block, so it is set before the checks
                 // after the await read it.
-                customerActivityValidation = CustomerActivityWrapper.Validate(ActivityStatus.Resign, null);
+                customerActivityValidation = CustomerActivityWrapper.Validate(BusinessLayer.Activities.ActivityStatus.Cancelled, null);
                 if (customerActivityValidation.Result)
                 {
                     // The local write happens only for activities held in the local database.
@@ -498,7 +498,7 @@ namespace Ixritec.ApplicationLayer.Activities
                     {
                         // Only a visit still Unprocessed or Defined and with no reason set gets a
                         // reason filled in automatically.
-                        if (previousStatus == ActivityStatus.Unprocessed || previousStatus == ActivityStatus.Defined)
+                        if (previousStatus == BusinessLayer.Activities.ActivityStatus.Confirmed || previousStatus == BusinessLayer.Activities.ActivityStatus.Scheduled)
                         {
                             if (CustomerActivityWrapper.NoVisitReason == null)
                             {
@@ -518,7 +518,7 @@ namespace Ixritec.ApplicationLayer.Activities
                         // The status is saved before the change is logged and before the step
                         // states are cleared, so the log never records a cancel that was not
                         // stored.
-                        CustomerActivityWrapper.Status = ActivityStatus.Resign;
+                        CustomerActivityWrapper.Status = BusinessLayer.Activities.ActivityStatus.Cancelled;
                         CustomerActivityWrapper.Save(ApplicationSessionContext.Instance.CurrentUser.BlUser, null);
                         canceledActivityFromLocalDatabase = true;
                         BusinessLayer.OperationLogs.OperationLog oppLog = GetPreviousActivityOperationLog();
@@ -536,7 +536,7 @@ namespace Ixritec.ApplicationLayer.Activities
                     {
                         switch (x.Identification)
                         {
-                            case BlActivities.CustomerActivityValidationFailure.WrongActivityStatus:
+                            case BlActivities.CustomerActivityValidationFailure.WrongActivityStatusOperation:
                                 return CancelActivityValidationFailure.WrongActivityStatus;
                             case BlActivities.CustomerActivityValidationFailure.NoVisitReasonNotFilled:
                                 return CancelActivityValidationFailure.NoVisitReasonNotFilled;
@@ -571,7 +571,7 @@ namespace Ixritec.ApplicationLayer.Activities
             if (customerActivityValidation.Result && !IsFromLocalDatabase)
             {
                 Token token = await ApplicationSessionContext.Instance.TokenStorage.GetTokenAsync();
-                CustomerActivityWrapper.Status = ActivityStatus.Resign;
+                CustomerActivityWrapper.Status = BusinessLayer.Activities.ActivityStatus.Cancelled;
                 var customerAtivityXml = await CustomerActivityWrapper.GetXmlString();
                 ActivityCalendarPlanningWebServiceClient activityCalendarPlanningWebService = new ActivityCalendarPlanningWebServiceClient(ApplicationSessionContext.Instance.ServerBasePath);
                 await activityCalendarPlanningWebService.SaveActivity(token.SessionId, customerAtivityXml);

@@ -67,7 +67,7 @@ namespace Ixritec.ApplicationLayer.Activities
                         // the scheduled work.
                         failedValidations.AddRange(validationResult.FailedValidations.Select(x =>
                                                                                             {
-                                                                                                if (x.Identification == CustomerActivityValidationFailure.WrongActivityStatus)
+                                                                                                if (x.Identification == CustomerActivityValidationFailure.WrongActivityStatusOperation)
                                                                                                 {
                                                                                                     return ConfirmActivityValidationFailure.WrongActivityStatus;
                                                                                                 }
@@ -293,20 +293,20 @@ namespace Ixritec.ApplicationLayer.Activities
                     failedValidations.Add(PauseActivityValidationFailure.NotAllowed);
                 }
 
-                if (CustomerActivityWrapper.Status == BusinessLayer.Activities.ActivityStatus.Paused)
+                if (CustomerActivityWrapper.Status == BusinessLayer.Activities.ActivityStatus.Opened)
                 {
                     failedValidations.Add(PauseActivityValidationFailure.WrongActivityStatus);
                 }
                 else
                 {
-                    var validationResult = CustomerActivityWrapper.Validate(BusinessLayer.Activities.ActivityStatus.Paused);
+                    var validationResult = CustomerActivityWrapper.Validate(BusinessLayer.Activities.ActivityStatus.Opened);
                     if (!validationResult.Result)
                     {
                         // Only WrongActivityStatus is mapped. Any other business failure throws
                         // InvalidOperationException.
                         failedValidations.AddRange(validationResult.FailedValidations.Select(x =>
                                                                                             {
-                                                                                                if (x.Identification == CustomerActivityValidationFailure.WrongActivityStatus)
+                                                                                                if (x.Identification == CustomerActivityValidationFailure.WrongActivityStatusOperation)
                                                                                                 {
                                                                                                     return PauseActivityValidationFailure.WrongActivityStatus;
                                                                                                 }
@@ -414,7 +414,7 @@ namespace Ixritec.ApplicationLayer.Activities
                                 // starting at 19:00 fails. In the
                                 // OvernightStartDayTimeNotConsidered mode it also fails when the
                                 // window's start falls on another calendar date than today.
-                                if (CustomerActivityWrapper.Status != BusinessLayer.Activities.ActivityStatus.Paused && (tripMode == TripMode.SingleDay || tripMode == TripMode.SingleDayOneTripPerDay || tripMode == TripMode.OvernightStartDayTimeConsidered || tripMode == TripMode.OvernightStartDayTimeNotConsidered) && ((tripMode == TripMode.OvernightStartDayTimeNotConsidered && dayTime.Item1.Date != CurrentDateTime.Instance.Get().Date) || dayTime.Item1 > CurrentDateTime.Instance.Get() || dayTime.Item2 < CurrentDateTime.Instance.Get()))
+                                if (CustomerActivityWrapper.Status != BusinessLayer.Activities.ActivityStatus.Opened && (tripMode == TripMode.SingleDay || tripMode == TripMode.SingleDayOneTripPerDay || tripMode == TripMode.OvernightStartDayTimeConsidered || tripMode == TripMode.OvernightStartDayTimeNotConsidered) && ((tripMode == TripMode.OvernightStartDayTimeNotConsidered && dayTime.Item1.Date != CurrentDateTime.Instance.Get().Date) || dayTime.Item1 > CurrentDateTime.Instance.Get() || dayTime.Item2 < CurrentDateTime.Instance.Get()))
                                 {
                                     failedValidations.Add(
                                         new StartActivityValidationResult(
@@ -471,7 +471,7 @@ namespace Ixritec.ApplicationLayer.Activities
                                 && CustomerActivityWrapper.Type != null
                                 && CustomerActivityWrapper.Type.Flags.IsSet(ActivityTypeFlags.ChangeCustomerPosition)
                                 && user.Configuration.IsEditCustomerGPSAllowed
-                                && CustomerActivityWrapper.Status != BusinessLayer.Activities.ActivityStatus.Paused)
+                                && CustomerActivityWrapper.Status != BusinessLayer.Activities.ActivityStatus.Opened)
                             {
                                 failedValidations.Add(new StartActivityValidationResult(
                                                           StartActivityValidationFailure.CustomerPositionIsEmpty,

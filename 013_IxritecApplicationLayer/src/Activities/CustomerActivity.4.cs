@@ -100,7 +100,7 @@ namespace Ixritec.ApplicationLayer.Activities
                                     // the scheduled delegate.
                                     switch (x.Identification)
                                     {
-                                        case CustomerActivityValidationFailure.WrongActivityStatus:
+                                        case CustomerActivityValidationFailure.WrongActivityStatusOperation:
                                             return ConfirmActivityValidationFailure.WrongActivityStatus;
                                         case CustomerActivityValidationFailure.ReattemptsNotFinished:
                                             return ConfirmActivityValidationFailure.CannotRevertActivityDueToAlreadyExistingRelatedObjects;
@@ -259,7 +259,7 @@ namespace Ixritec.ApplicationLayer.Activities
                     // Status change, save, after-change hooks and the operation log happen in one
                     // scheduled block. The log entry is therefore written against the already
                     // saved Finished state.
-                    CustomerActivityWrapper.Status = ActivityStatus.Finished;
+                    CustomerActivityWrapper.Status = BusinessLayer.Activities.ActivityStatus.Closed;
                     CustomerActivityWrapper.Save(ApplicationSessionContext.Instance.CurrentUser.BlUser, currentPosition);
 
                     this.ExecuteAfterChangeStatus(previousStatus);
@@ -321,7 +321,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 await AyncSupport.CustomTaskScheduler.Schedule(() =>
                 {
                     var previousStatus = CustomerActivityWrapper.Status;
-                    CustomerActivityWrapper.Status = ActivityStatus.Paused;
+                    CustomerActivityWrapper.Status = BusinessLayer.Activities.ActivityStatus.Opened;
                     CustomerActivityWrapper.Save(ApplicationSessionContext.Instance.CurrentUser.BlUser, null);
 
                     this.ExecuteAfterChangeStatus(previousStatus);
@@ -365,12 +365,12 @@ namespace Ixritec.ApplicationLayer.Activities
                 bool automaticTasksShouldBeGenerated = false;
                 // Planned is only a placeholder; the real value is read inside the scheduler
                 // before the status is overwritten.
-                var previousStatus = ActivityStatus.Planned;
+                var previousStatus = BusinessLayer.Activities.ActivityStatus.Scheduled;
                 await AyncSupport.CustomTaskScheduler.Schedule(
                     () =>
                     {
                         automaticTasksShouldBeGenerated =
-                            CustomerActivityWrapper.Status == ActivityStatus.Planned ||
+                            CustomerActivityWrapper.Status == BusinessLayer.Activities.ActivityStatus.Scheduled ||
                             CustomerActivityWrapper.Status == ActivityStatus.Confirmed;
                         previousStatus = CustomerActivityWrapper.Status;
                         CustomerActivityWrapper.Status = ActivityStatus.InProgress;
@@ -388,7 +388,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 {
                     // Resuming from Paused is logged as a continuation that links to the previous
                     // operation log. Any other start is logged as a fresh start without a link.
-                    if (previousStatus == ActivityStatus.Paused)
+                    if (previousStatus == BusinessLayer.Activities.ActivityStatus.Opened)
                     {
                         var newOperationLog = this.GetPreviousActivityOperationLog();
                         this._operationLog

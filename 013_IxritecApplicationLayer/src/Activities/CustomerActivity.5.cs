@@ -165,7 +165,7 @@ namespace Ixritec.ApplicationLayer.Activities
         /// </summary>
         private void ExecuteAfterChangeStatus(ActivityStatus currentStatus)
         {
-            if (currentStatus == ActivityStatus.Planned || currentStatus == ActivityStatus.Confirmed)
+            if (currentStatus == BusinessLayer.Activities.ActivityStatus.Scheduled || currentStatus == ActivityStatus.Confirmed)
             {
                 if (_deleteAction != null)
                 {
@@ -189,7 +189,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 MonitoringDefinitionCollectionFilterBuilder filterBuilder = new MonitoringDefinitionCollectionFilterBuilder();
                 filterBuilder.FilterDigitalMerchandisingMonitoringOnly();
 
-                monitoringDefinitions.LoadItems(filterBuilder, MonitoringDefinitionSorting.Priority);
+                monitoringDefinitions.LoadItems(filterBuilder, MonitoringDefinitionSorting.MonitoringDefinitionMandatoryForActivityDescending);
 
                 foreach (Ixritec.BusinessLayer.Monitorings.MonitoringDefinition monitoringDefinition in monitoringDefinitions)
                 {
@@ -218,7 +218,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 MonitoringDefinitionCollectionFilterBuilder filterBuilder = new MonitoringDefinitionCollectionFilterBuilder();
                 filterBuilder.FilterDigitalMerchandisingMonitoringOnly();
 
-                monitoringDefinitions.LoadItems(filterBuilder, MonitoringDefinitionSorting.Priority);
+                monitoringDefinitions.LoadItems(filterBuilder, MonitoringDefinitionSorting.MonitoringDefinitionMandatoryForActivityDescending);
 
                 foreach (Ixritec.BusinessLayer.Monitorings.MonitoringDefinition monitoringDefinition in monitoringDefinitions)
                 {
@@ -294,7 +294,7 @@ namespace Ixritec.ApplicationLayer.Activities
             filterBuilder.FilterOnlyEnabledMonitorings();
             filterBuilder.FilterMonintoringsNotAnsweredOnActivity(CustomerActivityBl!);
 
-            monitoringDefinitionCollection.LoadItems(filterBuilder, MonitoringDefinitionSorting.Priority);
+            monitoringDefinitionCollection.LoadItems(filterBuilder, MonitoringDefinitionSorting.MonitoringDefinitionMandatoryForActivityDescending);
             return monitoringDefinitionCollection;
         }
         /// <summary>
@@ -452,7 +452,7 @@ namespace Ixritec.ApplicationLayer.Activities
         /// </summary>
         private async Task TransferDataToBlActivityAsync(ICustomerActivity customerActivityToAdd, EditableCustomerActivityData editableActivityData)
         {
-            if (customerActivityToAdd.Status.Equals(ActivityStatus.Planned))
+            if (customerActivityToAdd.Status.Equals(BusinessLayer.Activities.ActivityStatus.Scheduled))
             {
                 await customerActivityToAdd.SetStartDateAsync(editableActivityData.Start);
                 await customerActivityToAdd.SetEndDateAsync(editableActivityData.End);

@@ -40,13 +40,13 @@ namespace Ixritec.ApplicationLayer.Activities
 
             // An already executed visit gets a single WrongActivityStatus error with zero counts
             // and null lists, and validation of the target status is skipped.
-            if (CustomerActivityWrapper.Status == Ixritec.BusinessLayer.Activities.ActivityStatus.Executed)
+            if (CustomerActivityWrapper.Status == Ixritec.BusinessLayer.Activities.ActivityStatus.Closed)
             {
                 failedValidations.Add(new FinishActivityValidationResult(FinishActivityValidationFailure.WrongActivityStatus, ValidationResultType.Error));
                 return (new ActivityActionsValidations.FinishActivityValidation(failedValidations), 0, 0, null, null, null);
             }
 
-            var validation = CustomerActivityWrapper.Validate(Ixritec.BusinessLayer.Activities.ActivityStatus.Executed, currentPosition);
+            var validation = CustomerActivityWrapper.Validate(Ixritec.BusinessLayer.Activities.ActivityStatus.Closed, currentPosition);
             List<Forms.FormDefinition> notFilledMandatoryForms = null;
             List<Monitorings.MonitoringDefinition> notFilledMandatoryMonitorings = null;
             List<ExecutionTask> notFilledMandatoryTasks = null;

@@ -282,7 +282,7 @@ namespace Ixritec.ApplicationLayer.Activities
                             MonitoringDefinitionCollection monitoringDefinitions = CustomerActivityWrapper.Customer.GetAvailableMonitorings(CustomerActivityBl);
                             MonitoringDefinitionCollectionFilterBuilder digitalMerchandisingFilter = new MonitoringDefinitionCollectionFilterBuilder();
                             digitalMerchandisingFilter.FilterDigitalMerchandisingMonitoringOnly();
-                            monitoringDefinitions.LoadItems(digitalMerchandisingFilter, MonitoringDefinitionSorting.ByName);
+                            monitoringDefinitions.LoadItems(digitalMerchandisingFilter, MonitoringDefinitionSorting.MonitoringDefinitionNameAscending);
                             activityStepIsEnabled = monitoringDefinitions.Count > 0;
                         }
                         else if (activityStepBl.Type == ActivityStepType.ExternalApplication)

@@ -457,7 +457,7 @@ namespace Ixritec.ApplicationLayer.Activities
             {
                 foreach (var status in statuses)
                 {
-                    result.Add(status);
+                    result.Add((Ixritec.BusinessLayer.Activities.ActivityStatus)status);
                 }
             }
 

@@ -372,7 +372,7 @@ namespace Ixritec.ApplicationLayer.Activities
             ActivityTypeCodelistItem activityType = null;
             await CustomTaskScheduler.Schedule(() =>
                 activityType = this.NonCustomerActivityWrapper.Type != null
-                    ? new ActivityTypeCodelistItem(this.NonCustomerActivityWrapper.Type)
+                    ? new ActivityTypeCodelistItem(this.NonCustomerActivityWrapper.Type, this.NonCustomerActivityWrapper.Type.Flags.IsSet(ActivityTypeFlags.OnLocation))
                     : null);
             return activityType;
         }

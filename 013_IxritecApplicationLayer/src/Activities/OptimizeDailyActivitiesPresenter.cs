@@ -341,10 +341,7 @@ namespace Ixritec.ApplicationLayer.Activities
                                                                     customerActivities,
                                                                     new Tuple<LocationTypePoint, LocationTypePoint>((LocationTypePoint)(_startingPoint.CalendarItemType.Equals(CalendarItemType.LocationPoint) ? ((LocationPoint)_startingPoint).LocationTypePoint : LocationTypePoint.Customer),
                                                                     (LocationTypePoint)(_endingPoint.CalendarItemType.Equals(CalendarItemType.LocationPoint) ? ((LocationPoint)_endingPoint).LocationTypePoint : LocationTypePoint.Customer)),
-                                                                    IsTodayAndExistsCurrentTrip(),
-                                                                    calendarDate: null,
-                                                                    setCalendarPresenterState: false,
-                                                                    groupActivities: false);                    
+                                                                    IsTodayAndExistsCurrentTrip());                    
 
                     // The working list never holds location points. The start and end live only in
                     // the point fields.
@@ -626,7 +623,7 @@ namespace Ixritec.ApplicationLayer.Activities
                                                                         _calendarPresenter);
             // A result that exceeds the day is still applied. Any other result leaves the lists
             // unchanged, but it is still marked as optimized.
-            if (optimizeResult.Item1 == OptimizationResultType.OK || optimizeResult.Item1 == OptimizationResultType.OptimizedActivitiesExceededDay)
+            if (optimizeResult.Item1 == OptimizationResultType.Successfully || optimizeResult.Item1 == OptimizationResultType.OptimizedActivitiesExceededDay)
             {
                 _optimizeCalendarItems = optimizeResult.Item2; 
                 // The first and last travel-time anchors must be rebuilt after the list is
@@ -777,10 +774,10 @@ namespace Ixritec.ApplicationLayer.Activities
                     // CalendarItemType would then throw.
                     if (originalActivities.Count > 0)
                     {
-                        var originalCalendarItems = await _calendarPresenter.GetCalendarItemsAsync(ApplicationSessionContext.Instance.CurrentUser, originalActivities, calendarDate: Date.Date, isCurrentDay: IsTodayAndExistsCurrentTrip(), setCalendarPresenterState: false, groupActivities: false);                        
+                        var originalCalendarItems = await _calendarPresenter.GetCalendarItemsAsync(ApplicationSessionContext.Instance.CurrentUser, originalActivities, startPointIsCurrentLocation: IsTodayAndExistsCurrentTrip(), dateForStartAndEndPointsWithoutTravelTime: Date.Date);                        
                         _originalCalendarItems = originalCalendarItems;
 
-                        var calendarLocationPoints = await _calendarPresenter.GetCalendarLocationPointsAsync(daySetting: true, date: Date, isCurrentDay: IsTodayAndExistsCurrentTrip());
+                        var calendarLocationPoints = await _calendarPresenter.GetCalendarLocationPointsAsync(dbActivities: true, date: Date, defaultStartAndEndLocationTypePoint: null, startPointIsCurrentLocation: IsTodayAndExistsCurrentTrip());
                         // A customer start means the first customer activity with a location type.
                         // If none has one, the start stays null.
                         if (calendarLocationPoints.StartLocationTypePoint == LocationTypePoint.Customer)
@@ -860,7 +857,7 @@ namespace Ixritec.ApplicationLayer.Activities
             {
                 foreach (var status in statuses)
                 {
-                    result.Add(status);
+                    result.Add((Ixritec.BusinessLayer.Activities.ActivityStatus)status);
                 }
             }
 

@@ -25,9 +25,9 @@ namespace Ixritec.ApplicationLayer.Activities
         /// </summary>
         public bool Result
         {
-            // Only Blocking failures make the validation fail; an empty list yields true, and
+            // Only Error failures make the validation fail; an empty list yields true, and
             // other result types are kept only for display.
-            get { return FailedValidations.All(x => x.Type != ValidationResultType.Blocking); }
+            get { return FailedValidations.All(x => x.Type != ValidationResultType.Error); }
         }
 
         public List<QuickStartActivityValidationResult> FailedValidations { get; }

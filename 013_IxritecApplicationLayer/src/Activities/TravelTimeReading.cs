@@ -304,14 +304,14 @@ namespace Ixritec.ApplicationLayer.Activities
 
         private async System.Threading.Tasks.Task<OptimizeRouteOption> GetOptimizeRouteOptionAsync(bool optimize)
         {
-            var optimizeType = OptimizeRouteOption.None;
+            var optimizeType = OptimizeRouteOption.DoNotOptimize;
             if (optimize)
             {
                 // The user setting decides whether optimising ranks by travel time or by distance;
                 // plain time reading always sends None.
                 optimizeType = await new ActivitiesOptimisationSettings().GetUseTravelTimesAsync()
-                    ? OptimizeRouteOption.ByTravelTime
-                    : OptimizeRouteOption.ByDistance;
+                    ? OptimizeRouteOption.OptimizeWithTravelTimes
+                    : OptimizeRouteOption.OptimizeWithoutTravelTimes;
             }
 
             return optimizeType;

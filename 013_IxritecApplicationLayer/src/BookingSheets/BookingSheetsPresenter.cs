@@ -647,7 +647,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets
                     result = oo;
                     break;
 
-                case BusinessLayer.BookingSheets.Definition.BookingSheetType.Final:
+                case BusinessLayer.BookingSheets.Definition.BookingSheetType.FinalOfficial:
                     result = FinalOfficialBookingSheetOrder.Create((Ixritec.BusinessLayer.BookingSheets.Order.FinalOfficialBookingSheetOrder)bookingSheetOrder, _customerWithST);
                     break;
 
@@ -761,7 +761,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets
         {
             foreach (var item in _officialItems)
             {
-                if (item.BookingSheetItemType == BookingSheetItemType.BookImplementation)
+                if (item.BookingSheetItemType == BookingSheetItemType.BookingSheetOrder)
                 {
                     var bso = (BookingSheetOrder)item;
                     switch (bso.Type)

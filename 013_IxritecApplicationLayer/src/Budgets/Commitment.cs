@@ -24,7 +24,7 @@ namespace Ixritec.ApplicationLayer.Budgets
 
         public CommitmentStatus Status
         {
-            get { return _commitment.Status; }
+            get { return (Ixritec.ApplicationLayer.Budgets.CommitmentStatus)_commitment.Status; }
         }
 
         public Budget Budget
@@ -40,12 +40,12 @@ namespace Ixritec.ApplicationLayer.Budgets
 
             // The business-layer object must already be of the type matching its status, otherwise
             // the cast throws InvalidCastException. An unknown status throws ArgumentException.
-            if (commitment.Status == BusinessLayer.Budgets.CommitmentStatus.Committed)
+            if (commitment.Status == BusinessLayer.Budgets.CommitmentStatus.Created)
             {
                 retVal = ReadOnlyCommitment.Create((BusinessLayer.Budgets.ReadOnlyOrderCommitment) commitment, customer,
                     null);
             }
-            else if (commitment.Status == BusinessLayer.Budgets.CommitmentStatus.Editable)
+            else if (commitment.Status == BusinessLayer.Budgets.CommitmentStatus.Draft)
             {
                 retVal = EditableCommitment.Create((BusinessLayer.Budgets.EditableCommitment) commitment, salesTeam,
                     customer, null);

@@ -59,7 +59,7 @@ namespace Ixritec.ApplicationLayer.Budgets
                 ReadOnlyCommitmentCollection readOnlyCommitment = _customer.BlCustomer.GetReadOnlyCommitments(ApplicationSessionContext.Instance.CurrentUser.BlUser);
 
                 var filter = new CommitmentCollectionFilterBuilder();
-                filter.FilterCommitmentsWithType(CommitmentType.OrderCommitment);
+                filter.FilterCommitmentsWithType(CommitmentType.Order);
                 readOnlyCommitment.LoadItems(filter);
                 // The explicit cast type means any item that is not a ReadOnlyOrderCommitment
                 // throws InvalidCastException; the order-commitment filter above keeps the loaded
@@ -87,7 +87,7 @@ namespace Ixritec.ApplicationLayer.Budgets
                 SettledCommitmentCollection settledCommitment = _customer.BlCustomer.GetSettledCommitments(ApplicationSessionContext.Instance.CurrentUser.BlUser);
 
                 var filter = new CommitmentCollectionFilterBuilder(); 
-                filter.FilterCommitmentsWithType(CommitmentType.OrderCommitment);                
+                filter.FilterCommitmentsWithType(CommitmentType.Order);                
                 settledCommitment.LoadItems(filter);
                 foreach (var blSettledCommitment in settledCommitment)
                 {

@@ -19,6 +19,7 @@ using Ixritec.ApplicationLayer.SalesTeams;
 using Ixritec.ApplicationLayer.Documents.Orders;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Codelists;
+using Ixritec.ApplicationLayer.Groups;
 using Ixritec.ApplicationLayer.Core.ColorPalettes;
 
 namespace Ixritec.ApplicationLayer.Campaigns
@@ -62,7 +63,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
 
         public CampaignType Type
         {
-            get { return _campaign.Type; }
+            get { return (Ixritec.ApplicationLayer.Campaigns.CampaignType)_campaign.Type; }
         }
 
         /// <summary>
@@ -270,10 +271,10 @@ namespace Ixritec.ApplicationLayer.Campaigns
                     // (c) v ostatních případech produkty ve všech grupách jsou omezovány na maximální zadaný multiplicity v závistlosti od nastavení kampaně
                     switch (_campaign.FulfillmentUsageType)
                     {
-                        case BlCampaigns.CampaignFulfillmentUsageType.PerExecution:
+                        case BlCampaigns.CampaignFulfillmentUsageType.OneGroup:
                             _campaignProductAllowMaxQuantitiesMode = CampaignProductAllowMaxQuantitiesMode.PerEachGroup;
                             return;
-                        case BlCampaigns.CampaignFulfillmentUsageType.PerCampaign:
+                        case BlCampaigns.CampaignFulfillmentUsageType.AllGroups:
                             _campaignProductAllowMaxQuantitiesMode = CampaignProductAllowMaxQuantitiesMode.PerWholeCampaign;
                             return;
                     }

@@ -3,6 +3,8 @@ using System.Linq;
 using Ixritec.ApplicationLayer.Budgets;
 using Ixritec.BusinessLayer.Budgets;
 using Ixritec.BusinessLayer.Documents.Orders;
+using EditableCommitment = Ixritec.BusinessLayer.Budgets.EditableCommitment;
+using BudgetSpending = Ixritec.BusinessLayer.Budgets.BudgetSpending;
 
 namespace Ixritec.ApplicationLayer.Campaigns
 {
@@ -153,7 +155,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
                 // reached only after the type check passes, because && short-circuits.
                 campaignBudget.SpentAmount += budgetSpending.AmountPerEditableOrderItem
                     .Where(x =>
-                        x.Key.Type.Type == OrderItemTypeType.ConditionSaleProduct &&
+                        x.Key.Type.Type == OrderItemTypeType.CampaignProduct &&
                         ((OrderCampaignItemType) x.Key.Type).Campaign.CampaignInternalId == campaign.BlCampaign.CampaignInternalId)
                     .Sum(x => x.Value);
             }

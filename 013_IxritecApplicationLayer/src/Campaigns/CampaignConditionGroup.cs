@@ -101,7 +101,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
                 {
                     // Each wrapper gets this group's UnitName, which CampaignConditionProduct
                     // keeps only for multiplicated campaigns.
-                    campaignConditionProducts.Add(new CampaignConditionProduct(_editableOrderDraft, blCampaignConditionProduct, UnitName, _campaign.Type));
+                    campaignConditionProducts.Add(new CampaignConditionProduct(_editableOrderDraft, blCampaignConditionProduct, UnitName, (Ixritec.ApplicationLayer.Campaigns.CampaignType)_campaign.Type));
                 }
 
                 result = new CollectionPresenter<CampaignConditionProduct>(campaignConditionProducts);

@@ -4,6 +4,7 @@ using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Documents.Orders;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Products;
+using Product = Ixritec.ApplicationLayer.Products.Product;
 
 namespace Ixritec.ApplicationLayer.Campaigns
 {

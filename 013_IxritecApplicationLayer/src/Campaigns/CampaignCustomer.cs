@@ -83,7 +83,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
                 // Makes the end inclusive of the whole last day, e.g. to 5 March 00:00 becomes 5
                 // March 23:59:59.999.
                 filterBuilder.FilterActivitiesWitihinTimeSpan(from2,	to.AddDays(1).AddMilliseconds(-1));
-                filterBuilder.FilterActivitiesWithStatuses(new[] { Ixritec.BusinessLayer.Activities.ActivityStatus.Created, Ixritec.BusinessLayer.Activities.ActivityStatus.InProcess });
+                filterBuilder.FilterActivitiesWithStatuses(new[] { Ixritec.BusinessLayer.Activities.ActivityStatus.Scheduled, Ixritec.BusinessLayer.Activities.ActivityStatus.InProgress });
                 filterBuilder.FilterActivitiesForUser(currentUser);
                 filterBuilder.FilterActivitesForCustomer(BlCustomer);
 

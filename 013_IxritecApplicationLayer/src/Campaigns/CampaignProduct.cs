@@ -251,11 +251,11 @@ namespace Ixritec.ApplicationLayer.Campaigns
                         // The cast must match the runtime type; Type and restriction flag choose
                         // it, and any type that is neither percentage nor amount is taken as a
                         // special price.
-                        if (discountDefinition.Type == BusinessLayer.Documents.Orders.DiscountType.Percentage)
+                        if (discountDefinition.Type == BusinessLayer.Documents.Orders.DiscountType.PercentageDiscount)
                         {
                             discountDefinitionRetVal = new ManualPercentageDiscountDefinitionWithRestrictedValue((BusinessLayer.Discounts.ManualPercentageDiscountDefinitionWithRestrictedValue)discountDefinition);
                         }
-                        else if (discountDefinition.Type == BusinessLayer.Documents.Orders.DiscountType.Amount)
+                        else if (discountDefinition.Type == BusinessLayer.Documents.Orders.DiscountType.ValueDiscount)
                         {
                             discountDefinitionRetVal = new ManualValueDiscountDefinitionWithRestrictedValue((BusinessLayer.Discounts.ManualValueDiscountDefinitionWithRestrictedValue)discountDefinition);
                         }
@@ -266,11 +266,11 @@ namespace Ixritec.ApplicationLayer.Campaigns
                     }
                     else
                     {
-                        if (discountDefinition.Type == BusinessLayer.Documents.Orders.DiscountType.Percentage)
+                        if (discountDefinition.Type == BusinessLayer.Documents.Orders.DiscountType.PercentageDiscount)
                         {
                             discountDefinitionRetVal = new ManualPercentageDiscountDefinition((BusinessLayer.Discounts.ManualPercentageDiscountDefinition)discountDefinition);
                         }
-                        else if (discountDefinition.Type == BusinessLayer.Documents.Orders.DiscountType.Amount)
+                        else if (discountDefinition.Type == BusinessLayer.Documents.Orders.DiscountType.ValueDiscount)
                         {
                             discountDefinitionRetVal = new ManualValueDiscountDefinition((BusinessLayer.Discounts.ManualValueDiscountDefinition)discountDefinition);
                         }
@@ -282,11 +282,11 @@ namespace Ixritec.ApplicationLayer.Campaigns
 
                     break;
                 default:
-                    if (discountDefinition.Type == BusinessLayer.Documents.Orders.DiscountType.Percentage)
+                    if (discountDefinition.Type == BusinessLayer.Documents.Orders.DiscountType.PercentageDiscount)
                     {
                         discountDefinitionRetVal = new AutomaticPercentageDiscountDefinition((BusinessLayer.Discounts.AutomaticPercentageDiscountDefinition)discountDefinition);
                     }
-                    else if (discountDefinition.Type == BusinessLayer.Documents.Orders.DiscountType.Amount)
+                    else if (discountDefinition.Type == BusinessLayer.Documents.Orders.DiscountType.ValueDiscount)
                     {
                         discountDefinitionRetVal = new AutomaticValueDiscountDefinition((BusinessLayer.Discounts.AutomaticValueDiscountDefinition)discountDefinition);
                     }

@@ -68,7 +68,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
                 BusinessLayer.Campaigns.CampaignProductCollection campaignProducts = _campaignProductGroup.CampaignProducts;
                 BusinessLayer.Campaigns.CampaignProductCollectionFilterBuilder filters = _filterBuilder ?? new BusinessLayer.Campaigns.CampaignProductCollectionFilterBuilder();
                 CampaignProductSortingBuilder sorting = new CampaignProductSortingBuilder();
-                sorting.AddSortingByProductName();
+                sorting.AddSortingByProductName(BusinessLayer.Infrastructure.SortingDirection.Ascending);
                 campaignProducts.LoadItems(filters, sorting);
                 foreach (BusinessLayer.Campaigns.CampaignProduct campaignProduct in campaignProducts)
                 {
@@ -164,7 +164,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
 
         private static bool IsMultiplicatedCampaign(BusinessLayer.Campaigns.Campaign campaign)
         {
-            return campaign.Type == BusinessLayer.Campaigns.CampaignType.MultiplicatedCampaign;
+            return campaign.Type == BusinessLayer.Campaigns.CampaignType.Multiplicated;
         }
 
         private static string GetScaleUnitName(BusinessLayer.Campaigns.CampaignProductGroup campaignConditionGroup)

@@ -8,6 +8,7 @@ using Ixritec.ApplicationLayer.Infrastructure;
 using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Products;
+using ValidationResultType = Ixritec.ApplicationLayer.Infrastructure.ValidationResultType;
 
 namespace Ixritec.ApplicationLayer.Campaigns
 {
@@ -61,7 +62,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
 
 			await CustomTaskScheduler.Schedule(() =>
 			{
-				if (_campaign.BlCampaign.Type == CampaignType.ByOrder)
+				if (_campaign.BlCampaign.Type == BusinessLayer.Campaigns.CampaignType.Multiplicated)
 				{
 					var campaignConditionGroups = _campaign.BlCampaign.CampaignConditionGroups;
 					campaignConditionGroups.LoadItems();
@@ -133,7 +134,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
 				foreach (var campaignGroup in campaignGroups)
 				{
 					var campaignProductsInGroup = campaignGroup.CampaignProducts;
-					campaignProductsInGroup.LoadItems(new CampaignProductSortingBuilder().AddSortingByProductName());
+					campaignProductsInGroup.LoadItems(new CampaignProductSortingBuilder().AddSortingByProductName(BusinessLayer.Infrastructure.SortingDirection.Ascending));
 					campaignProducts.AddRange(campaignProductsInGroup);
 				}
 

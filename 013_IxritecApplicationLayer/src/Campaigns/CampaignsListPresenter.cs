@@ -87,7 +87,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
 					ApplicationSessionContext.Instance.CurrentUser.BlUser, 
 					salesTeams.Select(x => x.BlSalesTeam),
                     SortingDirection.Descending, Customers.Customer.GetVisitPriorityData());
-                sortingBuilder.AddSortingByName();
+                sortingBuilder.AddSortingByName(BusinessLayer.Infrastructure.SortingDirection.Ascending);
                 customerCollection.LoadItems(filters, sortingBuilder);
                 List<CampaignCustomer> campaignCustomers = customerCollection.Select(delegate(Customers.Customer customer)
                 {
@@ -116,9 +116,9 @@ namespace Ixritec.ApplicationLayer.Campaigns
                 // only.
                 if (_customer != null)
                 {
-                    sorting.AddSortingByListing(_customer.BlCustomer);
+                    sorting.AddSortingByListing(_customer.BlCustomer, BusinessLayer.Infrastructure.SortingDirection.Ascending);
                 }
-                sorting.AddSortingByProductName();
+                sorting.AddSortingByProductName(BusinessLayer.Infrastructure.SortingDirection.Ascending);
                 productCollection.LoadItems(filters, sorting);
                 List<Product> products = productCollection.Select(product => new Product(product)).ToList();
                 result = new CollectionPresenter<Product>(products);

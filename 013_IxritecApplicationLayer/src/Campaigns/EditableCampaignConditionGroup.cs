@@ -9,6 +9,7 @@ using Ixritec.ApplicationLayer.Documents.Orders;
 using Ixritec.ApplicationLayer.Infrastructure;
 using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Documents.Orders;
+using EditableOrderItem = Ixritec.BusinessLayer.Documents.Orders.EditableOrderItem;
 
 namespace Ixritec.ApplicationLayer.Campaigns
 {
@@ -99,7 +100,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
 					totalQuantity = 0;
 					var campaignConditionProductItems = _editableOrderItems.Where(x => 
 						x.Type != null && 
-						x.Type.Type.Equals(OrderItemTypeType.CampaignCondition) &&
+						x.Type.Type.Equals(OrderItemTypeType.CampaignConditionProduct) &&
 						((OrderCampaignConditionItemType)x.Type).CampaignConditionGroup != null &&
 						((OrderCampaignConditionItemType)x.Type).CampaignConditionGroup.CampaignConditionGroupInternalId == _blCampaignConditionGroup.CampaignConditionGroupInternalId).ToList();
 					
@@ -254,7 +255,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
 
 				switch (_campaign.BlCampaign.ConditionsMetByType)
 				{
-					case CampaignConditionsMetByType.All:
+					case CampaignConditionsMetByType.AllGroups:
 						{
 							await CustomTaskScheduler.Schedule(() =>
 							{
@@ -286,11 +287,11 @@ namespace Ixritec.ApplicationLayer.Campaigns
 							});
 							break;
 						}
-					case CampaignConditionsMetByType.Any:
+					case CampaignConditionsMetByType.EitherGroup:
 						{
 							await CustomTaskScheduler.Schedule(() =>
 							{
-								var maxCampaignProductByOnlyAllGroups = _editableOrderDraft.BlOrderDraft.GetMaxCampaignProductByOnlyAllGroups(_campaign.BlCampaign);
+								var maxCampaignProductByOnlyAllGroups = _editableOrderDraft.BlOrderDraft.GetMaxCampaignProductByOnlyAllGroups(_campaign.BlCampaign, false);
 								var maxCampaignProductByOnlyGroup = _editableOrderDraft.BlOrderDraft.GetMaxCampaignProductByOnlyGroup(_campaign.BlCampaign, BlCampaignConditionGroup);
 
 								// With Any, an empty group is an error only when no group allows

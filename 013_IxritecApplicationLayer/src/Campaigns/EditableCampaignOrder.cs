@@ -12,6 +12,9 @@ using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Products;
+using ValidationResultType = Ixritec.ApplicationLayer.Infrastructure.ValidationResultType;
+using OrderValidationFailure = Ixritec.BusinessLayer.Documents.Orders.OrderValidationFailure;
+using CustomOrderProductSorting = Ixritec.ApplicationLayer.Documents.Orders.CustomOrderProductSorting;
 
 namespace Ixritec.ApplicationLayer.Campaigns
 {
@@ -154,7 +157,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
 					// reported on its own, and the return skips the zero-total check.
 					if (validation.FailedValidations.FirstOrDefault(x => x.Campaign != null
 						&& x.Campaign.CampaignInternalId == Campaign.BlCampaign.CampaignInternalId
-						&& x.Identification.Equals(OrderValidationFailure.CampaignProductListTotalQuantityReached)) != null)
+						&& x.Identification.Equals(OrderValidationFailure.MoreCampaignProductsThanPossible)) != null)
 					{
 						result.Add(new CampaignValidationResult(ValidationResultType.Error, CampaignValidationFailure.MoreCampaignProductsThanPossible));
 						return;
@@ -162,7 +165,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
 
 					if (validation.FailedValidations.FirstOrDefault(x => x.Campaign != null
 						&& x.Campaign.CampaignInternalId == Campaign.BlCampaign.CampaignInternalId
-						&& x.Identification.Equals(OrderValidationFailure.ZeroTotalDraft)) != null)
+						&& x.Identification.Equals(OrderValidationFailure.ZeroCampaignProducts)) != null)
 					{
 						result.Add(new CampaignValidationResult(ValidationResultType.Error, CampaignValidationFailure.ZeroCampaignProducts));
 					}

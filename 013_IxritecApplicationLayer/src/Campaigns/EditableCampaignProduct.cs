@@ -13,6 +13,8 @@ using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Campaigns;
+using EditableOrderItem = Ixritec.BusinessLayer.Documents.Orders.EditableOrderItem;
+using ValidationResultType = Ixritec.ApplicationLayer.Infrastructure.ValidationResultType;
 
 namespace Ixritec.ApplicationLayer.Campaigns
 {

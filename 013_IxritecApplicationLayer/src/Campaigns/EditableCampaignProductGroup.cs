@@ -9,6 +9,7 @@ using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.ApplicationLayer.Core.Attributes;
 using Ixritec.BusinessLayer.Budgets;
+using EditableOrderItem = Ixritec.BusinessLayer.Documents.Orders.EditableOrderItem;
 
 namespace Ixritec.ApplicationLayer.Campaigns
 {
@@ -72,7 +73,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
                     result = 0;
                     // Only campaign items whose group internal id matches this group count toward
                     // the total.
-                    foreach (var editableOrderItem in _editableOrderItems.Where(x => x.Type != null && x.Type.Type.Equals(OrderItemTypeType.Campaign) && ((OrderCampaignItemType)x.Type).CampaignProductGroup != null && ((OrderCampaignItemType)x.Type).CampaignProductGroup.CampaignProductGroupInternalId == _blCampaignProductGroup.CampaignProductGroupInternalId).ToList())
+                    foreach (var editableOrderItem in _editableOrderItems.Where(x => x.Type != null && x.Type.Type.Equals(OrderItemTypeType.CampaignProduct) && ((OrderCampaignItemType)x.Type).CampaignProductGroup != null && ((OrderCampaignItemType)x.Type).CampaignProductGroup.CampaignProductGroupInternalId == _blCampaignProductGroup.CampaignProductGroupInternalId).ToList())
                     {
                         var packageCollection = editableOrderItem.Product.GetAllPackages();
                         // Packages may be unloaded. They must be loaded before searching by name,
@@ -108,13 +109,13 @@ namespace Ixritec.ApplicationLayer.Campaigns
                 {
                     switch (_campaign.BlCampaign.FulfillmentUsageType)
                     {
-                        case CampaignFulfillmentUsageType.NumberOfTimesGroup:
+                        case CampaignFulfillmentUsageType.OneGroup:
                             var maximalNumberOfUses = await _editableCampaignProductListPresenter.GetMaximalNumberOfUsesAsync();
                             // A missing number of uses counts as 0, giving a remaining of 0 before
                             // the total is subtracted.
                             remaining = (maximalNumberOfUses ?? 0) * MaximalQuantity;
                             break;
-                        case CampaignFulfillmentUsageType.NumberOfTimesAllGroups:
+                        case CampaignFulfillmentUsageType.AllGroups:
                             var usedMultiplications = await _editableCampaignProductListPresenter.GetUsedMultiplicationsAsync();
                             var maximalNumberOfUsesMultigroup = await _editableCampaignProductListPresenter.GetMaximalNumberOfUsesAsync();
                             int maximalQuantityMultigroup = maximalNumberOfUsesMultigroup ?? 0;
@@ -189,7 +190,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
             {
                 switch (_campaign.BlCampaign.FulfillmentUsageType)
                 {
-                    case CampaignFulfillmentUsageType.NumberOfTimesGroup:
+                    case CampaignFulfillmentUsageType.OneGroup:
                         var remaining = await GetRemainingAsync();
                         if (remaining != null)
                         {
@@ -200,7 +201,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
                         }
 
                         break;
-                    case CampaignFulfillmentUsageType.NumberOfTimesAllGroups:
+                    case CampaignFulfillmentUsageType.AllGroups:
                         var usedMultiplications = await _editableCampaignProductListPresenter.GetUsedMultiplicationsAsync();
                         var maximalNumberOfUses = await _editableCampaignProductListPresenter.GetMaximalNumberOfUsesAsync();
                         int maximalQuantity = maximalNumberOfUses ?? 0;

@@ -115,7 +115,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
             await CustomTaskScheduler.Schedule(() =>
             {
                 // Only standard item types produce a codelist item. Any other type returns null.
-                if (_editableOrderItem.Type.Type.Equals(OrderItemTypeType.OrderStandardItemType))
+                if (_editableOrderItem.Type.Type.Equals(OrderItemTypeType.Standard))
                 {
                     result = new CodelistItem(((OrderStandardItemType)_editableOrderItem.Type).Value);
                 }

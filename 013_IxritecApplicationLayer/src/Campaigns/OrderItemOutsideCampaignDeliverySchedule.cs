@@ -8,6 +8,7 @@ using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Documents.Orders;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Documents.Orders;
+using EditableOrderItem = Ixritec.BusinessLayer.Documents.Orders.EditableOrderItem;
 
 namespace Ixritec.ApplicationLayer.Campaigns
 {

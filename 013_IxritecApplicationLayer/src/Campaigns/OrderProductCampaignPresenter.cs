@@ -246,8 +246,8 @@ namespace Ixritec.ApplicationLayer.Campaigns {
                 // A multiplicated campaign can be added automatically only with multiple
                 // fulfillment usage, conditions met on all groups, and no campaign-level minimal
                 // quantity.
-                if (this._campaign.BlCampaign.FulfillmentUsageType == CampaignFulfillmentUsageType.Multiple
-                    && this._campaign.BlCampaign.ConditionsMetByType == CampaignConditionsMetByType.OnAll
+                if (this._campaign.BlCampaign.FulfillmentUsageType == CampaignFulfillmentUsageType.AllGroups
+                    && this._campaign.BlCampaign.ConditionsMetByType == CampaignConditionsMetByType.AllGroups
                     && !this._campaign.BlCampaign.MinimalQuantity.HasValue) {
                     return true;
                 }

@@ -54,7 +54,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
                     // first.
                     var editableOrderItemsLoaded = blOrderItems
                         .Where(x => x.Type != null)
-                        .Where(x => x.Type.Type.Equals(OrderItemTypeType.Campaign))
+                        .Where(x => x.Type.Type.Equals(OrderItemTypeType.CampaignProduct))
                         .Where(x => x.Quantity > 0)
                         .Where(x => ((OrderCampaignConditionItemType)x.Type).CampaignConditionGroup != null)
                         .Where(x =>

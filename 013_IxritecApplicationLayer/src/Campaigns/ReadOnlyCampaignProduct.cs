@@ -8,6 +8,8 @@ using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Products;
+using EditableOrderItem = Ixritec.BusinessLayer.Documents.Orders.EditableOrderItem;
+using ProductPackage = Ixritec.ApplicationLayer.Products.ProductPackage;
 
 namespace Ixritec.ApplicationLayer.Campaigns
 {

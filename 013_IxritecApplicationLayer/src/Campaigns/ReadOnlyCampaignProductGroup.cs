@@ -7,6 +7,7 @@ using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Documents.Orders;
+using EditableOrderItem = Ixritec.BusinessLayer.Documents.Orders.EditableOrderItem;
 
 namespace Ixritec.ApplicationLayer.Campaigns
 {

@@ -323,7 +323,7 @@ namespace Ixritec.ApplicationLayer.Contracts
                 foreach (var failedValidation in contractValidation.FailedValidations)
                 {
                     if (failedValidation.Identification ==
-                        Ixritec.BusinessLayer.Contracts.ContractValidationFailure.AnswerIsEmpty)
+                        Ixritec.BusinessLayer.Contracts.ContractValidationFailure.OneOrMoreFormQuestionValidationsFailed)
                     {
                         failedValidations.Add(ValidationResult.FormAnswerIsEmpty);
                     }

@@ -92,7 +92,7 @@ namespace Ixritec.ApplicationLayer.Contracts
 
         public ContractStatus Status
         {
-            get { return _finalContract.Status; }
+            get { return (ContractStatus)_finalContract.Status; }
         }
         #endregion properties
         #region internal properties

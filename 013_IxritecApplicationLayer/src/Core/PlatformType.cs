@@ -10,6 +10,8 @@ namespace Ixritec.ApplicationLayer.Core
         iPad,
         iPhone,
         Net,
-        Win
+        Win,
+        Unspecified,
+        Windows = Win,
     }
 }

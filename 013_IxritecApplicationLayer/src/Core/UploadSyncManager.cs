@@ -120,7 +120,7 @@ namespace Ixritec.ApplicationLayer.Core
         }
 
         /// <summary>
-        /// Any existence value other than None counts as a pending package.
+        /// Any existence value other than No counts as a pending package.
         /// </summary>
         private static async Task<bool> ExistsNotProcessedUploadPackageAsync()
         {
@@ -128,7 +128,7 @@ namespace Ixritec.ApplicationLayer.Core
 
             await Task.Run(() =>
             {
-                result = ApplicationSessionContext.Instance.SynchronizationEngine.ExistsNotProcessedUploadPackage() != NotProcessedUploadPackageExistence.None;
+                result = ApplicationSessionContext.Instance.SynchronizationEngine.ExistsNotProcessedUploadPackage() != Ixritec.Sync.Client.Core.Uploading.ExistUploadPackages.No;
             });
 
             return result;

@@ -208,23 +208,23 @@ namespace Ixritec.ApplicationLayer.Customers
                     // line as filled.
                     switch (geninfo.Type)
                     {
-                        case GenInfoType.GenInfoOfTypeCustomer:
+                        case GenInfoType.Customer:
                             customerInfoText = ReplaceMacro(customerInfoText, macroId, customInfoFormater.GetValueForGenInfo(new Customer(((GenInfoOfTypeCustomer)geninfo).Answer)));
                             break;
-                        case GenInfoType.GenInfoOfTypeDate:
+                        case GenInfoType.Date:
                             // An unanswered date falls back to default(DateTime), so a null answer
                             // is still formatted as a date rather than skipped.
                             customerInfoText = ReplaceMacro(customerInfoText, macroId, customInfoFormater.GetValueForGenInfo(((GenInfoOfTypeDate)geninfo).Answer.GetValueOrDefault()));
                             break;
-                        case GenInfoType.GenInfoOfTypeDecimal:
+                        case GenInfoType.Decimal:
                             // A null decimal answer becomes 0 before formatting.
                             customerInfoText = ReplaceMacro(customerInfoText, macroId, customInfoFormater.GetValueForGenInfo(((GenInfoOfTypeDecimal)geninfo).Answer.GetValueOrDefault()));
                             break;
-                        case GenInfoType.GenInfoOfTypeLogical:
+                        case GenInfoType.Logical:
                             // A null logical answer becomes false before formatting.
                             customerInfoText = ReplaceMacro(customerInfoText, macroId, customInfoFormater.GetValueForGenInfo(((GenInfoOfTypeLogical)geninfo).Answer.GetValueOrDefault()));
                             break;
-                        case GenInfoType.GenInfoOfTypeManyFromMany:
+                        case GenInfoType.ManyFromMany:
                             // Each business-layer answer option is wrapped in the
                             // application-layer type the formatter expects. An empty answer list
                             // passes an empty list to the formatter.
@@ -236,15 +236,15 @@ namespace Ixritec.ApplicationLayer.Customers
 
                             customerInfoText = ReplaceMacro(customerInfoText, macroId, customInfoFormater.GetValueForGenInfo(list));
                             break;
-                        case GenInfoType.GenInfoOfTypeOneFromMany:
+                        case GenInfoType.OneFromMany:
                             // A null selected option yields null, which ReplaceMacro turns into an
                             // empty string.
                             customerInfoText = ReplaceMacro(customerInfoText, macroId, ((GenInfoOfTypeOneFromMany)geninfo).Answer?.Value);
                             break;
-                        case GenInfoType.GenInfoOfTypeProduct:
+                        case GenInfoType.Product:
                             customerInfoText = ReplaceMacro(customerInfoText, macroId, customInfoFormater.GetValueForGenInfo(new Product(((GenInfoOfTypeProduct)geninfo).Answer)));
                             break;
-                        case GenInfoType.GenInfoOfTypeText:
+                        case GenInfoType.Text:
                             var answer = ((GenInfoOfTypeText)geninfo).Answer;
                             customerInfoText = ReplaceMacro(customerInfoText, macroId, answer);
                             break;

@@ -232,7 +232,7 @@ namespace Ixritec.ApplicationLayer.Customers
         /// <summary>
         /// Returns an instance of a presenter of tasks associated with the customer.
         /// </summary>
-        public TaskPresenter TaskPresenter => new TaskPresenter(() => _customer.GetTasks(ApplicationSessionContext.Instance.CurrentUser.BlUser, null), this);
+        public TaskPresenter TaskPresenter => new TaskPresenter(() => _customer.GetTasks(ApplicationSessionContext.Instance.CurrentUser.BlUser, null), this, null);
 
         /// <summary>
         /// Returns the position of the customer.
@@ -326,13 +326,13 @@ namespace Ixritec.ApplicationLayer.Customers
                         var workingHourSpan = CalendarDateStorage.Instance.GetDayTime(ApplicationSessionContext.Instance.CurrentUser, currentDay, currentDay);
                         var activityCollection = new BusinessLayer.Activities.ActivityCollection(ApplicationSessionContext.Instance.CurrentUser.BlUser);
                         var activityFilter = new BusinessLayer.Activities.ActivityCollectionFilterBuilder();
-                        activityFilter.FilterActivitiesWitihinTimeSpan(workingHourSpan.Item1);
+                        activityFilter.FilterActivitiesWitihinTimeSpan(workingHourSpan.Item1, workingHourSpan.Item2);
                         activityFilter.FilterActivitesForCustomer(_customer);
                         activityCollection.LoadItems(activityFilter);
                         // Collects the distinct calendar dates of this customer's customer-type
                         // activities in the working window. The travel times cached for those
                         // dates depend on the old position.
-                        activityCalendarDates = activityCollection.Where(x => new CodelistItem(x.Type).Flags.IsSet(CodelistItemFlags.IsCustomerActivity)).Select((x) => new CustomerActivity(new BlWrapperCustomerActivity((BusinessLayer.Activities.CustomerActivity)x)).CalendarDate).Distinct().ToList();
+                        activityCalendarDates = activityCollection.Where(x => new CodelistItem(x.Type).Flags.IsSet(ActivityTypeFlags.StandardCustomerActivity)).Select((x) => new CustomerActivity(new BlWrapperCustomerActivity((BusinessLayer.Activities.CustomerActivity)x)).CalendarDate).Distinct().ToList();
                     }
                 });
 
@@ -515,7 +515,7 @@ namespace Ixritec.ApplicationLayer.Customers
             {
                 try
                 {
-                    printFile = _customer.Print(printTemplate.BlCustomerExtendedSummaryPrintTemplate, printEngineExportType);
+                    printFile = _customer.Print(printTemplate.BlCustomerExtendedSummaryPrintTemplate, (BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception ex)
                 {
@@ -1126,8 +1126,8 @@ namespace Ixritec.ApplicationLayer.Customers
                 if (!lastVisit.HasValue)
                 {
                     // With no recorded visit, both modes take their colour from 100 percent.
-                    // Average mode reports 0 days left and the other mode reports 100 percent.
-                    if (visitPriorityVisitPriorityData.CalculationMethod == CustomerVisitPriorityCalculationMethod.Average)
+                    // DaysLeft mode reports 0 days left and the other mode reports 100 percent.
+                    if (visitPriorityVisitPriorityData.CalculationMethod == CustomerVisitPriorityCalculationMethod.DaysLeft)
                     {
                         result = new VisitPriority
                                         {
@@ -1156,7 +1156,7 @@ namespace Ixritec.ApplicationLayer.Customers
                     // floor(65.75) = 65.
                     var actualValue = Math.Max(0, Convert.ToInt32(Math.Floor(numSinceLastVisit * expectedVisitFrequency / 365.0 * 100)));
 
-                    if (visitPriorityVisitPriorityData.CalculationMethod == CustomerVisitPriorityCalculationMethod.Average)
+                    if (visitPriorityVisitPriorityData.CalculationMethod == CustomerVisitPriorityCalculationMethod.DaysLeft)
                     {
                         // Days left until the next expected visit: the expected interval in whole
                         // days minus the days already elapsed. It goes negative once the visit is
@@ -1164,7 +1164,7 @@ namespace Ixritec.ApplicationLayer.Customers
                         // days elapsed give 10 days left.
                         var averageVisitPriority = Convert.ToInt32(Math.Floor(365.0 / expectedVisitFrequency) - numSinceLastVisit);
 
-                        // In Average mode the value is days left, but the colour still comes from
+                        // In DaysLeft mode the value is days left, but the colour still comes from
                         // the elapsed percentage, so the intervals are configured on the same
                         // 0..100+ scale in both modes.
                         result = new VisitPriority
@@ -1334,9 +1334,9 @@ namespace Ixritec.ApplicationLayer.Customers
                 }));
 
             var isEditCustomerAllowed = await ApplicationSessionContext.Instance.CurrentUser.Configuration.GetCustomerModificationPermissionAsync();
-            // An empty sales-team list makes both All checks true, so OnlyProspects and
-            // OnlyCustomers are then both allowed.
-            if ((isEditCustomerAllowed == CustomerModificationPermission.Yes || (isEditCustomerAllowed == CustomerModificationPermission.OnlyProspects && listCustomerSTData.All(x => x.IsProspect)) || (isEditCustomerAllowed == CustomerModificationPermission.OnlyCustomers && listCustomerSTData.All(x => !x.IsProspect))))
+            // An empty sales-team list makes both All checks true, so ProspectOnly and
+            // LiveOnly are then both allowed.
+            if ((isEditCustomerAllowed == CustomerModificationPermission.All || (isEditCustomerAllowed == CustomerModificationPermission.ProspectOnly && listCustomerSTData.All(x => x.IsProspect)) || (isEditCustomerAllowed == CustomerModificationPermission.LiveOnly && listCustomerSTData.All(x => !x.IsProspect))))
             {
                 result = true;
             }
@@ -1359,7 +1359,7 @@ namespace Ixritec.ApplicationLayer.Customers
         {
             // Fallback value, replaced by the user's configured score mode inside the scheduled
             // block.
-            var configStoreRating = StoreRatingScore.LastForAllSalesTeams;
+            var configStoreRating = StoreRatingScore.Lowest;
 
             await CustomTaskScheduler.Schedule(() =>
             {
@@ -1431,7 +1431,7 @@ namespace Ixritec.ApplicationLayer.Customers
                     var customerActivityType = _customer.GetCustomerActivityType(salesTeam.BlSalesTeam);
                     if (customerActivityType != null)
                     {
-                        result = new CodelistItem(customerActivityType.CodelistItem);
+                        result = new CodelistItem(customerActivityType.Type);
                     }
                 }
             });
@@ -1640,10 +1640,10 @@ namespace Ixritec.ApplicationLayer.Customers
             DateTime? lastVisit = null;
             switch (customerLastVisitPerformedBy)
             {
-                case CustomerLastVisitPerformedBy.ActualUser:
+                case CustomerLastVisitPerformedBy.LoggedUser:
                     lastVisit = _customer.GetLastVisitForUser(user.BlUser);
                     break;
-                case CustomerLastVisitPerformedBy.AnyUserFromTheSameSalesTeam:
+                case CustomerLastVisitPerformedBy.AnyUserFromSameSalesTeam:
                     lastVisit = _customer.GetLastVisitForAnyUserFromSameSalesTeam(user.BlUser);
                     break;
                 case CustomerLastVisitPerformedBy.AnyUser:
@@ -1710,7 +1710,7 @@ namespace Ixritec.ApplicationLayer.Customers
 
                 // In default-team mode, only the user's default team is considered, and only if it
                 // is linked to this customer. Otherwise the result is null.
-                if (storeRatingScore == StoreRatingScore.LastForDefaultSalesTeam)
+                if (storeRatingScore == StoreRatingScore.SalesTeamSequence)
                 {
                     if (salesTeamCollection.Contains(currentUser.BlUser.DefaultSalesTeam))
                     {
@@ -1721,7 +1721,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 {
                     listSalesTeam.AddRange(salesTeamCollection);
                     // showAllValues set to true means keep the higher rating on ties by date, and
-                    // false keeps the lower one. LastForAllSalesTeams also ends up with false
+                    // false keeps the lower one. Lowest also ends up with false
                     // here.
                     showAllValues = storeRatingScore == StoreRatingScore.Highest;
                 }
@@ -1730,7 +1730,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 // with an older date is skipped entirely, and an undated rating is ignored.
                 foreach (var salesTeam in listSalesTeam)
                 {
-                    var customerStoreRatings = _customer.GetSTData(salesTeam).GetStoreRatings(currentUser.BlUser);
+                    var customerStoreRatings = _customer.GetSTData(salesTeam).GetStoreRatings(currentUser.BlUser, new StoreRatingFormater(null));
                     customerStoreRatings.LoadItems();
                     // Takes the last item in the loaded order as the team's current rating.
                     var storeRating = customerStoreRatings.LastOrDefault();
@@ -2042,8 +2042,8 @@ namespace Ixritec.ApplicationLayer.Customers
 
                 monitoringsForCustomer.LoadItems(
                     monitoringFilter,
-                    BusinessLayer.Monitorings.MonitoringDefinitionSorting.IsMandatory,
-                    BusinessLayer.Monitorings.MonitoringDefinitionSorting.Name);
+                    BusinessLayer.Monitorings.MonitoringDefinitionSorting.MonitoringDefinitionMandatoryForActivityDescending,
+                    BusinessLayer.Monitorings.MonitoringDefinitionSorting.MonitoringDefinitionNameAscending);
 
                 foreach (var monitoringDefinition in monitoringsForCustomer)
                 {

@@ -47,7 +47,7 @@ namespace Ixritec.ApplicationLayer.Customers
             // with the same surname are ordered by name.
             var sortings = new BusinessLayer.Customers.CustomerContactSorting[]
                 {
-                    _currentSorting,
+                    (BusinessLayer.Customers.CustomerContactSorting)_currentSorting,
                     BusinessLayer.Customers.CustomerContactSorting.NameAscending,
                     BusinessLayer.Customers.CustomerContactSorting.TitleAscending
                 };

@@ -22,6 +22,7 @@ using CustomerDirectFilter = Ixritec.ApplicationLayer.Customers.Filters.Customer
 using ContractType = Ixritec.ApplicationLayer.Contracts.ContractType;
 using CodelistItem = Ixritec.ApplicationLayer.Codelists.CodelistItem;
 using Territory = Ixritec.ApplicationLayer.Territories.Territory;
+using ContractStatus = Ixritec.ApplicationLayer.Contracts.ContractStatus;
 using GenInfoType = Ixritec.BusinessLayer.GeneralInfo.GenInfoType;
 using ApplicationGenInfoDefinitions = Ixritec.ApplicationLayer.GeneralInfo.GenInfoDefinitions;
 
@@ -167,7 +168,7 @@ namespace Ixritec.ApplicationLayer.Customers
             List<CustomerFilter> filters = new List<CustomerFilter>();
             // The definitions are scoped to the default sales team, so a user in several teams
             // only sees questions from that one team.
-            GenInfoDefinitionCollection definitions = Customer.GetGenInfoDefinitions(ApplicationSessionContext.Instance.CurrentUser.BlUser.DefaultSalesTeam);
+            GenInfoDefinitionCollection definitions = BusinessLayer.Customers.Customer.GetGenInfoDefinitions(ApplicationSessionContext.Instance.CurrentUser.BlUser.DefaultSalesTeam);
             definitions.LoadItems();
 
             // The method group is applied to each definition as the loop runs. AddRange then
@@ -287,146 +288,146 @@ namespace Ixritec.ApplicationLayer.Customers
         /// </summary>
         private CustomerCodelistFilter GetCodelist1CustomerFilter()
         {
-            CodelistItemCollection codelistItems = Customer.Codelist1PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.Customer.Codelist1PossibleValues;
             codelistItems.LoadItems();
             // ToList takes a snapshot of the loaded values, so the filter does not enumerate the
             // business collection again after it is built.
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.Codelist1,
-                Customer.Codelist1Label,
+                BusinessLayer.Customers.Customer.Codelist1Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterCodelist1(filter, codelist));
         }
 
         private CustomerCodelistFilter GetCodelist2CustomerFilter()
         {
-            CodelistItemCollection codelistItems = Customer.Codelist2PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.Customer.Codelist2PossibleValues;
             codelistItems.LoadItems();
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.Codelist2,
-                Customer.Codelist2Label,
+                BusinessLayer.Customers.Customer.Codelist2Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterCodelist2(filter, codelist));
         }
 
         private CustomerCodelistFilter GetCodelist3CustomerFilter()
         {
-            CodelistItemCollection codelistItems = Customer.Codelist3PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.Customer.Codelist3PossibleValues;
             codelistItems.LoadItems();
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.Codelist3,
-                Customer.Codelist3Label,
+                BusinessLayer.Customers.Customer.Codelist3Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterCodelist3(filter, codelist));
         }
 
         private CustomerCodelistFilter GetCodelist4CustomerFilter()
         {
-            CodelistItemCollection codelistItems = Customer.Codelist4PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.Customer.Codelist4PossibleValues;
             codelistItems.LoadItems();
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.Codelist4,
-                Customer.Codelist4Label,
+                BusinessLayer.Customers.Customer.Codelist4Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterCodelist4(filter, codelist));
         }
 
         private CustomerCodelistFilter GetCodelist5CustomerFilter()
         {
-            CodelistItemCollection codelistItems = Customer.Codelist5PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.Customer.Codelist5PossibleValues;
             codelistItems.LoadItems();
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.Codelist5,
-                Customer.Codelist5Label,
+                BusinessLayer.Customers.Customer.Codelist5Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterCodelist5(filter, codelist));
         }
 
         private CustomerCodelistFilter GetCodelist6CustomerFilter()
         {
-            CodelistItemCollection codelistItems = Customer.Codelist6PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.Customer.Codelist6PossibleValues;
             codelistItems.LoadItems();
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.Codelist6,
-                Customer.Codelist6Label,
+                BusinessLayer.Customers.Customer.Codelist6Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterCodelist6(filter, codelist));
         }
 
         private CustomerCodelistFilter GetCodelist7CustomerFilter()
         {
-            CodelistItemCollection codelistItems = Customer.Codelist7PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.Customer.Codelist7PossibleValues;
             codelistItems.LoadItems();
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.Codelist7,
-                Customer.Codelist7Label,
+                BusinessLayer.Customers.Customer.Codelist7Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterCodelist7(filter, codelist));
         }
 
         private CustomerCodelistFilter GetCodelist8CustomerFilter()
         {
-            CodelistItemCollection codelistItems = Customer.Codelist8PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.Customer.Codelist8PossibleValues;
             codelistItems.LoadItems();
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.Codelist8,
-                Customer.Codelist8Label,
+                BusinessLayer.Customers.Customer.Codelist8Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterCodelist8(filter, codelist));
         }
 
         private CustomerCodelistFilter GetCodelist9CustomerFilter()
         {
-            CodelistItemCollection codelistItems = Customer.Codelist9PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.Customer.Codelist9PossibleValues;
             codelistItems.LoadItems();
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.Codelist9,
-                Customer.Codelist9Label,
+                BusinessLayer.Customers.Customer.Codelist9Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterCodelist9(filter, codelist));
         }
 
         private CustomerCodelistFilter GetCodelist10CustomerFilter()
         {
-            CodelistItemCollection codelistItems = Customer.Codelist10PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.Customer.Codelist10PossibleValues;
             codelistItems.LoadItems();
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.Codelist10,
-                Customer.Codelist10Label,
+                BusinessLayer.Customers.Customer.Codelist10Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterCodelist10(filter, codelist));
         }
 
         private CustomerCodelistFilter GetCodelist11CustomerFilter()
         {
-            CodelistItemCollection codelistItems = Customer.Codelist11PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.Customer.Codelist11PossibleValues;
             codelistItems.LoadItems();
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.Codelist11,
-                Customer.Codelist11Label,
+                BusinessLayer.Customers.Customer.Codelist11Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterCodelist11(filter, codelist));
         }
 
         private CustomerCodelistFilter GetCodelist12CustomerFilter()
         {
-            CodelistItemCollection codelistItems = Customer.Codelist12PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.Customer.Codelist12PossibleValues;
             codelistItems.LoadItems();
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.Codelist12,
-                Customer.Codelist12Label,
+                BusinessLayer.Customers.Customer.Codelist12Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterCodelist12(filter, codelist));
         }
@@ -456,146 +457,146 @@ namespace Ixritec.ApplicationLayer.Customers
         /// </summary>
         private CustomerCodelistFilter GetSTCodelist1CustomerFilter()
         {
-            CodelistItemCollection codelistItems = CustomerSTData.STCodelist1PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.CustomerSTData.STCodelist1PossibleValues;
             // When the default sales team has no values for this list, the filter is still
             // created, just with an empty value list.
             codelistItems.LoadItems(CreateFilterForDefaultSalesTeam());
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.SalesTeamCodelist1,
-                CustomerSTData.STCodelist1Label,
+                BusinessLayer.Customers.CustomerSTData.STCodelist1Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterSTCodelist1(filter, codelist));
         }
 
         private CustomerCodelistFilter GetSTCodelist2CustomerFilter()
         {
-            CodelistItemCollection codelistItems = CustomerSTData.STCodelist2PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.CustomerSTData.STCodelist2PossibleValues;
             codelistItems.LoadItems(CreateFilterForDefaultSalesTeam());
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.SalesTeamCodelist2,
-                CustomerSTData.STCodelist2Label,
+                BusinessLayer.Customers.CustomerSTData.STCodelist2Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterSTCodelist2(filter, codelist));
         }
 
         private CustomerCodelistFilter GetSTCodelist3CustomerFilter()
         {
-            CodelistItemCollection codelistItems = CustomerSTData.STCodelist3PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.CustomerSTData.STCodelist3PossibleValues;
             codelistItems.LoadItems(CreateFilterForDefaultSalesTeam());
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.SalesTeamCodelist3,
-                CustomerSTData.STCodelist3Label,
+                BusinessLayer.Customers.CustomerSTData.STCodelist3Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterSTCodelist3(filter, codelist));
         }
 
         private CustomerCodelistFilter GetSTCodelist4CustomerFilter()
         {
-            CodelistItemCollection codelistItems = CustomerSTData.STCodelist4PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.CustomerSTData.STCodelist4PossibleValues;
             codelistItems.LoadItems(CreateFilterForDefaultSalesTeam());
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.SalesTeamCodelist4,
-                CustomerSTData.STCodelist4Label,
+                BusinessLayer.Customers.CustomerSTData.STCodelist4Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterSTCodelist4(filter, codelist));
         }
 
         private CustomerCodelistFilter GetSTCodelist5CustomerFilter()
         {
-            CodelistItemCollection codelistItems = CustomerSTData.STCodelist5PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.CustomerSTData.STCodelist5PossibleValues;
             codelistItems.LoadItems(CreateFilterForDefaultSalesTeam());
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.SalesTeamCodelist5,
-                CustomerSTData.STCodelist5Label,
+                BusinessLayer.Customers.CustomerSTData.STCodelist5Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterSTCodelist5(filter, codelist));
         }
 
         private CustomerCodelistFilter GetSTCodelist6CustomerFilter()
         {
-            CodelistItemCollection codelistItems = CustomerSTData.STCodelist6PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.CustomerSTData.STCodelist6PossibleValues;
             codelistItems.LoadItems(CreateFilterForDefaultSalesTeam());
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.SalesTeamCodelist6,
-                CustomerSTData.STCodelist6Label,
+                BusinessLayer.Customers.CustomerSTData.STCodelist6Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterSTCodelist6(filter, codelist));
         }
 
         private CustomerCodelistFilter GetSTCodelist7CustomerFilter()
         {
-            CodelistItemCollection codelistItems = CustomerSTData.STCodelist7PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.CustomerSTData.STCodelist7PossibleValues;
             codelistItems.LoadItems(CreateFilterForDefaultSalesTeam());
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.SalesTeamCodelist7,
-                CustomerSTData.STCodelist7Label,
+                BusinessLayer.Customers.CustomerSTData.STCodelist7Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterSTCodelist7(filter, codelist));
         }
 
         private CustomerCodelistFilter GetSTCodelist8CustomerFilter()
         {
-            CodelistItemCollection codelistItems = CustomerSTData.STCodelist8PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.CustomerSTData.STCodelist8PossibleValues;
             codelistItems.LoadItems(CreateFilterForDefaultSalesTeam());
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.SalesTeamCodelist8,
-                CustomerSTData.STCodelist8Label,
+                BusinessLayer.Customers.CustomerSTData.STCodelist8Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterSTCodelist8(filter, codelist));
         }
 
         private CustomerCodelistFilter GetSTCodelist9CustomerFilter()
         {
-            CodelistItemCollection codelistItems = CustomerSTData.STCodelist9PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.CustomerSTData.STCodelist9PossibleValues;
             codelistItems.LoadItems(CreateFilterForDefaultSalesTeam());
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.SalesTeamCodelist9,
-                CustomerSTData.STCodelist9Label,
+                BusinessLayer.Customers.CustomerSTData.STCodelist9Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterSTCodelist9(filter, codelist));
         }
 
         private CustomerCodelistFilter GetSTCodelist10CustomerFilter()
         {
-            CodelistItemCollection codelistItems = CustomerSTData.STCodelist10PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.CustomerSTData.STCodelist10PossibleValues;
             codelistItems.LoadItems(CreateFilterForDefaultSalesTeam());
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.SalesTeamCodelist10,
-                CustomerSTData.STCodelist10Label,
+                BusinessLayer.Customers.CustomerSTData.STCodelist10Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterSTCodelist10(filter, codelist));
         }
 
         private CustomerCodelistFilter GetSTCodelist11CustomerFilter()
         {
-            CodelistItemCollection codelistItems = CustomerSTData.STCodelist11PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.CustomerSTData.STCodelist11PossibleValues;
             codelistItems.LoadItems(CreateFilterForDefaultSalesTeam());
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.SalesTeamCodelist11,
-                CustomerSTData.STCodelist11Label,
+                BusinessLayer.Customers.CustomerSTData.STCodelist11Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterSTCodelist11(filter, codelist));
         }
 
         private CustomerCodelistFilter GetSTCodelist12CustomerFilter()
         {
-            CodelistItemCollection codelistItems = CustomerSTData.STCodelist12PossibleValues;
+            CodelistItemCollection codelistItems = BusinessLayer.Customers.CustomerSTData.STCodelist12PossibleValues;
             codelistItems.LoadItems(CreateFilterForDefaultSalesTeam());
             IEnumerable<CodelistItem> codelistItemsAsPresentation = codelistItems.Select(x => new CodelistItem(x)).ToList();
 
             return new CustomerCodelistFilter(CustomerFilterType.SalesTeamCodelist12,
-                CustomerSTData.STCodelist12Label,
+                BusinessLayer.Customers.CustomerSTData.STCodelist12Label,
                 codelistItemsAsPresentation,
                 (filter, codelist) => ExecuteSetFilterSTCodelist12(filter, codelist));
         }

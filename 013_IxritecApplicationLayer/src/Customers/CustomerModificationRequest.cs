@@ -157,7 +157,7 @@ namespace Ixritec.ApplicationLayer.Customers
             // The name field is the one exception to the create/modify permission pair. A new
             // customer always gets Allow for the name, and only existing customers are checked
             // against ApmCustomerCanModifyName.
-            VABLC.CustomerModification name1Modification = GetCustomerModificationRequest(VABLC.CustomerField.Name1);
+            VABLC.CustomerModification name1Modification = GetCustomerModificationRequest(VABLC.CustomerField.Name);
             _name = new CustomerModificationProperty<string>(
                 GetName(customerForEdit, isNotNewCustomer, name1Modification), isNotNewCustomer ? GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCanModifyName) : VA.SecurityPermissionAccessLevel.Allow,
                 name1Modification,
@@ -191,7 +191,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 name4Modification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification address1Modification = GetCustomerModificationRequest(VABLC.CustomerField.Address1);
+            VABLC.CustomerModification address1Modification = GetCustomerModificationRequest(VABLC.CustomerField.Address);
             _address = new CustomerModificationProperty<String>(
                 GetAddress1(customerForEdit, isNotNewCustomer, address1Modification),
                 GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateAddress1, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyAddress1),
@@ -250,7 +250,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 phoneModification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification mobileModification = GetCustomerModificationRequest(VABLC.CustomerField.Mobile);
+            VABLC.CustomerModification mobileModification = GetCustomerModificationRequest(VABLC.CustomerField.MobilePhone);
             _mobile = new CustomerModificationProperty<String>(
                 GetMobile(customerForEdit, isNotNewCustomer, mobileModification),
                 GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateMobile, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyMobile),
@@ -271,7 +271,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 emailModification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification webPageModification = GetCustomerModificationRequest(VABLC.CustomerField.Webpage);
+            VABLC.CustomerModification webPageModification = GetCustomerModificationRequest(VABLC.CustomerField.WebPage);
             _webPage = new CustomerModificationProperty<String>(
                 GetWebPage(customerForEdit, isNotNewCustomer, webPageModification), GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateWebPage, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyWebPage),
                 webPageModification,
@@ -279,14 +279,14 @@ namespace Ixritec.ApplicationLayer.Customers
 
             // The modify permission for this field is spelled
             // ApmCustomerCreationCanModifyEuRegistationCode. Keep that spelling when matching it.
-            VABLC.CustomerModification euRegCodeModification = GetCustomerModificationRequest(VABLC.CustomerField.EuRegistrationCode);
+            VABLC.CustomerModification euRegCodeModification = GetCustomerModificationRequest(VABLC.CustomerField.EURegCode);
             _euRegistrationCode = new CustomerModificationProperty<string>(
                 GetEuRegCode(customerForEdit, isNotNewCustomer, euRegCodeModification),
                    GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateEuRegistrationCode, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyEuRegistationCode),
                 euRegCodeModification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification regCodeModification = GetCustomerModificationRequest(VABLC.CustomerField.RegistrationCode);
+            VABLC.CustomerModification regCodeModification = GetCustomerModificationRequest(VABLC.CustomerField.RegCode);
             _registrationCode = new CustomerModificationProperty<string>(
                 GetRegCode(customerForEdit, isNotNewCustomer, regCodeModification),
                 GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateRegistrationCode, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyRegistationCode),
@@ -302,14 +302,14 @@ namespace Ixritec.ApplicationLayer.Customers
                 idModification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification textField1Modification = GetCustomerModificationRequest(VABLC.CustomerField.TextField1);
+            VABLC.CustomerModification textField1Modification = GetCustomerModificationRequest(VABLC.CustomerField.TextiField1);
             _textField = new CustomerModificationProperty<string>(
                 GetTextField1(customerForEdit, isNotNewCustomer, textField1Modification),
                 GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateTextField1, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyTextField1),
                 textField1Modification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification textField2Modification = GetCustomerModificationRequest(VABLC.CustomerField.TextField2);
+            VABLC.CustomerModification textField2Modification = GetCustomerModificationRequest(VABLC.CustomerField.TextiField2);
             _textField2 = new CustomerModificationProperty<string>(
                 GetTextField2(customerForEdit, isNotNewCustomer, textField2Modification),
                 GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateTextField2, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyTextField2),
@@ -399,7 +399,7 @@ namespace Ixritec.ApplicationLayer.Customers
         {
             get
             {
-                return _customerModificationRequest.ApprovaProcessinglStatus;
+                return (CustomerApprovalProcessingStatus)_customerModificationRequest.ApprovaProcessinglStatus;
             }
         }
 
@@ -968,7 +968,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 // Only the sales teams of the current user from the session context are offered.
                 // This list can differ from the assigned teams, which come from the customer and
                 // the request.
-                var salesTeams = await VACC::ApplicationSessionContext.Instance.CurrentUser.GetSalesTeamsForUserOnlyAsync();
+                var salesTeams = await ApplicationSessionContext.Instance.CurrentUser.GetSalesTeamsForUserOnlyAsync();
                 AvailableSalesTeams = salesTeams.ToList();
             }
             return new Core.Presenters.CollectionPresenter<VAS.SalesTeam>(AvailableSalesTeams);
@@ -1232,7 +1232,7 @@ namespace Ixritec.ApplicationLayer.Customers
                     // Classification modifications are split out by classification id because one
                     // team can carry several of them, while other fields are keyed by field and so
                     // hold at most one per team.
-                    if (customerModification.ModifiedField == VABLC.CustomerField.Classification)
+                    if (customerModification.ModifiedField == VABLC.CustomerField.STClassificationNode)
                     {
                         // The cast assumes every Classification field modification is of the
                         // classification node type.
@@ -1294,6 +1294,10 @@ namespace Ixritec.ApplicationLayer.Customers
 
             // The merged team list becomes both the initial and the current assignment list in the
             // constructor.
+            if (customerModificationRequest is VABLC.CustomerModificationRequestDraft)
+            {
+                return new CustomerModificationRequestDraft(customer, salesTeamDictionary.Values.ToList(), permissions, customerModificationRequest, customerModificationsFieldDictionary, salesTeamCustomerModificationsFieldDictionary, salesTeamCustomerModificationsClassificationFieldDictionary);
+            }
             return new CustomerModificationRequest(customer, salesTeamDictionary.Values.ToList(), permissions, customerModificationRequest, customerModificationsFieldDictionary, salesTeamCustomerModificationsFieldDictionary, salesTeamCustomerModificationsClassificationFieldDictionary);
         }
 
@@ -1374,7 +1378,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 VABL.Users.SecurityPermission permission = _permissions.GetSecurityPermission(_customer == null ? createPermission : changePermission);
                 if (permission != null)
                 {
-                    result = permission.AccessLevel;
+                    result = (VA.SecurityPermissionAccessLevel)permission.AccessLevel;
                 }
             }
             return result;
@@ -1392,7 +1396,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 VABL.Users.SecurityPermission securityPermission = _permissions.GetSecurityPermission(permission);
                 if (securityPermission != null)
                 {
-                    result = securityPermission.AccessLevel;
+                    result = (VA.SecurityPermissionAccessLevel)securityPermission.AccessLevel;
                 }
             }
             return result;

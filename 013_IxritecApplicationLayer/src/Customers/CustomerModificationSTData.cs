@@ -14,6 +14,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Classification = Ixritec.BusinessLayer.Customers.Classifications.Classification;
 using BlCodelistItem = Ixritec.BusinessLayer.Codelists.CodelistItem;
+using BlCustomers = Ixritec.BusinessLayer.Customers;
+using ClassificationNode = Ixritec.ApplicationLayer.Customers.Classifications.ClassificationNode;
+using CustomerClassification = Ixritec.ApplicationLayer.Customers.Classifications.CustomerClassification;
+using SecurityPermissionAccessLevel = Ixritec.ApplicationLayer.Users.SecurityPermissionAccessLevel;
 
 namespace Ixritec.ApplicationLayer.Customers
 {
@@ -27,8 +31,8 @@ namespace Ixritec.ApplicationLayer.Customers
     {
         private readonly CustomerSTData _customerSTData;
         private readonly SalesTeam _salesTeam;
-        private readonly Dictionary<CustomerField, CustomerModification> _customerModificationsFieldDictionary;
-        private readonly Dictionary<int, CustomerModificationOfTypeClassificationNode> _customerModificationsClassificationDictionary;
+        private readonly Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification> _customerModificationsFieldDictionary;
+        private readonly Dictionary<int, BlCustomers.CustomerModificationOfTypeClassificationNode> _customerModificationsClassificationDictionary;
         private readonly SecurityPermissionCollection _permissions;
         private readonly CustomerModificationProperty<string> _note;
         private readonly CustomerModificationProperty<int?> _visitFrequency;
@@ -52,7 +56,7 @@ namespace Ixritec.ApplicationLayer.Customers
         private CustomerModificationProperty<CodelistItem> _codelist12;
         private List<CustomerModificationClassification> _classifications;
 
-        private CustomerModificationSTData(SecurityPermissionCollection permissions, SalesTeam salesTeam, CustomerSTData customerSTData, Dictionary<CustomerField, CustomerModification> customerModificationsFieldDictionary, Dictionary<int, CustomerModificationOfTypeClassificationNode> customerModificationsClassificationDictionary)
+        private CustomerModificationSTData(SecurityPermissionCollection permissions, SalesTeam salesTeam, CustomerSTData customerSTData, Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification> customerModificationsFieldDictionary, Dictionary<int, BlCustomers.CustomerModificationOfTypeClassificationNode> customerModificationsClassificationDictionary)
         {
             _customerSTData = customerSTData;
             _customerModificationsFieldDictionary = customerModificationsFieldDictionary;
@@ -64,7 +68,7 @@ namespace Ixritec.ApplicationLayer.Customers
             var customerSTDataNotNull = (_customerSTData != null);
 
             //Note
-            CustomerModification request = GetCustomerModificationRequest(CustomerField.Note);
+            BlCustomers.CustomerModification request = GetCustomerModificationRequest(BlCustomers.CustomerField.STNote);
             _note = new CustomerModificationProperty<string>(
                 GetNote(customerSTDataNotNull, request),
                 GetPermissionAccessLevel(SecurityPermissionId.SalesTeamNoteCreate, SecurityPermissionId.SalesTeamNoteChange),
@@ -73,7 +77,7 @@ namespace Ixritec.ApplicationLayer.Customers
             );
 
             //TextField
-            request = GetCustomerModificationRequest(CustomerField.TextField);
+            request = GetCustomerModificationRequest(BlCustomers.CustomerField.STTextField1);
             _textField = new CustomerModificationProperty<string>(
                 GetTextField(customerSTDataNotNull, request),
                 GetPermissionAccessLevel(SecurityPermissionId.SalesTeamTextFieldCreate, SecurityPermissionId.SalesTeamTextFieldChange),
@@ -82,7 +86,7 @@ namespace Ixritec.ApplicationLayer.Customers
             );
 
             //TextField2
-            request = GetCustomerModificationRequest(CustomerField.TextField2);
+            request = GetCustomerModificationRequest(BlCustomers.CustomerField.STTextField2);
             _textField2 = new CustomerModificationProperty<string>(
                 GetTextField2(customerSTDataNotNull, request),
                 GetPermissionAccessLevel(SecurityPermissionId.SalesTeamTextField2Create, SecurityPermissionId.SalesTeamTextField2Change),
@@ -91,7 +95,7 @@ namespace Ixritec.ApplicationLayer.Customers
             );
 
             //Integer
-            request = GetCustomerModificationRequest(CustomerField.Integer);
+            request = GetCustomerModificationRequest(BlCustomers.CustomerField.STIntegerField1);
             _integerField = new CustomerModificationProperty<int?>(
                 GetIntegerField(customerSTDataNotNull, request),
                 GetPermissionAccessLevel(SecurityPermissionId.SalesTeamIntegerCreate, SecurityPermissionId.SalesTeamIntegerChange),
@@ -100,7 +104,7 @@ namespace Ixritec.ApplicationLayer.Customers
             );
 
             //Integer2
-            request = GetCustomerModificationRequest(CustomerField.Integer2);
+            request = GetCustomerModificationRequest(BlCustomers.CustomerField.STIntegerField2);
             _integerField2 = new CustomerModificationProperty<int?>(
                 GetIntegerField2(customerSTDataNotNull, request),
                 GetPermissionAccessLevel(SecurityPermissionId.SalesTeamInteger2Create, SecurityPermissionId.SalesTeamInteger2Change),
@@ -109,7 +113,7 @@ namespace Ixritec.ApplicationLayer.Customers
             );
 
             //Decimal
-            request = GetCustomerModificationRequest(CustomerField.Decimal);
+            request = GetCustomerModificationRequest(BlCustomers.CustomerField.STDecimalField1);
             _decimalField = new CustomerModificationProperty<decimal?>(
                 GetDecimalField(customerSTDataNotNull, request),
                 GetPermissionAccessLevel(SecurityPermissionId.SalesTeamDecimalCreate, SecurityPermissionId.SalesTeamDecimalChange),
@@ -118,7 +122,7 @@ namespace Ixritec.ApplicationLayer.Customers
             );
 
             //Decimal2
-            request = GetCustomerModificationRequest(CustomerField.Decimal2);
+            request = GetCustomerModificationRequest(BlCustomers.CustomerField.STDecimalField2);
             _decimalField2 = new CustomerModificationProperty<decimal?>(
                 GetDecimalField2(customerSTDataNotNull, request),
                 GetPermissionAccessLevel(SecurityPermissionId.SalesTeamDecimal2Create, SecurityPermissionId.SalesTeamDecimal2Change),
@@ -127,7 +131,7 @@ namespace Ixritec.ApplicationLayer.Customers
             );
 
             //VisitFrequency
-            request = GetCustomerModificationRequest(CustomerField.VisitFrequency);
+            request = GetCustomerModificationRequest(BlCustomers.CustomerField.STVisitFrequency);
             _visitFrequency = new CustomerModificationProperty<int?>(
                 GetVisitFrequency(customerSTDataNotNull, request),
                 GetPermissionAccessLevel(SecurityPermissionId.SalesTeamVisitFrequencyCreate, SecurityPermissionId.SalesTeamVisitFrequencyChange),
@@ -185,7 +189,7 @@ namespace Ixritec.ApplicationLayer.Customers
         {
             if (_codelist1 == null)
             {
-                CustomerModification request = GetCustomerModificationRequest(CustomerField.Codelist1);
+                BlCustomers.CustomerModification request = GetCustomerModificationRequest(BlCustomers.CustomerField.STCodelist1);
                 CodelistItem codelist = GetCodelist(_customerSTData?.STCodelist1Value, request);
                 SecurityPermissionAccessLevel securityPermissionAccessLevel = await GetPermissionAccessLevelAsync(SecurityPermissionId.SalesTeamCodelist1Create, SecurityPermissionId.SalesTeamCodelist1Change);
                 _codelist1 = new CustomerModificationProperty<CodelistItem>(codelist, securityPermissionAccessLevel, request, _customerSTData != null);
@@ -197,7 +201,7 @@ namespace Ixritec.ApplicationLayer.Customers
         {
             if (_codelist2 == null)
             {
-                CustomerModification request = GetCustomerModificationRequest(CustomerField.Codelist2);
+                BlCustomers.CustomerModification request = GetCustomerModificationRequest(BlCustomers.CustomerField.STCodelist2);
                 CodelistItem codelist = GetCodelist(_customerSTData?.STCodelist2Value, request);
                 SecurityPermissionAccessLevel securityPermissionAccessLevel = await GetPermissionAccessLevelAsync(SecurityPermissionId.SalesTeamCodelist2Create, SecurityPermissionId.SalesTeamCodelist2Change);
                 _codelist2 = new CustomerModificationProperty<CodelistItem>(codelist, securityPermissionAccessLevel, request, _customerSTData != null);
@@ -209,7 +213,7 @@ namespace Ixritec.ApplicationLayer.Customers
         {
             if (_codelist3 == null)
             {
-                CustomerModification request = GetCustomerModificationRequest(CustomerField.Codelist3);
+                BlCustomers.CustomerModification request = GetCustomerModificationRequest(BlCustomers.CustomerField.STCodelist3);
                 CodelistItem codelist = GetCodelist(_customerSTData?.STCodelist3Value, request);
                 SecurityPermissionAccessLevel securityPermissionAccessLevel = await GetPermissionAccessLevelAsync(SecurityPermissionId.SalesTeamCodelist3Create, SecurityPermissionId.SalesTeamCodelist3Change);
                 _codelist3 = new CustomerModificationProperty<CodelistItem>(codelist, securityPermissionAccessLevel, request, _customerSTData != null);
@@ -221,7 +225,7 @@ namespace Ixritec.ApplicationLayer.Customers
         {
             if (_codelist4 == null)
             {
-                CustomerModification request = GetCustomerModificationRequest(CustomerField.Codelist4);
+                BlCustomers.CustomerModification request = GetCustomerModificationRequest(BlCustomers.CustomerField.STCodelist4);
                 CodelistItem codelist = GetCodelist(_customerSTData?.STCodelist4Value, request);
                 SecurityPermissionAccessLevel securityPermissionAccessLevel = await GetPermissionAccessLevelAsync(SecurityPermissionId.SalesTeamCodelist4Create, SecurityPermissionId.SalesTeamCodelist4Change);
                 _codelist4 = new CustomerModificationProperty<CodelistItem>(codelist, securityPermissionAccessLevel, request, _customerSTData != null);
@@ -233,7 +237,7 @@ namespace Ixritec.ApplicationLayer.Customers
         {
             if (_codelist5 == null)
             {
-                CustomerModification request = GetCustomerModificationRequest(CustomerField.Codelist5);
+                BlCustomers.CustomerModification request = GetCustomerModificationRequest(BlCustomers.CustomerField.STCodelist5);
                 CodelistItem codelist = GetCodelist(_customerSTData?.STCodelist5Value, request);
                 SecurityPermissionAccessLevel securityPermissionAccessLevel = await GetPermissionAccessLevelAsync(SecurityPermissionId.SalesTeamCodelist5Create, SecurityPermissionId.SalesTeamCodelist5Change);
                 _codelist5 = new CustomerModificationProperty<CodelistItem>(codelist, securityPermissionAccessLevel, request, _customerSTData != null);
@@ -245,7 +249,7 @@ namespace Ixritec.ApplicationLayer.Customers
         {
             if (_codelist6 == null)
             {
-                CustomerModification request = GetCustomerModificationRequest(CustomerField.Codelist6);
+                BlCustomers.CustomerModification request = GetCustomerModificationRequest(BlCustomers.CustomerField.STCodelist6);
                 CodelistItem codelist = GetCodelist(_customerSTData?.STCodelist6Value, request);
                 SecurityPermissionAccessLevel securityPermissionAccessLevel = await GetPermissionAccessLevelAsync(SecurityPermissionId.SalesTeamCodelist6Create, SecurityPermissionId.SalesTeamCodelist6Change);
                 _codelist6 = new CustomerModificationProperty<CodelistItem>(codelist, securityPermissionAccessLevel, request, _customerSTData != null);
@@ -257,7 +261,7 @@ namespace Ixritec.ApplicationLayer.Customers
         {
             if (_codelist7 == null)
             {
-                CustomerModification request = GetCustomerModificationRequest(CustomerField.Codelist7);
+                BlCustomers.CustomerModification request = GetCustomerModificationRequest(BlCustomers.CustomerField.STCodelist7);
                 CodelistItem codelist = GetCodelist(_customerSTData?.STCodelist7Value, request);
                 SecurityPermissionAccessLevel securityPermissionAccessLevel = await GetPermissionAccessLevelAsync(SecurityPermissionId.SalesTeamCodelist7Create, SecurityPermissionId.SalesTeamCodelist7Change);
                 _codelist7 = new CustomerModificationProperty<CodelistItem>(codelist, securityPermissionAccessLevel, request, _customerSTData != null);
@@ -269,7 +273,7 @@ namespace Ixritec.ApplicationLayer.Customers
         {
             if (_codelist8 == null)
             {
-                CustomerModification request = GetCustomerModificationRequest(CustomerField.Codelist8);
+                BlCustomers.CustomerModification request = GetCustomerModificationRequest(BlCustomers.CustomerField.STCodelist8);
                 CodelistItem codelist = GetCodelist(_customerSTData?.STCodelist8Value, request);
                 SecurityPermissionAccessLevel securityPermissionAccessLevel = await GetPermissionAccessLevelAsync(SecurityPermissionId.SalesTeamCodelist8Create, SecurityPermissionId.SalesTeamCodelist8Change);
                 _codelist8 = new CustomerModificationProperty<CodelistItem>(codelist, securityPermissionAccessLevel, request, _customerSTData != null);
@@ -281,7 +285,7 @@ namespace Ixritec.ApplicationLayer.Customers
         {
             if (_codelist9 == null)
             {
-                CustomerModification request = GetCustomerModificationRequest(CustomerField.Codelist9);
+                BlCustomers.CustomerModification request = GetCustomerModificationRequest(BlCustomers.CustomerField.STCodelist9);
                 CodelistItem codelist = GetCodelist(_customerSTData?.STCodelist9Value, request);
                 SecurityPermissionAccessLevel securityPermissionAccessLevel = await GetPermissionAccessLevelAsync(SecurityPermissionId.SalesTeamCodelist9Create, SecurityPermissionId.SalesTeamCodelist9Change);
                 _codelist9 = new CustomerModificationProperty<CodelistItem>(codelist, securityPermissionAccessLevel, request, _customerSTData != null);
@@ -293,7 +297,7 @@ namespace Ixritec.ApplicationLayer.Customers
         {
             if (_codelist10 == null)
             {
-                CustomerModification request = GetCustomerModificationRequest(CustomerField.Codelist10);
+                BlCustomers.CustomerModification request = GetCustomerModificationRequest(BlCustomers.CustomerField.STCodelist10);
                 CodelistItem codelist = GetCodelist(_customerSTData?.STCodelist10Value, request);
                 SecurityPermissionAccessLevel securityPermissionAccessLevel = await GetPermissionAccessLevelAsync(SecurityPermissionId.SalesTeamCodelist10Create, SecurityPermissionId.SalesTeamCodelist10Change);
                 _codelist10 = new CustomerModificationProperty<CodelistItem>(codelist, securityPermissionAccessLevel, request, _customerSTData != null);
@@ -305,7 +309,7 @@ namespace Ixritec.ApplicationLayer.Customers
         {
             if (_codelist11 == null)
             {
-                CustomerModification request = GetCustomerModificationRequest(CustomerField.Codelist11);
+                BlCustomers.CustomerModification request = GetCustomerModificationRequest(BlCustomers.CustomerField.STCodelist11);
                 CodelistItem codelist = GetCodelist(_customerSTData?.STCodelist11Value, request);
                 SecurityPermissionAccessLevel securityPermissionAccessLevel = await GetPermissionAccessLevelAsync(SecurityPermissionId.SalesTeamCodelist11Create, SecurityPermissionId.SalesTeamCodelist11Change);
                 _codelist11 = new CustomerModificationProperty<CodelistItem>(codelist, securityPermissionAccessLevel, request, _customerSTData != null);
@@ -317,7 +321,7 @@ namespace Ixritec.ApplicationLayer.Customers
         {
             if (_codelist12 == null)
             {
-                CustomerModification request = GetCustomerModificationRequest(CustomerField.Codelist12);
+                BlCustomers.CustomerModification request = GetCustomerModificationRequest(BlCustomers.CustomerField.STCodelist12);
                 CodelistItem codelist = GetCodelist(_customerSTData?.STCodelist12Value, request);
                 SecurityPermissionAccessLevel securityPermissionAccessLevel = await GetPermissionAccessLevelAsync(SecurityPermissionId.SalesTeamCodelist12Create, SecurityPermissionId.SalesTeamCodelist12Change);
                 _codelist12 = new CustomerModificationProperty<CodelistItem>(codelist, securityPermissionAccessLevel, request, _customerSTData != null);
@@ -373,7 +377,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 currCustomerNode = nodes[blClassification.ClassificationInternalId];
             }
 
-            CustomerModificationOfTypeClassificationNode request = null;
+            BlCustomers.CustomerModificationOfTypeClassificationNode request = null;
             if (_customerModificationsClassificationDictionary.ContainsKey(blClassification.ClassificationInternalId))
             {
                 request = _customerModificationsClassificationDictionary[blClassification.ClassificationInternalId];
@@ -456,7 +460,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 SecurityPermission securityPermission = _permissions.GetSecurityPermission((_customerSTData == null ? createPermission : changePermission));
                 if (securityPermission != null)
                 {
-                    securityPermissionAccessLevel = securityPermission.AccessLevel;
+                    securityPermissionAccessLevel = (SecurityPermissionAccessLevel)securityPermission.AccessLevel;
                 }
             }
             return securityPermissionAccessLevel;
@@ -480,7 +484,7 @@ namespace Ixritec.ApplicationLayer.Customers
         /// with Create permissions and default values.
         /// </summary>
         [SchedulerInvocationRequired]
-        internal static CustomerModificationSTData Create(SecurityPermissionCollection permissions, SalesTeam salesTeam, Dictionary<CustomerField, CustomerModification> customerModificationsFieldDictionary, Dictionary<int, CustomerModificationOfTypeClassificationNode> customerModificationsClassificationDictionary, CustomerSTData customerSTData = null)
+        internal static CustomerModificationSTData Create(SecurityPermissionCollection permissions, SalesTeam salesTeam, Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification> customerModificationsFieldDictionary, Dictionary<int, BlCustomers.CustomerModificationOfTypeClassificationNode> customerModificationsClassificationDictionary, CustomerSTData customerSTData = null)
         {
             return new CustomerModificationSTData(permissions, salesTeam, customerSTData, customerModificationsFieldDictionary, customerModificationsClassificationDictionary);
         }
@@ -489,9 +493,9 @@ namespace Ixritec.ApplicationLayer.Customers
         /// Returns null when no change request is pending for the field. Callers then fall back to
         /// the stored value or to the default.
         /// </summary>
-        private CustomerModification GetCustomerModificationRequest(CustomerField field)
+        private BlCustomers.CustomerModification GetCustomerModificationRequest(BlCustomers.CustomerField field)
         {
-            CustomerModification request = null;
+            BlCustomers.CustomerModification request = null;
             if (_customerModificationsFieldDictionary.ContainsKey(field))
             {
                 request = _customerModificationsFieldDictionary[field];
@@ -504,14 +508,14 @@ namespace Ixritec.ApplicationLayer.Customers
         /// empty. With no request and no stored details, the result is an empty string. The numeric
         /// getters return null in that case instead.
         /// </summary>
-        private string GetNote(bool customerSTDataNotNull, CustomerModification request)
+        private string GetNote(bool customerSTDataNotNull, BlCustomers.CustomerModification request)
         {
             string note = string.Empty;
             if (request != null)
             {
                 // The request for this field must be the text subtype, otherwise the cast throws
                 // InvalidCastException.
-                note = ((CustomerModificationOfTypeText)request).NewValue;
+                note = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerSTDataNotNull)
             {
@@ -520,12 +524,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return note;
         }
 
-        private string GetTextField(bool customerSTDataNotNull, CustomerModification request)
+        private string GetTextField(bool customerSTDataNotNull, BlCustomers.CustomerModification request)
         {
             string textfield = string.Empty;
             if (request != null)
             {
-                textfield = ((CustomerModificationOfTypeText)request).NewValue;
+                textfield = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerSTDataNotNull)
             {
@@ -534,12 +538,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return textfield;
         }
 
-        private string GetTextField2(bool customerSTDataNotNull, CustomerModification request)
+        private string GetTextField2(bool customerSTDataNotNull, BlCustomers.CustomerModification request)
         {
             string textfield2 = string.Empty;
             if (request != null)
             {
-                textfield2 = ((CustomerModificationOfTypeText)request).NewValue;
+                textfield2 = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerSTDataNotNull)
             {
@@ -548,14 +552,14 @@ namespace Ixritec.ApplicationLayer.Customers
             return textfield2;
         }
 
-        private int? GetIntegerField(bool customerSTDataNotNull, CustomerModification request)
+        private int? GetIntegerField(bool customerSTDataNotNull, BlCustomers.CustomerModification request)
         {
             int? integerField = null;
             if (request != null)
             {
                 // The request for this field must be the integer subtype, otherwise the cast
                 // throws.
-                integerField = ((CustomerModificationOfTypeInteger)request).NewValue;
+                integerField = ((BlCustomers.CustomerModificationOfTypeInteger)request).NewValue;
             }
             else if (customerSTDataNotNull)
             {
@@ -564,12 +568,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return integerField;
         }
 
-        private int? GetIntegerField2(bool customerSTDataNotNull, CustomerModification request)
+        private int? GetIntegerField2(bool customerSTDataNotNull, BlCustomers.CustomerModification request)
         {
             int? integerField = null;
             if (request != null)
             {
-                integerField = ((CustomerModificationOfTypeInteger)request).NewValue;
+                integerField = ((BlCustomers.CustomerModificationOfTypeInteger)request).NewValue;
             }
             else if (customerSTDataNotNull)
             {
@@ -578,14 +582,14 @@ namespace Ixritec.ApplicationLayer.Customers
             return integerField;
         }
 
-        private decimal? GetDecimalField(bool customerSTDataNotNull, CustomerModification request)
+        private decimal? GetDecimalField(bool customerSTDataNotNull, BlCustomers.CustomerModification request)
         {
             decimal? decimalField = null;
             if (request != null)
             {
                 // The request for this field must be the decimal subtype, otherwise the cast
                 // throws.
-                decimalField = ((CustomerModificationOfTypeDecimal)request).NewValue;
+                decimalField = ((BlCustomers.CustomerModificationOfTypeDecimal)request).NewValue;
             }
             else if (customerSTDataNotNull)
             {
@@ -594,12 +598,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return decimalField;
         }
 
-        private decimal? GetDecimalField2(bool customerSTDataNotNull, CustomerModification request)
+        private decimal? GetDecimalField2(bool customerSTDataNotNull, BlCustomers.CustomerModification request)
         {
             decimal? decimalField = null;
             if (request != null)
             {
-                decimalField = ((CustomerModificationOfTypeDecimal)request).NewValue;
+                decimalField = ((BlCustomers.CustomerModificationOfTypeDecimal)request).NewValue;
             }
             else if (customerSTDataNotNull)
             {
@@ -608,12 +612,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return decimalField;
         }
 
-        private int? GetVisitFrequency(bool customerSTDataNotNull, CustomerModification request)
+        private int? GetVisitFrequency(bool customerSTDataNotNull, BlCustomers.CustomerModification request)
         {
             int? visitFrequency = null;
             if (request != null)
             {
-                visitFrequency = ((CustomerModificationOfTypeInteger)request).NewValue;
+                visitFrequency = ((BlCustomers.CustomerModificationOfTypeInteger)request).NewValue;
             }
             else if (customerSTDataNotNull)
             {
@@ -627,12 +631,12 @@ namespace Ixritec.ApplicationLayer.Customers
         /// that case the field is cleared to null and does not fall back to the stored item. With
         /// no request, the stored item (possibly null) is returned unchanged.
         /// </summary>
-        private static CodelistItem GetCodelist(CodelistItem codelist, CustomerModification request)
+        private static CodelistItem GetCodelist(CodelistItem codelist, BlCustomers.CustomerModification request)
         {
             CodelistItem newCodelist = codelist;
             if (request != null)
             {
-                BlCodelistItem blCodelist = ((CustomerModificationOfTypeCodelist)request).NewValue;
+                BlCodelistItem blCodelist = ((BlCustomers.CustomerModificationOfTypeCodelist)request).NewValue;
                 newCodelist = blCodelist != null ? new CodelistItem(blCodelist) : null;
             }
             return newCodelist;

@@ -248,8 +248,8 @@ namespace Ixritec.ApplicationLayer.Customers
             await CustomTaskScheduler.Schedule(() =>
             {
                 BusinessLayer.Customers.CustomerModificationRequestCollectionFilterBuilder customerModificationRequestFilter = new BusinessLayer.Customers.CustomerModificationRequestCollectionFilterBuilder();
-                // Only new-customer requests in the Processing or Preliminary status are counted.
-                customerModificationRequestFilter.FilterCustomerModificationRequestsWithStatuses(new BusinessLayer.Customers.CustomerApprovalStatus[] { BusinessLayer.Customers.CustomerApprovalStatus.Processing, BusinessLayer.Customers.CustomerApprovalStatus.Preliminary });
+                // Only new-customer requests in the AwaitingApproval or Draft status are counted.
+                customerModificationRequestFilter.FilterCustomerModificationRequestsWithStatuses(new BusinessLayer.Customers.CustomerApprovalStatus[] { BusinessLayer.Customers.CustomerApprovalStatus.AwaitingApproval, BusinessLayer.Customers.CustomerApprovalStatus.Draft });
                 customerModificationRequestFilter.FilterNewCustomerModificationRequests();
                 var items = ApplicationSessionContext.Instance.CurrentUser.BlUser.CustomerModificationRequests.LoadItems(customerModificationRequestFilter);
                 result = items.Count();
@@ -328,8 +328,6 @@ namespace Ixritec.ApplicationLayer.Customers
                 var visitPriorityData = BusinessLayer.Customers.Customer.GetVisitPriorityData();
                 switch (customerSorting)
                 {
-                    case CustomerSorting.None:
-                        break;
                     case CustomerSorting.CustomerNameAscending:
                         customerSortingBuilder.AddSortingByName(SortingDirection.Ascending);
                         break;

@@ -251,7 +251,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 // percent in the other.
                 if (!lastVisit.HasValue)
                 {
-                    if (customerVisitPriorityData.CalculationMethod == CustomerVisitPriorityCalculationMethod.Visits)
+                    if (customerVisitPriorityData.CalculationMethod == CustomerVisitPriorityCalculationMethod.Percentage)
                     {
                         result = new VisitPriority
                         {
@@ -281,7 +281,7 @@ namespace Ixritec.ApplicationLayer.Customers
                     // the last visit give floor(20 * 12 / 365.0 * 100) = floor(65.75) = 65. The
                     // percent has no upper bound, so an overdue customer gets more than 100.
                     var percent = Math.Max(0, Convert.ToInt32(Math.Floor((daysPassedFromLastVisit * expectedVisitFrequency / 365.0) * 100)));
-                    if (customerVisitPriorityData.CalculationMethod == CustomerVisitPriorityCalculationMethod.Visits)
+                    if (customerVisitPriorityData.CalculationMethod == CustomerVisitPriorityCalculationMethod.Percentage)
                     {
                         // Days left until the next visit is due: floor(365 / frequency) minus the
                         // days passed. Example: frequency 12 and 20 days passed give 30 - 20 = 10.
@@ -638,10 +638,10 @@ namespace Ixritec.ApplicationLayer.Customers
             PaymentMethodType result;
             switch (paymentMethodType.Type)
             {
-                case BusinessLayer.Payments.PaymentMethodTypes.HistoricalNonCheck:
+                case BusinessLayer.Payments.PaymentMethodTypes.NonCheck:
                     result = new HistoricalNonCheckPaymentMethodType((BusinessLayer.Payments.HistoricalNonCheckPaymentMethodType)paymentMethodType);
                     break;
-                case BusinessLayer.Payments.PaymentMethodTypes.HistoricalCheck:
+                case BusinessLayer.Payments.PaymentMethodTypes.Check:
                     result = new HistoricalCheckPaymentMethodType((BusinessLayer.Payments.HistoricalCheckPaymentMethodType)paymentMethodType);
                     break;
                 default:

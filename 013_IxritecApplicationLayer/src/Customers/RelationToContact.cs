@@ -250,7 +250,7 @@ namespace Ixritec.ApplicationLayer.Customers
                     case BusinessLayer.Customers.RelationshipValidationError.ContactIsMandatory:
                         validationErrors.Add(CustomerRelationShipValidationError.ContactIsMandatory);
                         break;
-                    case BusinessLayer.Customers.RelationshipValidationError.ContactParamsValidationFailed:
+                    case BusinessLayer.Customers.RelationshipValidationError.ContactParamsErrors:
                         // A contact-parameter failure is reported only if at least one contact
                         // parameter error is actually listed; otherwise nothing is added for it.
                         if (relationshipsValidationResults.ContactParamsErrors.Any())
@@ -260,7 +260,7 @@ namespace Ixritec.ApplicationLayer.Customers
                     case BusinessLayer.Customers.RelationshipValidationError.CustomerIsMandatory:
                         validationErrors.Add(CustomerRelationShipValidationError.CustomerIsMandatory);
                         break;
-                    case BusinessLayer.Customers.RelationshipValidationError.TheSameRelationshipAlreadyExists:
+                    case BusinessLayer.Customers.RelationshipValidationError.TheSameRelationAlreadyExists:
                         validationErrors.Add(
                             CustomerRelationShipValidationError.TheSameRelationshipAlreadyExists);
                         break;

@@ -238,7 +238,7 @@ namespace Ixritec.ApplicationLayer.Customers
                     case BusinessLayer.Customers.RelationshipValidationError.ContactIsMandatory:
                         validationErrors.Add(CustomerRelationShipValidationError.ContactIsMandatory);
                         break;
-                    case BusinessLayer.Customers.RelationshipValidationError.ContactParamsValidationFailed:
+                    case BusinessLayer.Customers.RelationshipValidationError.ContactParamsErrors:
                         // The contact-parameter error is added only when its detail list is not
                         // empty.
                         if (relationshipsValidationResults.ContactParamsErrors.Any())
@@ -248,7 +248,7 @@ namespace Ixritec.ApplicationLayer.Customers
                     case BusinessLayer.Customers.RelationshipValidationError.CustomerIsMandatory:
                         validationErrors.Add(CustomerRelationShipValidationError.CustomerIsMandatory);
                         break;
-                    case BusinessLayer.Customers.RelationshipValidationError.TheSameRelationshipAlreadyExists:
+                    case BusinessLayer.Customers.RelationshipValidationError.TheSameRelationAlreadyExists:
                         validationErrors.Add(
                             CustomerRelationShipValidationError.TheSameRelationshipAlreadyExists);
                         break;

@@ -897,7 +897,7 @@ namespace Ixritec.ApplicationLayer.Dir
 
                 var monitoringProductFilter = new BusinessLayer.Monitorings.MonitoringProductCollectionFilterBuilder();
                 monitoringProductFilter.FilterMonitoringProductsInMonitoring();
-                monitoringProducts.LoadItems(monitoringProductFilter);
+                monitoringProducts.LoadItems(monitoringProductFilter, null);
                 // This is a snapshot of the products in the monitoring, taken before the
                 // collection is reloaded with the extension filter.
                 var monitoringProducsts = monitoringProducts.ToList();
@@ -905,7 +905,7 @@ namespace Ixritec.ApplicationLayer.Dir
                 // The reload only feeds the Extending flag, and its products are never added to
                 // the result. Duplicate ids collapse in the set.
                 monitoringProductFilter.FilterAdditionalMonitoringProducts(BusinessLayer.Monitorings.AdditionalMonitoringProductState.Extension);
-                monitoringProducts.LoadItems(monitoringProductFilter);
+                monitoringProducts.LoadItems(monitoringProductFilter, null);
                 var extendingProductKeys = new HashSet<int>();
                 foreach (var monitoringProduct in monitoringProducts)
                 {

@@ -218,7 +218,7 @@ namespace Ixritec.ApplicationLayer.Expenses
 				{
 					await CustomTaskScheduler.Schedule(() =>
 					{
-						result = expense.ExpenseBl.Save();
+						result = (Ixritec.ApplicationLayer.Expenses.ExpenseSaveResult)expense.ExpenseBl.Save();
 					
 						// With a parent drivers log the memory-only save is flushed through the
 						// parent, and the result is reported as saved to the database.

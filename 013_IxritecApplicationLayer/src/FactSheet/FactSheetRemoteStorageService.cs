@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.Security;
 using Ixritec.ApplicationLayer.NetworkCommunication;
 using DalleZo.Core.Interfaces.IO;
+using AuthenticationManager = Ixritec.ApplicationLayer.Core.Security.AuthenticationManager;
 
 namespace Ixritec.ApplicationLayer.FactSheet
 {

@@ -18,6 +18,7 @@ using Ixritec.BusinessLayer.Infrastructure;
 using FormAnswerValidationResult = Ixritec.ApplicationLayer.Forms.Data.FormAnswerValidationResult;
 using FormQuestion = Ixritec.BusinessLayer.Forms.FormQuestion;
 using GroupFormQuestion = Ixritec.ApplicationLayer.Forms.Questions.GroupFormQuestion;
+using Task = System.Threading.Tasks.Task;
 
 namespace Ixritec.ApplicationLayer.Forms
 {
@@ -74,7 +75,7 @@ namespace Ixritec.ApplicationLayer.Forms
             await BlobUploader.BackgroundSynchronizationAsync();
             // The Add or Edit choice is read from _isNew before the flag is cleared at the end of
             // this method. A later save reports Edit.
-            EditableFormAnswerCollectionAction action = _isNew ? EditableFormAnswerCollectionAction.Add : EditableFormAnswerCollectionAction.Edit;
+            EditableFormAnswerCollectionAction action = _isNew ? EditableFormAnswerCollectionAction.Add : EditableFormAnswerCollectionAction.Change;
             await GamificationManager.Instance.RecalculateObjectAsync(GameObjectType.Forms, this.BlFormAnswer.AnswerInternalId);
             EditableFormAnswerChanged(action);
             _isNew = false;

@@ -100,7 +100,7 @@ namespace Ixritec.ApplicationLayer.Forms
                     // A task log without a form is treated as no source task at all.
                     if (editableTaskLog?.GetForm() != null)
                     {
-                        returnedValue = new TaskLinkedToForm(blTask, editableTaskLog) { IsNew = false };
+                        returnedValue = new TaskLinkedToForm(blTask, editableTaskLog, null, null, null, null) { IsNew = false };
                     }
                 }
             });
@@ -130,7 +130,7 @@ namespace Ixritec.ApplicationLayer.Forms
                 {
                     BusinessLayer.Tasks.Task blTask = tasks.First();
                     EditableTaskLog editableTaskLog = blTask.GetEditableTaskLog();
-                    returnedValue = new TaskLinkedToForm(blTask, editableTaskLog) { IsNew = false };
+                    returnedValue = new TaskLinkedToForm(blTask, editableTaskLog, null, null, null, null) { IsNew = false };
                 }
             });
 

@@ -141,21 +141,21 @@ namespace Ixritec.ApplicationLayer.Gamification
             }
 
             _questionName = formQuestionBaseData.Name;
-            if (formQuestionBaseData.Type == FormQuestionType.DropDown)
+            if (formQuestionBaseData.Type == FormQuestionType.OneFromMany)
             {
                 // True tells the lookup the answer is a single choice. False means multiple
                 // selection.
                 FillStringData(repository, formQuestionBaseData.AnswerOptions, true);
             }
-            else if (formQuestionBaseData.Type == FormQuestionType.MultipleSelection)
+            else if (formQuestionBaseData.Type == FormQuestionType.ManyFromMany)
             {
                 FillStringData(repository, formQuestionBaseData.AnswerOptions, false);
             }
-            else if (formQuestionBaseData.Type == FormQuestionType.IntegerNumber)
+            else if (formQuestionBaseData.Type == FormQuestionType.Numeric)
             {
                 FillNumericData(ThresholdType.Decimal);
             }
-            else if (formQuestionBaseData.Type == FormQuestionType.BooleanVariable)
+            else if (formQuestionBaseData.Type == FormQuestionType.Logical)
             {
                 FillLogicalData();
             }
@@ -182,19 +182,15 @@ namespace Ixritec.ApplicationLayer.Gamification
             switch (dataType)
             {
                 case MonitoringQuestionDataType.Decimal:
-                case MonitoringQuestionDataType.Score:
                     FillNumericData(ThresholdType.Decimal);
                     break;
-                case MonitoringQuestionDataType.PositiveInteger:
                 case MonitoringQuestionDataType.Integer:
                     FillNumericData(ThresholdType.Integer);
                     break;
                 case MonitoringQuestionDataType.OneFromMany:
                     FillOneFromManyData(monitoringQuestion);
                     break;
-                case MonitoringQuestionDataType.LogicalVariable:
-                case MonitoringQuestionDataType.SuccessFail:
-                case MonitoringQuestionDataType.PositiveNegative:
+                case MonitoringQuestionDataType.Logical:
                     FillLogicalData();
                     break;
             }

@@ -105,7 +105,7 @@ namespace Ixritec.ApplicationLayer.GeneralInfo
     {
       FieldBase field;
 
-      switch (geninfo.Type)
+      switch ((GenInfoType)geninfo.Type)
       {
         case GenInfoType.Text:
           var textValue = ((GenInfoOfTypeText)geninfo).Answer;
@@ -174,7 +174,7 @@ namespace Ixritec.ApplicationLayer.GeneralInfo
     private FieldBase GetEditableBaseField(BusinessLayer.GeneralInfo.GenInfo geninfo)
     {
       FieldBase field;
-      switch (geninfo.Type)
+      switch ((GenInfoType)geninfo.Type)
       {
         case GenInfoType.Text:
           var genInfoOfTypeText = ((GenInfoOfTypeText)geninfo);
@@ -352,7 +352,7 @@ namespace Ixritec.ApplicationLayer.GeneralInfo
     {
       var customerPresenter = new CustomerPresenter();
       customerPresenter.SetCustomerFulltext(searchText);
-      var customers = await customerPresenter.GetAvailableCustomersAsync(null);
+      var customers = await customerPresenter.GetAvailableCustomersAsync((Users.User)null);
       return await customers.GetCustomersAsync(startIndex ?? 0, length ?? customers.Count);
     }
 

@@ -114,7 +114,7 @@ namespace Ixritec.ApplicationLayer.Journeys {
 
                     switch (driversLogValidationResult.Identification)
                     {
-                        case DriversLogValidationFailure.MileageAtEndMustNotBeEmpty:
+                        case DriversLogValidationFailure.MandatoryFieldHasNoValue:
                             // The mileage failure is added only when the end mileage is really
                             // unset, and always as an error regardless of the reported type.
                             if (!_inProgressDriversLog.MileageAtEnd.HasValue)
@@ -123,7 +123,7 @@ namespace Ixritec.ApplicationLayer.Journeys {
                                     JourneyValidationFailure.MileageAtEndMustNotBeEmpty));
                             }
                             break;
-                        case DriversLogValidationFailure.AnotherJourneyIsInProgress:
+                        case DriversLogValidationFailure.AnotherDriversLogIsInProgress:
                             journeyValidationResults.Add(new JourneyValidationResult(
                                 validationResultType,
                                 JourneyValidationFailure.AnotherJourneyIsInProgress));

@@ -45,7 +45,7 @@ namespace Ixritec.ApplicationLayer.Journeys
         /// <summary>
         /// Gets the type of the journey.
         /// </summary>
-        public JourneyType Type => _finalDriversLog?.Type ?? _inProgressDriversLog.Type;
+        public JourneyType Type => (JourneyType)(_finalDriversLog?.Type ?? _inProgressDriversLog.Type);
 
         /// <summary>
         /// Gets the mileage at the start of the journey.

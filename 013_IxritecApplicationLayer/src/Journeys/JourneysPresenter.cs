@@ -311,11 +311,11 @@ namespace Ixritec.ApplicationLayer.Journeys
                 foreach (var item in this._driversLogCollection)
                 {
                     Journey journey = null;
-                    // Statuses other than NotFinal and Final produce no journey and are left out
+                    // Statuses other than InProgress and Final produce no journey and are left out
                     // of the list.
                     switch (item.Status)
                     {
-                        case DriversLogStatus.NotFinal:
+                        case DriversLogStatus.InProgress:
                             journey = new Journey((InProgressDriversLog)item);
                             break;
                         case DriversLogStatus.Final:

@@ -48,8 +48,8 @@ namespace Ixritec.ApplicationLayer.Journeys
 
         public JourneyType Type
         {
-            get { return _newDriversLog.Type; }
-            set { _newDriversLog.Type = value; }
+            get { return (JourneyType)_newDriversLog.Type; }
+            set { _newDriversLog.Type = (BusinessLayer.Cars.DriversLogType)value; }
         }
 
         public int? MileageAtStart
@@ -245,7 +245,7 @@ namespace Ixritec.ApplicationLayer.Journeys
                     {
                         // The business layer reports all missing arguments as one failure; it is
                         // split here into one result per empty field.
-                        case DriversLogValidationFailure.ArgumentsValidationFailure:
+                        case DriversLogValidationFailure.MandatoryFieldHasNoValue:
 
                             if (_car == null)
                             {
@@ -265,7 +265,7 @@ namespace Ixritec.ApplicationLayer.Journeys
                             }
                             break;
 
-                        case DriversLogValidationFailure.AnotherJourneyIsInProgress:
+                        case DriversLogValidationFailure.AnotherDriversLogIsInProgress:
                             journeyValidationResults.Add(new JourneyValidationResult(validationResultType, JourneyValidationFailure.AnotherJourneyIsInProgress));
                             break;
 
@@ -273,15 +273,15 @@ namespace Ixritec.ApplicationLayer.Journeys
                             journeyValidationResults.Add(new JourneyValidationResult(validationResultType, JourneyValidationFailure.MileageAtEndIsLessAsMileageAtStart));
                             break;
 
-                        case DriversLogValidationFailure.MileageAtStartIsLessAsLastJourneyMileageAtEnd:
+                        case DriversLogValidationFailure.MileageAtStartIsLessAsLastDriversLogMileageAtEnd:
                             journeyValidationResults.Add(new JourneyValidationResult(validationResultType, JourneyValidationFailure.MileageAtStartIsLessAsLastJourneyMileageAtEnd));
                             break;
 
-                        case DriversLogValidationFailure.DateIsLessAsLastJourneyDate:
+                        case DriversLogValidationFailure.DateIsLessAsLastDriversLogDate:
                             journeyValidationResults.Add(new JourneyValidationResult(validationResultType, JourneyValidationFailure.DateIsLessAsLastJourneyDate));
                             break;
 
-                        case DriversLogValidationFailure.ExpenseValidationFailure:
+                        case DriversLogValidationFailure.OneOrMoreExpenseValidationsFailed:
                             journeyValidationResults.Add(new JourneyValidationResult(validationResultType, JourneyValidationFailure.OneOrMoreExpenseValidationsFailed));
                             break;
                     }

@@ -82,7 +82,7 @@ namespace Ixritec.ApplicationLayer.Journeys
 
         public void SetType(JourneyType type)
         {
-            _newDriversLog.Type = type;
+            _newDriversLog.Type = (BusinessLayer.Cars.DriversLogType)type;
         }
 
         public void SetMileageAtStart(int mileage)
@@ -132,7 +132,7 @@ namespace Ixritec.ApplicationLayer.Journeys
 
                     switch (failedValidation.Identification)
                     {
-                        case DriversLogValidationFailure.ArgumentsValidationFailure:
+                        case DriversLogValidationFailure.MandatoryFieldHasNoValue:
 
                             if (_newDriversLog.Car == null)
                             {
@@ -148,19 +148,19 @@ namespace Ixritec.ApplicationLayer.Journeys
                             }
                             break;
 
-                        case DriversLogValidationFailure.AnotherJourneyIsInProgress:
+                        case DriversLogValidationFailure.AnotherDriversLogIsInProgress:
                             journeyValidationResults.Add(new JourneyValidationResult(validationResultType, JourneyValidationFailure.AnotherJourneyIsInProgress));
                             break;
 
-                        case DriversLogValidationFailure.MileageAtStartIsLessAsLastJourneyMileageAtEnd:
+                        case DriversLogValidationFailure.MileageAtStartIsLessAsLastDriversLogMileageAtEnd:
                             journeyValidationResults.Add(new JourneyValidationResult(validationResultType, JourneyValidationFailure.MileageAtStartIsLessAsLastJourneyMileageAtEnd));
                             break;
 
-                        case DriversLogValidationFailure.DateIsLessAsLastJourneyDate:
+                        case DriversLogValidationFailure.DateIsLessAsLastDriversLogDate:
                             journeyValidationResults.Add(new JourneyValidationResult(validationResultType, JourneyValidationFailure.DateIsLessAsLastJourneyDate));
                             break;
 
-                        case DriversLogValidationFailure.ExpenseValidationFailure:
+                        case DriversLogValidationFailure.OneOrMoreExpenseValidationsFailed:
                             journeyValidationResults.Add(new JourneyValidationResult(validationResultType, JourneyValidationFailure.OneOrMoreExpenseValidationsFailed));
                             break;
                     }

@@ -26,7 +26,7 @@ namespace Ixritec.ApplicationLayer.Journeys
 
         public JourneyType Type
         {
-            get { return _newDriversLog == null ? _inProgressDriversLog.Type : _newDriversLog.Type; }
+            get { return (JourneyType)(_newDriversLog == null ? _inProgressDriversLog.Type : _newDriversLog.Type); }
         }
 
         public int? MileageAtStart

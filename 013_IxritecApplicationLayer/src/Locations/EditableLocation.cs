@@ -21,7 +21,6 @@ using BlLocationElementDefinition = Ixritec.BusinessLayer.Locations.LocationElem
 using BlLocationElementDefinitionCollection = Ixritec.BusinessLayer.Locations.LocationElementDefinitionCollection;
 using BlLocationPOSMaterial = Ixritec.BusinessLayer.Locations.LocationPOSMaterial;
 using BlLocationPOSMaterialCollection = Ixritec.BusinessLayer.Locations.LocationPOSMaterialCollection;
-using BlLocationPOSMaterialDefinition = Ixritec.BusinessLayer.Locations.LocationPOSMaterialDefinition;
 using BlLocationPOSMaterialDefinitionCollection = Ixritec.BusinessLayer.Locations.LocationPOSMaterialDefinitionCollection;
 using BlLocationProduct = Ixritec.BusinessLayer.Locations.LocationProduct;
 using BlLocationProductCollection = Ixritec.BusinessLayer.Locations.LocationProductCollection;
@@ -962,7 +961,7 @@ namespace Ixritec.ApplicationLayer.Locations
                 {
                     // The business layer's single missing product failure is split here into
                     // missing area, missing element and missing product in element failures.
-                    if (blFailure == BlLocationValidationFailure.MissingProduct)
+                    if (blFailure == BlLocationValidationFailure.LocationSetupIsIncomplete)
                     {
                         if (await GetLocationAreaAsync() == null)
                         {

@@ -17,7 +17,7 @@ namespace Ixritec.ApplicationLayer.Messages
         {
             List<User> users;
 
-            if (message.Type == MessageType.Received)
+            if (message.Type == BusinessLayer.Messages.MessageType.ReceivedMessage)
             {
                 var receivedMessage = (Ixritec.BusinessLayer.Messages.ReceivedMessage) message;
 
@@ -76,7 +76,7 @@ namespace Ixritec.ApplicationLayer.Messages
         {
             DateTime dateSent;
 
-            if (message.Type == MessageType.Received)
+            if (message.Type == BusinessLayer.Messages.MessageType.ReceivedMessage)
             {
                 dateSent = ((Ixritec.BusinessLayer.Messages.ReceivedMessage) message).DateSent;
             }
@@ -165,7 +165,7 @@ namespace Ixritec.ApplicationLayer.Messages
         {
             int messageInternalId;
 
-            if (message.Type == MessageType.Received)
+            if (message.Type == BusinessLayer.Messages.MessageType.ReceivedMessage)
             {
                 messageInternalId = ((Ixritec.BusinessLayer.Messages.ReceivedMessage) message).MessageInternalId.Value;
             }

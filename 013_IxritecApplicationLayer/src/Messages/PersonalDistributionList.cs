@@ -7,6 +7,7 @@ using Ixritec.ApplicationLayer.Infrastructure;
 using Ixritec.ApplicationLayer.Users;
 using Ixritec.BusinessLayer.DistributionLists;
 using Ixritec.BusinessLayer.Infrastructure;
+using ValidationResultType = Ixritec.ApplicationLayer.Infrastructure.ValidationResultType;
 
 namespace Ixritec.ApplicationLayer.Messages
 {

@@ -11,6 +11,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
         Analyzing,
         CompletedSuccesful,
         CompletedFailed,
-        Error
+        Error,
+        CompletedSuccesfulWithoutResultScene
     }
 }

@@ -50,7 +50,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
             var validationStatus = await GetValidationStatusAsync();
             // Only a status other than Complete is pushed to the answer here; a Complete status
             // leaves the answer's status untouched.
-            if (validationStatus != ValidationStatus.Complete)
+            if (validationStatus != ValidationStatus.IsValid)
                 await _updateAnswerValidationStatus(validationStatus);
             await _editableMonitoringAnswer.ValidateHierarchyFromProductUpward(this);
             if (await _editableMonitoringAnswer.CanImportPhotosAsync())

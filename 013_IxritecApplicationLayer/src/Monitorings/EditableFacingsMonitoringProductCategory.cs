@@ -47,7 +47,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
         {
             int? result = null;
             await CustomTaskScheduler.Schedule(() =>
-                result = _editableMonitoringProductCategory.GetAnswerSum(_facingsMonitoringQuestion.BlFacingsMonitoringQuestion, PreferedMonitoringAnswerType.Final));
+                result = _editableMonitoringProductCategory.GetAnswerSum(_facingsMonitoringQuestion.BlFacingsMonitoringQuestion, PreferedMonitoringAnswerType.AnswerBeforeAnswerFromDigitalMerchandising));
             return result;
         }
 

@@ -26,6 +26,7 @@ using DalleZo.Dir.Contract;
 using DalleZo.PushNotifications.Contract;
 using BusinessLayerMonitorings = Ixritec.BusinessLayer.Monitorings;
 using ValidationStatus = Ixritec.ApplicationLayer.Monitorings.Data.ValidationStatus;
+using Task = System.Threading.Tasks.Task;
 
 namespace Ixritec.ApplicationLayer.Monitorings
 {
@@ -288,7 +289,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 				monitoringAnswerValidation = _editableMonitoringAnswer.ValidateProducts();
 			});
 
-			return monitoringAnswerValidation.FailedValidations.Any(x => x.Identification == BusinessLayerMonitorings.MonitoringAnswerValidationFailure.NotAllProductsAnswered);
+			return monitoringAnswerValidation.FailedValidations.Any(x => x.Identification == BusinessLayerMonitorings.MonitoringAnswerValidationFailure.MonitoringMustHaveAllProductsAnswered);
 		}
 
 		/// <summary>
@@ -511,7 +512,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 			{
 				try
 				{
-					printFile = _editableMonitoringAnswer.Print(printTemplate.BlMonitoringPrintTemplate, printEngineExportType);
+					printFile = _editableMonitoringAnswer.Print(printTemplate.BlMonitoringPrintTemplate, (BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
 				}
 				catch (Exception e)
 				{
@@ -565,7 +566,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 			{
 				await CustomTaskScheduler.Schedule(delegate
 				{
-					_monitoringConfigurationError = _editableMonitoringAnswer.ValidateConfigurationAndCustomization();
+					_monitoringConfigurationError = (MonitoringConfigurationAndCustomizationError)_editableMonitoringAnswer.ValidateConfigurationAndCustomization();
 
 					if (_monitoringConfigurationError.Equals(MonitoringConfigurationAndCustomizationError.CorruptedConfigurationOrCustomization) || _monitoringConfigurationError.Equals(MonitoringConfigurationAndCustomizationError.MissingConfiguration))
 					{
@@ -621,7 +622,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 					}
 				}
 
-				var oosQuestion = (OutOfStockMonitoringQuestion)modifiedQuestions.FirstOrDefault(x => x.Type == MonitoringQuestionType.Normal && x.DataType == MonitoringQuestionDataType.OutOfStock);
+				var oosQuestion = (OutOfStockMonitoringQuestion)modifiedQuestions.FirstOrDefault(x => x.Type == MonitoringQuestionType.Question && x.DataType == MonitoringQuestionDataType.OutOfStock);
 				if (oosQuestion != null)
 				{
 					filters.Add(new EditableMonitoringProductOutOfStockIsFilter(oosQuestion));
@@ -854,7 +855,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 
 				await MarkMonitoringForDigitalMerchandisingAndRemoveImagesAsync();
 
-				if (ApplicationSessionContext.Instance.PlatformType != PlatformType.Android && ApplicationSessionContext.Instance.PlatformType != PlatformType.AndroidTablet)
+				if (ApplicationSessionContext.Instance.PlatformType != PlatformType.AndroidPhone && ApplicationSessionContext.Instance.PlatformType != PlatformType.AndroidTablet)
 				{
 					await DirRepository.Instance.SendRirSessionAsync(this.MonitoringDefinition.MonitoringDefinitionInternalId, this);
 				}
@@ -874,7 +875,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 					}
 				}
 
-				if (ApplicationSessionContext.Instance.PlatformType != PlatformType.Android && ApplicationSessionContext.Instance.PlatformType != PlatformType.AndroidTablet)
+				if (ApplicationSessionContext.Instance.PlatformType != PlatformType.AndroidPhone && ApplicationSessionContext.Instance.PlatformType != PlatformType.AndroidTablet)
 				{
 					await DirRepository.Instance.SendDirSessionAsync(this.MonitoringDefinition.MonitoringDefinitionInternalId, this, sceneCount);
 				}
@@ -898,7 +899,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 					result = DigitalProcessStatus.NotMarked;
 					break;
 
-				case BusinessLayerMonitorings.DigitalProcessStatus.Marked:
+				case BusinessLayerMonitorings.DigitalProcessStatus.Pending:
 					if (ApplicationSessionContext.Instance.UploadDirDataPresenter.Type.Equals(UploadDirDataPresenterType.Foreground))
 					{
 						result = DigitalProcessStatus.Uploading;
@@ -954,7 +955,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 
 					if (resultSceneType != null)
 					{
-						result = DigitalProcessStatus.CompletedSuccessful;
+						result = DigitalProcessStatus.CompletedSuccesful;
 					}
 					else
 					{
@@ -1088,7 +1089,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 			{
 				await CustomTaskScheduler.Schedule(delegate
 				{
-					failedValidationsCount = _editableMonitoringAnswer.GetHierarchyValidationCount(hierarchyType);
+					failedValidationsCount = _editableMonitoringAnswer.GetHierarchyValidationCount((BusinessLayer.Configurations.MonitoringDefaultHierarchyType)hierarchyType);
 				});
 			}
 
@@ -1346,7 +1347,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 
 				await CustomTaskScheduler.Schedule(delegate
 				{
-					monitoringAnswerHierarchyValidation = _editableMonitoringAnswer.ValidateHierarchy(hierarchyType);
+					monitoringAnswerHierarchyValidation = _editableMonitoringAnswer.ValidateHierarchy((BusinessLayer.Configurations.MonitoringDefaultHierarchyType)hierarchyType);
 				});
 
 				SetHierarchyStatus(monitoringAnswerHierarchyValidation);
@@ -1370,7 +1371,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 
 				await CustomTaskScheduler.Schedule(delegate
 				{
-					monitoringAnswerHierarchyValidation = _editableMonitoringAnswer.ValidateHierarchyOnAncestorsOfProduct(hierarchyType, product.BlProduct);
+					monitoringAnswerHierarchyValidation = _editableMonitoringAnswer.ValidateHierarchyOnAncestorsOfProduct((BusinessLayer.Configurations.MonitoringDefaultHierarchyType)hierarchyType, product.BlProduct);
 				});
 
 				SetHierarchyStatus(monitoringAnswerHierarchyValidation);
@@ -1401,7 +1402,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 			{
 				BusinessLayerMonitorings.EditableMonitoringProductCollection monitoringProductCollection = _editableMonitoringAnswer.MonitoringProducts.Clone();
 				BusinessLayerMonitorings.MonitoringProductCollectionFilterBuilder filterBuilder = new BusinessLayerMonitorings.MonitoringProductCollectionFilterBuilder();
-				filterBuilder.FilterMonitoringProductsByAnsweredStatus(BusinessLayerMonitorings.MonitoringProductAnswerStatus.Answered);
+				filterBuilder.FilterMonitoringProductsByAnsweredStatus(BusinessLayerMonitorings.MonitoringProductAnswerStatus.AtLeastOneAnsweredQuestion);
 				monitoringProductCollection.LoadItems(filterBuilder, ProductSortingBuilder);
 				result = monitoringProductCollection.Count > 0;
 
@@ -1562,7 +1563,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 		/// </summary>
 		private void SetStatus(BusinessLayerMonitorings.MonitoringAnswerValidation monitoringAnswerValidation)
 		{
-			var monitoringAnswerValidationResult = monitoringAnswerValidation.FailedValidations.FirstOrDefault(x => x.Identification == BusinessLayerMonitorings.MonitoringAnswerValidationFailure.CannotSubmitMonitoringWithUnansweredProduct);
+			var monitoringAnswerValidationResult = monitoringAnswerValidation.FailedValidations.FirstOrDefault(x => x.Identification == BusinessLayerMonitorings.MonitoringAnswerValidationFailure.MonitoringMustHaveAllProductsAnswered);
 
 			// This writes the field directly and raises no event, so it can run during lazy
 			// initialisation without notifying listeners.
@@ -1587,7 +1588,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 		/// </summary>
 		private void SetHierarchyStatus(BusinessLayerMonitorings.MonitoringAnswerValidation monitoringAnswerValidation)
 		{
-			var monitoringAnswerValidationResult = monitoringAnswerValidation.FailedValidations.FirstOrDefault(x => x.Identification == BusinessLayerMonitorings.MonitoringAnswerValidationFailure.CannotSubmitMonitoringWithUnansweredProduct);
+			var monitoringAnswerValidationResult = monitoringAnswerValidation.FailedValidations.FirstOrDefault(x => x.Identification == BusinessLayerMonitorings.MonitoringAnswerValidationFailure.MonitoringMustHaveAllProductsAnswered);
 
 			var status = ValidationStatus.IsValid;
 
@@ -1657,7 +1658,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 
 				if (_editableMonitoringAnswer.IsSetUnansweredProductsFilter)
 				{
-					_productFilterBuilder.FilterMonitoringProductsByAnsweredStatus(BusinessLayerMonitorings.MonitoringProductAnswerStatus.Unanswered);
+					_productFilterBuilder.FilterMonitoringProductsByAnsweredStatus(BusinessLayerMonitorings.MonitoringProductAnswerStatus.AtLeastOneNotAnsweredQuestion);
 					_isAnyFilterActive = true;
 				}
 			}

@@ -1014,7 +1014,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
             foreach (var editableMonitoringProduct in editableMonitoringProducts.Where(x => editedProductInternalIds.Contains(x.MonitoringProduct.ProductInternalId)))
             {
                 // The orientation is passed as null, so no orientation is set by a bulk answer.
-                await editableMonitoringProduct.SetAnswerInternalAsync(question, answer, (FacingOrientations)null, false);
+                await editableMonitoringProduct.SetAnswerInternalAsync(question, answer, (BusinessLayer.Monitorings.FacingOrientations)null, false);
             }
 
             await _editableMonitoringAnswer.ValidateHierarchy();

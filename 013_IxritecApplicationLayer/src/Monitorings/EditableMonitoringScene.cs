@@ -239,7 +239,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
             {
                 throw new InvalidOperationException("Scene is not valid");
             }
-            if (await _monitoringAnswer.GetDigitalProcessStatusAsync() != MonitoringDigitalProcessStatus.NotSubmited)
+            if (await _monitoringAnswer.GetDigitalProcessStatusAsync() != DigitalProcessStatus.NotMarked)
             {
                 throw new InvalidOperationException("Answer is already submitted");
             }
@@ -263,7 +263,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
             var readOnlyMonitoringScene = new ReadOnlyMonitoringScene(this, newSequenceNumber);
             // Web and Android tablets skip sending the scene here; on every other platform it is
             // sent before the scene is flagged submitted.
-            if (!ApplicationSessionContext.Instance.PlatformType.Equals(PlatformType.WebTablet) &&
+            if (!ApplicationSessionContext.Instance.PlatformType.Equals(PlatformType.Net) &&
                 !ApplicationSessionContext.Instance.PlatformType.Equals(PlatformType.AndroidTablet))
             {
                 await SendSceneToDirAsync(readOnlyMonitoringScene.SequenceNumber);

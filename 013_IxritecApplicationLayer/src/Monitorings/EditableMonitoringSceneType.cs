@@ -130,7 +130,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 				await ClearUnsubmittedScenesAsync();
 			}
 
-			if (await _monitoringAnswer.GetDigitalProcessStatusAsync() != DigitalProcessStatus.ReadyToStart)
+			if (await _monitoringAnswer.GetDigitalProcessStatusAsync() != DigitalProcessStatus.NotMarked)
 			{
 				throw new InvalidOperationException("Unable create new scene");
 			}
@@ -149,7 +149,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 		/// <returns>A task encapsulating the result.</returns>
 		public async Task<EditableMonitoringScene> RestoreCapturedSceneAsync()
 		{
-			if (await _monitoringAnswer.GetDigitalProcessStatusAsync() != DigitalProcessStatus.ReadyToStart)
+			if (await _monitoringAnswer.GetDigitalProcessStatusAsync() != DigitalProcessStatus.NotMarked)
 			{
 				throw new InvalidOperationException("Unable restore scene");
 			}
@@ -183,7 +183,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 			{
 				// A single scene not yet Processed makes the status SomeScenesUploaded; no scenes,
 				// or _scenes null, gives None.
-				result = _scenes.All(x => x.Status == MonitoringSceneStatus.Processed) ? UploadStatus.AllScenesUploaded : UploadStatus.SomeScenesUploaded;
+				result = _scenes.All(x => x.Status == MonitoringSceneStatus.Processed) ? UploadStatus.Completed : UploadStatus.Running;
 			}
 
 			return result;

@@ -29,7 +29,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
             int? result = null;
 
             // Facings is passed as the preferred answer type for the sum.
-            await Core.AyncSupport.CustomTaskScheduler.Schedule(delegate { result = _historicalMonitoringProductCategory.GetAnswerSum(_facingsMonitoringQuestion.BlFacingsMonitoringQuestion, BusinessLayer.Monitorings.PreferedMonitoringAnswerType.Facings); });
+            await Core.AyncSupport.CustomTaskScheduler.Schedule(delegate { result = _historicalMonitoringProductCategory.GetAnswerSum(_facingsMonitoringQuestion.BlFacingsMonitoringQuestion, BusinessLayer.Monitorings.PreferedMonitoringAnswerType.AnswerBeforeAnswerFromDigitalMerchandising); });
 
             return result;
         }

@@ -203,7 +203,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
             {
                 try
                 {
-                    printFile = _historicalMonitoringAnswer.Print(printTemplate.BlMonitoringPrintTemplate, printEngineExportType);
+                    printFile = _historicalMonitoringAnswer.Print(printTemplate.BlMonitoringPrintTemplate, (BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception ex)
                 {
@@ -234,7 +234,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
             {
                 await CustomTaskScheduler.Schedule(() =>
                 {
-                    _monitoringConfigurationError = _historicalMonitoringAnswer.ValidateConfigurationAndCustomization();
+                    _monitoringConfigurationError = (MonitoringConfigurationAndCustomizationError)_historicalMonitoringAnswer.ValidateConfigurationAndCustomization();
 
                     // A corrupted or missing actual configuration is replaced by the default one,
                     // so later configuration reads use the default XML. This happens inside the
@@ -276,7 +276,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
                 // The out-of-stock filter is added only when an out-of-stock question with the
                 // out-of-stock data type exists among the questions with additional columns; it is
                 // appended after the configured filters.
-                var outOfStockQuestion = (OutOfStockMonitoringQuestion)questionsWithAdditionalColumns.FirstOrDefault(x => x.Type == MonitoringQuestionType.OutOfStock && x.DataType == MonitoringQuestionDataType.OutOfStock);
+                var outOfStockQuestion = (OutOfStockMonitoringQuestion)questionsWithAdditionalColumns.FirstOrDefault(x => x.Type == MonitoringQuestionType.Question && x.DataType == MonitoringQuestionDataType.OutOfStock);
 
 		        if (outOfStockQuestion != null)
 		        {
@@ -346,7 +346,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 
             // Always limits the list to answered products; this base condition does not count as
             // an active filter.
-            filterBuilder.FilterMonitoringProductsByAnsweredStatus(MonitoringProductAnswerStatus.Answered);
+            filterBuilder.FilterMonitoringProductsByAnsweredStatus(MonitoringProductAnswerStatus.AtLeastOneAnsweredQuestion);
             
             // Whitespace-only search text is ignored. Null or empty text is ignored too.
             if (!string.IsNullOrWhiteSpace(fullTextSearch))
@@ -387,7 +387,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
                 case BusinessLayer.Monitorings.DigitalProcessStatus.NotMarked:
                     result = DigitalProcessStatus.NotMarked;
 		            break;
-                case BusinessLayer.Monitorings.DigitalProcessStatus.MarkedForProcess:
+                case BusinessLayer.Monitorings.DigitalProcessStatus.Pending:
 		            // While photos are uploaded in the foreground, a marked answer is reported as
 		            // Uploading without asking the uploader for per-answer photo status.
 		            if (ApplicationSessionContext.Instance.UploadDirDataPresenter.Type.Equals(UploadDirDataPresenterType.Foreground))
@@ -432,7 +432,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 		                }
 		            }
                     break;
-                case BusinessLayer.Monitorings.DigitalProcessStatus.Processed:
+                case BusinessLayer.Monitorings.DigitalProcessStatus.Completed:
                     
                     // Only in foreground mode is a processed answer checked for a result scene,
                     // which loads the scenes; otherwise it is reported as a plain success.

@@ -197,14 +197,14 @@ namespace Ixritec.ApplicationLayer.Monitorings
                         else
                             result.Add(StaticColumn.CreateHistoricalAnswerInfoStaticColumn(question, c));
                     }
-                    else if (question.Type == BusinessLayer.Monitorings.MonitoringQuestionType.SaveAction)
+                    else if (question.Type == BusinessLayer.Monitorings.MonitoringQuestionType.Action)
                     {
                         var blAction = (ActionColumn)question;
 
                         // In preview mode the two complete-monitoring actions are left out. Every
                         // other action, and every action outside preview, becomes a column.
-                        if (!MonitoringDefinition.PreviewMode || (blAction.ActionType != BusinessLayer.Monitorings.ActionType.CompleteMonitoring
-                                                                  && blAction.ActionType != BusinessLayer.Monitorings.ActionType.CompleteMonitoringWithoutConfirmation))
+                        if (!MonitoringDefinition.PreviewMode || (blAction.ActionType != BusinessLayer.Monitorings.ActionColumnType.CompleteMonitoring
+                                                                  && blAction.ActionType != BusinessLayer.Monitorings.ActionColumnType.CompleteMonitoringWithoutConfirmation))
                         {
                             result.Add(Questions.ActionColumns.ActionColumn.CreateActionColumn(blAction));
                         }
@@ -560,7 +560,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 
             switch (questionType)
             {
-                case BusinessLayer.Monitorings.MonitoringQuestionType.Normal : {
+                case BusinessLayer.Monitorings.MonitoringQuestionType.Question : {
                     
                         SortingDirection sortingDirection = questionSorting.SortingType;
 
@@ -634,7 +634,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
                     }
 
                 // Sorting by a save-action column is rejected with NotSupportedException.
-                case BusinessLayer.Monitorings.MonitoringQuestionType.SaveAction:
+                case BusinessLayer.Monitorings.MonitoringQuestionType.Action:
                     throw new NotSupportedException();
 
                 case BusinessLayer.Monitorings.MonitoringQuestionType.HistoricalAnswerInfo:

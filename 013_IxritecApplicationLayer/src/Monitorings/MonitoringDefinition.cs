@@ -801,15 +801,15 @@ namespace Ixritec.ApplicationLayer.Monitorings
             {
               break;
             }
-            else if (monitoringQuestion.Type == BusinessLayer.Monitorings.MonitoringQuestionType.StaticProductInfoColumn)
+            else if (monitoringQuestion.Type == BusinessLayer.Monitorings.MonitoringQuestionType.ProductInfo)
             {
               additionalColumns.Add(Questions.StaticColumns.StaticColumn.CreateProductInfoStaticColumn(monitoringQuestion, numberOfDecimalPlaces));
             }
-            else if (monitoringQuestion.Type == BusinessLayer.Monitorings.MonitoringQuestionType.StaticHistoricalAnswerColumn)
+            else if (monitoringQuestion.Type == BusinessLayer.Monitorings.MonitoringQuestionType.HistoricalAnswerInfo)
             {
               additionalColumns.AddRange(Questions.StaticColumns.StaticColumn.CreateStaticColumnsFromHistoricalAnswers(monitoringQuestion));
             }
-            else if (monitoringQuestion.Type == BusinessLayer.Monitorings.MonitoringQuestionType.ActionColumn)
+            else if (monitoringQuestion.Type == BusinessLayer.Monitorings.MonitoringQuestionType.Action)
             {
               var blActionColumn = (BusinessLayer.Monitorings.ActionColumn)monitoringQuestion;
               if (!this.PreviewMode ||
@@ -854,15 +854,15 @@ namespace Ixritec.ApplicationLayer.Monitorings
               var question = questions.LastOrDefault(x => x.BlMonitoringQuestion.Type == BusinessLayer.Monitorings.MonitoringQuestionType.Question);
               _aditionalColumns.Add(question?.BlMonitoringQuestion, monitoringQuestion);
 
-              if (monitoringQuestion.Type == BusinessLayer.Monitorings.MonitoringQuestionType.StaticProductInfoColumn)
+              if (monitoringQuestion.Type == BusinessLayer.Monitorings.MonitoringQuestionType.ProductInfo)
               {
                 questions.Add(Questions.StaticColumns.StaticColumn.CreateProductInfoStaticColumn(monitoringQuestion, numberOfDecimalPlaces));
               }
-              else if (monitoringQuestion.Type == BusinessLayer.Monitorings.MonitoringQuestionType.StaticHistoricalAnswerColumn)
+              else if (monitoringQuestion.Type == BusinessLayer.Monitorings.MonitoringQuestionType.HistoricalAnswerInfo)
               {
                 questions.AddRange(Questions.StaticColumns.StaticColumn.CreateStaticColumnsFromHistoricalAnswers(monitoringQuestion));
               }
-              else if (monitoringQuestion.Type == BusinessLayer.Monitorings.MonitoringQuestionType.ActionColumn)
+              else if (monitoringQuestion.Type == BusinessLayer.Monitorings.MonitoringQuestionType.Action)
               {
                 var blActionColumn = (BusinessLayer.Monitorings.ActionColumn)monitoringQuestion;
                 if (!this.PreviewMode ||

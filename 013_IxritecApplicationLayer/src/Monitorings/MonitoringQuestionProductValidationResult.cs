@@ -18,7 +18,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 		#region Private members
 
 		private readonly MonitoringQuestion _monitoringQuestion;
-		private readonly EditableMonitoringProduct _editableMonitoringProduct;
+		private readonly BusinessLayer.Monitorings.EditableMonitoringProduct _editableMonitoringProduct;
 		private readonly Customer _customer;
 		private readonly Campaign _campaign;
 		private readonly SalesTeam _salesTeam;
@@ -27,7 +27,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 
 		#region Constructors
 
-		internal MonitoringQuestionProductValidationResult(MonitoringQuestionValidationResult monitoringQuestionValidationResult, MonitoringQuestion monitoringQuestion, EditableMonitoringProduct editableMonitoringProduct, Customer customer, Campaign campaign, SalesTeam salesTeam)
+		internal MonitoringQuestionProductValidationResult(BusinessLayer.Monitorings.MonitoringQuestionValidationResult monitoringQuestionValidationResult, MonitoringQuestion monitoringQuestion, BusinessLayer.Monitorings.EditableMonitoringProduct editableMonitoringProduct, Customer customer, Campaign campaign, SalesTeam salesTeam)
 			: base(monitoringQuestionValidationResult)
 		{
 			_monitoringQuestion = monitoringQuestion;
@@ -189,58 +189,58 @@ namespace Ixritec.ApplicationLayer.Monitorings
 			{
 				result = await ProcessLastAnswerColumnToCompare(partialValidation, partialValidationStrings, valueFormatter);
 			}
-			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.Price)
+			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.ProductPrice)
 			{
 				result = DecimalToString(isBetween, _editableMonitoringProduct.Price, partialValidation.Value1, partialValidation.Value2, partialValidationStrings.AndString, valueFormatter);
 			}
-			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.Price2)
+			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.ProductPrice2)
 			{
 				result = DecimalToString(isBetween, _editableMonitoringProduct.Price2, partialValidation.Value1, partialValidation.Value2, partialValidationStrings.AndString, valueFormatter);
 			}
-			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.ProductCode)
+			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.ProductID)
 			{
 				// Text columns are shown as they are, without any use of the rule's operands.
 				result = _editableMonitoringProduct.Id;
 			}
-			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.ProductName)
+			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.ProductShortProductName)
 			{
 				result = _editableMonitoringProduct.Name;
 			}
-			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.PackQuantity)
+			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.ProductFractional)
 			{
 				// PackQuantity is rendered from IsWithFractionalQuantity as true or false, not as
 				// a quantity.
 				result = LogicalToString(_editableMonitoringProduct.IsWithFractionalQuantity, partialValidationStrings.TrueString, partialValidationStrings.FalseString);
 			}
-			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.IsOutOfStock)
+			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.ProductOutOfStock)
 			{
 				result = LogicalToString(_editableMonitoringProduct.IsOutOfStock, partialValidationStrings.TrueString, partialValidationStrings.FalseString);
 			}
-			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.IsPosMaterial)
+			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.ProductPOS)
 			{
 				result = LogicalToString(_editableMonitoringProduct.IsPosMaterial, partialValidationStrings.TrueString, partialValidationStrings.FalseString);
 			}
-			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.IsHighlighted)
+			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.ProductHighlighted)
 			{
 				result = LogicalToString(productSTData.IsHighlighted, partialValidationStrings.TrueString, partialValidationStrings.FalseString);
 			}
-			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.IsPromo)
+			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.ProductPromo)
 			{
 				result = LogicalToString(productSTData.IsPromo, partialValidationStrings.TrueString, partialValidationStrings.FalseString);
 			}
-			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.IsService)
+			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.ProductService)
 			{
 				result = LogicalToString(_editableMonitoringProduct.IsService, partialValidationStrings.TrueString, partialValidationStrings.FalseString);
 			}
-			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.IsDiscontinued)
+			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.ProductDiscounted)
 			{
 				result = LogicalToString(_editableMonitoringProduct.IsDiscontinued, partialValidationStrings.TrueString, partialValidationStrings.FalseString);
 			}
-			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.IsCompetetive)
+			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.ProductCompetitive)
 			{
 				result = LogicalToString(_editableMonitoringProduct.IsCompetetive, partialValidationStrings.TrueString, partialValidationStrings.FalseString);
 			}
-			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.IsVirtual)
+			else if (partialValidation.ColumnToCompare == MonitoringQuestionValidationColumn.ProductVirtual)
 			{
 				result = LogicalToString(_editableMonitoringProduct.IsVirtual, partialValidationStrings.TrueString, partialValidationStrings.FalseString);
 			}
@@ -289,52 +289,52 @@ namespace Ixritec.ApplicationLayer.Monitorings
 			string result = null;
 			bool isBetween = partialValidation.Comparator == MonitoringQuestionValidationComparator.Between;
 
-			if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Date)
+			if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Date)
 			{
 				result = DateToString(isBetween, partialValidation.Value1, partialValidation.Value2, partialValidationStrings.AndString, valueFormatter);
 			}
-			else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Decimal)
+			else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Decimal)
 			{
 				result = DecimalToString(isBetween, partialValidation.Value1, partialValidation.Value2, partialValidationStrings.AndString, valueFormatter);
 			}
-			else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Integer)
+			else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Integer)
 			{
 				result = IntegerToString(isBetween, partialValidation.Value1, partialValidation.Value2, partialValidationStrings.AndString);
 			}
-			else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Logical)
+			else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Logical)
 			{
 				result = LogicalToString(partialValidation.Value1, partialValidationStrings.TrueString, partialValidationStrings.FalseString);
 			}
-			else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.OneFromMany)
+			else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.OneFromMany)
 			{
 				// This cast relies on the DataType of OneFromMany matching the
 				// OneFromManyMonitoringQuestion type. A mismatch throws InvalidCastException.
 				var oneFromManyMonitoringQuestion = (OneFromManyMonitoringQuestion)_monitoringQuestion;
 				await CustomTaskScheduler.Schedule(() => result = OneFromManyToString(partialValidation.Value1, oneFromManyMonitoringQuestion.QuestionOptions));
 			}
-			else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Text)
+			else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Text)
 			{
 				result = partialValidation.Value1;
 			}
 #pragma warning disable 612, 618
-			else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.AmountAndShareOfShelf)
+			else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Facings)
 			{
 				result = IntegerToString(isBetween, partialValidation.Value1, partialValidation.Value2, partialValidationStrings.AndString);
 			}
 #pragma warning restore 612, 618
-			else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.AmountAndStockLevel)
+			else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.OutOfStock)
 			{
 				result = LogicalToString(partialValidation.Value1, partialValidationStrings.TrueString, partialValidationStrings.FalseString);
 			}
-			else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.AmountOnShelf)
+			else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Distribution)
 			{
 				result = LogicalToString(partialValidation.Value1, partialValidationStrings.TrueString, partialValidationStrings.FalseString);
 			}
-			else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Price)
+			else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Price)
 			{
 				result = LogicalToString(partialValidation.Value1, partialValidationStrings.TrueString, partialValidationStrings.FalseString);
 			}
-			else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Discount)
+			else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.LinearSpace)
 			{
 				result = DecimalToString(isBetween, partialValidation.Value1, partialValidation.Value2, partialValidationStrings.AndString, valueFormatter);
 			}
@@ -359,35 +359,35 @@ namespace Ixritec.ApplicationLayer.Monitorings
 			{
 				bool isBetween = partialValidation.Comparator == MonitoringQuestionValidationComparator.Between;
 
-				if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Date)
+				if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Date)
 				{
 					// Between is not rendered for dates taken from an answer; only the single
 					// answer date is shown.
 					result = DateToString(_editableMonitoringProduct.GetAnswer((DateMonitoringQuestion)_monitoringQuestion).Value, valueFormatter);
 				}
-				else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Decimal)
+				else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Decimal)
 				{
 					decimal columnToCompareValue = _editableMonitoringProduct.GetAnswer((DecimalMonitoringQuestion)_monitoringQuestion).Value;
 
 					result = DecimalToString(isBetween, columnToCompareValue, partialValidation.Value1, partialValidation.Value2, partialValidationStrings.AndString, valueFormatter);
 				}
-				else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Integer)
+				else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Integer)
 				{
 					int columnToCompareValue = _editableMonitoringProduct.GetAnswer((IntegerMonitoringQuestion)_monitoringQuestion).Value;
 
 					result = IntegerToString(isBetween, columnToCompareValue, partialValidation.Value1, partialValidation.Value2, partialValidationStrings.AndString);
 				}
-				else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Logical)
+				else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Logical)
 				{
 					bool columnToCompareValue = _editableMonitoringProduct.GetAnswer((LogicalMonitoringQuestion)_monitoringQuestion).Value;
 
 					result = LogicalToString(columnToCompareValue, partialValidationStrings.TrueString, partialValidationStrings.FalseString);
 				}
-				else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.OneFromMany)
+				else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.OneFromMany)
 				{
 					result = OneFromManyToString(_editableMonitoringProduct.GetAnswer((OneFromManyMonitoringQuestion)_monitoringQuestion));
 				}
-				else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Text)
+				else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Text)
 				{
 					result = _editableMonitoringProduct.GetAnswer((TextMonitoringQuestion)_monitoringQuestion);
 				}
@@ -412,33 +412,33 @@ namespace Ixritec.ApplicationLayer.Monitorings
 			{
 				bool isBetween = partialValidation.Comparator == MonitoringQuestionValidationComparator.Between;
 
-				if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Date)
+				if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Date)
 				{
 					result = DateToString(_editableMonitoringProduct.GetLastAnswer((DateMonitoringQuestion)_monitoringQuestion).Value, valueFormatter);
 				}
-				else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Decimal)
+				else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Decimal)
 				{
 					decimal columnToCompareValue = _editableMonitoringProduct.GetLastAnswer((DecimalMonitoringQuestion)_monitoringQuestion).Value;
 
 					result = DecimalToString(isBetween, columnToCompareValue, partialValidation.Value1, partialValidation.Value2, partialValidationStrings.AndString, valueFormatter);
 				}
-				else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Integer)
+				else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Integer)
 				{
 					int columnToCompareValue = _editableMonitoringProduct.GetLastAnswer((IntegerMonitoringQuestion)_monitoringQuestion).Value;
 
 					result = IntegerToString(isBetween, columnToCompareValue, partialValidation.Value1, partialValidation.Value2, partialValidationStrings.AndString);
 				}
-				else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Logical)
+				else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Logical)
 				{
 					bool columnToCompareValue = _editableMonitoringProduct.GetLastAnswer((LogicalMonitoringQuestion)_monitoringQuestion).Value;
 
 					result = LogicalToString(columnToCompareValue, partialValidationStrings.TrueString, partialValidationStrings.FalseString);
 				}
-				else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.OneFromMany)
+				else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.OneFromMany)
 				{
 					result = OneFromManyToString(_editableMonitoringProduct.GetLastAnswer((OneFromManyMonitoringQuestion)_monitoringQuestion));
 				}
-				else if (_monitoringQuestion.DataType == MonitoringQuestionDataType.Text)
+				else if (_monitoringQuestion.DataType == BusinessLayer.Monitorings.MonitoringQuestionDataType.Text)
 				{
 					result = _editableMonitoringProduct.GetLastAnswer((TextMonitoringQuestion)_monitoringQuestion);
 				}

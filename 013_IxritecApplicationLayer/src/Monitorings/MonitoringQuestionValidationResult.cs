@@ -26,7 +26,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 
         public ValidationResultType Type
         {
-            get { return _monitoringQuestionValidationResult.Type; }
+            get { return (ValidationResultType)_monitoringQuestionValidationResult.Type; }
         }
 
         public string ValidationText

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using DalleZo.Core.Interfaces.NetworkCommunication;
 
-namespace Ixritec.ApplicationLayer.Monitorings
+namespace Ixritec.ApplicationLayer.Monitorings.Data
 {
     /// <summary>
     /// Result and connection details of a stitched-photo request. Every member is settable, so

@@ -27,8 +27,8 @@ namespace Ixritec.ApplicationLayer.Objectives
 
         public ObjectiveStatus Status
         {
-            get => _currentObjective.Status;
-            set => _currentObjective.Status = value;
+            get => (ObjectiveStatus)_currentObjective.Status;
+            set => _currentObjective.Status = (BusinessLayer.Objectives.ObjectiveStatus)value;
         }
 
         public async Task<CurrentObjective> SetStatusToInProgressAsync()
@@ -53,7 +53,7 @@ namespace Ixritec.ApplicationLayer.Objectives
         }
 
         /// <summary>
-        /// Completed becomes NotStarted; InProgress and None become Completed; NotStarted is
+        /// Completed becomes NotStarted; InProgress becomes Completed; NotStarted is
         /// returned unchanged without saving.
         /// </summary>
         public async Task<CurrentObjective> SwitchStatusAsync()
@@ -63,10 +63,6 @@ namespace Ixritec.ApplicationLayer.Objectives
                 await SetStatusToNotStartedAsync();
             }
             else if (Status == ObjectiveStatus.InProgress)
-            {
-                await SetStatusToCompletedAsync();
-            }
-            else if (Status == ObjectiveStatus.None)
             {
                 await SetStatusToCompletedAsync();
             }

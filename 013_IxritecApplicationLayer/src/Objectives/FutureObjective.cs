@@ -26,8 +26,8 @@ namespace Ixritec.ApplicationLayer.Objectives
 
         public ObjectiveStatus Status
         {
-            get => _futureObjective.Status;
-            set => _futureObjective.Status = value;
+            get => (ObjectiveStatus)_futureObjective.Status;
+            set => _futureObjective.Status = (BusinessLayer.Objectives.ObjectiveStatus)value;
         }
 
         /// <summary>

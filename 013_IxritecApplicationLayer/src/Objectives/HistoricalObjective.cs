@@ -19,7 +19,7 @@ namespace Ixritec.ApplicationLayer.Objectives
         }
 
         public string Description => _historicalObjective.Description;
-        public ObjectiveStatus Status => _historicalObjective.Status;
+        public ObjectiveStatus Status => (ObjectiveStatus)_historicalObjective.Status;
 
         /// <summary>
         /// Returns null when the objective has no trip rather than wrapping a null.

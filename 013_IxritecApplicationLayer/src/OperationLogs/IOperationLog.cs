@@ -8,13 +8,13 @@ namespace Ixritec.ApplicationLayer.OperationLogs
 	internal interface IOperationLog
 	{
 		/// <summary>
-		/// startOperationLog links this entry to an earlier one. The optional note defaults to
-		/// null.
+		/// referencedOperationLog links this entry to an earlier one. The optional arguments
+		/// default to null.
 		/// </summary>
 		BusinessLayer.OperationLogs.OperationLog Log(OperationCode operationCode,
-			long? refInternalId,
-			int? definitionRefInternalId,
-			BusinessLayer.OperationLogs.OperationLog startOperationLog,
+			long? refInternalId = null,
+			int? definitionRefInternalId = null,
+			BusinessLayer.OperationLogs.OperationLog referencedOperationLog = null,
 			string note = null);
 	}
 }

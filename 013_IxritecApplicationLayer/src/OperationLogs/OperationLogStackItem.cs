@@ -17,7 +17,7 @@ namespace Ixritec.ApplicationLayer.OperationLogs
         internal OperationCode Code { get; }
         internal int Id { get; }
         internal long? RefInternalId { get; }
-        internal OperationLog OperationLog { get; set; }
+        internal BusinessLayer.OperationLogs.OperationLog OperationLog { get; set; }
 
         /// <summary>
         /// Identity, or else equal Code and Id; RefInternalId and OperationLog are ignored.

@@ -32,7 +32,7 @@ namespace Ixritec.ApplicationLayer.OperationLogs
         /// then pushed; end codes are logged only when a matching open start exists, which is then
         /// popped.
         /// </summary>
-        internal async Task LogAsync(OperationCode operationCode, int id, long? refInternalId, int? definitionRefInternalId)
+        internal async Task LogAsync(OperationCode operationCode, int id, long? refInternalId = null, int? definitionRefInternalId = null)
         {
             var logOperationStatus = false;
             OperationLogStackItem currentOperationLogStackItem = null;
@@ -64,7 +64,7 @@ namespace Ixritec.ApplicationLayer.OperationLogs
 
             if (logOperationStatus)
             {
-                OperationLog operationLog = null;
+                BusinessLayer.OperationLogs.OperationLog operationLog = null;
                 // For an end code this passes the start's stored OperationLog, linking the two
                 // entries; for a start it is still null at this point.
                 await CustomTaskScheduler.Schedule(() => { operationLog = _operationLog.Log(operationCode, refInternalId, definitionRefInternalId, currentOperationLogStackItem?.OperationLog, null); });

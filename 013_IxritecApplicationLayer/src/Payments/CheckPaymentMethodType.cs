@@ -34,11 +34,11 @@ namespace Ixritec.ApplicationLayer.Payments
 
         public int? MaxCheckDigit => ((BusinessLayer.Payments.HistoricalCheckPaymentMethodType) _checkPaymentMethodType).MaxCheckDigit;
 
-        public PaymentFieldRequirementType NumberRequirementType => ((BusinessLayer.Payments.HistoricalCheckPaymentMethodType)_checkPaymentMethodType).NumberRequirementType;
+        public PaymentFieldRequirementType NumberRequirementType => (Ixritec.ApplicationLayer.Payments.PaymentFieldRequirementType)((BusinessLayer.Payments.HistoricalCheckPaymentMethodType)_checkPaymentMethodType).NumberRequirementType;
 
-        public PaymentFieldRequirementType BankRequirementType => ((BusinessLayer.Payments.HistoricalCheckPaymentMethodType)_checkPaymentMethodType).BankRequirementType;
+        public PaymentFieldRequirementType BankRequirementType => (Ixritec.ApplicationLayer.Payments.PaymentFieldRequirementType)((BusinessLayer.Payments.HistoricalCheckPaymentMethodType)_checkPaymentMethodType).BankRequirementType;
 
-        public PaymentFieldRequirementType PhotoRequirementType => ((BusinessLayer.Payments.HistoricalCheckPaymentMethodType)_checkPaymentMethodType).PhotoRequirementType;
+        public PaymentFieldRequirementType PhotoRequirementType => (Ixritec.ApplicationLayer.Payments.PaymentFieldRequirementType)((BusinessLayer.Payments.HistoricalCheckPaymentMethodType)_checkPaymentMethodType).PhotoRequirementType;
 
         /// <summary>
         /// Reads the history on the custom scheduler; the list starts empty so the presenter still

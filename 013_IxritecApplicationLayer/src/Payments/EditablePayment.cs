@@ -43,6 +43,10 @@ using FinalOrder = Ixritec.BusinessLayer.Documents.Orders.FinalOrder;
 using ReadOnlyOrderItem = Ixritec.BusinessLayer.Documents.Orders.ReadOnlyOrderItem;
 using FinalCompensation = Ixritec.BusinessLayer.Documents.Compensations.FinalCompensation;
 using ReadOnlyCompensatedItem = Ixritec.BusinessLayer.Documents.Compensations.ReadOnlyCompensatedItem;
+using BookingSheetOrder = Ixritec.BusinessLayer.BookingSheets.Order.BookingSheetOrder;
+using BookingSheetType = Ixritec.BusinessLayer.BookingSheets.Definition.BookingSheetType;
+using CustomerContact = Ixritec.ApplicationLayer.Customers.CustomerContact;
+using ValidationResultType = Ixritec.ApplicationLayer.Infrastructure.ValidationResultType;
 
 
 namespace Ixritec.ApplicationLayer.Payments
@@ -444,7 +448,7 @@ namespace Ixritec.ApplicationLayer.Payments
             {
                 try
                 {
-                    printFile = _editablePayment.Print(activity, printTemplate.BlPaymentPrintTemplate, printEngineExportType);
+                    printFile = _editablePayment.Print(activity, printTemplate.BlPaymentPrintTemplate, (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception ex)
                 {
@@ -487,8 +491,8 @@ namespace Ixritec.ApplicationLayer.Payments
             var filter = new PaymentItemCollectionFilterBuilder();
             filter.FilterPaymentItemsWithTypes(new[]
                                                {
-                                                   PaymentItemType.BookingSheetItem,
-                                                   PaymentItemType.BookingSheetHeadquarterItem
+                                                   PaymentItemType.BookingSheet,
+                                                   PaymentItemType.BookingSheet
                                                });
 
             await CustomTaskScheduler.Schedule(() =>
@@ -711,10 +715,10 @@ namespace Ixritec.ApplicationLayer.Payments
 
             switch (paymentMethodType.Type)
             {
-                case PaymentMethodTypes.NonCheck:
+                case BusinessLayer.Payments.PaymentMethodTypes.NonCheck:
                     result = new NonCheckPaymentMethodType((BusinessLayer.Payments.NonCheckPaymentMethodType)paymentMethodType, _editablePayment.TotalValue);
                     break;
-                case PaymentMethodTypes.Check:
+                case BusinessLayer.Payments.PaymentMethodTypes.Check:
                     result = new CheckPaymentMethodType(BlobUploader, (BusinessLayer.Payments.CheckPaymentMethodType) paymentMethodType, _editablePayment.TotalValue);
                     break;
                 default:
@@ -741,7 +745,7 @@ namespace Ixritec.ApplicationLayer.Payments
         {
             var filter = new FinalBookingSheetOrderProductCollectionFilterBuilder();
 
-            filter.FilterFilledBookingSheetOrderProductsOnly();
+            filter.FilterFilledBookingSheetOrderProductsOnly(null);
             filter.FilterUnPaidBookingSheetProductsOnly();
             filter.FilterProductsWithoutInaccessibleBudgetOnly();
 
@@ -1360,7 +1364,7 @@ namespace Ixritec.ApplicationLayer.Payments
             var finalOfficialBookingSheetOrderProductGroupCollection = finalOfficialBookingSheetOrder.ProductGroups;
             var filter = new FinalBookingSheetOrderProductGroupCollectionFilterBuilder();
 
-            filter.FilterFilledBookingSheetProductGroupsOnly();
+            filter.FilterFilledBookingSheetProductGroupsOnly(null);
             filter.FilterUnPaidBookingSheetProductGroupsOnly();
 
             finalOfficialBookingSheetOrderProductGroupCollection.LoadItems(filter);
@@ -1390,7 +1394,7 @@ namespace Ixritec.ApplicationLayer.Payments
 
             var filterGroup = new FinalBookingSheetOrderProductGroupCollectionFilterBuilder();
             filterGroup.FilterUnPaidBookingSheetProductGroupsOnly();
-            filterGroup.FilterFilledBookingSheetProductGroupsOnly();
+            filterGroup.FilterFilledBookingSheetProductGroupsOnly(null);
 
             finalConfirmedSuggestedBookingSheetOrderProductGroupCollection.LoadItems(filterGroup);
 
@@ -1907,10 +1911,10 @@ namespace Ixritec.ApplicationLayer.Payments
             {
                 switch (paymentMethod.Type)
                 {
-                    case PaymentMethodTypes.NonCheck:
+                    case BusinessLayer.Payments.PaymentMethodTypes.NonCheck:
                         result = NonCheckPaymentMethod.Create((BusinessLayer.Payments.NonCheckPaymentMethod)paymentMethod);
                         break;
-                    case PaymentMethodTypes.Check:
+                    case BusinessLayer.Payments.PaymentMethodTypes.Check:
                         result = CheckPaymentMethod.Create(blobUploader, (BusinessLayer.Payments.CheckPaymentMethod)paymentMethod);
                         break;
                     default:
@@ -1925,11 +1929,11 @@ namespace Ixritec.ApplicationLayer.Payments
         {
             HistoricalPaymentBase result;
 
-            if ((!historicalPayment.CanceledDate.HasValue) && historicalPayment.ApprovalStatus == ApprovalPaymentStatus.Rejected )
+            if ((!historicalPayment.CanceledDate.HasValue) && historicalPayment.ApprovalStatus == BusinessLayer.Payments.ApprovalPaymentStatus.Rejected )
             {
                 result = RejectedPayment.Create(historicalPayment, _customer);
             }
-            else if ((!historicalPayment.CanceledDate.HasValue) && (historicalPayment.ApprovalStatus == ApprovalPaymentStatus.ApprovedWithSplitOperation || historicalPayment.ApprovalStatus == ApprovalPaymentStatus.AwaitingApproval || historicalPayment.ApprovalStatus == ApprovalPaymentStatus.AwaitingSplitOperation) && historicalPayment.PaymentMethod.Type == PaymentMethodTypes.NonCheck)
+            else if ((!historicalPayment.CanceledDate.HasValue) && (historicalPayment.ApprovalStatus == BusinessLayer.Payments.ApprovalPaymentStatus.NotDetermined || historicalPayment.ApprovalStatus == BusinessLayer.Payments.ApprovalPaymentStatus.WaitingForApproval || historicalPayment.ApprovalStatus == BusinessLayer.Payments.ApprovalPaymentStatus.NotDetermined) && historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.NonCheck)
             {
                 result = WaitingForApprovalPayment.Create(historicalPayment, _customer);
             }

@@ -56,7 +56,7 @@ namespace Ixritec.ApplicationLayer.Payments
 
             // Only RebateType.Fix yields a fixed-discount line; every other rebate type, including
             // any added later, falls through to the variable-discount line.
-            if (rebateType == Ixritec.BusinessLayer.BookingSheets.Definition.RebateType.Fix)
+            if (rebateType == Ixritec.BusinessLayer.BookingSheets.Definition.RebateType.FixedRate)
             {
                 result = new EditablePaymentBookingSheetOrderItemFixRebate(product, _editablePaymentItemCollection, _customer, _salesTeam);
             }

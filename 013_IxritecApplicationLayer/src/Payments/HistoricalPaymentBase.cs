@@ -465,13 +465,13 @@ namespace Ixritec.ApplicationLayer.Payments
                     {
                         printFile = businessLayerEntity.Print(user,
                             printTemplate.BlPaymentPrintTemplate,
-                            printEngineExportType);
+                            (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                     }
                     else
                     {
                         printFile = businessLayerEntity.Print(activity.CustomerActivityBl,
                         printTemplate.BlPaymentPrintTemplate,
-                        printEngineExportType);
+                        (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                     }
                 }
                 catch (Exception ex)

@@ -31,9 +31,9 @@ namespace Ixritec.ApplicationLayer.Payments
 
         public string Name => _paymentMethodType.Name;
 
-        public PaymentMethodTypes Type => _paymentMethodType.Type;
+        public PaymentMethodTypes Type => (Ixritec.ApplicationLayer.Payments.PaymentMethodTypes)_paymentMethodType.Type;
 
-        public PaymentSignatureFieldRequirementType SignatureRequirementType => _paymentMethodType.SignatureRequirementType;
+        public PaymentSignatureFieldRequirementType SignatureRequirementType => (Ixritec.ApplicationLayer.Payments.PaymentSignatureFieldRequirementType)_paymentMethodType.SignatureRequirementType;
 
         /// <summary>
         /// Two instances are equal when both wrap a business object with the same

@@ -42,10 +42,10 @@ namespace Ixritec.ApplicationLayer.Payments
             {
                 switch (validationResult.Identification)
                 {
-                    case BusinessLayer.Payments.PaymentValidationFailure.ProductGroupBudgetValidation:
+                    case BusinessLayer.Payments.PaymentValidationFailure.OverspentBudget:
                         paymentValidationResults.Add(new PaymentValidationBudgetResult((BusinessLayer.Payments.PaymentValidationBudgetResult)validationResult));
                         break;
-                    case BusinessLayer.Payments.PaymentValidationFailure.MaximumPaymentLimitExceeded:
+                    case BusinessLayer.Payments.PaymentValidationFailure.PaymentDayLimitExceeded:
                         paymentValidationResults.Add(new PaymentValidationDayLimitResult((BusinessLayer.Payments.PaymentValidationDayLimitResult)validationResult));
                         break;
                 }

@@ -15,8 +15,8 @@ namespace Ixritec.ApplicationLayer.Payments
             _paymentValidationResult = paymentValidationResult;
         }
 
-        public ValidationResultType Type => _paymentValidationResult.Type;
+        public ValidationResultType Type => (Ixritec.ApplicationLayer.Infrastructure.ValidationResultType)_paymentValidationResult.Type;
 
-        public PaymentValidationFailure Identification => _paymentValidationResult.Identification;
+        public PaymentValidationFailure Identification => (Ixritec.ApplicationLayer.Payments.PaymentValidationFailure)_paymentValidationResult.Identification;
     }
 }

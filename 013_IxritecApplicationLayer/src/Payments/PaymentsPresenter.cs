@@ -93,7 +93,7 @@ namespace Ixritec.ApplicationLayer.Payments
                 UnhookRejectedPaymentsEvents();
                 _rejectedPayments = new List<RejectedPayment>();
                 var filterBuilder = new HistoricalPaymentCollectionFilterBuilder();
-                filterBuilder.FilterPaymentsWithApprovalStatuses(new[] { ApprovalPaymentStatus.Rejected });
+                filterBuilder.FilterPaymentsWithApprovalStatuses(new[] { BusinessLayer.Payments.ApprovalPaymentStatus.Rejected });
 
                 await CustomTaskScheduler.Schedule(() =>
                 {
@@ -128,9 +128,9 @@ namespace Ixritec.ApplicationLayer.Payments
                 var filterBuilder = new HistoricalPaymentCollectionFilterBuilder();
                 filterBuilder.FilterPaymentsWithApprovalStatuses(new[]
                 {
-                    ApprovalPaymentStatus.WaitingForApproval,
-                    ApprovalPaymentStatus.New,
-                    ApprovalPaymentStatus.Approved
+                    BusinessLayer.Payments.ApprovalPaymentStatus.WaitingForApproval,
+                    BusinessLayer.Payments.ApprovalPaymentStatus.NotDetermined,
+                    BusinessLayer.Payments.ApprovalPaymentStatus.Approved
                 });
 
                 await CustomTaskScheduler.Schedule(() =>
@@ -138,7 +138,7 @@ namespace Ixritec.ApplicationLayer.Payments
                     HistoricalPaymentCollection.LoadItems(filterBuilder);
                     foreach (var historicalPayment in HistoricalPaymentCollection)
                     {
-                        if (!historicalPayment.CanceledDate.HasValue && historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Cash)
+                        if (!historicalPayment.CanceledDate.HasValue && historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.NonCheck)
                         {
                             var waitingForApprovalPayment = WaitingForApprovalPayment.Create(historicalPayment, _customer);
                             waitingForApprovalPayment.PaymentCanceled += HandleWaitingForApprovalPaymentCanceled;
@@ -172,8 +172,8 @@ namespace Ixritec.ApplicationLayer.Payments
                         // whose approval ended in action approved or action not possible, or any
                         // check payment.
                         if (historicalPayment.CanceledDate.HasValue ||
-                            ((historicalPayment.ApprovalStatus == ApprovalPaymentStatus.ApprovedForAction || historicalPayment.ApprovalStatus == ApprovalPaymentStatus.ActionNotPossible) &&
-                             historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Cash) ||
+                            ((historicalPayment.ApprovalStatus == BusinessLayer.Payments.ApprovalPaymentStatus.Approved || historicalPayment.ApprovalStatus == BusinessLayer.Payments.ApprovalPaymentStatus.Rejected) &&
+                             historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.NonCheck) ||
                             historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Check)
                         {
                             var newHistoricalPayment = HistoricalPayment.Create(historicalPayment, _customer);
@@ -231,7 +231,7 @@ namespace Ixritec.ApplicationLayer.Payments
             // Only orders marked for settlement in status New, Confirmed or Delivered are checked,
             // on top of the caller's filter.
             orderFilterBuilder.FilterFinalOrderMarkedForSettlement();
-            orderFilterBuilder.FilterFinalOrdersWithStatuses(new[] { OrderStatus.New, OrderStatus.Confirmed, OrderStatus.Delivered });
+            orderFilterBuilder.FilterFinalOrdersWithStatuses(new[] { OrderStatus.Created, OrderStatus.Accepted, OrderStatus.Delivered });
 
             var finalOrders = _customer.BlCustomer.FinalOrders;
             finalOrders.LoadItems(orderFilterBuilder, null);

@@ -9,7 +9,7 @@ namespace Ixritec.ApplicationLayer.Payments
     {
         private CodelistItem _codelistItem;
 
-        private RejectedPayment(HistoricalPayment historicalPayment, Customer customer) 
+        private RejectedPayment(BusinessLayer.Payments.HistoricalPayment historicalPayment, Customer customer) 
             : base(historicalPayment, customer)
         {
         }
@@ -28,7 +28,7 @@ namespace Ixritec.ApplicationLayer.Payments
         /// always runs after the rejection reason has been set.
         /// </summary>
         [SchedulerInvocationRequired]
-        internal static RejectedPayment Create(HistoricalPayment historicalPayment,
+        internal static RejectedPayment Create(BusinessLayer.Payments.HistoricalPayment historicalPayment,
             Customer customer)
         {
             var returnValue = new RejectedPayment(historicalPayment, customer)

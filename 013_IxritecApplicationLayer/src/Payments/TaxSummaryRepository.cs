@@ -150,11 +150,11 @@ namespace Ixritec.ApplicationLayer.Payments
             decimal? result;
             // The cast depends on Type matching the concrete class. An item whose Type says Order
             // but is of another class throws InvalidCastException.
-            if (editablePayment.Type == PaymentItemType.Order)
+            if (editablePayment.Type == BusinessLayer.Payments.PaymentItemType.Order)
             {
                 result = ((EditablePaymentOrderItem)editablePayment).VAT;
             }
-            else if (editablePayment.Type == PaymentItemType.Compensated)
+            else if (editablePayment.Type == BusinessLayer.Payments.PaymentItemType.Compensation)
             {
                 result = ((EditablePaymentCompensatedItem)editablePayment).VAT;
             }
@@ -168,11 +168,11 @@ namespace Ixritec.ApplicationLayer.Payments
         private decimal? GetVATRate(EditablePaymentItem editablePayment)
         {
             decimal? result;
-            if (editablePayment.Type == PaymentItemType.Order)
+            if (editablePayment.Type == BusinessLayer.Payments.PaymentItemType.Order)
             {
                 result = ((EditablePaymentOrderItem)editablePayment).VATRate;
             }
-            else if (editablePayment.Type == PaymentItemType.Compensated)
+            else if (editablePayment.Type == BusinessLayer.Payments.PaymentItemType.Compensation)
             {
                 result = ((EditablePaymentCompensatedItem)editablePayment).VATRate;
             }
@@ -186,11 +186,11 @@ namespace Ixritec.ApplicationLayer.Payments
         private decimal? GetVAT2(EditablePaymentItem editablePayment)
         {
             decimal? result;
-            if (editablePayment.Type == PaymentItemType.Order)
+            if (editablePayment.Type == BusinessLayer.Payments.PaymentItemType.Order)
             {
                 result = ((EditablePaymentOrderItem)editablePayment).VAT2;
             }
-            else if (editablePayment.Type == PaymentItemType.Compensated)
+            else if (editablePayment.Type == BusinessLayer.Payments.PaymentItemType.Compensation)
             {
                 result = ((EditablePaymentCompensatedItem)editablePayment).VAT2;
             }
@@ -204,11 +204,11 @@ namespace Ixritec.ApplicationLayer.Payments
         private decimal? GetVAT2Rate(EditablePaymentItem editablePayment)
         {
             decimal? result;
-            if (editablePayment.Type == PaymentItemType.Order)
+            if (editablePayment.Type == BusinessLayer.Payments.PaymentItemType.Order)
             {
                 result = ((EditablePaymentOrderItem)editablePayment).VAT2Rate;
             }
-            else if (editablePayment.Type == PaymentItemType.Compensated)
+            else if (editablePayment.Type == BusinessLayer.Payments.PaymentItemType.Compensation)
             {
                 result = ((EditablePaymentCompensatedItem)editablePayment).VAT2Rate;
             }
@@ -222,11 +222,11 @@ namespace Ixritec.ApplicationLayer.Payments
         private decimal? GetVAT3(EditablePaymentItem editablePayment)
         {
             decimal? result;
-            if (editablePayment.Type == PaymentItemType.Order)
+            if (editablePayment.Type == BusinessLayer.Payments.PaymentItemType.Order)
             {
                 result = ((EditablePaymentOrderItem)editablePayment).VAT3;
             }
-            else if (editablePayment.Type == PaymentItemType.Compensated)
+            else if (editablePayment.Type == BusinessLayer.Payments.PaymentItemType.Compensation)
             {
                 result = ((EditablePaymentCompensatedItem)editablePayment).VAT3;
             }
@@ -240,11 +240,11 @@ namespace Ixritec.ApplicationLayer.Payments
         private decimal? GetVAT3Rate(EditablePaymentItem editablePayment)
         {
             decimal? result;
-            if (editablePayment.Type == PaymentItemType.Order)
+            if (editablePayment.Type == BusinessLayer.Payments.PaymentItemType.Order)
             {
                 result = ((EditablePaymentOrderItem)editablePayment).VAT3Rate;
             }
-            else if (editablePayment.Type == PaymentItemType.Compensated)
+            else if (editablePayment.Type == BusinessLayer.Payments.PaymentItemType.Compensation)
             {
                 result = ((EditablePaymentCompensatedItem)editablePayment).VAT3Rate;
             }
@@ -266,7 +266,7 @@ namespace Ixritec.ApplicationLayer.Payments
             {
                 result = ((HistoricalPaymentOrderItem)historicalPayment).VAT;
             }
-            else if (historicalPayment.Type == PaymentItemType.Compensated)
+            else if (historicalPayment.Type == PaymentItemType.Compensation)
             {
                 result = ((HistoricalPaymentCompensatedItem)historicalPayment).VAT;
             }
@@ -284,7 +284,7 @@ namespace Ixritec.ApplicationLayer.Payments
             {
                 result = ((HistoricalPaymentOrderItem)historicalPayment).VATRate;
             }
-            else if (historicalPayment.Type == PaymentItemType.Compensated)
+            else if (historicalPayment.Type == PaymentItemType.Compensation)
             {
                 result = ((HistoricalPaymentCompensatedItem)historicalPayment).VATRate;
             }
@@ -302,7 +302,7 @@ namespace Ixritec.ApplicationLayer.Payments
             {
                 result = ((HistoricalPaymentOrderItem)historicalPayment).VAT2;
             }
-            else if (historicalPayment.Type == PaymentItemType.Compensated)
+            else if (historicalPayment.Type == PaymentItemType.Compensation)
             {
                 result = ((HistoricalPaymentCompensatedItem)historicalPayment).VAT2;
             }
@@ -320,7 +320,7 @@ namespace Ixritec.ApplicationLayer.Payments
             {
                 result = ((HistoricalPaymentOrderItem)historicalPayment).VAT2Rate;
             }
-            else if (historicalPayment.Type == PaymentItemType.Compensated)
+            else if (historicalPayment.Type == PaymentItemType.Compensation)
             {
                 result = ((HistoricalPaymentCompensatedItem)historicalPayment).VAT2Rate;
             }
@@ -338,7 +338,7 @@ namespace Ixritec.ApplicationLayer.Payments
             {
                 result = ((HistoricalPaymentOrderItem)historicalPayment).VAT3;
             }
-            else if (historicalPayment.Type == PaymentItemType.Compensated)
+            else if (historicalPayment.Type == PaymentItemType.Compensation)
             {
                 result = ((HistoricalPaymentCompensatedItem)historicalPayment).VAT3;
             }
@@ -356,7 +356,7 @@ namespace Ixritec.ApplicationLayer.Payments
             {
                 result = ((HistoricalPaymentOrderItem)historicalPayment).VAT3Rate;
             }
-            else if (historicalPayment.Type == PaymentItemType.Compensated)
+            else if (historicalPayment.Type == PaymentItemType.Compensation)
             {
                 result = ((HistoricalPaymentCompensatedItem)historicalPayment).VAT3Rate;
             }

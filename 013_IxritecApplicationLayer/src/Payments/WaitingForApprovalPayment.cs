@@ -6,7 +6,7 @@ namespace Ixritec.ApplicationLayer.Payments
 {
     public class WaitingForApprovalPayment: HistoricalPaymentBase
     {
-        private WaitingForApprovalPayment(HistoricalPayment historicalPayment, Customer customer) 
+        private WaitingForApprovalPayment(BusinessLayer.Payments.HistoricalPayment historicalPayment, Customer customer) 
             : base(historicalPayment, customer)
         {
         }
@@ -19,7 +19,7 @@ namespace Ixritec.ApplicationLayer.Payments
         /// InitBaseProperties always runs before the payment is returned.
         /// </summary>
         [SchedulerInvocationRequired]
-        internal static WaitingForApprovalPayment Create(HistoricalPayment historicalPayment,
+        internal static WaitingForApprovalPayment Create(BusinessLayer.Payments.HistoricalPayment historicalPayment,
             Customer customer)
         {
             var returnValue = new WaitingForApprovalPayment(historicalPayment, customer);

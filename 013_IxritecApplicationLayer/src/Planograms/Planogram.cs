@@ -4,6 +4,7 @@ using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Attributes;
 using Ixritec.ApplicationLayer.Forms;
 using Ixritec.ApplicationLayer.Forms.Data;
+using Ixritec.ApplicationLayer.Groups;
 using Ixritec.ApplicationLayer.Planograms.Data;
 using Ixritec.ApplicationLayer.SalesTeams;
 using Ixritec.BusinessLayer.Planograms;
@@ -39,7 +40,7 @@ namespace Ixritec.ApplicationLayer.Planograms
 
         public string Name => _planogram.Name;
 
-        public PlanogramStatus Status => _planogram.Status;
+        public PlanogramStatus Status => (PlanogramStatus)_planogram.Status;
 
         public byte[] Photo => _planogram.Photo;
 

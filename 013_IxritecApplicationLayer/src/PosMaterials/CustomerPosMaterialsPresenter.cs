@@ -93,8 +93,8 @@ namespace Ixritec.ApplicationLayer.PosMaterials
         {
             var movements = await GetPosMaterials((filter) =>
             {
-                filter.FilterPosMaterialMovementsWithType(PosMaterialMovementType.NewDelivery,
-                    PosMaterialMovementType.ConfiscatedPosMaterialDelivery);
+                filter.FilterPosMaterialMovementsWithType((Ixritec.BusinessLayer.PosMaterials.PosMaterialMovementType)PosMaterialMovementType.Delivery,
+                    (Ixritec.BusinessLayer.PosMaterials.PosMaterialMovementType)PosMaterialMovementType.DeliveryRequest);
             }, onlyMyPosMaterialMovements);
 
             var deliveryMovements = movements.Cast<PosMaterialDeliveryMovement>().ToList();
@@ -105,8 +105,8 @@ namespace Ixritec.ApplicationLayer.PosMaterials
         {
             var movements = await GetPosMaterials((filter) =>
             {
-                filter.FilterPosMaterialMovementsWithType(PosMaterialMovementType.DeliveryPickup,
-                    PosMaterialMovementType.ConfiscatedPosMaterialPickup);
+                filter.FilterPosMaterialMovementsWithType((Ixritec.BusinessLayer.PosMaterials.PosMaterialMovementType)PosMaterialMovementType.Pickup,
+                    (Ixritec.BusinessLayer.PosMaterials.PosMaterialMovementType)PosMaterialMovementType.PickupRequest);
             }, onlyMyPosMaterialMovements);
 
             var pickupMovements = movements.Cast<PosMaterialPickupMovement>().ToList();
@@ -170,7 +170,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
 
                 // The serial-number type filter is always applied; the search text only narrows it
                 // further.
-                posMaterialsFilter.FilterPosMaterialsWithPosMaterialSerialNumberType(ToBlPosMaterialType(posMaterialSerialNumberType));
+                posMaterialsFilter.FilterPosMaterialsWithPosMaterialSerialNumberType((Ixritec.BusinessLayer.PosMaterials.PosMaterialSerialNumberType)ToBlPosMaterialType(posMaterialSerialNumberType));
 
                 if (!string.IsNullOrEmpty(searchText))
                 {
@@ -295,8 +295,8 @@ namespace Ixritec.ApplicationLayer.PosMaterials
             // Only NewDelivery and ConfiscatedPosMaterialDelivery become delivery movements; every
             // other type is wrapped as a pickup. The Cast calls in the delivery and pickup queries
             // depend on this split matching their type filters.
-            if (posMaterialMovement.Type == PosMaterialMovementType.NewDelivery ||
-                posMaterialMovement.Type == PosMaterialMovementType.ConfiscatedPosMaterialDelivery)
+            if (posMaterialMovement.Type == BusinessLayer.PosMaterials.PosMaterialMovementType.Delivery ||
+                posMaterialMovement.Type == BusinessLayer.PosMaterials.PosMaterialMovementType.DeliveryRequest)
             {
                 movement = new PosMaterialDeliveryMovement(posMaterialMovement);
             }
@@ -314,7 +314,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
 
             // Materials that are not marked WithSerialNumber are cast to the without-serial-number
             // business type; the cast throws if the runtime object is of another type.
-            if (posMaterial.PosMaterialSerialNumberType == PosMaterialSerialNumberType.WithSerialNumber) 
+            if (posMaterial.PosMaterialSerialNumberType == BusinessLayer.PosMaterials.PosMaterialSerialNumberType.WithSerialNumber) 
             {
                 posIncrement = new PosMaterialWithSerialNumber((BusinessLayer.PosMaterials.PosMaterialWithSerialNumber)posMaterial);
             }

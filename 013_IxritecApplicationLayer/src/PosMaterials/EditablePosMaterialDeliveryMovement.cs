@@ -62,7 +62,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
 
         public event EventHandler<BarcodeScannerDeliveryProductFoundEventArgs> BarcodeScannerProductFound;
 
-        public PosMaterialMovementType Type { get { return _editablePosMaterialDeliveryMovement.Type; } }
+        public PosMaterialMovementType Type { get { return (Ixritec.ApplicationLayer.PosMaterials.PosMaterialMovementType)_editablePosMaterialDeliveryMovement.Type; } }
 
         public DateTime DeliveryDate {
             get { return _editablePosMaterialDeliveryMovement.ProposedDate; }
@@ -423,7 +423,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
             // leaves the result unchanged here.
             foreach (var bvalidation in deliveryMovementValidation.FailedValidations)
             {
-                if (bvalidation.Identification.Equals(BusinessLayer.PosMaterials.PosMaterialDeliveryMovementValidationFailure.DeliveryDateInThePastIsNotAllowed))
+                if (bvalidation.Identification.Equals(BusinessLayer.PosMaterials.PosMaterialDeliveryMovementValidationFailure.ProposedDateInThePastIsNotAllowed))
                 {
                     failedValidations.Add(PosMaterialDeliveryMovementFailedValidation.DeliveryDateInThePastIsNotAllowed);
                 }
@@ -496,7 +496,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
                         filter.FilterPOSProducts();
                     }
                     BusinessLayerProduct.ProductSortingBuilder orderByExpression = new BusinessLayerProduct.ProductSortingBuilder();
-                    orderByExpression.AddSortingByProductName();
+                    orderByExpression.AddSortingByProductName(BusinessLayer.Infrastructure.SortingDirection.Ascending);
                     products.LoadItems(filter, orderByExpression);
                     foreach (var product in products)
                     {
@@ -535,7 +535,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
                     printFile =
                         _editablePosMaterialDeliveryMovement.Print(
                             givePrintTemplate.BlPosMaterialMovementPrintTemplate,
-                            printEngineExportType);
+                            (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception e)
                 {

@@ -111,14 +111,14 @@ namespace Ixritec.ApplicationLayer.PosMaterials {
 
         public PosMaterialSerialNumberType PosMaterialSerialNumberType {
             get {
-                return _editablePosMaterialMovementItem.PosMaterialSerialNumberType;
+                return (Ixritec.ApplicationLayer.PosMaterials.PosMaterialSerialNumberType)_editablePosMaterialMovementItem.PosMaterialSerialNumberType;
             }
         }
 
         public PosMaterialMovementType PosMaterialMovementType
             {
             get {
-                return _editablePosMaterialMovementItem.PosMaterialMovementType;
+                return (Ixritec.ApplicationLayer.PosMaterials.PosMaterialMovementType)_editablePosMaterialMovementItem.PosMaterialMovementType;
             }
         }
 

@@ -63,7 +63,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
         internal BusinessLayer.PosMaterials.PosMaterialCollection PosMaterials => _customer.BlCustomer.PosMaterials;
         internal string CurrentAvailablePosMaterialsFullTextSearch => _currentAvailablePosMaterialsFullTextSearch;
 
-        public PosMaterialMovementType Type => _editablePosMaterialPickupMovement.Type;
+        public PosMaterialMovementType Type => (Ixritec.ApplicationLayer.PosMaterials.PosMaterialMovementType)_editablePosMaterialPickupMovement.Type;
 
         public DateTime DeliveryDate
         {
@@ -563,7 +563,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
             // If the scheduled call failed, validation stays null and this loop throws.
             foreach (var validationResult in validation.FailedValidations)
             {
-                if (validationResult.Identification.Equals(PosMaterialPickupMovementValidationFailure.DeliveryDateInThePastIsNotAllowed))
+                if (validationResult.Identification.Equals(PosMaterialPickupMovementValidationFailure.ProposedDateInThePastIsNotAllowed))
                 {
                     failedValidations.Add(PosMaterialPickupMovementFailedValidation.DeliveryDateInThePastIsNotAllowed);
                 }
@@ -669,7 +669,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
             {
                 try
                 {
-                    printFile = _editablePosMaterialPickupMovement.Print(takePrintTemplate.BlPosMaterialMovementPrintTemplate, printEngineExportType);
+                    printFile = _editablePosMaterialPickupMovement.Print(takePrintTemplate.BlPosMaterialMovementPrintTemplate, (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception ex)
                 {

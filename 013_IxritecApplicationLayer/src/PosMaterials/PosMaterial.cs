@@ -33,7 +33,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
         {
             get
             {
-                return _posMaterial.PosMaterialSerialNumberType;
+                return (Ixritec.ApplicationLayer.PosMaterials.PosMaterialSerialNumberType)_posMaterial.PosMaterialSerialNumberType;
             }
         }
 

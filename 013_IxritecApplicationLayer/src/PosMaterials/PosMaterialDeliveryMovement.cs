@@ -104,7 +104,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
                 {
                     try
                     {
-                        printFile = _posMaterialMovement.Print(givePrintTemplate.BlPosMaterialMovementPrintTemplate, printEngineExportType);
+                        printFile = _posMaterialMovement.Print(givePrintTemplate.BlPosMaterialMovementPrintTemplate, (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                     }
                     catch (Exception ex)
                     {

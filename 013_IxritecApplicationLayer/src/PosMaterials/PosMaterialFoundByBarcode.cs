@@ -38,7 +38,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
             {
                 // Each business-layer field is added to the application-layer list, relying on a
                 // conversion between the two field types.
-                result.Add(field);
+                result.Add((Ixritec.ApplicationLayer.PosMaterials.PosAudits.PosMaterialBarcodeMatchingField)field);
             }
 
             return result;

@@ -24,7 +24,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
 
         public PosMaterialMovementType Type
         {
-            get { return _posMaterialMovement.Type; }
+            get { return (Ixritec.ApplicationLayer.PosMaterials.PosMaterialMovementType)_posMaterialMovement.Type; }
         }
 
         public string Id

@@ -25,12 +25,12 @@ namespace Ixritec.ApplicationLayer.PosMaterials
         /// </summary>
         public PosMaterialSerialNumberType PosMaterialSerialNumberType
         {
-            get { return _posMaterialMovementItem.PosMaterialSerialNumberType; }
+            get { return (Ixritec.ApplicationLayer.PosMaterials.PosMaterialSerialNumberType)_posMaterialMovementItem.PosMaterialSerialNumberType; }
         }
 
         public PosMaterialMovementType PosMaterialMovementType
         {
-            get { return _posMaterialMovementItem.PosMaterialMovementType; }
+            get { return (Ixritec.ApplicationLayer.PosMaterials.PosMaterialMovementType)_posMaterialMovementItem.PosMaterialMovementType; }
         }
 
         public string TextField

@@ -54,7 +54,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
         /// </summary>
         private static PosMaterialPickupMovementItem CreateMovementItem(Ixritec.BusinessLayer.PosMaterials.PosMaterialMovementItem posMaterialMovementItem)
         {
-            if (posMaterialMovementItem.PosMaterialSerialNumberType == PosMaterialSerialNumberType.WithSerialNumber)
+            if (posMaterialMovementItem.PosMaterialSerialNumberType == BusinessLayer.PosMaterials.PosMaterialSerialNumberType.WithSerialNumber)
             {
                 return new PosMaterialPickupMovementItemWithSerialNumber((Ixritec.BusinessLayer.PosMaterials.PosMaterialPickupMovementItemWithSerialNumber) posMaterialMovementItem);
             }
@@ -99,7 +99,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
             {
                 try
                 {
-                    printFile = _posMaterialMovement.Print(givePrintTemplate.BlPosMaterialMovementPrintTemplate, printEngineExportType);
+                    printFile = _posMaterialMovement.Print(givePrintTemplate.BlPosMaterialMovementPrintTemplate, (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception ex)
                 {

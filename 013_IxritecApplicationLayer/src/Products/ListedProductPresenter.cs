@@ -35,7 +35,7 @@ namespace Ixritec.ApplicationLayer.Products
             _salesTeams = salesTeams;
             // Product name is the default order until SetProductSorting replaces the builder.
             _productSorting = new ProductSortingBuilder();
-            _productSorting.AddSortingByProductName();
+            _productSorting.AddSortingByProductName(BusinessLayer.Infrastructure.SortingDirection.Ascending);
             _filterBuilder = new ProductCollectionFilterBuilder();
             _filterBuilder.FilterProductsListedAtCustomer(_customer, _salesTeams);
             _productCollection = new ProductCollection();
@@ -69,7 +69,7 @@ namespace Ixritec.ApplicationLayer.Products
                 await CustomTaskScheduler.Schedule(
                         () =>
                             {
-                                _productListConfigurationError = _productCollection.ValidateListedProductListConfiguration();
+                                _productListConfigurationError = (Ixritec.ApplicationLayer.Products.ProductListConfigurationError?)_productCollection.ValidateListedProductListConfiguration();
                                 // Equals on the nullable compares the wrapped value. Only
                                 // corrupted or missing configurations are switched to the default,
                                 // and the original error is still returned so the caller can

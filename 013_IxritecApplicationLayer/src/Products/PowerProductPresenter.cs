@@ -34,7 +34,7 @@ namespace Ixritec.ApplicationLayer.Products
             _customer = customer;
             _salesTeams = salesTeams;
             _productSorting = new ProductSortingBuilder();
-            _productSorting.AddSortingByProductName();
+            _productSorting.AddSortingByProductName(BusinessLayer.Infrastructure.SortingDirection.Ascending);
             _filterBuilder = new ProductCollectionFilterBuilder();
             _filterBuilder.FilterProductsOnCustomerMinimumMustList(_customer, _salesTeams);
             _productCollection = new ProductCollection();
@@ -70,7 +70,7 @@ namespace Ixritec.ApplicationLayer.Products
                 await CustomTaskScheduler.Schedule(
                         () =>
                             {
-                                _productListConfigurationError = _productCollection.ValidatePowerProductListConfiguration();
+                                _productListConfigurationError = (Ixritec.ApplicationLayer.Products.ProductListConfigurationError?)_productCollection.ValidatePowerProductListConfiguration();
                                 // Corrupted or missing power-list configurations fall back to the
                                 // default, but the original error is still returned to the caller.
                                 if (_productListConfigurationError.Equals(ProductListConfigurationError.CorruptedConfiguration)

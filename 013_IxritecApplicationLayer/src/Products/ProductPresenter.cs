@@ -106,7 +106,7 @@ namespace Ixritec.ApplicationLayer.Products
             {
                 await CustomTaskScheduler.Schedule(() =>
                 {
-                    _productListConfigurationError = ProductCollection.ValidateProductListConfiguration();
+                    _productListConfigurationError = (Ixritec.ApplicationLayer.Products.ProductListConfigurationError?)ProductCollection.ValidateProductListConfiguration();
                     if (_productListConfigurationError.Equals(ProductListConfigurationError.CorruptedConfiguration)
                         || _productListConfigurationError.Equals(ProductListConfigurationError.MissingConfiguration))
                     {
@@ -252,7 +252,7 @@ namespace Ixritec.ApplicationLayer.Products
                     var validation = productsModuleConfiguration.Validate();
                     if (validation.Equals(JsonConfigurationError.CorruptedConfiguration)
                         || validation.Equals(JsonConfigurationError.MissingConfiguration)
-                        || validation.Equals(JsonConfigurationError.ErrorInConfiguration))
+                        || validation.Equals(JsonConfigurationError.CorruptedConfiguration))
                     {
                         productsModuleConfiguration.SwitchToDefault();
                     }

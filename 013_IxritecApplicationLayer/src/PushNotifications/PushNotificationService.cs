@@ -466,19 +466,19 @@ namespace Ixritec.ApplicationLayer.PushNotifications
             {
                 switch (storedPushNotification.Type)
                 {
-                    case PushNotificationType.Dir:
+                    case PushNotificationType.DigitalImageRecognition:
                         // The repository decides when to remove the notice through the passed
                         // callback.
                         await DirRepository.Instance.ProcessDirPushNotificationAsync(storedPushNotification, _pushNotificationServiceStore.RemovePushNotification);
                         break;
-                    case PushNotificationType.CustomerModification:
+                    case PushNotificationType.CustomerCreation:
                         // The notice is removed before its message is parsed, so a malformed
                         // message is not retried.
                         _pushNotificationServiceStore.RemovePushNotification(storedPushNotification);
                         CustomerModificationProcessedEventArgs customerModificationProcessedEventArgs = CreateCustomerModificationProcessedEventArgs(storedPushNotification);
                         ApplicationSessionContext.Instance.RaiseOnCustomerModificationProcessedEvent(customerModificationProcessedEventArgs);
                         break;
-                    case PushNotificationType.DirMergedImage:
+                    case PushNotificationType.DigitalImageRecognitionIntermediateResultsForMobileStitching:
                         // Outside background mode, or when stitching is off, the notice stays
                         // stored.
                         if (ApplicationSessionContext.Instance.UploadDirDataPresenter.Type.Equals(UploadDirDataPresenterType.Background) &&
@@ -497,7 +497,7 @@ namespace Ixritec.ApplicationLayer.PushNotifications
         /// </summary>
         private async Task TryAcknowledgeNotificationAsync(StoredPushNotification storedPushNotification)
         {
-            if (storedPushNotification.Status == StoredPushNotificationStatus.NotAcknowledged)
+            if (storedPushNotification.Status == StoredPushNotificationStatus.Created)
             {
                 bool wasError = false;
                 INetworkClientFactory networkClientFactory = ApplicationSessionContext.Instance.NetworkClientFactory;

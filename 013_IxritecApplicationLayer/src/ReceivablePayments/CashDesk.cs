@@ -24,7 +24,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
 
         public string Name => _cashDesk.Name;
 
-        public CashDeskType Type => _cashDesk.Type;
+        public CashDeskType Type => (Ixritec.ApplicationLayer.ReceivablePayments.CashDeskType)_cashDesk.Type;
 
 
         public int InternalId => _cashDesk.CashDeskInternalId;
@@ -61,7 +61,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
             {
                 result = new CashDeskOfTypeCash((BlCashDeskOfTypeCash)cashDesk);
             }
-            else if (cashDesk.Type == BusinessLayer.ReceivablePayments.CashDeskType.Cheque)
+            else if (cashDesk.Type == BusinessLayer.ReceivablePayments.CashDeskType.Document)
             {
                 result = new CashDeskOfTypeCheque((BlCashDeskOfTypeCheque)cashDesk);
             }

@@ -73,7 +73,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
 
         public CashFlowDirection CashFlowDirection
         {
-            get { return _editableCashMovement.CashFlowDirection; }
+            get { return (Ixritec.ApplicationLayer.ReceivablePayments.CashFlowDirection)_editableCashMovement.CashFlowDirection; }
         }
 
         public string Note

@@ -90,7 +90,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
 
         public CashFlowDirection CashFlowDirection
         {
-            get { return _historicalCashMovement.CashFlowDirection; }
+            get { return (Ixritec.ApplicationLayer.ReceivablePayments.CashFlowDirection)_historicalCashMovement.CashFlowDirection; }
         }
 
         #endregion

@@ -63,7 +63,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
 
         public string Id => _historicalReceivablePayment.Id;
 
-        public ReceivablePaymentStatus Status => _historicalReceivablePayment.Status;
+        public ReceivablePaymentStatus Status => (Ixritec.ApplicationLayer.ReceivablePayments.ReceivablePaymentStatus)_historicalReceivablePayment.Status;
 
         /// <summary>
         /// Returns 0 when the payment has no item for the given open item; otherwise the item's
@@ -229,7 +229,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
                 {
                     // Only fatal failures are mapped; warnings and failure kinds without a case
                     // here are dropped silently.
-                    foreach (var item in validationResult.FailedValidations.Where(x => x.Type.Equals(BusinessLayer.Infrastructure.ValidationResultType.Fatal)))
+                    foreach (var item in validationResult.FailedValidations.Where(x => x.Type.Equals(BusinessLayer.Infrastructure.ValidationResultType.Error)))
                     {
                         switch (item.Identification)
                         {
@@ -300,7 +300,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
                 // caller's side so it reaches the awaiting code.
                 try
                 {
-                    printFile = _historicalReceivablePayment.Print(printTemplate.BlReceivablePaymentPrintTemplate, printEngineExportType);
+                    printFile = _historicalReceivablePayment.Print(printTemplate.BlReceivablePaymentPrintTemplate, (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception e)
                 {

@@ -16,12 +16,12 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
 
         public ValidationResultType Type
         {
-            get { return _receivableCashMovementValidationResult.Type; }
+            get { return (Ixritec.ApplicationLayer.Infrastructure.ValidationResultType)_receivableCashMovementValidationResult.Type; }
         }
 
         public ReceivableCashMovementValidationFailure Identification
         {
-            get { return _receivableCashMovementValidationResult.Identification; }
+            get { return (Ixritec.ApplicationLayer.ReceivablePayments.ReceivableCashMovementValidationFailure)_receivableCashMovementValidationResult.Identification; }
         }
 
         public string CustomValidationId

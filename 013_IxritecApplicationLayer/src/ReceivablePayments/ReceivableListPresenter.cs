@@ -51,7 +51,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
             await CustomTaskScheduler.Schedule(() =>
             {
                 var filter = new OpenItemCollectionFilterBuilder();
-                filter.FilterOpenItemsWhereOpenItemIs(OpenItemType.OpenItem);
+                filter.FilterOpenItemsWhereOpenItemIs((Ixritec.BusinessLayer.ReceivablePayments.OpenItemType)OpenItemType.Receivable);
                 // This reloads the shared collection with only open-item entries. The repository
                 // was built on the same collection, so it sees this filtered content until the
                 // next load.
@@ -156,7 +156,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
 
         private ReceivablePaymentConfigurationAndCustomizationError SwitchActualConfigurationToDefaultConfigurationIfNecessary(EditableReceivablePayment receivablePayment)
         {
-            ReceivablePaymentConfigurationAndCustomizationError configurationError = receivablePayment.ValidateConfigurationAndCustomization();
+            ReceivablePaymentConfigurationAndCustomizationError configurationError = (Ixritec.ApplicationLayer.ReceivablePayments.ReceivablePaymentConfigurationAndCustomizationError)receivablePayment.ValidateConfigurationAndCustomization();
 
             if (configurationError == ReceivablePaymentConfigurationAndCustomizationError.CorruptedConfigurationOrCustomization || configurationError == ReceivablePaymentConfigurationAndCustomizationError.MissingConfiguration)
             {

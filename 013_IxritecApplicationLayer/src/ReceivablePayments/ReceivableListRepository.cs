@@ -98,11 +98,11 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
 
             if (isCredit)
             {
-                filter.FilterOpenItemsWhereOpenItemIs(OpenItemType.Credit);
+                filter.FilterOpenItemsWhereOpenItemIs((Ixritec.BusinessLayer.ReceivablePayments.OpenItemType)OpenItemType.Credit);
             }
             else
             {
-                filter.FilterOpenItemsWhereOpenItemIs(OpenItemType.Receivable);
+                filter.FilterOpenItemsWhereOpenItemIs((Ixritec.BusinessLayer.ReceivablePayments.OpenItemType)OpenItemType.Receivable);
             }
 
             // Any other relation value leaves only the item-type filter, with no customer

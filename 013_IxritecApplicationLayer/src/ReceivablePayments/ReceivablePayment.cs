@@ -14,6 +14,7 @@ using Ixritec.BusinessLayer.PrintTemplates;
 using Ixritec.BusinessLayer.ReceivablePayments;
 using Ixritec.BusinessLayer.Users;
 using ReceivablePaymentPrintTemplate = Ixritec.ApplicationLayer.PrintTemplates.ReceivablePaymentPrintTemplate;
+using PrintTemplate = Ixritec.BusinessLayer.PrintTemplates.PrintTemplate;
 
 namespace Ixritec.ApplicationLayer.ReceivablePayments
 {
@@ -638,7 +639,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
             {
                 _receivableCashMovements.Remove(editableCashMovement.CashDesk.InternalId);
             }
-            else if (editableCashMovement.Type == EditableReceivableCashMovementType.Document)
+            else if (editableCashMovement.Type == EditableReceivableCashMovementType.Cheque)
             {
                 _receivableCashMovements.Remove(editableCashMovement.GetHashCode());
             }
@@ -843,16 +844,16 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
                 // customer, or none, shows as ConcreteCustomer.
                 displayTypeData = new ReceivableDisplayTypeData(
                     receivableFilter.Customer != null ? receivableFilter.Customer.BlCustomer : null,
-                    IsCurrentCustomer(receivableFilter.Customer, currentCustomer) ? ReceivableDisplayType.Customer : ReceivableDisplayType.ConcreteCustomer);
+                    IsCurrentCustomer(receivableFilter.Customer, currentCustomer) ? ReceivableDisplayType.CustomerReceivables : ReceivableDisplayType.SoldTo);
 
                 break;
 
             case ReceivableRelation.CustomerOrPayer:
-                displayTypeData = new ReceivableDisplayTypeData(null, ReceivableDisplayType.Payer);
+                displayTypeData = new ReceivableDisplayTypeData(null, ReceivableDisplayType.CustomerIsPayer);
                 break;
 
             case ReceivableRelation.DefaultPayer:
-                displayTypeData = new ReceivableDisplayTypeData(null, ReceivableDisplayType.Owner);
+                displayTypeData = new ReceivableDisplayTypeData(null, ReceivableDisplayType.CustomerDefaultPayer);
                 break;
 
             default:

@@ -7,8 +7,8 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
     {
         internal ReceivablePaymentValidationResult(BusinessLayer.ReceivablePayments.ReceivablePaymentValidationResult receivablePaymentValidationResult)
         {
-            Type = receivablePaymentValidationResult.Type;
-            Identification = receivablePaymentValidationResult.Identification;
+            Type = (Ixritec.ApplicationLayer.Infrastructure.ValidationResultType)receivablePaymentValidationResult.Type;
+            Identification = (Ixritec.ApplicationLayer.ReceivablePayments.ReceivablePaymentValidationFailure)receivablePaymentValidationResult.Identification;
             CustomValidationId = receivablePaymentValidationResult.CustomValidationId;
             CustomValidationText = receivablePaymentValidationResult.CustomValidationText;
         }

@@ -19,6 +19,7 @@ using CustomerActivity = Ixritec.ApplicationLayer.Activities.CustomerActivity;
 using SalesTeam = Ixritec.ApplicationLayer.SalesTeams.SalesTeam;
 using RecommendationPrintTemplate = Ixritec.ApplicationLayer.PrintTemplates.RecommendationPrintTemplate;
 using FormDefinition = Ixritec.ApplicationLayer.Forms.FormDefinition;
+using ActivityStepWithCommand = Ixritec.BusinessLayer.Activities.ActivityStepWithCommand;
 
 namespace Ixritec.ApplicationLayer.Recommendations
 {
@@ -191,7 +192,7 @@ namespace Ixritec.ApplicationLayer.Recommendations
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                printFile = _recommendation.Print(printTemplate.BlRecommendationPrintTemplate, printEngineExportType);
+                printFile = _recommendation.Print(printTemplate.BlRecommendationPrintTemplate, (BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
             });
 
             // A null print result from the business layer is passed on as null rather than

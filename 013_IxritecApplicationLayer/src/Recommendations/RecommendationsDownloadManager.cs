@@ -87,7 +87,7 @@ namespace Ixritec.ApplicationLayer.Recommendations
         /// returns at once and does not wait for that run. The check and the add share one lock, so
         /// two callers cannot both start.
         /// </summary>
-        internal async void DownloadDocumentsInternal(User user, bool initLocalDocuments)
+        internal async void DownloadDocumentsInternal(User user, bool initLocalDocuments = false)
         {
             CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
             var isAnySourcesRunning = false;
@@ -315,7 +315,7 @@ namespace Ixritec.ApplicationLayer.Recommendations
                 }
                 recommendationCollectionFilterBuilder.FilterOnlyRecommendationsRelevantToActivitiesPlannedToNextThreeDays();
                 recommendationCollection.LoadItems(recommendationCollectionFilterBuilder);
-                foreach (Recommendation recommendation in recommendationCollection)
+                foreach (BusinessLayer.Recommendations.Recommendation recommendation in recommendationCollection)
                 {
                     recommendations.Add($"{recommendation.RecommendationInternalId}", recommendation.DocumentUrl);
                 }

@@ -416,7 +416,7 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
         private ActivityCollectionFilterBuilder GetActivitiesCollectionFilterBuilder(DateTime date)
         {
             var filterBuider = new ActivityCollectionFilterBuilder();
-            filterBuider.FilterActivitiesWithStatuses(new List<ActivityStatus> { ActivityStatus.Open });
+            filterBuider.FilterActivitiesWithStatuses(new List<ActivityStatus> { BusinessLayer.Activities.ActivityStatus.Opened });
             // The window ends one millisecond before the next day's window starts, so adjacent
             // days do not overlap.
             filterBuider.FilterActivitiesWitihinTimeSpan(date, date.AddDays(1).AddMilliseconds(-1));
@@ -434,7 +434,7 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
                 // Customer activities are removed only while open. Non-customer activities are
                 // removed without a status check; the loading filter already limits them to open
                 // ones.
-                if (customerActivity.Status.Equals(ActivityStatus.Open))
+                if (customerActivity.Status.Equals(BusinessLayer.Activities.ActivityStatus.Opened))
                 {
                     collection.RemoveActivity(customerActivity, user);
                 }

@@ -14,7 +14,7 @@ namespace Ixritec.ApplicationLayer.SalesFolder
             // Any other data type leaves document null, and the caller receives null.
             switch (salesFolderDocument.DataType)
             {
-                case BusinessLayer.SalesFolder.SalesFolderDocumentDataType.FilesTable:
+                case BusinessLayer.SalesFolder.SalesFolderDocumentDataType.File:
                     document = new SalesFolderFileDocument(user, salesFolderDocument, documentHighlightingDays);
                     break;
                 case BusinessLayer.SalesFolder.SalesFolderDocumentDataType.WebLink:

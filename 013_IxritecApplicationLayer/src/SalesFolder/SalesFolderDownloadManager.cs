@@ -449,7 +449,7 @@ namespace Ixritec.ApplicationLayer.SalesFolder
 
         private void UpdateDownloadEndStatus()
         {
-            var documentStatus = NotDownloadedDocumentsCount > 0 ? SalesFolderDownloadStatus.NotAllDownloaded : SalesFolderDownloadStatus.AllDownloaded;
+            var documentStatus = NotDownloadedDocumentsCount > 0 ? SalesFolderDownloadStatus.NotDownloaded : SalesFolderDownloadStatus.AllDone;
             UpdateDownloadStatusIfNeeded(documentStatus, NotDownloadedDocumentsCount);
         }
 
@@ -502,7 +502,7 @@ namespace Ixritec.ApplicationLayer.SalesFolder
                 NotDownloadedDocumentsCount = notDownloadCount.Value;
                 // A stored 0 means the last batch finished fully; no stored value leaves the
                 // status at None.
-                DownloadStatus = notDownloadCount.Value == 0 ? SalesFolderDownloadStatus.AllDownloaded : SalesFolderDownloadStatus.NotAllDownloaded;
+                DownloadStatus = notDownloadCount.Value == 0 ? SalesFolderDownloadStatus.AllDone : SalesFolderDownloadStatus.NotDownloaded;
             }
         }
     }

@@ -350,13 +350,13 @@ namespace Ixritec.ApplicationLayer.SalesFolder
                         break;
                     case SalesFolderCategoryType.SalesDocuments:
                         var filterBuilder = new SalesFolderDocumentCollectionFilterBuilder();
-                        filterBuilder.FilterSalesFolderDocumentsByType(SalesFolderDocumentType.SalesDocument);
+                        filterBuilder.FilterSalesFolderDocumentsByType(BusinessLayer.SalesFolder.SalesFolderDocumentType.SalesFolderDocument);
                         filteredDocuments = await
                             GetSalesFolderDocumentsAsync(sorting, filterBuilder, documentHighlightingPeriodInDays);
                         break;
                     case SalesFolderCategoryType.TrainingMaterials:
                         var filterBuilderTraining = new SalesFolderDocumentCollectionFilterBuilder();
-                        filterBuilderTraining.FilterSalesFolderDocumentsByType(SalesFolderDocumentType.TrainingMaterial);
+                        filterBuilderTraining.FilterSalesFolderDocumentsByType(BusinessLayer.SalesFolder.SalesFolderDocumentType.TrainingDocument);
                         filteredDocuments = await
                             GetSalesFolderDocumentsAsync(sorting, filterBuilderTraining, documentHighlightingPeriodInDays);
                         break;

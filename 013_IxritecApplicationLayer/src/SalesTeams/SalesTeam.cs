@@ -11,7 +11,7 @@ namespace Ixritec.ApplicationLayer.SalesTeams
     /// <summary>
     /// Wraps a business-layer sales team. Identity is the internal id, not Id or Name.
     /// </summary>
-    public class SalesTeam: DefaultActivityTypeSelector.ISalesTeam
+    public class SalesTeam: Activities.DefaultActivityTypeSelector.ISalesTeam
     {
         private readonly BusinessLayer.SalesTeams.SalesTeam _salesTeam;
 
@@ -43,7 +43,7 @@ namespace Ixritec.ApplicationLayer.SalesTeams
         /// <summary>
         /// Explicit interface member that returns the same internal id as the public property.
         /// </summary>
-        int DefaultActivityTypeSelector.ISalesTeam.SalesTeamInternalId
+        int Activities.DefaultActivityTypeSelector.ISalesTeam.SalesTeamInternalId
         {
             get { return BlSalesTeam.SalesTeamInternalId; }
         }

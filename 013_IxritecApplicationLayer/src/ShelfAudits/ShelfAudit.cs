@@ -117,7 +117,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                         // FINAL_APPROVED status; every non-digital answer always counts.
                         result =
                             this._analyzedMonitoringAnswerBl.Count(
-                                x => !x.MonitoringDefinition.IsDigitalMerchandising || !x.DigitalProcessStatus.Equals(DigitalProcessStatus.FINAL_APPROVED));
+                                x => !x.MonitoringDefinition.IsDigitalMerchandising || !x.DigitalProcessStatus.Equals(DigitalProcessStatus.Completed));
                     }); 
             return result;
         }

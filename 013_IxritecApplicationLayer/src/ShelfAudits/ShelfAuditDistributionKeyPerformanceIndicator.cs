@@ -87,7 +87,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
 
                         // Only assortment-distribution questions carry distribution targets, so
                         // the cast to DistributionMonitoringQuestion below depends on this filter.
-                        foreach (var monitoringQuestion in monitoringQuestions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.AssortmentDistribution)))
+                        foreach (var monitoringQuestion in monitoringQuestions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.Distribution)))
                         {
                             exceptions += monitoringAnswer.GetTargetExceptionCount((DistributionMonitoringQuestion)monitoringQuestion);
                         }
@@ -129,7 +129,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                             monitoringQuestions.LoadItems();
                         }
 
-                        foreach (var monitoringQuestion in monitoringQuestions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.AssortmentDistribution)))
+                        foreach (var monitoringQuestion in monitoringQuestions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.Distribution)))
                         {
                             lastActivityCountExceptions += monitoringAnswer.GetTargetExceptionCount((DistributionMonitoringQuestion)monitoringQuestion);
                         }
@@ -145,7 +145,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                         monitoringQuestions.LoadItems();
                     }
 
-                    foreach (var monitoringQuestion in monitoringQuestions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.AssortmentDistribution)))
+                    foreach (var monitoringQuestion in monitoringQuestions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.Distribution)))
                     {
                         // Read-only answers are historical and writable ones editable, so the
                         // business answer is cast to the matching type before counting; the two
@@ -191,7 +191,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                     if (answer.BlMonitoringAnswer.IsReadOnly)
                     {
                         var historicalMonitoringAnswer = (HistoricalMonitoringAnswer)answer;
-                        foreach (var monitoringQuestion in monitoringQuestions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.AssortmentDistribution)))
+                        foreach (var monitoringQuestion in monitoringQuestions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.Distribution)))
                         {
                             LoadHistoricalMonitoringProductCategories(historicalMonitoringAnswer, historicalMonitoringAnswer.BlHistoricalMonitoringAnswer.MonitoringProductCategories, (DistributionMonitoringQuestion)monitoringQuestion);
                         }
@@ -202,7 +202,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                         // The editable answer is put into edit mode before its categories are
                         // read, since the entries created below wrap editable categories.
                         editableMonitoringAnswer.BlEditableMonitoringAnswer.Edit();
-                        foreach (var monitoringQuestion in monitoringQuestions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.AssortmentDistribution)))
+                        foreach (var monitoringQuestion in monitoringQuestions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.Distribution)))
                         {
                             LoadEditableMonitoringProductCategories(editableMonitoringAnswer, editableMonitoringAnswer.BlEditableMonitoringAnswer.MonitoringProductCategories, (DistributionMonitoringQuestion)monitoringQuestion);
                         }
@@ -241,12 +241,12 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                     if (answer.BlMonitoringAnswer.IsReadOnly)
                     {
                         var historicalMonitoringAnswer = (HistoricalMonitoringAnswer)answer;
-                        foreach (var monitoringQuestion in monitoringQuestions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.AssortmentDistribution)))
+                        foreach (var monitoringQuestion in monitoringQuestions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.Distribution)))
                         {
                             var filter = new MonitoringProductCollectionFilterBuilder();
                             // Keeps only products whose answer for this question is "not
                             // distributed", loaded already sorted by product name.
-                            filter.FilterProductsWithAnswer((DistributionMonitoringQuestion)monitoringQuestion, PreferedMonitoringAnswerType.IsNotDistributed, false);
+                            filter.FilterProductsWithAnswer((DistributionMonitoringQuestion)monitoringQuestion, PreferedMonitoringAnswerType.AnswerBeforeAnswerFromDigitalMerchandising, false);
                             var sorting = new MonitoringProductSortingBuilder();
                             sorting.AddSortingByProductName(SortingDirection.Ascending);
                             var historicalMonitoringProducts = historicalMonitoringAnswer.BlHistoricalMonitoringAnswer.MonitoringProducts;
@@ -261,10 +261,10 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                     else
                     {
                         var editableMonitoringAnswer = (EditableMonitoringAnswer)answer;
-                        foreach (var monitoringQuestion in monitoringQuestions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.AssortmentDistribution)))
+                        foreach (var monitoringQuestion in monitoringQuestions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.Distribution)))
                         {
                             var filter = new MonitoringProductCollectionFilterBuilder();
-                            filter.FilterProductsWithAnswer((DistributionMonitoringQuestion)monitoringQuestion, PreferedMonitoringAnswerType.IsNotDistributed, false);
+                            filter.FilterProductsWithAnswer((DistributionMonitoringQuestion)monitoringQuestion, PreferedMonitoringAnswerType.AnswerBeforeAnswerFromDigitalMerchandising, false);
                             var sorting = new MonitoringProductSortingBuilder();
                             sorting.AddSortingByProductName(SortingDirection.Ascending);
                             var editableMonitoringProducts = editableMonitoringAnswer.BlEditableMonitoringAnswer.MonitoringProducts;

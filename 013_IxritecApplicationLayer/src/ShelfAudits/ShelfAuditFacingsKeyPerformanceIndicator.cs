@@ -80,7 +80,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                                 monitoringQuestionCollection.LoadItems();
                             }
 
-                            foreach (var question in monitoringQuestionCollection.Where(x => x.DataType.Equals(MonitoringQuestionDataType.FacingsEntry)))
+                            foreach (var question in monitoringQuestionCollection.Where(x => x.DataType.Equals(MonitoringQuestionDataType.Facings)))
                             {
                                 numberOfExceptions += historicalMonitoring.GetTargetExceptionCount((FacingsMonitoringQuestion) question);
                             }
@@ -121,7 +121,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                             monitoringQuestionCollection.LoadItems();
                         }
 
-                        foreach (var question in monitoringQuestionCollection.Where(x => x.DataType.Equals(MonitoringQuestionDataType.FacingsEntry)))
+                        foreach (var question in monitoringQuestionCollection.Where(x => x.DataType.Equals(MonitoringQuestionDataType.Facings)))
                         {
                             lastActivityCountExceptions += historicalMonitoring.GetTargetExceptionCount((FacingsMonitoringQuestion) question);
                         }
@@ -135,7 +135,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                     {
                         monitoringQuestionCollection.LoadItems();
                     }
-                    foreach (var question in monitoringQuestionCollection.Where(x => x.DataType.Equals(MonitoringQuestionDataType.FacingsEntry)))
+                    foreach (var question in monitoringQuestionCollection.Where(x => x.DataType.Equals(MonitoringQuestionDataType.Facings)))
                     {
                         // Read-only answers are historical and the others editable, and each
                         // business type exposes its own GetTargetExceptionCount, so the cast must
@@ -185,7 +185,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                         // HistoricalMonitoringAnswer exactly when the business answer is
                         // read-only.
                         var historicalMonitoringAnswer = (Monitorings.HistoricalMonitoringAnswer) monitoringAnswer;
-                        foreach (var question in monitoringQuestionCollection.Where(x => x.DataType.Equals(MonitoringQuestionDataType.FacingsEntry)))
+                        foreach (var question in monitoringQuestionCollection.Where(x => x.DataType.Equals(MonitoringQuestionDataType.Facings)))
                         {
                             LoadHistoricalMonitoringProducts(historicalMonitoringAnswer, historicalMonitoringAnswer.BlHistoricalMonitoringAnswer.MonitoringProducts, (FacingsMonitoringQuestion) question);
                         }
@@ -193,7 +193,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                     else
                     {
                         var editableMonitoringAnswer = (Monitorings.EditableMonitoringAnswer) monitoringAnswer;
-                        foreach (var question in monitoringQuestionCollection.Where(x => x.DataType.Equals(MonitoringQuestionDataType.FacingsEntry)))
+                        foreach (var question in monitoringQuestionCollection.Where(x => x.DataType.Equals(MonitoringQuestionDataType.Facings)))
                         {
                             LoadEditableMonitoringProducts(editableMonitoringAnswer, editableMonitoringAnswer.BlEditableMonitoringAnswer.MonitoringProducts, (FacingsMonitoringQuestion) question);
                         }

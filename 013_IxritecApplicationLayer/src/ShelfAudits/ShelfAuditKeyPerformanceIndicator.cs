@@ -42,7 +42,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                 {
                     // Counts all non-digital-merchandising answers, and digital ones only while
                     // their digital processing is not Finished.
-                    result = _analysedMonitoringAnswer.Count(x => !x.MonitoringDefinition.IsDigitalMerchandising || !x.DigitalProcessStatus.Equals(DigitalProcessStatus.Finished));
+                    result = _analysedMonitoringAnswer.Count(x => !x.MonitoringDefinition.IsDigitalMerchandising || !x.DigitalProcessStatus.Equals(DigitalProcessStatus.Completed));
 
                 });
 
@@ -93,7 +93,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                     activityCollectionFilterBuilder.FilterActivitesForCustomer(customer);
                     activityCollectionFilterBuilder.FilterActivitiesWithStatuses(new List<ActivityStatus>
                     {
-                        ActivityStatus.CompletePositive
+                        ActivityStatus.Closed
                     });
                     // The window ends at this activity's start, or at the current time when the
                     // activity has not started.

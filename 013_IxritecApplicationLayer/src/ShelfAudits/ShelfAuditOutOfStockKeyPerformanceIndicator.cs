@@ -323,12 +323,12 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                         foreach (var question in questions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.OutOfStock)).Cast<OutOfStockMonitoringQuestion>())
                         {
                             var productCollectionFilterBuilder = new MonitoringProductCollectionFilterBuilder();
-                            productCollectionFilterBuilder.FilterProductsWithAnswer(question, PreferedMonitoringAnswerType.OnlyOutOfStock, true);
+                            productCollectionFilterBuilder.FilterProductsWithAnswer(question, PreferedMonitoringAnswerType.AnswerBeforeAnswerFromDigitalMerchandising, true);
 
                             var productSortingBuilder = new MonitoringProductSortingBuilder();
                             // Per-collection name sorting is superseded by the final OrderBy over
                             // all products, but keeps each load in name order.
-                            productSortingBuilder.AddSortingByProductName(Ixritec.BusinessLayer.Infrastructure.SortingDirection.Ascend);
+                            productSortingBuilder.AddSortingByProductName(Ixritec.BusinessLayer.Infrastructure.SortingDirection.Ascending);
 
                             var historicalMonitoringProducts = histotyMonitoringAnswer.BlHistoricalMonitoringAnswer.MonitoringProducts;
                             historicalMonitoringProducts.LoadItems(productCollectionFilterBuilder, productSortingBuilder);
@@ -347,11 +347,11 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                         foreach (var question in questions.Where(x => x.DataType.Equals(MonitoringQuestionDataType.OutOfStock)).Cast<OutOfStockMonitoringQuestion>())
                         {
                             var productCollectionFilterBuilder = new MonitoringProductCollectionFilterBuilder();
-                            productCollectionFilterBuilder.FilterProductsWithAnswer(question, PreferedMonitoringAnswerType.OnlyOutOfStock, true);
+                            productCollectionFilterBuilder.FilterProductsWithAnswer(question, PreferedMonitoringAnswerType.AnswerBeforeAnswerFromDigitalMerchandising, true);
 
 
                             var productSortingBuilder = new MonitoringProductSortingBuilder();
-                            productSortingBuilder.AddSortingByProductName(Ixritec.BusinessLayer.Infrastructure.SortingDirection.Ascend);
+                            productSortingBuilder.AddSortingByProductName(Ixritec.BusinessLayer.Infrastructure.SortingDirection.Ascending);
 
                             var editableMonitoringProducts = editableMonitoringAnswer.BlEditableMonitoringAnswer.MonitoringProducts;
                             editableMonitoringProducts.LoadItems(productCollectionFilterBuilder, productSortingBuilder);

@@ -48,7 +48,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                 activityFilterBuilder.FilterActivitesForCustomer(_customer.BlCustomer);
                 // Only closed or canceled visits that overlap the window and have a filled
                 // monitoring with at least one KPI question are listed.
-                activityFilterBuilder.FilterActivitiesWithStatuses(new List<ActivityStatus>() { ActivityStatus.Closed, ActivityStatus.Canceled });
+                activityFilterBuilder.FilterActivitiesWithStatuses(new List<ActivityStatus>() { ActivityStatus.Closed, ActivityStatus.Cancelled });
                 
                 activityFilterBuilder.FilterActivitiesCrossingTimeSpan(CurrentDateTime.Instance.Get().AddDays(syncMonitoringDay), CurrentDateTime.Instance.Get());
                 activityFilterBuilder.FilterActivitiesWithFilledMonitoringContainingAtLeastOneKPIQuestion();

@@ -93,7 +93,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                             // relies on this filter and would throw for any other question type.
                             foreach (
                                 MonitoringCategoryQuestion question in
-                                    questions.Where(x => x.DataType.Equals(MonitoringCategoryQuestionDataType.Float))
+                                    questions.Where(x => x.DataType.Equals(MonitoringCategoryQuestionDataType.ShareOfShelf))
                                      )
                             {
 
@@ -135,7 +135,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
 
                         foreach (
                             MonitoringCategoryQuestion question in
-                              questions.Where(x => x.DataType.Equals(MonitoringCategoryQuestionDataType.Float))
+                              questions.Where(x => x.DataType.Equals(MonitoringCategoryQuestionDataType.ShareOfShelf))
                             )
                         {
                             lastActivityCountExceptions += historicalAnswers.GetTargetExceptionCount(
@@ -153,7 +153,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
 
                     foreach (
                         MonitoringCategoryQuestion question in
-                        questions.Where(x => x.DataType.Equals(MonitoringCategoryQuestionDataType.Float))
+                        questions.Where(x => x.DataType.Equals(MonitoringCategoryQuestionDataType.ShareOfShelf))
                         )
                     {
                         // Read-only answers belong to a completed visit and are counted through
@@ -207,7 +207,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                         foreach (
                             ShareOfShelfMonitoringCategoryQuestion question in
                                 blMonitoringCategoryQuestions.Where(
-                                    x => x.DataType.Equals(MonitoringCategoryQuestionDataType.Float))
+                                    x => x.DataType.Equals(MonitoringCategoryQuestionDataType.ShareOfShelf))
                                 )
                         {
                             LoadHistoricalMonitoringProductCategories(historicalMonitoringAnswer,
@@ -221,7 +221,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                         foreach (
                             ShareOfShelfMonitoringCategoryQuestion question in
                                 blMonitoringCategoryQuestions.Where(
-                                    x => x.DataType.Equals(MonitoringCategoryQuestionDataType.Float))
+                                    x => x.DataType.Equals(MonitoringCategoryQuestionDataType.ShareOfShelf))
                             )
                         {
                             LoadEditableMonitoringProductCategories(editableMonitoringAnswer,

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.BusinessLayer.Documents.Compensations;
+using FinalCompensation = Ixritec.ApplicationLayer.Documents.Compensations.FinalCompensation;
 
 namespace Ixritec.ApplicationLayer.Statistics
 {

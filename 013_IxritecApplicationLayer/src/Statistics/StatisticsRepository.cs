@@ -61,7 +61,7 @@ namespace Ixritec.ApplicationLayer.Statistics
             }
 
             // Only payments in Assigned status are counted, whatever other filters are set.
-            filter.FilterHistoricalPaymentsWithStatus(BusinessLayer.ReceivablePayments.ReceivablePaymentStatus.Assigned);
+            filter.FilterHistoricalPaymentsWithStatus(BusinessLayer.ReceivablePayments.ReceivablePaymentStatus.Created);
 
             receivablePayments.LoadItems(filter);
 
@@ -486,8 +486,8 @@ namespace Ixritec.ApplicationLayer.Statistics
                     case OrderStatus.Created:
                         // The statistics Created status stands for two approval states, Created
                         // and NonApproved.
-                        result.Add(BusinessLayer.Documents.Orders.Repository.OrderApprovalStatus.Created);
-                        result.Add(BusinessLayer.Documents.Orders.Repository.OrderApprovalStatus.NonApproved);
+                        result.Add(BusinessLayer.Documents.Orders.Repository.OrderApprovalStatus.NotDetermined);
+                        result.Add(BusinessLayer.Documents.Orders.Repository.OrderApprovalStatus.Rejected);
                         break;
                     case OrderStatus.WaitingForApproval:
                         result.Add(BusinessLayer.Documents.Orders.Repository.OrderApprovalStatus.WaitingForApproval);
@@ -724,10 +724,10 @@ namespace Ixritec.ApplicationLayer.Statistics
                 switch (statusOfGivenFilterSettings)
                 {
                     case BookingSheetType.Official:
-                        result.Add(BusinessLayer.BookingSheets.Definition.BookingSheetType.OfficialDefinition);
+                        result.Add(BusinessLayer.BookingSheets.Definition.BookingSheetType.Official);
                         break;
                     case BookingSheetType.Suggested:
-                        result.Add(BusinessLayer.BookingSheets.Definition.BookingSheetType.SuggestedDefinition);
+                        result.Add(BusinessLayer.BookingSheets.Definition.BookingSheetType.Suggested);
                         break;
                     default:
                         // Any value other than Official or Suggested throws ArgumentException
@@ -753,15 +753,15 @@ namespace Ixritec.ApplicationLayer.Statistics
                         break;
 
                     case ApprovalPaymentStatusForStatistics.WaitingForApproval:
-                        result.Add(BusinessLayer.Payments.ApprovalPaymentStatus.APaymentFrom);
-                        result.Add(BusinessLayer.Payments.ApprovalPaymentStatus.Created);
+                        result.Add(BusinessLayer.Payments.ApprovalPaymentStatus.NotDetermined);
+                        result.Add(BusinessLayer.Payments.ApprovalPaymentStatus.NotApplicable);
                         result.Add(BusinessLayer.Payments.ApprovalPaymentStatus.WaitingForApproval);
                         break;
 
                     case ApprovalPaymentStatusForStatistics.Created:
-                        result.Add(BusinessLayer.Payments.ApprovalPaymentStatus.Created);
-                        result.Add(BusinessLayer.Payments.ApprovalPaymentStatus.PaidWithoutCashInfluence);
-                        result.Add(BusinessLayer.Payments.ApprovalPaymentStatus.APaymentFrom);
+                        result.Add(BusinessLayer.Payments.ApprovalPaymentStatus.NotApplicable);
+                        result.Add(BusinessLayer.Payments.ApprovalPaymentStatus.NoStatus);
+                        result.Add(BusinessLayer.Payments.ApprovalPaymentStatus.NotDetermined);
                         break;
 
                     default:
@@ -865,8 +865,8 @@ namespace Ixritec.ApplicationLayer.Statistics
                     filteredPayment = CreateFilteredPayment(approvalPaymentStatuses, payment);
                 }
                 else if ((payment.ApprovalStatus == BusinessLayer.Payments.ApprovalPaymentStatus.Approved ||
-                    payment.ApprovalStatus == BusinessLayer.Payments.ApprovalPaymentStatus.PaidWithoutCashInfluence) &&
-                    payment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Cash || payment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Electronic)
+                    payment.ApprovalStatus == BusinessLayer.Payments.ApprovalPaymentStatus.NoStatus) &&
+                    payment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.NonCheck || payment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Check)
                 {
                     filteredPayment = HistoricalPayment.Create(payment, new Customer(payment.Customer));
                 }
@@ -898,9 +898,9 @@ namespace Ixritec.ApplicationLayer.Statistics
             // first case - Created status filter 
             if (approvalPaymentStatuses.Count == 1 && approvalPaymentStatuses[0] == ApprovalPaymentStatusForStatistics.Created)
             {
-                if (historicalPayment.ApprovalStatus == BusinessLayer.Payments.ApprovalPaymentStatus.PaidWithoutCashInfluence &&
-                    historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Cash ||
-                    historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Electronic)
+                if (historicalPayment.ApprovalStatus == BusinessLayer.Payments.ApprovalPaymentStatus.NoStatus &&
+                    historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.NonCheck ||
+                    historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Check)
                 {
                     filteredPayment = HistoricalPayment.Create(historicalPayment, new Customer(historicalPayment.Customer));
                 }
@@ -908,7 +908,7 @@ namespace Ixritec.ApplicationLayer.Statistics
             //second case - WaitingForApproval status filter
             else if (approvalPaymentStatuses.Count == 1 && approvalPaymentStatuses[0] == ApprovalPaymentStatusForStatistics.WaitingForApproval)
             {
-                if (historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Cash)
+                if (historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.NonCheck)
                 {
                     filteredPayment = WaitingForApprovalPayment.Create(historicalPayment, new Customer(historicalPayment.Customer));
                 }
@@ -918,9 +918,9 @@ namespace Ixritec.ApplicationLayer.Statistics
                      approvalPaymentStatuses.Contains(ApprovalPaymentStatusForStatistics.Approved))
             {
                 if (historicalPayment.ApprovalStatus == BusinessLayer.Payments.ApprovalPaymentStatus.Approved ||
-                    (historicalPayment.ApprovalStatus == BusinessLayer.Payments.ApprovalPaymentStatus.PaidWithoutCashInfluence &&
-                     historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Cash ||
-                     historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Electronic))
+                    (historicalPayment.ApprovalStatus == BusinessLayer.Payments.ApprovalPaymentStatus.NoStatus &&
+                     historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.NonCheck ||
+                     historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Check))
                 {
                     filteredPayment = HistoricalPayment.Create(historicalPayment, new Customer(historicalPayment.Customer));
                 }
@@ -935,7 +935,7 @@ namespace Ixritec.ApplicationLayer.Statistics
                      approvalPaymentStatuses.Contains(ApprovalPaymentStatusForStatistics.WaitingForApproval))
             {
                 if (historicalPayment.ApprovalStatus == BusinessLayer.Payments.ApprovalPaymentStatus.Approved ||
-                    historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Electronic)
+                    historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Check)
                 {
                     filteredPayment = HistoricalPayment.Create(historicalPayment, new Customer(historicalPayment.Customer));
                 }
@@ -948,7 +948,7 @@ namespace Ixritec.ApplicationLayer.Statistics
             else if (approvalPaymentStatuses.Contains(ApprovalPaymentStatusForStatistics.Created) &&
                      approvalPaymentStatuses.Contains(ApprovalPaymentStatusForStatistics.WaitingForApproval))
             {
-                if (historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Electronic)
+                if (historicalPayment.PaymentMethod.Type == BusinessLayer.Payments.PaymentMethodTypes.Check)
                 {
                     filteredPayment = HistoricalPayment.Create(historicalPayment, new Customer(historicalPayment.Customer));
                 }
@@ -1042,8 +1042,8 @@ namespace Ixritec.ApplicationLayer.Statistics
                 switch (status)
                 {
                     case CompensationStatus.Created:
-                        approvalStatuses.Add(BusinessLayer.Documents.Compensations.Repository.CompensationApprovalStatus.Created);
-                        approvalStatuses.Add(BusinessLayer.Documents.Compensations.Repository.CompensationApprovalStatus.NonApproved);
+                        approvalStatuses.Add(BusinessLayer.Documents.Compensations.Repository.CompensationApprovalStatus.NotDetermined);
+                        approvalStatuses.Add(BusinessLayer.Documents.Compensations.Repository.CompensationApprovalStatus.Rejected);
                         break;
                     case CompensationStatus.WaitingForApproval:
                         approvalStatuses.Add(BusinessLayer.Documents.Compensations.Repository.CompensationApprovalStatus.WaitingForApproval);

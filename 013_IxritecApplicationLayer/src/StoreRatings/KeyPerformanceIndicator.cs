@@ -304,7 +304,7 @@ namespace Ixritec.ApplicationLayer.StoreRatings
         void FillProperties(BlKeyPerformanceIndicator keyPerformanceIndicator)
         {
             Description = keyPerformanceIndicator.Description;
-            AchievementType = keyPerformanceIndicator.AchievementType;
+            AchievementType = (AchievementType)keyPerformanceIndicator.AchievementType;
             TargetIsFullyAchieved = keyPerformanceIndicator.TargetIsFullyAchieved;
             Achievement = keyPerformanceIndicator.Achievement;
             ProductCategoryIsValid = keyPerformanceIndicator.ProductCategoryIsValid;
@@ -314,12 +314,12 @@ namespace Ixritec.ApplicationLayer.StoreRatings
             // the same TargetOperator, so callers cannot tell them apart.
             switch(keyPerformanceIndicator.TargetOperator)
             {
-                case BlTarget.LessOrEqual:
-                case BlTarget.Less:
+                case BlTarget.LessThanOrEqual:
+                case BlTarget.LessThan:
                     TargetOperator = TargetOperator.LessThan;
                     break;
-                case BlTarget.GreaterOrEqual:
-                case BlTarget.Greater:
+                case BlTarget.GreaterThanOrEqual:
+                case BlTarget.GreaterThan:
                     TargetOperator = TargetOperator.GreaterThan;
                     // Any other business operator leaves TargetOperator at its default enum value.
                     break;
@@ -338,36 +338,36 @@ namespace Ixritec.ApplicationLayer.StoreRatings
             {
                 switch (blException.ExceptionDataType)
                 {
-                    case BlKpiExceptionDataType.KpiProductException:
+                    case BlKpiExceptionDataType.ProductExceptionData:
                         // The three built-in exception kinds read BuiltInType.Value, which throws
                         // InvalidOperationException if this indicator is Custom or any other
                         // unmapped type.
                         kpiException = new KpiProductException((BlKpiProductException)blException, _storeRatingRepository, BuiltInType.Value, productCategory);
                         break;
-                    case BlKpiExceptionDataType.KpiProductWithValueException:
+                    case BlKpiExceptionDataType.ProductWithValueExceptionData:
                         kpiException = new KpiProductWithValueException((BlKpiProductWithValueException)blException, _storeRatingRepository, BuiltInType.Value, productCategory);
                         break;
-                    case BlKpiExceptionDataType.KpiLocationsException:
+                    case BlKpiExceptionDataType.LocationExceptionData:
                         kpiException = new KpiLocationsException((BlKpiLocationsException)blException, _storeRatingRepository, BuiltInType.Value, productCategory);
                         break;
                     // Custom exception kinds take no built-in type, so they work for every
                     // indicator.
-                    case BlKpiExceptionDataType.CustomKpiProductException:
+                    case BlKpiExceptionDataType.CustomProductExceptionData:
                         kpiException = new CustomKpiProductException((BlCustomKpiProductException)blException, _storeRatingRepository, productCategory);
                         break;
-                    case BlKpiExceptionDataType.CustomKpiLocationException:
+                    case BlKpiExceptionDataType.CustomLocationExceptionData:
                         kpiException = new CustomKpiLocationException((BlCustomKpiLocationException)blException, _storeRatingRepository, productCategory);
                         break;
-                    case BlKpiExceptionDataType.CustomKpiOtherException:
+                    case BlKpiExceptionDataType.CustomOtherExceptionData:
                         kpiException = new CustomKpiOtherException((BlCustomKpiOtherException)blException, _storeRatingRepository, productCategory);
                         break;
-                    case BlKpiExceptionDataType.CustomKpiProductWithValueException:
+                    case BlKpiExceptionDataType.CustomProductWithValueExceptionData:
                         kpiException = new CustomKpiProductWithValueException((BlCustomKpiProductWithValueException)blException, _storeRatingRepository, productCategory);
                         break;
-                    case BlKpiExceptionDataType.CustomKpiGenInfoException:
+                    case BlKpiExceptionDataType.CustomGenInfoExceptionData:
                         kpiException = new CustomKpiGenInfoException((BlCustomKpiGenInfoException)blException, _storeRatingRepository, productCategory);
                         break;
-                    case BlKpiExceptionDataType.CustomKpiGenInfoWithValueException:
+                    case BlKpiExceptionDataType.CustomGenInfoWithValueExceptionData:
                         kpiException = new CustomKpiGenInfoWithValueException((BlCustomKpiGenInfoWithValueException)blException, _storeRatingRepository, productCategory);
                         break;
                     default:

@@ -24,10 +24,10 @@ namespace Ixritec.ApplicationLayer.StoreRatings
         private readonly CustomerSTData _customerSTData;
         private readonly Customer _customer;
         private readonly StoreRatingFormater _storeRatingFormater;
-        private readonly StoreRating _storeRatingBl;
-        private System.Collections.Generic.List<StoreRating> _storeRatings;
+        private readonly BusinessLayer.StoreRatings.StoreRating _storeRatingBl;
+        private System.Collections.Generic.List<BusinessLayer.StoreRatings.StoreRating> _storeRatings;
 
-        internal StoreRatingRepository(StoreRating storeRatingBl, CustomerSTData customerSTData, Customer customer, StoreRatingFormater storeRatingFormater)
+        internal StoreRatingRepository(BusinessLayer.StoreRatings.StoreRating storeRatingBl, CustomerSTData customerSTData, Customer customer, StoreRatingFormater storeRatingFormater)
         {
             _customerSTData = customerSTData;
             _customer = customer;
@@ -277,7 +277,7 @@ namespace Ixritec.ApplicationLayer.StoreRatings
         {
             if (_storeRatings == null)
             {
-                _storeRatings = new List<StoreRating>();
+                _storeRatings = new List<BusinessLayer.StoreRatings.StoreRating>();
 
                 var storeRatingCollection = _customerSTData.GetStoreRatings(ApplicationSessionContext.Instance.CurrentUser.BlUser, _storeRatingFormater);
                 storeRatingCollection.LoadItems();
@@ -294,9 +294,9 @@ namespace Ixritec.ApplicationLayer.StoreRatings
         /// set, the walk stops once an indicator is found. Without it, every rating that contains
         /// the indicator is listed.
         /// </summary>
-        private List<Tuple<BusinessLayer.StoreRatings.KeyPerformanceIndicator, StoreRating>> GetHistoricalKeyPerformanceIndicators(KeyPerformanceIndicator keyPerformanceIndicator, bool onlyFirst)
+        private List<Tuple<BusinessLayer.StoreRatings.KeyPerformanceIndicator, BusinessLayer.StoreRatings.StoreRating>> GetHistoricalKeyPerformanceIndicators(KeyPerformanceIndicator keyPerformanceIndicator, bool onlyFirst)
         {
-            var result = new List<Tuple<BusinessLayer.StoreRatings.KeyPerformanceIndicator, StoreRating>>();
+            var result = new List<Tuple<BusinessLayer.StoreRatings.KeyPerformanceIndicator, BusinessLayer.StoreRatings.StoreRating>>();
             BusinessLayer.StoreRatings.KeyPerformanceIndicator historicalKeyPerformanceIndicator = null;
 
             // The found indicator is not reset between ratings. After the first match, later
@@ -334,7 +334,7 @@ namespace Ixritec.ApplicationLayer.StoreRatings
 
                 if (historicalKeyPerformanceIndicator != null)
                 {
-                    result.Add(new Tuple<BusinessLayer.StoreRatings.KeyPerformanceIndicator, StoreRating>(historicalKeyPerformanceIndicator, storeRating));
+                    result.Add(new Tuple<BusinessLayer.StoreRatings.KeyPerformanceIndicator, BusinessLayer.StoreRatings.StoreRating>(historicalKeyPerformanceIndicator, storeRating));
                 }
             }
 

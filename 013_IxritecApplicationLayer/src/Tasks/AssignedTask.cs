@@ -37,25 +37,25 @@ namespace Ixritec.ApplicationLayer.Tasks
                 TaskIntType type = TaskIntType.Unlinked;
                 switch (_task.Command)
                 {
-                    case TaskCommand.ShowBookingSheet:
+                    case TaskCommand.BookingSheet:
                         type = TaskIntType.LinkedToBookingSheet;
                         break;
 
-                    case TaskCommand.ShowForm:
+                    case TaskCommand.FormAnswer:
                         type = TaskIntType.LinkedToForm;
                         break;
 
-                    case TaskCommand.ShowMonitoring:
+                    case TaskCommand.MonitoringAnswer:
                         type = TaskIntType.LinkedToMonitoring;
                         break;
 
-                    case TaskCommand.ShowPosAudit:
+                    case TaskCommand.FullPosAudit:
                     // The POS audit and the audit generator both count as a POS audit link.
-                    case TaskCommand.ShowPosAuditGenerator:
+                    case TaskCommand.PartialPosAudit:
                         type = TaskIntType.LinkedToPosAudit;
                         break;
 
-                    case TaskCommand.ShowDescription:
+                    case TaskCommand.Empty:
                         type = TaskIntType.Unlinked;
                         break;
                 }

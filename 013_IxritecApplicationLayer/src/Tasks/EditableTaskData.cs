@@ -7,6 +7,7 @@ using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Customers;
+using Ixritec.ApplicationLayer.Groups;
 using Ixritec.ApplicationLayer.SalesTeams;
 using Ixritec.ApplicationLayer.Tasks.Data;
 using Ixritec.BusinessLayer.Forms;

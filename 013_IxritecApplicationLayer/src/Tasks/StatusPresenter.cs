@@ -45,7 +45,7 @@ namespace Ixritec.ApplicationLayer.Tasks
             {
                 // Cannot miss a key unless a log holds a Status value that is not a defined enum
                 // member, which throws KeyNotFoundException.
-                groups[tl.Status]++;
+                groups[(TaskStatus)tl.Status]++;
             }
 
             foreach (KeyValuePair<TaskStatus, int> kvp in groups)
@@ -72,7 +72,7 @@ namespace Ixritec.ApplicationLayer.Tasks
                     // equality rather than reference identity.
                     foreach (TaskLog tl in taskLogs.Where(x => users.Contains(new User(x.User))))
                     {
-                        result.Add(new UserTaskStatus(_assignedTaskToEveryone, new User(tl.User), tl.Status, tl));
+                        result.Add(new UserTaskStatus(_assignedTaskToEveryone, new User(tl.User), (TaskStatus)tl.Status, tl));
                     }
 
                 }
@@ -80,7 +80,7 @@ namespace Ixritec.ApplicationLayer.Tasks
                 {
                     foreach (TaskLog tl in taskLogs)
                     {
-                        result.Add(new UserTaskStatus(_assignedTaskToEveryone, new User(tl.User), tl.Status, tl));
+                        result.Add(new UserTaskStatus(_assignedTaskToEveryone, new User(tl.User), (TaskStatus)tl.Status, tl));
                     }
                 }
             });

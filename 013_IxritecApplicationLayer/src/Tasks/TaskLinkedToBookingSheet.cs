@@ -193,7 +193,7 @@ namespace Ixritec.ApplicationLayer.Tasks
 
         public override TaskStatus GetStatus()
         {
-            return this._editableTaskLog.Status;
+            return (TaskStatus)this._editableTaskLog.Status;
         }
 
         /// <summary>
@@ -245,7 +245,7 @@ namespace Ixritec.ApplicationLayer.Tasks
         private async void HandleTaskOnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var taskLog = (EditableTaskLog)sender;
-            this.RaiseStatusChangedEvent(new TaskStatusChangetEventArgs(taskLog.Status));
+            this.RaiseStatusChangedEvent(new TaskStatusChangetEventArgs((TaskStatus)taskLog.Status));
             if (this._saveFunc != null)
             {
                 await this._saveFunc.Invoke(this, false);

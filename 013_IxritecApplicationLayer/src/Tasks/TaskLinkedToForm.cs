@@ -108,7 +108,7 @@ namespace Ixritec.ApplicationLayer.Tasks
 
         public override TaskStatus GetStatus()
         {
-            return this._editableTaskLog.Status;
+            return (TaskStatus)this._editableTaskLog.Status;
         }
 
         private void RaiseFillFormNeeded(EditableFormAnswer editableFormAnswer)
@@ -134,7 +134,7 @@ namespace Ixritec.ApplicationLayer.Tasks
         private async void HandleTaskOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {
             EditableTaskLog taskLog = (EditableTaskLog)sender;
-            this.RaiseStatusChangedEvent(new TaskStatusChangetEventArgs(taskLog.Status));
+            this.RaiseStatusChangedEvent(new TaskStatusChangetEventArgs((TaskStatus)taskLog.Status));
             if (this._saveFunc != null)
             {
                 await this._saveFunc.Invoke(this, false);

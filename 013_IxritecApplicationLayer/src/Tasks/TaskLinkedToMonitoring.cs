@@ -200,7 +200,7 @@ namespace Ixritec.ApplicationLayer.Tasks
 
         public override TaskStatus GetStatus()
         {
-            return ((TaskLog)_editableTaskLog).Status;
+            return (TaskStatus)((TaskLog)_editableTaskLog).Status;
         }
 
         public override async System.Threading.Tasks.Task<bool> GetIsEnabledAsync()
@@ -272,7 +272,7 @@ namespace Ixritec.ApplicationLayer.Tasks
         {
             var editableTaskLog = (EditableTaskLog)sender;
 
-            RaiseStatusChangedEvent(new TaskStatusChangetEventArgs(((TaskLog)editableTaskLog).Status));
+            RaiseStatusChangedEvent(new TaskStatusChangetEventArgs((TaskStatus)((TaskLog)editableTaskLog).Status));
 
             if (_saveFunc != null)
             {

@@ -68,7 +68,7 @@ namespace Ixritec.ApplicationLayer.Tasks
 
         public override TaskStatus GetStatus()
         {
-            return ((TaskLog)_editableTaskLog).Status;
+            return (TaskStatus)((TaskLog)_editableTaskLog).Status;
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace Ixritec.ApplicationLayer.Tasks
         {
             var editableTaskLog = (EditableTaskLog)sender;
 
-            RaiseStatusChangedEvent(new TaskStatusChangetEventArgs(((TaskLog)editableTaskLog).Status));
+            RaiseStatusChangedEvent(new TaskStatusChangetEventArgs((TaskStatus)((TaskLog)editableTaskLog).Status));
 
             if (_saveFunc != null)
             {

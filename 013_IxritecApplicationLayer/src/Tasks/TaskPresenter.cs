@@ -15,6 +15,7 @@ using Ixritec.ApplicationLayer.Tasks.Data;
 using Ixritec.BusinessLayer.Infrastructure.Database.PrimaryKeys;
 using Ixritec.BusinessLayer.Tasks;
 using BaseTask = Ixritec.BusinessLayer.Tasks.Task;
+using UserGroupAssignmentType = Ixritec.BusinessLayer.Tasks.UserGroupAssignmentType;
 
 namespace Ixritec.ApplicationLayer.Tasks
 {
@@ -188,7 +189,7 @@ namespace Ixritec.ApplicationLayer.Tasks
         /// builder, which changes that builder as well.
         /// </summary>
         [SchedulerInvocationRequired]
-        internal CollectionPresenter<ExecutionTask> GetExecutionTasks(TaskCollectionFilterBuilder filterBuilder, bool raiseChangedEvents = false, params TaskSorting[] sortings)
+        internal CollectionPresenter<ExecutionTask> GetExecutionTasks(TaskCollectionFilterBuilder filterBuilder, bool raiseChangedEvents = false, params BusinessLayer.Tasks.TaskSorting[] sortings)
         {
             filterBuilder.FilterOnlyWithEditableTaskLog();
 
@@ -212,7 +213,7 @@ namespace Ixritec.ApplicationLayer.Tasks
 
             // Sorted by task id and then user group, so the entries for one task stay next to each
             // other.
-            TaskCollection.LoadItems(filterBuilder, TaskSorting.TaskId, TaskSorting.UserGroup);
+            TaskCollection.LoadItems(filterBuilder, BusinessLayer.Tasks.TaskSorting.TaskId, BusinessLayer.Tasks.TaskSorting.UserGroup);
             var list = new List<AssignedTask>();
             foreach (var task in TaskCollection)
             {

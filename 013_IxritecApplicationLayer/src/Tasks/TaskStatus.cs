@@ -8,6 +8,10 @@ namespace Ixritec.ApplicationLayer.Tasks
         NotStarted = 0,
         InProgress = 10,
         Completed = 20,
-        Rejected = 40
+        Rejected = 40,
+        /// <summary>
+        /// Reported for an assigned task while nobody has changed its status yet.
+        /// </summary>
+        Waiting = 30
     }
 }

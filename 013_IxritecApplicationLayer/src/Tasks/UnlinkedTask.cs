@@ -84,7 +84,7 @@ namespace Ixritec.ApplicationLayer.Tasks
 
         public override TaskStatus GetStatus()
         {
-            return EditableTaskLog.Status;
+            return (TaskStatus)EditableTaskLog.Status;
         }
     }
 }

@@ -43,6 +43,7 @@ using FormDefinition = Ixritec.ApplicationLayer.Forms.FormDefinition;
 using GlobalDistributionList = Ixritec.ApplicationLayer.Messages.GlobalDistributionList;
 using SalesTeam = Ixritec.ApplicationLayer.SalesTeams.SalesTeam;
 using Target = Ixritec.ApplicationLayer.Targets.Target;
+using Task = System.Threading.Tasks.Task;
 
 namespace Ixritec.ApplicationLayer.Users
 {
@@ -106,7 +107,7 @@ namespace Ixritec.ApplicationLayer.Users
         public PersonalDistributionListPresenter PersonalDistributionListPresenter =>
             new PersonalDistributionListPresenter(() => _user.DistributionLists);
         public TaskPresenter TaskPresenter => 
-            new TaskPresenter(() => _user.Tasks);
+            new TaskPresenter(() => _user.Tasks, null, null);
 
         public AbsencesPresenter AbsencePresenter => 
             new AbsencesPresenter(() => _user.Absences);
@@ -704,7 +705,7 @@ namespace Ixritec.ApplicationLayer.Users
 
                 var filterBuilder = new CustomerCollectionFilterBuilder();
                 var sortingBuilder = new CustomerSortingBuilder();
-                sortingBuilder.AddSortingByName();
+                sortingBuilder.AddSortingByName(BusinessLayer.Infrastructure.SortingDirection.Ascending);
                 customerBlCollection.LoadItems(filterBuilder, sortingBuilder);
                 foreach (var customer in customerBlCollection)
                 {

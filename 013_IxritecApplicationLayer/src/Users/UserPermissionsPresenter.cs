@@ -630,7 +630,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermissionCollection permissions = securityRole.ModulePermissions;
                         permissions.LoadItems();
 
-                        ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Monitoring);
+                        ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.Monitorings);
                         if (value != null)
                         {
                             hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
@@ -784,7 +784,7 @@ namespace Ixritec.ApplicationLayer.Users
         }
 
         /// <summary>
-        /// This module check uses ModulePermissionId.POSMaterial. It is independent of the delivery
+        /// This module check uses ModulePermissionId.PosMaterials. It is independent of the delivery
         /// and pickup movement settings, which come from configuration.
         /// </summary>
         public async Task<bool> HasPermissionToViewPosMaterialsAsync()
@@ -805,7 +805,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermissionCollection permissions = securityRole.ModulePermissions;
                         permissions.LoadItems();
 
-                        ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.POSMaterial);
+                        ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.PosMaterials);
                         if (value != null)
                         {
                             hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;
@@ -1262,7 +1262,7 @@ namespace Ixritec.ApplicationLayer.Users
                         ModulePermissionCollection permissions = securityRole.ModulePermissions;
                         permissions.LoadItems();
 
-                        ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.ServiceRequests);
+                        ModulePermission value = permissions.FirstOrDefault(x => x.Id == ModulePermissionId.ServiceRequest);
                         if (value != null)
                         {
                             hasPermission = value.AccessLevel == ModulePermissionAccessLevel.Allow;

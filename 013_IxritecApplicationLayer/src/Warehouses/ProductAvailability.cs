@@ -101,7 +101,7 @@ namespace Ixritec.ApplicationLayer.Warehouses
             {
                 _product = productAvailability.Product == null ? null : new Product(productAvailability.Product),
                 _productPackage = productPackage,
-                _warehouse = Warehouse.Create(warehouse),
+                _warehouse = Warehouse.Create(warehouse, null),
 
             };
 

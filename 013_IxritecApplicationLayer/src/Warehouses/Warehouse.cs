@@ -43,7 +43,7 @@ namespace Ixritec.ApplicationLayer.Warehouses
 
         public string Name { get { return _warehouse.Name; } }
 
-        public WarehouseType Type { get { return _warehouse.Type; } }
+        public WarehouseType Type { get { return (Ixritec.ApplicationLayer.Warehouses.WarehouseType)_warehouse.Type; } }
 
         internal LoadProductsPresenter LoadProductsPresenter { get; private set; }
 

@@ -131,7 +131,7 @@ namespace Ixritec.ApplicationLayer.WorkingDay
 					await ApplicationSessionContext.Instance.SetCurrentTripAsync(new Trip(blTrip));
 					await HiddenTripItemStorage.Instance.DeleteAllHiddenActivitiesAsync();
 
-					await GamificationManager.Instance.RecalculateObjectAsync(GameObjectType.Trip);
+					await GamificationManager.Instance.RecalculateObjectAsync(GameObjectType.Trip, null);
 				}
 			}
 			
@@ -171,7 +171,7 @@ namespace Ixritec.ApplicationLayer.WorkingDay
 				await HiddenTripItemStorage.Instance.DeleteAllHiddenActivitiesAsync();
 			}
 
-			await GamificationManager.Instance.RecalculateObjectAsync(GameObjectType.Trip);
+			await GamificationManager.Instance.RecalculateObjectAsync(GameObjectType.Trip, null);
 
 			await StartBackgroundSyncIfNeed(isEndDay: true);
 
@@ -301,6 +301,20 @@ namespace Ixritec.ApplicationLayer.WorkingDay
 				trip = tripCollection.AddTrip();
 			});
 			return trip;
+		}
+
+		/// <summary>
+		/// Runs inside the scheduled block that ends the trip: every customer visit left unrealized
+		/// has its objectives resolved and is stored as cancelled.
+		/// </summary>
+		private void CancelNotRealizedActivities(System.Collections.Generic.IEnumerable<Activities.Activity> notRealizedActivities)
+		{
+			foreach (var notRealizedActivity in notRealizedActivities.OfType<Activities.CustomerActivity>())
+			{
+				ResolveActivityCancelationProblems(notRealizedActivity);
+				notRealizedActivity.CustomerActivityBl.Status = BusinessLayer.Activities.ActivityStatus.Cancelled;
+				notRealizedActivity.CustomerActivityBl.Save(ApplicationSessionContext.Instance.CurrentUser.BlUser);
+			}
 		}
 
 		/// <summary>

@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading.Tasks;
 using MetadataExtractor;
 using DalleZo.Core.Implementations.Logging;
-using DalleZo.Core.Interfaces.Logging;
 using Ixritec.ApplicationLayer.Infrastructure;
 
 namespace Ixritec.ApplicationLayer.Android.Android

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using Android.Util;
 using Java.IO;
-using Java.Util.Concurrent;
 using Microsoft.AspNet.SignalR.Client.Http;
 
 using Javax.Net.Ssl;
@@ -93,7 +92,7 @@ namespace Ixritec.ApplicationLayer.Android.PushNotifications
             {
                 if (!_restrictedHeadersSet.Keys.Contains(header.Key))
                 {
-                    _connection.HeaderFields.Add(header.Key, new List<string> { header.Value });
+                    _connection.SetRequestProperty(header.Key, header.Value);
                 }
                 else
                 {

@@ -7,6 +7,7 @@ namespace Ixritec.BusinessLayer.Activities
         Opened = 3,
         InProgress = 4,
         Cancelled = 5,
-        Closed = 6
+        Closed = 6,
+        Paused = 7,
     }
 }

@@ -4,6 +4,7 @@ namespace Ixritec.BusinessLayer.Activities
     {
         No = 0,
         Manual = 1,
-        Auto = 2
+        Auto = 2,
+        Off = No,
     }
 }

@@ -12,6 +12,10 @@ namespace Ixritec.BusinessLayer.Forms
         FormDefinitionActivityMandatoryAscending,
         FormDefinitionDayMandatoryDescending,
         FormDefinitionDayMandatoryAscending,
-        FormDefinitionCustomerGroupAscending
+        FormDefinitionCustomerGroupAscending,
+        Name = FormDefinitionNameAscending,
+        FormName = FormDefinitionNameAscending,
+        Priority = 7,
+        FormInternalId = 8,
     }
 }

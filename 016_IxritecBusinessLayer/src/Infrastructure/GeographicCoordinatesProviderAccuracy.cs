@@ -12,6 +12,8 @@ namespace Ixritec.BusinessLayer.Infrastructure
         /// <summary>
         /// Improved accuracy. Also increase the battery usage and signal lost in buildings
         /// </summary>
-        High = 1
+        High = 1,
+        HighAccuracy = High,
+        LowAccuracy = Default,
     }
 }

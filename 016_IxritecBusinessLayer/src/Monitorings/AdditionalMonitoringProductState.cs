@@ -6,6 +6,7 @@ namespace Ixritec.BusinessLayer.Monitorings
     public enum AdditionalMonitoringProductState
     {
         NotAdded,
-        Added
+        Added,
+        Extension = Added,
     }
 }

@@ -7,6 +7,7 @@ namespace Ixritec.BusinessLayer.Monitorings
     {
         NotMarked,
         Pending,
-        Completed
+        Completed,
+        FinishedByDigitalMerchandising = Completed,
     }
 }

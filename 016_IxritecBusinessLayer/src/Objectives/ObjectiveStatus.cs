@@ -7,6 +7,9 @@ namespace Ixritec.BusinessLayer.Objectives
     {
         NotStarted = 0,
         InProgress = 10,
-        Completed = 20
+        Completed = 20,
+        Independent = 30,
+        Optional = 40,
+        MandatonyFulfilled = 50,
     }
 }

@@ -8,6 +8,8 @@ namespace Ixritec.BusinessLayer.Targets
         TargetGroupNameAscending,
         TargetGroupNameDescending,
         TargetSubjectAscending,
-        TargetSubjectDescending
+        TargetSubjectDescending,
+        CreatedOn,
+        DefinitionOrder,
     }
 }

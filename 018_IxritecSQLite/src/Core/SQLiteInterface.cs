@@ -26,6 +26,8 @@ namespace Ixritec.SQLite.Core
 		{
 			sqlite3 handle;
 			var r = raw.sqlite3_open_v2(filename, out handle, flags, null);
+			// Android's SQLite reads double-quoted string literals as strings; the app's SQL relies on it.
+			raw.sqlite3_db_config(handle, 1013 /* SQLITE_DBCONFIG_DQS_DML */, 1, out _);
 			db = handle.DangerousGetHandle();
 			Databases[db] = handle;
 			return (SQLiteMessage)r;

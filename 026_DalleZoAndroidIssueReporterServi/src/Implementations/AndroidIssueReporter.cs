@@ -8,7 +8,6 @@ using DalleZo.AndroidServices.Core;
 using DalleZo.Core.Implementations.Android.IO;
 using DalleZo.Core.Implementations.Android.NetworkCommunication;
 using DalleZo.Core.Implementations.Logging;
-using DalleZo.Core.Implementations.OperatingSystem;
 using DalleZo.Core.Implementations.Xml;
 using DalleZo.Core.Interfaces.IO;
 using DalleZo.Core.Interfaces.NetworkCommunication;

@@ -14,7 +14,7 @@ namespace DalleZo.IssueReporter.Core.StorageConfigurationReading
 		{
 			get
 			{
-				return StorageType.AmazonS3;
+				return StorageType.Amazon;
 			}
 		}
 

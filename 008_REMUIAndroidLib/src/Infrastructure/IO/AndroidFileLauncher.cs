@@ -5,7 +5,6 @@ using Android.Net;
 using Android.OS;
 using AndroidX.Core.Content;
 using Java.IO;
-using REMUI.Common.Diagnostics;
 using REMUI.Common.Infrastructure.Web.IO;
 using System;
 using System.Collections.Generic;

@@ -11,6 +11,8 @@ using Ixritec.BusinessLayer.Users;
 
 namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
 {
+    using ActivityPriority = Ixritec.BusinessLayer.Activities.ActivityPriority;
+    using RelatedEntity = Ixritec.BusinessLayer.Activities.RelatedEntity;
     /// <summary>
     /// A visit planned by the calendar planning service. It keeps raw ids read from the XML and
     /// resolves the customer, user and code-list items from them only when first asked. The two
@@ -157,7 +159,7 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
 
         /// <summary>
         /// Creates a new visit for a customer and subordinate. The customer and subordinate must
-        /// not be null. The status starts as Active in both Status and OriginalStatus, and the
+        /// not be null. The status starts as Scheduled in both Status and OriginalStatus, and the
         /// priority starts as High. ActivityInternalId and Id stay null.
         /// </summary>
         internal CustomerActivityFromService(DateTime start, DateTime end, Ixritec.ApplicationLayer.Customers.Customer customer, ActivitySubordinateSource subordinate, Ixritec.ApplicationLayer.Codelists.CodelistItem defaultType)
@@ -171,7 +173,7 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
             _userInternalId = subordinate.UserInternalId;
             // A null default type leaves the type and its key unset.
             Type = defaultType == null ? null : defaultType.BlCodelistItem;
-            Status = OriginalStatus = Ixritec.BusinessLayer.Activities.ActivityStatus.Active;
+            Status = OriginalStatus = Ixritec.BusinessLayer.Activities.ActivityStatus.Scheduled;
             Priority = ActivityPriority.High;
         }
 
@@ -201,15 +203,15 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
             Purpose = editableActivityData.Purpose == null ? null : editableActivityData.Purpose.BlCodelistItem;
             NoOrderReason = editableActivityData.NoOrderReason == null ? null : editableActivityData.NoOrderReason.BlCodelistItem;
             NoVisitReason = editableActivityData.NoVisitReason == null ? null : editableActivityData.NoVisitReason.BlCodelistItem;
-            // An edited visit is always reset to Active, whatever status it had before.
-            OriginalStatus = Status = Ixritec.BusinessLayer.Activities.ActivityStatus.Active;
+            // An edited visit is always reset to Scheduled, whatever status it had before.
+            OriginalStatus = Status = Ixritec.BusinessLayer.Activities.ActivityStatus.Scheduled;
             IntegerField = editableActivityData.IntegerField;
             TextField = editableActivityData.TextField;
             DecimalField = editableActivityData.DecimalField;
             Id = customerActivity.CustomerActivityWrapper.Id;
             Note = editableActivityData.Note;
             Description = editableActivityData.Description;
-            Priority = editableActivityData.Priority;
+            Priority = (ActivityPriority)editableActivityData.Priority;
         }
 
         /// <summary>
@@ -239,7 +241,7 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
 
         public bool IsFromLocalDatabase => false;
 
-        public RelatedEntity RelatedEntity => RelatedEntity.Unknown;
+        public RelatedEntity RelatedEntity => RelatedEntity.Customer;
 
         /// <summary>
         /// Wraps the visit's user as a subordinate source on first read. The result is cached, so
@@ -1029,7 +1031,7 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
             Description = editableActivityData.Description;
             Start = editableActivityData.Start;
             End = editableActivityData.End;
-            Priority = editableActivityData.Priority;
+            Priority = (ActivityPriority)editableActivityData.Priority;
 
             NoOrderReason = editableActivityData.NoOrderReason == null ? null : editableActivityData.NoOrderReason.BlCodelistItem;
             _noOrderReasonKey = editableActivityData.NoOrderReason == null ? (int?)null : editableActivityData.NoOrderReason.CodelistItemInternalId;

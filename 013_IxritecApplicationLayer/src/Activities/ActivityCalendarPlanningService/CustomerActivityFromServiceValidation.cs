@@ -5,6 +5,7 @@ using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Infrastructure;
 
 namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService {
+	using ActivityStatus = Ixritec.BusinessLayer.Activities.ActivityStatus;
 	internal class CustomerActivityFromServiceValidation : ExternalActivitySupport.ICustomerActivityValidation {
 		#region Properties
 
@@ -26,15 +27,15 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService {
 			CustomerActivityFromService customerActivityFromService = (CustomerActivityFromService)activity;
 
 			// A move from Planned to InProgress is always allowed, so no check applies to it.
-			if (status != ActivityStatus.InProgress || customerActivityFromService.OriginalStatus != ActivityStatus.Planned) {
+			if (status != ActivityStatus.InProgress || customerActivityFromService.OriginalStatus != BusinessLayer.Activities.ActivityStatus.Scheduled) {
 				// Postponing a Planned or InProgress visit is allowed, but may need a no-visit
 				// reason when the caller asks for that check.
-				if (status == ActivityStatus.Postponed && (customerActivityFromService.OriginalStatus == ActivityStatus.InProgress || customerActivityFromService.OriginalStatus == ActivityStatus.Planned)) {
+				if (status == BusinessLayer.Activities.ActivityStatus.Cancelled && (customerActivityFromService.OriginalStatus == ActivityStatus.InProgress || customerActivityFromService.OriginalStatus == BusinessLayer.Activities.ActivityStatus.Scheduled)) {
 					if (shouldCheckNoVisitReason && activity.NoVisitReason == null) {
-						failedValidationResults.Add(new CustomerActivityValidationResult(ValidationResultType.Error, CustomerActivityValidationFailure.NoVisitReasonRequired));
+						failedValidationResults.Add(new CustomerActivityValidationResult(ValidationResultType.Error, CustomerActivityValidationFailure.NoVisitReasonNotFilled));
 					}
 				} else if (status != customerActivityFromService.OriginalStatus && activity.ActivityInternalId.HasValue) {
-					failedValidationResults.Add(new CustomerActivityValidationResult(ValidationResultType.Error, CustomerActivityValidationFailure.StatusCannotBeChanged));
+					failedValidationResults.Add(new CustomerActivityValidationResult(ValidationResultType.Error, CustomerActivityValidationFailure.WrongActivityStatusOperation));
 				}
 			}
 

@@ -123,10 +123,10 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService {
 		}
 
 		/// <summary>
-		/// Builds a new appointment owned by the current session user, always starting as Planned.
+		/// Builds a new appointment owned by the current session user, always starting as Scheduled.
 		/// </summary>
 		internal NonCustomerActivityFromService(int? activityInternalId, DateTime startActivity, DateTime endActivity, string description, CodelistItem activityType, IEnumerable<User> attendees, ActivitySubordinateSource subordinate) {
-			this.Status = BlActivityStatus.Planned;
+			this.Status = BlActivityStatus.Scheduled;
 
 			this.ActivityInternalId = activityInternalId;
 
@@ -192,7 +192,7 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService {
 				return this._organizedBy;
 			}
 		}
-		public BlRelatedEntity RelatedEntity => BlRelatedEntity.NonCustomer;
+		public BlRelatedEntity RelatedEntity => BlRelatedEntity.None;
 		public IActivitySource Source => _subordinate;
 		public ActivitySourceType SourceType => ActivitySourceType.Subordinate;
 		public DateTime StartOfInProgressActivity => throw new NotSupportedException();

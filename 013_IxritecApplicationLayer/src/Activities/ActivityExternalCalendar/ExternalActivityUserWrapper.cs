@@ -31,6 +31,8 @@ using Ixritec.BusinessLayer.Tasks;
 
 namespace Ixritec.ApplicationLayer.Activities.ActivityExternalCalendar
 {
+    using Task = System.Threading.Tasks.Task;
+    using CustomerActivity = Ixritec.BusinessLayer.Activities.CustomerActivity;
     /// <summary>
     /// IUser view of an external calendar attendee. Only Email and FirstName carry data; other
     /// members throw NotSupportedException, so callers should check IsFromLocalDatabase first.

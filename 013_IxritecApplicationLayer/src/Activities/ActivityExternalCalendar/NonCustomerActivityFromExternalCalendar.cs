@@ -6,6 +6,10 @@ using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Users;
 namespace Ixritec.ApplicationLayer.Activities.ActivityExternalCalendar
 {
+    using NonCustomerActivity = Ixritec.BusinessLayer.Activities.NonCustomerActivity;
+    using ActivityStatus = Ixritec.BusinessLayer.Activities.ActivityStatus;
+    using ActivityPriority = Ixritec.BusinessLayer.Activities.ActivityPriority;
+    using RelatedEntity = Ixritec.BusinessLayer.Activities.RelatedEntity;
     /// <summary>
     /// Wraps an external calendar appointment as a read-only non-customer activity. Members with no
     /// external counterpart throw NotSupportedException, and every setter and mutating method
@@ -55,10 +59,10 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityExternalCalendar
             }
         }
         /// <summary>
-        /// The related entity is fixed at SalesFunnelLead for every wrapped appointment, whatever
+        /// The related entity is fixed at None for every wrapped appointment, whatever
         /// the source.
         /// </summary>
-        public RelatedEntity RelatedEntity => RelatedEntity.SalesFunnelLead;
+        public RelatedEntity RelatedEntity => RelatedEntity.None;
         public IActivitySource Source => _externalCalendarActivity.Calendar;
         public ActivitySourceType SourceType => ActivitySourceType.ExternalCalendar;
         public DateTime StartOfInProgressActivity => throw new NotSupportedException();
@@ -107,7 +111,7 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityExternalCalendar
         /// <summary>
         /// Always reported as Active, because the external appointment carries no status.
         /// </summary>
-        public ActivityStatus Status { get => ActivityStatus.Active; set => throw new NotSupportedException(); }
+        public ActivityStatus Status { get => BusinessLayer.Activities.ActivityStatus.Scheduled; set => throw new NotSupportedException(); }
         public string TextField { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
         public CodelistItem Type { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
         public Task SetStartDateAsync(DateTime? startDate)

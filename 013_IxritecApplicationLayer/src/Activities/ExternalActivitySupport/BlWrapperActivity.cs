@@ -8,6 +8,9 @@ using Ixritec.BusinessLayer.Users;
 
 namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
 {
+    using ActivityStatus = Ixritec.BusinessLayer.Activities.ActivityStatus;
+    using ActivityPriority = Ixritec.BusinessLayer.Activities.ActivityPriority;
+    using RelatedEntity = Ixritec.BusinessLayer.Activities.RelatedEntity;
     /// <summary>
     /// Adapts a stored business-layer activity to IActivity, always reporting a database source.
     /// </summary>
@@ -117,7 +120,7 @@ namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
         /// </summary>
         public async Task SetStartDateAsync(DateTime? startDate)
         {
-            if (this.Status == ActivityStatus.Created)
+            if (this.Status == BusinessLayer.Activities.ActivityStatus.Scheduled)
             {
                 this._activity.Start = startDate;
             }
@@ -139,7 +142,7 @@ namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
         /// </summary>
         public async Task SetEndDateAsync(DateTime? endDate)
         {
-            if (this.Status == ActivityStatus.Created
+            if (this.Status == BusinessLayer.Activities.ActivityStatus.Scheduled
                 || this.Status == ActivityStatus.Confirmed && await ApplicationSessionContext.Instance.CurrentUser.Permissions.HasPermissionToEditConfirmedActivityStartTimeAsync())
             {
                 this._activity.End = endDate;

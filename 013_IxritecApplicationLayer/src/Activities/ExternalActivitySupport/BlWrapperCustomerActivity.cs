@@ -7,6 +7,8 @@ using Ixritec.ApplicationLayer.Core.Attributes;
 
 namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
 {
+    using ActivityStatus = Ixritec.BusinessLayer.Activities.ActivityStatus;
+    using CustomerActivity = Ixritec.BusinessLayer.Activities.CustomerActivity;
     /// <summary>
     /// Adds customer-specific data, saving and validation on top of the base activity wrapper.
     /// </summary>

@@ -4,6 +4,8 @@ using Ixritec.BusinessLayer.Users;
 
 namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
 {
+    using ActivityStatus = Ixritec.BusinessLayer.Activities.ActivityStatus;
+    using NonCustomerActivity = Ixritec.BusinessLayer.Activities.NonCustomerActivity;
     /// <summary>
     /// Adds attendees, organiser, saving and validation for activities that have no customer.
     /// </summary>

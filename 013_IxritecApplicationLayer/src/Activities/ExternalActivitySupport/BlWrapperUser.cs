@@ -1,5 +1,7 @@
 namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
 {
+    using Task = System.Threading.Tasks.Task;
+    using CustomerActivity = Ixritec.BusinessLayer.Activities.CustomerActivity;
     using System.Threading.Tasks;
     using BusinessLayer.Budgets;
     using BusinessLayer.Cars;

@@ -32,7 +32,7 @@ namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
 
         #region Public methods
 
-        CustomerActivity Copy();
+        BusinessLayer.Activities.CustomerActivity Copy();
 
         ActivityAttendingContactCollection GetAttendingContacts(User user);
 

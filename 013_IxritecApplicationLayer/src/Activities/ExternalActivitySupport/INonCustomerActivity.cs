@@ -24,7 +24,7 @@ namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
 
         #region Public methods
 
-        NonCustomerActivity Copy();
+        BusinessLayer.Activities.NonCustomerActivity Copy();
 
         void Save(User user);
 

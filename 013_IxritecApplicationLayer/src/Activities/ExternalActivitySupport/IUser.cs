@@ -30,6 +30,8 @@ using System.Threading.Tasks;
 
 namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
 {
+    using Task = System.Threading.Tasks.Task;
+    using CustomerActivity = Ixritec.BusinessLayer.Activities.CustomerActivity;
     /// <summary>
     /// A user's profile fields and the business-layer collections reachable from that user. The
     /// collections are exposed through properties.

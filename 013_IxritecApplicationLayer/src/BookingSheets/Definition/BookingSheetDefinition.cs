@@ -98,7 +98,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Definition
 		{
 			get
 			{
-				return _bookingSheetDefinition.Status;
+				return (Ixritec.ApplicationLayer.BookingSheets.Definition.BookingSheetStatus)_bookingSheetDefinition.Status;
 			}
 		}
 
@@ -106,7 +106,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Definition
 		{
 			get
 			{
-				return _bookingSheetDefinition.Type;
+				return (Ixritec.ApplicationLayer.BookingSheets.Definition.BookingSheetType)_bookingSheetDefinition.Type;
 			}
 		}
 
@@ -847,8 +847,8 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Definition
 	{
 		internal BookingSheetNoSaleReasonValidationResult(Ixritec.BusinessLayer.BookingSheets.Definition.BookingSheetNoSaleReasonResult bookingSheetNoSaleReasonValidationResult)
 		{
-			this.Type = bookingSheetNoSaleReasonValidationResult.Type;
-			this.Identification = bookingSheetNoSaleReasonValidationResult.Identification;
+			this.Type = (Ixritec.ApplicationLayer.Infrastructure.ValidationResultType)bookingSheetNoSaleReasonValidationResult.Type;
+			this.Identification = (Ixritec.ApplicationLayer.BookingSheets.Definition.BookingSheetNoSaleReasonFailure)bookingSheetNoSaleReasonValidationResult.Identification;
 		}
 
 		public Ixritec.ApplicationLayer.Infrastructure.ValidationResultType Type { get; }

@@ -54,7 +54,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Definition
 
         public string Unit => _bookingSheetProductGroup.Unit;
 
-        public RebateType RebateType => _bookingSheetProductGroup.RebateType;
+        public RebateType RebateType => (Ixritec.ApplicationLayer.BookingSheets.Definition.RebateType)_bookingSheetProductGroup.RebateType;
 
         /// <summary>
         /// The first call fetches the permission from the current user's configuration, and later

@@ -17,7 +17,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Definition
             _rebateDefinitionValidationResult = rebateDefinitionValidationResult;
         }
 
-        public ValidationResultType Type => _rebateDefinitionValidationResult.Type;
+        public ValidationResultType Type => (Ixritec.ApplicationLayer.Infrastructure.ValidationResultType)_rebateDefinitionValidationResult.Type;
 
         public RebateDefinitionValidationFailure Identification => _rebateDefinitionValidationResult.Identification;
     }

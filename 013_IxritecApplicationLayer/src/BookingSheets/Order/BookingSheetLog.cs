@@ -11,6 +11,8 @@ using Ixritec.BusinessLayer.Users;
 using Ixritec.BusinessLayer.Activities;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using OfficialBookingSheetDefinition = Ixritec.ApplicationLayer.BookingSheets.Definition.OfficialBookingSheetDefinition;
+using SuggestedBookingSheetDefinition = Ixritec.ApplicationLayer.BookingSheets.Definition.SuggestedBookingSheetDefinition;
   
 namespace Ixritec.ApplicationLayer.BookingSheets.Order
 {

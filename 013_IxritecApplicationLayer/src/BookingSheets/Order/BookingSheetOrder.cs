@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
+using CustomerContact = Ixritec.ApplicationLayer.Customers.CustomerContact;
 
 namespace Ixritec.ApplicationLayer.BookingSheets.Order
 {

@@ -75,7 +75,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
         public  ProductPackage DefaultUnit => _defaultUnit;
 
         public PaymentItemType
-            Type => Ixritec.BusinessLayer.Payments.PaymentItemType.Product;
+            Type => Ixritec.BusinessLayer.Payments.PaymentItemType.BookingSheet;
 
         public string ProductName => _bookingSheetOrderProduct.ProductName;
 
@@ -94,7 +94,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
         public int? BookingSheetSequenceNumber => _bookingSheetOrderProduct.BookingSheetSequenceNumber;
 
         internal ProductPackage GroupPackage => _groupPackage;
-        internal BookingSheetBasePriceDisplayUnit BasePriceDisplayUnit => _bookingSheetOrderProduct.BasePriceDisplayUnit;
+        internal BookingSheetBasePriceDisplayUnit BasePriceDisplayUnit => (Ixritec.ApplicationLayer.BookingSheets.Order.BookingSheetBasePriceDisplayUnit)_bookingSheetOrderProduct.BasePriceDisplayUnit;
 
         /// <summary>
         /// Returns null rather than an empty collection when no definition was given.

@@ -17,7 +17,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
         /// </summary>
         internal BookingSheetOrderProductValidationResult(Ixritec.BusinessLayer.BookingSheets.Order.BookingSheetOrderProductValidationResult bookingSheetOrderProductValidationResult)
         {
-            Type = bookingSheetOrderProductValidationResult.Type;
+            Type = (Ixritec.ApplicationLayer.Infrastructure.ValidationResultType)bookingSheetOrderProductValidationResult.Type;
             if (bookingSheetOrderProductValidationResult.Identification ==
                 Ixritec.BusinessLayer.BookingSheets.Order.BookingSheetOrderProductValidationFailure
                     .ConfirmedQuantityIsDifferentThanSuggestedQuantity)

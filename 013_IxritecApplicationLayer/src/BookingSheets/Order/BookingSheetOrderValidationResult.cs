@@ -15,8 +15,8 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             _bookingSheetOrderValidationResult = bookingSheetOrderValidationResult;
         }
 
-        public ValidationResultType Type => _bookingSheetOrderValidationResult.Type;
+        public ValidationResultType Type => (Ixritec.ApplicationLayer.Infrastructure.ValidationResultType)_bookingSheetOrderValidationResult.Type;
 
-        public BookingSheetOrderValidationFailure Identification => _bookingSheetOrderValidationResult.Identification;
+        public BookingSheetOrderValidationFailure Identification => (Ixritec.ApplicationLayer.BookingSheets.Order.BookingSheetOrderValidationFailure)_bookingSheetOrderValidationResult.Identification;
     }
 }

@@ -19,6 +19,8 @@ using Ixritec.ApplicationLayer.PrintTemplates;
 using Ixritec.ApplicationLayer.Users;
 using Ixritec.BusinessLayer.BookingSheets.Order;
 using Ixritec.BusinessLayer.Customers;
+using Customer = Ixritec.BusinessLayer.Customers.Customer;
+using CustomerContact = Ixritec.ApplicationLayer.Customers.CustomerContact;
 
 #endregion
 
@@ -440,7 +442,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             {
                 try
                 {
-                    printFile = _confirmedSuggestedBookingSheetOrder.Print(printTemplate.BlBookingSheetPrintTemplate, printEngineExportType);
+                    printFile = _confirmedSuggestedBookingSheetOrder.Print(printTemplate.BlBookingSheetPrintTemplate, (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception ex)
                 {

@@ -402,7 +402,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
                             new BookingSheetOrderProductCollectionFilterBuilder();
 
                         bookingSheetOrderProductFilterBuilderSuggested.FilterFilledBookingSheetOrderProductsOnly(
-                            FilteredBookingSheetOrderProductsOnly.None);
+                            FilteredBookingSheetOrderProductsOnly.Suggested);
 
                         collection.LoadItems(bookingSheetOrderProductFilterBuilderSuggested);
                     break;

@@ -79,8 +79,8 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
                             // The error is still reported to the caller.
                             switch (bookingSheetConfigurationError)
                             {
-                                case BookingSheetConfigurationError.DifferentConfigurationSaved:
-                                case BookingSheetConfigurationError.CustomizationVariantNotFound:
+                                case BookingSheetConfigurationError.MissingReferencedElementInCustomization:
+                                case BookingSheetConfigurationError.MissingReferencedCustomization:
                                     bookingSheetOrderEditable.SwitchActualConfigurationToDefaultConfiguration();
                                     break;
                             }
@@ -103,14 +103,14 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
                 if (await ApplicationSessionContext.Instance.CurrentUser.Configuration
                     .GetIsPrefillBookingSheetsConfirmedQtyEnabledAsync())
                 {
-                    if (_bookingSheetOrder.Type == BusinessLayer.BookingSheets.Definition.BookingSheetType.Order
-                        || _bookingSheetOrder.Type == BusinessLayer.BookingSheets.Definition.BookingSheetType.DistributionSales)
+                    if (_bookingSheetOrder.Type == BusinessLayer.BookingSheets.Definition.BookingSheetType.FinalSuggested
+                        || _bookingSheetOrder.Type == BusinessLayer.BookingSheets.Definition.BookingSheetType.Suggested)
                     {
                         await this.PrefillBookingSheetsConfirmedQtyAsync();
                     }
                 }
 
-                await this.BookingSheetsPresenter.SetAsNotNewAsync(this._bookingSheetOrder.BookingSheetDefinition);
+                await BookingSheetsPresenter.SetAsNotNewAsync(this._bookingSheetOrder.BookingSheetDefinition);
                 // The flag is set only at the end. If any step before this throws, the next call
                 // runs the whole preparation again.
                 this._isPreparedForEdit = true;
@@ -201,7 +201,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
 
         protected async Task ExecuteAfterSaveAsync()
         {
-            await this.BookingSheetsPresenter.RemoveLastBookingSheetLogOnCurrentActivityAsync(this);
+            await BookingSheetsPresenter.RemoveLastBookingSheetLogOnCurrentActivityAsync(this);
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
         /// </summary>
         protected void ExecuteAfterCancel()
         {
-            this.BookingSheetsPresenter.UpdateBookingSheetDefinitionStatus(this);
+            BookingSheetsPresenter.UpdateBookingSheetDefinitionStatus(this);
         }
     }
 }

@@ -164,7 +164,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
                 try
                 {
                     printFile =
-                        _finalConfirmedSuggestedBookingSheetOrder.Print(printTemplate.BlBookingSheetSuggestedPrintTemplate, printEngineExportType);
+                        _finalConfirmedSuggestedBookingSheetOrder.Print(printTemplate.BlBookingSheetSuggestedPrintTemplate, (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception ex)
                 {
@@ -245,7 +245,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
                 new List<FinalConfirmedSuggestedBookingSheetOrderProductGroup>();
             var groupsIdGenerator = new GroupsIdGenerator();
             var filter = new FinalBookingSheetOrderProductGroupCollectionFilterBuilder();
-            filter.FilterFilledBookingSheetProductGroupsOnly();
+            filter.FilterFilledBookingSheetProductGroupsOnly(null);
 
             await CustomTaskScheduler.Schedule(() =>
             {

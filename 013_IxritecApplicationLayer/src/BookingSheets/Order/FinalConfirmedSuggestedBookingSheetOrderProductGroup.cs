@@ -180,14 +180,14 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
                 case SuggestedBookingSheetOrderProductGroupFilterType.Confirmed:
                     var confirmedFilterBuilder = new BusinessLayer.BookingSheets.Order.FinalBookingSheetOrderProductCollectionFilterBuilder();
                     // The Confirmed view loads only products that have been filled.
-                    confirmedFilterBuilder.FilterFilledBookingSheetOrderProductsOnly(BusinessLayer.BookingSheets.Order.FilteredBookingSheetOrderProductsOnly.Filled);
+                    confirmedFilterBuilder.FilterFilledBookingSheetOrderProductsOnly(BusinessLayer.BookingSheets.Order.FilteredBookingSheetOrderProductsOnly.Confirmed);
                     _finalConfirmedSuggestedBookingSheetOrderProductCollection.LoadItems(confirmedFilterBuilder);
                     return;
 
                 case SuggestedBookingSheetOrderProductGroupFilterType.Suggested:
                     var suggestedFilterBuilder = new BusinessLayer.BookingSheets.Order.FinalBookingSheetOrderProductCollectionFilterBuilder();
                     // The Suggested view loads all products, filled or not.
-                    suggestedFilterBuilder.FilterFilledBookingSheetOrderProductsOnly(BusinessLayer.BookingSheets.Order.FilteredBookingSheetOrderProductsOnly.All);
+                    suggestedFilterBuilder.FilterFilledBookingSheetOrderProductsOnly(BusinessLayer.BookingSheets.Order.FilteredBookingSheetOrderProductsOnly.Suggested);
                     _finalConfirmedSuggestedBookingSheetOrderProductCollection.LoadItems(suggestedFilterBuilder);
                     return;
             }

@@ -110,7 +110,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
 
             var filter = new FinalBookingSheetOrderProductGroupCollectionFilterBuilder();
             filter.FilterFilledBookingSheetProductGroupsOnly(
-                FilteredBookingSheetOrderProductsOnly.ConfirmedRebateOrConfirmedRebateOrConfirmedRebate);
+                FilteredBookingSheetOrderProductsOnly.Confirmed);
 
             await CustomTaskScheduler.Schedule(() =>
             {
@@ -182,7 +182,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
 
             var filter = new FinalBookingSheetOrderProductGroupCollectionFilterBuilder();
             filter.FilterFilledBookingSheetProductGroupsOnly(
-                FilteredBookingSheetOrderProductsOnly.ConfirmedRebateOrConfirmedRebateOrConfirmedRebate);
+                FilteredBookingSheetOrderProductsOnly.Confirmed);
 
             await CustomTaskScheduler.Schedule(() =>
             {
@@ -255,7 +255,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
                 {
                     printFile = _finalOfficialBookingSheetOrder.Print(
                         printTemplate.BlBookingSheetOfficialPrintTemplate,
-                        printEngineExportType);
+                        (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception ex)
                 {
@@ -604,7 +604,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
         {
             var filter = new FinalBookingSheetOrderProductGroupCollectionFilterBuilder();
             filter.FilterFilledBookingSheetProductGroupsOnly(
-                FilteredBookingSheetOrderProductsOnly.ConfirmedRebateOrConfirmedRebateOrConfirmedRebate);
+                FilteredBookingSheetOrderProductsOnly.Confirmed);
             productGroups.LoadItems(filter);
         }
 
@@ -616,7 +616,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             var productCollection = finalBookingSheetOrderProductGroup.FinalOfficialBookingSheetOrderProducts;
             var filter = new FinalBookingSheetOrderProductCollectionFilterBuilder();
             filter.FilterFilledBookingSheetOrderProductsOnly(
-                FilteredBookingSheetOrderProductsOnly.ConfirmedRebateOrConfirmedRebateOrConfirmedRebate);
+                FilteredBookingSheetOrderProductsOnly.Confirmed);
             productCollection.LoadItems(filter);
             return productCollection;
         }

@@ -108,7 +108,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
 				var orderProductCollectionFilterBuilder =
 					new FinalBookingSheetOrderProductCollectionFilterBuilder();
 				// Only filled order lines are loaded, unlike in Create, which loads every line.
-				orderProductCollectionFilterBuilder.FilterFilledBookingSheetOrderProductsOnly();
+				orderProductCollectionFilterBuilder.FilterFilledBookingSheetOrderProductsOnly(null);
 				_finalOfficialBookingSheetOrderProducts.LoadItems(orderProductCollectionFilterBuilder);
 			}
 		}

@@ -319,7 +319,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             BlBookingSheetsOrder.ConfirmedSuggestedBookingSheetOrderProductGroupCollection groups = null;
             BlBookingSheetsOrder.BookingSheetOrderProductGroupCollectionFilterBuilder filter = new BlBookingSheetsOrder.BookingSheetOrderProductGroupCollectionFilterBuilder();
 
-            filter.FilterFilledBookingSheetProductGroupsOnly(BlBookingSheetsOrder.FilteredBookingSheetOrderProductsOnly.FilledProductsOnly);
+            filter.FilterFilledBookingSheetProductGroupsOnly(BlBookingSheetsOrder.FilteredBookingSheetOrderProductsOnly.Confirmed);
 
             await CustomTaskScheduler.Schedule(() =>
             {
@@ -444,7 +444,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             {
                 try
                 {
-                    printFile = _finalSuggestedBookingSheetOrder.Print(printTemplate.BlBookingSheetPrintTemplate, printEngineExportType);
+                    printFile = _finalSuggestedBookingSheetOrder.Print(printTemplate.BlBookingSheetPrintTemplate, (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception ex)
                 {
@@ -608,7 +608,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             await CustomTaskScheduler.Schedule(() =>
             {
                 BlBookingSheetsOrder.BookingSheetOrderProductGroupCollectionFilterBuilder filter = new BlBookingSheetsOrder.BookingSheetOrderProductGroupCollectionFilterBuilder();
-                filter.FilterFilledBookingSheetProductGroupsOnly(BlBookingSheetsOrder.FilteredBookingSheetOrderProductsOnly.FilledProductsOnly);
+                filter.FilterFilledBookingSheetProductGroupsOnly(BlBookingSheetsOrder.FilteredBookingSheetOrderProductsOnly.Confirmed);
                 BlBookingSheetsOrder.ConfirmedSuggestedBookingSheetOrderProductGroupCollection productGroups = _finalSuggestedBookingSheetOrder.ProductGroups;
 
                 productGroups.LoadItems(filter);
@@ -638,7 +638,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             await CustomTaskScheduler.Schedule(() =>
             {
                 BlBookingSheetsOrder.BookingSheetOrderProductGroupCollectionFilterBuilder filter = new BlBookingSheetsOrder.BookingSheetOrderProductGroupCollectionFilterBuilder();
-                filter.FilterFilledBookingSheetProductGroupsOnly(BlBookingSheetsOrder.FilteredBookingSheetOrderProductsOnly.ProductsWithoutFiling);
+                filter.FilterFilledBookingSheetProductGroupsOnly(BlBookingSheetsOrder.FilteredBookingSheetOrderProductsOnly.Suggested);
                 BlBookingSheetsOrder.ConfirmedSuggestedBookingSheetOrderProductGroupCollection productGroups = _finalSuggestedBookingSheetOrder.ProductGroups;
 
                 productGroups.LoadItems(filter);
@@ -671,7 +671,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             await CustomTaskScheduler.Schedule(() =>
             {
                 BlBookingSheetsOrder.BookingSheetOrderProductGroupCollectionFilterBuilder filter = new BlBookingSheetsOrder.BookingSheetOrderProductGroupCollectionFilterBuilder();
-                filter.FilterFilledBookingSheetProductGroupsOnly(BlBookingSheetsOrder.FilteredBookingSheetOrderProductsOnly.ProductsWithoutFiling);
+                filter.FilterFilledBookingSheetProductGroupsOnly(BlBookingSheetsOrder.FilteredBookingSheetOrderProductsOnly.Suggested);
                 BlBookingSheetsOrder.ConfirmedSuggestedBookingSheetOrderProductGroupCollection productGroups = _finalSuggestedBookingSheetOrder.ProductGroups;
 
                 productGroups.LoadItems(filter);
@@ -697,7 +697,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             await CustomTaskScheduler.Schedule(() =>
             {
                 BlBookingSheetsOrder.BookingSheetOrderProductGroupCollectionFilterBuilder filter = new BlBookingSheetsOrder.BookingSheetOrderProductGroupCollectionFilterBuilder();
-                filter.FilterFilledBookingSheetProductGroupsOnly(BlBookingSheetsOrder.FilteredBookingSheetOrderProductsOnly.FilledProductsOnly);
+                filter.FilterFilledBookingSheetProductGroupsOnly(BlBookingSheetsOrder.FilteredBookingSheetOrderProductsOnly.Confirmed);
                 BlBookingSheetsOrder.ConfirmedSuggestedBookingSheetOrderProductGroupCollection productGroups = _finalSuggestedBookingSheetOrder.ProductGroups;
 
                 productGroups.LoadItems(filter);

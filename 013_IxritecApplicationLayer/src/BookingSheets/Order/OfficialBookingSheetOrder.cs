@@ -18,6 +18,8 @@ using Ixritec.ApplicationLayer.Users;
 using Ixritec.BusinessLayer.BookingSheets.Order;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.ApplicationLayer.Infrastructure;
+using Customer = Ixritec.BusinessLayer.Customers.Customer;
+using CustomerContact = Ixritec.ApplicationLayer.Customers.CustomerContact;
 
 namespace Ixritec.ApplicationLayer.BookingSheets.Order
 {
@@ -338,7 +340,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
         {
             BusinessLayer.BookingSheets.Order.OfficialBookingSheetOrderProductGroupCollection groups = null;
             BookingSheetOrderProductGroupCollectionFilterBuilder filter = new BookingSheetOrderProductGroupCollectionFilterBuilder();
-            filter.FilterFilledBookingSheetProductGroupsOnly();
+            filter.FilterFilledBookingSheetProductGroupsOnly(null);
             await CustomTaskScheduler.Schedule(() =>
             {
                 groups = _officialBookingSheetOrder.ProductGroups;
@@ -456,7 +458,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             {
                 try
                 {
-                    printFile = this._officialBookingSheetOrder.Print(printTemplate.BlBookingSheetOfficialPrintTemplate, printEngineExportType);
+                    printFile = this._officialBookingSheetOrder.Print(printTemplate.BlBookingSheetOfficialPrintTemplate, (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception e)
                 {
@@ -605,7 +607,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             await CustomTaskScheduler.Schedule(() =>
             {
                 var filter = new BookingSheetOrderProductGroupCollectionFilterBuilder();
-                filter.FilterFilledBookingSheetProductGroupsOnly();
+                filter.FilterFilledBookingSheetProductGroupsOnly(null);
                 var officialBookingSheetOrderDraftProductGroups = _officialBookingSheetOrder.ProductGroups;
                 officialBookingSheetOrderDraftProductGroups.LoadItems(filter);
                 foreach (var group in officialBookingSheetOrderDraftProductGroups.Select(bookingSheetOrderProductGroup => OfficialBookingSheetOrderProductGroup.Create(bookingSheetOrderProductGroup, BookingSheetDefinition, groupsIdGenerator.GenerateFromGuid(bookingSheetOrderProductGroup.GroupsId), true)))
@@ -1062,7 +1064,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
         private void LoadProductGroups(BusinessLayer.BookingSheets.Order.OfficialBookingSheetOrderProductGroupCollection productGroups)
         {
             BookingSheetOrderProductGroupCollectionFilterBuilder filterGroup = new BookingSheetOrderProductGroupCollectionFilterBuilder();
-            filterGroup.FilterFilledBookingSheetProductGroupsOnly();
+            filterGroup.FilterFilledBookingSheetProductGroupsOnly(null);
             productGroups.LoadItems(filterGroup);
         }
 
@@ -1070,7 +1072,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
         {
             BusinessLayer.BookingSheets.Order.OfficialBookingSheetOrderProductCollection officialBookingSheetOrderDraftProducts = officialBookingSheetOrderProductGroup.OfficialBookingSheetOrderProducts;
             BookingSheetOrderProductCollectionFilterBuilder filter = new BookingSheetOrderProductCollectionFilterBuilder();
-            filter.FilterFilledBookingSheetOrderProductsOnly();
+            filter.FilterFilledBookingSheetOrderProductsOnly(null);
             officialBookingSheetOrderDraftProducts.LoadItems(filter);
             return officialBookingSheetOrderDraftProducts;
         }

@@ -238,7 +238,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             if (filledProductsOnly)
             {
                 var bookingSheetOrderProductCollectionFilterModifiers = new BookingSheetOrderProductCollectionFilterBuilder();
-                bookingSheetOrderProductCollectionFilterModifiers.FilterFilledBookingSheetOrderProductsOnly(FilteredBookingSheetOrderProductsOnly.Yes);
+                bookingSheetOrderProductCollectionFilterModifiers.FilterFilledBookingSheetOrderProductsOnly(null);
 
                 collection.LoadItems(bookingSheetOrderProductCollectionFilterModifiers);
             }

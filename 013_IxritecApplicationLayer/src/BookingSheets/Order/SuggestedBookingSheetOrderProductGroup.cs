@@ -281,13 +281,13 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
                 case SuggestedBookingSheetOrderProductGroupFilterType.Confirmed:
                     var confrimedItemsFilter = new BookingSheetOrderProductCollectionFilterBuilder();
                     confrimedItemsFilter
-                        .FilterFilledBookingSheetOrderProductsOnly(FilteredBookingSheetOrderProductsOnly.Yes);
+                        .FilterFilledBookingSheetOrderProductsOnly(FilteredBookingSheetOrderProductsOnly.Confirmed);
                     collection.LoadItems(confrimedItemsFilter);
                     break;
                 case SuggestedBookingSheetOrderProductGroupFilterType.Suggested:
                     var suggestedItemsFilter = new BookingSheetOrderProductCollectionFilterBuilder();
                     suggestedItemsFilter
-                        .FilterFilledBookingSheetOrderProductsOnly(FilteredBookingSheetOrderProductsOnly.No);
+                        .FilterFilledBookingSheetOrderProductsOnly(FilteredBookingSheetOrderProductsOnly.Suggested);
                     collection.LoadItems(suggestedItemsFilter);
                     break;
                 default:

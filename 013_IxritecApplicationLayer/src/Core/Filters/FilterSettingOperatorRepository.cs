@@ -6,10 +6,10 @@ namespace Ixritec.ApplicationLayer.Core.Filters
     {
         internal FilterComparisonOperator TransformComparsionOperatorFromAlToBl(FilterSettingOperator alOperator)
         {
-            if (alOperator == FilterSettingOperator.EqualsToOrder)
+            if (alOperator == FilterSettingOperator.Equal)
                 return FilterComparisonOperator.Equal;
             if (alOperator == FilterSettingOperator.HigherOrEqual)
-                return FilterComparisonOperator.HigherOrEqual;
+                return FilterComparisonOperator.GreaterOrEqual;
             return FilterComparisonOperator.LowerOrEqual;
         }
     }

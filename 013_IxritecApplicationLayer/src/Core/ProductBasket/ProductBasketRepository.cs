@@ -164,7 +164,7 @@ namespace Ixritec.ApplicationLayer.Core.ProductBasket
             Customer customer = await customerActivity.GetCustomerAsync();
             await CustomTaskScheduler.Schedule(() =>
                                                {
-                                                  IList<ShoppingListItem> shoppingListItems = ShoppingListItemRepository.GetShoppingListItems(customer.BlCustomer);
+                                                  IEnumerable<ShoppingListItem> shoppingListItems = ShoppingListItemRepository.GetShoppingListItems(customer.BlCustomer);
 
                                                   foreach (ShoppingListItem shoppingListItem in shoppingListItems)
                                                   {

@@ -7,7 +7,7 @@ namespace Ixritec.ApplicationLayer.Core.Security
     /// </summary>
     public class AuthenticateResult
     {
-        internal AuthenticateResult(AuthenticateStatus status, System.Func<Task> logOutAction)
+        internal AuthenticateResult(AuthenticateStatus status, System.Func<Task> logOutAction = null)
         {
             Status = status;
             LogOutAction = logOutAction;

@@ -121,7 +121,7 @@ namespace Ixritec.ApplicationLayer.Core.Security
 
             InitPasswordPolicyWebServiceClientIfNeeded();
 
-            Ixritec.ApplicationLayer.UserAccountSecurityManagement.PasswordPolicy passworPolocyLogic = await _client.GetPasswordPolicySettingsAsync();
+            Ixritec.ApplicationLayer.UserAccountSecurityManagement.PasswordPolicySettings passworPolocyLogic = await _client.GetPasswordPolicySettingsAsync();
             return passworPolocyLogic.ToTranslatedString(
                 _passwordPolicyStrings.AtLeastOneSpecificCharacterRequirementAndBothLengthAndHistoryRequirementsTemplate.Value,
                 _passwordPolicyStrings.BothLengthAndHistoryRequirementsTemplate.Value,

@@ -196,7 +196,7 @@ namespace Ixritec.ApplicationLayer.Core.SuspendedObjects
         internal void SetApplicationSettingsForSuspendedTask(Task task)
         {
             // A null task clears the stored task id through the int? overload.
-            SetApplicationSettingsForSuspendedTask(task?.TaskInternalId);
+            SetApplicationSettingsForSuspendedTask(task?.TaskBl.TaskInternalId);
         }
 
         internal void SetApplicationSettingsForSuspendedTask(int? taskInternalId)

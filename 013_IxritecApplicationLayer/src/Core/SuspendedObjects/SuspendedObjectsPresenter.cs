@@ -461,7 +461,7 @@ namespace Ixritec.ApplicationLayer.Core.SuspendedObjects
 
         public void SetSuspendedMonitoringViaTask(EditableMonitoringAnswer editableMonitoringAnswer, TaskLinkedToMonitoring taskLinkedToMonitoring)
         {
-            SetSuspendedMonitoringViaTask(editableMonitoringAnswer, taskLinkedToMonitoring?.TaskInternalId);
+            SetSuspendedMonitoringViaTask(editableMonitoringAnswer, taskLinkedToMonitoring?.TaskBl.TaskInternalId);
         }
 
         public void SetSuspendedMonitoringViaTask(EditableMonitoringAnswer editableMonitoringAnswer, int? taskInternalId)
@@ -482,7 +482,7 @@ namespace Ixritec.ApplicationLayer.Core.SuspendedObjects
 
         public void SetSuspendedMonitoringViaTaskActivityStep(EditableMonitoringAnswer editableMonitoringAnswer, TaskLinkedToMonitoring taskLinkedToMonitoring, ActivityStep activityStep)
         {
-            SetSuspendedMonitoringViaTaskActivityStep(editableMonitoringAnswer, taskLinkedToMonitoring?.TaskInternalId, activityStep?.UniqueIdentifier);
+            SetSuspendedMonitoringViaTaskActivityStep(editableMonitoringAnswer, taskLinkedToMonitoring?.TaskBl.TaskInternalId, activityStep?.UniqueIdentifier);
         }
 
         public void SetSuspendedMonitoringViaTaskActivityStep(EditableMonitoringAnswer editableMonitoringAnswer, int? taskInternalId, string activityStepInternalId)

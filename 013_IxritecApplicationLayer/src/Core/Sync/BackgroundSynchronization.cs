@@ -91,7 +91,7 @@ namespace Ixritec.ApplicationLayer.Core.Sync
             try
             {
                 await ProcessNotProcessedDownloadPackageAsync(null);
-                backgroundSyncResult = ApplicationSessionContext.Instance.ExistCurrentUser ? BackgroundSyncResult.Success : BackgroundSyncResult.MissingUser;
+                backgroundSyncResult = ApplicationSessionContext.Instance.ExistCurrentUser ? BackgroundSyncResult.Ok : BackgroundSyncResult.MissingUser;
 
                 if (backgroundSyncResult == BackgroundSyncResult.MissingUser)
                 {
@@ -137,7 +137,7 @@ namespace Ixritec.ApplicationLayer.Core.Sync
                 // This clears _isStopped. The blob upload and background task below only start
                 // when Stop/StopAsync has not set the flag again in the meantime.
                 Continue();
-                backgroundSyncResult = ApplicationSessionContext.Instance.ExistCurrentUser ? BackgroundSyncResult.Success : BackgroundSyncResult.MissingUser;
+                backgroundSyncResult = ApplicationSessionContext.Instance.ExistCurrentUser ? BackgroundSyncResult.Ok : BackgroundSyncResult.MissingUser;
             }
             finally
             {
@@ -149,7 +149,7 @@ namespace Ixritec.ApplicationLayer.Core.Sync
                 ApplicationSessionContext.Instance.OnBackgroundSyncMissingUser();
             }
 
-            if (IsNetworkAvailableForData() && !_isStopped && backgroundSyncResult == BackgroundSyncResult.Success)
+            if (IsNetworkAvailableForData() && !_isStopped && backgroundSyncResult == BackgroundSyncResult.Ok)
             {
                 var networkCommunicationParams = CreateBlobsSynchronizationNetworkParams();
                 var baseUrl = ApplicationSessionContext.Instance.ServerBasePath;
@@ -479,7 +479,7 @@ namespace Ixritec.ApplicationLayer.Core.Sync
 
         private async Task LogSyncResult(SynchronizationResult result, Ixritec.Sync.Contract.SyncMode syncMode)
         {
-            if (result.CoreSyncResult.ReturnCodeDetails != ReturnCodeDetails.Unknown)
+            if (result.CoreSyncResult.ReturnCodeDetails != ReturnCodeDetails.EmptyDetails)
             {
                 await _logger.LogNoticeAsync(_synchronizationRepository.ConvertReturnCodeDetailsToMessage(result.CoreSyncResult.ReturnCodeDetails));
             }

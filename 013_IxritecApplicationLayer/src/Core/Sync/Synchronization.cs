@@ -1,6 +1,5 @@
 using Ixritec.Updater.Contract;
 using DalleZo.BlobSynchronization.Core;
-using DalleZo.Core.Implementations.Database;
 using DalleZo.Core.Implementations.IO;
 using DalleZo.Core.Implementations.Logging;
 using DalleZo.Core.Implementations.NetworkCommunication;
@@ -827,13 +826,13 @@ namespace Ixritec.ApplicationLayer.Core.Sync
         {
             // Starts as code 5000 so a cancelled sync returns a non-success result without calling
             // the engine.
-            var result = new Ixritec.Sync.Client.Core.SyncResult(5000);
+            var result = new Ixritec.Sync.Client.Core.SyncResult(5000, null);
 
             if (!_isCancelled)
             {
                 await Task.Run(() =>
                 {
-                    result = ApplicationSessionContext.Instance.SynchronizationEngine.Start(syncInfo, debugMode: false, withBackgroundThread: true);
+                    result = ApplicationSessionContext.Instance.SynchronizationEngine.Start(syncInfo, false, true);
                 });
             }
 
@@ -1029,7 +1028,7 @@ namespace Ixritec.ApplicationLayer.Core.Sync
 
         private async Task LogSyncResult(SynchronizationResult result, Logger logger, SyncMode syncMode)
         {
-            if (result.CoreSyncResult.ReturnCodeDetails != ReturnCodeDetails.Success)
+            if (result.CoreSyncResult.ReturnCodeDetails != ReturnCodeDetails.EmptyDetails)
             {
                 await logger.LogNoticeAsync(_synchronizationRepository.ConvertReturnCodeDetailsToMessage(
                     result.CoreSyncResult.ReturnCodeDetails));

@@ -344,8 +344,8 @@ namespace Ixritec.ApplicationLayer.Core.Sync
 					var documentsToDownload = new List<SalesFolderFileDocument>();
 					foreach (var document in files)
 					{
-						// Only documents flagged for update and not already fresh are queued.
-						if (document.UpdateStatus == SalesFolderDocumentUpdateStatus.Update)
+						// Only documents not already updating and not already fresh are queued.
+						if (document.UpdateStatus == SalesFolderDocumentUpdateStatus.NotUpdating)
 						{
 							var documentStatus = await document.GetStatusAsync(false);
 							if (documentStatus != SalesFolderDocumentStatus.Fresh)

@@ -189,7 +189,7 @@ namespace Ixritec.ApplicationLayer.Core.VisitModules
                     this._gameModuleData.Clear();
                 }
 
-                List<GameModule> games = GamificationManager.Instance.GamesManager.GetListOfGamesDashboardModulesInternal(formatter);
+                IEnumerable<GameModule> games = GamificationManager.Instance.GamesManager.GetListOfGamesDashboardModulesInternal(formatter);
                 foreach (GameModule gameModule in games)
                 {
                     lock (_gameModuleDataLock)

@@ -5,7 +5,7 @@ namespace Ixritec.ApplicationLayer.Core.VisitModules
     /// </summary>
     public class Module
     {
-        internal Module(ModuleType type, string name, string iconPath, string identifier, ModuleTimeAvailability availability, int value)
+        internal Module(ModuleType type, string name, string iconPath, string identifier, ModuleTimeAvailability availability, int value = 0)
         {
             Type = type;
             Name = name;

@@ -158,13 +158,13 @@ public class CustomerCampaignFilter : CustomerFilter
 			switch (campaignPeriodType)
 			{
 			case CampaignPeriodType.InStorePeriod:
-				list.Add(CampaignPeriod.InStorePeriod);
+				list.Add(CampaignPeriod.InStore);
 				break;
 			case CampaignPeriodType.PlanningPeriod:
-				list.Add(CampaignPeriod.PlanningPeriod);
+				list.Add(CampaignPeriod.Planning);
 				break;
 			case CampaignPeriodType.WHBuyingPeriod:
-				list.Add(CampaignPeriod.WHBuyingPeriod);
+				list.Add(CampaignPeriod.WholesalerBuying);
 				break;
 			}
 		}

@@ -65,7 +65,7 @@ public class CustomerContractFilter : CustomerFilter
 			{
 				// The application operator is mapped to the business-layer comparison before
 				// filtering.
-				filter.FilterCustomersWithContacts(Value.ContractTypeValues.Select((ContractType x) => x.BlContractType), Value.ContractStatusValues.Select<ContractStatus, Ixritec.BusinessLayer.Contracts.ContractStatus>((ContractStatus x) => x), Value.Date, _repository.TransformComparsionOperatorFromAlToBl(Value.Operator));
+				filter.FilterCustomersWithContacts(Value.ContractTypeValues.Select((ContractType x) => x.BlContractType), Value.ContractStatusValues.Select<ContractStatus, Ixritec.BusinessLayer.Contracts.ContractStatus>((ContractStatus x) => (Ixritec.BusinessLayer.Contracts.ContractStatus)x), Value.Date, _repository.TransformComparsionOperatorFromAlToBl(Value.Operator));
 				result = true;
 			});
 		}

@@ -153,7 +153,7 @@ namespace Ixritec.ApplicationLayer.Dir.IntermediateResults
                 var resultsFolder = await GetIntermediateResultsFolderAsync();
                 var intermediateResultFilesNames =
                     await
-                        resultsFolder.GetFilesAsync(fileExtensions: IntermediateResultFileExtension);
+                        resultsFolder.GetFilesAsync(CancellationToken.None, IntermediateResultFileExtension);
                 foreach (var intermediateResultFilesName in intermediateResultFilesNames
                     )
                 {
@@ -198,7 +198,7 @@ namespace Ixritec.ApplicationLayer.Dir.IntermediateResults
                 var resultsFolder = await GetIntermediateResultsFolderAsync();
                 var intermediateResultFilesNames =
                     await
-                        resultsFolder.GetFilesAsync(fileExtensions: IntermediateResultFileExtension);
+                        resultsFolder.GetFilesAsync(CancellationToken.None, IntermediateResultFileExtension);
                 foreach (var intermediateResultFilesName in intermediateResultFilesNames
                     )
                 {

@@ -63,7 +63,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
 
                 if (_compensatedItemValidationResult != null)
                 {
-                    result = _compensatedItemValidationResult.Type;
+                    result = (ValidationResultType)_compensatedItemValidationResult.Type;
                 }
                 else
                 {

@@ -564,7 +564,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
         private CompensationConfigurationAndCustomizationError GetCompensationConfigurationAndCustomizationError()
         {
             if (_compensationConfigurationAndCustomizationError.HasValue == false)
-                _compensationConfigurationAndCustomizationError = _compensationDraft.ValidateConfigurationAndCustomization();
+                _compensationConfigurationAndCustomizationError = (CompensationConfigurationAndCustomizationError)_compensationDraft.ValidateConfigurationAndCustomization();
 
             return _compensationConfigurationAndCustomizationError.Value;
         }

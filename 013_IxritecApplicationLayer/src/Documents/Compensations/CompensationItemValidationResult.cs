@@ -65,7 +65,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
                 ValidationResultType resultType;
                 if (_compensationItemValidationResult != null)
                 {
-                    resultType = _compensationItemValidationResult.Type;
+                    resultType = (ValidationResultType)_compensationItemValidationResult.Type;
                 }
                 else
                 {

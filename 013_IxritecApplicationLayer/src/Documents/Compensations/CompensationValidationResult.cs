@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Ixritec.ApplicationLayer.Infrastructure;
 using BlValidationResultType = Ixritec.BusinessLayer.Infrastructure.ValidationResultType;
@@ -23,6 +24,15 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
         {
         }
 
+        /// <summary>
+        /// Takes a business-layer identification and converts it to T by name; a name T does not
+        /// have keeps its number.
+        /// </summary>
+        internal CompensationValidationResult(BlValidationResultType type, Enum identification, string customValidationText = null, string customValidationId = null)
+            : this((ValidationResultType)type, ConvertIdentification(identification), customValidationText, customValidationId)
+        {
+        }
+
         public ValidationResultType Type { get; internal set; }
 
         public T Identification { get; }
@@ -30,6 +40,13 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
         public string CustomValidationText { get; }
 
         public string CustomValidationId { get; }
+
+        private static T ConvertIdentification(Enum identification)
+        {
+            return Enum.IsDefined(typeof(T), identification.ToString())
+                ? (T)Enum.Parse(typeof(T), identification.ToString())
+                : (T)Enum.ToObject(typeof(T), Convert.ToInt32(identification));
+        }
 
         public override bool Equals(object obj)
         {

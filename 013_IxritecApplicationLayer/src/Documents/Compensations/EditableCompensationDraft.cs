@@ -310,7 +310,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
         {
             get
             {
-                return CompensationBlDraft.BudgetDeductionType;
+                return (BudgetDeductionType)CompensationBlDraft.BudgetDeductionType;
             }
         }
         internal CompensatedProductListPresenter AvailableCompensatedProducts { get; private set; }

@@ -19,7 +19,7 @@ using BlCompensatedItemCollection = Ixritec.BusinessLayer.Documents.Compensation
 using BlCompensationItemCollection = Ixritec.BusinessLayer.Documents.Compensations.ReadOnlyCompensationItemCollection;
 using BlPrintTemplateCollection = Ixritec.BusinessLayer.PrintTemplates.PrintTemplateCollection;
 using BlPrintTemplateCollectionFilterBuilder = Ixritec.BusinessLayer.PrintTemplates.PrintTemplateCollectionFilterBuilder;
-using BlCompensationApprovalUser = Ixritec.BusinessLayer.Documents.Compensations.CompensationApprovalUserCollection;
+using BlCompensationApprovalUser = Ixritec.BusinessLayer.Documents.Compensations.Repository.CompensationApprovalUserCollection;
 using BlCompensationApprovalStatus = Ixritec.BusinessLayer.Documents.Compensations.Repository.CompensationApprovalStatus;
 
 namespace Ixritec.ApplicationLayer.Documents.Compensations
@@ -822,7 +822,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
         {
             if (_configurationAndCustomizationError == null)
             {
-                _configurationAndCustomizationError = _finalCompensation.ValidateConfigurationAndCustomization();
+                _configurationAndCustomizationError = (CompensationConfigurationAndCustomizationError)_finalCompensation.ValidateConfigurationAndCustomization();
             }
             return (CompensationConfigurationAndCustomizationError)_configurationAndCustomizationError;
         }

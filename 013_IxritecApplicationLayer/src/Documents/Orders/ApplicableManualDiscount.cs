@@ -31,7 +31,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 			Description = _applicableManualDiscount.Description;
 			MaxQty = _applicableManualDiscount.MaxQty;
 			QtyUnit = _applicableManualDiscount.QtyUnit;
-			Type = _applicableManualDiscount.Type;
+			Type = (DiscountType)_applicableManualDiscount.Type;
 			HasSetOfAllowedValues = _applicableManualDiscount.HasSetOfAllowedValues;
 			IsSurcharge = _applicableManualDiscount.IsSurcharge;
 		}
@@ -45,7 +45,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 			Description = _manualDiscountDefinition.Description;
 			MaxQty = _manualDiscountDefinition.MaxQty;
 			QtyUnit = _manualDiscountDefinition.QtyUnit;
-			Type = _manualDiscountDefinition.Type;
+			Type = (DiscountType)_manualDiscountDefinition.Type;
 			HasSetOfAllowedValues = _manualDiscountDefinition.HasSetOfAllowedValues;
 			IsSurcharge = _manualDiscountDefinition.IsSurcharge;
 		}

@@ -28,7 +28,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         public bool IsAppliedToComboMember => _appliedDiscount.IsAppliedToComboMember;
 
-        public DiscountType Type => _appliedDiscount.Type;
+        public DiscountType Type => (DiscountType)_appliedDiscount.Type;
 
         public bool IsSurcharge => _appliedDiscount.IsSurcharge;
 

@@ -48,7 +48,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         public DiscountType Type
         {
-            get { return _applicableManualDiscount.Type; }
+            get { return (DiscountType)_applicableManualDiscount.Type; }
         }
 
         public bool HasSetOfAllowedValues

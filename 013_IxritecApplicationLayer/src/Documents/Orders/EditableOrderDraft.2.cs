@@ -288,11 +288,11 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         internal Task<CollectionPresenter<DiscountDefinition>> GetManualDiscountForProductAndRowTypeAsync(Product product, BusinessLayer.Codelists.CodelistItem rowType)
         {
             var tcs = new TaskCompletionSource<CollectionPresenter<DiscountDefinition>>();
-            var request = new ManualDiscountProductRequest(GetManualDiscounts(), rowType.InternalId, product.InternalId);
+            var request = _orderDraft.GetManualDiscountProductRequest(product, rowType);
             var handler = new EventHandler((sender, e) => HandleOnManualDiscountsProductREquestFinished(sender, e, tcs));
-            request.RequestFinished += handler;
-            request.StartAsync();
-            // The task completes only when RequestFinished is raised on this request.
+            request.DiscountsLoaded += handler;
+            CustomTaskScheduler.Schedule(request.Post);
+            // The task completes only when DiscountsLoaded is raised on this request.
             return tcs.Task;
         }
         private async void HandleOnManualDiscountsProductREquestFinished(object sender, EventArgs e, TaskCompletionSource<CollectionPresenter<DiscountDefinition>> taskCompletionSource)
@@ -300,9 +300,9 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             var discountProductRequest = (ManualDiscountProductRequest)sender;
             await CustomTaskScheduler.Schedule(() =>
             {
-                // Only discounts in ByItemValue mode are returned. TrySetResult does not throw if
+                // Only discounts in Manual mode are returned. TrySetResult does not throw if
                 // the event is raised again.
-                var discounts = discountProductRequest.GetManualDiscounts().Where(x => x.Mode == DiscountMode.ByItemValue).ToList();
+                var discounts = discountProductRequest.GetManualDiscounts().Where(x => x.Mode == DiscountMode.Manual).ToList();
                 taskCompletionSource.TrySetResult(new CollectionPresenter<DiscountDefinition>(discounts));
             });
         }

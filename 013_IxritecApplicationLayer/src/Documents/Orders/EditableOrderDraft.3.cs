@@ -22,7 +22,6 @@ using Ixritec.BusinessLayer.Products;
 using DalleZo.Core.Interfaces.IO;
 using DalleZo.IssueReporter.Contract;
 using DalleZo.StorageManager.Contract;
-using Barcodes = Ixritec.BusinessLayer.Products.Barcodes;
 using System.Linq.Expressions;
 using static Ixritec.ApplicationLayer.Campaigns.CampaignUsageProvider;
 using Ixritec.ApplicationLayer.Campaigns;
@@ -815,7 +814,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         public async Task<OrderSignatureMandatoriness> GetSignatureMandatorinessAsync()
         {
             OrderSignatureMandatoriness result = OrderSignatureMandatoriness.Optional;
-            await CustomTaskScheduler.Schedule(() => { result = _orderDraft.GetSignatureMandatoriness(); });
+            await CustomTaskScheduler.Schedule(() => { result = (OrderSignatureMandatoriness)_orderDraft.SignatureMandatoriness; });
             return result;
         }
 

@@ -16,6 +16,8 @@ using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Budgets;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Customer = Ixritec.ApplicationLayer.Customers.Customer;
+using Budget = Ixritec.ApplicationLayer.Budgets.Budget;
+using BudgetSpending = Ixritec.ApplicationLayer.Budgets.BudgetSpending;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders
 {
@@ -336,7 +338,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 // changed.
                 if (billTo != null)
                 {
-                    if (billTo.Type == CustomerInfoType.Wholesaler)
+                    if (billTo.Type == CustomerInfoType.Customer)
                     {
                         _orderDraft.BillTo = ((Customer)billTo).BlCustomer;
                     }
@@ -363,7 +365,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             {
                 if (shipTo != null)
                 {
-                    if (shipTo.Type == CustomerInfoType.Wholesaler)
+                    if (shipTo.Type == CustomerInfoType.Customer)
                     {
                         _orderDraft.ShipTo = ((Customer)shipTo).BlCustomer;
                     }
@@ -390,7 +392,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             {
                 if (payer != null)
                 {
-                    if (payer.Type == CustomerInfoType.Wholesaler)
+                    if (payer.Type == CustomerInfoType.Customer)
                     {
                         _orderDraft.Payer = ((Customer)payer).BlCustomer;
                     }

@@ -22,8 +22,8 @@ using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.PrimaryKeys;
 using Ixritec.BusinessLayer.Products;
-using FilterOperator = Ixritec.BusinessLayer.Data.FilterOperator;
 using ValidationResultType = Ixritec.ApplicationLayer.Infrastructure.ValidationResultType;
+using BudgetSpending = Ixritec.ApplicationLayer.Budgets.BudgetSpending;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders
 {
@@ -154,7 +154,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 {
                     // Only standard item types carry a codelist value to compare against the
                     // filter. Items of any other type never match an item type filter.
-                    if (item.Type.Type.Equals(OrderItemTypeType.StandardItemType))
+                    if (item.Type.Type.Equals(OrderItemTypeType.Standard))
                     {
                         if (((OrderStandardItemType)item.Type).Value.CodelistItemInternalId == _filterOrderItemType.BlCodelistItem.CodelistItemInternalId)
                         {

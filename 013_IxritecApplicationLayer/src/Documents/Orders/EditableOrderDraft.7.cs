@@ -440,7 +440,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             }
         }
 
-        private int GetTypeSequenceNumber(OrderItemType orderItemType)
+        private int GetTypeSequenceNumber(BusinessLayer.Documents.Orders.OrderItemType orderItemType)
         {
             // Null and non-standard types share the last position.
             if (orderItemType == null || !orderItemType.Type.Equals(OrderItemTypeType.Standard))
@@ -454,7 +454,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             return ((OrderStandardItemType) orderItemType).Value.SequenceNumber ?? int.MaxValue - 1;
         }
 
-        private string GetTypeName(OrderItemType orderItemType)
+        private string GetTypeName(BusinessLayer.Documents.Orders.OrderItemType orderItemType)
         {
             if (orderItemType == null)
             {
@@ -466,12 +466,12 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 return ((OrderStandardItemType) orderItemType).Value.Value;
             }
 
-            if (orderItemType.Type.Equals(OrderItemTypeType.Campaign))
+            if (orderItemType.Type.Equals(OrderItemTypeType.CampaignProduct))
             {
                 return ((OrderCampaignItemType) orderItemType).Campaign.Name;
             }
 
-            if (orderItemType.Type.Equals(OrderItemTypeType.CampaignCondition))
+            if (orderItemType.Type.Equals(OrderItemTypeType.CampaignConditionProduct))
             {
                 return ((OrderCampaignConditionItemType) orderItemType).Campaign.Name;
             }
@@ -483,7 +483,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         /// Null and unknown types map to int.MaxValue. Campaign and campaign condition types both
         /// use the campaign's internal id.
         /// </summary>
-        private int GetTypeInternalId(OrderItemType orderItemType)
+        private int GetTypeInternalId(BusinessLayer.Documents.Orders.OrderItemType orderItemType)
         {
             if (orderItemType == null)
             {
@@ -495,12 +495,12 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 return ((OrderStandardItemType) orderItemType).Value.CodelistItemInternalId;
             }
 
-            if (orderItemType.Type.Equals(OrderItemTypeType.Campaign))
+            if (orderItemType.Type.Equals(OrderItemTypeType.CampaignProduct))
             {
                 return ((OrderCampaignItemType) orderItemType).Campaign.CampaignInternalId;
             }
 
-            if (orderItemType.Type.Equals(OrderItemTypeType.CampaignCondition))
+            if (orderItemType.Type.Equals(OrderItemTypeType.CampaignConditionProduct))
             {
                 return ((OrderCampaignConditionItemType) orderItemType).Campaign.CampaignInternalId;
             }

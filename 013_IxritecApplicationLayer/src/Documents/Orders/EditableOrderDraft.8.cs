@@ -51,11 +51,11 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
 			if (saveAsDraftValidation != null)
 			{
-				// Only MandatoryPropertyHasNoValue and OneOrMoreOneTimePartnerValidationsFailed
+				// Only MandatoryFieldHasNoValue and OneOrMoreOneTimePartnerValidationsFailed
 				// are mapped; any other identification is skipped.
 				foreach (var failedValidation in saveAsDraftValidation.FailedValidations)
 				{
-					if (failedValidation.Identification == OrderValidationFailure.MandatoryPropertyHasNoValue)
+					if (failedValidation.Identification == BusinessLayer.Documents.Orders.OrderValidationFailure.MandatoryFieldHasNoValue)
 					{
 						formattedFailedValidations.Add(
 							new OrderValidationResult<OrderSaveAsDraftValidationFailure>(
@@ -66,7 +66,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 								campaign: null,
 								customValidationNavigationActionType: OrderCustomValidationNavigationActionType.None));
 					}
-					else if (failedValidation.Identification == OrderValidationFailure.OneOrMoreOneTimePartnerValidationsFailed)
+					else if (failedValidation.Identification == BusinessLayer.Documents.Orders.OrderValidationFailure.OneOrMoreOneTimePartnerValidationsFailed)
 					{
 						formattedFailedValidations.Add(
 							new OrderValidationResult<OrderSaveAsDraftValidationFailure>(
@@ -106,7 +106,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 			{
 				foreach (var failedValidation in finalizedDocumentValidation.FailedValidations)
 				{
-					if (failedValidation.Identification == OrderValidationFailure.SignatureIsMandatory)
+					if (failedValidation.Identification == BusinessLayer.Documents.Orders.OrderValidationFailure.SignatureIsMandatory)
 					{
 						formattedFailedValidations.Add(
 							new OrderValidationResult<OrderFinalizedDocumentValidationFailure>(
@@ -140,7 +140,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
 				foreach (var failedValidation in this._orderValidationResult.FailedValidations)
 				{
-					if (failedValidation.Identification == OrderValidationFailure.NoCampaignIsInBudget)
+					if (failedValidation.Identification == BusinessLayer.Documents.Orders.OrderValidationFailure.NoCampaignIsInBudget)
 					{
 						if (isBudgetSpendingsProcessingPending)
 						{
@@ -155,7 +155,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 							isBudgetSpendingsProcessingPending = false;
 						}
 					}
-					else if (this.OrderMode.IsQuickOrderModeEnabled && failedValidation.Identification.Equals(OrderValidationFailure.OneOrMoreOrderItemValidationsFailed))
+					else if (this.OrderMode.IsQuickOrderModeEnabled && failedValidation.Identification.Equals(BusinessLayer.Documents.Orders.OrderValidationFailure.OneOrMoreOrderItemValidationsFailed))
 					{
 						// In quick order mode the item failure is expected to carry per-item
 						// counts and is collapsed into summary entries.
@@ -214,30 +214,29 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 		}
 		
 		/// <summary>
-		/// The result comes through the request's GetFinished event, not from the scheduled call.
+		/// The result comes through the request's DiscountsLoaded event, not from the scheduled call.
 		/// The handler completes the TaskCompletionSource that is awaited below.
 		/// </summary>
 		public async Task<Ixritec.ApplicationLayer.Core.Presenters.CollectionPresenter<Ixritec.BusinessLayer.Discounts.DiscountDefinition>> GetApplicableManualDiscountsProductRequestAsync(Ixritec.BusinessLayer.Products.Product product, Ixritec.BusinessLayer.Codelists.CodelistItem rowType)
 		{
 			TaskCompletionSource<Ixritec.ApplicationLayer.Core.Presenters.CollectionPresenter<Ixritec.BusinessLayer.Discounts.DiscountDefinition>> getApplicableManualDiscountsProductRequestTask = new TaskCompletionSource<Ixritec.ApplicationLayer.Core.Presenters.CollectionPresenter<Ixritec.BusinessLayer.Discounts.DiscountDefinition>>();
 			
-			var manualDiscountProductRequest = new ManualDiscountProductRequest(product, rowType);
+			var manualDiscountProductRequest = this._orderDraft.GetManualDiscountProductRequest(product, rowType);
 
 			EventHandler onGetApplicableManualDiscountsProductRequestFinished = (sender, arg) => { HandleOnManualDiscountsProductREquestFinished(sender, arg, getApplicableManualDiscountsProductRequestTask); };
 			// Subscribe before the request starts so a quick finish cannot raise the event before
 			// anyone listens.
-			manualDiscountProductRequest.GetFinished += onGetApplicableManualDiscountsProductRequestFinished;
+			manualDiscountProductRequest.DiscountsLoaded += onGetApplicableManualDiscountsProductRequestFinished;
 
 			await CustomTaskScheduler.Schedule(() =>
 				{
-					this._orderDraft.GetApplicableManualDiscountsProductRequestAsync(
-						request: manualDiscountProductRequest);
+					manualDiscountProductRequest.Post();
 				});
 
 			var applicableManualDiscounts = await getApplicableManualDiscountsProductRequestTask.Task;
 
 			// Unsubscribe so the request holds no handler that refers to this completed source.
-			manualDiscountProductRequest.GetFinished -= onGetApplicableManualDiscountsProductRequestFinished;
+			manualDiscountProductRequest.DiscountsLoaded -= onGetApplicableManualDiscountsProductRequestFinished;
 
 			return applicableManualDiscounts;
 		}
@@ -316,15 +315,6 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 			}
 
 			return printFile;
-		}
-
-		public async Task<OrderSignatureMandatoriness> GetSignatureMandatorinessAsync()
-		{
-			var result = default(OrderSignatureMandatoriness);
-
-			await CustomTaskScheduler.Schedule(() => result = this._orderDraft.SignatureMandatoriness);
-
-			return result;
 		}
 	}
 }

@@ -27,7 +27,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             {
                 // An empty result is reported as null rather than as an empty collection, so
                 // callers only need a null check to know there are no manual discounts.
-                getApplicableManualDiscountsProductRequestTask.SetResult(request.ResponseCollection.Controller.Items.Count == 0 ? null : request.ResponseCollection);
+                getApplicableManualDiscountsProductRequestTask.SetResult(request.GetManualDiscounts().Count == 0 ? null : new CollectionPresenter<DiscountDefinition>(request.GetManualDiscounts()));
             };
 
 
@@ -48,7 +48,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         }
 
        
-        private async void OnTotalValuesChanged()
+        private async void HandleOrderDraftOnPricesChanged(object sender, EventArgs e)
         {
             await RefreshHeaderValidationIfNeededAsync();
             ApplicationSessionContext.Instance.PostInUiContext(OnTotalValuesChanged);
@@ -57,7 +57,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             UpdateWaitForInternalPricingFinishedTask();
         }
 
-        private async void OnApplicableManualDiscountsChanged()
+        private async void HandleOrderDraftOnPricingInitilizationFinished(object sender, EventArgs e)
         {
             await RefreshHeaderValidationIfNeededAsync();
             ApplicationSessionContext.Instance.PostInUiContext(OnApplicableManualDiscountsChanged);

@@ -27,7 +27,6 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
     using Users;
     using SalesTeams;
     using Core.AyncSupport;
-    using IndirectProducts = BusinessLayer.Products.IndirectProducts;
     using BusinessLayer.Users;
 
     public partial class EditableOrderDraft : Order, IDisposable
@@ -155,7 +154,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             bool isOutsideActivity,
             OrderMode orderMode,
             FinalOrder finalOrderForEdit,
-            bool allowScaCusProdCodes)
+            bool isScanCusProdCodesAllowed)
             : base(orderDraft)
         {
             // Created before anything else in the constructor.
@@ -206,7 +205,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             this._manuallyEnteredNotYetCreatedOrderProductItemsWithZeroQuantityCache = new List<string>();
 
             _finalOrderForEdit = finalOrderForEdit;
-            _allowScaCusProdCodes = allowScaCusProdCodes;
+            _allowScaCusProdCodes = isScanCusProdCodesAllowed;
         }
 
         public event EventHandler<CollectionItemAddEventArgs<OrderMailNotificationRecipient>> OrderMailNotificationRecipientAdded;
@@ -275,7 +274,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         public bool AreSomeProductsRemovedBasedOnInitialSet => this._someProductsRemovedBasedOnInitialSet;
 
-        public ExternalPricingMode ExternalPricingMode => this._orderDraft.ExternalPricingMode;
+        public ExternalPricingMode ExternalPricingMode => (ExternalPricingMode)this._orderDraft.ExternalPricingMode;
 
         public ExternalPricingState ExternalPricingState
         {

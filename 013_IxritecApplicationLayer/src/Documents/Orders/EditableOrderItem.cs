@@ -18,8 +18,8 @@ using Ixritec.BusinessLayer.GeneralInfo;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.ApplicationLayer.Documents.Orders.Configurations;
 using Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductAdditionalInfo;
-using AppliedDiscount = Ixritec.ApplicationLayer.Documents.Orders.Data.AppliedDiscount;
-using ApplicableManualDiscount = Ixritec.ApplicationLayer.Documents.Orders.Data.ApplicableManualDiscount;
+using AppliedDiscount = Ixritec.ApplicationLayer.Documents.Orders.AppliedDiscount;
+using ApplicableManualDiscount = Ixritec.ApplicationLayer.Documents.Orders.ApplicableManualDiscount;
 using BlEditableOrderItem = Ixritec.BusinessLayer.Documents.Orders.EditableOrderItem;
 using BlOrderItemValidationResult = Ixritec.BusinessLayer.Documents.Orders.OrderItemValidationResult;
 using BlOrderItemProductQuotaValidationResult = Ixritec.BusinessLayer.Documents.Orders.OrderItemProductQuotaValidationResult;
@@ -532,7 +532,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 {
                     var rowQtyChangeStatus = BlEditableOrderItem.GetOrderRowQtyChangeStatus();
                     CodelistItemCollection collection = null;
-                    switch (rowQtyChangeStatus)
+                    switch ((OrderRowQtyChangeStatus)rowQtyChangeStatus)
                     {
                         case OrderRowQtyChangeStatus.Increase:
                             collection = BlEditableOrderItem.IncreaseReasonPossibleValues;
@@ -1329,7 +1329,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             if (_editableOrderDraft.BlOrderDraft.IsCreatedFromFinal)
             {
                 OrderRowQtyChangeStatus actualStatus = OrderRowQtyChangeStatus.Edited;
-                await CustomTaskScheduler.Schedule(() => { actualStatus = BlEditableOrderItem.GetOrderRowQtyChangeStatus(); });
+                await CustomTaskScheduler.Schedule(() => { actualStatus = (OrderRowQtyChangeStatus)BlEditableOrderItem.GetOrderRowQtyChangeStatus(); });
                 if (_changeStatus != actualStatus)
                 {
                     _changeStatus = actualStatus;

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using BusinessLayerDocumentsOrdersProducts = Ixritec.BusinessLayer.Documents.Orders.Products;
 using BusinessLayerDocumentsOrders = Ixritec.BusinessLayer.Documents.Orders;
 using BusinessLayerProducts = Ixritec.BusinessLayer.Products;
 using Campaigns = Ixritec.ApplicationLayer.Campaigns;

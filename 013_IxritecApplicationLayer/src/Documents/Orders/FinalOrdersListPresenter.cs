@@ -14,7 +14,6 @@ using blCodelistItem = Ixritec.BusinessLayer.Codelists.CodelistItem;
 using blCodelistItemCollection = Ixritec.BusinessLayer.Codelists.CodelistItemCollection;
 using blCustomerCollection = Ixritec.BusinessLayer.Customers.CustomerCollection;
 using blCustomerCollectionFilterBuilder = Ixritec.BusinessLayer.Customers.CustomerCollectionFilterBuilder;
-using blCustomerCollectionOrderItemFilter = Ixritec.BusinessLayer.Customers.CustomerCollectionOrderItemFilter;
 using blCustomerSortingBuilder = Ixritec.BusinessLayer.Customers.CustomerSortingBuilder;
 using blFinalOrder = Ixritec.BusinessLayer.Documents.Orders.FinalOrder;
 using blFinalOrderCollection = Ixritec.BusinessLayer.Documents.Orders.FinalOrderCollection;

@@ -83,10 +83,10 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                     case BusinessLayer.Documents.Orders.OrderItemTypeType.Standard:
                         type = OrderItemType.Standard;
                         break;
-                    case BusinessLayer.Documents.Orders.OrderItemTypeType.CampaignCondition:
+                    case BusinessLayer.Documents.Orders.OrderItemTypeType.CampaignConditionProduct:
                         type = OrderItemType.CampaignCondition;
                         break;
-                    case BusinessLayer.Documents.Orders.OrderItemTypeType.Campaign:
+                    case BusinessLayer.Documents.Orders.OrderItemTypeType.CampaignProduct:
                         type = OrderItemType.Campaign;
                         break;
                 }

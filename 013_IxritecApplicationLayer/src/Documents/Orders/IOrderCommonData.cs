@@ -1,5 +1,4 @@
 using BLOrder = Ixritec.BusinessLayer.Documents.Orders.Order;
-using BLOrderItem = Ixritec.BusinessLayer.Documents.Orders.BasicOrderItem;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Budgets;

@@ -469,7 +469,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         {
             if (!_configurationAndCustomizationError.HasValue || revalidate)
             {
-                _configurationAndCustomizationError = _order.ValidateConfigurationAndCustomization();
+                _configurationAndCustomizationError = (OrderConfigurationAndCustomizationError)_order.ValidateConfigurationAndCustomization();
             }
             return _configurationAndCustomizationError.Value;
         }

@@ -21,7 +21,6 @@ using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure;
 using CodelistItem = Ixritec.ApplicationLayer.Codelists.CodelistItem;
-using Exceptions = Ixritec.ApplicationLayer.Documents.Orders.Exceptions;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders
 {
@@ -509,7 +508,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                     copyOfDraftBl = _orderDraft.CreateNewDraft(ApplicationSessionContext.Instance.CurrentCustomerActivity.CustomerActivityBl, orderTypeSTData.Type.BlCodelistItem, OrderDraftInitializationDataType.Copy);
                 }
 
-                orderConfigurationAndCustomizationError = copyOfDraftBl.ValidateConfigurationAndCustomization();
+                orderConfigurationAndCustomizationError = (OrderConfigurationAndCustomizationError)copyOfDraftBl.ValidateConfigurationAndCustomization();
 
                 // Only a corrupted or missing configuration forces the default. Any other error is
                 // passed to the editor unchanged.

@@ -1,7 +1,3 @@
-using BLBasicOrderItem = Ixritec.BusinessLayer.Documents.Orders.BasicOrderItem;
-using BLOrderItem = Ixritec.BusinessLayer.Documents.Orders.OrderItem;
-using BLCampaginOrderItem = Ixritec.BusinessLayer.Documents.Orders.CampaignOrderItem;
-using BLCampaignConditionOrderItem = Ixritec.BusinessLayer.Documents.Orders.CampaignConditionOrderItem;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders
 {

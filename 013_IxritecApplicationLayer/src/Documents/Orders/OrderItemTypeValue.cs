@@ -42,12 +42,12 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                     BusinessLayer.Codelists.CodelistItem bl = _orderItemType.Value;
                     Value = bl?.Value;
                     break;
-                case OrderItemTypeType.Campaign:
+                case OrderItemTypeType.CampaignProduct:
                     Type = isRejected ? OrderItemType.Rejected : OrderItemType.Campaign;
                     _orderCampaignItemType = (OrderCampaignItemType)orderItemType;
                     Value = _orderCampaignItemType.CampaignName;
                     break;
-                case OrderItemTypeType.CampaignCondition:
+                case OrderItemTypeType.CampaignConditionProduct:
                     Type = isRejected ? OrderItemType.Rejected : OrderItemType.CampaignCondition;
                     _orderCampaignConditionItemType = (OrderCampaignConditionItemType)orderItemType;
                     Value = _orderCampaignConditionItemType.CampaignName;

@@ -23,19 +23,19 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             // Each branch casts to the business-layer subclass for that failure kind. If the
             // wrapped result's runtime type does not match its Identification, the cast throws
             // InvalidCastException. A null argument throws here too.
-            if (orderItemValidationResult.Identification.Equals(bl.Documents.Orders.OrderItemValidationFailure.QuantityReturnable))
+            if (orderItemValidationResult.Identification.Equals(bl.Documents.Orders.OrderItemValidationFailure.QuantityReturnableDoesNotMeetRequirements))
             {
                 _result = OrderItemQuantityReturnableValidationResult.Create((bl.Documents.Orders.OrderItemQuantityReturnableValidationResult)orderItemValidationResult);
             }
-            else if (orderItemValidationResult.Identification.Equals(bl.Documents.Orders.OrderItemValidationFailure.OnlyDefaultUom))
+            else if (orderItemValidationResult.Identification.Equals(bl.Documents.Orders.OrderItemValidationFailure.CantAddProductsInNotDefaultUom))
             {
                 _result = OrderItemOnlyDefaultUomValidationResult.Create((bl.Documents.Orders.OrderItemOnlyDefaultUomValidationResult)orderItemValidationResult);
             }
-            else if (orderItemValidationResult.Identification.Equals(bl.Documents.Orders.OrderItemValidationFailure.ProductQuota))
+            else if (orderItemValidationResult.Identification.Equals(bl.Documents.Orders.OrderItemValidationFailure.ProductQuotaWasExceeded))
             {
                 _result = OrderItemProductQuotaValidationResult.Create((bl.Documents.Orders.OrderItemProductQuotaValidationResult)orderItemValidationResult);
             }
-            else if (orderItemValidationResult.Identification.Equals(bl.Documents.Orders.OrderItemValidationFailure.NextPackagingNotificationPercentage))
+            else if (orderItemValidationResult.Identification.Equals(bl.Documents.Orders.OrderItemValidationFailure.OrderMoreToNextPackaging))
             {
                 _result = OrderItemNextPackagingNotificationPercentageValidationResult.Create((bl.Documents.Orders.OrderItemNextPackagingNotificationPercentageValidationResult)orderItemValidationResult);
             }
@@ -52,7 +52,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         {
             get
             {
-                return _orderItemValidationResult.Type;
+                return (Infrastructure.ValidationResultType)_orderItemValidationResult.Type;
             }
         }
 

@@ -65,7 +65,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             // The draft's business object is cast to Order, so a draft of another type throws
             // InvalidCastException here. The sales team is read once and used for the customer
             // product id and ST data.
-            _salesTeam = ((Order)editableOrderDraft.BlOrderDraft).SalesTeam;
+            _salesTeam = ((BusinessLayer.Documents.Orders.Order)editableOrderDraft.BlOrderDraft).SalesTeam;
             _isDispose = false;
             _genInfoFieldRepository                    = new GenInfoFieldRepository();
             BlOrderProduct                             = product;
@@ -166,7 +166,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                                                                  _editableOrderDraft.BlOrder.Customer,
                                                                  _editableOrderDraft.BlOrderDraft.Wholesaler,
                                                                  pricingDate,
-                                                                 ((Order) _editableOrderDraft.BlOrderDraft).SalesTeam));
+                                                                 ((BusinessLayer.Documents.Orders.Order) _editableOrderDraft.BlOrderDraft).SalesTeam));
                                                    }    
                                                   );
             }
@@ -199,7 +199,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                GenInfoCollection genInfoCollection = ((Order)_editableOrderDraft
+                GenInfoCollection genInfoCollection = ((BusinessLayer.Documents.Orders.Order)_editableOrderDraft
                                                       .BlOrderDraft).GetGenInfoPerProduct(BlProduct);
                 genInfoCollection.LoadItems(new GenInfoCollectionFilterBuilder(),
                                             new [] { GenInfoSorting.Group, GenInfoSorting.OrderPosition }
@@ -324,7 +324,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         {
             // Unlike the wholesaler id, this assumes the draft is set. It has no null check on
             // _editableOrderDraft.
-            return _product.GetCustomerProductId(((Order)_editableOrderDraft.BlOrderDraft).Customer, _salesTeam);
+            return _product.GetCustomerProductId(((BusinessLayer.Documents.Orders.Order)_editableOrderDraft.BlOrderDraft).Customer, _salesTeam);
         }
 
         internal ProductSTData GetProductSTData()

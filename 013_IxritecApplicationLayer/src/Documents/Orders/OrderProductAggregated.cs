@@ -29,7 +29,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         {
             BusinessLayer.Campaigns.Campaign result = null;
             if (editableCampaignOrderItem.BlEditableOrderItem.Type.Type ==
-                BusinessLayer.Documents.Orders.OrderItemTypeType.CampaignCondition)
+                BusinessLayer.Documents.Orders.OrderItemTypeType.CampaignConditionProduct)
             {
                 result =
                     ((BusinessLayer.Documents.Orders.OrderCampaignConditionItemType)editableCampaignOrderItem

@@ -20,7 +20,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         private readonly SemaphoreSlim _setQuantitySemaphoreSlim;
 
         internal OrderProductItem(
-            OrderProduct orderProduct,
+            BusinessLayer.Documents.Orders.OrderProduct orderProduct,
             EditableOrderDraft editableOrderDraft,
             EditableStandardOrderItem editableOrderItem,
             Func<Func<(string productId, string packageCode)>, Task> updateIdentifier,
@@ -37,7 +37,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         }
 
         internal OrderProductItem(
-            OrderProduct orderProduct,
+            BusinessLayer.Documents.Orders.OrderProduct orderProduct,
             EditableOrderDraft editableOrderDraft,
             EditableStandardOrderItem editableOrderItem)
             : this(
@@ -52,7 +52,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         }
 
         private OrderProductItem(
-            OrderProduct orderProduct,
+            BusinessLayer.Documents.Orders.OrderProduct orderProduct,
             EditableOrderDraft editableOrderDraft,
             EditableStandardOrderItem editableOrderItem,
             Func<Func<(string productId, string packageCode)>, Task> updateIdentifier,

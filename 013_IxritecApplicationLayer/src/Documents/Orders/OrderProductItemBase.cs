@@ -670,8 +670,9 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                     // be retried on the next call.
                     await CustomTaskScheduler.Schedule(delegate
                     {
-                        ((BusinessObjectCollection<DateTime, EditableDeliverySchedule>)EditableOrderItem.BlEditableOrderItem.DeliverySchedules).LoadItems();
-                        EditableDeliverySchedule.Result = EditableOrderItem.BlEditableOrderItem.DeliverySchedules.FirstOrDefault();
+                        ((BusinessObjectCollection<DateTime, BusinessLayer.Documents.Orders.EditableDeliverySchedule>)EditableOrderItem.BlEditableOrderItem.DeliverySchedules).LoadItems();
+                        var blDeliverySchedule = EditableOrderItem.BlEditableOrderItem.DeliverySchedules.FirstOrDefault();
+                        EditableDeliverySchedule.Result = blDeliverySchedule != null ? new EditableDeliverySchedule(_editableOrderDraft, blDeliverySchedule) : null;
                     });
                     EditableDeliverySchedule.IsInitialized = true;
                 }

@@ -7,12 +7,12 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
     /// </summary>
     public class OrderValidationItemsFailedResult : OrderValidationResult<OrderValidationFailure>
     {
-        internal OrderValidationItemsFailedResult(ValidationResultType type, int itemCount)
+        internal OrderValidationItemsFailedResult(ValidationResultType type, int count)
             : base(type, OrderValidationFailure.OneOrMoreOrderItemValidationsFailed)
         {
             // Type is assigned again here even though the base constructor also receives it.
             Type = type;
-            ItemCount = itemCount;
+            ItemCount = count;
         }
 
         public int ItemCount { get; }

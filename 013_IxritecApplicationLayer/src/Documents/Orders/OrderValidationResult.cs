@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Ixritec.ApplicationLayer.Infrastructure;
 using BlCampaign = Ixritec.BusinessLayer.Campaigns.Campaign;
@@ -30,6 +31,15 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         {
         }
 
+        /// <summary>
+        /// Takes a business-layer identification and converts it to T by name; a name T does not
+        /// have keeps its number.
+        /// </summary>
+        internal OrderValidationResult(BlValidationResultType type, Enum identification, string customValidationText = null, string customValidationId = null, BlCampaign campaign = null, OrderCustomValidationNavigationActionType customValidationNavigationActionType = OrderCustomValidationNavigationActionType.None)
+            : this((ValidationResultType)type, ConvertIdentification(identification), customValidationText, customValidationId, campaign, customValidationNavigationActionType)
+        {
+        }
+
         public ValidationResultType Type { get; internal set; }
 
         public T Identification { get; }
@@ -54,6 +64,13 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
                 return _uiCampaign;
             }
+        }
+
+        private static T ConvertIdentification(Enum identification)
+        {
+            return Enum.IsDefined(typeof(T), identification.ToString())
+                ? (T)Enum.Parse(typeof(T), identification.ToString())
+                : (T)Enum.ToObject(typeof(T), Convert.ToInt32(identification));
         }
 
         public override bool Equals(object obj)

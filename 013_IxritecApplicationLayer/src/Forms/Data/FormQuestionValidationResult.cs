@@ -18,12 +18,12 @@ namespace Ixritec.ApplicationLayer.Forms.Data
 
         public ValidationResultType Type
         {
-            get { return _formQuestionValidationResult.Type; }
+            get { return (ValidationResultType)_formQuestionValidationResult.Type; }
         }
 
         public FormQuestionValidationFailure Identification
         {
-            get { return _formQuestionValidationResult.Identification; }
+            get { return (FormQuestionValidationFailure)_formQuestionValidationResult.Identification; }
         }
 
         /// <summary>

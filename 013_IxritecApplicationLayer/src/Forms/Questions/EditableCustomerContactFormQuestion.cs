@@ -111,8 +111,8 @@ namespace Ixritec.ApplicationLayer.Forms.Questions
                         filter.FilterCustomersUsingFulltext(searchText);
                     }
 
-                    contacts.LoadItems(filter, CustomerContactSorting.ByLastNameSurnameTelephoneAscending,
-                     CustomerContactSorting.ByFirstNameAscending,
+                    contacts.LoadItems(filter, CustomerContactSorting.SurnameAscending,
+                     CustomerContactSorting.NameAscending,
                      CustomerContactSorting.ByTelephoneAscending);
 
                     foreach (var contact in contacts)

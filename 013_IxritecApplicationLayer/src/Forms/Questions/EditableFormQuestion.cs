@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 
 namespace Ixritec.ApplicationLayer.Forms.Questions
 {
+    using FormQuestionType = Ixritec.BusinessLayer.Forms.FormQuestionType;
     /// <summary>
     /// Base for all editable question types. It listens to the business question and must be
     /// disposed to detach that handler.
@@ -64,35 +65,35 @@ namespace Ixritec.ApplicationLayer.Forms.Questions
         {
             EditableFormQuestion editableFormQuestion = null;
 
-            if (formQuestion.Type == FormQuestionType.CalculatedQuestion)
+            if (formQuestion.Type == FormQuestionType.Calculated)
             {
                 editableFormQuestion = new CalculatedFormQuestion(formQuestion as BusinessLayer.Forms.CalculatedFormQuestion, editableFormAnswer); 
             }
-            else if (formQuestion.Type == FormQuestionType.CustomerQuestion)
+            else if (formQuestion.Type == FormQuestionType.Customer)
             {
                 editableFormQuestion = new EditableCustomerFormQuestion(formQuestion as CustomerFormQuestion, editableFormAnswer); 
             }
-            else if (formQuestion.Type == FormQuestionType.DateQuestion)
+            else if (formQuestion.Type == FormQuestionType.Date)
             {
                 editableFormQuestion = new EditableDateFormQuestion(formQuestion as DateFormQuestion, editableFormAnswer); 
             }
-            else if (formQuestion.Type == FormQuestionType.LogicalQuestion)
+            else if (formQuestion.Type == FormQuestionType.Logical)
             {
                 editableFormQuestion = new EditableLogicalFormQuestion(formQuestion as LogicalFormQuestion, editableFormAnswer); 
             }
-            else if (formQuestion.Type == FormQuestionType.OneFromManyToManyQuestion)
+            else if (formQuestion.Type == FormQuestionType.ManyFromMany)
             {
                 editableFormQuestion = new EditableManyFromManyFormQuestion(formQuestion as ManyFromManyFormQuestion, editableFormAnswer); 
             }
-            else if (formQuestion.Type == FormQuestionType.NumericQuestion)
+            else if (formQuestion.Type == FormQuestionType.Numeric)
             {
                 editableFormQuestion = new EditableNumericFormQuestion(formQuestion as NumericFormQuestion, editableFormAnswer); 
             }
-            else if (formQuestion.Type == FormQuestionType.OneFromManyQuestion)
+            else if (formQuestion.Type == FormQuestionType.OneFromMany)
             {
                 editableFormQuestion = new EditableOneFromManyFormQuestion(formQuestion as OneFromManyFormQuestion, editableFormAnswer); 
             }
-            else if (formQuestion.Type == FormQuestionType.PhotoQuestion)
+            else if (formQuestion.Type == FormQuestionType.Photo)
             {
                 if (formQuestion.IsAllowMultiplePhoto)
                 {
@@ -103,23 +104,23 @@ namespace Ixritec.ApplicationLayer.Forms.Questions
                     editableFormQuestion = new EditablePhotoFormQuestion(formQuestion as PhotoFormQuestion, editableFormAnswer);
                 }
             }
-            else if (formQuestion.Type == FormQuestionType.ProductQuestion)
+            else if (formQuestion.Type == FormQuestionType.Product)
             {
                 editableFormQuestion = new EditableProductFormQuestion(formQuestion as ProductFormQuestion, editableFormAnswer); 
             }
-            else if (formQuestion.Type == FormQuestionType.TextQuestion)
+            else if (formQuestion.Type == FormQuestionType.Text)
             {
                 editableFormQuestion = new EditableTextFormQuestion(formQuestion as TextFormQuestion, editableFormAnswer); 
             }
-            else if (formQuestion.Type == FormQuestionType.WholesalerQuestion)
+            else if (formQuestion.Type == FormQuestionType.Wholesaler)
             {
                 editableFormQuestion = new EditableWholesalerFormQuestion(formQuestion as WholesalerFormQuestion, editableFormAnswer); 
             }
-            else if (formQuestion.Type == FormQuestionType.CustomerContactQuestion)
+            else if (formQuestion.Type == FormQuestionType.CustomerContact)
             {
                 editableFormQuestion = new EditableCustomerContactFormQuestion(formQuestion as CustomerContactFormQuestion, editableFormAnswer);
             }
-            else if (formQuestion.Type == FormQuestionType.GroupQuestion)
+            else if (formQuestion.Type == FormQuestionType.Group)
             {
                 editableFormQuestion = new GroupFormQuestion(formQuestion as BusinessLayer.Forms.GroupFormQuestion, editableFormAnswer);
             }

@@ -22,7 +22,7 @@ namespace Ixritec.ApplicationLayer.Forms.Questions
 
         public string QuestionText => _formQuestion.QuestionText;
 
-        public FormQuestionType Type => _formQuestion.Type;
+        public FormQuestionType Type => (FormQuestionType)_formQuestion.Type;
 
         public string TextField => _formQuestion.TextField;
 

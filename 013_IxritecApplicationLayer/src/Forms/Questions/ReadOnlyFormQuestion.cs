@@ -22,7 +22,7 @@ namespace Ixritec.ApplicationLayer.Forms.Questions
 
             if (formQuestion.Type == BusinessLayer.Forms.FormQuestionType.Calculated)
             {
-                readOnlyFormQuestion = new ReadOnlyCalculatedFormQuestion((CalculatedFormQuestion)formQuestion);
+                readOnlyFormQuestion = new ReadOnlyCalculatedFormQuestion((BusinessLayer.Forms.CalculatedFormQuestion)formQuestion);
             }
             else
             if (formQuestion.Type == BusinessLayer.Forms.FormQuestionType.Customer)
@@ -71,7 +71,7 @@ namespace Ixritec.ApplicationLayer.Forms.Questions
             {
                 readOnlyFormQuestion = new ReadOnlyProductFormQuestion((ProductFormQuestion)formQuestion);
             }
-            else if (formQuestion.Type == BusinessLayer.Forms.FormQuestionType.TextualInput)
+            else if (formQuestion.Type == BusinessLayer.Forms.FormQuestionType.Text)
             {
                 readOnlyFormQuestion = new ReadOnlyTextFormQuestion((TextFormQuestion)formQuestion);
             }

@@ -125,7 +125,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Filters
             int? collectiblePoints = null;
 
             var customer = await activity.GetCustomerAsync();
-            if (activityStep.Type == ActivityStepType.ActivityList)
+            if (activityStep.Type == ActivityStepType.ActivitiesList)
             {
                 GameContext context = null;
                 switch (((ActivityStepWithCommand)activityStep).ActivityStepWithCommandType)

@@ -41,7 +41,7 @@ namespace Ixritec.ApplicationLayer.GeneralInfo.GenInfoDefinitions
         /// <summary>
         /// Gets type for current General info definition
         /// </summary>
-        public GenInfoType Type => _genInfoDefinition.Type;
+        public GenInfoType Type => (GenInfoType)_genInfoDefinition.Type;
 
         /// <summary>
         /// Gets Group of current General info definition

@@ -12,6 +12,7 @@ namespace Ixritec.ApplicationLayer.Infrastructure.Pricing
         /// </summary>
         Available,
         ErrorDll,
-        FunctionalityUnavailable
+        FunctionalityUnavailable,
+        AnotherVersion
     }
 }

@@ -16,7 +16,7 @@ namespace Ixritec.ApplicationLayer.Locations.Questions
 			_locationQuestion = locationQuestion;
 		}
 
-		public LocationQuestionType Type { get { return _locationQuestion.Type; } }
+		public LocationQuestionType Type { get { return (LocationQuestionType)_locationQuestion.Type; } }
 
 		public String QuestionText { get { return _locationQuestion.QuestionText; } }
 
@@ -38,17 +38,17 @@ namespace Ixritec.ApplicationLayer.Locations.Questions
 		/// </summary>
 		internal static LocationQuestion CreateQuestion(Ixritec.BusinessLayer.Locations.LocationQuestion locationQuestion)
 		{
-			if (locationQuestion.Type == LocationQuestionType.DecimalQuestion)
+			if (locationQuestion.Type == Ixritec.BusinessLayer.Locations.LocationQuestionType.Decimal)
 			{
 				return new Ixritec.ApplicationLayer.Locations.Questions.DecimalLocationQuestion(
 					(Ixritec.BusinessLayer.Locations.DecimalLocationQuestion)locationQuestion);
 			}
-			else if (locationQuestion.Type == LocationQuestionType.NumericQuestion)
+			else if (locationQuestion.Type == Ixritec.BusinessLayer.Locations.LocationQuestionType.Numeric)
 			{
 				return new Ixritec.ApplicationLayer.Locations.Questions.NumericLocationQuestion(
 					(Ixritec.BusinessLayer.Locations.NumericLocationQuestion)locationQuestion);
 			}
-			else if (locationQuestion.Type == LocationQuestionType.OneFromManyQuestion)
+			else if (locationQuestion.Type == Ixritec.BusinessLayer.Locations.LocationQuestionType.OneFromMany)
 			{
 				return new Ixritec.ApplicationLayer.Locations.Questions.OneFromManyLocationQuestion(
 					(Ixritec.BusinessLayer.Locations.OneFromManyLocationQuestion)locationQuestion);
@@ -67,15 +67,15 @@ namespace Ixritec.ApplicationLayer.Locations.Questions
 		/// </summary>
 		internal static LocationQuestion CreateEditableQuestion(Ixritec.BusinessLayer.Locations.LocationQuestion locationQuestion, Ixritec.BusinessLayer.Products.Product product)
 		{
-			if (locationQuestion.Type == LocationQuestionType.DecimalQuestion)
+			if (locationQuestion.Type == Ixritec.BusinessLayer.Locations.LocationQuestionType.Decimal)
 			{
 				return new EditableDecimalLocationQuestion((Ixritec.BusinessLayer.Locations.DecimalLocationQuestion)locationQuestion, product);
 			}
-			else if (locationQuestion.Type == LocationQuestionType.NumericQuestion)
+			else if (locationQuestion.Type == Ixritec.BusinessLayer.Locations.LocationQuestionType.Numeric)
 			{
 				return new EditableNumericLocationQuestion((Ixritec.BusinessLayer.Locations.NumericLocationQuestion)locationQuestion, product);
 			}
-			else if (locationQuestion.Type == LocationQuestionType.OneFromManyQuestion)
+			else if (locationQuestion.Type == Ixritec.BusinessLayer.Locations.LocationQuestionType.OneFromMany)
 			{
 				return new EditableOneFromManyLocationQuestion((Ixritec.BusinessLayer.Locations.OneFromManyLocationQuestion)locationQuestion);
 			}

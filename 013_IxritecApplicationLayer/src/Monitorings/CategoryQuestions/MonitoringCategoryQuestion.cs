@@ -21,7 +21,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.CategoryQuestions
 
         public string Note { get { return _monitoringCategoryQuestion.Note; } }
 
-        public MonitoringCategoryQuestionDataType DataType { get { return _monitoringCategoryQuestion.DataType; } }
+        public MonitoringCategoryQuestionDataType DataType { get { return (MonitoringCategoryQuestionDataType)_monitoringCategoryQuestion.DataType; } }
 
         /// <summary>
         /// Returns null for any data type other than ShareOfShelf, so callers must check the result

@@ -197,7 +197,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Data
 			await _imagesDescriptor.ChangeSceneStatusAsync(answerId, sceneId, status);
 		}
 
-		public async void ChangeAnswerIdAsync(Guid oldId, int newId)
+		public async Task ChangeAnswerIdAsync(Guid oldId, int newId)
 		{
 			await InitAsync();
 			

@@ -17,7 +17,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Filters
         /// </summary>
         public AllPowerProductsFilterItem(bool hasMultiplePowerProductList)
         {
-            _itemLabelType = hasMultiplePowerProductList ? PowerProductListFilterItemLabelType.AllPowerProducts : PowerProductListFilterItemLabelType.PowerProducts;
+            _itemLabelType = hasMultiplePowerProductList ? PowerProductListFilterItemLabelType.AllPowerProducts : PowerProductListFilterItemLabelType.PowerProductsOnly;
         }
 
         public override PowerProductListFilterItemLabelType ItemLabelType

@@ -47,10 +47,10 @@ namespace Ixritec.ApplicationLayer.Monitorings.Filters
             switch (filterCheckedProductOption)
             {
                 case FilterCheckedProductOption.CheckedProducts:
-                    filter.FilterMonitoringProductsWithMarkedAction(ActionColumnType.ShoppingListAction);
+                    filter.FilterMonitoringProductsWithMarkedAction(ActionColumnType.ShoppingList);
                     break;
                 case FilterCheckedProductOption.NotCheckedProducts:
-                    filter.FilterMonitoringProductsWithoutMarkedAction(ActionColumnType.ShoppingListAction);
+                    filter.FilterMonitoringProductsWithoutMarkedAction(ActionColumnType.ShoppingList);
                     break;
             }
             return Task.FromResult(0);

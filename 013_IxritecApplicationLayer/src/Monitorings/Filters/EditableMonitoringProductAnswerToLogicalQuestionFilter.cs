@@ -4,11 +4,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Monitorings.Questions;
 using Ixritec.BusinessLayer.Monitorings;
-using DistributionMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.DistributionMonitoringQuestion;
-using LogicalMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.LogicalMonitoringQuestion;
+using DistributionMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.DistributionMonitoringQuestion;
+using LogicalMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.LogicalMonitoringQuestion;
 using MonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.MonitoringQuestion;
-using OutOfStockMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.OutOfStockMonitoringQuestion;
-using ShelfLevelComplianceMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.ShelfLevelComplianceMonitoringQuestion;
+using OutOfStockMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.OutOfStockMonitoringQuestion;
+using ShelfLevelComplianceMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.ShelfLevelComplianceMonitoringQuestion;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Filters
 {
@@ -49,7 +49,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Filters
         private static bool GetIsActive(FilterAnswerToLogicalQuestionOption answerToLogicalQuestionOption)
         {
             // Only "All" is treated as inactive here.
-            return answerToLogicalQuestionOption != FilterAnswerToLogicalQuestionOption.All;
+            return answerToLogicalQuestionOption != FilterAnswerToLogicalQuestionOption.NotSpecified;
         }
 
         private static Task ExecuteSetFilter(MonitoringProductCollectionFilterBuilder filter,

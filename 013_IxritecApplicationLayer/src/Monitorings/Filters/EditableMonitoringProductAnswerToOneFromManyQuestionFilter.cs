@@ -81,7 +81,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Filters
             bool? notSpecified = null;
             foreach (MonitoringProductManyFromManyFilterOption filterOption in  filterOptions)
             {
-                if (filterOption.Type == MonitoringProductManyFromManyFilterOption.NotSpecifiedType)
+                if (filterOption.Type == MonitoringProductManyFromManyFilterOptionType.Empty)
                 {
                     // Selecting "not specified" sets the flag to false, not true. This is the
                     // value the builder receives.
@@ -109,7 +109,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Filters
             bool? notSpecified = null;
             foreach (MonitoringProductManyFromManyFilterOption filterOption in filterOptions)
             {
-                if (filterOption.Type == MonitoringProductManyFromManyFilterOption.NotSpecifiedType)
+                if (filterOption.Type == MonitoringProductManyFromManyFilterOptionType.Empty)
                 {
                     notSpecified = false;
                 }

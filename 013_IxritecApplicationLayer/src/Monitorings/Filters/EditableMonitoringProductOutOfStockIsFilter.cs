@@ -27,7 +27,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Filters
 		{
 			// Always filters for true, because the chosen bool only switches the filter on and
 			// off.
-			filter.FilterProductsWithAnswer(monitoringQuestion.BlMonitoringQuestion, PreferedMonitoringAnswerType.IsOutOfStock, true);
+			filter.FilterProductsWithAnswer(monitoringQuestion.BlOutOfStockMonitoringQuestion, PreferedMonitoringAnswerType.AnswerBeforeAnswerFromDigitalMerchandising, true);
 			// The work runs synchronously, so a completed task is returned.
 			return Task.FromResult(0);
 		}

@@ -39,30 +39,30 @@ namespace Ixritec.ApplicationLayer.Monitorings.Filters
 			{
 				if (filterQuestionStatusesHashSet.First() == FilterQuestionStatus.Answered)
 				{
-					filter.FilterMonitoringProductsByAnsweredStatus(MonitoringProductAnswerStatus.Answered);
+					filter.FilterMonitoringProductsByAnsweredStatus(MonitoringProductAnswerStatus.AllAnsweredQuestions);
 				}
 				else if (filterQuestionStatusesHashSet.First() == FilterQuestionStatus.PartiallyAnswered)
 				{
-					filter.FilterMonitoringProductsByAnsweredStatus(MonitoringProductAnswerStatus.PartiallyAnswered);
+					filter.FilterMonitoringProductsByAnsweredStatus(MonitoringProductAnswerStatus.PartiallyAnsweredQuestions);
 				}
 				else if (filterQuestionStatusesHashSet.First() == FilterQuestionStatus.NotAnswered)
 				{
-					filter.FilterMonitoringProductsByAnsweredStatus(MonitoringProductAnswerStatus.NotAnswered);
+					filter.FilterMonitoringProductsByAnsweredStatus(MonitoringProductAnswerStatus.NoAnsweredQuestions);
 				}
 			}
 			else if (filterQuestionStatusesHashSet.Count == 2)
 			{
 				if (!filterQuestionStatusesHashSet.Contains(FilterQuestionStatus.Answered))
 				{
-					filter.FilterMonitoringProductsByAnsweredStatus(MonitoringProductAnswerStatus.PartiallyAnsweredOrNotAnswered);
+					filter.FilterMonitoringProductsByAnsweredStatus(MonitoringProductAnswerStatus.AtLeastOneNotAnsweredQuestion);
 				}
 				else if (!filterQuestionStatusesHashSet.Contains(FilterQuestionStatus.PartiallyAnswered))
 				{
-					filter.FilterMonitoringProductsByAnsweredStatus(MonitoringProductAnswerStatus.AnsweredOrNotAnswered);
+					filter.FilterMonitoringProductsByAnsweredStatus(MonitoringProductAnswerStatus.WithoutPartiallyAnsweredQuestions);
 				}
 				else if (!filterQuestionStatusesHashSet.Contains(FilterQuestionStatus.NotAnswered))
 				{
-					filter.FilterMonitoringProductsByAnsweredStatus(MonitoringProductAnswerStatus.AnsweredOrPartiallyAnswered);
+					filter.FilterMonitoringProductsByAnsweredStatus(MonitoringProductAnswerStatus.AtLeastOneAnsweredQuestion);
 				}
 			}
 

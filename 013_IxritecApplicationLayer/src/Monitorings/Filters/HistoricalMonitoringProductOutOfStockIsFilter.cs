@@ -30,7 +30,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Filters
         private static Task ExecuteSetFilter(MonitoringProductCollectionFilterBuilder filter, Questions.OutOfStockMonitoringQuestion monitoringQuestion)
         {
             // Only the Latest answer is checked, so earlier answers in the history do not match.
-            filter.FilterProductsWithAnswer((Ixritec.BusinessLayer.Monitorings.OutOfStockMonitoringQuestion)monitoringQuestion.BlMonitoringQuestion, PreferedMonitoringAnswerType.Latest, true);
+            filter.FilterProductsWithAnswer((Ixritec.BusinessLayer.Monitorings.OutOfStockMonitoringQuestion)monitoringQuestion.BlMonitoringQuestion, PreferedMonitoringAnswerType.AnswerBeforeAnswerFromDigitalMerchandising, true);
             return Task.FromResult(0);
         }
     }

@@ -12,6 +12,8 @@ namespace Ixritec.ApplicationLayer.Monitorings.Hierarchies
     using FacingsMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.FacingsMonitoringQuestion;
     using LinearSpaceMonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.LinearSpaceMonitoringQuestion;
     using MonitoringQuestion = Ixritec.ApplicationLayer.Monitorings.Questions.MonitoringQuestion;
+    using MonitoringQuestionDataType = Ixritec.ApplicationLayer.Monitorings.MonitoringQuestionDataType;
+    using MonitoringQuestionValidationResult = Ixritec.ApplicationLayer.Monitorings.MonitoringQuestionValidationResult;
 
     /// <summary>
     /// Hierarchy node for a product category. It reads and writes the category's answers, sums

@@ -13,7 +13,6 @@ using BlLinearSpaceMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.Linear
 using BlFacingsMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.FacingsMonitoringQuestion;
 using BlDistributionMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.DistributionMonitoringQuestion;
 using BlOutOfStockMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.OutOfStockMonitoringQuestion;
-using BlPhotoMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.PhotoMonitoringQuestion;
 using BlShelfLevelComplianceMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.ShelfLevelComplianceMonitoringQuestion;
 using BlPriceMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.PriceMonitoringQuestion;
 namespace Ixritec.ApplicationLayer.Monitorings.Questions
@@ -63,12 +62,12 @@ namespace Ixritec.ApplicationLayer.Monitorings.Questions
         /// <summary>
         /// Gets monitoring question data type
         /// </summary>
-        public MonitoringQuestionDataType DataType { get { return _monitoringQuestion.DataType; } }
+        public MonitoringQuestionDataType DataType { get { return (MonitoringQuestionDataType)_monitoringQuestion.DataType; } }
 
         /// <summary>
         /// Gets type of monitoring question.
         /// </summary>
-        public MonitoringQuestionType Type { get { return _monitoringQuestion.Type; } }
+        public MonitoringQuestionType Type { get { return (MonitoringQuestionType)_monitoringQuestion.Type; } }
 
         /// <summary>
         /// Gets information that question value can only be calculated

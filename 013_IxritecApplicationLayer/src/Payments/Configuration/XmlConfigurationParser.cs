@@ -66,7 +66,7 @@ namespace Ixritec.ApplicationLayer.Payments.Configuration
 
             try
             {
-                IXmlNodeCollection nodes = xmlDocument.SelectNodes("/Configuration/ProductFilters/BuiltInFilter");
+                IXmlNodeList nodes = xmlDocument.SelectNodes("/Configuration/ProductFilters/BuiltInFilter");
                 foreach (IXmlNodeElement node in nodes)
                 {
                     try

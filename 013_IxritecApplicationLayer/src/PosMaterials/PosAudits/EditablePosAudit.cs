@@ -338,7 +338,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
             {
                 try
                 {
-                    printFile = _editablePosAudit.Print(printTemplate.BlPosAuditPrintTemplate, printEngineExportType);
+                    printFile = _editablePosAudit.Print(printTemplate.BlPosAuditPrintTemplate, (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception e)
                 {

@@ -62,7 +62,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
 
         public PosMaterialSerialNumberType PosMaterialSerialNumberType
         {
-            get { return _editablePosAuditItem.PosMaterialSerialNumberType; }
+            get { return (Ixritec.ApplicationLayer.PosMaterials.PosMaterialSerialNumberType)_editablePosAuditItem.PosMaterialSerialNumberType; }
         }
 
         public Ixritec.ApplicationLayer.Products.Product Product

@@ -125,7 +125,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
                 {
                     try
                     {
-                        printFile = _finalPosAudit.Print(printTemplate.BlPosAuditPrintTemplate, printEngineExportType);
+                        printFile = _finalPosAudit.Print(printTemplate.BlPosAuditPrintTemplate, (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                     }
                     catch (Exception e)
                     {
@@ -268,7 +268,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
         private void CreateNewPosAuditItem(Ixritec.BusinessLayer.PosMaterials.PosAudits.ReadOnlyPosAuditItem posAuditItem, bool hideFormAnswer)
         {
             NewPosAuditItem newPosAuditItem;
-            if (posAuditItem.PosMaterialSerialNumberType == Ixritec.BusinessLayer.PosMaterials.PosMaterialSerialNumberType.SerialNumber)
+            if (posAuditItem.PosMaterialSerialNumberType == Ixritec.BusinessLayer.PosMaterials.PosMaterialSerialNumberType.WithSerialNumber)
             {
                 newPosAuditItem = new NewPosAuditItemWithSerialNumber((Ixritec.BusinessLayer.PosMaterials.PosAudits.ReadOnlyPosAuditItemWithSerialNumber)posAuditItem);
             }
@@ -283,7 +283,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
         private void CreateMissingPosAuditItem(Ixritec.BusinessLayer.PosMaterials.PosAudits.ReadOnlyPosAuditItem posAuditItem, bool hideFormAnswer)
         {
             MissingPosAuditItem missingPosAuditItem;
-            if (posAuditItem.PosMaterialSerialNumberType == Ixritec.BusinessLayer.PosMaterials.PosMaterialSerialNumberType.SerialNumber)
+            if (posAuditItem.PosMaterialSerialNumberType == Ixritec.BusinessLayer.PosMaterials.PosMaterialSerialNumberType.WithSerialNumber)
             {
                 missingPosAuditItem = new MissingPosAuditItemWithSerialNumber((Ixritec.BusinessLayer.PosMaterials.PosAudits.ReadOnlyPosAuditItemWithSerialNumber)posAuditItem);
             }
@@ -297,7 +297,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
         private void CreateFoundPosAuditItem(Ixritec.BusinessLayer.PosMaterials.PosAudits.ReadOnlyPosAuditItem posAuditItem)
         {
             FoundPosAuditItem foundPosAuditItem;
-            if (posAuditItem.PosMaterialSerialNumberType == Ixritec.BusinessLayer.PosMaterials.PosMaterialSerialNumberType.SerialNumber)
+            if (posAuditItem.PosMaterialSerialNumberType == Ixritec.BusinessLayer.PosMaterials.PosMaterialSerialNumberType.WithSerialNumber)
             {
                 foundPosAuditItem = new FoundPosAuditItemWithSerialNumber((Ixritec.BusinessLayer.PosMaterials.PosAudits.ReadOnlyPosAuditItemWithSerialNumber)posAuditItem);
             }

@@ -27,7 +27,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
 
         public PosMaterialSerialNumberType PosMaterialSerialNumberType
         {
-            get { return _readOnlyPosAuditItem.PosMaterialSerialNumberType; }
+            get { return (Ixritec.ApplicationLayer.PosMaterials.PosMaterialSerialNumberType)_readOnlyPosAuditItem.PosMaterialSerialNumberType; }
         }
 
         /// <summary>

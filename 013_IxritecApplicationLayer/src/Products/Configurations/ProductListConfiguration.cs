@@ -1,4 +1,5 @@
 using Ixritec.ApplicationLayer.Core.AyncSupport;
+using Ixritec.ApplicationLayer.Products.Configurations.ProductFilters;
 using Ixritec.ApplicationLayer.Products.Configurations.Xml;
 using Ixritec.ApplicationLayer.Products.Filters;
 using Ixritec.BusinessLayer.Customers;

@@ -57,7 +57,7 @@ namespace Ixritec.ApplicationLayer.Products.Data
                     _productsCollection = new ProductCollection();
                 }
                 _productsCollection.LoadItems(filter);
-                result = _productsCollection.ToList();
+                result = _productsCollection.Select(x => new Product(x)).ToList();
             });
             return result;
         }

@@ -28,7 +28,7 @@ namespace Ixritec.ApplicationLayer.Products.Filters
                         _salesTeams = salesTeams;
                         // The label reflects whether the customer has two or more listings, which
                         // is what CustomerListingProductFilter passes in.
-                        _itemLabelType = hasMultipleCustomerListings ? ListingFilterItemLabelType.AllCustomersListings : ListingFilterItemLabelType.OneListing;
+                        _itemLabelType = hasMultipleCustomerListings ? ListingFilterItemLabelType.AllListedProducts : ListingFilterItemLabelType.ListingName;
                 }
                 #endregion
 

@@ -27,7 +27,7 @@ namespace Ixritec.ApplicationLayer.Products.Filters
                         _salesTeams = salesTeams;
                         // The label depends on whether the caller reports more than one power
                         // product list.
-                        _itemLabelType = hasMultiplePowerProductList ? PowerProductListFilterItemLabelType.AllCustomersListings : PowerProductListFilterItemLabelType.OneListing;
+                        _itemLabelType = hasMultiplePowerProductList ? PowerProductListFilterItemLabelType.AllPowerProducts : PowerProductListFilterItemLabelType.PowerProductListName;
                 }
 
                 #endregion

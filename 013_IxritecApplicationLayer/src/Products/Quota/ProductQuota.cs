@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
+using Ixritec.ApplicationLayer.Groups;
 using Ixritec.ApplicationLayer.Territories;
 using Ixritec.BusinessLayer.Products.Quota;
 
@@ -82,8 +83,8 @@ namespace Ixritec.ApplicationLayer.Products.Quota
 
                                 switch (_productQuotaBl.Type)
                                 {
-                                        case global::Ixritec.BusinessLayer.Products.Quota.ProductQuotaType.Global:
-                                                quotaType = (Territory == null) ? ProductQuotaType.InTotal : ProductQuotaType.PerTerritory;
+                                        case global::Ixritec.BusinessLayer.Products.Quota.ProductQuotaType.InTotal:
+                                                quotaType = (Territory == null) ? ProductQuotaType.InTotal : ProductQuotaType.ForTerritory;
                                                 break;
 
                                         case global::Ixritec.BusinessLayer.Products.Quota.ProductQuotaType.PerActivity:

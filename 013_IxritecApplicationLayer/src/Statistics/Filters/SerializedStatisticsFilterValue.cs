@@ -17,6 +17,7 @@ namespace Ixritec.ApplicationLayer.Statistics.Filters
 
     using Compensations = Ixritec.ApplicationLayer.Documents.Compensations;
     using Orders = Ixritec.ApplicationLayer.Documents.Orders;
+    using Task = System.Threading.Tasks.Task;
 
     /// <summary>
     /// Plain snapshot of statistics filter choices, kept as internal IDs, enum values and flags so

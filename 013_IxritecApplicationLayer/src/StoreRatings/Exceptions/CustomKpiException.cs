@@ -18,7 +18,7 @@ namespace Ixritec.ApplicationLayer.StoreRatings.Exceptions
         private KpiExceptionMacroActionDelegate<T> _macroActionWithValue;
         private KpiExceptionMacroActionDelegate<T> _macroActionWithValueAndTarget;
 
-        internal CustomKpiException(BusinessLayer.StoreRatings.CustomKpiException customKpiException, StoreRatingRepository storeRatingRepository, ProductCategory productCategory, KpiExceptionMacroActionDelegate<T> noteActionWithValue, KpiExceptionMacroActionDelegate<T> noteActionWithValueAndTarget)
+        internal CustomKpiException(BusinessLayer.StoreRatings.CustomKpiException customKpiException, StoreRatingRepository storeRatingRepository, ProductCategory productCategory, KpiExceptionMacroActionDelegate<T> noteActionWithValue, KpiExceptionMacroActionDelegate<T> noteActionWithValueAndTarget = null)
             : base(storeRatingRepository, productCategory)
         {
             _macroActionWithValue = noteActionWithValue;
@@ -33,7 +33,7 @@ namespace Ixritec.ApplicationLayer.StoreRatings.Exceptions
 
         public KpiExceptionTaskCreationData<T> GetTaskCreationData()
         {
-            var exceptionAction = _customKpiException.KpiExceptionActions.FirstOrDefault(x => x.CreationType == CustomKpiExceptionActionCreationType.Manual);
+            var exceptionAction = _customKpiException.KpiExceptionActions.FirstOrDefault(x => x.CreationType == BusinessLayer.StoreRatings.Exceptions.CustomKpiExceptionActionCreationType.Manual);
             // Works without a manual action too: the subject, note, priority and type are then all
             // null.
             return GetCreationDataForTask(exceptionAction);
@@ -47,7 +47,7 @@ namespace Ixritec.ApplicationLayer.StoreRatings.Exceptions
         {
             KpiExceptionTaskCreationData<T> result = null;
 
-            var exceptionAction = _customKpiException.KpiExceptionActions.FirstOrDefault(x => x.CreationType == CustomKpiExceptionActionCreationType.Automatic);
+            var exceptionAction = _customKpiException.KpiExceptionActions.FirstOrDefault(x => x.CreationType == BusinessLayer.StoreRatings.Exceptions.CustomKpiExceptionActionCreationType.Automatic);
 
             if (exceptionAction != null)
             {

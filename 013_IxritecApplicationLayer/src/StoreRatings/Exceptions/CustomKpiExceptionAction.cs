@@ -24,7 +24,7 @@ namespace Ixritec.ApplicationLayer.StoreRatings.Exceptions
 
         public CustomKpiExceptionActionCreationType CreationType
         {
-            get { return _customKpiException.CreationType; }
+            get { return (CustomKpiExceptionActionCreationType)_customKpiException.CreationType; }
         }
     }
 }

@@ -45,14 +45,14 @@ namespace Ixritec.ApplicationLayer.Tasks.Data
             {
                 result = TaskIntType.LinkedToMonitoring;
             }
-            else if (customer != null && (task.Command.Equals(TaskCommand.POSAudit) || task.Command.Equals(TaskCommand.POSAuditAction)))
+            else if (customer != null && (task.Command.Equals(TaskCommand.FullPosAudit) || task.Command.Equals(TaskCommand.PartialPosAudit)))
 
             {
                 // Both the POS audit and the POS audit action commands need a customer. Without
                 // one the task falls through to the later checks.
                 result = TaskIntType.LinkedToPosAudit;
             }
-            else if (customer != null && task.Command.Equals(TaskCommand.BookingSheet) && ((editableTaskLog.Status == BusinessLayer.Tasks.TaskStatus.Accepted && editableTaskLog.GetBookingSheetOrder() != null) || GetTaskBookingSheetDefinition(task) != null))
+            else if (customer != null && task.Command.Equals(TaskCommand.BookingSheet) && ((editableTaskLog.Status == BusinessLayer.Tasks.TaskStatus.Completed && editableTaskLog.GetBookingSheetOrder() != null) || GetTaskBookingSheetDefinition(task) != null))
             {
                 // A booking-sheet task with no customer, or one that is neither an accepted order
                 // nor backed by a definition, becomes unlinked.

@@ -5,6 +5,7 @@ using Ixritec.BusinessLayer.Tasks;
 
 namespace Ixritec.ApplicationLayer.Tasks.Filters
 {
+    using Task = System.Threading.Tasks.Task;
     /// <summary>
     /// Filter where one of true or false can be picked; null means no filter. It inherits its
     /// activation and application logic from the base class.

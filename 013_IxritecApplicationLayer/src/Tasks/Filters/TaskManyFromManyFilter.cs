@@ -5,6 +5,7 @@ using Ixritec.BusinessLayer.Tasks;
 
 namespace Ixritec.ApplicationLayer.Tasks.Filters
 {
+    using Task = System.Threading.Tasks.Task;
     /// <summary>
     /// Base for filters that allow several values at once. The derived class supplies the value
     /// list, the rule for when the filter is active, and how to apply it.

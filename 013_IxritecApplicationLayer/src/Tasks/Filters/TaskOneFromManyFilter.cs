@@ -5,6 +5,7 @@ using Ixritec.BusinessLayer.Tasks;
 
 namespace Ixritec.ApplicationLayer.Tasks.Filters
 {
+    using Task = System.Threading.Tasks.Task;
     /// <summary>
     /// Base for filters that hold a single selected value. Which value counts as "active" is
     /// decided by the delegate the derived class provides.

@@ -5,6 +5,7 @@ using BlTask = Ixritec.BusinessLayer.Tasks;
 
 namespace Ixritec.ApplicationLayer.Tasks.Filters
 {
+    using Task = System.Threading.Tasks.Task;
     /// <summary>
     /// Lets several priorities be chosen from a fixed list of High, Normal and Low.
     /// </summary>

@@ -6,6 +6,7 @@ using BlTask = Ixritec.BusinessLayer.Tasks;
 
 namespace Ixritec.ApplicationLayer.Tasks.Filters
 {
+    using Task = System.Threading.Tasks.Task;
     /// <summary>
     /// Sales-team filter. Selected teams are mapped to their business-layer objects before they are
     /// passed to the builder.

@@ -5,6 +5,7 @@ using BlTask = Ixritec.BusinessLayer.Tasks;
 
 namespace Ixritec.ApplicationLayer.Tasks.Filters
 {
+    using Task = System.Threading.Tasks.Task;
     /// <summary>
     /// Filter over the task statuses supplied by the caller. Several statuses may be selected at
     /// once.

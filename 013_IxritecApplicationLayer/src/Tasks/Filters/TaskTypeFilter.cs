@@ -6,6 +6,7 @@ using BlTask = Ixritec.BusinessLayer.Tasks;
 
 namespace Ixritec.ApplicationLayer.Tasks.Filters
 {
+    using Task = System.Threading.Tasks.Task;
     /// <summary>
     /// Task-type filter. The options are codelist items, and their business-layer items are passed
     /// on to the builder.

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Barcodes;
+using Ixritec.ApplicationLayer.Core.Extensions;
 using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Warehouses.Data

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Products;
+using ProductCategory = Ixritec.ApplicationLayer.Products.ProductCategory;
 
 namespace Ixritec.ApplicationLayer.Warehouses.Filters
 {

@@ -19,7 +19,7 @@ namespace Ixritec.ApplicationLayer.Android.Android.Sync
     /// </summary>
     class AndroidSynchronizationEngineFactory : ISynchronizationEngineFactory
     {
-        public ISynchronization Create(string tempFolderPath, IFolder syncWorkingFolder, LogLevel logLevel)
+        public Ixritec.Sync.Client.Core.ISynchronization Create(string tempFolderPath, IFolder syncWorkingFolder, LogLevel logLevel)
         {
             IBufferedStreamFactory bufferedStreamFactory = new AndroidBufferedStreamFactory();
             // Database connections are created against the given temporary folder, separate from

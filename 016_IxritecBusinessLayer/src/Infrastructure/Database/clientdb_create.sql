@@ -12,7 +12,8 @@ CREATE TABLE "CodeList" (
   "cl_tparam" nvarchar,
   "cl_treserved" nvarchar,
   "CL_Other" nvarchar
-);
+)
+;
 CREATE TABLE "TemporaryMonitoringAnswerRows" (
   "answer" nvarchar,
   "automaticanswer" nvarchar,
@@ -27,14 +28,16 @@ CREATE TABLE "TemporaryMonitoringAnswerRows" (
   "targetdescription" nvarchar,
   "targetvalue" integer,
   "useractionid" integer
-);
+)
+;
 CREATE TABLE "ProdCat" (
   "prc_id" integer,
   "prc_idpath" nvarchar,
   "prc_name" nvarchar,
   "prc_super_id" integer,
   "PRC_SeqNo" integer
-);
+)
+;
 CREATE TABLE "Product" (
   "prc_id" integer,
   "prd_cl1" integer,
@@ -74,8 +77,15 @@ CREATE TABLE "Product" (
   "PRD_TReserved2" nvarchar,
   "PRD_LReserved" integer,
   "PRD_NReserved2" decimal,
-  "PRD_Returnable" integer
-);
+  "PRD_Returnable" integer,
+  "PRD_ReportingUnit" nvarchar,
+  "PRD_BarcodeDefault" nvarchar,
+  "PRD_FacingDepth" decimal,
+  "PRD_FacingHeight" decimal,
+  "PRD_Image_StorageFileName" nvarchar,
+  "PRD_Note" nvarchar
+)
+;
 CREATE TABLE "CustomerST" (
   "cst_cl1" integer,
   "cst_cl10" integer,
@@ -113,7 +123,8 @@ CREATE TABLE "CustomerST" (
   "pl_iddist" integer,
   "pt_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "MonitoringDefRow" (
   "cl_id" integer,
   "mtd_id" integer,
@@ -143,14 +154,16 @@ CREATE TABLE "MonitoringDefRow" (
   "mtdr_treserved" nvarchar,
   "mtdr_validations" nvarchar,
   "MTDR_InitType2" nvarchar
-);
+)
+;
 CREATE TABLE "Territory" (
   "st_id" integer,
   "ter_id" integer,
   "ter_idpath" nvarchar,
   "ter_name" nvarchar,
   "ter_super_id" integer
-);
+)
+;
 CREATE TABLE "ProdPackU" (
   "ppu_depth" decimal,
   "ppu_gweight" decimal,
@@ -162,13 +175,15 @@ CREATE TABLE "ProdPackU" (
   "ppu_volume" decimal,
   "ppu_width" decimal,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "GroupDefinition" (
   "grp_from" datetime,
   "grp_id" integer,
   "grp_inttype" integer,
   "grp_till" datetime
-);
+)
+;
 CREATE TABLE "TemporaryMonitoringAvailableProducts" (
   "brandidpath" nvarchar,
   "categoryidpath" nvarchar,
@@ -176,7 +191,8 @@ CREATE TABLE "TemporaryMonitoringAvailableProducts" (
   "initializedproduct" integer,
   "inproductlist" integer,
   "productid" integer
-);
+)
+;
 CREATE TABLE "TemporaryOrderItem" (
   "campaigninternalid" integer,
   "campaignitemtype" nvarchar,
@@ -218,7 +234,8 @@ CREATE TABLE "TemporaryOrderItem" (
   "vat3value" decimal,
   "vatrate" decimal,
   "vatvalue" decimal
-);
+)
+;
 CREATE TABLE "OrderRow" (
   "budgetterritory_bud_id" integer,
   "budgetterritory_ter_id" integer,
@@ -273,7 +290,8 @@ CREATE TABLE "OrderRow" (
   "ORCM_ProductName" nvarchar,
   "ORCM_ProductLongName" nvarchar,
   "ORCM_ID" integer
-);
+)
+;
 CREATE TABLE "Order_tab" (
   "app_id" integer,
   "cus_id" integer,
@@ -300,7 +318,7 @@ CREATE TABLE "Order_tab" (
   "ord_markedforsettlement" integer,
   "ord_orderid" nvarchar,
   "ord_payer_id" integer,
-  "ord_printed" nvarchar,
+  "ord_printed" integer,
   "ord_realid" nvarchar,
   "ord_roundsum" decimal,
   "ord_shipto_id" integer,
@@ -323,7 +341,8 @@ CREATE TABLE "Order_tab" (
   "trip_id" integer,
   "usr_id" integer,
   "GRP_IDRoute" integer
-);
+)
+;
 CREATE TABLE "HierarchyNode" (
   "grp_idcus" integer,
   "hie_id" integer,
@@ -344,7 +363,8 @@ CREATE TABLE "HierarchyNode" (
   "hin_validfrom" datetime,
   "hin_validtill" datetime,
   "HIN_SeqNo" integer
-);
+)
+;
 CREATE TABLE "BookingSheetOrderRow" (
   "bsoh_id" integer,
   "bsor_cl1" integer,
@@ -372,26 +392,29 @@ CREATE TABLE "BookingSheetOrderRow" (
   "bsor_unitprice" decimal,
   "bspg_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "CusTerr" (
   "ctr_from" datetime,
   "ctr_till" datetime,
   "cus_id" integer,
   "ter_id" integer
-);
+)
+;
 CREATE TABLE "MonitoringAns" (
   "ad_id" integer,
   "app_id" integer,
   "con_id" integer,
   "cus_id" integer,
-  "mta_answeredbyuser" nvarchar,
+  "mta_answeredbyuser" integer,
   "mta_datetime" datetime,
   "mta_digitallyprocessed" nvarchar,
   "mta_flags" integer,
   "mta_id" integer,
   "mtd_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "Order_tabLog" (
   "ord_tid" integer,
   "ordl_date" datetime,
@@ -405,22 +428,24 @@ CREATE TABLE "Order_tabLog" (
   "ordl_signaturetext" nvarchar,
   "ordl_status" integer,
   "ordl_treserved" nvarchar
-);
+)
+;
 CREATE TABLE "MonitoringAnsRow" (
   "mta_id" integer,
   "mtar_answer" nvarchar,
   "mtar_automaticanswer" nvarchar,
   "mtar_flags" integer,
   "mtar_note" nvarchar,
-  "mtar_photocreatedat" nvarchar,
-  "mtar_photouploaded" nvarchar,
+  "mtar_photocreatedat" datetime,
+  "mtar_photouploaded" integer,
   "mtar_storagefilename" nvarchar,
   "mtar_targetdescription" nvarchar,
   "mtar_targetvalue" decimal,
   "mtar_useraction" nvarchar,
   "mtdr_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "TemporaryMonitoringAnswerProductCategoryRows" (
   "answer" nvarchar,
   "automaticanswer" nvarchar,
@@ -432,16 +457,19 @@ CREATE TABLE "TemporaryMonitoringAnswerProductCategoryRows" (
   "targetdescription" nvarchar,
   "targetvalue" integer,
   "useractionid" integer
-);
+)
+;
 CREATE TABLE "UserPrimaryTerritoriesView" (
   "ter_id" integer,
   "ter_idpath" nvarchar,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "CusGroup" (
   "cus_id" integer,
   "grp_id" integer
-);
+)
+;
 CREATE TABLE "Customer" (
   "cus_account" nvarchar,
   "cus_cl1" integer,
@@ -458,7 +486,7 @@ CREATE TABLE "Customer" (
   "cus_cl9" integer,
   "cus_credit" decimal,
   "cus_crlimit" decimal,
-  "cus_defaultdistributor" nvarchar,
+  "cus_defaultdistributor" integer,
   "cus_distrib" integer,
   "cus_email" nvarchar,
   "cus_euregcode" nvarchar,
@@ -484,30 +512,33 @@ CREATE TABLE "Customer" (
   "cus_phone" nvarchar,
   "cus_realid" nvarchar,
   "cus_regcode" nvarchar,
-  "cus_safetyradius" nvarchar,
+  "cus_safetyradius" decimal,
   "cus_treserved" nvarchar,
   "cus_treserved2" nvarchar,
   "cus_vat" decimal,
-  "cus_vat2" nvarchar,
-  "cus_vat3" nvarchar,
+  "cus_vat2" decimal,
+  "cus_vat3" decimal,
   "cus_vatcode" nvarchar,
   "cus_www" nvarchar,
   "pl_id" integer,
   "pl_iddist" integer,
   "CUS_City" nvarchar,
   "CUS_ZIP" nvarchar
-);
+)
+;
 CREATE TABLE "User_TabST" (
   "st_id" integer,
   "usr_id" integer,
   "UST_SEQNO" integer
-);
+)
+;
 CREATE TABLE "TerritoryUserSecondary" (
   "ter_id" integer,
   "tus_from" datetime,
   "tus_till" datetime,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "BookingSheetProductAssignment" (
   "bspa_cl1" integer,
   "bspa_cl2" integer,
@@ -527,12 +558,14 @@ CREATE TABLE "BookingSheetProductAssignment" (
   "bud_id" integer,
   "ma_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "Hierarchy" (
   "hie_id" integer,
   "hie_inttype" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "Commitment" (
   "bookingsheetorder_bsoh_id" integer,
   "bookingsheetorder_bspg_id" integer,
@@ -553,7 +586,8 @@ CREATE TABLE "Commitment" (
   "cus_id" integer,
   "order_ord_tid" integer,
   "ter_id" integer
-);
+)
+;
 CREATE TABLE "TemporaryOrder" (
   "billtointernalid" integer,
   "codelist1" integer,
@@ -564,7 +598,7 @@ CREATE TABLE "TemporaryOrder" (
   "codelist6" integer,
   "customerinternalid" integer,
   "customersignature" blob,
-  "customersignaturetext" integer,
+  "customersignaturetext" nvarchar,
   "deliverydate" datetime,
   "deliveryremark" nvarchar,
   "identifier" nvarchar,
@@ -589,15 +623,17 @@ CREATE TABLE "TemporaryOrder" (
   "totalvolume" decimal,
   "totalweight" decimal,
   "wholesalerinternalid" integer
-);
+)
+;
 CREATE TABLE "Prod2Hierarchy" (
   "hie_id" integer,
   "hin_id" integer,
   "p2h_seqno" integer,
-  "p2h_validfrom" nvarchar,
-  "p2h_validtill" nvarchar,
+  "p2h_validfrom" datetime,
+  "p2h_validtill" datetime,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "MonitoringDef" (
   "grp_idcus" integer,
   "grp_idprd" integer,
@@ -616,10 +652,10 @@ CREATE TABLE "MonitoringDef" (
   "mtd_enabled" integer,
   "mtd_flags" integer,
   "mtd_from" datetime,
-  "mtd_hiddeninlist" nvarchar,
+  "mtd_hiddeninlist" integer,
   "mtd_id" integer,
   "mtd_lreserved" integer,
-  "mtd_mandatory" nvarchar,
+  "mtd_mandatory" integer,
   "mtd_name" nvarchar,
   "mtd_note" nvarchar,
   "mtd_nreserved" decimal,
@@ -631,8 +667,9 @@ CREATE TABLE "MonitoringDef" (
   "MTD_AvailableAt" nvarchar,
   "ROU_ID" integer,
   "GRP_IDRoute" integer,
-  "MTD_AssignableOnFE" nvarchar
-);
+  "MTD_AssignableOnFE" integer
+)
+;
 CREATE TABLE "TemporaryCompensationItem" (
   "budgetinternalid" integer,
   "budgetterritoryinternalid" integer,
@@ -666,17 +703,19 @@ CREATE TABLE "TemporaryCompensationItem" (
   "vat3value" decimal,
   "vatrate" decimal,
   "vatvalue" decimal
-);
+)
+;
 CREATE TABLE "VatLevel" (
   "cus_vat" decimal,
-  "cus_vat2" nvarchar,
-  "cus_vat3" nvarchar,
+  "cus_vat2" decimal,
+  "cus_vat3" decimal,
   "prd_vat" integer,
   "vt_id" integer,
-  "vt_validfrom" nvarchar,
-  "vt_validtill" nvarchar,
+  "vt_validfrom" datetime,
+  "vt_validtill" datetime,
   "vt_value" decimal
-);
+)
+;
 CREATE TABLE "TemporaryMonitoringAnswerProductBrandRows" (
   "answer" nvarchar,
   "automaticanswer" nvarchar,
@@ -686,7 +725,8 @@ CREATE TABLE "TemporaryMonitoringAnswerProductBrandRows" (
   "productbrandhierarchyid" integer,
   "productbrandid" integer,
   "questionid" integer
-);
+)
+;
 CREATE TABLE "ProductST" (
   "prd_id" integer,
   "pst_cl1" integer,
@@ -711,7 +751,8 @@ CREATE TABLE "ProductST" (
   "PST_NReserved2" decimal,
   "PST_LReserved" integer,
   "PST_LReserved2" integer
-);
+)
+;
 CREATE TABLE "BudgetSpending" (
   "bs_amount" decimal,
   "bs_id" integer,
@@ -727,26 +768,30 @@ CREATE TABLE "BudgetSpending" (
   "ter_id" integer,
   "uc_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "TemporaryMonitoringAnswer" (
   "activityid" integer,
   "customerid" integer,
   "guid" uniqueidentifier,
   "monitoringanswerid" integer,
   "monitoringid" integer
-);
+)
+;
 CREATE TABLE "Assortment" (
   "ass_id" integer,
-  "ass_validfrom" nvarchar,
-  "ass_validtill" nvarchar,
+  "ass_validfrom" datetime,
+  "ass_validtill" datetime,
   "st_id" integer,
   "ARD_ID" integer
-);
+)
+;
 CREATE TABLE "AssortmentHeader" (
   "ass_id" integer,
   "assh_id" integer,
   "assh_status" integer
-);
+)
+;
 CREATE TABLE "ListedProducts" (
   "customerid" integer,
   "lreserved" integer,
@@ -766,7 +811,8 @@ CREATE TABLE "ListedProducts" (
   "treserved2" nvarchar,
   "validfrom" datetime,
   "validtill" datetime
-);
+)
+;
 CREATE TABLE "TemporaryCompensation" (
   "billtointernalid" integer,
   "codelist1" integer,
@@ -781,7 +827,7 @@ CREATE TABLE "TemporaryCompensation" (
   "compensationtype" integer,
   "customerinternalid" integer,
   "customersignature" blob,
-  "customersignaturetext" integer,
+  "customersignaturetext" nvarchar,
   "deliverydate" datetime,
   "deliveryremark" nvarchar,
   "identifier" nvarchar,
@@ -801,7 +847,8 @@ CREATE TABLE "TemporaryCompensation" (
   "totalvolume" decimal,
   "totalweight" decimal,
   "wholesalerinternalid" integer
-);
+)
+;
 CREATE TABLE "ProdDiscount" (
   "bud_id" integer,
   "comboprd_id" integer,
@@ -862,11 +909,12 @@ CREATE TABLE "ProdDiscount" (
   "prdd_till" datetime,
   "prdd_topriority" bigint,
   "pt_id" integer
-);
+)
+;
 CREATE TABLE "Appointment" (
   "app_cancelreason" integer,
   "app_cancelreasonproof_storagefilename" nvarchar,
-  "app_changedbyuser" nvarchar,
+  "app_changedbyuser" integer,
   "app_cl1" integer,
   "app_cl2" integer,
   "app_cl3" integer,
@@ -895,7 +943,8 @@ CREATE TABLE "Appointment" (
   "rt_id" integer,
   "trip_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "TemporaryMonitoringAnswerProductClassificationRows" (
   "answer" nvarchar,
   "automaticanswer" nvarchar,
@@ -905,18 +954,20 @@ CREATE TABLE "TemporaryMonitoringAnswerProductClassificationRows" (
   "haserrors" integer,
   "haswarnings" integer,
   "questionid" integer
-);
+)
+;
 CREATE TABLE "CusRelationShip" (
   "cus_id1" integer,
   "cus_id2" integer,
-  "cusr_default" nvarchar,
+  "cusr_default" integer,
   "cusr_flags" integer,
   "cusr_id" integer,
   "cusr_inttype" integer,
   "cusr_type" integer,
-  "CUSR_ValidFrom" nvarchar,
-  "CUSR_ValidTill" nvarchar
-);
+  "CUSR_ValidFrom" datetime,
+  "CUSR_ValidTill" datetime
+)
+;
 CREATE TABLE "MarkAct" (
   "grp_idcus" integer,
   "ma_assignedtosubterritories" integer,
@@ -952,7 +1003,8 @@ CREATE TABLE "MarkAct" (
   "ma_wholesalerbuyingperiodend" datetime,
   "ma_wholesalerbuyingperiodstart" datetime,
   "ter_id" integer
-);
+)
+;
 CREATE TABLE "AppointmentStepFulfillment" (
   "app_id" integer,
   "as_id" integer,
@@ -966,7 +1018,8 @@ CREATE TABLE "AppointmentStepFulfillment" (
   "plg_id" integer,
   "sfd_id" integer,
   "td_id" integer
-);
+)
+;
 CREATE TABLE "TaskLog" (
   "ad_id" integer,
   "app_id" integer,
@@ -975,19 +1028,20 @@ CREATE TABLE "TaskLog" (
   "tl_datetime" datetime,
   "tl_flags" integer,
   "tl_id" integer,
-  "tl_postponed" nvarchar,
+  "tl_postponed" integer,
   "tl_refvalue" integer,
   "tl_status" integer,
   "trip_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "AssortmentRankingRow" (
   "ard_id" integer,
   "arr_lreserved" integer,
   "arr_lreserved2" integer,
   "arr_nreserved" integer,
   "arr_nreserved2" integer,
-  "arr_number" nvarchar,
+  "arr_number" integer,
   "arr_treserved" integer,
   "arr_treserved2" integer,
   "prd_id" integer,
@@ -997,20 +1051,26 @@ CREATE TABLE "AssortmentRankingRow" (
   "ARR_CL4" integer,
   "ARR_CL2" integer,
   "ARR_CL5" integer
-);
+)
+;
 CREATE TABLE "AssortmentRanking" (
   "ard_id" integer,
   "ard_status" integer,
-  "ard_validfrom" nvarchar,
-  "ard_validtill" nvarchar
-);
+  "ard_validfrom" datetime,
+  "ard_validtill" datetime
+)
+;
 CREATE TABLE "TemporaryOrderManualDiscount" (
   "discountinternalid" integer,
   "orderinternalid" integer,
   "orderiteminternalid" integer,
   "value" decimal
-);
+)
+;
 CREATE TABLE "GenInfoT" (
+  "git_position" integer,
+  "git_orderposition" integer,
+  "git_moduletype" integer,
   "git_ans" nvarchar,
   "git_desc" nvarchar,
   "git_group" nvarchar,
@@ -1018,11 +1078,13 @@ CREATE TABLE "GenInfoT" (
   "git_realid" nvarchar,
   "git_reftab" nvarchar,
   "git_typ" nvarchar
-);
+)
+;
 CREATE TABLE "TemporaryOrderAvailableProducts" (
   "orderinternalid" integer,
   "productinternalid" integer
-);
+)
+;
 CREATE TABLE "TemporaryOrderItemComboMember" (
   "discountdesc" nvarchar,
   "eachesperuom" decimal,
@@ -1048,7 +1110,8 @@ CREATE TABLE "TemporaryOrderItemComboMember" (
   "vat3value" decimal,
   "vatrate" decimal,
   "vatvalue" decimal
-);
+)
+;
 CREATE TABLE "BudgetTerritoryAssignment" (
   "bta_spendableonsubterritories" integer,
   "bta_territoryamount" decimal,
@@ -1057,14 +1120,16 @@ CREATE TABLE "BudgetTerritoryAssignment" (
   "bud_id" integer,
   "ter_id" integer,
   "BTA_TotalAmount" decimal
-);
+)
+;
 CREATE TABLE "GenInfo" (
   "gi_id" integer,
   "gi_info" nvarchar,
   "gi_ref" nvarchar,
   "gi_ref2" nvarchar,
   "git_id" integer
-);
+)
+;
 CREATE TABLE "MarkActRow" (
   "ma_id" integer,
   "mag_id" integer,
@@ -1077,7 +1142,8 @@ CREATE TABLE "MarkActRow" (
   "mar_treserved" nvarchar,
   "mar_treserved2" nvarchar,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "Payment" (
   "app_id" integer,
   "cus_id" integer,
@@ -1092,7 +1158,8 @@ CREATE TABLE "Payment" (
   "pmt_realid" nvarchar,
   "pmtt_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "Budget" (
   "bud_allowoverspending" integer,
   "bud_allowsecodaryuser" integer,
@@ -1114,22 +1181,25 @@ CREATE TABLE "Budget" (
   "grp_idprd" integer,
   "prc_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "TemporaryOrderItemDeliverySchedule" (
   "deliverydate" datetime,
   "orderinternalid" integer,
   "orderiteminternalid" integer,
   "quantity" decimal
-);
+)
+;
 CREATE TABLE "DocumentTypeConfiguration" (
   "cl_id" integer,
   "cl_key" integer,
-  "dtc_intransitrelated" nvarchar,
+  "dtc_intransitrelated" integer,
   "grp_idcus_allowcreate" integer,
   "DTC_Configuration" nvarchar,
   "DTC_Customization" nvarchar,
   "GRP_IDCus_AllowChange" integer
-);
+)
+;
 CREATE TABLE "MonitoringLastAnswer" (
   "cus_id" integer,
   "mla_2ndlastanswer" nvarchar,
@@ -1142,7 +1212,8 @@ CREATE TABLE "MonitoringLastAnswer" (
   "mtdr_id" integer,
   "prd_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "MonitoringAnsRowProdCat" (
   "mta_id" integer,
   "mtarprc_answer" nvarchar,
@@ -1152,11 +1223,13 @@ CREATE TABLE "MonitoringAnsRowProdCat" (
   "mtarprc_useraction" nvarchar,
   "mtdr_id" integer,
   "prc_id" integer
-);
+)
+;
 CREATE TABLE "UserGroup" (
   "grp_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "Order_tabExt" (
   "ord_tid" integer,
   "orde_identifier" nvarchar,
@@ -1168,7 +1241,8 @@ CREATE TABLE "Order_tabExt" (
   "orde_trackingcode" nvarchar,
   "orde_trackinglink" nvarchar,
   "orde_treserved" nvarchar
-);
+)
+;
 CREATE TABLE "OrderRowQty" (
   "cl_id_reason" integer,
   "cl_key_reason" integer,
@@ -1178,11 +1252,13 @@ CREATE TABLE "OrderRowQty" (
   "ordrq_qty" decimal,
   "ordrq_unit" nvarchar,
   "ordrq_unitqty" decimal
-);
+)
+;
 CREATE TABLE "ProdGroup" (
   "grp_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "FormAnswer" (
   "ad_id" integer,
   "app_id" integer,
@@ -1197,12 +1273,14 @@ CREATE TABLE "FormAnswer" (
   "rec_id" integer,
   "trip_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "CodelistST" (
   "cl_id" integer,
   "cl_key" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "PaymentItemORD" (
   "ord_tid" integer,
   "ordr_id" integer,
@@ -1224,7 +1302,8 @@ CREATE TABLE "PaymentItemORD" (
   "pmti_taxs3" decimal,
   "pmti_treserved" nvarchar,
   "pmti_value" decimal
-);
+)
+;
 CREATE TABLE "Config" (
   "cfg_datacd" nvarchar,
   "cfg_datasd" nvarchar,
@@ -1233,28 +1312,32 @@ CREATE TABLE "Config" (
   "cfg_id" integer,
   "cfg_kind" nvarchar,
   "cfg_name" nvarchar,
-  "cfg_sync2fe" nvarchar,
+  "cfg_sync2fe" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "GroupDefinitionST" (
   "grp_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "ActiveDeployment" (
   "ad_id" integer,
-  "ad_validfrom" nvarchar,
-  "ad_validtill" nvarchar,
+  "ad_validfrom" datetime,
+  "ad_validtill" datetime,
   "bs_id" integer,
   "cus_id" integer,
   "frm_id" integer,
   "mtd_id" integer,
   "rec_id" integer,
   "td_id" integer
-);
+)
+;
 CREATE TABLE "SalesFolderDocumentST" (
   "sfd_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "TaskDefinition" (
   "app_id" integer,
   "cus_id" integer,
@@ -1289,8 +1372,9 @@ CREATE TABLE "TaskDefinition" (
   "td_validtill" datetime,
   "td_value" decimal,
   "usr_id" integer,
-  "TD_HiddenInList" nvarchar
-);
+  "TD_HiddenInList" integer
+)
+;
 CREATE TABLE "POSDetail" (
   "cus_id" integer,
   "pd_cl1" integer,
@@ -1312,12 +1396,14 @@ CREATE TABLE "POSDetail" (
   "pd_treserved" nvarchar,
   "pd_treserved2" nvarchar,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "ProdBarCode" (
   "prd_id" integer,
   "prdbc_id" integer,
   "prdbc_unit" nvarchar
-);
+)
+;
 CREATE TABLE "BookingSheet" (
   "bs_cl1" integer,
   "bs_cl2" integer,
@@ -1327,7 +1413,7 @@ CREATE TABLE "BookingSheet" (
   "bs_cl6" integer,
   "bs_costcenter" integer,
   "bs_customerhq" nvarchar,
-  "bs_deactivated" nvarchar,
+  "bs_deactivated" integer,
   "bs_deadline" datetime,
   "bs_disabledmessage" nvarchar,
   "bs_enabled" integer,
@@ -1348,7 +1434,8 @@ CREATE TABLE "BookingSheet" (
   "cus_id" integer,
   "grp_idcus" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "BookingSheetOrderHeader" (
   "ad_id" integer,
   "app_id" integer,
@@ -1380,9 +1467,10 @@ CREATE TABLE "BookingSheetOrderHeader" (
   "bsoh_treserved" nvarchar,
   "bsoh_treserved2" nvarchar,
   "cus_id" integer
-);
+)
+;
 CREATE TABLE "Form" (
-  "frm_activesystemform" nvarchar,
+  "frm_activesystemform" integer,
   "frm_allowcopyhistoricalanswer" integer,
   "frm_allowusehistoricalanswer" integer,
   "frm_availableat" nvarchar,
@@ -1396,10 +1484,10 @@ CREATE TABLE "Form" (
   "frm_disabledmessage" nvarchar,
   "frm_enabled" integer,
   "frm_expires" datetime,
-  "frm_hiddeninlist" nvarchar,
+  "frm_hiddeninlist" integer,
   "frm_id" integer,
   "frm_lreserved" integer,
-  "frm_mandatory" nvarchar,
+  "frm_mandatory" integer,
   "frm_name" nvarchar,
   "frm_note" nvarchar,
   "frm_nreserved" decimal,
@@ -1412,13 +1500,15 @@ CREATE TABLE "Form" (
   "st_id" integer,
   "ROU_ID" integer,
   "GRP_IDRoute" integer,
-  "FRM_AssignableOnFE" nvarchar
-);
+  "FRM_AssignableOnFE" integer
+)
+;
 CREATE TABLE "ProdAvail" (
   "pra_quantity" decimal,
   "prd_id" integer,
   "sto_id" integer
-);
+)
+;
 CREATE TABLE "TemporaryCompensationItemBatch" (
   "batchinternalid" integer,
   "batchnumber" nvarchar,
@@ -1426,39 +1516,44 @@ CREATE TABLE "TemporaryCompensationItemBatch" (
   "compensationinternalid" integer,
   "compensationiteminternalid" integer,
   "quantity" decimal
-);
+)
+;
 CREATE TABLE "ProductQuotaSpending" (
   "app_id" integer,
   "cus_id" integer,
   "ord_tid" integer,
   "pq_id" integer,
-  "pqs_adjusted" nvarchar,
+  "pqs_adjusted" integer,
   "pqs_amount" decimal,
   "pqs_id" integer,
-  "pqs_spentat" nvarchar,
+  "pqs_spentat" datetime,
   "st_id" integer,
   "ter_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "TemporaryMonitoringActions" (
   "actionid" integer,
   "guid" uniqueidentifier,
   "marked" integer,
   "productid" integer
-);
+)
+;
 CREATE TABLE "CustomerExt" (
   "cue_flags" integer,
-  "cue_lastord" nvarchar,
-  "cue_lastvisit" nvarchar,
+  "cue_lastord" datetime,
+  "cue_lastvisit" datetime,
   "cus_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "ComboProductMember" (
   "cprd_memberproductid" integer,
   "cprd_parentproductid" integer,
   "cprd_qty" decimal,
   "cprd_unit" nvarchar
-);
+)
+;
 CREATE TABLE "TemporaryCashMovement" (
   "amount" decimal,
   "cashdeskinternalid" integer,
@@ -1473,7 +1568,8 @@ CREATE TABLE "TemporaryCashMovement" (
   "reserveddecimal" decimal,
   "reservedinteger" integer,
   "reservedtext" nvarchar
-);
+)
+;
 CREATE TABLE "AssortmentToCustomerChangeRequest" (
   "acch_created" datetime,
   "acch_createdby" nvarchar,
@@ -1487,20 +1583,23 @@ CREATE TABLE "AssortmentToCustomerChangeRequest" (
   "hin_id_typology_old" integer,
   "prc_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "TemporaryGenInfo" (
   "answer" nvarchar,
   "answerid" integer,
   "geninfoid" integer,
   "referenceid" integer,
   "referenceid2" nvarchar
-);
+)
+;
 CREATE TABLE "TemporaryOrderRemovedManualDiscount" (
   "discountinternalid" integer,
   "orderinternalid" integer,
   "orderiteminternalid" integer,
   "value" decimal
-);
+)
+;
 CREATE TABLE "ApprovalItem" (
   "ai_approvalstatus" nvarchar,
   "ai_id" integer,
@@ -1509,13 +1608,15 @@ CREATE TABLE "ApprovalItem" (
   "ord_tid" integer,
   "pmt_id" integer,
   "AI_ObjectType" integer
-);
+)
+;
 CREATE TABLE "TemporaryMonitoringTargets" (
   "description" nvarchar,
   "guid" uniqueidentifier,
   "monitoringtargetid" integer,
   "type" integer
-);
+)
+;
 CREATE TABLE "FormRows" (
   "fq_id" integer,
   "fr_condition" nvarchar,
@@ -1526,13 +1627,15 @@ CREATE TABLE "FormRows" (
   "fr_stopanswer" nvarchar,
   "fr_superid" integer,
   "frm_id" integer
-);
+)
+;
 CREATE TABLE "ManualProdDiscountValue" (
   "mpdv_value" decimal,
   "prdd_id" integer,
   "MPDV_ID" integer,
   "MPDV_Desc" nvarchar
-);
+)
+;
 CREATE TABLE "CashRegisterItem" (
   "cr_id" integer,
   "cri_date" datetime,
@@ -1547,13 +1650,14 @@ CREATE TABLE "CashRegisterItem" (
   "cri_nreserved" decimal,
   "cri_status" integer,
   "cri_sum" decimal,
-  "cri_sumsys" nvarchar,
+  "cri_sumsys" decimal,
   "cri_treserved" nvarchar,
   "dep_id" integer,
   "ord_tid" integer,
   "rp_tid" integer,
   "trip_id" integer
-);
+)
+;
 CREATE TABLE "User_tab" (
   "sr_id" integer,
   "usr_branchrelated" integer,
@@ -1568,14 +1672,16 @@ CREATE TABLE "User_tab" (
   "usr_phone" nvarchar,
   "usr_profilepicture_storagefilename" nvarchar,
   "usr_realid" nvarchar,
-  "usr_selectedroute" nvarchar
-);
+  "usr_selectedroute" integer
+)
+;
 CREATE TABLE "MarkActConditionGroupProduct" (
   "ma_id" integer,
   "macg_id" integer,
   "macgp_minqty" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "LocationData" (
   "app_id" integer,
   "cus_id" integer,
@@ -1585,7 +1691,8 @@ CREATE TABLE "LocationData" (
   "ld_locationarea" integer,
   "ld_photo_storagefilename" nvarchar,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "Recommendation" (
   "cus_id" integer,
   "prd_id" integer,
@@ -1598,13 +1705,14 @@ CREATE TABLE "Recommendation" (
   "rec_quantity" decimal,
   "rec_reporturl" nvarchar,
   "rec_status" integer,
-  "rec_validfrom" nvarchar,
-  "rec_validtill" nvarchar,
+  "rec_validfrom" datetime,
+  "rec_validtill" datetime,
   "rec_value" decimal,
   "recc_id" integer,
   "rect_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "TemporaryOrderCustomerInventory" (
   "customerinternalid" integer,
   "customerinventoryinternalid" integer,
@@ -1613,18 +1721,21 @@ CREATE TABLE "TemporaryOrderCustomerInventory" (
   "quantity" decimal,
   "unitname" nvarchar,
   "unitquantity" integer
-);
+)
+;
 CREATE TABLE "ProdDiscountDocumentST" (
   "pddst_id" integer,
   "prdd_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "ProdDiscountDocumentType" (
   "PDDST_ID" integer,
   "PDDT_DocumentIntType" integer,
   "PDDT_DocumentType" integer,
   "PDDT_DocumentRowType" integer
-);
+)
+;
 CREATE TABLE "Contract" (
   "cnt_creator" integer,
   "cnt_description" nvarchar,
@@ -1639,13 +1750,15 @@ CREATE TABLE "Contract" (
   "cnt_validtill" datetime,
   "ct_id" integer,
   "ctl_id" integer
-);
+)
+;
 CREATE TABLE "StoreRatingHistory" (
   "app_id" integer,
   "srh_achievementdata" nvarchar,
   "srh_storerating" decimal,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "Order_tabPaymentTerm" (
   "ord_tid" integer,
   "ordpt_desc" nvarchar,
@@ -1657,18 +1770,20 @@ CREATE TABLE "Order_tabPaymentTerm" (
   "ordpt_nreserved" decimal,
   "ordpt_realid" nvarchar,
   "ordpt_treserved" nvarchar
-);
+)
+;
 CREATE TABLE "RestrictedProducts" (
   "customerid" integer,
   "productid" integer,
   "salesteamid" integer
-);
+)
+;
 CREATE TABLE "ReceivablePayment" (
   "app_id" integer,
   "cus_id" integer,
   "rp_date" datetime,
   "rp_id" nvarchar,
-  "rp_printed" nvarchar,
+  "rp_printed" integer,
   "rp_status" nvarchar,
   "rp_stornodate" datetime,
   "rp_stornoid" nvarchar,
@@ -1676,35 +1791,40 @@ CREATE TABLE "ReceivablePayment" (
   "rp_tid" integer,
   "trip_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "EditableFormAnswers" (
   "ans_id" integer,
   "app_id" integer,
   "frm_id" integer
-);
+)
+;
 CREATE TABLE "FormAnswerRows" (
   "fa_id" integer,
   "far_ans" nvarchar,
-  "far_photocreatedat" nvarchar,
-  "far_photouploaded" nvarchar,
+  "far_photocreatedat" datetime,
+  "far_photouploaded" integer,
   "far_storagefilename" nvarchar,
   "fq_id" integer
-);
+)
+;
 CREATE TABLE "CusContact" (
   "cus_id" integer,
-  "cusc_default" nvarchar,
+  "cusc_default" integer,
   "cusc_email" nvarchar,
   "cusc_fax" nvarchar,
   "cusc_flags" integer,
   "cusc_id" integer,
   "cusc_mobile" nvarchar,
   "cusc_phone" nvarchar
-);
+)
+;
 CREATE TABLE "SalesTeam" (
   "st_id" integer,
   "st_name" nvarchar,
   "st_realid" nvarchar
-);
+)
+;
 CREATE TABLE "TemporaryOrderCommitment" (
   "amount" decimal,
   "budgetinternalid" integer,
@@ -1712,7 +1832,8 @@ CREATE TABLE "TemporaryOrderCommitment" (
   "note" nvarchar,
   "orderinternalid" integer,
   "territoryinternalid" integer
-);
+)
+;
 CREATE TABLE "GamificationEvent" (
   "ge_guid" uniqueidentifier,
   "ge_id" integer,
@@ -1721,8 +1842,9 @@ CREATE TABLE "GamificationEvent" (
   "ge_refvalue3" integer,
   "ge_timestamp" datetime,
   "ge_type" integer,
-  "ge_uploaded" nvarchar
-);
+  "ge_uploaded" integer
+)
+;
 CREATE TABLE "CarBook" (
   "car_id" integer,
   "cb_date" datetime,
@@ -1748,7 +1870,8 @@ CREATE TABLE "CarBook" (
   "cb_startlocation" nvarchar,
   "cb_type" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "BookingSheetOrderIncentiveProduct" (
   "bsoh_id" integer,
   "bsoip_packagingunit" nvarchar,
@@ -1756,7 +1879,8 @@ CREATE TABLE "BookingSheetOrderIncentiveProduct" (
   "bsoip_productname" nvarchar,
   "bsoip_quantity" decimal,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "BookingSheetLog" (
   "app_id" integer,
   "bs_id" integer,
@@ -1765,7 +1889,8 @@ CREATE TABLE "BookingSheetLog" (
   "bsl_nosalereason" integer,
   "bsl_notsoldat" datetime,
   "cus_id" integer
-);
+)
+;
 CREATE TABLE "Order_tabCusInfo" (
   "ord_tid" integer,
   "ordci_addr1" nvarchar,
@@ -1780,26 +1905,31 @@ CREATE TABLE "Order_tabCusInfo" (
   "ordci_name4" nvarchar,
   "ordci_state" nvarchar,
   "ordci_zip" nvarchar
-);
+)
+;
 CREATE TABLE "ContractCustomer" (
   "cnt_id" integer,
   "cus_id" integer
-);
+)
+;
 CREATE TABLE "ReceivablePaymentItem" (
   "rcv_id" integer,
   "rp_tid" integer,
   "rpi_sum" decimal
-);
+)
+;
 CREATE TABLE "MonitoringTargetValuePRD" (
   "MT_ID" integer,
   "PRD_ID" integer,
   "MTTVPRD_TargetValue" decimal
-);
+)
+;
 CREATE TABLE "BrandsHierarchyNode" (
   "hie_id" integer,
   "hin_id" integer,
   "hin_idpath" nvarchar
-);
+)
+;
 CREATE TABLE "MonitoringAnsRowBrandHierarchy" (
   "hie_id" integer,
   "hin_id" integer,
@@ -1807,7 +1937,8 @@ CREATE TABLE "MonitoringAnsRowBrandHierarchy" (
   "mtarbh_answer" nvarchar,
   "mtarbh_automaticanswer" nvarchar,
   "mtdr_id" integer
-);
+)
+;
 CREATE TABLE "MonitoringAnsRowProductClassification" (
   "cl_id" integer,
   "cl_key" integer,
@@ -1815,7 +1946,8 @@ CREATE TABLE "MonitoringAnsRowProductClassification" (
   "mtarpc_answer" nvarchar,
   "mtarpc_automaticanswer" nvarchar,
   "mtdr_id" integer
-);
+)
+;
 CREATE TABLE "MarkActConditionGroup" (
   "ma_id" integer,
   "macg_id" integer,
@@ -1823,17 +1955,20 @@ CREATE TABLE "MarkActConditionGroup" (
   "macg_minqtyunit" nvarchar,
   "macg_name" nvarchar,
   "mag_id" integer
-);
+)
+;
 CREATE TABLE "TemporaryFormAnswerItemAttachmentTag" (
   "answerinternalid" integer,
   "attachmentinternalid" integer,
   "questionid" integer,
   "questiontagid" integer
-);
+)
+;
 CREATE TABLE "RecommendationType" (
   "grp_idusr" integer,
   "rect_id" integer
-);
+)
+;
 CREATE TABLE "CustomerModificationRequestData" (
   "cmr_id" integer,
   "cmrd_approvalrequired" integer,
@@ -1842,7 +1977,8 @@ CREATE TABLE "CustomerModificationRequestData" (
   "cmrd_newvalue" nvarchar,
   "cmrd_oldvalue" nvarchar,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "OrderBatch" (
   "ob_batch" nvarchar,
   "ob_bestbefore" datetime,
@@ -1850,22 +1986,26 @@ CREATE TABLE "OrderBatch" (
   "ob_quantity" decimal,
   "ord_tid" integer,
   "ordr_id" integer
-);
+)
+;
 CREATE TABLE "OrderRecipient" (
   "or_mail" nvarchar,
   "or_recipientname" nvarchar,
   "ord_tid" integer
-);
+)
+;
 CREATE TABLE "TemporaryBookingSheetOrders" (
   "tbsoh_id" integer
-);
+)
+;
 CREATE TABLE "BookingSheetUsage" (
   "bs_id" integer,
   "bsu_id" integer,
-  "bsu_seen" nvarchar,
+  "bsu_seen" integer,
   "cus_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "CustomerInventory" (
   "ci_id" integer,
   "ci_quantity" decimal,
@@ -1874,7 +2014,8 @@ CREATE TABLE "CustomerInventory" (
   "cus_id" integer,
   "ord_tid" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "TemporaryOneTimeCustomerInfo" (
   "onetimecustomeraddress1" nvarchar,
   "onetimecustomeraddress2" nvarchar,
@@ -1889,7 +2030,8 @@ CREATE TABLE "TemporaryOneTimeCustomerInfo" (
   "onetimecustomertype" integer,
   "onetimecustomerzip" nvarchar,
   "orderinternalid" integer
-);
+)
+;
 CREATE TABLE "ProdDiscountST" (
   "cst_cl1" integer,
   "cst_cl10" integer,
@@ -1904,7 +2046,7 @@ CREATE TABLE "ProdDiscountST" (
   "cst_cl8" integer,
   "cst_cl9" integer,
   "prdd_id" integer,
-  "prddst_applytotersubhierarchy" nvarchar,
+  "prddst_applytotersubhierarchy" integer,
   "pst_cl1" integer,
   "pst_cl10" integer,
   "pst_cl11" integer,
@@ -1919,20 +2061,23 @@ CREATE TABLE "ProdDiscountST" (
   "pst_cl9" integer,
   "st_id" integer,
   "ter_id" integer
-);
+)
+;
 CREATE TABLE "OrderVat" (
   "ord_tid" integer,
   "ov_total" decimal,
   "ov_vatp" decimal,
   "ov_vats" decimal,
   "ov_vattype" nvarchar
-);
+)
+;
 CREATE TABLE "MonitoringExtendedProductList" (
   "cus_id" integer,
   "mta_id" integer,
   "mtd_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "PaymentItemBSO" (
   "bsoh_id" integer,
   "bspg_id" integer,
@@ -1949,13 +2094,15 @@ CREATE TABLE "PaymentItemBSO" (
   "pmti_treserved" nvarchar,
   "pmti_value" decimal,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "NoticeReadStatus" (
   "cus_id" integer,
-  "ns_read" nvarchar,
+  "ns_read" integer,
   "ntc_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "TemporaryFormAnswer" (
   "activityinternalid" integer,
   "answerinternalid" integer,
@@ -1963,7 +2110,8 @@ CREATE TABLE "TemporaryFormAnswer" (
   "forminternalid" integer,
   "signature" blob,
   "userinternalid" integer
-);
+)
+;
 CREATE TABLE "TemporaryFormAnswerItemAttachment" (
   "answerinternalid" integer,
   "attachmentinternalid" integer,
@@ -1972,14 +2120,16 @@ CREATE TABLE "TemporaryFormAnswerItemAttachment" (
   "questionid" integer,
   "sequenceno" integer,
   "storagefilename" nvarchar
-);
+)
+;
 CREATE TABLE "DistributionList" (
   "distl_id" integer,
   "distl_name" nvarchar,
   "distl_owner" nvarchar,
-  "distl_private" nvarchar,
+  "distl_private" integer,
   "distl_realid" nvarchar
-);
+)
+;
 CREATE TABLE "CustomerModificationRequest" (
   "cmr_approvalstatus" nvarchar,
   "cmr_approvedat" datetime,
@@ -1991,7 +2141,8 @@ CREATE TABLE "CustomerModificationRequest" (
   "cmr_processedat" datetime,
   "cmr_processingstatus" nvarchar,
   "fa_id" integer
-);
+)
+;
 CREATE TABLE "ProdMoveRow" (
   "cl_id_reason" integer,
   "cl_key_reason" integer,
@@ -2013,7 +2164,8 @@ CREATE TABLE "ProdMoveRow" (
   "pmr_takeawayreason" integer,
   "pmr_treserved" nvarchar,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "Devices" (
   "dev_desc" nvarchar,
   "dev_feversion" nvarchar,
@@ -2024,18 +2176,21 @@ CREATE TABLE "Devices" (
   "dev_realid" nvarchar,
   "dev_type" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "CustomerProductCode" (
   "cpc_value" decimal,
   "cus_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "Route" (
   "rou_id" integer,
   "rou_name" nvarchar,
   "rou_number" nvarchar,
   "ST_ID" integer
-);
+)
+;
 CREATE TABLE "RecommendationActivityLog" (
   "ad_id" integer,
   "app_id" integer,
@@ -2043,19 +2198,22 @@ CREATE TABLE "RecommendationActivityLog" (
   "ral_datetime" datetime,
   "ral_successful" integer,
   "rec_id" integer
-);
+)
+;
 CREATE TABLE "AppointmentItem" (
   "app_id" integer,
   "appi_end" datetime,
   "appi_flags" integer,
   "appi_id" integer,
   "appi_start" datetime
-);
+)
+;
 CREATE TABLE "AppointmentCostCenter" (
   "acc_costcenter" integer,
   "acc_duration" integer,
   "app_id" integer
-);
+)
+;
 CREATE TABLE "OrderRowComboMember" (
   "orcm_disdesc" nvarchar,
   "orcm_id" integer,
@@ -2063,31 +2221,33 @@ CREATE TABLE "OrderRowComboMember" (
   "orcm_productname" nvarchar,
   "orcm_qty" decimal,
   "orcm_realid" integer,
-  "orcm_subtotal1" nvarchar,
-  "orcm_subtotal2" nvarchar,
-  "orcm_subtotal3" nvarchar,
-  "orcm_subtotal4" nvarchar,
-  "orcm_subtotal5" nvarchar,
-  "orcm_taxp" nvarchar,
-  "orcm_taxp2" nvarchar,
-  "orcm_taxp3" nvarchar,
-  "orcm_taxs" nvarchar,
-  "orcm_taxs2" nvarchar,
-  "orcm_taxs3" nvarchar,
+  "orcm_subtotal1" decimal,
+  "orcm_subtotal2" decimal,
+  "orcm_subtotal3" decimal,
+  "orcm_subtotal4" decimal,
+  "orcm_subtotal5" decimal,
+  "orcm_taxp" decimal,
+  "orcm_taxp2" decimal,
+  "orcm_taxp3" decimal,
+  "orcm_taxs" decimal,
+  "orcm_taxs2" decimal,
+  "orcm_taxs3" decimal,
   "orcm_total" decimal,
-  "orcm_totalr" nvarchar,
+  "orcm_totalr" decimal,
   "orcm_unit" nvarchar,
   "orcm_unitprice" decimal,
   "orcm_unitqty" decimal,
   "ord_tid" integer,
   "ordr_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "TemporaryOrderMailNotificationRecipient" (
   "email" nvarchar,
   "name" nvarchar,
   "orderinternalid" integer
-);
+)
+;
 CREATE TABLE "AssortmentToCustomer" (
   "cus_id" integer,
   "hie_id_category" integer,
@@ -2096,7 +2256,8 @@ CREATE TABLE "AssortmentToCustomer" (
   "hin_id_typology" integer,
   "prc_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "AssortmentRow" (
   "ass_id" integer,
   "assh_id" integer,
@@ -2115,43 +2276,48 @@ CREATE TABLE "AssortmentRow" (
   "assr_treserved" nvarchar,
   "assr_treserved2" nvarchar,
   "assr_validfrom" datetime,
-  "assr_validtill" nvarchar,
+  "assr_validtill" datetime,
   "hie_id_typology" integer,
   "hin_id_typology" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "LocationDataProductAnswer" (
   "ld_id" integer,
   "lde_id" integer,
-  "ldpa_decimalnumber1" nvarchar,
-  "ldpa_decimalnumber2" nvarchar,
-  "ldpa_decimalnumber3" nvarchar,
-  "ldpa_decimalnumber4" nvarchar,
+  "ldpa_decimalnumber1" decimal,
+  "ldpa_decimalnumber2" decimal,
+  "ldpa_decimalnumber3" decimal,
+  "ldpa_decimalnumber4" decimal,
   "ldpa_id" integer,
-  "ldpa_number1" nvarchar,
-  "ldpa_number2" nvarchar,
-  "ldpa_number3" nvarchar,
-  "ldpa_number4" nvarchar,
+  "ldpa_number1" integer,
+  "ldpa_number2" integer,
+  "ldpa_number3" integer,
+  "ldpa_number4" integer,
   "ldpa_onefrommany1" nvarchar,
   "ldpa_onefrommany2" nvarchar,
   "ldpa_onefrommany3" nvarchar,
   "ldpa_onefrommany4" nvarchar,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "ContractAttachment" (
   "ca_filename" nvarchar,
   "ca_id" integer,
   "ca_storagefilename" nvarchar,
   "cnt_id" integer
-);
+)
+;
 CREATE TABLE "VATException" (
   "cus_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "VatExceptionDocumentRowType" (
   "ord_inttype" integer,
   "ordr_type" integer
-);
+)
+;
 CREATE TABLE "UserCosts" (
   "app_id" integer,
   "bud_id" integer,
@@ -2165,7 +2331,8 @@ CREATE TABLE "UserCosts" (
   "uc_receiptphoto_storagefilename" nvarchar,
   "uc_type" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "CashRegister" (
   "cr_cashbal" decimal,
   "cr_id" integer,
@@ -2173,7 +2340,8 @@ CREATE TABLE "CashRegister" (
   "cr_nextcriid" integer,
   "cr_pay" nvarchar,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "Receivables" (
   "rcv_cl1" integer,
   "rcv_cl2" integer,
@@ -2203,7 +2371,8 @@ CREATE TABLE "Receivables" (
   "rcv_sump" decimal,
   "rcv_transactionid" nvarchar,
   "rcv_treserved" nvarchar
-);
+)
+;
 CREATE TABLE "AppointmentStepAssignment" (
   "as_id" integer,
   "asa_id" integer,
@@ -2215,24 +2384,28 @@ CREATE TABLE "AppointmentStepAssignment" (
   "plg_id" integer,
   "sfd_id" integer,
   "td_id" integer
-);
+)
+;
 CREATE TABLE "MonitoringRestrictedProduct" (
   "cus_id" integer,
   "mta_id" integer,
   "mtd_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "MonitoringAnsCheckedRow" (
   "macr_answer" nvarchar,
   "mta_id" integer,
   "mtdr_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "TemporaryFormAnswerItemTag" (
   "answerinternalid" integer,
   "questionid" integer,
   "questiontagid" integer
-);
+)
+;
 CREATE TABLE "FormLastAnswer" (
   "cus_id" integer,
   "fla_answer" nvarchar,
@@ -2240,7 +2413,8 @@ CREATE TABLE "FormLastAnswer" (
   "fq_id" integer,
   "frm_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "FormQuestion" (
   "FQ_ID" integer,
   "FQ_RealID" nvarchar,
@@ -2257,14 +2431,16 @@ CREATE TABLE "FormQuestion" (
   "FQ_Note" nvarchar,
   "FQ_Ans" nvarchar,
   "FQ_AllowMultipleAttachment" integer
-);
+)
+;
 CREATE TABLE "TemporaryFormAnswerItem" (
   "answer" nvarchar,
   "answerinternalid" integer,
   "photocreatedat" datetime,
   "photouploaded" integer,
   "questionid" integer
-);
+)
+;
 CREATE TABLE "ProdMove" (
   "app_id" integer,
   "cus_id" integer,
@@ -2277,7 +2453,7 @@ CREATE TABLE "ProdMove" (
   "pm_compensationid" integer,
   "pm_date" datetime,
   "pm_desc" nvarchar,
-  "pm_hiddeninlist" nvarchar,
+  "pm_hiddeninlist" integer,
   "pm_id" nvarchar,
   "pm_inttype" integer,
   "pm_lreserved" integer,
@@ -2295,7 +2471,8 @@ CREATE TABLE "ProdMove" (
   "sto_id" integer,
   "trip_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "POSAuditRow" (
   "fa_id" integer,
   "pa_id" integer,
@@ -2307,12 +2484,14 @@ CREATE TABLE "POSAuditRow" (
   "par_serialnumber" nvarchar,
   "par_tagnumber" nvarchar,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "ProductReturnable" (
   "pr_productid" integer,
   "pr_productqty" decimal,
   "pr_returnableid" integer
-);
+)
+;
 CREATE TABLE "PlanogramFulFillment" (
   "app_id" integer,
   "cus_id" integer,
@@ -2322,13 +2501,15 @@ CREATE TABLE "PlanogramFulFillment" (
   "plgf_id" integer,
   "plgf_status" nvarchar,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "ShoppingListItem" (
   "cus_id" integer,
   "prd_id" integer,
   "sli_prodpack" nvarchar,
   "sli_quantity" decimal
-);
+)
+;
 CREATE TABLE "RouteTemplate" (
   "rt_creator" integer,
   "rt_id" integer,
@@ -2338,7 +2519,8 @@ CREATE TABLE "RouteTemplate" (
   "rt_realid" nvarchar,
   "rt_treserved" nvarchar,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "RouteTemplateItem" (
   "cus_id" integer,
   "rt_id" integer,
@@ -2348,14 +2530,17 @@ CREATE TABLE "RouteTemplateItem" (
   "rti_id" integer,
   "rti_seqno" integer,
   "rti_time" integer
-);
+)
+;
 CREATE TABLE "EditableOrderMailNotificationRecipients" (
   "eomnr_email" nvarchar,
   "ord_tid" integer
-);
+)
+;
 CREATE TABLE "EditableDocuments" (
   "ord_tid" integer
-);
+)
+;
 CREATE TABLE "Trip" (
   "trip_end" datetime,
   "trip_id" integer,
@@ -2366,25 +2551,29 @@ CREATE TABLE "Trip" (
   "trip_start" datetime,
   "trip_treserved" nvarchar,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "CustomerPayer" (
-  "cp_default" nvarchar,
+  "cp_default" integer,
   "cp_payer" nvarchar,
   "cus_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "MonitoringAppointmentTypeAssignment" (
   "app_type" integer,
-  "mata_mandatory" nvarchar,
+  "mata_mandatory" integer,
   "mtd_id" integer
-);
+)
+;
 CREATE TABLE "MarkActGroup" (
   "ma_id" integer,
   "mag_id" integer,
   "mag_maxqty" integer,
   "mag_maxqtyunit" nvarchar,
   "mag_name" nvarchar
-);
+)
+;
 CREATE TABLE "PaymentType" (
   "pmtt_checkpayment" integer,
   "pmtt_id" integer,
@@ -2398,11 +2587,13 @@ CREATE TABLE "PaymentType" (
   "pmtt_minvalue" decimal,
   "pmtt_name" nvarchar,
   "pmtt_realid" integer
-);
+)
+;
 CREATE TABLE "EditablePaymentEmailRecipients" (
   "eper_mail" nvarchar,
   "pmt_id" integer
-);
+)
+;
 CREATE TABLE "Notice" (
   "ntc_body" nvarchar,
   "ntc_created" datetime,
@@ -2411,30 +2602,35 @@ CREATE TABLE "Notice" (
   "ntc_id" integer,
   "ntc_realid" nvarchar,
   "ntc_subject" nvarchar,
-  "ntc_till" nvarchar,
+  "ntc_till" datetime,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "FormAnswerRowAttachmentTag" (
   "fa_id" integer,
   "fara_id" integer,
   "fq_id" integer,
   "fqt_id" integer
-);
+)
+;
 CREATE TABLE "FormQuestionTag" (
   "fq_id" integer,
   "fqt_id" integer,
   "fqt_tag" nvarchar
-);
+)
+;
 CREATE TABLE "FormAnswerRowTag" (
   "fa_id" integer,
   "fq_id" integer,
   "fqt_id" integer
-);
+)
+;
 CREATE TABLE "FormAppointmentTypeAssignment" (
   "app_type" integer,
-  "fata_mandatory" nvarchar,
+  "fata_mandatory" integer,
   "frm_id" integer
-);
+)
+;
 CREATE TABLE "FormAnswerRowAttachment" (
   "fa_id" integer,
   "fara_createdat" datetime,
@@ -2443,7 +2639,8 @@ CREATE TABLE "FormAnswerRowAttachment" (
   "fara_storagefilename" nvarchar,
   "fara_uploaded" integer,
   "fq_id" integer
-);
+)
+;
 CREATE TABLE "POSAudit" (
   "app_id" integer,
   "cus_id" integer,
@@ -2453,11 +2650,13 @@ CREATE TABLE "POSAudit" (
   "pa_placed" datetime,
   "pa_treserved" nvarchar,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "RouteGroup" (
   "grp_id" integer,
   "rou_id" integer
-);
+)
+;
 CREATE TABLE "AppointmentContact" (
   "aco_id" integer,
   "aco_lreserved" integer,
@@ -2466,47 +2665,50 @@ CREATE TABLE "AppointmentContact" (
   "aco_treserved" nvarchar,
   "app_id" integer,
   "cus_id" integer
-);
+)
+;
 CREATE TABLE "Cus2Hierarchy" (
-  "c2h_validfrom" nvarchar,
-  "c2h_validtill" nvarchar,
+  "c2h_validfrom" datetime,
+  "c2h_validtill" datetime,
   "cus_id" integer,
   "hie_id" integer,
   "hin_id" integer
-);
+)
+;
 CREATE TABLE "PrintingPaymentItemsView" (
   "value" decimal,
-  "Payment internal id" nvarchar,
-  "Payment item internal id" nvarchar,
-  "Booking sheet order header internal id" nvarchar,
-  "Booking sheet product group internal id" nvarchar,
-  "Booking sheet product internal id" nvarchar,
+  "Payment internal id" integer,
+  "Payment item internal id" integer,
+  "Booking sheet order header internal id" integer,
+  "Booking sheet product group internal id" integer,
+  "Booking sheet product internal id" integer,
   "Payment item type" integer,
   "Group name" nvarchar,
   "Document id" nvarchar,
   "Type description" nvarchar,
   "Item name" nvarchar,
   "Item description" nvarchar,
-  "Budget spending internal id" nvarchar,
-  "Budget internal id" nvarchar,
-  "Budget territory internal id" nvarchar,
+  "Budget spending internal id" integer,
+  "Budget internal id" integer,
+  "Budget territory internal id" integer,
   "Payment item codelist 1" nvarchar,
-  "Payment item codelist 1 internal id" nvarchar,
+  "Payment item codelist 1 internal id" integer,
   "Payment item codelist 2" nvarchar,
-  "Payment item codelist 2 internal id" nvarchar,
+  "Payment item codelist 2 internal id" integer,
   "Payment item codelist 3" nvarchar,
-  "Payment item codelist 3 internal id" nvarchar,
+  "Payment item codelist 3 internal id" integer,
   "Payment item codelist 4" nvarchar,
-  "Payment item codelist 4 internal id" nvarchar,
+  "Payment item codelist 4 internal id" integer,
   "Payment item codelist 5" nvarchar,
-  "Payment item codelist 5 internal id" nvarchar,
+  "Payment item codelist 5 internal id" integer,
   "Payment item codelist 6" nvarchar,
-  "Payment item codelist 6 internal id" nvarchar,
-  "Order internal id" nvarchar,
-  "Order item internal id" nvarchar,
-  "Compensation internal id" nvarchar,
-  "Compensation item internal id" nvarchar
-);
+  "Payment item codelist 6 internal id" integer,
+  "Order internal id" integer,
+  "Order item internal id" integer,
+  "Compensation internal id" integer,
+  "Compensation item internal id" integer
+)
+;
 CREATE TABLE "BookingSheetOrderRowDelDate" (
   "bsoh_id" integer,
   "bsordd_deliverydate" datetime,
@@ -2514,22 +2716,26 @@ CREATE TABLE "BookingSheetOrderRowDelDate" (
   "bsordd_qty" decimal,
   "bspg_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "EditableBookingSheetOrderRecipients" (
   "bsoh_id" integer,
   "ebsor_mail" nvarchar
-);
+)
+;
 CREATE TABLE "TemporaryCompensationBasePrice" (
   "baseprice" decimal,
   "compensationinternalid" integer,
   "productinternalid" integer
-);
+)
+;
 CREATE TABLE "OrderRowDeliveryDate" (
   "ord_tid" integer,
   "ordr_id" integer,
   "ordrdd_deliverydate" datetime,
   "ordrdd_qty" decimal
-);
+)
+;
 CREATE TABLE "AppointmentStep" (
   "as_costcenter" integer,
   "as_id" integer,
@@ -2541,7 +2747,8 @@ CREATE TABLE "AppointmentStep" (
   "AS_SeqNo" integer,
   "AS_CmdParam" nvarchar,
   "AS_Desc" nvarchar
-);
+)
+;
 CREATE TABLE "AppointmentStepGroup" (
   "asg_id" integer,
   "ast_id" integer,
@@ -2551,26 +2758,29 @@ CREATE TABLE "AppointmentStepGroup" (
   "ASG_VirtualGroup" integer,
   "ASG_Locked" integer,
   "ASG_SourceGroup" integer
-);
+)
+;
 CREATE TABLE "MonitoringAnsImportLog" (
   "mta_id" integer,
   "mtail_id" uniqueidentifier,
   "mtail_importedat" datetime,
   "mtail_photo_storagefilename" nvarchar,
   "mtail_result_storagefilename" nvarchar
-);
+)
+;
 CREATE TABLE "MonitoringAnsScenes" (
   "mta_id" integer,
   "mtasc_heatmapurl" nvarchar,
   "mtasc_stitchedphotourl" nvarchar,
   "sc_id" integer,
   "sct_id" integer
-);
+)
+;
 CREATE TABLE "ListingRow2Hierarchy" (
   "hie_id" integer,
   "hin_id" integer,
   "lr2h_flags" integer,
-  "lr2h_listed" nvarchar,
+  "lr2h_listed" integer,
   "lr2h_lreserved" integer,
   "lr2h_lreserved2" integer,
   "lr2h_maxrrprice" decimal,
@@ -2586,12 +2796,13 @@ CREATE TABLE "ListingRow2Hierarchy" (
   "lr2h_validfrom" datetime,
   "lr2h_validtill" datetime,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "ProdGroup2Hierarchy" (
   "grp_id" integer,
   "hie_id" integer,
   "hin_id" integer,
-  "pg2h_listed" nvarchar,
+  "pg2h_listed" integer,
   "pg2h_lreserved" integer,
   "pg2h_lreserved2" integer,
   "pg2h_mustlist" integer,
@@ -2601,65 +2812,76 @@ CREATE TABLE "ProdGroup2Hierarchy" (
   "pg2h_treserved2" nvarchar,
   "pg2h_validfrom" datetime,
   "pg2h_validtill" datetime
-);
+)
+;
 CREATE TABLE "MarkActConditionGroupScale" (
   "ma_id" integer,
   "macg_id" integer,
   "macgs_id" integer,
   "macgs_scaleqty" integer,
   "macgs_scaleunit" nvarchar
-);
+)
+;
 CREATE TABLE "CheckPayment" (
   "chpmt_bankname" nvarchar,
   "chpmt_date" datetime,
   "chpmt_number" nvarchar,
   "chpmt_photo_storagefilename" nvarchar,
   "pmt_id" integer
-);
+)
+;
 CREATE TABLE "PaymentRecipient" (
   "pmt_id" integer,
   "pmtr_mail" nvarchar,
   "pmtr_recipientname" nvarchar,
   "pmtr_sent" datetime
-);
+)
+;
 CREATE TABLE "NoticeAttachment" (
   "na_id" integer,
   "na_name" nvarchar,
   "na_storagefilename" nvarchar,
   "ntc_id" integer
-);
+)
+;
 CREATE TABLE "EditableLocationAnswers" (
   "app_id" integer,
   "ld_id" integer
-);
+)
+;
 CREATE TABLE "CustomerDistributor" (
-  "cd_default" nvarchar,
+  "cd_default" integer,
   "cd_distributor" nvarchar,
   "cus_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "CustomerModificationRequestSTAssignment" (
   "cmr_id" integer,
   "cmrsta_approvalrequired" integer,
   "cmrsta_unassign" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "ProdDiscountBudgetAssignment" (
   "bud_id" integer,
   "prdd_id" integer
-);
+)
+;
 CREATE TABLE "MessageRecipient" (
   "mr_read" integer,
   "msg_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "PriceListRow" (
   "pl_id" integer,
   "plr_price" decimal,
-  "plr_validfrom" nvarchar,
-  "plr_validtill" nvarchar,
+  "plr_validfrom" datetime,
+  "plr_validtill" datetime,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "PaymentTerm" (
   "pt_desc" nvarchar,
   "pt_due" integer,
@@ -2671,23 +2893,27 @@ CREATE TABLE "PaymentTerm" (
   "pt_nreserved" decimal,
   "pt_realid" nvarchar,
   "pt_treserved" nvarchar
-);
+)
+;
 CREATE TABLE "DailyStartEndPoint" (
   "dsep_date" datetime,
   "dsep_daystartinminutes" integer,
   "dsep_endpoint" nvarchar,
   "dsep_startpoint" nvarchar,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "EventUser" (
   "app_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "CustomerSTParentChildView" (
   "childcusid" integer,
   "parentcusid" integer,
   "salesteamid" integer
-);
+)
+;
 CREATE TABLE "Car" (
   "car_added" datetime,
   "car_currentmileage" integer,
@@ -2701,193 +2927,210 @@ CREATE TABLE "Car" (
   "car_maxweight" decimal,
   "car_nreserved" decimal,
   "car_treserved" nvarchar
-);
+)
+;
 CREATE TABLE "splitDiscDesc" (
   "discdescrow" nvarchar,
   "rowid" integer
-);
+)
+;
 CREATE TABLE "splitDiscDescRow" (
   "discountid" integer,
   "rowid" integer
-);
+)
+;
 CREATE TABLE "PrintingMonitoringsView" (
-  "Monitoring internal id" nvarchar,
+  "Monitoring internal id" integer,
   "Monitoring id" nvarchar,
   "Monitoring name" nvarchar,
   "Monitoring reserved text" nvarchar,
-  "Monitoring reserved number" nvarchar,
-  "Monitoring reserved decimal number" nvarchar,
+  "Monitoring reserved number" integer,
+  "Monitoring reserved decimal number" decimal,
   "Monitoring codelist 1" nvarchar,
-  "Monitoring codelist 1 internal id" nvarchar,
+  "Monitoring codelist 1 internal id" integer,
   "Monitoring codelist 2" nvarchar,
-  "Monitoring codelist 2 internal id" nvarchar,
+  "Monitoring codelist 2 internal id" integer,
   "Monitoring codelist 3" nvarchar,
-  "Monitoring codelist 3 internal id" nvarchar,
+  "Monitoring codelist 3 internal id" integer,
   "Monitoring codelist 4" nvarchar,
-  "Monitoring codelist 4 internal id" nvarchar,
+  "Monitoring codelist 4 internal id" integer,
   "Monitoring codelist 5" nvarchar,
-  "Monitoring codelist 5 internal id" nvarchar,
+  "Monitoring codelist 5 internal id" integer,
   "Monitoring codelist 6" nvarchar,
-  "Monitoring codelist 6 internal id" nvarchar,
-  "Answered at" nvarchar,
-  "User internal id" nvarchar,
-  "Customer internal id" nvarchar,
-  "Appointment internal id" nvarchar
-);
+  "Monitoring codelist 6 internal id" integer,
+  "Answered at" datetime,
+  "User internal id" integer,
+  "Customer internal id" integer,
+  "Appointment internal id" integer
+)
+;
 CREATE TABLE "PrintingMonitoringAnswersView" (
-  "Monitoring internal id" nvarchar,
+  "Monitoring internal id" integer,
   "Question text" nvarchar,
   "Question id" nvarchar,
   "Question reserved text" nvarchar,
-  "Question reserved number" nvarchar,
-  "Question reserved decimal number" nvarchar,
+  "Question reserved number" integer,
+  "Question reserved decimal number" decimal,
   "Question codelist 1" nvarchar,
-  "Question codelist 1 internal id" nvarchar,
+  "Question codelist 1 internal id" integer,
   "Question codelist 2" nvarchar,
-  "Question codelist 2 internal id" nvarchar,
+  "Question codelist 2 internal id" integer,
   "Question codelist 3" nvarchar,
-  "Question codelist 3 internal id" nvarchar,
+  "Question codelist 3 internal id" integer,
   "Question codelist 4" nvarchar,
-  "Question codelist 4 internal id" nvarchar,
+  "Question codelist 4 internal id" integer,
   "Question codelist 5" nvarchar,
-  "Question codelist 5 internal id" nvarchar,
+  "Question codelist 5 internal id" integer,
   "Question codelist 6" nvarchar,
-  "Question codelist 6 internal id" nvarchar,
+  "Question codelist 6 internal id" integer,
   "Question type" integer,
   "Answer text" nvarchar,
   "Multimedia answer storage filename" nvarchar,
   "Answer note" nvarchar,
-  "Product internal id" nvarchar
-);
+  "Product internal id" integer
+)
+;
 CREATE TABLE "MarkActUsage" (
   "cus_id" integer,
   "ma_id" integer,
-  "mau_uses" nvarchar,
+  "mau_uses" integer,
   "ord_tid" integer
-);
+)
+;
 CREATE TABLE "PrintingPaymentHeaderView" (
-  "Payment internal id" nvarchar,
-  "Payment type internal id" nvarchar,
-  "Sales team internal id" nvarchar,
+  "Payment internal id" integer,
+  "Payment type internal id" integer,
+  "Sales team internal id" integer,
   "Sales team" nvarchar,
-  "Customer internal id" nvarchar,
-  "Date created" nvarchar,
-  "Creator internal id" nvarchar,
-  "Date cancelled" nvarchar,
+  "Customer internal id" integer,
+  "Date created" datetime,
+  "Creator internal id" integer,
+  "Date cancelled" datetime,
   "Payment number" nvarchar,
   "Contact name" nvarchar,
   "Contact signature" nvarchar,
-  "Total value without tax" nvarchar,
-  "Total tax" nvarchar,
+  "Total value without tax" decimal,
+  "Total tax" decimal,
   "Check number" nvarchar,
   "Check date" datetime,
   "Bank name" nvarchar,
   "Check photo storage filename" nvarchar,
-  "Pay-to customer internal id" nvarchar
-);
+  "Pay-to customer internal id" integer
+)
+;
 CREATE TABLE "LocationDataElement" (
   "ld_id" integer,
   "lde_id" integer,
   "lde_type" integer
-);
+)
+;
 CREATE TABLE "PrintingStockMovesView" (
-  "Stock move internal id" nvarchar,
+  "Stock move internal id" integer,
   "Stock move id" nvarchar,
   "Stock move type" integer,
   "Stock move date" datetime,
   "Stock move proposed date" datetime,
   "Stock move status" integer,
   "Stock move description" nvarchar,
-  "Stock internal id" nvarchar,
-  "User internal id" nvarchar,
-  "Customer internal id" nvarchar,
-  "Appointment internal id" nvarchar,
-  "Warehouse clerk internal id" nvarchar,
+  "Stock internal id" integer,
+  "User internal id" integer,
+  "Customer internal id" integer,
+  "Appointment internal id" integer,
+  "Warehouse clerk internal id" integer,
   "Stock move reserved text" nvarchar,
-  "Stock move reserved number" nvarchar,
-  "Stock move reserved decimal number" nvarchar,
-  "Replenishment order internal id" nvarchar,
-  "Compensation internal id" nvarchar,
+  "Stock move reserved number" integer,
+  "Stock move reserved decimal number" decimal,
+  "Replenishment order internal id" integer,
+  "Compensation internal id" integer,
   "Stock move link GUID" nvarchar,
   "Route name" nvarchar,
   "Route number" nvarchar,
   "User signature" nvarchar,
   "User signature text" nvarchar,
   "Stock move note" nvarchar,
-  "Route internal id" nvarchar
-);
+  "Route internal id" integer
+)
+;
 CREATE TABLE "PrintingStockMoveItemsView" (
-  "Stock move internal id" nvarchar,
-  "Stock move item internal id" nvarchar,
+  "Stock move internal id" integer,
+  "Stock move item internal id" integer,
   "Product quantity" decimal,
   "Product serial number" nvarchar,
   "Product TAG number" nvarchar,
-  "Product internal id" nvarchar,
+  "Product internal id" integer,
   "Stock move item codelist 1" nvarchar,
-  "Stock move item codelist 1 internal id" nvarchar,
+  "Stock move item codelist 1 internal id" integer,
   "Stock move item codelist 2" nvarchar,
-  "Stock move item codelist 2 internal id" nvarchar,
+  "Stock move item codelist 2 internal id" integer,
   "Stock move item codelist 3" nvarchar,
-  "Stock move item codelist 3 internal id" nvarchar,
+  "Stock move item codelist 3 internal id" integer,
   "Stock move item codelist 4" nvarchar,
-  "Stock move item codelist 4 internal id" nvarchar,
+  "Stock move item codelist 4 internal id" integer,
   "Stock move item codelist 5" nvarchar,
-  "Stock move item codelist 5 internal id" nvarchar,
+  "Stock move item codelist 5 internal id" integer,
   "Stock move item codelist 6" nvarchar,
-  "Stock move item codelist 6 internal id" nvarchar,
+  "Stock move item codelist 6 internal id" integer,
   "Take away reason" nvarchar,
-  "Take away reason internal id" nvarchar,
+  "Take away reason internal id" integer,
   "Stock move item photo storage filename" nvarchar,
   "Stock move item note" nvarchar,
   "Stock move reason" nvarchar,
-  "Stock move reason internal id" nvarchar
-);
+  "Stock move reason internal id" integer
+)
+;
 CREATE TABLE "BookingSheetOrderRecipient" (
   "bsoh_id" integer,
   "bsor_mail" nvarchar,
   "bsor_recipientname" nvarchar,
   "bsor_sent" datetime
-);
+)
+;
 CREATE TABLE "BookingSheetOrderProductGroupDiscount" (
   "bsdd_id" integer,
   "bsoh_id" integer,
   "bsopg_discountvalue" decimal,
   "bspg_id" integer
-);
+)
+;
 CREATE TABLE "ProductQuotaPerCustomerSnapshot" (
   "cus_id" integer,
   "pq_id" integer,
-  "pqpcs_spentatcustomer" nvarchar
-);
+  "pqpcs_spentatcustomer" decimal
+)
+;
 CREATE TABLE "ProductQuotaInTotalSnapshot" (
   "pq_id" integer,
-  "pqits_spent" nvarchar
-);
+  "pqits_spent" decimal
+)
+;
 CREATE TABLE "ProductQuotaTerritorySnapshot" (
   "pq_id" integer,
-  "pqts_spentonterritory" nvarchar,
+  "pqts_spentonterritory" decimal,
   "ter_id" integer
-);
+)
+;
 CREATE TABLE "TemporaryCostCenter" (
   "costcenterid" integer,
   "starttracking" datetime
-);
+)
+;
 CREATE TABLE "TemporaryPreviousStatusActivity" (
   "tapp_id" integer,
   "tapp_status" nvarchar
-);
+)
+;
 CREATE TABLE "PrintingCompensationsView" (
-  "Compensation internal id" nvarchar,
+  "Compensation internal id" integer,
   "Compensation id" nvarchar,
   "Compensation number" nvarchar,
   "Required delivery date" datetime,
   "Delivery note" nvarchar,
   "Compensation status" integer,
   "Compensation type" integer,
-  "Compensation type internal id" nvarchar,
-  "Bill to internal id" nvarchar,
-  "Ship to internal id" nvarchar,
-  "Payer internal id" nvarchar,
+  "Compensation type internal id" integer,
+  "Bill to internal id" integer,
+  "Ship to internal id" integer,
+  "Payer internal id" integer,
   "Compensation value wo VAT" decimal,
   "Compensation value wo global discounts and VAT" decimal,
   "Total compensation value" decimal,
@@ -2895,76 +3138,77 @@ CREATE TABLE "PrintingCompensationsView" (
   "Compensation total volume" decimal,
   "Customer signature" nvarchar,
   "Customer signature text" nvarchar,
-  "Marked for settlement" nvarchar,
-  "Created at" nvarchar,
-  "Accepted at" nvarchar,
-  "Delivered at" nvarchar,
-  "Cancelled at" nvarchar,
+  "Marked for settlement" integer,
+  "Created at" datetime,
+  "Accepted at" datetime,
+  "Delivered at" datetime,
+  "Cancelled at" datetime,
   "Cancelation id" nvarchar,
   "Compensation codelist 1" nvarchar,
-  "Compensation codelist 1 internal id" nvarchar,
+  "Compensation codelist 1 internal id" integer,
   "Compensation codelist 2" nvarchar,
-  "Compensation codelist 2 internal id" nvarchar,
+  "Compensation codelist 2 internal id" integer,
   "Compensation codelist 3" nvarchar,
-  "Compensation codelist 3 internal id" nvarchar,
+  "Compensation codelist 3 internal id" integer,
   "Compensation codelist 4" nvarchar,
-  "Compensation codelist 4 internal id" nvarchar,
+  "Compensation codelist 4 internal id" integer,
   "Compensation codelist 5" nvarchar,
-  "Compensation codelist 5 internal id" nvarchar,
+  "Compensation codelist 5 internal id" integer,
   "Compensation codelist 6" nvarchar,
-  "Compensation codelist 6 internal id" nvarchar,
-  "User internal id" nvarchar,
-  "Customer internal id" nvarchar,
-  "Wholesaler internal id" nvarchar,
-  "Appointment internal id" nvarchar,
-  "Sales team internal id" nvarchar,
+  "Compensation codelist 6 internal id" integer,
+  "User internal id" integer,
+  "Customer internal id" integer,
+  "Wholesaler internal id" integer,
+  "Appointment internal id" integer,
+  "Sales team internal id" integer,
   "Sales team" nvarchar,
   "Compensation PO number" nvarchar,
   "Compensation reserved text" nvarchar,
-  "Compensation reserved number" nvarchar,
-  "Compensation reserved decimal number" nvarchar,
+  "Compensation reserved number" integer,
+  "Compensation reserved decimal number" decimal,
   "Compensation note" nvarchar
-);
+)
+;
 CREATE TABLE "PrintingCompensationsItemsView" (
-  "Compensation internal id" nvarchar,
-  "Compensation item internal id" nvarchar,
-  "Compensated item internal id" nvarchar,
+  "Compensation internal id" integer,
+  "Compensation item internal id" integer,
+  "Compensated item internal id" integer,
   "Compensation item type" integer,
-  "Compensation item sequence number" nvarchar,
-  "Compensation product internal id" nvarchar,
+  "Compensation item sequence number" integer,
+  "Compensation product internal id" integer,
   "Compensation product name" nvarchar,
   "Product long name" nvarchar,
   "Compensating quantity" decimal,
   "Compensating UOM" nvarchar,
   "Compensating UOM weight" decimal,
   "Compensating UOM volume" decimal,
-  "Eaches per ordered UOM" nvarchar,
-  "Price per each" nvarchar,
-  "Compensation item VAT rate" nvarchar,
+  "Eaches per ordered UOM" decimal,
+  "Price per each" decimal,
+  "Compensation item VAT rate" decimal,
   "Compensation item VAT" decimal,
-  "Compensation item VAT rate 2" nvarchar,
-  "Compensation item VAT 2" nvarchar,
-  "Compensation item VAT rate 3" nvarchar,
-  "Compensation item VAT 3" nvarchar,
+  "Compensation item VAT rate 2" decimal,
+  "Compensation item VAT 2" decimal,
+  "Compensation item VAT rate 3" decimal,
+  "Compensation item VAT 3" decimal,
   "Compensation item value wo VAT" decimal,
   "Compensation item value wo discounts and VAT" decimal,
   "Compensation item reason" nvarchar,
-  "Compensation item reason internal id" nvarchar,
+  "Compensation item reason internal id" integer,
   "Compensation item codelist 1" nvarchar,
-  "Compensation item codelist 1 internal id" nvarchar,
+  "Compensation item codelist 1 internal id" integer,
   "Compensation item codelist 2" nvarchar,
-  "Compensation item codelist 2 internal id" nvarchar,
+  "Compensation item codelist 2 internal id" integer,
   "Compensation item codelist 3" nvarchar,
-  "Compensation item codelist 3 internal id" nvarchar,
+  "Compensation item codelist 3 internal id" integer,
   "Compensation item codelist 4" nvarchar,
-  "Compensation item codelist 4 internal id" nvarchar,
+  "Compensation item codelist 4 internal id" integer,
   "Compensation item codelist 5" nvarchar,
-  "Compensation item codelist 5 internal id" nvarchar,
+  "Compensation item codelist 5 internal id" integer,
   "Compensation item codelist 6" nvarchar,
-  "Compensation item codelist 6 internal id" nvarchar,
+  "Compensation item codelist 6 internal id" integer,
   "Compensation item reserved text" nvarchar,
-  "Compensation item reserved number" nvarchar,
-  "Compensation item reserved decimal number" nvarchar,
+  "Compensation item reserved number" integer,
+  "Compensation item reserved decimal number" decimal,
   "Compensation item note" nvarchar,
   "Confirmed quantity" decimal,
   "Confirmed unit" nvarchar,
@@ -2972,15 +3216,17 @@ CREATE TABLE "PrintingCompensationsItemsView" (
   "Delivered quantity" decimal,
   "Delivered unit" nvarchar,
   "Delivered unit quantity" decimal
-);
+)
+;
 CREATE TABLE "PrintingDocumentBatchesView" (
-  "Document internal id" nvarchar,
-  "Document item internal id" nvarchar,
-  "Document batch sequence number" nvarchar,
+  "Document internal id" integer,
+  "Document item internal id" integer,
+  "Document batch sequence number" integer,
   "Product batch" nvarchar,
   "Product quantity" decimal,
   "Best before date" datetime
-);
+)
+;
 CREATE TABLE "ProdDiscountLastRowValue" (
   "cus_id" integer,
   "ord_type_cl_id" integer,
@@ -2991,9 +3237,10 @@ CREATE TABLE "ProdDiscountLastRowValue" (
   "prd_id" integer,
   "prdd_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "PrintingOrdersView" (
-  "Order internal id" nvarchar,
+  "Order internal id" integer,
   "Order id" nvarchar,
   "Order number" nvarchar,
   "Required delivery date" datetime,
@@ -3001,11 +3248,11 @@ CREATE TABLE "PrintingOrdersView" (
   "Order status" integer,
   "Order type" integer,
   "Order internal type" integer,
-  "Order type internal id" nvarchar,
-  "Bill to internal id" nvarchar,
-  "Ship to internal id" nvarchar,
-  "Payer internal id" nvarchar,
-  "Delivery route internal id" nvarchar,
+  "Order type internal id" integer,
+  "Bill to internal id" integer,
+  "Ship to internal id" integer,
+  "Payer internal id" integer,
+  "Delivery route internal id" integer,
   "Order value wo VAT" decimal,
   "Order value wo global discounts and VAT" decimal,
   "Total order value" decimal,
@@ -3015,85 +3262,87 @@ CREATE TABLE "PrintingOrdersView" (
   "Customer signature Text" nvarchar,
   "Cancelation id" nvarchar,
   "Order codelist 1" nvarchar,
-  "Order codelist 1 internal id" nvarchar,
+  "Order codelist 1 internal id" integer,
   "Order codelist 2" nvarchar,
-  "Order codelist 2 internal id" nvarchar,
+  "Order codelist 2 internal id" integer,
   "Order codelist 3" nvarchar,
-  "Order codelist 3 internal id" nvarchar,
+  "Order codelist 3 internal id" integer,
   "Order codelist 4" nvarchar,
-  "Order codelist 4 internal id" nvarchar,
+  "Order codelist 4 internal id" integer,
   "Order codelist 5" nvarchar,
-  "Order codelist 5 internal id" nvarchar,
+  "Order codelist 5 internal id" integer,
   "Order codelist 6" nvarchar,
-  "Order codelist 6 internal id" nvarchar,
-  "User internal id" nvarchar,
-  "Presale order route internal id" nvarchar,
-  "Customer internal id" nvarchar,
-  "Wholesaler internal id" nvarchar,
-  "Appointment internal id" nvarchar,
+  "Order codelist 6 internal id" integer,
+  "User internal id" integer,
+  "Presale order route internal id" integer,
+  "Customer internal id" integer,
+  "Wholesaler internal id" integer,
+  "Appointment internal id" integer,
   "Sales team" nvarchar,
-  "Sales team internal id" nvarchar,
+  "Sales team internal id" integer,
   "Order PO number" nvarchar,
   "Order reserved text" nvarchar,
-  "Order reserved number" nvarchar,
-  "Order reserved decimal number" nvarchar,
+  "Order reserved number" integer,
+  "Order reserved decimal number" decimal,
   "Order note" nvarchar,
-  "Created at" nvarchar,
-  "Accepted at" nvarchar,
-  "Delivered at" nvarchar,
-  "Cancelled at" nvarchar,
+  "Created at" datetime,
+  "Accepted at" datetime,
+  "Delivered at" datetime,
+  "Cancelled at" datetime,
   "Shipping carrier" nvarchar,
   "Tracking code" nvarchar,
   "Tracking link" nvarchar
-);
+)
+;
 CREATE TABLE "PrintingOrdersVatRatesView" (
-  "Order internal id" nvarchar,
+  "Order internal id" integer,
   "VAT type" integer,
-  "VAT rate" nvarchar,
-  "Total VAT per level" nvarchar,
-  "VAT assessment base" nvarchar
-);
+  "VAT rate" decimal,
+  "Total VAT per level" decimal,
+  "VAT assessment base" decimal
+)
+;
 CREATE TABLE "PrintingOrdersItemsView" (
-  "Order internal id" nvarchar,
-  "Order item internal id" nvarchar,
-  "Order item sequence number" nvarchar,
-  "Product internal id" nvarchar,
+  "Order internal id" integer,
+  "Order item internal id" integer,
+  "Order item sequence number" integer,
+  "Product internal id" integer,
   "Product name" nvarchar,
   "Product long name" nvarchar,
   "Ordered quantity" decimal,
   "Ordered UOM" nvarchar,
   "Ordered UOM weight" decimal,
   "Ordered UOM volume" decimal,
-  "Eaches per ordered UOM" nvarchar,
-  "Price per each" nvarchar,
-  "Order item VAT rate" nvarchar,
+  "Eaches per ordered UOM" decimal,
+  "Price per each" decimal,
+  "Order item VAT rate" decimal,
   "Order item VAT" decimal,
-  "Order item VAT rate 2" nvarchar,
-  "Order item VAT 2" nvarchar,
-  "Order item VAT rate 3" nvarchar,
-  "Order item VAT 3" nvarchar,
+  "Order item VAT rate 2" decimal,
+  "Order item VAT 2" decimal,
+  "Order item VAT rate 3" decimal,
+  "Order item VAT 3" decimal,
   "Order item value wo VAT" decimal,
   "Order item value wo discounts and VAT" decimal,
-  "Campaign internal id" nvarchar,
+  "Campaign internal id" integer,
   "Campaign name" nvarchar,
   "Campaign product" nvarchar,
   "Order item type" integer,
-  "Order item type internal id" nvarchar,
+  "Order item type internal id" integer,
   "Order item codelist 1" nvarchar,
-  "Order item codelist 1 internal id" nvarchar,
+  "Order item codelist 1 internal id" integer,
   "Order item codelist 2" nvarchar,
-  "Order item codelist 2 internal id" nvarchar,
+  "Order item codelist 2 internal id" integer,
   "Order item codelist 3" nvarchar,
-  "Order item codelist 3 internal id" nvarchar,
+  "Order item codelist 3 internal id" integer,
   "Order item codelist 4" nvarchar,
-  "Order item codelist 4 internal id" nvarchar,
+  "Order item codelist 4 internal id" integer,
   "Order item codelist 5" nvarchar,
-  "Order item codelist 5 internal id" nvarchar,
+  "Order item codelist 5 internal id" integer,
   "Order item codelist 6" nvarchar,
-  "Order item codelist 6 internal id" nvarchar,
+  "Order item codelist 6 internal id" integer,
   "Order item reserved text" nvarchar,
-  "Order item reserved number" nvarchar,
-  "Order item reserved decimal number" nvarchar,
+  "Order item reserved number" integer,
+  "Order item reserved decimal number" decimal,
   "Order item note" nvarchar,
   "Confirmed quantity" decimal,
   "Confirmed unit" nvarchar,
@@ -3108,18 +3357,19 @@ CREATE TABLE "PrintingOrdersItemsView" (
   "Rejected unit" nvarchar,
   "Rejected unit quantity" decimal,
   "Rejected reason" nvarchar,
-  "Rejected reason internal id" nvarchar,
-  "Subtotal 1" nvarchar,
-  "Subtotal 2" nvarchar,
-  "Subtotal 3" nvarchar,
-  "Subtotal 4" nvarchar,
-  "Subtotal 5" nvarchar,
+  "Rejected reason internal id" integer,
+  "Subtotal 1" decimal,
+  "Subtotal 2" decimal,
+  "Subtotal 3" decimal,
+  "Subtotal 4" decimal,
+  "Subtotal 5" decimal,
   "Shipping carrier" nvarchar,
   "Tracking code" nvarchar,
   "Tracking link" nvarchar
-);
+)
+;
 CREATE TABLE "PrintingOrderPartnerInfoView" (
-  "Order internal id" nvarchar,
+  "Order internal id" integer,
   "Partner function" nvarchar,
   "Partner name" nvarchar,
   "Partner name 2" nvarchar,
@@ -3132,119 +3382,126 @@ CREATE TABLE "PrintingOrderPartnerInfoView" (
   "Partner district" nvarchar,
   "Partner country" nvarchar,
   "Partner state" nvarchar
-);
+)
+;
 CREATE TABLE "PrintingOrderTabPaymentTermView" (
-  "Document internal id" nvarchar,
+  "Document internal id" integer,
   "Payment term id" nvarchar,
   "Payment term description" nvarchar,
-  "Payment term due" nvarchar,
-  "Payment term EOM" nvarchar,
-  "Payment term generate receivable" nvarchar,
+  "Payment term due" integer,
+  "Payment term EOM" integer,
+  "Payment term generate receivable" integer,
   "Payment term reserved text" nvarchar,
-  "Payment term reserved number" nvarchar,
-  "Payment term reserved decimal number" nvarchar
-);
+  "Payment term reserved number" integer,
+  "Payment term reserved decimal number" decimal
+)
+;
 CREATE TABLE "PrintingOrderItemComboMembersView" (
-  "Order internal id" nvarchar,
-  "Order item internal id" nvarchar,
-  "Order item combo member internal id" nvarchar,
-  "Product internal id" nvarchar,
+  "Order internal id" integer,
+  "Order item internal id" integer,
+  "Order item combo member internal id" integer,
+  "Product internal id" integer,
   "Product name" nvarchar,
   "Product long name" nvarchar,
   "Ordered quantity" decimal,
   "Ordered UOM" nvarchar,
-  "Eaches per ordered UOM" nvarchar,
-  "Price per each" nvarchar,
-  "Order item combo member VAT rate" nvarchar,
+  "Eaches per ordered UOM" decimal,
+  "Price per each" decimal,
+  "Order item combo member VAT rate" decimal,
   "Order item combo member VAT" decimal,
-  "Order item combo member VAT rate 2" nvarchar,
-  "Order item combo member VAT 2" nvarchar,
-  "Order item combo member VAT rate 3" nvarchar,
-  "Order item combo member VAT 3" nvarchar,
+  "Order item combo member VAT rate 2" decimal,
+  "Order item combo member VAT 2" decimal,
+  "Order item combo member VAT rate 3" decimal,
+  "Order item combo member VAT 3" decimal,
   "Order item combo member value wo VAT" decimal,
   "Order item combo member value wo discounts and VAT" decimal
-);
+)
+;
 CREATE TABLE "PrintingOrderItemDeliveryDatesView" (
   "quantity" decimal,
-  "Order internal id" nvarchar,
-  "Order item internal id" nvarchar,
+  "Order internal id" integer,
+  "Order item internal id" integer,
   "Delivery date" datetime
-);
+)
+;
 CREATE TABLE "PrintingPosAuditsView" (
-  "POS audit internal id" nvarchar,
+  "POS audit internal id" integer,
   "POS audit date" datetime,
-  "User internal id" nvarchar,
-  "Customer internal id" nvarchar,
-  "Appointment internal id" nvarchar,
+  "User internal id" integer,
+  "Customer internal id" integer,
+  "Appointment internal id" integer,
   "POS audit reserved text" nvarchar,
-  "POS audit reserved number" nvarchar,
-  "POS audit reserved decimal number" nvarchar
-);
+  "POS audit reserved number" integer,
+  "POS audit reserved decimal number" decimal
+)
+;
 CREATE TABLE "PrintingPosAuditItemsView" (
-  "POS audit internal id" nvarchar,
-  "POS audit item internal id" nvarchar,
+  "POS audit internal id" integer,
+  "POS audit item internal id" integer,
   "Expected product quantity" decimal,
   "Product quantity" decimal,
   "Product serial number" nvarchar,
   "Product TAG number" nvarchar,
-  "Product internal id" nvarchar,
-  "Form internal id" nvarchar,
+  "Product internal id" integer,
+  "Form internal id" integer,
   "POS audit item photo storage filename" nvarchar,
   "Missing reason" nvarchar,
-  "Missing reason internal id" nvarchar
-);
+  "Missing reason internal id" integer
+)
+;
 CREATE TABLE "PrintingBookingSheetOrderHeaderView" (
-  "Booking sheet internal id" nvarchar,
-  "Booking sheet order header internal id" nvarchar,
+  "Booking sheet internal id" integer,
+  "Booking sheet order header internal id" integer,
   "Booking sheet order PO number" nvarchar,
   "Booking sheet definition name" nvarchar,
   "Booking sheet definition type" integer,
   "Booking sheet order status" integer,
   "Booking sheet datetime" datetime,
-  "Customer internal id" nvarchar,
-  "User internal id" nvarchar,
+  "Customer internal id" integer,
+  "User internal id" integer,
   "Customer contact name" nvarchar,
   "Customer contact signature" nvarchar,
   "Booking sheet codelist 1" nvarchar,
-  "Booking sheet codelist 1 internal id" nvarchar,
+  "Booking sheet codelist 1 internal id" integer,
   "Booking sheet codelist 2" nvarchar,
-  "Booking sheet codelist 2 internal id" nvarchar,
+  "Booking sheet codelist 2 internal id" integer,
   "Booking sheet codelist 3" nvarchar,
-  "Booking sheet codelist 3 internal id" nvarchar,
+  "Booking sheet codelist 3 internal id" integer,
   "Booking sheet codelist 4" nvarchar,
-  "Booking sheet codelist 4 internal id" nvarchar,
+  "Booking sheet codelist 4 internal id" integer,
   "Booking sheet codelist 5" nvarchar,
-  "Booking sheet codelist 5 internal id" nvarchar,
+  "Booking sheet codelist 5 internal id" integer,
   "Booking sheet codelist 6" nvarchar,
-  "Booking sheet codelist 6 internal id" nvarchar,
+  "Booking sheet codelist 6 internal id" integer,
   "Booking sheet reserved text" nvarchar,
-  "Booking sheet reserved number" nvarchar,
-  "Booking sheet reserved decimal number" nvarchar,
+  "Booking sheet reserved number" integer,
+  "Booking sheet reserved decimal number" decimal,
   "Booking sheet reserved text 2" nvarchar,
-  "Booking sheet reserved number 2" nvarchar,
-  "Booking sheet reserved decimal number 2" nvarchar,
+  "Booking sheet reserved number 2" integer,
+  "Booking sheet reserved decimal number 2" decimal,
   "Booking sheet order header codelist 1" nvarchar,
-  "Booking sheet order header codelist 1 internal id" nvarchar,
+  "Booking sheet order header codelist 1 internal id" integer,
   "Booking sheet order header codelist 2" nvarchar,
-  "Booking sheet order header codelist 2 internal id" nvarchar,
+  "Booking sheet order header codelist 2 internal id" integer,
   "Booking sheet order header codelist 3" nvarchar,
-  "Booking sheet order header codelist 3 internal id" nvarchar,
+  "Booking sheet order header codelist 3 internal id" integer,
   "Booking sheet order header codelist 4" nvarchar,
-  "Booking sheet order header codelist 4 internal id" nvarchar,
+  "Booking sheet order header codelist 4 internal id" integer,
   "Booking sheet order header codelist 5" nvarchar,
-  "Booking sheet order header codelist 5 internal id" nvarchar,
+  "Booking sheet order header codelist 5 internal id" integer,
   "Booking sheet order header codelist 6" nvarchar,
-  "Booking sheet order header codelist 6 internal id" nvarchar,
+  "Booking sheet order header codelist 6 internal id" integer,
   "Booking sheet order header reserved text" nvarchar,
-  "Booking sheet order header reserved number" nvarchar,
-  "Booking sheet order header reserved decimal number" nvarchar,
+  "Booking sheet order header reserved number" integer,
+  "Booking sheet order header reserved decimal number" decimal,
   "Booking sheet order header reserved text 2" nvarchar,
-  "Booking sheet order header reserved number 2" nvarchar,
-  "Booking sheet order header reserved decimal number 2" nvarchar,
+  "Booking sheet order header reserved number 2" integer,
+  "Booking sheet order header reserved decimal number 2" decimal,
   "Booking sheet order header note" nvarchar,
   "Booking sheet suggested value wo VAT" decimal,
   "Booking sheet final value wo VAT" decimal
-);
+)
+;
 CREATE TABLE "AppointmentSubtype" (
   "app_type" integer,
   "ast_customerhq" nvarchar,
@@ -3253,42 +3510,49 @@ CREATE TABLE "AppointmentSubtype" (
   "ast_locked" integer,
   "grp_idcus" integer,
   "AST_SeqNo" integer
-);
+)
+;
 CREATE TABLE "SceneTypeCustomerList" (
   "cus_id" integer,
   "sct_id" integer
-);
+)
+;
 CREATE TABLE "CodelistAssignment" (
   "ca_mastercl_id" integer,
   "ca_mastercl_key" nvarchar,
   "ca_slavecl_id" integer,
   "ca_slavecl_key" nvarchar
-);
+)
+;
 CREATE TABLE "MarkActGroupScale" (
   "mag_id" integer,
   "mags_id" integer,
   "mags_scaleqty" integer,
   "mags_scaleunit" nvarchar
-);
+)
+;
 CREATE TABLE "PerfectStoreDef" (
   "psd_averagerating" nvarchar,
   "psd_kpidefinition" nvarchar,
   "sg_id" integer,
   "sr_id" integer
-);
+)
+;
 CREATE TABLE "StoreGroup" (
   "SG_ID" integer,
   "ST_ID" integer,
   "GRP_IDCus" integer,
   "SG_IntID" integer,
-  "SG_SequenceNumber" nvarchar,
+  "SG_SequenceNumber" integer,
   "SG_Name" nvarchar,
   "SG_Note" nvarchar
-);
+)
+;
 CREATE TABLE "StoreGroupCustomer" (
   "cus_id" integer,
   "sg_id" integer
-);
+)
+;
 CREATE TABLE "Absence" (
   "abs_allday" integer,
   "abs_end" datetime,
@@ -3298,22 +3562,26 @@ CREATE TABLE "Absence" (
   "abs_status" nvarchar,
   "abs_type" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "GamificationUserData" (
   "gud_data" nvarchar,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "GamificationKpiLastValue" (
   "gk_id" integer,
   "gkpilv_value" decimal
-);
+)
+;
 CREATE TABLE "Gamification_ObjectKpiLastValue" (
   "gk_id" integer,
   "gokpilv_kpivalue" decimal,
   "gokpilv_objectid" integer,
   "gokpilv_objecttype" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "Message" (
   "msg_body" nvarchar,
   "msg_created" datetime,
@@ -3324,7 +3592,8 @@ CREATE TABLE "Message" (
   "msg_subject" nvarchar,
   "msg_till" datetime,
   "ROU_ID" integer
-);
+)
+;
 CREATE TABLE "OperationLog" (
   "app_id" integer,
   "dev_id" integer,
@@ -3340,14 +3609,16 @@ CREATE TABLE "OperationLog" (
   "ol_note" nvarchar,
   "trip_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "SalesFolderTag_withFullTagView" (
   "sft_fulltag" nvarchar,
   "sft_id" integer,
   "sft_idpath" nvarchar,
   "sft_parentid" integer,
   "sft_tag" nvarchar
-);
+)
+;
 CREATE TABLE "SalesFolderDocument" (
   "cus_id" integer,
   "grp_idcus" integer,
@@ -3368,7 +3639,8 @@ CREATE TABLE "SalesFolderDocument" (
   "sfd_validfrom" datetime,
   "sfd_validtill" datetime,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "SecurityRole" (
   "hoc_id" integer,
   "sr_description" nvarchar,
@@ -3376,13 +3648,14 @@ CREATE TABLE "SecurityRole" (
   "sr_name" nvarchar,
   "sr_seqno" integer,
   "sr_systemrole" integer
-);
+)
+;
 CREATE TABLE "DocLib" (
   "dl_flags" integer,
   "dl_id" integer,
   "dl_inttype" integer,
   "dl_keywords" nvarchar,
-  "dl_lastconchange" nvarchar,
+  "dl_lastconchange" datetime,
   "dl_name" nvarchar,
   "dl_note" nvarchar,
   "dl_realid" nvarchar,
@@ -3391,23 +3664,27 @@ CREATE TABLE "DocLib" (
   "dl_reftab" nvarchar,
   "dl_storagefilename" nvarchar,
   "dl_type" integer
-);
+)
+;
 CREATE TABLE "DocLibST" (
   "dl_id" integer,
   "dlst_flags" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "HamOptionItemDef" (
   "hod_id" integer,
-  "hoid_default" nvarchar,
+  "hoid_default" integer,
   "hoid_id" integer,
   "hoid_intid" integer
-);
+)
+;
 CREATE TABLE "HamOptionDef" (
   "HOD_ID" integer,
-  "HOD_Global" nvarchar,
+  "HOD_Global" integer,
   "HOD_IntID" integer
-);
+)
+;
 CREATE TABLE "TemporarySelectedReceivable" (
   "iscredit" integer,
   "isfiltered" integer,
@@ -3415,132 +3692,145 @@ CREATE TABLE "TemporarySelectedReceivable" (
   "isvisible" integer,
   "receivableinternalid" integer,
   "receivablepaymentinternalid" integer
-);
+)
+;
 CREATE TABLE "PrintingReceivablePaymentsView" (
-  "Receivable payment internal id" nvarchar,
-  "Receivable payment sequence number" nvarchar,
+  "Receivable payment internal id" integer,
+  "Receivable payment sequence number" integer,
   "Payment realized date and time" datetime,
-  "Total amount for whole payment" nvarchar,
+  "Total amount for whole payment" decimal,
   "Payment status" integer,
   "Storno number" nvarchar,
   "Payment storned date and time" datetime,
-  "Payment was printed" nvarchar,
-  "Customer internal id" nvarchar,
-  "User internal id" nvarchar,
-  "Trip internal id" nvarchar
-);
+  "Payment was printed" integer,
+  "Customer internal id" integer,
+  "User internal id" integer,
+  "Trip internal id" integer
+)
+;
 CREATE TABLE "PrintingReceivablePaymentItemsView" (
-  "Receivable payment internal id" nvarchar,
-  "Receivable internal id" nvarchar,
-  "Total amount for item" nvarchar
-);
+  "Receivable payment internal id" integer,
+  "Receivable internal id" integer,
+  "Total amount for item" decimal
+)
+;
 CREATE TABLE "PrintingReceivablesView" (
   "note" nvarchar,
-  "Receivable internal id" nvarchar,
+  "Receivable internal id" integer,
   "Receivable id" nvarchar,
-  "Overall sum claimed" nvarchar,
-  "Overall sum paid" nvarchar,
+  "Overall sum claimed" decimal,
+  "Overall sum paid" decimal,
   "Receivable internal type" integer,
   "Issue date" integer,
   "Due date" datetime,
-  "Date and time paid" nvarchar,
+  "Date and time paid" datetime,
   "Order number" nvarchar,
   "Order delivery date" datetime,
   "Order bill date" datetime,
   "Order creators name" nvarchar,
   "Receivable flags" integer,
   "Receivable reserved text" nvarchar,
-  "Receivable reserved number" nvarchar,
-  "Receivable reserved decimal number" nvarchar,
+  "Receivable reserved number" integer,
+  "Receivable reserved decimal number" decimal,
   "Receivable codelist 1" nvarchar,
-  "Receivable codelist 1 internal id" nvarchar,
+  "Receivable codelist 1 internal id" integer,
   "Receivable codelist 2" nvarchar,
-  "Receivable codelist 2 internal id" nvarchar,
+  "Receivable codelist 2 internal id" integer,
   "Receivable codelist 3" nvarchar,
-  "Receivable codelist 3 internal id" nvarchar,
+  "Receivable codelist 3 internal id" integer,
   "Receivable codelist 4" nvarchar,
-  "Receivable codelist 4 internal id" nvarchar,
+  "Receivable codelist 4 internal id" integer,
   "Receivable codelist 5" nvarchar,
-  "Receivable codelist 5 internal id" nvarchar,
+  "Receivable codelist 5 internal id" integer,
   "Receivable codelist 6" nvarchar,
-  "Receivable codelist 6 internal id" nvarchar,
+  "Receivable codelist 6 internal id" integer,
   "Invoice number" nvarchar,
   "Delivery number" nvarchar,
   "Return number" nvarchar,
-  "Customer internal id" nvarchar,
-  "Payer internal id" nvarchar
-);
+  "Customer internal id" integer,
+  "Payer internal id" integer
+)
+;
 CREATE TABLE "PrintingCashRegistersView" (
-  "Cash register internal id" nvarchar,
+  "Cash register internal id" integer,
   "Cash register name" nvarchar,
-  "Cash balance" nvarchar,
+  "Cash balance" decimal,
   "Payment type" integer,
-  "User internal id" nvarchar
-);
+  "User internal id" integer
+)
+;
 CREATE TABLE "PrintingCashRegisterItemsView" (
   "description" nvarchar,
   "note" nvarchar,
-  "Cash register internal id" nvarchar,
-  "Cash register item internal id" nvarchar,
+  "Cash register internal id" integer,
+  "Cash register item internal id" integer,
   "Cash realization datetime" datetime,
-  "Total ammount" nvarchar,
-  "Total ammount in system currency" nvarchar,
+  "Total ammount" decimal,
+  "Total ammount in system currency" decimal,
   "Check number" nvarchar,
   "Check date" datetime,
   "Cash register item reserved text" nvarchar,
-  "Cash register item reserved number" nvarchar,
-  "Cash register item reserved decimal number" nvarchar,
-  "Direct sale internal id" nvarchar,
-  "Receivable payment internal id" nvarchar,
+  "Cash register item reserved number" integer,
+  "Cash register item reserved decimal number" decimal,
+  "Direct sale internal id" integer,
+  "Receivable payment internal id" integer,
   "Emitting entity" nvarchar,
   "Document photo storage filename" nvarchar,
-  "Deposit internal id" nvarchar
-);
+  "Deposit internal id" integer
+)
+;
 CREATE TABLE "PrintingCashRegisterItemBankNoteView" (
-  "Cash register internal id" nvarchar,
-  "Cash register item internal id" nvarchar,
+  "Cash register internal id" integer,
+  "Cash register item internal id" integer,
   "Bank note id" nvarchar,
   "Bank note description" nvarchar,
   "Bank note value" decimal,
   "Bank note quantity" decimal
-);
+)
+;
 CREATE TABLE "PrintingDepositsView" (
-  "Deposit internal id" nvarchar,
-  "Trip internal id" nvarchar,
+  "Deposit internal id" integer,
+  "Trip internal id" integer,
   "User signature" nvarchar
-);
+)
+;
 CREATE TABLE "PrintingPaymentTypesView" (
-  "Payment type internal id" nvarchar,
+  "Payment type internal id" integer,
   "Payment type name" nvarchar,
   "Payment type id" nvarchar,
-  "Is paid by check" nvarchar,
+  "Is paid by check" integer,
   "Minimum value" decimal,
   "Maximum value" decimal,
   "Minimum check digit count" integer,
   "Maximum check digit count" integer
-);
+)
+;
 CREATE TABLE "PrintingPaymentTaxesView" (
-  "Payment internal id" nvarchar,
-  "Payment item internal id" nvarchar,
+  "Payment internal id" integer,
+  "Payment item internal id" integer,
   "Customer VAT level" nvarchar,
   "Product VAT level" nvarchar,
-  "Tax percentage" nvarchar,
+  "Tax percentage" decimal,
   "Tax value" decimal,
-  "Product vat codelist internal id" nvarchar,
-  "Customer vat level codelist internal id" nvarchar
-);
+  "Product vat codelist internal id" integer,
+  "Customer vat level codelist internal id" integer
+)
+;
 CREATE TABLE "NoticeRecipient" (
   "cus_id" integer,
   "ntc_id" integer
-);
+)
+;
 CREATE TABLE "LocationDataPOS" (
   "ld_id" integer,
   "ldp_type" integer
-);
+)
+;
 CREATE TABLE "DistributionListMember" (
   "distl_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "AssortmentHistoryFE" (
   "afh_assortmentstatus" integer,
   "ass_id" integer,
@@ -3553,7 +3843,8 @@ CREATE TABLE "AssortmentHistoryFE" (
   "mta_id" integer,
   "prc_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "ClassificationNode" (
   "ch_id" integer,
   "chn_id" integer,
@@ -3561,7 +3852,8 @@ CREATE TABLE "ClassificationNode" (
   "chn_name" nvarchar,
   "chn_realid" nvarchar,
   "chn_super_id" integer
-);
+)
+;
 CREATE TABLE "BookingSheetProductGroup" (
   "bs_id" integer,
   "bspg_cl1" integer,
@@ -3582,23 +3874,25 @@ CREATE TABLE "BookingSheetProductGroup" (
   "bspg_rebatecap" integer,
   "bspg_treserved" nvarchar,
   "bspg_treserved2" nvarchar
-);
+)
+;
 CREATE TABLE "PrintingAppliedDiscountsView" (
-  "Document internal id" nvarchar,
-  "Document item internal id" nvarchar,
+  "Document internal id" integer,
+  "Document item internal id" integer,
   "Discount sequence id" nvarchar,
   "Discount type" integer,
-  "Discount internal id" nvarchar,
+  "Discount internal id" integer,
   "Discount description" nvarchar,
   "Discount value type" integer,
   "Discount value" decimal,
   "Calculated discount" integer
-);
+)
+;
 CREATE TABLE "PrintingBookingSheetProductsView" (
   "quantity" decimal,
-  "Booking sheet order header internal id" nvarchar,
-  "Booking sheet product group internal id" nvarchar,
-  "Product internal id" nvarchar,
+  "Booking sheet order header internal id" integer,
+  "Booking sheet product group internal id" integer,
+  "Product internal id" integer,
   "Booking sheet product name" nvarchar,
   "Booking sheet product long name" nvarchar,
   "Booking sheet suggested ordered quantity" decimal,
@@ -3607,106 +3901,119 @@ CREATE TABLE "PrintingBookingSheetProductsView" (
   "Suggested discount value" decimal,
   "Final discount value" decimal,
   "Discount value" decimal,
-  "Date of payment" nvarchar,
+  "Date of payment" datetime,
   "Booking sheet order item codelist 1" nvarchar,
-  "Booking sheet order item codelist 1 internal id" nvarchar,
+  "Booking sheet order item codelist 1 internal id" integer,
   "Booking sheet order item codelist 2" nvarchar,
-  "Booking sheet order item codelist 2 internal id" nvarchar,
+  "Booking sheet order item codelist 2 internal id" integer,
   "Booking sheet order item codelist 3" nvarchar,
-  "Booking sheet order item codelist 3 internal id" nvarchar,
+  "Booking sheet order item codelist 3 internal id" integer,
   "Booking sheet order item codelist 4" nvarchar,
-  "Booking sheet order item codelist 4 internal id" nvarchar,
+  "Booking sheet order item codelist 4 internal id" integer,
   "Booking sheet order item codelist 5" nvarchar,
-  "Booking sheet order item codelist 5 internal id" nvarchar,
+  "Booking sheet order item codelist 5 internal id" integer,
   "Booking sheet order item codelist 6" nvarchar,
-  "Booking sheet order item codelist 6 internal id" nvarchar,
+  "Booking sheet order item codelist 6 internal id" integer,
   "Booking sheet order item reserved text" nvarchar,
-  "Booking sheet order item reserved number" nvarchar,
-  "Booking sheet order item reserved decimal number" nvarchar,
+  "Booking sheet order item reserved number" integer,
+  "Booking sheet order item reserved decimal number" decimal,
   "Booking sheet order item reserved text 2" nvarchar,
-  "Booking sheet order item reserved number 2" nvarchar,
-  "Booking sheet order item reserved decimal number 2" nvarchar,
-  "Price per each" nvarchar,
+  "Booking sheet order item reserved number 2" integer,
+  "Booking sheet order item reserved decimal number 2" decimal,
+  "Price per each" decimal,
   "Booking sheet item suggested value wo VAT" decimal,
   "Booking sheet item final value wo VAT" decimal
-);
+)
+;
 CREATE TABLE "PrintingBookingSheetProductDeliveryDatesView" (
   "quantity" decimal,
-  "Booking sheet order header internal id" nvarchar,
-  "Booking sheet product group internal id" nvarchar,
-  "Product internal id" nvarchar,
-  "Booking sheet order row delivery date internal id" nvarchar,
+  "Booking sheet order header internal id" integer,
+  "Booking sheet product group internal id" integer,
+  "Product internal id" integer,
+  "Booking sheet order row delivery date internal id" integer,
   "Delivery date" datetime
-);
+)
+;
 CREATE TABLE "ProdDiscountProductAssignment" (
   "prd_id" integer,
   "prdd_id" integer
-);
+)
+;
 CREATE TABLE "SceneType" (
   "sct_id" integer,
   "sct_name" nvarchar,
   "sct_realid" nvarchar,
   "GRP_IDCus" integer,
   "SCT_CustomerHQ" nvarchar
-);
+)
+;
 CREATE TABLE "MonitoringTarget" (
   "grp_idcus" integer,
   "mt_customerhq" nvarchar,
   "mt_description" nvarchar,
   "mt_id" integer,
   "mt_inttype" integer,
-  "mt_validfrom" nvarchar,
-  "mt_validtill" nvarchar,
+  "mt_validfrom" datetime,
+  "mt_validtill" datetime,
   "mtd_id" integer
-);
+)
+;
 CREATE TABLE "MonitoringTargetCustomer" (
   "cus_id" integer,
   "mt_id" integer
-);
+)
+;
 CREATE TABLE "MonitoringTargetValuePRC" (
   "mt_id" integer,
   "mttvprc_targetvalue" decimal,
   "prc_id" integer
-);
+)
+;
 CREATE TABLE "PaymentTypeAssignment" (
   "cus_id" integer,
   "pmtt_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "RecommendationTypeFormAssignment" (
   "frm_id" integer,
   "rect_id" integer
-);
+)
+;
 CREATE TABLE "FormQuestionAttachment" (
   "fq_id" integer,
   "fqa_attachment_storagefilename" nvarchar,
   "fqa_attachmentname" nvarchar,
   "fqa_id" integer
-);
+)
+;
 CREATE TABLE "CustomerBillTo" (
   "cbt_billto" nvarchar,
-  "cbt_default" nvarchar,
+  "cbt_default" integer,
   "cus_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "CustomerShipTo" (
-  "csh_default" nvarchar,
+  "csh_default" integer,
   "csh_shipto" nvarchar,
   "cus_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "CusAddress" (
   "cus_id" integer,
   "cusa_addr1" nvarchar,
   "cusa_addr2" nvarchar,
   "cusa_city" nvarchar,
   "cusa_country" nvarchar,
-  "cusa_default" nvarchar,
+  "cusa_default" integer,
   "cusa_district" nvarchar,
   "cusa_state" nvarchar,
   "cusa_zip" nvarchar,
   "CUSA_ID" integer
-);
+)
+;
 CREATE TABLE "AbsenceLog" (
   "abs_id" integer,
   "absl_date" datetime,
@@ -3714,37 +4021,44 @@ CREATE TABLE "AbsenceLog" (
   "absl_note" nvarchar,
   "absl_status" nvarchar,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "TemporarySentMessages" (
   "msg_id" integer
-);
+)
+;
 CREATE TABLE "MessageAttachment" (
   "msg_id" integer,
   "msga_id" integer,
   "msga_name" nvarchar,
   "msga_storagefilename" nvarchar
-);
+)
+;
 CREATE TABLE "ProductIdMappingView" (
   "customerid" integer,
   "productexternalid" integer,
   "productid" integer,
   "salesteamid" integer
-);
+)
+;
 CREATE TABLE "PrivacyPolicyConfirmation" (
   "cus_id" integer,
   "ppc_confirmed" datetime,
   "ppc_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "SalesFolderDocumentTag" (
   "sfd_id" integer,
   "sft_id" integer
-);
+)
+;
 CREATE TABLE "SecurityRolePermission" (
   "sr_id" integer,
   "srp_accesslevel" nvarchar,
   "srp_objectid" nvarchar
-);
+)
+;
 CREATE TABLE "Planogram" (
   "grp_idcus" integer,
   "plg_cl1" integer,
@@ -3767,38 +4081,47 @@ CREATE TABLE "Planogram" (
   "PLG_CustomerHQ" nvarchar,
   "HIN_ID" integer,
   "HIE_ID" integer
-);
+)
+;
 CREATE TABLE "EditablePlanograms" (
   "app_id" integer,
   "plg_id" integer
-);
+)
+;
 CREATE TABLE "TaskAppointmentTypeAssignment" (
   "app_type" integer,
   "td_id" integer
-);
+)
+;
 CREATE TABLE "EditableTaskDefinitions" (
   "td_id" integer
-);
+)
+;
 CREATE TABLE "OrderRelatedInvoices" (
   "ori_invoiceid" nvarchar,
   "ori_orderinternalid" integer
-);
+)
+;
 CREATE TABLE "EditablePayments" (
   "pmt_id" integer
-);
+)
+;
 CREATE TABLE "CheckPaymentNumberHistory" (
   "chpmt_number" nvarchar
-);
+)
+;
 CREATE TABLE "BookingSheetProductDelDate" (
   "bspdd_deliverydate" datetime,
   "bspdd_id" integer,
   "bspg_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "BookingSheetIncentiveProduct" (
   "bs_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "ProductQuota" (
   "grp_idcus" integer,
   "pq_customerhq" integer,
@@ -3811,41 +4134,45 @@ CREATE TABLE "ProductQuota" (
   "pq_value" decimal,
   "prd_id" integer,
   "ter_id" integer
-);
+)
+;
 CREATE TABLE "SalesFolderDocumentStatusByUser" (
   "sfd_id" integer,
-  "sfdsu_openedat" nvarchar,
+  "sfdsu_openedat" datetime,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "EditableDriversLogs" (
   "cb_id" integer
-);
+)
+;
 CREATE TABLE "PrintingBookingSheetGroupsView" (
   "quantity" decimal,
   "unit" decimal,
-  "Booking sheet order header internal id" nvarchar,
-  "Booking sheet product group internal id" nvarchar,
+  "Booking sheet order header internal id" integer,
+  "Booking sheet product group internal id" integer,
   "Discount value" decimal,
   "Joined group id" nvarchar,
   "Booking sheet product group codelist 1" nvarchar,
-  "Booking sheet product group codelist 1 internal id" nvarchar,
+  "Booking sheet product group codelist 1 internal id" integer,
   "Booking sheet product group codelist 2" nvarchar,
-  "Booking sheet product group codelist 2 internal id" nvarchar,
+  "Booking sheet product group codelist 2 internal id" integer,
   "Booking sheet product group codelist 3" nvarchar,
-  "Booking sheet product group codelist 3 internal id" nvarchar,
+  "Booking sheet product group codelist 3 internal id" integer,
   "Booking sheet product group codelist 4" nvarchar,
-  "Booking sheet product group codelist 4 internal id" nvarchar,
+  "Booking sheet product group codelist 4 internal id" integer,
   "Booking sheet product group codelist 5" nvarchar,
-  "Booking sheet product group codelist 5 internal id" nvarchar,
+  "Booking sheet product group codelist 5 internal id" integer,
   "Booking sheet product group codelist 6" nvarchar,
-  "Booking sheet product group codelist 6 internal id" nvarchar,
+  "Booking sheet product group codelist 6 internal id" integer,
   "Booking sheet product group reserved text" nvarchar,
-  "Booking sheet product group reserved number" nvarchar,
-  "Booking sheet product group reserved decimal number" nvarchar,
+  "Booking sheet product group reserved number" integer,
+  "Booking sheet product group reserved decimal number" decimal,
   "Booking sheet product group reserved text 2" nvarchar,
-  "Booking sheet product group reserved number 2" nvarchar,
-  "Booking sheet product group reserved decimal number 2" nvarchar
-);
+  "Booking sheet product group reserved number 2" integer,
+  "Booking sheet product group reserved decimal number 2" decimal
+)
+;
 CREATE TABLE "TABID" (
   "dev_id" integer,
   "tb_actualid" integer,
@@ -3853,17 +4180,20 @@ CREATE TABLE "TABID" (
   "tb_maxid" integer,
   "tb_minid" integer,
   "tb_name" nvarchar
-);
+)
+;
 CREATE TABLE "CustomerListingNode" (
   "hieid" integer,
   "hinid" integer
-);
+)
+;
 CREATE TABLE "ContractTypeLocalization" (
   "ct_id" integer,
   "ctl_id" integer,
   "ctl_language" nvarchar,
   "frm_id" integer
-);
+)
+;
 CREATE TABLE "ContractType" (
   "ct_allowuploadattachmentonfe" integer,
   "ct_allowuploadcontractdocumentonfe" integer,
@@ -3874,33 +4204,39 @@ CREATE TABLE "ContractType" (
   "ct_realid" nvarchar,
   "ct_validityrequired" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "ApprovalItemUserAssignment" (
   "ai_id" integer,
   "aiua_primaryassignment" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "NonWorkingDay" (
-  "nwd_day" nvarchar
-);
+  "nwd_day" datetime
+)
+;
 CREATE TABLE "NonWorkingDayException" (
-  "nwd_day" nvarchar,
+  "nwd_day" datetime,
   "sr_id" integer,
   "st_id" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "WeekendException" (
   "sr_id" integer,
   "st_id" integer,
   "usr_id" integer,
-  "we_weekendday" nvarchar
-);
+  "we_weekendday" integer
+)
+;
 CREATE TABLE "MonitoringDefRowDependency" (
   "mtd_id" integer,
   "mtdr_id_depending" integer,
   "mtdr_id_source" integer,
   "mtdrd_answerdefinition" nvarchar
-);
+)
+;
 CREATE TABLE "MonitoringLastAnswerProdCat" (
   "cus_id" integer,
   "mla_lastanswer" nvarchar,
@@ -3909,7 +4245,8 @@ CREATE TABLE "MonitoringLastAnswerProdCat" (
   "mtdr_id" integer,
   "prc_id" integer,
   "USR_ID" integer
-);
+)
+;
 CREATE TABLE "MonitoringLastAnswerBrandHierarchy" (
   "cus_id" integer,
   "hie_id" integer,
@@ -3919,7 +4256,8 @@ CREATE TABLE "MonitoringLastAnswerBrandHierarchy" (
   "mtd_id" integer,
   "mtdr_id" integer,
   "USR_ID" integer
-);
+)
+;
 CREATE TABLE "MonitoringLastAnswerProductClassification" (
   "cl_id" integer,
   "cl_key" integer,
@@ -3929,17 +4267,20 @@ CREATE TABLE "MonitoringLastAnswerProductClassification" (
   "mtd_id" integer,
   "mtdr_id" integer,
   "USR_ID" integer
-);
+)
+;
 CREATE TABLE "MonitoringDefAttachment" (
   "mtd_id" integer,
   "mtda_id" integer,
   "mtda_name" nvarchar,
   "mtda_storagefilename" nvarchar
-);
+)
+;
 CREATE TABLE "RouteCustomer" (
   "CUS_ID" integer,
   "ROU_ID" integer
-);
+)
+;
 CREATE TABLE "MapCusID" (
   "cus_id" integer,
   "dst_id" integer,
@@ -3948,12 +4289,14 @@ CREATE TABLE "MapCusID" (
   "mc_note" nvarchar,
   "mc_realid" nvarchar,
   "mc_type" integer
-);
+)
+;
 CREATE TABLE "WholesalerProductcode" (
   "WPC_VALUE" decimal,
   "CUS_ID" integer,
   "PRD_ID" integer
-);
+)
+;
 CREATE TABLE "ComboProductCondition" (
   "cpc_id" integer,
   "cpc_inttype" nvarchar,
@@ -3961,11 +4304,13 @@ CREATE TABLE "ComboProductCondition" (
   "cpc_packagingunit" nvarchar,
   "grp_idcus" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "OperationCodes" (
   "oc_flags" integer,
   "oc_id" integer
-);
+)
+;
 CREATE TABLE "Stock" (
   "dst_id" integer,
   "sto_id" integer,
@@ -3973,23 +4318,28 @@ CREATE TABLE "Stock" (
   "sto_realid" nvarchar,
   "sto_type" integer,
   "usr_id" integer
-);
+)
+;
 CREATE TABLE "PlanogramCompSurvey2ST" (
   "frm_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "RecommendationCategory" (
   "recc_id" integer,
   "recc_name" nvarchar
-);
+)
+;
 CREATE TABLE "AppointmentStepRecommendationAssignment" (
   "as_id" integer,
   "recc_id" integer,
   "rect_id" integer
-);
+)
+;
 CREATE TABLE "Upload_Blob" (
   "BT_StorageFileName" nvarchar
-);
+)
+;
 CREATE TABLE "PrintTemplate" (
   "pt_compatibility" nvarchar,
   "pt_friendlyname" nvarchar,
@@ -3997,13 +4347,15 @@ CREATE TABLE "PrintTemplate" (
   "pt_name" nvarchar,
   "pt_type" nvarchar,
   "PT_Format" nvarchar
-);
+)
+;
 CREATE TABLE "PrintTemplateVersion" (
   "PTV_MajorVersion" integer,
   "PTV_MinorVersion" integer,
   "PTV_Data" blob,
   "PT_ID" integer
-);
+)
+;
 CREATE TABLE "TargetAchievement" (
   "taa_achievement" decimal,
   "taa_dailyneed" decimal,
@@ -4016,7 +4368,8 @@ CREATE TABLE "TargetAchievement" (
   "taa_weight" integer,
   "tad_id" integer,
   "ter_id" integer
-);
+)
+;
 CREATE TABLE "TargetDef" (
   "TAD_Subject" nvarchar,
   "TAD_ID" integer,
@@ -4024,21 +4377,25 @@ CREATE TABLE "TargetDef" (
   "TAD_FROM" datetime,
   "TAD_TargetUnitDescription" nvarchar,
   "TAD_Till" datetime
-);
+)
+;
 CREATE TABLE "HamOptGlbConfig" (
   "hod_id" integer,
   "hoid_id" integer
-);
+)
+;
 CREATE TABLE "HamOptConfigItem" (
   "hoc_id" integer,
   "hod_id" integer,
   "hoid_id" integer
-);
+)
+;
 CREATE TABLE "CustomerPARLevel" (
   "CPL_Quantity" decimal,
   "CUS_ID" integer,
   "PRD_ID" integer
-);
+)
+;
 CREATE TABLE "CashRegisterItemBankNote" (
   "cr_id" integer,
   "cri_id" integer,
@@ -4046,20 +4403,24 @@ CREATE TABLE "CashRegisterItemBankNote" (
   "crib_id" integer,
   "crib_quantity" decimal,
   "crib_value" decimal
-);
+)
+;
 CREATE TABLE "Deposit" (
   "dep_id" integer,
   "dep_signature" nvarchar,
   "trip_id" integer
-);
+)
+;
 CREATE TABLE "MonitoringDefSceneTypes" (
   "mtd_id" integer,
   "sct_id" integer
-);
+)
+;
 CREATE TABLE "SceneTypeProductList" (
   "prd_id" integer,
   "sct_id" integer
-);
+)
+;
 CREATE TABLE "LocationProductQuestion" (
   "lpq_answerbyscanner" integer,
   "lpq_fieldid" nvarchar,
@@ -4070,84 +4431,101 @@ CREATE TABLE "LocationProductQuestion" (
   "lpq_questiontext" nvarchar,
   "lpq_treserved" nvarchar,
   "ST_ID" integer
-);
+)
+;
 CREATE TABLE "LocationProductQuestionItem" (
   "lpq_id" integer,
   "lpqi_id" integer,
   "lpqi_itemtext" nvarchar,
-  "lpqi_sequencenumber" nvarchar
-);
+  "lpqi_sequencenumber" integer
+)
+;
 CREATE TABLE "FormRowValidation" (
   "fq_id" integer,
   "frm_id" integer,
   "frv_type" integer,
   "frv_validationfunction" nvarchar,
   "frv_validationmessage" nvarchar
-);
+)
+;
 CREATE TABLE "AppointmentTypeDuration" (
   "ATD_Duration" integer,
   "APP_Type" integer,
   "CUS_ID" integer
-);
+)
+;
 CREATE TABLE "Classification" (
   "ch_id" integer,
   "ch_name" nvarchar,
   "ch_realid" nvarchar
-);
+)
+;
 CREATE TABLE "ClassificationST" (
   "ch_id" integer,
   "st_id" integer
-);
+)
+;
 CREATE TABLE "BookingSheetDiscountDef" (
   "bsdd_discountvalue" decimal,
   "bsdd_id" integer,
   "bsdd_minqty" decimal,
   "bspg_id" integer
-);
+)
+;
 CREATE TABLE "BookingSheetAttachment" (
   "bs_id" integer,
   "bsa_id" integer,
   "bsa_name" nvarchar,
   "bsa_storagefilename" nvarchar
-);
+)
+;
 CREATE TABLE "GenInfoTST" (
   "GIT_ID" integer,
   "ST_ID" integer
-);
+)
+;
 CREATE TABLE "ProductQuotaTerritoryAssignment" (
   "pqta_territorykeeps" decimal,
   "ter_id" integer,
   "PQ_ID" integer
-);
+)
+;
 CREATE TABLE "customerProductCodeRow" (
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "RecommendationTypeFormRowAction" (
   "fq_id" integer,
   "frm_id" integer,
   "rtfra_action" nvarchar,
   "rtfra_condition" nvarchar
-);
+)
+;
 CREATE TABLE "SBTAudit" (
   "app_id" integer
-);
+)
+;
 CREATE TABLE "AppointmentSubtypeCustomer" (
   "ast_id" integer,
   "cus_id" integer
-);
+)
+;
 CREATE TABLE "ComboProductQtyPerActivityView" (
   "app_id" integer,
-  "atomicunitsold" nvarchar,
+  "atomicunitsold" decimal,
   "cpc_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "ComboProductQtyPerCustomerView" (
-  "atomicunitsold" nvarchar,
+  "atomicunitsold" decimal,
   "cpc_id" integer,
   "cus_id" integer,
   "prd_id" integer
-);
+)
+;
 CREATE TABLE "TabIDConfig" (
   "tb_name" nvarchar,
   "tbc_prefix" nvarchar
-);
+)
+;

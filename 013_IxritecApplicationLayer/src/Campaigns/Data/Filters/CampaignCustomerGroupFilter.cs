@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Groups;
 using Ixritec.BusinessLayer.Campaigns;
 
 namespace Ixritec.ApplicationLayer.Campaigns.Data.Filters

@@ -32,7 +32,7 @@ namespace Ixritec.ApplicationLayer.Campaigns.Data.Filters
                 // The default window is Days1 when a customer activity is in progress, otherwise
                 // Days14.
                 _timeRangOldeValue=_timeRangeValue = ApplicationSessionContext.Instance.CurrentCustomerActivity != null ?
-               CampaignDisplayedDaysType.Days1 : CampaignDisplayedDaysType.Days14;
+               CampaignDisplayedDaysType.OneDay : CampaignDisplayedDaysType.FourteenDays;
                 _periodsOldValue = _periodsValue = new List<CampaignPeriodType>
                  (){CampaignPeriodType.InStorePeriod
                 ,CampaignPeriodType.PlanningPeriod,

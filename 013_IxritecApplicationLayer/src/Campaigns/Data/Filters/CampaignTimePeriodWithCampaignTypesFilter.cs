@@ -67,13 +67,13 @@ namespace Ixritec.ApplicationLayer.Campaigns.Data.Filters
                 switch (campaignType)
                 {
                     case CampaignPeriodType.InStorePeriod:
-                        campaignPeriods.Add(CampaignPeriod.InStorePeriod);
+                        campaignPeriods.Add(CampaignPeriod.InStore);
                         break;
                     case CampaignPeriodType.PlanningPeriod:
-                        campaignPeriods.Add(CampaignPeriod.PlanningPeriod);
+                        campaignPeriods.Add(CampaignPeriod.Planning);
                         break;
                     case CampaignPeriodType.WHBuyingPeriod:
-                        campaignPeriods.Add(CampaignPeriod.WHBuyingPeriod);
+                        campaignPeriods.Add(CampaignPeriod.WholesalerBuying);
                         break;
                 }
 

@@ -23,7 +23,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations.ProductFilters
 			_salesTeam = salesTeam;
             // The label changes only with hasMultipleCustomerListings: AllListing when the
             // customer has several listings, Listing when it has one.
-            _itemLabelType = hasMultipleCustomerListings ? ListingFilterItemLabelType.AllListing : ListingFilterItemLabelType.Listing;
+            _itemLabelType = hasMultipleCustomerListings ? ListingFilterItemLabelType.AllListedProducts : ListingFilterItemLabelType.ListedProductsOnly;
 		}
 
         public override ListingFilterItemLabelType ItemLabelType
@@ -53,7 +53,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations.ProductFilters
         {
             _customer = customer;
             _salesTeam = salesTeam;
-            _itemLabelType = hasMultiplePowerProductList ? PowerProductListFilterItemLabelType.AllPowerProducts : PowerProductListFilterItemLabelType.PowerProducts;
+            _itemLabelType = hasMultiplePowerProductList ? PowerProductListFilterItemLabelType.AllPowerProducts : PowerProductListFilterItemLabelType.PowerProductsOnly;
         }
 
         public override PowerProductListFilterItemLabelType ItemLabelType

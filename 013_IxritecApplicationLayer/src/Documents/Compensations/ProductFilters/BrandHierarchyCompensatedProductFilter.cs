@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Products;
+using ProductBrand = Ixritec.ApplicationLayer.Products.ProductBrand;
 
 #endregion
 

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Products;
+using ProductCategory = Ixritec.ApplicationLayer.Products.ProductCategory;
 
 #endregion
 

@@ -8,6 +8,7 @@ using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.SalesTeams;
 using Ixritec.BusinessLayer.Users;
+using CurrentDateTime = Ixritec.ApplicationLayer.Core.CurrentDateTime;
 
 namespace Ixritec.ApplicationLayer.Documents.Compensations.ProductFilters
 {

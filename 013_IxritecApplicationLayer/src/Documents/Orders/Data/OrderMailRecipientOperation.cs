@@ -1,7 +1,6 @@
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.GeneralInfo;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;
-using GenInfoModel = Ixritec.BusinessLayer.Datacontract.Models.GenInfos.GenInfo;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Data
 {

@@ -4,6 +4,8 @@ using Ixritec.BusinessLayer.SalesTeams;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// Catch-all entry of the customer listing filter; it filters to every product listed at the
     /// order's customer for the order's sales team.
@@ -17,8 +19,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
             // With two or more listings the item reads as "all"; with one it is labelled as being
             // based on the customer's listing.
             _itemLabelType = hasMultipleCustomerListings
-                ? ListingFilterItemLabelType.All
-                : ListingFilterItemLabelType.BasedOnCustomersListing;
+                ? ListingFilterItemLabelType.AllListedProducts
+                : ListingFilterItemLabelType.ListedProductsOnly;
             // When true, selecting this item counts as no filter, so
             // CustomerListingProductFilter.IsActive reports false.
             RepresentsEmptyValue = representsEmptyValue;

@@ -4,6 +4,8 @@ using Ixritec.BusinessLayer.SalesTeams;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// Catch-all entry of the key-product list filter, restricting to the customer's minimum
     /// must-list for the order's sales team.
@@ -18,7 +20,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
             // same either way.
             _itemLabelType = hasMultiplePowerProductList
                                  ? PowerProductListFilterItemLabelType.AllPowerProducts
-                                 : PowerProductListFilterItemLabelType.BasedOnOrderCustomer;
+                                 : PowerProductListFilterItemLabelType.PowerProductsOnly;
         }
 
         public override PowerProductListFilterItemLabelType ItemLabelType

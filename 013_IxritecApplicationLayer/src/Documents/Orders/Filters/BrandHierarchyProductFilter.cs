@@ -4,9 +4,12 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Products;
+using ProductBrand = Ixritec.ApplicationLayer.Products.ProductBrand;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// One-of-many filter restricting products to a single brand; a null value means the filter is
     /// inactive.

@@ -9,6 +9,8 @@ using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using OrderDraft = Ixritec.BusinessLayer.Documents.Orders.OrderDraft;
+
     /// <summary>
     /// Campaign filter whose choices depend on the order's delivery date, so it keeps the last seen
     /// date to detect changes when it is refreshed.

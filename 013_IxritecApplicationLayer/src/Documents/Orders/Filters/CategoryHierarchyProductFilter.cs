@@ -4,9 +4,12 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Products;
+using ProductCategory = Ixritec.ApplicationLayer.Products.ProductCategory;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// One-of-many filter restricting products to a single category; a null value means the filter
     /// is inactive.

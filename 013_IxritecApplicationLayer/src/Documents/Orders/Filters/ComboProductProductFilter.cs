@@ -6,6 +6,8 @@ using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// Yes/no filter: true keeps combo products, false keeps the rest.
     /// </summary>

@@ -10,6 +10,8 @@ using Ixritec.BusinessLayer.SalesTeams;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// Listing filter. No active-check delegate is passed, because IsActive is overridden to treat
     /// the empty-value item as inactive.

@@ -6,6 +6,8 @@ using Ixritec.BusinessLayer.SalesTeams;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// Yes/no filter on whether products are highlighted for the order's sales team.
     /// </summary>

@@ -3,6 +3,8 @@ using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// One choice of the customer listing filter; it applies its own product restriction.
     /// </summary>

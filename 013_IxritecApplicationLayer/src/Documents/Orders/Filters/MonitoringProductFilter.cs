@@ -7,6 +7,8 @@ using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// Filter over earlier audit answers. The values offered are answers, while the one applied is
     /// a single question item.
@@ -36,16 +38,16 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
                 }
                 case Ixritec.ApplicationLayer.Monitorings.MonitoringQuestionDataType.OutOfStock:
                 {
-                    // Out-of-stock and distribution questions pass NotAvailable as the preferred
+                    // Out-of-stock and distribution questions pass AnswerBeforeAnswerFromDigitalMerchandising as the preferred
                     // answer type; logical questions pass none.
                     filterBuilder.FilterProductsFromMonitoringAnswerWithAnswer(item.HistoricalMonitoringAnswer.BlHistoricalMonitoringAnswer.MonitoringAnswerInternalId.Value,
-                        ((Ixritec.ApplicationLayer.Monitorings.Questions.OutOfStockMonitoringQuestion)item.MonitoringQuestion).BlOutOfStockMonitoringQuestion, PreferedMonitoringAnswerType.NotAvailable, ConvertAnswerValue(item.Answer));
+                        ((Ixritec.ApplicationLayer.Monitorings.Questions.OutOfStockMonitoringQuestion)item.MonitoringQuestion).BlOutOfStockMonitoringQuestion, PreferedMonitoringAnswerType.AnswerBeforeAnswerFromDigitalMerchandising, ConvertAnswerValue(item.Answer));
                     break;
                 }
                 case Ixritec.ApplicationLayer.Monitorings.MonitoringQuestionDataType.Distribution:
                 {
                     filterBuilder.FilterProductsFromMonitoringAnswerWithAnswer(item.HistoricalMonitoringAnswer.BlHistoricalMonitoringAnswer.MonitoringAnswerInternalId.Value,
-                        ((Ixritec.ApplicationLayer.Monitorings.Questions.DistributionMonitoringQuestion)item.MonitoringQuestion).BlDistributionMonitoringQuestion, PreferedMonitoringAnswerType.NotAvailable, ConvertAnswerValue(item.Answer));
+                        ((Ixritec.ApplicationLayer.Monitorings.Questions.DistributionMonitoringQuestion)item.MonitoringQuestion).BlDistributionMonitoringQuestion, PreferedMonitoringAnswerType.AnswerBeforeAnswerFromDigitalMerchandising, ConvertAnswerValue(item.Answer));
                     break;
                 }
             }

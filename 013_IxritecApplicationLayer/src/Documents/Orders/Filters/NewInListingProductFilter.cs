@@ -7,6 +7,8 @@ using Ixritec.BusinessLayer.SalesTeams;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using OrderDraft = Ixritec.BusinessLayer.Documents.Orders.OrderDraft;
+
     /// <summary>
     /// Yes/no filter: true keeps products newly listed at the customer for the order's sales team.
     /// </summary>

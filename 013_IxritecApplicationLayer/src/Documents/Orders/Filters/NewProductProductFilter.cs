@@ -5,6 +5,8 @@ using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// Yes/no filter: true keeps new products, false keeps the rest.
     /// </summary>

@@ -6,6 +6,8 @@ using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using OrderDraft = Ixritec.BusinessLayer.Documents.Orders.OrderDraft;
+
     /// <summary>
     /// OrderHistoryProductFilter
     /// </summary>

@@ -5,6 +5,8 @@ using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using OrderDraft = Ixritec.BusinessLayer.Documents.Orders.OrderDraft;
+
     public abstract class OrderProductFilterBase
     {
         /// <summary>

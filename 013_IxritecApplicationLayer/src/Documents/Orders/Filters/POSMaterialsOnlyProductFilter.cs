@@ -6,6 +6,8 @@ using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// POSMaterialsOnlyProductFilter
     /// filters products to POS materials or to non-POS products

@@ -8,6 +8,8 @@ using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// ReturnablesProductFilter
     /// depends on value will execut filterBuilder (ProductCollectionFilterBuilder) returnablesFilter methods .

@@ -7,6 +7,9 @@ using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+    using OrderDraft = Ixritec.BusinessLayer.Documents.Orders.OrderDraft;
+
     /// <summary>
     /// WholesalerListingProductFilter
     /// </summary>

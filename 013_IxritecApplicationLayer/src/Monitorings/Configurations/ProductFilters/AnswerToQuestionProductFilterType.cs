@@ -52,7 +52,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters
 
             foreach (MonitoringQuestion question in questions)
             {
-                if (question.Type == MonitoringQuestionType.FormQuestion)
+                if (question.Type == MonitoringQuestionType.Question)
                 {
                     // Distribution, out-of-stock and shelf-level compliance questions are filtered
                     // the same way as plain logical questions.

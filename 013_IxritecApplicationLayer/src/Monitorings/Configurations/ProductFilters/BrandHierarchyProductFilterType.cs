@@ -26,7 +26,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters
             // Only active brands are offered, in both editable and historical views, so a brand
             // made inactive since an audit cannot be picked in its history.
             BusinessProducts.ProductBrandCollection productBrands =
-                new BusinessProducts.ProductBrandCollection(onlyActive: true);
+                new BusinessProducts.ProductBrandCollection(hierarchy: true);
             productBrands.LoadItems();
 
 
@@ -40,7 +40,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters
             SalesTeam salesTeam, IEnumerable<MonitoringQuestion> questions)
         {
             BusinessProducts.ProductBrandCollection productBrands =
-                new BusinessProducts.ProductBrandCollection(onlyActive: true);
+                new BusinessProducts.ProductBrandCollection(hierarchy: true);
             productBrands.LoadItems();
 
             HistoricalMonitoringProductFilter filter = new HistoricalMonitoringBrandHierarchyProductFilter(

@@ -26,7 +26,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters
             // Only active categories are offered, in both views, so a category made inactive since
             // an audit cannot be picked in its history.
             BusinessProducts.ProductCategoryCollection productCategories =
-                new BusinessProducts.ProductCategoryCollection(onlyActive: true);
+                new BusinessProducts.ProductCategoryCollection(hierarchy: true);
             productCategories.LoadItems();
 
             EditableMonitoringProductFilter filter;
@@ -39,7 +39,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters
             SalesTeam salesTeam, IEnumerable<MonitoringQuestion> questions)
         {
             BusinessProducts.ProductCategoryCollection productCategories =
-                new BusinessProducts.ProductCategoryCollection(onlyActive: true);
+                new BusinessProducts.ProductCategoryCollection(hierarchy: true);
             productCategories.LoadItems();
 
             HistoricalMonitoringProductFilter filter;

@@ -25,7 +25,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFlags
             // customer.
             return new MonitoringProductBuiltInFlag(
                 BuiltInProductFlagType.CampaignProductAnyPeriod,
-                monitoringProduct.BlProduct.CheckIfIsInValidCampaignForCustomer(CampaignPeriod.AnyPeriod, customer, ApplicationSessionContext.Instance.CurrentUser.BlUser),
+                monitoringProduct.BlProduct.CheckIfIsInValidCampaignForCustomer(CampaignPeriod.Any, customer, ApplicationSessionContext.Instance.CurrentUser.BlUser),
                 productFlagsXmlData.Color);
         }
     }

@@ -24,7 +24,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFlags
             // The check uses the current session user as well as the customer passed in.
             return new MonitoringProductBuiltInFlag(
                 BuiltInProductFlagType.CampaignProductInStorePeriod,
-                monitoringProduct.BlProduct.CheckIfIsInValidCampaignForCustomer(CampaignPeriod.InStorePeriod, customer, ApplicationSessionContext.Instance.CurrentUser.BlUser),
+                monitoringProduct.BlProduct.CheckIfIsInValidCampaignForCustomer(CampaignPeriod.InStore, customer, ApplicationSessionContext.Instance.CurrentUser.BlUser),
                 productFlagsXmlData.Color);
         }
     }

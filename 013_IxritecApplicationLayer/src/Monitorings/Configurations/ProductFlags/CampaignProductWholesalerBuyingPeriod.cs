@@ -25,7 +25,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFlags
             // The check uses the current session user as well as the customer passed in.
             return new MonitoringProductBuiltInFlag(
                 BuiltInProductFlagType.CampaignProductWholesalerBuyingPeriod,
-                monitoringProduct.BlProduct.CheckIfIsInValidCampaignForCustomer(CampaignPeriod.WholesalerBuyingPeriod, customer, ApplicationSessionContext.Instance.CurrentUser.BlUser),
+                monitoringProduct.BlProduct.CheckIfIsInValidCampaignForCustomer(CampaignPeriod.WholesalerBuying, customer, ApplicationSessionContext.Instance.CurrentUser.BlUser),
                 productFlagsXmlData.Color);
         }
     }

@@ -4,6 +4,7 @@ using Ixritec.BusinessLayer.Monitorings;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Questions.ActionColumns
 {
+    using MonitoringQuestion = Ixritec.BusinessLayer.Monitorings.MonitoringQuestion;
 
     /// <summary>
     /// Base class for action columns. They cannot be sorted and never count as answered.

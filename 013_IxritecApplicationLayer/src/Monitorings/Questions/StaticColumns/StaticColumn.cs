@@ -5,6 +5,13 @@ using Ixritec.BusinessLayer.Monitorings;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Questions.StaticColumns
 {
+    using MonitoringQuestion = Ixritec.BusinessLayer.Monitorings.MonitoringQuestion;
+    using MonitoringQuestionDataType = Ixritec.BusinessLayer.Monitorings.MonitoringQuestionDataType;
+    using DateMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.DateMonitoringQuestion;
+    using ImageMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.ImageMonitoringQuestion;
+    using IntegerMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.IntegerMonitoringQuestion;
+    using LogicalMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.LogicalMonitoringQuestion;
+    using OneFromManyMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.OneFromManyMonitoringQuestion;
     /// <summary>
     /// Base class for read-only columns. They show data but never count as answered.
     /// </summary>

@@ -4,7 +4,7 @@ using Ixritec.ApplicationLayer.Infrastructure;
 using Ixritec.ApplicationLayer.Products.Configurations;
 using Ixritec.BusinessLayer.Products;
 
-namespace Ixritec.ApplicationLayer.Payments.Configuration.ProductFilters
+namespace Ixritec.ApplicationLayer.Payments
 {
 	/// <summary>
 	/// This enum differs from the other product filter types because it has a Budget member and no

@@ -31,21 +31,21 @@ namespace Ixritec.ApplicationLayer.Products.Configurations.ProductFilters
         /// </summary>
         private BlCampaignPeriod ParametertoCampaignPeriod(string filterParameter)
         {
-            var campaignPeriod = BlCampaignPeriod.Now;
+            var campaignPeriod = BlCampaignPeriod.InStore;
 
             if (!String.IsNullOrEmpty(filterParameter))
             {
                 if (filterParameter.Equals("InStore", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    campaignPeriod = BlCampaignPeriod.Now;
+                    campaignPeriod = BlCampaignPeriod.InStore;
                 }
                 else if (filterParameter.Equals("Planning", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    campaignPeriod = BlCampaignPeriod.Next;
+                    campaignPeriod = BlCampaignPeriod.Planning;
                 }
                 else if (filterParameter.Equals("WholesalerBuying", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    campaignPeriod = BlCampaignPeriod.Announced;
+                    campaignPeriod = BlCampaignPeriod.WholesalerBuying;
                 }
             }
             return campaignPeriod;

@@ -9,9 +9,16 @@ using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.BusinessLayer.Budgets;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Budget = Ixritec.ApplicationLayer.Budgets.Budget;
+using Commitment = Ixritec.BusinessLayer.Budgets.Commitment;
+using CommitmentStatus = Ixritec.BusinessLayer.Budgets.CommitmentStatus;
+using EditableCommitment = Ixritec.BusinessLayer.Budgets.EditableCommitment;
+using ReadOnlyCommitment = Ixritec.BusinessLayer.Budgets.ReadOnlyCommitment;
+using SettledCommitment = Ixritec.BusinessLayer.Budgets.SettledCommitment;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
 {
+    using OrderDraft = Ixritec.BusinessLayer.Documents.Orders.OrderDraft;
+
     /// <summary>
     /// Field type registered under the name "CommitmentBudget"; it shows or edits the budget an
     /// order's commitment is charged to.
@@ -33,7 +40,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
         {
             OneFromManyField<Budget> oneFromManyField = null;
             Commitment commitment = GetCommitment(order.BlOrder);
-            if (commitment != null && commitment.Status == CommitmentStatus.Committed)
+            if (commitment != null && commitment.Status == CommitmentStatus.Created)
             {
                 Budget budget = GetBudget(commitment);
                 if (budget != null)
@@ -56,7 +63,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
             if (commitment != null && orderDraft.GetAvailableBlBudgets().Count > 0)
                 oneFromManyEditableField = new OneFromManyEditableField<Budget>(ToAlBudget(commitment.Budget),
                     OneFromManyFieldName.CommitmentBudget, val => { orderDraft.BlOrderDraft.Commitment.Budget = val == null ? null : val.BlBudget; },
-                    getAvailableObjects: () => { return GetAvailableBudgetsAsync(orderDraft); });
+                    getPossibleValues: () => { return GetAvailableBudgetsAsync(orderDraft); });
             return oneFromManyEditableField;
         }
 

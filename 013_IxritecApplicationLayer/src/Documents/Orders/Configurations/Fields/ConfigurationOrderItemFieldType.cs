@@ -9,6 +9,10 @@ using System.Threading.Tasks;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
 {
+    using FinalOrder = Ixritec.BusinessLayer.Documents.Orders.FinalOrder;
+    using OrderDraft = Ixritec.BusinessLayer.Documents.Orders.OrderDraft;
+    using OrderTemplate = Ixritec.BusinessLayer.Documents.Orders.OrderTemplate;
+
     /// <summary>
     /// Registry of order line field types. Each type is a single shared instance, looked up by its
     /// name.

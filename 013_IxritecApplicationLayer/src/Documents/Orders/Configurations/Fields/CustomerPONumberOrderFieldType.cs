@@ -1,5 +1,4 @@
 using Ixritec.ApplicationLayer.Core.Fields;
-using Ixritec.ApplicationLayer.Core.Language;
 using Ixritec.BusinessLayer.Documents.Orders;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields

@@ -1,6 +1,5 @@
 using System;
 using Ixritec.ApplicationLayer.Core.Fields;
-using Ixritec.ApplicationLayer.Core.Language;
 using Ixritec.BusinessLayer.Documents.Orders;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields

@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.Fields;
-using Ixritec.ApplicationLayer.Core.Language;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
 {

@@ -6,6 +6,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
     using Core.AyncSupport;
     using Core.Fields;
     using BusinessLayer.Documents.Orders;
+    using EditableOrderItem = Ixritec.ApplicationLayer.Documents.Orders.EditableOrderItem;
+    using ReadOnlyOrderItem = Ixritec.ApplicationLayer.Documents.Orders.ReadOnlyOrderItem;
 
     /// <summary>
     /// Builds the inventory-quantity field; only the async path is supported.
@@ -46,7 +48,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
             // OrderProduct line is editable.
             if(isWithFractionalQty)
             {
-                if(orderItem.ItemType == OrderProductItemType.OrderProduct)
+                if(orderItem.ItemType == OrderProductItemType.Standard)
                 {
                     // Editable decimal inventory with limits 10 and 3, enabled per the line's
                     // inventory-editing state; edits go to SetInventoryAsync.
@@ -73,7 +75,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
                 // The decimal inventory is cast to int?, so any fraction is dropped for whole-unit
                 // products.
                 int? intVal;
-                if(orderItem.ItemType == OrderProductItemType.OrderProduct)
+                if(orderItem.ItemType == OrderProductItemType.Standard)
                 {
                     intVal = (int?)await orderItem.GetInventoryAsync();
                     // Editable integer inventory with limits 9999999 and 0, enabled per the line's

@@ -181,9 +181,9 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
             {
                 field = new OneFromManyEditableField<CodelistItem>(GetCodelistItem(order.BlOrder),
                                                                    OneFromManyFieldName.Codelist1,
-                                                                   fieldValueChanged: val => { orderDraft.SetCodelist1Value(val); },
-                                                                   setValueAsync: val => { return orderDraft.SetCodelist1ValueAsync(val); },
-                                                                   getPossibleValuesAsync: () => { return orderDraft.GetCodelist1PossibleValuesAsync(); });
+                                                                   save: val => { orderDraft.SetCodelist1Value(val); },
+                                                                   setValue: val => { return orderDraft.SetCodelist1ValueAsync(val); },
+                                                                   getPossibleValues: () => { return orderDraft.GetCodelist1PossibleValuesAsync(); });
                 field.Label = Ixritec.BusinessLayer.Documents.Orders.Order.Codelist1Label;
             }
             return field;
@@ -249,7 +249,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
                     field = new OneFromManyEditableField<CodelistItem>(GetCodelistItem(orderItem.BlEditableOrderItem.Codelist1Value),
                                                                        OneFromManyFieldName.Codelist1,
                                                                        val => { SetCodelistItem(orderItem, val); },
-                                                                       getPossibleValuesAsync: () => { return orderItem.GetCodelist1PossibleValuesAsync(); });
+                                                                       getPossibleValues: () => { return orderItem.GetCodelist1PossibleValuesAsync(); });
                     // The editable field takes the EditableOrderItem label, while both read-only
                     // paths use the ReadOnlyOrderItem label.
                     field.Label = Ixritec.BusinessLayer.Documents.Orders.EditableOrderItem.Codelist1Label;

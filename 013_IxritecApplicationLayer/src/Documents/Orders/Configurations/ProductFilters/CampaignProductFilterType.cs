@@ -3,6 +3,7 @@ using Ixritec.ApplicationLayer.Documents.Orders.Filters;
 using Ixritec.BusinessLayer.Campaigns;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Products;
+using CampaignProductFilter = Ixritec.ApplicationLayer.Documents.Orders.Filters.CampaignProductFilter;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFilters
 {

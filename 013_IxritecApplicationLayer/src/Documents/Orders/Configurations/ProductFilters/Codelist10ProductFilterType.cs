@@ -6,6 +6,8 @@ using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFilters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// Offers the possible values of product code list 10 as a filter. The parameter and the draft
     /// are not used.

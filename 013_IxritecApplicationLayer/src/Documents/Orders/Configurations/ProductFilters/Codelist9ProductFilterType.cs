@@ -1,5 +1,7 @@
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFilters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     using System.Linq;
     using System.Threading.Tasks;
     using Ixritec.ApplicationLayer.Codelists;

@@ -100,15 +100,15 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFilter
                 {
                     // Create question instances for monitoring boolean questions
                     // and add it in collection along with its answer
-                    case BlMonitorings.MonitoringQuestionDataType.LogicalMonitoringQuestion:
+                    case BlMonitorings.MonitoringQuestionDataType.Logical:
                         var logicalQuestion = new LogicalMonitoringQuestion((LogicalMonitoringQuestionBl)monitoringQuestion);
                         monitoringQuestions.Add(new MonitoringFilterQuestionItem(answer, logicalQuestion));
                         break;
-                    case BlMonitorings.MonitoringQuestionDataType.OutOfStockQuestion:
+                    case BlMonitorings.MonitoringQuestionDataType.OutOfStock:
                         var outOfStockQuestion = new OutOfStockMonitoringQuestion((OutOfStockMonitoringQuestionBl)monitoringQuestion);
                         monitoringQuestions.Add(new MonitoringFilterQuestionItem(answer, outOfStockQuestion));
                         break;
-                    case BlMonitorings.MonitoringQuestionDataType.DistributionQuestion:
+                    case BlMonitorings.MonitoringQuestionDataType.Distribution:
                         var distributionQuestion = new DistributionMonitoringQuestion((DistributionMonitoringQuestionBl)monitoringQuestion);
                         monitoringQuestions.Add(new MonitoringFilterQuestionItem(answer, distributionQuestion));
                         break;
@@ -129,7 +129,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFilter
                 monitoringDefinition.MonitoringQuestions.LoadItems();
             }
 
-            return monitoringDefinition.MonitoringQuestions.Where(x => x.Type == BlMonitorings.MonitoringQuestionType.Regular && (x.DataType == BlMonitorings.MonitoringQuestionDataType.LogicalMonitoringQuestion || x.DataType == BlMonitorings.MonitoringQuestionDataType.OutOfStockQuestion || x.DataType == BlMonitorings.MonitoringQuestionDataType.DistributionQuestion));
+            return monitoringDefinition.MonitoringQuestions.Where(x => x.Type == BlMonitorings.MonitoringQuestionType.Question && (x.DataType == BlMonitorings.MonitoringQuestionDataType.Logical || x.DataType == BlMonitorings.MonitoringQuestionDataType.OutOfStock || x.DataType == BlMonitorings.MonitoringQuestionDataType.Distribution));
         }
 
         /// <summary>

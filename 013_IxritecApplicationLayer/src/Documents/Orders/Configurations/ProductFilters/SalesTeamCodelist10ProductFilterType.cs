@@ -9,6 +9,8 @@ using CodelistItem = Ixritec.ApplicationLayer.Codelists.CodelistItem;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFilters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// Order products filter filtering product by
     /// search field predefined values (values are loaded from <see cref="ProductSTData.STCodelist10PossibleValues"/>)

@@ -11,6 +11,8 @@ using CodelistItem = Ixritec.ApplicationLayer.Codelists.CodelistItem;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFilters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// Product filter whose choices are the values of sales-team codelist 8 that apply to the
     /// draft's sales team. The name passed to the base is the key this filter is configured by.

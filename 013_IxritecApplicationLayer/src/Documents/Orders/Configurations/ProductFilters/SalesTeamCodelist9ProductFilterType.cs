@@ -11,6 +11,8 @@ using CodelistItem = Ixritec.ApplicationLayer.Codelists.CodelistItem;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFilters
 {
+    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
+
     /// <summary>
     /// Same pattern as the codelist 8 filter, but for sales-team codelist 9 and its own label and
     /// filter type.

@@ -4,6 +4,9 @@ using Ixritec.BusinessLayer.Documents.Orders;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductPackagingUnits
 {
+    using HistoricalProductOrderData = Ixritec.BusinessLayer.Documents.Orders.HistoricalProductOrderData;
+    using OrderDraft = Ixritec.BusinessLayer.Documents.Orders.OrderDraft;
+
     /// <summary>
     /// Rule "LastUsedUoM": uses the unit from the product's first historical order entry, and falls
     /// back to the package with the smallest quantity when the product was never ordered.

@@ -88,8 +88,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Filters.FinalOrder
                     // Created covers both orders with no approval state set and orders with an
                     // unlimited discount, so selecting Created adds two approval statuses.
                     case Documents.Orders.OrderStatus.Created:
-                        result.Add(OrderApprovalStatus.NotSet);
-                        result.Add(OrderApprovalStatus.UnlimitedDiscount);
+                        result.Add(OrderApprovalStatus.NotDetermined);
+                        result.Add(OrderApprovalStatus.NotApplicable);
                         break;
                     case Documents.Orders.OrderStatus.WaitingForApproval:
                         result.Add(OrderApprovalStatus.WaitingForApproval);

@@ -1,0 +1,214 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Core.AyncSupport;
+using Ixritec.ApplicationLayer.Core.Presenters;
+using Ixritec.BusinessLayer.Documents.Orders;
+using EditableOrderItem = Ixritec.BusinessLayer.Documents.Orders.EditableOrderItem;
+using BLBudgets = Ixritec.BusinessLayer.Budgets;
+
+namespace Ixritec.ApplicationLayer.Campaigns
+{
+    /// <summary>
+    /// Presents the product groups of a campaign being ordered, with the budgets the campaign
+    /// draws on. The order lines of the campaign products are remembered as they were when the
+    /// groups were first loaded, so the changes can be reverted.
+    /// </summary>
+    public class EditableCampaignProductListPresenter : IDisposable
+    {
+        private readonly EditableCampaignOrder _editableCampaignOrder;
+        private List<EditableCampaignProductGroup> _campaignProductGroups;
+        /// <summary>
+        /// The campaign product lines with their quantity and unit at the first load; null before it.
+        /// </summary>
+        private List<Tuple<EditableOrderItem, decimal, BusinessLayer.Products.ProductPackage>> _originalOrderItems;
+
+        internal EditableCampaignProductListPresenter(EditableCampaignOrder editableCampaignOrder)
+        {
+            _editableCampaignOrder = editableCampaignOrder;
+            ActualCampaignBudgets = new List<CampaignBudget>();
+        }
+
+        public event EventHandler TotalQuantityChanged;
+
+        /// <summary>
+        /// The budgets of the campaign for the order; shared with the products, which read the
+        /// amounts from it.
+        /// </summary>
+        internal List<CampaignBudget> ActualCampaignBudgets { get; }
+
+        public async Task<CollectionPresenter<EditableCampaignProductGroup>> GetCampaignProductGroupsAsync()
+        {
+            DisposeGroups();
+
+            var campaign = _editableCampaignOrder.Campaign;
+            var editableOrderDraft = _editableCampaignOrder.EditableOrderDraft;
+
+            await CustomTaskScheduler.Schedule(() =>
+            {
+                var orderItems = LoadCampaignProductOrderItems();
+                if (_originalOrderItems == null)
+                {
+                    _originalOrderItems = orderItems.Select(x => Tuple.Create(x, x.Quantity, x.Unit)).ToList();
+                }
+
+                LoadCampaignBudgets();
+
+                var blCampaignProductGroups = campaign.BlCampaign.CampaignProductGroups;
+                blCampaignProductGroups.LoadItems();
+
+                _campaignProductGroups = new List<EditableCampaignProductGroup>();
+                foreach (var blCampaignProductGroup in blCampaignProductGroups)
+                {
+                    var groupOrderItems = orderItems.Where(x =>
+                        ((OrderCampaignItemType)x.Type).CampaignProductGroup != null &&
+                        ((OrderCampaignItemType)x.Type).CampaignProductGroup.CampaignProductGroupInternalId == blCampaignProductGroup.CampaignProductGroupInternalId).ToList();
+
+                    _campaignProductGroups.Add(EditableCampaignProductGroup.Create(this, campaign, editableOrderDraft, blCampaignProductGroup,
+                        groupOrderItems, ActualCampaignBudgets, GroupTotalQuantityChangedAsync, PriceChangedAsync));
+                }
+            });
+
+            return new CollectionPresenter<EditableCampaignProductGroup>(_campaignProductGroups);
+        }
+
+        public void Dispose()
+        {
+            DisposeGroups();
+        }
+
+        internal Task<int?> GetMaximalNumberOfUsesAsync()
+        {
+            return _editableCampaignOrder.GetMaximalNumberOfUsesAsync();
+        }
+
+        internal async Task<int> GetUsedMultiplicationsAsync()
+        {
+            int result = 0;
+            await CustomTaskScheduler.Schedule(() => result = _editableCampaignOrder.EditableOrderDraft.BlOrderDraft.GetNumberOfUsesPerCampaign(_editableCampaignOrder.Campaign.BlCampaign));
+            return result;
+        }
+
+        internal async Task<bool> IsAnyCampaignProductAsync()
+        {
+            bool result = false;
+            await CustomTaskScheduler.Schedule(() => result = LoadCampaignProductOrderItems().Any(x => x.Quantity > decimal.Zero));
+            return result;
+        }
+
+        /// <summary>
+        /// Lines added since the first load are removed, the others get back their quantity and unit.
+        /// </summary>
+        internal async Task RevertChangesAsync()
+        {
+            if (_originalOrderItems != null)
+            {
+                await CustomTaskScheduler.Schedule(() =>
+                {
+                    var orderItems = _editableCampaignOrder.EditableOrderDraft.BlOrderDraft.OrderItems;
+                    foreach (var orderItem in LoadCampaignProductOrderItems())
+                    {
+                        var original = _originalOrderItems.FirstOrDefault(x => x.Item1.OrderItemInternalId == orderItem.OrderItemInternalId);
+                        if (original == null)
+                        {
+                            orderItems.RemoveOrderRow(orderItem);
+                        }
+                        else
+                        {
+                            orderItem.Unit = original.Item3;
+                            orderItem.Quantity = original.Item2;
+                        }
+                    }
+                });
+            }
+        }
+
+        internal async Task ClearItemsWithZeroQuantityAsync()
+        {
+            await CustomTaskScheduler.Schedule(() =>
+            {
+                var orderItems = _editableCampaignOrder.EditableOrderDraft.BlOrderDraft.OrderItems;
+                foreach (var orderItem in LoadCampaignProductOrderItems().Where(x => x.Quantity == decimal.Zero))
+                {
+                    orderItems.RemoveOrderRow(orderItem);
+                }
+            });
+        }
+
+        private async Task GroupTotalQuantityChangedAsync(EditableCampaignProductGroup group)
+        {
+            // A change in one group can change the remaining quantity, and so the status, of all.
+            if (_campaignProductGroups != null)
+            {
+                foreach (var campaignProductGroup in _campaignProductGroups)
+                {
+                    campaignProductGroup.RaiseStatusChangedEvent();
+                }
+            }
+
+            var handler = TotalQuantityChanged;
+            if (handler != null)
+            {
+                ApplicationSessionContext.Instance.PostInUiContext(() => handler(this, EventArgs.Empty));
+            }
+
+            await Task.FromResult(0);
+        }
+
+        /// <summary>
+        /// New prices change the spendings, so the amounts of the given budgets are recalculated.
+        /// </summary>
+        private async Task PriceChangedAsync(List<BLBudgets.Budget> budgets)
+        {
+            await CustomTaskScheduler.Schedule(() =>
+            {
+                var blOrderDraft = _editableCampaignOrder.EditableOrderDraft.BlOrderDraft;
+                var budgetSpendings = blOrderDraft.GetBudgetSpendings(false);
+                budgetSpendings.LoadItems();
+                var spendings = budgetSpendings.ToList();
+
+                foreach (var campaignBudget in ActualCampaignBudgets.Where(x => budgets.Any(y => y.PrimaryKey.Equals(x.Budget.BlBudget.PrimaryKey))))
+                {
+                    CampaignBudget.InitCampaignBudget(campaignBudget, _editableCampaignOrder.Campaign, blOrderDraft, campaignBudget.Budget.BlBudget, blOrderDraft.Commitment, spendings);
+                    campaignBudget.RaiseAmountsChangedEvent();
+                }
+            });
+        }
+
+        private void LoadCampaignBudgets()
+        {
+            var blOrderDraft = _editableCampaignOrder.EditableOrderDraft.BlOrderDraft;
+            var budgetSpendings = blOrderDraft.GetBudgetSpendings(false);
+            budgetSpendings.LoadItems();
+            var spendings = budgetSpendings.ToList();
+
+            ActualCampaignBudgets.Clear();
+            foreach (var budget in _editableCampaignOrder.Campaign.BlCampaign.GetBudgetsForOrder(blOrderDraft))
+            {
+                ActualCampaignBudgets.Add(CampaignBudget.Create(_editableCampaignOrder.Campaign, budget, blOrderDraft, blOrderDraft.Commitment, spendings));
+            }
+        }
+
+        private List<EditableOrderItem> LoadCampaignProductOrderItems()
+        {
+            var filter = new OrderItemCollectionFilterBuilder();
+            filter.FilerOrderItemsWhereCampaignProductsIsInCampaign(_editableCampaignOrder.Campaign.BlCampaign);
+            var orderItems = _editableCampaignOrder.EditableOrderDraft.BlOrderDraft.OrderItems;
+            orderItems.LoadItems(filter, new OrderProductSortingBuilder());
+
+            return orderItems.Where(x => x.Type != null && x.Type.Type == OrderItemTypeType.CampaignProduct).ToList();
+        }
+
+        private void DisposeGroups()
+        {
+            if (_campaignProductGroups != null)
+            {
+                foreach (var group in _campaignProductGroups)
+                {
+                    group.Dispose();
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,108 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Core.AyncSupport;
+using BlProducts = Ixritec.BusinessLayer.Products;
+using BlWarehouses = Ixritec.BusinessLayer.Warehouses;
+
+namespace Ixritec.ApplicationLayer.Warehouses
+{
+    /// <summary>
+    /// A stock unload of the van warehouse: the list of the products in stock that can be
+    /// unloaded, the list of the products marked to unload (kept in step with the first one) and
+    /// the save of the unload.
+    /// </summary>
+    public class UnloadProductsPresenter
+    {
+        private readonly BlWarehouses.EditableUnload _editableUnload;
+        private readonly BlWarehouses.Warehouse _warehouse;
+        private readonly Customers.Customer _customer;
+
+        internal UnloadProductsPresenter(BlWarehouses.EditableUnload editableUnload, BlWarehouses.Warehouse warehouse, Customers.Customer customer)
+        {
+            _editableUnload = editableUnload;
+            _warehouse = warehouse;
+            _customer = customer;
+            UnloadProducts = new UnloadProductListPresenter();
+        }
+
+        /// <summary>
+        /// The products in stock of the warehouse; null until GetAvailableProductsToUnloadAsync.
+        /// </summary>
+        internal UnloadProductListPresenter AvailableProductsToUnload { get; private set; }
+
+        /// <summary>
+        /// The products marked to unload.
+        /// </summary>
+        internal UnloadProductListPresenter UnloadProducts { get; private set; }
+
+        public async Task<UnloadProductListPresenter> GetAvailableProductsToUnloadAsync()
+        {
+            await CustomTaskScheduler.Schedule(() =>
+            {
+                // Only the products the warehouse holds can be unloaded; the product collection
+                // supplies them by id.
+                var productFilter = new BlProducts.ProductCollectionFilterBuilder();
+                productFilter.FilterProductsWithPackage();
+                productFilter.FilterNonComboProducts();
+                var products = new BlProducts.ProductCollection();
+                products.LoadItems(productFilter);
+
+                var availabilityFilter = new BlWarehouses.ProductAvailabilityCollectionFilterBuilder();
+                availabilityFilter.FilterAvailabilitiesProductsWithPackage();
+                availabilityFilter.FilterNonComboProducts();
+                var productAvailabilities = _warehouse.ProductAvailabilities;
+                var productIds = productAvailabilities.LoadItems(availabilityFilter).ToList();
+
+                var unloadItems = _editableUnload.EditableUnloadItems;
+                unloadItems.LoadItems();
+
+                AvailableProductsToUnload = new UnloadProductListPresenter(products, unloadItems, productAvailabilities, productIds);
+                AvailableProductsToUnload.NumberOfUnloadProductsChanged += HandleNumberOfUnloadProductsChanged;
+            });
+
+            return AvailableProductsToUnload;
+        }
+
+        public UnloadProductListPresenter GetUnloadProducts()
+        {
+            return UnloadProducts;
+        }
+
+        public async Task SaveAsync()
+        {
+            await CustomTaskScheduler.Schedule(() =>
+            {
+                if (_customer != null)
+                {
+                    _editableUnload.Save(_customer.BlCustomer);
+                }
+                else
+                {
+                    _editableUnload.Save();
+                }
+            });
+        }
+
+        internal void Dispose()
+        {
+            if (AvailableProductsToUnload != null)
+            {
+                AvailableProductsToUnload.NumberOfUnloadProductsChanged -= HandleNumberOfUnloadProductsChanged;
+                AvailableProductsToUnload.Dispose();
+            }
+            UnloadProducts.Dispose();
+        }
+
+        private void HandleNumberOfUnloadProductsChanged(object sender, UnloadProduct unloadProduct)
+        {
+            if (unloadProduct.IsToUnload)
+            {
+                UnloadProducts.AddProduct(unloadProduct);
+            }
+            else
+            {
+                UnloadProducts.RemoveProduct(unloadProduct);
+            }
+        }
+    }
+}
