@@ -135,9 +135,9 @@ namespace Ixritec.SalesFolderService.Client.Core
         NetworkParams CreateNetworkParams(string uri, SalesFolderParams salesFolderParams)
         {
             NetworkParams networkParams;
-            // For Air storage the signed link is used alone: no session header, basic auth or
+            // For Azure storage the signed link is used alone: no session header, basic auth or
             // client certificate goes to the storage request.
-            if (salesFolderParams.StorageType == DalleZo.StorageManager.Contract.StorageType.Air)
+            if (salesFolderParams.StorageType == DalleZo.StorageManager.Contract.StorageType.Azure)
             {
                 networkParams = _networkParamsFactory.Create(
                                 uri,

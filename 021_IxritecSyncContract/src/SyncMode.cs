@@ -9,6 +9,14 @@ namespace Ixritec.Sync.Contract
         ManualNormal,
         ManualUploadOnly,
         AutomaticNormal,
-        AutomaticUploadOnly
+        AutomaticUploadOnly,
+        Normal,
+        UploadOnly,
+        BackgroundNormal,
+        BackgroundUploadOnly,
+        Automatic,
+        Incremental,
+        AutomaticIncremental,
+        OfflineOnly
     }
 }

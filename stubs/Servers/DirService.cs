@@ -28,7 +28,8 @@ namespace Servers
             app.MapPost(BasePath + Definitions.SendSessionInfoUri, context => SaveAsync<SendSessionInfoRequest>(context, x => x.SessionId, x => "SessionInfo"));
             app.MapPost(BasePath + Definitions.SendMultipleScenesUri, context => SaveAsync<SendMultipleScenesRequest>(context, x => x.SessionId, x => "MultipleScenes"));
             app.MapPost(BasePath + Definitions.UploadStitchedDataUri, context => SaveAsync<RirFrontendStitchData>(context, x => x.SessionId, x => "StitchedData"));
-            app.MapPost(BasePath + Definitions.GetMonitoringUri, GetMonitoringAsync);
+            app.MapPost(BasePath + Definitions.GetMonitoringUri, context => GetResultAsync<MonitoringRequest>(context, x => x.SessionId, "Monitoring"));
+            app.MapPost(BasePath + Definitions.GetIntermediateRecognitionResultsUri, context => GetResultAsync<RirIntermediateRecognitionDataRequest>(context, x => x.SessionId, "IntermediateResults"));
         }
 
         /// <summary>
@@ -89,13 +90,14 @@ namespace Servers
         }
 
         /// <summary>
-        /// Recognition is not done here: the result is the file {SessionId}/Monitoring.xml
-        /// (a MonitoringResponse) when one was placed there, otherwise 404.
+        /// Recognition is not done here: the result is the file {SessionId}/{name}.xml (a
+        /// MonitoringResponse or RirIntermediateRecognitionDataResult) when one was placed there,
+        /// otherwise 404.
         /// </summary>
-        private async Task GetMonitoringAsync(HttpContext context)
+        private async Task GetResultAsync<T>(HttpContext context, Func<T, Guid> sessionId, string name)
         {
-            var request = Http.Deserialize<MonitoringRequest>(await Http.ReadBodyAsync(context));
-            var path = Path.Combine(GetSessionFolder(request.SessionId), "Monitoring.xml");
+            var request = Http.Deserialize<T>(await Http.ReadBodyAsync(context));
+            var path = Path.Combine(GetSessionFolder(sessionId(request)), name + ".xml");
             if (!File.Exists(path))
             {
                 context.Response.StatusCode = StatusCodes.Status404NotFound;

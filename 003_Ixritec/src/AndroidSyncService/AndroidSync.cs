@@ -31,13 +31,10 @@ using Android.Net.Wifi;
 using Ixritec.Sync.Client.MonoAndroid.SyncInfoCreating;
 using AndroidSyncService.SyncInfoCreating;
 using Newtonsoft.Json.Linq;
-using SQLite;
 using Android.Content.PM;
-using DalleZo.Core.Interfaces.Versioning;
 using System.Security.Cryptography;
 using Exception = System.Exception;
 using Android.Preferences;
-using DalleZo.Core.Implementations.Network;
 using DalleZo.Core.Implementations.Logging;
 using System.Net;
 using REMUI.Android.Lib.Infrastructure;
@@ -461,15 +458,15 @@ namespace AndroidSyncService
 
                             if (existsNotProcessedAutomaticUploadPackage)
                             {
-                                ExistUploadPackages existUploadPackages = ExistUploadPackages.None;
+                                ExistUploadPackages existUploadPackages = ExistUploadPackages.No;
                                 await Task.Run(()=> existUploadPackages =  _synchronization.ExistsNotProcessedUploadPackage());
 
-                                if (existUploadPackages != ExistUploadPackages.None)
+                                if (existUploadPackages != ExistUploadPackages.No)
                                 {
                                     existDownloadPackages = false;
                                     await Task.Run(()=> existDownloadPackages =  _synchronization.ExistsNotProcessedDownloadPackage());
 
-                                    var syncMode = existUploadPackages == ExistUploadPackages.AutomaticIncremental || existDownloadPackages ?
+                                    var syncMode = existUploadPackages == ExistUploadPackages.AllUploadOnly || existDownloadPackages ?
                                          SyncMode.AutomaticIncremental : SyncMode.Full;
 
                                     ISyncInfoCreator syncInfoCreator = new SyncInfoCreator(_context, false, true);
@@ -680,10 +677,10 @@ namespace AndroidSyncService
                 InitSynchronization(tempFolder, packageFolder);
             }
             
-            ExistUploadPackages existUploadPackages = ExistUploadPackages.None;
+            ExistUploadPackages existUploadPackages = ExistUploadPackages.No;
             await Task.Run(() => existUploadPackages =  _synchronization.ExistsNotProcessedUploadPackage());
 
-            var exits = existUploadPackages != ExistUploadPackages.None;
+            var exits = existUploadPackages != ExistUploadPackages.No;
 
             var intent = new Intent("ixritec.sync.client.existsSynchronizationUploadPackage");
             intent.PutExtra("existsSynchronizationUploadPackage", exits);

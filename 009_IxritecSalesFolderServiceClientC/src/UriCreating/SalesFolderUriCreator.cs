@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using DalleZo.AndroidServices.Core;
-using DalleZo.AndroidServices.Core.AndroidSalesFolderLinkGenerator;
 using DalleZo.BlobSynchronization.Core;
 using DalleZo.Core.Implementations.NetworkCommunication;
 using DalleZo.Core.Interfaces.NetworkCommunication;

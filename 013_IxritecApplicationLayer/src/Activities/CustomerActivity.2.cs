@@ -137,9 +137,9 @@ namespace Ixritec.ApplicationLayer.Activities
                         productsCount++;
                         var productQuestions = product.Questions;
                         productQuestions.LoadItems();
-                        // Time questions are left out of the summary, so they add nothing to any
+                        // One-from-many questions are left out of the summary, so they add nothing to any
                         // location's sums or to the grand totals.
-                        var productQuestionsFiltered = productQuestions.Where(q => (q.Type != LocationQuestionType.Time));
+                        var productQuestionsFiltered = productQuestions.Where(q => (q.Type != LocationQuestionType.OneFromMany));
                         foreach (var question in productQuestionsFiltered)
                         {
                             var locationQuestionId = question.LocationQuestionInternalId;
@@ -421,13 +421,13 @@ namespace Ixritec.ApplicationLayer.Activities
         public async Task<CancelInProgressActivityValidation> CanCancelInProgressActivityAsync()
         {
             var failedValidations = new List<CancelInProgressActivityValidationFailure>();
-            ActivityStatus? statusToCancel = null;
+            BusinessLayer.Activities.ActivityStatus? statusToCancel = null;
 
             await CustomTaskScheduler.Schedule(() =>
             {
                 // Only an InProgress activity can be reverted. Any other status fails at once and
                 // leaves statusToCancel null.
-                if (CustomerActivityWrapper.Status != ActivityStatus.InProgress)
+                if (CustomerActivityWrapper.Status != BusinessLayer.Activities.ActivityStatus.InProgress)
                 {
                     failedValidations.Add(CancelInProgressActivityValidationFailure.WrongActivityStatus);
                     return;
@@ -475,7 +475,7 @@ namespace Ixritec.ApplicationLayer.Activities
 
         public async Task<CancelActivityValidation> CancelActivityAsync()
         {
-            ActivityStatus? previousStatus = null;
+            BusinessLayer.Activities.ActivityStatus? previousStatus = null;
 
             var canceledActivityFromLocalDatabase = false;
             List<CancelActivityValidationFailure> failedValidations = new List<CancelActivityValidationFailure>();
@@ -572,7 +572,7 @@ namespace Ixritec.ApplicationLayer.Activities
             {
                 Token token = await ApplicationSessionContext.Instance.TokenStorage.GetTokenAsync();
                 CustomerActivityWrapper.Status = BusinessLayer.Activities.ActivityStatus.Cancelled;
-                var customerAtivityXml = await CustomerActivityWrapper.GetXmlString();
+                var customerAtivityXml = await ((CustomerActivityFromService)CustomerActivityWrapper).GetXmlString();
                 ActivityCalendarPlanningWebServiceClient activityCalendarPlanningWebService = new ActivityCalendarPlanningWebServiceClient(ApplicationSessionContext.Instance.ServerBasePath);
                 await activityCalendarPlanningWebService.SaveActivity(token.SessionId, customerAtivityXml);
 
@@ -592,11 +592,11 @@ namespace Ixritec.ApplicationLayer.Activities
                     {
                         // For server-held activities, OriginalStatus is moved to the new status to
                         // match what was sent.
-                        CustomerActivityWrapper.OriginalStatus = CustomerActivityWrapper.Status;
+                        ((CustomerActivityFromService)CustomerActivityWrapper).OriginalStatus = CustomerActivityWrapper.Status;
                     }
                     if (previousStatus != null)
                     {
-                        ExecuteAfterChangeStatus((ActivityStatus)previousStatus);
+                        ExecuteAfterChangeStatus((BusinessLayer.Activities.ActivityStatus)previousStatus);
                     }
                 }
             });
@@ -614,7 +614,7 @@ namespace Ixritec.ApplicationLayer.Activities
             {
                 await CustomTaskScheduler.Schedule(() =>
                 {
-                    ActivityStatus? previousStatus = CustomerActivityWrapper.Status;
+                    BusinessLayer.Activities.ActivityStatus? previousStatus = CustomerActivityWrapper.Status;
                     // StatusToCancel is set on every path that records no failures, so Value has a
                     // value here.
                     CustomerActivityWrapper.Status = result.StatusToCancel.Value;
@@ -622,7 +622,7 @@ namespace Ixritec.ApplicationLayer.Activities
                     
                     // This is called with the status the activity had before the revert, after the
                     // save.
-                    ExecuteAfterChangeStatus((ActivityStatus)previousStatus);
+                    ExecuteAfterChangeStatus((BusinessLayer.Activities.ActivityStatus)previousStatus);
 
                     DeleteAutomaticTasks();
                 });

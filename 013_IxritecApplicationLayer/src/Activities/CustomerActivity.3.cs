@@ -23,6 +23,9 @@ using Ixritec.BusinessLayer.Configurations;
 using Ixritec.BusinessLayer.Forms;
 using Ixritec.BusinessLayer.Infrastructure.Database.PrimaryKeys;
 using Ixritec.BusinessLayer.Tasks;
+using FormDefinition = Ixritec.ApplicationLayer.Forms.FormDefinition;
+using TaskPriority = Ixritec.BusinessLayer.Tasks.TaskPriority;
+using TripMode = Ixritec.ApplicationLayer.WorkingDay.TripMode;
 
 namespace Ixritec.ApplicationLayer.Activities
 {
@@ -62,7 +65,7 @@ namespace Ixritec.ApplicationLayer.Activities
                     var validationResult = CustomerActivityWrapper.Validate(BusinessLayer.Activities.ActivityStatus.Confirmed);
                     if (!validationResult.Result)
                     {
-                        // Only the WrongActivityStatus and OrderOnActivity business failures are
+                        // Only the WrongActivityStatus and CannotRevertActivityDueToAlreadyExistingRelatedObjects business failures are
                         // mapped. Any other identification throws InvalidOperationException out of
                         // the scheduled work.
                         failedValidations.AddRange(validationResult.FailedValidations.Select(x =>
@@ -72,7 +75,7 @@ namespace Ixritec.ApplicationLayer.Activities
                                                                                                     return ConfirmActivityValidationFailure.WrongActivityStatus;
                                                                                                 }
 
-                                                                                                if (x.Identification == CustomerActivityValidationFailure.OrderOnActivity)
+                                                                                                if (x.Identification == CustomerActivityValidationFailure.CannotRevertActivityDueToAlreadyExistingRelatedObjects)
                                                                                                 {
                                                                                                     return ConfirmActivityValidationFailure.CannotRevertActivityDueToAlreadyExistingRelatedObjects;
                                                                                                 }
@@ -138,7 +141,7 @@ namespace Ixritec.ApplicationLayer.Activities
             var notFilledMandatoryMonitorings = new List<MonitoringDefinition>();
             var notFilledMandatoryTasks = new List<ExecutionTask>();
 
-            CustomerActivityDetailPresenter customer = null;
+            Customers.Customer customer = null;
             EditableCustomerActivityData previusEditableActivityData = null;
             if (editableActivityData != null)
             {
@@ -155,7 +158,7 @@ namespace Ixritec.ApplicationLayer.Activities
 
             await CustomTaskScheduler.Schedule(() =>
                                                {
-                                                   customer = new CustomerActivityDetailPresenter(CustomerActivityBl.Customer);
+                                                   customer = new Customers.Customer(CustomerActivityBl.Customer);
 
                                                    notFilledMandatoryForms = CustomerActivityBl.GetNotFilledMandatoryForms().AsFormDefinition(false);
                                                    notFilledMandatoryMonitorings = CustomerActivityBl.GetNotFilledMandatoryMonitorings().AsMonitoringDefinitions(false);
@@ -195,10 +198,12 @@ namespace Ixritec.ApplicationLayer.Activities
             using (var taskPresenter = await GetTaskPresenterAsync())
             {
                 var filterBuilder = new TaskCollectionFilterBuilder();
-                filterBuilder.FilterOnlyStandardTasks()
-                    .FilterOnlyValidTasks()
-                    .FilterTasksWithPriority(new[] { TaskPriority.High }).FilterOnlyTasksWithStatuses(
-                        new[] { BusinessLayer.Tasks.TaskStatus.ToDo, BusinessLayer.Tasks.TaskStatus.InProgress }).FilterOnlyEnabledTasks();
+                filterBuilder.FilterOnlyStandardTasks();
+                filterBuilder.FilterOnlyValidTasks();
+                filterBuilder.FilterTasksWithPriority(new[] { TaskPriority.High });
+                filterBuilder.FilterOnlyTasksWithStatuses(
+                        new[] { BusinessLayer.Tasks.TaskStatus.NotStarted, BusinessLayer.Tasks.TaskStatus.InProgress });
+                filterBuilder.FilterOnlyEnabledTasks();
 
                 await CustomTaskScheduler.Schedule(() =>
                                                    {

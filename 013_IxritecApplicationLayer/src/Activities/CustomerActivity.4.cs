@@ -60,14 +60,14 @@ namespace Ixritec.ApplicationLayer.Activities
         /// </summary>
         public async Task<ConfirmActivityValidation> ConfirmActivityAsync()
         {
-            ActivityStatus? previousStatus;
+            BusinessLayer.Activities.ActivityStatus? previousStatus;
             var failedValidations = new List<ConfirmActivityValidationFailure>();
 
             ICustomerActivityValidation customerActivityValidation = null;
-            previousStatus = default(ActivityStatus?);
+            previousStatus = default(BusinessLayer.Activities.ActivityStatus?);
 
             // aktivitu nemozno potvrdit
-            if (CustomerActivityWrapper.Status == ActivityStatus.Confirmed || CustomerActivityWrapper.Status == ActivityStatus.InProgress)
+            if (CustomerActivityWrapper.Status == BusinessLayer.Activities.ActivityStatus.Confirmed || CustomerActivityWrapper.Status == BusinessLayer.Activities.ActivityStatus.InProgress)
             {
                 failedValidations.Add(ConfirmActivityValidationFailure.WrongActivityStatus);
             }
@@ -80,12 +80,12 @@ namespace Ixritec.ApplicationLayer.Activities
                     () =>
                     {
                         previousStatus = CustomerActivityWrapper.Status;
-                        customerActivityValidation = CustomerActivityWrapper.Validate(ActivityStatus.Confirmed, null);
+                        customerActivityValidation = CustomerActivityWrapper.Validate(BusinessLayer.Activities.ActivityStatus.Confirmed, null);
                         if (customerActivityValidation.Result)
                         {
                             if (IsFromLocalDatabase)
                             {
-                                CustomerActivityWrapper.Status = ActivityStatus.Confirmed;
+                                CustomerActivityWrapper.Status = BusinessLayer.Activities.ActivityStatus.Confirmed;
                                 CustomerActivityWrapper.Save(ApplicationSessionContext.Instance.CurrentUser.BlUser, null);
                             }
                         }
@@ -102,7 +102,7 @@ namespace Ixritec.ApplicationLayer.Activities
                                     {
                                         case CustomerActivityValidationFailure.WrongActivityStatusOperation:
                                             return ConfirmActivityValidationFailure.WrongActivityStatus;
-                                        case CustomerActivityValidationFailure.ReattemptsNotFinished:
+                                        case CustomerActivityValidationFailure.CannotRevertActivityDueToAlreadyExistingRelatedObjects:
                                             return ConfirmActivityValidationFailure.CannotRevertActivityDueToAlreadyExistingRelatedObjects;
 
                                         default:
@@ -126,7 +126,7 @@ namespace Ixritec.ApplicationLayer.Activities
                         // The status is set before the XML is built, because GetXmlString
                         // serialises the wrapper's current state. Without this order the service
                         // would receive the old status.
-                        CustomerActivityWrapper.Status = ActivityStatus.Confirmed;
+                        CustomerActivityWrapper.Status = BusinessLayer.Activities.ActivityStatus.Confirmed;
 
                         var customerActivityData = await ((CustomerActivityFromService)CustomerActivityWrapper).GetXmlString();
                         var webServiceClient = new ActivityCalendarPlanningWebServiceClient(ApplicationSessionContext.Instance.ServerBasePath);
@@ -371,9 +371,9 @@ namespace Ixritec.ApplicationLayer.Activities
                     {
                         automaticTasksShouldBeGenerated =
                             CustomerActivityWrapper.Status == BusinessLayer.Activities.ActivityStatus.Scheduled ||
-                            CustomerActivityWrapper.Status == ActivityStatus.Confirmed;
+                            CustomerActivityWrapper.Status == BusinessLayer.Activities.ActivityStatus.Confirmed;
                         previousStatus = CustomerActivityWrapper.Status;
-                        CustomerActivityWrapper.Status = ActivityStatus.InProgress;
+                        CustomerActivityWrapper.Status = BusinessLayer.Activities.ActivityStatus.InProgress;
                         CustomerActivityWrapper.Save(ApplicationSessionContext.Instance.CurrentUser.BlUser, currentPosition);
 
                         this.ExecuteAfterChangeStatus(previousStatus);
@@ -603,6 +603,25 @@ namespace Ixritec.ApplicationLayer.Activities
             var customerActivity = new CustomerActivity(new CustomerActivityFromService(xmlElement, defaultNamespace));
 
             return customerActivity;
+        }
+
+        /// <summary>
+        /// The newest start, pause or resume log of this visit, which the next log of the visit
+        /// refers to; null when the visit has no id or no such log.
+        /// </summary>
+        private BusinessLayer.OperationLogs.OperationLog GetPreviousActivityOperationLog()
+        {
+            if (!ActivityInternalId.HasValue)
+            {
+                return null;
+            }
+
+            var operationLogs = ApplicationSessionContext.Instance.CurrentUser.BlUser.OperationLogs;
+            var filter = new OperationLogCollectionFilterBuilder();
+            filter.FilterOperationLogsWithRefId(ActivityInternalId.Value);
+            filter.FilterOperationLogsWithCodes(OperationCode.ActivityStart, OperationCode.ActivityPaused, OperationCode.ActivityResumed);
+            operationLogs.LoadItems(filter);
+            return operationLogs.FirstOrDefault();
         }
 
         /// <summary>

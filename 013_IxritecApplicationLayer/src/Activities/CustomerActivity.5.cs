@@ -24,6 +24,7 @@ using Ixritec.ApplicationLayer.Locations;
 using Ixritec.ApplicationLayer.Monitorings;
 using Ixritec.ApplicationLayer.SalesFolder;
 using Ixritec.ApplicationLayer.Tasks;
+using Task = System.Threading.Tasks.Task;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Configurations;
@@ -117,12 +118,12 @@ namespace Ixritec.ApplicationLayer.Activities
             {
                 activityStepRelatedToObject = new ActivityStepRelatedToBookingSheet((Ixritec.BusinessLayer.Activities.ActivityStepAssignmentOfTypeBookingSheet)activityStepAssignment, parentActivityStepWithCommand, this);
             }
-            else if (activityStepAssignment.Type == ActivityStepAssignmentType.SalesFolder)
+            else if (activityStepAssignment.Type == ActivityStepAssignmentType.SalesFolderDocument)
             {
                 Ixritec.BusinessLayer.Activities.ActivityStepAssignmentOfTypeSalesFolder activityStepAssignmentOfTypeSalesFolder = (Ixritec.BusinessLayer.Activities.ActivityStepAssignmentOfTypeSalesFolder)activityStepAssignment;
                 // Only the File data type becomes a file step. Every other data type is treated as
                 // a web link.
-                if (activityStepAssignmentOfTypeSalesFolder.SalesFolderDocument.DataType == SalesFolderDocumentDataType.File)
+                if (activityStepAssignmentOfTypeSalesFolder.SalesFolderDocument.DataType == BusinessLayer.SalesFolder.SalesFolderDocumentDataType.File)
                 {
                     activityStepRelatedToObject = new ActivityStepRelatedToSalesFolderFile(activityStepAssignmentOfTypeSalesFolder, parentActivityStepWithCommand, this);
                 }
@@ -163,9 +164,9 @@ namespace Ixritec.ApplicationLayer.Activities
         /// The delete action runs only when the status passed in is Planned or Confirmed. For any
         /// other status nothing happens.
         /// </summary>
-        private void ExecuteAfterChangeStatus(ActivityStatus currentStatus)
+        private void ExecuteAfterChangeStatus(BusinessLayer.Activities.ActivityStatus currentStatus)
         {
-            if (currentStatus == BusinessLayer.Activities.ActivityStatus.Scheduled || currentStatus == ActivityStatus.Confirmed)
+            if (currentStatus == BusinessLayer.Activities.ActivityStatus.Scheduled || currentStatus == BusinessLayer.Activities.ActivityStatus.Confirmed)
             {
                 if (_deleteAction != null)
                 {
@@ -223,7 +224,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 foreach (Ixritec.BusinessLayer.Monitorings.MonitoringDefinition monitoringDefinition in monitoringDefinitions)
                 {
                     Ixritec.BusinessLayer.Monitorings.EditableMonitoringAnswer? editableMonitoringAnswer = monitoringDefinition.CurrentAnswer;
-                    if (editableMonitoringAnswer != null && editableMonitoringAnswer.DigitalProcessStatus == DigitalProcessStatus.NotMarked)
+                    if (editableMonitoringAnswer != null && editableMonitoringAnswer.DigitalProcessStatus == BusinessLayer.Monitorings.DigitalProcessStatus.NotMarked)
                     {
                         answers.Add(new Ixritec.ApplicationLayer.Monitorings.EditableMonitoringAnswer(editableMonitoringAnswer, new Ixritec.ApplicationLayer.Monitorings.MonitoringDefinition(editableMonitoringAnswer.MonitoringDefinition, CustomerActivityWrapper.Customer)));
                     }
@@ -457,7 +458,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 await customerActivityToAdd.SetStartDateAsync(editableActivityData.Start);
                 await customerActivityToAdd.SetEndDateAsync(editableActivityData.End);
             }
-            else if (customerActivityToAdd.Status.Equals(ActivityStatus.Confirmed))
+            else if (customerActivityToAdd.Status.Equals(BusinessLayer.Activities.ActivityStatus.Confirmed))
             {
                 if (await ApplicationSessionContext.Instance.CurrentUser.Permissions.HasPermissionToEditConfirmedActivityStartTimeAsync())
                 {

@@ -16,6 +16,7 @@ using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Forms;
 using Ixritec.ApplicationLayer.Monitorings;
 using Ixritec.ApplicationLayer.Tasks;
+using TaskPriority = Ixritec.BusinessLayer.Tasks.TaskPriority;
 using Ixritec.ApplicationLayer.Users;
 using FlexCel.Core;
 using Azure.AI.FormRecognizer.DocumentAnalysis;
@@ -66,10 +67,10 @@ namespace Ixritec.ApplicationLayer.Activities
             else if (activityStepAssignment.Type == ActivityStepAssignmentType.Task)
             {
                 var task = (ActivityStepAssignmentOfTypeTask)activityStepAssignment;
-                // An information-priority task counts as live even without an active deployment,
+                // A low-priority task counts as live even without an active deployment,
                 // presumably because it needs no answer.
                 result = task.Task.ActiveDeploymentInternalId != null ||
-                         task.Task.Priority == TaskPriority.Information;
+                         task.Task.Priority == TaskPriority.Low;
             }
             else if (activityStepAssignment.Type == ActivityStepAssignmentType.BookingSheet)
             {

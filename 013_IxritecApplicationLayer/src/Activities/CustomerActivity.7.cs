@@ -1,7 +1,6 @@
 namespace Ixritec.ApplicationLayer.Activities
 {
     using Ixritec.ApplicationLayer.Infrastructure;
-    using Ixritec.ApplicationLayer.Validation;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -9,20 +8,13 @@ namespace Ixritec.ApplicationLayer.Activities
     using Ixritec.ApplicationLayer.Activities.ActivityActionsValidations;
     using Ixritec.ApplicationLayer.Activities.ExternalActivitySupport;
     using Ixritec.ApplicationLayer.Codelists;
-    using Ixritec.ApplicationLayer.Files;
     using Ixritec.ApplicationLayer.Forms;
-    using Ixritec.ApplicationLayer.Forms.ExecutedForm;
     using Ixritec.ApplicationLayer.Monitorings;
-    using Ixritec.ApplicationLayer.Orders;
-    using Ixritec.ApplicationLayer.Orders.Orderable;
     using Ixritec.ApplicationLayer.SalesTeams;
     using Ixritec.ApplicationLayer.Tasks;
-    using Ixritec.ApplicationLayer.Visits;
     using Ixritec.BusinessLayer.Activities;
-    using Ixritec.BusinessLayer.Finance;
     using Ixritec.BusinessLayer.Forms;
     using Ixritec.BusinessLayer.Monitorings;
-    using Ixritec.BusinessLayer.Orders;
     using Ixritec.BusinessLayer.Tasks;
 
     public partial class CustomerActivity : Activity
@@ -43,7 +35,7 @@ namespace Ixritec.ApplicationLayer.Activities
             if (CustomerActivityWrapper.Status == Ixritec.BusinessLayer.Activities.ActivityStatus.Closed)
             {
                 failedValidations.Add(new FinishActivityValidationResult(FinishActivityValidationFailure.WrongActivityStatus, ValidationResultType.Error));
-                return (new ActivityActionsValidations.FinishActivityValidation(failedValidations), 0, 0, null, null, null);
+                return (new ActivityActionsValidations.FinishActivityValidation(failedValidations, null, null, null, null, null, null, null, null, null), 0, 0, null, null, null);
             }
 
             var validation = CustomerActivityWrapper.Validate(Ixritec.BusinessLayer.Activities.ActivityStatus.Closed, currentPosition);
@@ -55,17 +47,17 @@ namespace Ixritec.ApplicationLayer.Activities
             {
                 // Each detail list is built only when its failure code is present, so a null list
                 // means that check did not fail, not that nothing is missing.
-                if (validation.FailedValidations.Any(x => x.Identification == CustomerActivityValidationFailure.FormDefinitionMustBeProcessed))
+                if (validation.FailedValidations.Any(x => x.Identification == CustomerActivityValidationFailure.MandatoryFormNotFilled))
                 {
                     notFilledMandatoryForms = GetNotFilledMandatoryForms().Select(x => new Forms.FormDefinition(x)).ToList();
                 }
 
-                if (validation.FailedValidations.Any(x => x.Identification == CustomerActivityValidationFailure.MandatoryMonitoringMustBeAnswered)) 
+                if (validation.FailedValidations.Any(x => x.Identification == CustomerActivityValidationFailure.MandatoryMonitoringNotFilled)) 
                 {
                     notFilledMandatoryMonitorings = GetNotFilledMandatoryMonitorings().Select(x => new Monitorings.MonitoringDefinition(x, CustomerActivityWrapper.Customer)).ToList();
                 }
 
-                if (validation.FailedValidations.Any(x => x.Identification == CustomerActivityValidationFailure.RequiredTaskMustBeCompleted))
+                if (validation.FailedValidations.Any(x => x.Identification == CustomerActivityValidationFailure.MandatoryTaskNotFilled))
                 {
                     notFilledMandatoryTasks = GetNotFilledMandatoryTasks();
                 }
@@ -78,7 +70,7 @@ namespace Ixritec.ApplicationLayer.Activities
             int countOfNotFilledMandatoryForms = GetNotFilledMandatoryForms()?.Count() ?? 0;
             int countOfUnFilledMandatoryMonitorings = GetNotFilledMandatoryMonitorings()?.Count() ?? 0;
 
-            return (new ActivityActionsValidations.FinishActivityValidation(failedValidations), countOfNotFilledMandatoryForms, countOfUnFilledMandatoryMonitorings, notFilledMandatoryForms, notFilledMandatoryMonitorings, notFilledMandatoryTasks);
+            return (new ActivityActionsValidations.FinishActivityValidation(failedValidations, null, null, null, null, null, null, null, null, null), countOfNotFilledMandatoryForms, countOfUnFilledMandatoryMonitorings, notFilledMandatoryForms, notFilledMandatoryMonitorings, notFilledMandatoryTasks);
         }
 
         public List<ExecutionTask> GetTasks(TaskPresenter taskPresenter = TaskPresenter.Customer)
@@ -111,7 +103,7 @@ namespace Ixritec.ApplicationLayer.Activities
             // Without a priority the task keeps the default set by AddAutomaticTask.
             if (taskPriority.HasValue)
             {
-                newTask.Priority = taskPriority.Value;
+                newTask.Priority = (BusinessLayer.Tasks.TaskPriority)taskPriority.Value;
             }
 
             // The task is saved through this visit's business object.

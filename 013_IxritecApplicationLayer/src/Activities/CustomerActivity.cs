@@ -277,7 +277,7 @@ namespace Ixritec.ApplicationLayer.Activities
                         // A digital merchandising step is offered only when the customer has at
                         // least one digital merchandising monitoring available for this activity.
                         // The sorting does not affect the count.
-                        if (activityStepBl.Type == ActivityStepType.DigitalMerchandisingSupply)
+                        if (activityStepBl.Type == BusinessLayer.Activities.ActivityStepType.TakeAuditPhotos)
                         {
                             MonitoringDefinitionCollection monitoringDefinitions = CustomerActivityWrapper.Customer.GetAvailableMonitorings(CustomerActivityBl);
                             MonitoringDefinitionCollectionFilterBuilder digitalMerchandisingFilter = new MonitoringDefinitionCollectionFilterBuilder();
@@ -285,7 +285,7 @@ namespace Ixritec.ApplicationLayer.Activities
                             monitoringDefinitions.LoadItems(digitalMerchandisingFilter, MonitoringDefinitionSorting.MonitoringDefinitionNameAscending);
                             activityStepIsEnabled = monitoringDefinitions.Count > 0;
                         }
-                        else if (activityStepBl.Type == ActivityStepType.ExternalApplication)
+                        else if (activityStepBl.Type == BusinessLayer.Activities.ActivityStepType.ExternalApplication)
                         {
                             // An external application step starts disabled. Only Windows, iPad and
                             // iPhone can enable it through the step's platform flags, so on any
@@ -305,15 +305,15 @@ namespace Ixritec.ApplicationLayer.Activities
                             ActivityStepWithChildren activityStepAl;
                             // The step type picks the application-layer class. Types not listed
                             // here fall back to the plain command step.
-                            if (activityStepBl.Type == ActivityStepType.RetailPosAudit)
+                            if (activityStepBl.Type == BusinessLayer.Activities.ActivityStepType.TradeAssetAudit)
                             {
                                 activityStepAl = new ActivityStepRelatedToPosAudit(activityStepBl, this);
                             }
-                            else if (activityStepBl.Type == ActivityStepType.ExternalLink)
+                            else if (activityStepBl.Type == BusinessLayer.Activities.ActivityStepType.ExternalLink)
                             {
                                 activityStepAl = new ActivityStepWithExternalLink(activityStepBl, this);
                             }
-                            else if (activityStepBl.Type == ActivityStepType.ExternalApplication)
+                            else if (activityStepBl.Type == BusinessLayer.Activities.ActivityStepType.ExternalApplication)
                             {
                                 activityStepAl = new ActivityStepWithExternalApplication(activityStepBl, this);
                             }
@@ -329,9 +329,9 @@ namespace Ixritec.ApplicationLayer.Activities
 
                             foreach (ActivityStepAssignment assignment in assignmentCollection)
                             {
-                                // Commitment assignments never become child steps here. The rest
+                                // Planogram assignments never become child steps here. The rest
                                 // are split by whether they are deployed.
-                                if (assignment.Type != ActivityStepAssignmentType.Commitment)
+                                if (assignment.Type != ActivityStepAssignmentType.Planogram)
                                 {
                                     if (IsDeployed(assignment))
                                     {
@@ -405,7 +405,7 @@ namespace Ixritec.ApplicationLayer.Activities
                     // do 1 and 23.
                     ids += task.TaskInternalId.ToString();
                     EditableTaskLog editableTaskLog = task.GetEditableTaskLog();
-                    suggestedActivityStepRelatedToTasks.Add(new SuggestedActivityStepRelatedToTask(this, new UnlinkedTask(task, editableTaskLog, this)));
+                    suggestedActivityStepRelatedToTasks.Add(new SuggestedActivityStepRelatedToTask(this, new UnlinkedTask(task, editableTaskLog, this, null, null, null)));
                 }
                 SuggestedActivityStepGroup suggestedActivityStep = new SuggestedActivityStepGroup(activityStepFormatter, new List<SuggestedActivityStep>(suggestedActivityStepRelatedToTasks), this, ids);
                 activityStepListItems.Add(suggestedActivityStep);

@@ -89,7 +89,7 @@ namespace Ixritec.ApplicationLayer.Activities
             return taskCompletionSource.Task;
         }
 
-        public override Task MarkAsNotCompletedAsync()
+        public override System.Threading.Tasks.Task MarkAsNotCompletedAsync()
         {
             if (!CanMarkAsNotCompleted)
             {

@@ -1080,6 +1080,21 @@ namespace Ixritec.ApplicationLayer.BookingSheets
             return suggestedBookingSheetOrderCollectionFilterBuilder;
         }
 
+        /// <summary>
+        /// Counterpart of the suggested builder for the confirmed list: official and confirmed
+        /// suggested orders, open or final.
+        /// </summary>
+        private Ixritec.BusinessLayer.BookingSheets.Order.BookingSheetOrderCollectionFilterBuilder
+           InitFinalBookingSheetOrderFilters()
+        {
+            var finalBookingSheetOrderCollectionFilterBuilder = new BusinessLayer.BookingSheets.Order.BookingSheetOrderCollectionFilterBuilder();
+            var types = new BusinessLayer.BookingSheets.Definition.BookingSheetType[]
+            {BusinessLayer.BookingSheets.Definition.BookingSheetType.Official, BusinessLayer.BookingSheets.Definition.BookingSheetType.FinalOfficial,
+             BusinessLayer.BookingSheets.Definition.BookingSheetType.ConfirmedSuggested, BusinessLayer.BookingSheets.Definition.BookingSheetType.FinalConfirmedSuggested};
+            finalBookingSheetOrderCollectionFilterBuilder.FilterBookingSheetOrdersWithTypes(types);
+            return finalBookingSheetOrderCollectionFilterBuilder;
+        }
+
         private async Task<bool> IsConfirmedSuggestedBookingSheetOrderInCollection(ConfirmedSuggestedBookingSheetOrder confirmedSuggestedBookingSheetOrder)
         {
             InitFinalBookingSheetOrderFiltersIfNeeded();

@@ -7,7 +7,6 @@ using Infra = Ixritec.BusinessLayer.Infrastructure;
 using BlCampaigns = Ixritec.BusinessLayer.Campaigns;
 using BLBudgets = Ixritec.BusinessLayer.Budgets;
 using Users = Ixritec.BusinessLayer.Users;
-using Orders = Ixritec.BusinessLayer.Orders;
 using Products = Ixritec.BusinessLayer.Products;
 using BLCustomers = Ixritec.BusinessLayer.Customers;
 using Ixritec.ApplicationLayer.Core.Attributes;

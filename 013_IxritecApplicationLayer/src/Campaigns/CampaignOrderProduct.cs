@@ -19,7 +19,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
         /// business-layer campaign product, written in full because the unqualified name here means
         /// the base class.
         /// </summary>
-        internal CampaignOrderProduct(EditableOrderDraft editableOrderDraft, CampaignProductGroup campaignProductGroup, BusinessLayer.Campaigns.CampaignProduct campaignProduct) :
+        internal CampaignOrderProduct(EditableOrderDraft editableOrderDraft, BusinessLayer.Campaigns.CampaignProductGroup campaignProductGroup, BusinessLayer.Campaigns.CampaignProduct campaignProduct) :
             base(editableOrderDraft, campaignProductGroup, campaignProduct)
         {
         }

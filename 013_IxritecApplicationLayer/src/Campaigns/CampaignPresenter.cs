@@ -202,7 +202,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
                 // With no saved settings all three periods are used and the range is 14 days from
                 // today, or today only during a customer activity; with settings, DaysRange 7
                 // gives today plus 6 days.
-                _filterBuilder.FilterCampaignsWherePeriodIntersects(savedFilters == null ? new List<BusinessLayer.Campaigns.CampaignPeriod>() { BusinessLayer.Campaigns.CampaignPeriod.InStore, BusinessLayer.Campaigns.CampaignPeriod.Planning, BusinessLayer.Campaigns.CampaignPeriod.WholesalerBuying } : GetCampaignPeriodsFromFilters(savedFilters.Periods), CurrentDateTime.Instance.Get().Date, CurrentDateTime.Instance.Get().Date.AddDays(savedFilters != null ? savedFilters.DaysRange - 1 : (ApplicationSessionContext.Instance.CurrentCustomerActivity == null ? 13 : 0)));
+                _filterBuilder.FilterCampaignsWherePeriodIntersects(savedFilters == null ? new List<BusinessLayer.Campaigns.CampaignPeriod>() { BusinessLayer.Campaigns.CampaignPeriod.InStore, BusinessLayer.Campaigns.CampaignPeriod.Planning, BusinessLayer.Campaigns.CampaignPeriod.WholesalerBuying } : GetCampaignPeriodsFromFilters(savedFilters.Periods), CurrentDateTime.Instance.Get().Date, CurrentDateTime.Instance.Get().Date.AddDays(savedFilters != null ? (int)savedFilters.DaysRange - 1 : (ApplicationSessionContext.Instance.CurrentCustomerActivity == null ? 13 : 0)));
             }
         }
 

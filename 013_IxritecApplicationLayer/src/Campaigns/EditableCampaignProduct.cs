@@ -29,7 +29,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
 
         private readonly EditableOrderDraft _editableOrderDraft;
         private readonly List<EditableOrderItem> _editableOrderItems;
-        private readonly CampaignProduct _campaignProduct;
+        private readonly BusinessLayer.Campaigns.CampaignProduct _campaignProduct;
         private readonly Func<Task> _totalQuantityChanged;
         private readonly Func<List<Budget>, Task> _priceChanged;
 
@@ -45,8 +45,8 @@ namespace Ixritec.ApplicationLayer.Campaigns
             List<EditableOrderItem> editableOrderItems,
             EditableOrderItem editableOrderItem,
             EditableOrderDraft editableOrderDraft,
-            CampaignProductGroup campaignProductGroup,
-            CampaignProduct campaignProduct,
+            BusinessLayer.Campaigns.CampaignProductGroup campaignProductGroup,
+            BusinessLayer.Campaigns.CampaignProduct campaignProduct,
             List<CampaignBudget> actualCampaignBudgets,
             Func<Task> totalQuantityChanged,
             Func<List<Budget>, Task> priceChanged)

@@ -34,7 +34,7 @@ namespace Ixritec.ApplicationLayer.Documents
 						orderSearchField = BusinessOrderSearchField.OrderedProductId;
 						break;
 					case Orders.OrderSearchFieldName.OrderedProductName:
-						orderSearchField = BusinessOrderSearchField.OrderedProductName;
+						orderSearchField = BusinessOrderSearchField.OrderProductName;
 						break;
 					// Any name without a case throws InvalidDataException, so every new enum
 					// member needs a case added here.

@@ -166,15 +166,15 @@ namespace Ixritec.ApplicationLayer.PosMaterials
         /// Same ordering as the audit item sorts, applied to the materials themselves. Name comes
         /// from the material directly.
         /// </summary>
-        internal static async Task<List<Products.PosMaterial>> SortPosMaterialsAsync(List<Products.PosMaterial> items)
+        internal static async Task<List<PosMaterial>> SortPosMaterialsAsync(List<PosMaterial> items)
         {
-            var enhancedItems = new List<Tuple<Products.PosMaterial, string>>();
+            var enhancedItems = new List<Tuple<PosMaterial, string>>();
 
             foreach (var item in items)
             {
                 var typeValue = await item.GetPosMaterialTypeValueAsync();
 
-                enhancedItems.Add(new Tuple<Products.PosMaterial, string>(item, typeValue?.Value));
+                enhancedItems.Add(new Tuple<PosMaterial, string>(item, typeValue?.Value));
             }
 
             return enhancedItems.OrderBy(x => x.Item1.PosMaterialSerialNumberType)

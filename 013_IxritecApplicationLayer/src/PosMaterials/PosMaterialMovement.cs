@@ -217,7 +217,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                label = EditablePosMaterialDeliveryMovement.Codelist1Label;
+                label = BusinessLayer.PosMaterials.EditablePosMaterialDeliveryMovement.Codelist1Label;
             });
 
             return label;
@@ -229,7 +229,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                label = EditablePosMaterialDeliveryMovement.Codelist2Label;
+                label = BusinessLayer.PosMaterials.EditablePosMaterialDeliveryMovement.Codelist2Label;
             });
 
             return label;
@@ -241,7 +241,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                label = EditablePosMaterialDeliveryMovement.Codelist3Label;
+                label = BusinessLayer.PosMaterials.EditablePosMaterialDeliveryMovement.Codelist3Label;
             });
 
             return label;
@@ -253,7 +253,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                label = EditablePosMaterialDeliveryMovement.Codelist4Label;
+                label = BusinessLayer.PosMaterials.EditablePosMaterialDeliveryMovement.Codelist4Label;
             });
 
             return label;
@@ -265,7 +265,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                label = EditablePosMaterialDeliveryMovement.Codelist5Label;
+                label = BusinessLayer.PosMaterials.EditablePosMaterialDeliveryMovement.Codelist5Label;
             });
 
             return label;
@@ -277,7 +277,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                label = EditablePosMaterialDeliveryMovement.Codelist6Label;
+                label = BusinessLayer.PosMaterials.EditablePosMaterialDeliveryMovement.Codelist6Label;
             });
 
             return label;
@@ -293,7 +293,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                label = EditablePosMaterialDeliveryMovement.TextFieldLabel;
+                label = BusinessLayer.PosMaterials.EditablePosMaterialDeliveryMovement.TextFieldLabel;
             });
 
             return label;
@@ -305,7 +305,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                label = EditablePosMaterialDeliveryMovement.IntegerFieldLabel;
+                label = BusinessLayer.PosMaterials.EditablePosMaterialDeliveryMovement.IntegerFieldLabel;
             });
 
             return label;
@@ -317,7 +317,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                label = EditablePosMaterialDeliveryMovement.DecimalFieldLabel;
+                label = BusinessLayer.PosMaterials.EditablePosMaterialDeliveryMovement.DecimalFieldLabel;
             });
 
             return label;

@@ -8,7 +8,6 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
     using System.Threading.Tasks;
     using Core.Attributes;
     using Core.Presenters;
-    using CashFlow;
     using Customers;
     using Infrastructure;
     using Infrastructure.Printing;

@@ -21,7 +21,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
             get
             {
                 // Only results of type Error make the payment invalid; an empty list passes.
-                return FailedValidations.All(x => x.Type != ResultType.Error);
+                return FailedValidations.All(x => x.Type != Infrastructure.ValidationResultType.Error);
             }
         }
 

@@ -15,6 +15,12 @@ using Ixritec.ApplicationLayer.Users;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Customers;
 using User = Ixritec.BusinessLayer.Users.User;
+using Activity = Ixritec.BusinessLayer.Activities.Activity;
+using ActivityStatus = Ixritec.BusinessLayer.Activities.ActivityStatus;
+using Customer = Ixritec.ApplicationLayer.Customers.Customer;
+using CustomerActivity = Ixritec.BusinessLayer.Activities.CustomerActivity;
+using NonCustomerActivity = Ixritec.BusinessLayer.Activities.NonCustomerActivity;
+using RelatedEntity = Ixritec.BusinessLayer.Activities.RelatedEntity;
 
 namespace Ixritec.ApplicationLayer.RouteTemplates
 {
@@ -194,7 +200,7 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
 
                         // A non-customer activity counts only when it has no attending users.
                         foreach (var activity in
-                            activitiesCollection.Where(x => x.RelatedEntity == RelatedEntity.Nobody)
+                            activitiesCollection.Where(x => x.RelatedEntity == RelatedEntity.None)
                                 .Cast<NonCustomerActivity>())
                         {
                             if (GetIsSingleUserEvent(activity))
@@ -219,7 +225,7 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
                     else
                     {
                         foreach (var activity in
-                            activitiesCollection.Where(x => x.RelatedEntity == RelatedEntity.Nobody)
+                            activitiesCollection.Where(x => x.RelatedEntity == RelatedEntity.None)
                                 .Cast<NonCustomerActivity>())
                         {
                             if (GetIsSingleUserEvent(activity))
@@ -461,7 +467,7 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
                     // collection being enumerated.
                     foreach (var activity in activitiesCollection.ToList())
                     {
-                        if (activity.RelatedEntity == RelatedEntity.Nobody)
+                        if (activity.RelatedEntity == RelatedEntity.None)
                         {
                             if (GetIsSingleUserEvent((NonCustomerActivity)activity))
                             {
@@ -485,7 +491,7 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
                 else
                 {
                     foreach (var activity in
-                        activitiesCollection.Where(x => x.RelatedEntity == RelatedEntity.Nobody).ToList())
+                        activitiesCollection.Where(x => x.RelatedEntity == RelatedEntity.None).ToList())
                     {
                         if (GetIsSingleUserEvent((NonCustomerActivity)activity))
                         {

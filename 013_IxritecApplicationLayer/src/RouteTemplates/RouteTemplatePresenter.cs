@@ -11,6 +11,7 @@ using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Users;
 using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.RouteTemplates;
+using CodelistItem = Ixritec.ApplicationLayer.Codelists.CodelistItem;
 
 namespace Ixritec.ApplicationLayer.RouteTemplates
 {

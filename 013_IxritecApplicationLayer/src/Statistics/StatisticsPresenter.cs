@@ -296,8 +296,8 @@ namespace Ixritec.ApplicationLayer.Statistics
             {
                 historicalReceivablePayments = _statisticsRepository.LoadHistoricalReceivablePaymentCollection(
                     _user,
-                    searchConditionCollection: null,
-                    searchRestriction: _statisticsDataRestriction,
+                    fulltextSearch: null,
+                    statisticsRestriction: _statisticsDataRestriction,
                     statisticsFilterSettings: _statisticsFilterSettings);
             });
 
@@ -312,8 +312,8 @@ namespace Ixritec.ApplicationLayer.Statistics
             {
                 activityCostCenters = _statisticsRepository.LoadActivityCostCenterCollection(
                      _user,
-                    searchConditionCollection: null,
-                    searchRestriction: _statisticsDataRestriction,
+                    fulltextSearch: null,
+                    statisticsRestriction: _statisticsDataRestriction,
                     statisticsFilterSettings: _statisticsFilterSettings);
             });
 
@@ -330,8 +330,8 @@ namespace Ixritec.ApplicationLayer.Statistics
             {
                 taskStatuses = _statisticsRepository.LoadCustomerRelatedTaskCollection(
                     _user,
-                    searchConditionCollection: null,
-                    searchRestriction: _statisticsDataRestriction,
+                    fulltextSearch: null,
+                    statisticsRestriction: _statisticsDataRestriction,
                     statisticsFilterSettings: _statisticsFilterSettings);
             });
 
@@ -346,8 +346,8 @@ namespace Ixritec.ApplicationLayer.Statistics
             {
                 recommendationLogs = _statisticsRepository.LoadRecommendationLogCollection(
                     _user,
-                    searchConditionCollection: null,
-                    searchRestriction: _statisticsDataRestriction,
+                    fulltextSearch: null,
+                    statisticsRestriction: _statisticsDataRestriction,
                     statisticsFilterSettings: _statisticsFilterSettings);
             });
 
@@ -687,7 +687,7 @@ namespace Ixritec.ApplicationLayer.Statistics
 
             foreach (var historicalMonitoringanswer in historicalMonitoringAnswers)
             {
-                var monitoringDefinition = new Monitorings.MonitoringDefinition(historicalMonitoringanswer.MonitoringDefinition);
+                var monitoringDefinition = new Monitorings.MonitoringDefinition(historicalMonitoringanswer.MonitoringDefinition, historicalMonitoringanswer.Customer);
                 historicalMonitoringAnswerPresenters.Add(new Monitorings.HistoricalMonitoringAnswer(historicalMonitoringanswer, monitoringDefinition));
             }
             return historicalMonitoringAnswerPresenters;

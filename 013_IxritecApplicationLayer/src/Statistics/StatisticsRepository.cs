@@ -514,6 +514,14 @@ namespace Ixritec.ApplicationLayer.Statistics
             filter.FilterFinalOrdersWithStatusesOrWithCreateStatusWithApprovalStatuses(orderStatuses, orderApprovalStatuses);
         }
 
+        /// <summary>
+        /// No status selected means every order status, so the filter lists them all.
+        /// </summary>
+        private void PrepareOrderFilterWithAllStatuses(BusinessLayer.Documents.Orders.FinalOrderCollectionFilterBuilder filter)
+        {
+            filter.FilterFinalOrdersWithStatuses(Enum.GetValues(typeof(BusinessLayer.Documents.Orders.OrderStatus)).Cast<BusinessLayer.Documents.Orders.OrderStatus>());
+        }
+
         private BusinessLayer.Documents.Compensations.FinalCompensationCollectionFilterBuilder CreateFilterCompensationFilterExceptStatus(StatisticsDataRestriction statisticsRestriction, StatisticsFilterSettings statisticsFilterSettings)
         {
             var filter = new BusinessLayer.Documents.Compensations.FinalCompensationCollectionFilterBuilder();
@@ -709,6 +717,61 @@ namespace Ixritec.ApplicationLayer.Statistics
             // The restriction to customer activities is what makes the CustomerActivity cast in
             // LoadActivityCostCenters hold.
             filter.FilterCustomerActivites();
+
+            return filter;
+        }
+
+        /// <summary>
+        /// Same restriction rules as for orders and compensations; the definition types and order
+        /// statuses apply only when some are selected.
+        /// </summary>
+        private BusinessLayer.BookingSheets.Order.BookingSheetOrderCollectionFilterBuilder CreateFilterBookingSheetOrderFilter(
+            User user,
+            StatisticsDataRestriction statisticsRestriction,
+            string fulltextSearch,
+            StatisticsFilterSettings statisticsFilterSettings)
+        {
+            var filter = new BusinessLayer.BookingSheets.Order.BookingSheetOrderCollectionFilterBuilder();
+
+            if (statisticsRestriction.Type == StatisticsDataRestrictionType.CurrentActivity)
+            {
+                var restriction = (CurrentActivityStatisticsDataRestriction)statisticsRestriction;
+                filter.FilterBookingSheetOrderCreatedOnActivity(restriction.Activity.CustomerActivityBl);
+            }
+            else
+            {
+                var restriction = (DateRangeStatisticsDataRestriction)statisticsRestriction;
+
+                if (restriction.From.HasValue || restriction.Till.HasValue)
+                {
+                    filter.FilterBookingSheetOrderCreatedDateIsBetween(restriction.From, restriction.Till);
+                }
+            }
+
+            if (!string.IsNullOrEmpty(fulltextSearch))
+            {
+                filter.FilterBookingSheetOrdersUsingFulltext(fulltextSearch);
+            }
+
+            if (statisticsFilterSettings.SalesTeams != null && statisticsFilterSettings.SalesTeams.Count > 0)
+            {
+                filter.FilterBookingSheetOrdersBySalesTeam(statisticsFilterSettings.SalesTeams.ToArray());
+            }
+
+            if (statisticsFilterSettings.Customer != null)
+            {
+                filter.FilterBookingSheetOrderCreatedForCustomers(statisticsFilterSettings.Customer);
+            }
+
+            if (statisticsFilterSettings.BookingSheetDefinitionTypes != null && statisticsFilterSettings.BookingSheetDefinitionTypes.Count > 0)
+            {
+                filter.FilterBookingSheetOrdersWithDefinitionTypes(PrepareBookingSheetDefinitionTypes(statisticsFilterSettings.BookingSheetDefinitionTypes).ToArray());
+            }
+
+            if (statisticsFilterSettings.BookingSheetOrderStatuses != null && statisticsFilterSettings.BookingSheetOrderStatuses.Count > 0)
+            {
+                filter.FilterOrdersWithStatuses(statisticsFilterSettings.BookingSheetOrderStatuses.Select(x => (BusinessLayer.BookingSheets.Order.BookingSheetOrderStatus)x).ToArray());
+            }
 
             return filter;
         }
@@ -1006,6 +1069,11 @@ namespace Ixritec.ApplicationLayer.Statistics
             }
         }
         
+        private void PrepareCompensationFilterWithAllStatuses(BusinessLayer.Documents.Compensations.FinalCompensationCollectionFilterBuilder filter)
+        {
+            filter.FilterFinalCompensationsWithStatuses(Enum.GetValues(typeof(BusinessLayer.Documents.Compensations.CompensationStatus)).Cast<BusinessLayer.Documents.Compensations.CompensationStatus>());
+        }
+
         private void PrepareCompensationFilterWithDeliveredAndAcceptedStatuses(BusinessLayer.Documents.Compensations.FinalCompensationCollectionFilterBuilder filter,
             StatisticsFilterSettings statisticsFilterSettings)
         {

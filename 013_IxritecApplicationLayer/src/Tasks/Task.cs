@@ -35,6 +35,8 @@ namespace Ixritec.ApplicationLayer.Tasks
 
         internal BusinessLayer.Tasks.Task TaskBl { get; private set; }
 
+        public TaskPriority Priority => (TaskPriority)TaskBl.Priority;
+
         /// <summary>
         /// True for a task created here and not yet saved.
         /// </summary>

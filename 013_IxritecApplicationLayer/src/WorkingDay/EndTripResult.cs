@@ -57,7 +57,7 @@ namespace Ixritec.ApplicationLayer.WorkingDay
 				&& IsEmpty(InProgressActivities);
 		}
 
-		private static bool IsEmpty<T>(CollectionPresenter<T> collection)
+		private static bool IsEmpty<T>(CollectionPresenter<T> collection) where T : class
 		{
 			return collection == null || collection.Count == 0;
 		}

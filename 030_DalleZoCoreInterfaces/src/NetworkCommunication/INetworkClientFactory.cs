@@ -5,6 +5,6 @@ namespace DalleZo.Core.Interfaces.NetworkCommunication
         /// <summary>
         /// Each client is built from a client certificate and a server credential.
         /// </summary>
-        INetworkClient Create(ClientCertificate certificate, ServerCredential serverCredential);
+        INetworkClient Create(ClientCertificate certificate = null, ServerCredential serverCredential = null);
     }
 }

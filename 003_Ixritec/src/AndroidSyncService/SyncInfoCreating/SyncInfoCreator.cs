@@ -12,8 +12,6 @@ using System.Threading.Tasks;
 using Ixritec.Sync.Client.MonoAndroid;
 using System.Collections.Generic;
 using System.Reflection;
-using DalleZo.Core.Interfaces.Environment;
-using DalleZo.Core.Interfaces.SyncStructure;
 
 namespace AndroidSyncService.SyncInfoCreating
 {
@@ -44,11 +42,11 @@ namespace AndroidSyncService.SyncInfoCreating
 
         private readonly IEnumerable<string> mandatorySharedPreferencesKeys = new[]
         {
-            SharedPreferencesKeys.ConnectionStringKey,
-            SharedPreferencesKeys.ServerUriKey,
-            SharedPreferencesKeys.BaseUriKey,
-            SharedPreferencesKeys.UserIdKey,
-            SharedPreferencesKeys.BlobsFolderPathKey
+            SharedPreferencesKeys.ConnectionString,
+            SharedPreferencesKeys.ServerUri,
+            SharedPreferencesKeys.BaseUri,
+            SharedPreferencesKeys.UserId,
+            SharedPreferencesKeys.BlobsFolderPath
         };
 
         public SyncInfoCreator(Context context, bool onlyDownloadBlobs, bool isBackgroundSynchronization)
@@ -149,15 +147,15 @@ namespace AndroidSyncService.SyncInfoCreating
         private AndroidSyncInfo GetSyncInfoWithMandatoryValues(ISharedPreferences sharedPreferences, SyncMode syncMode)
         {
             var syncInfo = new AndroidSyncInfo(
-                sharedPreferences.GetString(SharedPreferencesKeys.ConnectionStringKey, null),
+                sharedPreferences.GetString(SharedPreferencesKeys.ConnectionString, null),
                 string.Empty,
-                sharedPreferences.GetString(SharedPreferencesKeys.ServerUriKey, null),
-                sharedPreferences.GetString(SharedPreferencesKeys.BaseUriKey, null),
-                sharedPreferences.GetString(SharedPreferencesKeys.BlobsFolderPathKey, null),
-                GetBasicHttpCredentials(sharedPreferences.GetString(SharedPreferencesKeys.ServerAuthLoginKey, null), sharedPreferences.GetString(SharedPreferencesKeys.ServerAuthPassKey, null)),
-                GetCertificate(sharedPreferences.GetString(SharedPreferencesKeys.CertificateAliasKey, null)),
+                sharedPreferences.GetString(SharedPreferencesKeys.ServerUri, null),
+                sharedPreferences.GetString(SharedPreferencesKeys.BaseUri, null),
+                sharedPreferences.GetString(SharedPreferencesKeys.BlobsFolderPath, null),
+                GetBasicHttpCredentials(sharedPreferences.GetString(SharedPreferencesKeys.ServerAuthLogin, null), sharedPreferences.GetString(SharedPreferencesKeys.ServerAuthPass, null)),
+                GetCertificate(sharedPreferences.GetString(SharedPreferencesKeys.CertificateAlias, null)),
                 syncMode,
-                sharedPreferences.GetString(SharedPreferencesKeys.UserIdKey, null));
+                sharedPreferences.GetString(SharedPreferencesKeys.UserId, null));
 
             return syncInfo;
         }

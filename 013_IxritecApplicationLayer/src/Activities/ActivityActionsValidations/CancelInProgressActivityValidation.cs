@@ -1,5 +1,6 @@
 namespace Ixritec.ApplicationLayer.Activities.ActivityActionsValidations
 {
+    using ActivityStatus = Ixritec.BusinessLayer.Activities.ActivityStatus;
     using System.Collections.Generic;
 
     using Ixritec.BusinessLayer.Activities;

@@ -7,7 +7,6 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityActionsValidations
     using Ixritec.ApplicationLayer.Core.Presenters;
     using Ixritec.ApplicationLayer.Forms;
     using Ixritec.ApplicationLayer.Infrastructure;
-    using Ixritec.ApplicationLayer.Misc;
     using Ixritec.ApplicationLayer.Monitorings;
     using Ixritec.ApplicationLayer.Tasks;
 

@@ -513,6 +513,11 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
             }
         }
 
+        /// <summary>
+        /// Not part of the service XML; kept on this object only.
+        /// </summary>
+        public string CancelReasonProof { get; set; }
+
         public CodelistItem OutOfPositionEndReason
         {
             get

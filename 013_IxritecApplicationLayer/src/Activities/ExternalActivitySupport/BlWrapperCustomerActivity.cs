@@ -62,6 +62,7 @@ namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
         public CodelistItem NoOrderReason { get => this._customerActivity.NoOrderReason; set => this._customerActivity.NoOrderReason = value; }
         public CodelistItem OutOfPositionStartReason { get => this._customerActivity.OutOfPositionStartReason; set => this._customerActivity.OutOfPositionStartReason = value; }
         public CodelistItem OutOfPositionEndReason { get => this._customerActivity.OutOfPositionEndReason; set => this._customerActivity.OutOfPositionEndReason = value; }
+        public string CancelReasonProof { get => this._customerActivity.CancelReasonProof; set => this._customerActivity.CancelReasonProof = value; }
 
         /// <summary>
         /// Returns the business-layer copy itself, not a new wrapper.

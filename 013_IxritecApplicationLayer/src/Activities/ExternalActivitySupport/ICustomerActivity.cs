@@ -28,6 +28,8 @@ namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
 
         CodelistItem OutOfPositionEndReason { get; set; }
 
+        string CancelReasonProof { get; set; }
+
         #endregion
 
         #region Public methods

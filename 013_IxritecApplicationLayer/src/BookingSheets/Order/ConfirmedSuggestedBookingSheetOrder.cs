@@ -442,7 +442,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             {
                 try
                 {
-                    printFile = _confirmedSuggestedBookingSheetOrder.Print(printTemplate.BlBookingSheetPrintTemplate, (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
+                    printFile = _confirmedSuggestedBookingSheetOrder.Print(printTemplate.BlBookingSheetSuggestedPrintTemplate, (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception ex)
                 {

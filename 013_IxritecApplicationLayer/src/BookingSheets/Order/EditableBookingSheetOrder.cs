@@ -99,12 +99,12 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
                     });
 
                 // Confirmed quantities are prefilled only when the user setting is on and the
-                // order type is Order or DistributionSales.
+                // order is a final suggested one, the only kind with both quantities.
                 if (await ApplicationSessionContext.Instance.CurrentUser.Configuration
                     .GetIsPrefillBookingSheetsConfirmedQtyEnabledAsync())
                 {
                     if (_bookingSheetOrder.Type == BusinessLayer.BookingSheets.Definition.BookingSheetType.FinalSuggested
-                        || _bookingSheetOrder.Type == BusinessLayer.BookingSheets.Definition.BookingSheetType.Suggested)
+                        || _bookingSheetOrder.Type == BusinessLayer.BookingSheets.Definition.BookingSheetType.FinalSuggested)
                     {
                         await this.PrefillBookingSheetsConfirmedQtyAsync();
                     }

@@ -21,7 +21,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
 
     using BlActivities = Ixritec.BusinessLayer.Activities;
     using BlBookingSheetsOrder = Ixritec.BusinessLayer.BookingSheets.Order;
-    using BlCodelist = Ixritec.BusinessLayer.Codelist;
+    using BlCodelist = Ixritec.BusinessLayer.Codelists;
     using BlCustomers = Ixritec.BusinessLayer.Customers;
     using BlPrinting = Ixritec.BusinessLayer.Infrastructure.Printing;
     using BlPrintTemplates = Ixritec.BusinessLayer.PrintTemplates;
@@ -444,7 +444,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             {
                 try
                 {
-                    printFile = _finalSuggestedBookingSheetOrder.Print(printTemplate.BlBookingSheetPrintTemplate, (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
+                    printFile = _finalSuggestedBookingSheetOrder.Print(printTemplate.BlBookingSheetSuggestedPrintTemplate, (Ixritec.BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception ex)
                 {

@@ -17,7 +17,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
                 {
                     {
                         BusinessLayer.Documents.Compensations.CompensatedItemValidationFailure
-                            .TakenProductIsInDifferentThanMinimumUnit,
+                            .TakenProductIsInDifferentThanMinimalUom,
                         CompensatedItemValidationFailure.TakenProductIsInDifferentThanMinimumUnit
                     },
                     {

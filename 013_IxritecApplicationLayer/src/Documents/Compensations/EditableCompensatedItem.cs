@@ -356,7 +356,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
                 {
                     // Minimal unit-of-measure failures are wrapped in their own type, so the
                     // screen keeps the extra data this cast carries.
-                    if (result1.Identification == CompensatedItemValidationFailure.WrongMinimalUom)
+                    if (result1.Identification == BusinessLayer.Documents.Compensations.CompensatedItemValidationFailure.TakenProductIsInDifferentThanMinimalUom)
                     {
                         result.Add(new CompensatedItemMinimalUomValidationResult(
                         (BusinessLayer.Documents.Compensations.CompensatedItemMinimalUomValidationResult)result1));

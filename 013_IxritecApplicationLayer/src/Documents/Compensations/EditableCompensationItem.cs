@@ -390,7 +390,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
                     // the extra unit information from that type, and the cast relies on the
                     // business layer always using that class for this identification.
                     if (compensationItemValidationResult.Identification ==
-                        CompensationItemValidationFailure.DefaultUnitNotValid)
+                        BusinessLayer.Documents.Compensations.CompensationItemValidationFailure.GivenProductIsInDifferentThanDefaultUnit)
                     {
                         failedValidations.Add(new CompensationItemDefaultUomValidationResult(
                             (BusinessLayer.Documents.Compensations.CompensationItemDefaultUomValidationResult) compensationItemValidationResult));
@@ -999,9 +999,9 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
             
             if (compensationItemValidation != null)
             {
-                if (compensationItemValidation.FailedValidations.Any(x => x.Type == BusinessLayer.Infrastructure.ValidationResultType.Failure) ||
+                if (compensationItemValidation.FailedValidations.Any(x => x.Type == BusinessLayer.Infrastructure.ValidationResultType.Error) ||
                     (_budgetOverspentValidationResultType != null 
-                     && _budgetOverspentValidationResultType.Type == ApplicationLayer.Infrastructure.ValidationResultType.Failure 
+                     && _budgetOverspentValidationResultType.Type == ApplicationLayer.Infrastructure.ValidationResultType.Error 
                      && Quantity > 0))
                 {
                     validationStatus = ValidationStatus.OneOrMoreErrorValidationsFailed;

@@ -182,7 +182,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
             {
                 if (_finalCompensation.Status == BusinessLayer.Documents.Compensations.CompensationStatus.Accepted)
                     return CompensationStatus.Accepted;
-                if (_finalCompensation.Status == BusinessLayer.Documents.Compensations.CompensationStatus.Canceled)
+                if (_finalCompensation.Status == BusinessLayer.Documents.Compensations.CompensationStatus.Cancelled)
                     return CompensationStatus.Cancelled;
                 if (_finalCompensation.Status == BusinessLayer.Documents.Compensations.CompensationStatus.Created)
                     return ConvertCreatedFinalCompensationToCompensationStatus();

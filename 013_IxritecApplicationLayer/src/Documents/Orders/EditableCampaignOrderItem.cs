@@ -42,13 +42,13 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             {
                 // Only campaign product and campaign condition lines get an id; other types return
                 // null.
-                if (BlEditableOrderItem.Type.Type == BusinessLayer.Documents.Orders.OrderItemTypeType.OrderCampaignItemType)
+                if (BlEditableOrderItem.Type.Type == BusinessLayer.Documents.Orders.OrderItemTypeType.CampaignProduct)
                 {
                     var type = (BlEditableCampaignOrderItem)BlEditableOrderItem.Type;
                     // A missing group passes null as the group id.
                     result = CampaignProduct.GetInternalId(type.CampaignProductGroup?.CampaignProductGroupInternalId, BlEditableOrderItem.Product.ProductInternalId);
                 }
-                else if (BlEditableOrderItem.Type.Type == BusinessLayer.Documents.Orders.OrderItemTypeType.OrderCampaignConditionItemType)
+                else if (BlEditableOrderItem.Type.Type == BusinessLayer.Documents.Orders.OrderItemTypeType.CampaignConditionProduct)
                 {
                     var type = (BusinessLayer.Documents.Orders.OrderCampaignConditionItemType)BlEditableOrderItem.Type;
                     result = CampaignProduct.GetInternalId(type.CampaignConditionGroup?.CampaignConditionGroupInternalId, BlEditableOrderItem.Product.ProductInternalId);

@@ -135,7 +135,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
                 // For orders created from a final order, the earlier change reason is restored
                 // only if the quantity-change status had changed and is unchanged by this save.
-                if (_editableOrderDraft.BlOrderDraft.IsCreatedFromFinal && orderRowQtyReasonStan != OrderRowQtyChangeStatus.NoChange && _editableOrderItem.GetOrderRowQtyChangeStatus() == orderRowQtyReasonStan)
+                if (_editableOrderDraft.BlOrderDraft.IsCreatedFromFinal && orderRowQtyReasonStan != BusinessLayer.Documents.Orders.OrderRowQtyChangeStatus.NotChange && _editableOrderItem.GetOrderRowQtyChangeStatus() == orderRowQtyReasonStan)
                 {
                     _editableOrderItem.ChangeReason = changeReasonba;
                 }
@@ -167,7 +167,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         internal static async Task<List<DayOfWeek>> GetCustomerDeliveryDaysAsync(EditableOrderDraft editableOrderDraft)
         {
             List<DayOfWeek> deliveryDays = null;
-            if (editableOrderDraft.BlOrderDraft.DeliveryScheduleTypeOfPermit().Equals(DeliveryScheduleType.CustomerDeliveryDays))
+            if (editableOrderDraft.BlOrderDraft.DeliveryScheduleTypeOfPermit().Equals(BusinessLayer.Documents.Orders.DeliveryScheduleType.BasedOnCustomersDeliveryDays))
             {
                 deliveryDays = new List<DayOfWeek>();
                 var customer = await editableOrderDraft.GetCustomerAsync();

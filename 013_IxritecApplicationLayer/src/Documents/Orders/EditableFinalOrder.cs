@@ -348,7 +348,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         public async Task<FieldsPresenter> GetAvailableFieldsAsync()
         {
-            return await GetConfiguration().GetAvailableOrderFieldsAsync(excludeMainProductFields: false);
+            return await GetConfiguration().GetAvailableOrderFieldsAsync(readOnly: false);
         }
 
         #region Save
@@ -742,8 +742,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                     return OrderStatus.Approved;
                 case BusinessLayer.Documents.Orders.Repository.OrderApprovalStatus.Rejected:
                     return OrderStatus.Rejected;
-                case BusinessLayer.Documents.Orders.Repository.OrderApprovalStatus.None:
-                case BusinessLayer.Documents.Orders.Repository.OrderApprovalStatus.Created:
+                case BusinessLayer.Documents.Orders.Repository.OrderApprovalStatus.NotDetermined:
+                case BusinessLayer.Documents.Orders.Repository.OrderApprovalStatus.NotApplicable:
                     return OrderStatus.Created;
                 default:
                     throw new ArgumentException("OrderApprovalStatus: " + _finalOrder.ApprovalStatus);

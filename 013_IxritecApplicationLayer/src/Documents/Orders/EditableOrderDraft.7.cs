@@ -721,14 +721,14 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             Ixritec.BusinessLayer.Documents.Orders.OrderCustomValidationNavigationActionType
                 blCustomValidationNavigationActionType)
         {
-            // Any business value not mapped below becomes None. Grouping and additional info
-            // navigate to the order header.
+            // Any business value not mapped below becomes None. The header overview and the header
+            // discounts navigate to the order header.
             var customValidationNavigationActionType = OrderCustomValidationNavigationActionType.None;
 
             switch (blCustomValidationNavigationActionType)
             {
-                case Ixritec.BusinessLayer.Documents.Orders.OrderCustomValidationNavigationActionType.OrderHeader:
-                case Ixritec.BusinessLayer.Documents.Orders.OrderCustomValidationNavigationActionType.OrderGroupingAndAdditionalInfo:
+                case Ixritec.BusinessLayer.Documents.Orders.OrderCustomValidationNavigationActionType.OrderHeaderOverview:
+                case Ixritec.BusinessLayer.Documents.Orders.OrderCustomValidationNavigationActionType.OrderHeaderDiscounts:
                     customValidationNavigationActionType = OrderCustomValidationNavigationActionType.OrderHeader;
                     break;
 

@@ -503,7 +503,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
             // A missing delivery date turns an otherwise clean result into warnings only. It never
             // changes a result that already has failures.
-            if (validationStatus == ValidationStatus.Ok)
+            if (validationStatus == ValidationStatus.IsValid)
             {
                 if (!this._orderDraft.DeliveryDate.HasValue)
                 {

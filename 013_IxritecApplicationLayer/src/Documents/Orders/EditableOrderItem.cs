@@ -24,6 +24,7 @@ using BlEditableOrderItem = Ixritec.BusinessLayer.Documents.Orders.EditableOrder
 using BlOrderItemValidationResult = Ixritec.BusinessLayer.Documents.Orders.OrderItemValidationResult;
 using BlOrderItemProductQuotaValidationResult = Ixritec.BusinessLayer.Documents.Orders.OrderItemProductQuotaValidationResult;
 using CodelistItem = Ixritec.ApplicationLayer.Codelists.CodelistItem;
+using AppliedDiscountFactory = Ixritec.ApplicationLayer.Documents.Orders.Data.AppliedDiscountFactory;
 
 // ReSharper disable PossibleMultipleEnumeration
 
@@ -358,7 +359,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                     RefreshValidationIfNeeded();
                 
                     var notProductQuotaValidations = 
-                        _orderItemValidationResult.FailedValidations.Where(v => v.Identification != OrderItemValidationFailure.ProductQuotaNotReached);
+                        _orderItemValidationResult.FailedValidations.Where(v => v.Identification != BusinessLayer.Documents.Orders.OrderItemValidationFailure.ProductQuotaWasExceeded);
                     failedValidations.AddRange(notProductQuotaValidations.Select(x => OrderItemValidationResult.Create(x)));
                     var productQuotaValidationResult = GetMostRestrictedProductQuotaValidation(_orderItemValidationResult.FailedValidations); 
 
@@ -519,7 +520,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         /// <summary>
         /// Gives reason choices only for a draft created from a final order, and picks them by the
-        /// current quantity change status. Edited and other statuses get an empty list. The status
+        /// current quantity change status. NotChange and other statuses get an empty list. The status
         /// is computed fresh here, not read from the cached ChangeStatus.
         /// </summary>
         public async Task<CollectionPresenter<CodelistItem>> GetChangeReasonPossibleValuesAsync()
@@ -579,11 +580,11 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 // by that call is checked against the earlier status.
                 var rowStatus = ChangeStatus;
 
-                success = reason == null || (reason.BlCodelistItem.Type == CodelistItemType.IncreaseReason &&
+                success = reason == null || (reason.BlCodelistItem.Type == CodelistItemId.OrderRowIncreaseReason &&
                                                 rowStatus == OrderRowQtyChangeStatus.Increase)
-                          || (reason.BlCodelistItem.Type == CodelistItemType.DecreaseReason &&
+                          || (reason.BlCodelistItem.Type == CodelistItemId.OrderRowDecreaseReason &&
                               rowStatus == OrderRowQtyChangeStatus.Decrease)
-                          || (reason.BlCodelistItem.Type == CodelistItemType.RejectedReason &&
+                          || (reason.BlCodelistItem.Type == CodelistItemId.OrderRowRejectionReason &&
                               rowStatus == OrderRowQtyChangeStatus.Rejected);
             }
 
@@ -1284,7 +1285,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             // the sort would then throw on it, so every such failure must be a
             // BlOrderItemProductQuotaValidationResult.
             var productQuotaValidations =
-                allValidations.Where(v => v.Identification == OrderItemValidationFailure.ProductQuotaNotReached)
+                allValidations.Where(v => v.Identification == BusinessLayer.Documents.Orders.OrderItemValidationFailure.ProductQuotaWasExceeded)
                     .Select(v => v as BlOrderItemProductQuotaValidationResult).ToList();
 
             // The comparer takes v2 before v1, which sorts in descending order so the most
@@ -1322,13 +1323,13 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         /// <summary>
         /// Refreshes the cached status from the business layer's own computation and raises
         /// ChangeStatusChanged only when the value really differs. Drafts not created from a final
-        /// order keep the Edited status.
+        /// order keep the NotChange status.
         /// </summary>
         internal async Task CheckIfChangeStatusChangedAsync()
         {
             if (_editableOrderDraft.BlOrderDraft.IsCreatedFromFinal)
             {
-                OrderRowQtyChangeStatus actualStatus = OrderRowQtyChangeStatus.Edited;
+                OrderRowQtyChangeStatus actualStatus = OrderRowQtyChangeStatus.NotChange;
                 await CustomTaskScheduler.Schedule(() => { actualStatus = (OrderRowQtyChangeStatus)BlEditableOrderItem.GetOrderRowQtyChangeStatus(); });
                 if (_changeStatus != actualStatus)
                 {
@@ -1340,18 +1341,18 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         /// <summary>
         /// Sets the starting change status against the confirmed quantity. Outside a draft created
-        /// from a final order it is always Edited. Without OrderedQuantity, any positive quantity
+        /// from a final order it is always NotChange. Without OrderedQuantity, any positive quantity
         /// counts as Increase. Examples: ordered 10 and current 0 gives Rejected, ordered 10 and
         /// current 4 gives Decrease, ordered 10 and current 12 gives Increase, ordered 10 and
-        /// current 10 gives Edited.
+        /// current 10 gives NotChange.
         /// </summary>
         protected void InitChangeStatus(BlEditableOrderItem editableOrderItem)
         {
-            _changeStatus = OrderRowQtyChangeStatus.Edited;
+            _changeStatus = OrderRowQtyChangeStatus.NotChange;
 
             if (_editableOrderDraft.BlOrderDraft.IsCreatedFromFinal)
             {
-                _changeStatus = editableOrderItem.Quantity > 0 ? OrderRowQtyChangeStatus.Increase : OrderRowQtyChangeStatus.Edited;
+                _changeStatus = editableOrderItem.Quantity > 0 ? OrderRowQtyChangeStatus.Increase : OrderRowQtyChangeStatus.NotChange;
 
                 if (editableOrderItem.OrderedQuantity != null)
                 {
@@ -1371,7 +1372,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                     }
                     else if (editableOrderItem.OrderedQuantity == editableOrderItem.Quantity)
                     {
-                        _changeStatus = OrderRowQtyChangeStatus.Edited;
+                        _changeStatus = OrderRowQtyChangeStatus.NotChange;
                     }
                 }
             }
@@ -1389,11 +1390,11 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             // OrderItemNextPackagingNotificationPercentageValidationResult or an
             // InvalidCastException is thrown.
             var oldOrderItemNextPackagingNotificationPercentageValidationResult =
-                (OrderItemNextPackagingNotificationPercentageValidationResult)_orderItemValidationResult?.FailedValidations?.FirstOrDefault(
-                    x => x.Identification == OrderItemValidationFailure.OrderItemNextPackagingNotificationPercentage);
+                (BusinessLayer.Documents.Orders.OrderItemNextPackagingNotificationPercentageValidationResult)_orderItemValidationResult?.FailedValidations?.FirstOrDefault(
+                    x => x.Identification == BusinessLayer.Documents.Orders.OrderItemValidationFailure.OrderMoreToNextPackaging);
             var newOrderItemNextPackagingNotificationPercentageValidationResult =
-                (OrderItemNextPackagingNotificationPercentageValidationResult)orderItemValidationResult.FailedValidations.FirstOrDefault(
-                    x => x.Identification == OrderItemValidationFailure.OrderItemNextPackagingNotificationPercentage);
+                (BusinessLayer.Documents.Orders.OrderItemNextPackagingNotificationPercentageValidationResult)orderItemValidationResult.FailedValidations.FirstOrDefault(
+                    x => x.Identification == BusinessLayer.Documents.Orders.OrderItemValidationFailure.OrderMoreToNextPackaging);
             if (oldOrderItemNextPackagingNotificationPercentageValidationResult != null &&
                 newOrderItemNextPackagingNotificationPercentageValidationResult != null)
             {

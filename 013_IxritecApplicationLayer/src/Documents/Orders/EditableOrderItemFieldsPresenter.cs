@@ -46,7 +46,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         public async override Task SaveAsync()
         {
             // Rejected items cannot be edited; saving one throws.
-            if (_editableOrderItem.ItemType.Type == BusinessLayer.Documents.Orders.OrderItemType.Rejected)
+            if (_editableOrderItem.ItemType.Type == OrderItemType.Rejected)
             {
                 throw new InvalidOperationException();
             }
@@ -79,7 +79,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         public async override Task RevertChangesAsync()
         {
             // Rejected items cannot be reverted either.
-            if (_editableOrderItem.ItemType.Type == BusinessLayer.Documents.Orders.OrderItemType.Rejected)
+            if (_editableOrderItem.ItemType.Type == OrderItemType.Rejected)
             {
                 throw new InvalidOperationException();
             }

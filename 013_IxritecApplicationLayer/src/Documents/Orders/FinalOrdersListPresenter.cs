@@ -159,7 +159,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             blCustomerCollection blCustomers = new blCustomerCollection();
             blCustomerCollectionFilterBuilder filter = new blCustomerCollectionFilterBuilder();
             blCustomerSortingBuilder sorting = new blCustomerSortingBuilder();
-            sorting.AddSortingByName(BusinessLayer.Infrastructure.SortingDirection.Acs);
+            sorting.AddSortingByName(BusinessLayer.Infrastructure.SortingDirection.Ascending);
             filter.FilterCustomersWhereCustomerIsWholesaler();
             // Wholesalers are limited to those of the customer's own sales teams, sorted by name
             // ascending.

@@ -19,6 +19,7 @@ using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.GeneralInfo;
 using Ixritec.BusinessLayer.Infrastructure;
+using CodelistItem = Ixritec.ApplicationLayer.Codelists.CodelistItem;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders
 {
@@ -244,7 +245,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             // Saving custom fields refreshes the base price only if the configuration says it
             // depends on custom fields. It also re-runs the quota check for delivery date when the
             // price depends on that.
-            if (customBasePriceDepends.Contains(CustomBasePriceDepends.CustomFields))
+            if (customBasePriceDepends.Contains(CustomBasePriceDepends.OrderProductGeneralInfo))
             {
                 RaiseBasePriceLabelAndValueChangedEvent();
             }

@@ -11,6 +11,10 @@ using Ixritec.ApplicationLayer.Products;
 using Ixritec.BusinessLayer.Discounts;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Products;
+using ManualPercentageDiscountDefinition = Ixritec.BusinessLayer.Discounts.ManualPercentageDiscountDefinition;
+using ManualPercentageDiscountDefinitionWithRestrictedValue = Ixritec.BusinessLayer.Discounts.ManualPercentageDiscountDefinitionWithRestrictedValue;
+using ManualSpecialPriceDiscountDefinition = Ixritec.BusinessLayer.Discounts.ManualSpecialPriceDiscountDefinition;
+using ManualSpecialPriceDiscountDefinitionWithRestrictedValue = Ixritec.BusinessLayer.Discounts.ManualSpecialPriceDiscountDefinitionWithRestrictedValue;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders
 {
@@ -203,7 +207,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         {
             if (quantity != Quantity)
             {
-                await SetOrderItemQuantityAsync(quantity, quantity != null ? QuantityFilledVia.Person : QuantityFilledVia.System);
+                await SetOrderItemQuantityAsync(quantity, quantity != null ? QuantityFilledVia.Manually : QuantityFilledVia.None);
             }
         }
 
@@ -379,7 +383,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             CodelistItem type = await GetItemTypeAsync();
             var discountDefinition = (await _editableOrderDraft.GetManualDiscountForProductAndRowTypeAsync(BlProduct, type.BlCodelistItem))
                 .OrderBy(x => x.Priority)
-                .FirstOrDefault(x => (!x.IsSurcharge && x.Type == DiscountType.SpecialPrice && ((x is ManualSpecialPriceDiscountDefinition specialPriceDefinition && (specialPriceDefinition.MinMaxRange.Minimum == null || specialPriceDefinition.MinMaxRange.Minimum <= 0)) || x is ManualSpecialPriceDiscountDefinitionWithRestrictedValue)));
+                .FirstOrDefault(x => (!x.IsSurcharge && x.Type == BusinessLayer.Documents.Orders.DiscountType.SpecialPrice && ((x is ManualSpecialPriceDiscountDefinition specialPriceDefinition && (specialPriceDefinition.MinMaxRange.Minimum == null || specialPriceDefinition.MinMaxRange.Minimum <= 0)) || x is ManualSpecialPriceDiscountDefinitionWithRestrictedValue)));
 
             if (discountDefinition != null)
             {
@@ -419,7 +423,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             CodelistItem type = await GetItemTypeAsync();
             var discountDefinition = (await _editableOrderDraft.GetManualDiscountForProductAndRowTypeAsync(BlProduct, type.BlCodelistItem))
                 .OrderBy(x => x.Priority)
-                .FirstOrDefault(x => (!x.IsSurcharge && x.Type == DiscountType.PercentageDiscount && ((x is ManualPercentageDiscountDefinition percentageDefinition && (percentageDefinition.MinMaxRange.Minimum == null || percentageDefinition.MinMaxRange.Minimum <= 0)) || x is ManualPercentageDiscountDefinitionWithRestrictedValue)));
+                .FirstOrDefault(x => (!x.IsSurcharge && x.Type == BusinessLayer.Documents.Orders.DiscountType.PercentageDiscount && ((x is ManualPercentageDiscountDefinition percentageDefinition && (percentageDefinition.MinMaxRange.Minimum == null || percentageDefinition.MinMaxRange.Minimum <= 0)) || x is ManualPercentageDiscountDefinitionWithRestrictedValue)));
 
             if (discountDefinition != null)
             {

@@ -22,6 +22,7 @@ using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Warehouses;
 
 using ProductAvailability = Ixritec.ApplicationLayer.Warehouses.ProductAvailability;
+using WarehouseType = Ixritec.BusinessLayer.Warehouses.WarehouseType;
 
 #endregion
 
@@ -44,7 +45,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         private string _uniqueIdentifier;
 
         // cached results, so that we don't have to read them out unnecessarily multiple times
-        protected (bool IsInitialized, EditableDeliverySchedule Result) EditableDeliverySchedule;
+        protected (bool IsInitialized, BusinessLayer.Documents.Orders.EditableDeliverySchedule Result) EditableDeliverySchedule;
         /// <summary>
         /// IsInitialized separates "not computed yet" from "computed and null", so a missing
         /// discount is cached too. These are mutable tuple fields, which is why their members can
@@ -671,8 +672,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                     await CustomTaskScheduler.Schedule(delegate
                     {
                         ((BusinessObjectCollection<DateTime, BusinessLayer.Documents.Orders.EditableDeliverySchedule>)EditableOrderItem.BlEditableOrderItem.DeliverySchedules).LoadItems();
-                        var blDeliverySchedule = EditableOrderItem.BlEditableOrderItem.DeliverySchedules.FirstOrDefault();
-                        EditableDeliverySchedule.Result = blDeliverySchedule != null ? new EditableDeliverySchedule(_editableOrderDraft, blDeliverySchedule) : null;
+                        EditableDeliverySchedule.Result = EditableOrderItem.BlEditableOrderItem.DeliverySchedules.FirstOrDefault();
                     });
                     EditableDeliverySchedule.IsInitialized = true;
                 }
@@ -797,7 +797,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 var warehouses = new WarehouseCollection();
                 var warehouseFilter = new WarehouseCollectionFilterBuilder();
                 warehouseFilter.FilterWarehousesWhereProductIsAvailable(BlProduct);
-                warehouseFilter.FilterWarehousesWithType(WarehouseType.Otherwise);
+                warehouseFilter.FilterWarehousesWithType(WarehouseType.DirectWarehouse);
                 warehouses.LoadItems(warehouseFilter);
                 // Only the first warehouse that holds the product and passes the type filter is
                 // used.
@@ -956,7 +956,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             // consider only percentage manual discount
             return (await EditableOrderItem.GetApplicableManualDiscountsInternalAsync()).OrderBy(x => x.Priority)
                 .FirstOrDefault(
-                    x => x.IsSurcharge == false && x.Type == DiscountType.Percentage 
+                    x => x.IsSurcharge == false && x.Type == DiscountType.PercentageDiscount 
                          && (x is ApplicableManualPercentageDiscount percentageDiscount && (percentageDiscount.MinMaxRange.Minimum == null || percentageDiscount.MinMaxRange.Minimum <= 0m)
                              || x is ApplicableManualPercentageDiscountWithRestrictedValue));
         }
@@ -1215,7 +1215,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             // A missing item, or the OrderItem type, gives a standard product item. Campaign and
             // CampaignCondition types give a campaign item. Every other type is treated as
             // rejected, and the cast throws if the item is not an EditableRejectedOrderItem.
-            if (editableOrderItem is null || editableOrderItem.ItemType.Type == OrderItemType.OrderItem) 
+            if (editableOrderItem is null || editableOrderItem.ItemType.Type == OrderItemType.Standard) 
             {
                 orderProductItem = new OrderProductItem(orderProduct, editableOrderDraft, (EditableStandardOrderItem)editableOrderItem, updateIdentifier, checkIsInventoryEditingEnabledAction);
 

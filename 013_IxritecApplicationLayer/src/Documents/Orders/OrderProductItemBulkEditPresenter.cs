@@ -80,7 +80,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             ReadFieldValues(out decimal? quantity, out decimal? decimalReserved, out int? integerReserved, out DateTime? deliveryDate);
 
             var forCreateItems = new List<EditableOrderItemCreatingData>();
-            List<EditableOrderItem> updateItems = new List<EditableOrderItem>();
+            List<BusinessLayer.Documents.Orders.EditableOrderItem> updateItems = new List<BusinessLayer.Documents.Orders.EditableOrderItem>();
             // One flag per creating-data entry, in the same order. InsertNewOrderItemsAsync pairs
             // the flags with the created items by index.
             List<Boolean> manuallyCreatedEnteredItemFlags = new List<Boolean>();
@@ -123,7 +123,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
             ReadFieldValues(out decimal? quantity, out decimal? decimalReserved, out int? integerReserved, out DateTime? deliveryDate);
 
-            List<EditableOrderItem> updateItems = new List<EditableOrderItem>();
+            List<BusinessLayer.Documents.Orders.EditableOrderItem> updateItems = new List<BusinessLayer.Documents.Orders.EditableOrderItem>();
             List<EditableOrderItemCreatingData> forCreateItems = new List<EditableOrderItemCreatingData>();
             var filteredItems = this._availableProducts.Except(exceptedOrderProductItems.Select(x => x.UniqueIdentifier)).Take(500).ToList();
             List<Boolean> manuallyCreatedEnteredItemFlags = new List<Boolean>();
@@ -253,9 +253,9 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             return additionalOrderProductItemIds;
         }
 
-        private async Task<EditableOrderItem> GetOrderedOrderItemAsync(int orderItemId)
+        private async Task<BusinessLayer.Documents.Orders.EditableOrderItem> GetOrderedOrderItemAsync(int orderItemId)
         {
-            EditableOrderItem result = null;
+            BusinessLayer.Documents.Orders.EditableOrderItem result = null;
             await CustomTaskScheduler.Schedule(
             delegate
             {
@@ -275,13 +275,13 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         /// the new quantity and date. Otherwise the line comes from the draft, or from the lazily
         /// loaded order item collection.
         /// </summary>
-        private async Task<EditableOrderItem> UpdateOrderItemAsync(string uniqueIdentifier, int orderItemId, decimal? quantity, DateTime? deliveryDate)
+        private async Task<BusinessLayer.Documents.Orders.EditableOrderItem> UpdateOrderItemAsync(string uniqueIdentifier, int orderItemId, decimal? quantity, DateTime? deliveryDate)
         {
-            EditableOrderItem result;
+            BusinessLayer.Documents.Orders.EditableOrderItem result;
             bool cacheContainsProduct = this._editableOrderDraft.OrderProductsCache.ContainsProduct(uniqueIdentifier);
             if (cacheContainsProduct == false)
             {
-                EditableOrderItem actualEditableOrderItem = this._editableOrderDraft.GetActualEditableOrderItem(orderItemId);
+                BusinessLayer.Documents.Orders.EditableOrderItem actualEditableOrderItem = this._editableOrderDraft.GetActualEditableOrderItem(orderItemId);
                 if (actualEditableOrderItem == null)
                     actualEditableOrderItem = await this.GetOrderedOrderItemAsync(orderItemId);
                 result = actualEditableOrderItem;
@@ -316,7 +316,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         /// </summary>
         private async Task CreateEditableOrderItemCreatingDataAsync(List<EditableOrderItemCreatingData> forCreateItems, string uniqueIdentifier, decimal? quantity, decimal? decimalReserved, int? integerReserved, DateTime? deliveryDate, int? dataFromOrderItemInternalId = null)
         {
-            OrderProduct product = null;
+            BusinessLayer.Documents.Orders.OrderProduct product = null;
             CodelistItem orderItemType = null;
             ProductPackage unit = null!;
 
@@ -327,7 +327,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
             if (dataFromOrderItemInternalId != null)
             {
-                EditableOrderItem dataFromOrderItem = await this.GetOrderedOrderItemAsync(dataFromOrderItemInternalId.Value);
+                BusinessLayer.Documents.Orders.EditableOrderItem dataFromOrderItem = await this.GetOrderedOrderItemAsync(dataFromOrderItemInternalId.Value);
                 if (dataFromOrderItem != null)
                     await CustomTaskScheduler.Schedule(delegate
                     {

@@ -129,7 +129,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
         {
             BusinessLayer.PosMaterials.PosAudits.EditablePosAuditItem newItem = null;
             await CustomTaskScheduler.Schedule(() => newItem = _editablePosAudit.PosAuditItems.AddItem(posMaterial.BlPosMaterial));
-            EditableMissingPosAuditItem missingItem = posMaterial.PosMaterialSerialNumberType == PosMaterialSerialNumberType.WithSerialNumber ? new EditableMissingPosAuditItemWithSerialNumber((BusinessLayer.PosMaterials.PosAudits.EditablePosAuditItemWithSerialNumber)newItem, (PosMaterialWithSerialNumber)posMaterial, RemoveItemAfterRevertAsync, SaveItemAsync) : new EditableMissingPosAuditItemWithoutSerialNumber((BusinessLayer.PosMaterials.PosAudits.EditablePosAuditItemWithoutSerialNumber)newItem, (PosMaterialWithoutSerialNumber)posMaterial, RemoveItemAfterRevertAsync, SaveItemAsync);
+            EditableMissingPosAuditItem missingItem = posMaterial.PosMaterialSerialNumberType == PosMaterialSerialNumberType.WithSerialNumber ? new EditableMissingPosAuditItemWithSerialNumber((BusinessLayer.PosMaterials.PosAudits.EditablePosAuditItemWithSerialNumber)newItem, (PosMaterialWithSerialNumber)posMaterial, RemoveItemAfterRevertAsync, SaveItemAsync) : new EditableMissingPosAuditItemWithoutSerialNumber((BusinessLayer.PosMaterials.PosAudits.EditablePosAuditItemWithoutSerialNumber)newItem, (PosMaterialWithoutSerialNumber)posMaterial, RemoveItemAfterRevertAsync, SaveItemAsync, true, false);
             // Dictionary.Add throws if the business layer hands back an internal id that is
             // already tracked.
             _missingItems.Add(missingItem.BlEditablePosAuditItem.PosAuditItemInternalId, missingItem);
@@ -174,7 +174,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
                     throw new InvalidOperationException();
                 }
                 _newItemsProductIdWithoutSn.Add(product.BlProduct.ProductInternalId);
-                auditItem = new EditableNewPosAuditItemWithoutSerialNumber((BusinessLayer.PosMaterials.PosAudits.EditablePosAuditItemWithoutSerialNumber)newItem, adjustPosMaterialAfterAudit, product, RemoveItemAfterRevertAsync, SaveItemAsync);
+                auditItem = new EditableNewPosAuditItemWithoutSerialNumber((BusinessLayer.PosMaterials.PosAudits.EditablePosAuditItemWithoutSerialNumber)newItem, adjustPosMaterialAfterAudit, product, RemoveItemAfterRevertAsync, SaveItemAsync, true, false);
             }
             _newItems.Add(auditItem.BlEditablePosAuditItem.PosAuditItemInternalId, auditItem);
             return auditItem;
@@ -408,7 +408,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
             List<PosAuditFailedValidation> failedValidations = new List<PosAuditFailedValidation>();
             await CustomTaskScheduler.Schedule(() =>
             {
-                BusinessLayer.PosMaterials.PosAudits.PosAuditValidationResult blValidationResult = _editablePosAudit.Validate();
+                BusinessLayer.PosMaterials.PosAudits.PosAuditValidation blValidationResult = _editablePosAudit.Validate();
                 foreach (BusinessLayer.PosMaterials.PosAudits.PosAuditValidationResult item in blValidationResult.FailedValidations)
                 {
                     if (item.Identification == BusinessLayer.PosMaterials.PosAudits.PosAuditValidationFailure.OneOrMorePosMaterialsAreNotAudited)
@@ -776,7 +776,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
                 // The linked item shares the found item's business item and form answer, so
                 // removing either side goes through RemoveRefItemWithoutSnAsync to keep them
                 // paired.
-                EditableMissingPosAuditItemWithoutSerialNumber missingItem = new EditableMissingPosAuditItemWithoutSerialNumber(item.BlEditablePosAuditItem, (PosMaterialWithoutSerialNumber)item.PosMaterial, RemoveItemAfterRevertAsync, SaveItemAsync, false, true)
+                EditableMissingPosAuditItemWithoutSerialNumber missingItem = new EditableMissingPosAuditItemWithoutSerialNumber((BusinessLayer.PosMaterials.PosAudits.EditablePosAuditItemWithoutSerialNumber)item.BlEditablePosAuditItem, (PosMaterialWithoutSerialNumber)item.PosMaterial, RemoveItemAfterRevertAsync, SaveItemAsync, false, true)
                 {
                     FormAnswer = item.FormAnswer,
                     IsAnswerLoaded = true
@@ -802,7 +802,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
                 }
                 bool adjustPosMaterialAfterAudit = await ApplicationOptions.Instance.GetAdjustPosMaterialAfterAuditAsync();
                 _newItemsProductIdWithoutSn.Add(item.Product.BlProduct.ProductInternalId);
-                EditableNewPosAuditItemWithoutSerialNumber newItem = new EditableNewPosAuditItemWithoutSerialNumber(item.BlEditablePosAuditItem, adjustPosMaterialAfterAudit, item.Product, RemoveItemAfterRevertAsync, SaveItemAsync, false, true)
+                EditableNewPosAuditItemWithoutSerialNumber newItem = new EditableNewPosAuditItemWithoutSerialNumber((BusinessLayer.PosMaterials.PosAudits.EditablePosAuditItemWithoutSerialNumber)item.BlEditablePosAuditItem, adjustPosMaterialAfterAudit, item.Product, RemoveItemAfterRevertAsync, SaveItemAsync, false, true)
                 {
                     FormAnswer = item.FormAnswer,
                     IsAnswerLoaded = true

@@ -82,7 +82,7 @@ namespace Ixritec.ApplicationLayer.Products.Data
                 // before use.
                 if (_powerProductListPresenter.Products[product.Key] == null) {
                     var productToAdd = items.First(x => x.ProductInternalId == product.Key);
-                    _powerProductListPresenter.AddProduct(productToAdd);
+                    _powerProductListPresenter.AddProduct(productToAdd.BlProduct);
                 }
                 // Index is the key's position in the presenter's key order, read after any add.
                 selectedProducts.Add(new ProductArgs(_powerProductListPresenter.Products[product.Key],

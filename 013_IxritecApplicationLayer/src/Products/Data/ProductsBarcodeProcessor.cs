@@ -73,7 +73,7 @@ namespace Ixritec.ApplicationLayer.Products.Data
                 // before use.
                 if (_productListPresenter.Products[product.Key] == null) {
                     var productToAdd = items.First(x => x.ProductInternalId == product.Key);
-                    _productListPresenter.AddProduct(productToAdd);
+                    _productListPresenter.AddProduct(productToAdd.BlProduct);
                 }
                 selectedProducts.Add(new ProductArgs(_productListPresenter.Products[product.Key], _productListPresenter.Products.Keys.ToList().IndexOf(product.Key)));                
             }

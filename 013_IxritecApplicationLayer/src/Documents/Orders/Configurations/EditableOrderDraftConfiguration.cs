@@ -326,7 +326,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations
                 {
                     try
                     {
-                        ConfigurationProductFilterType configurationProductFilterType = ConfigurationProductFilterType.Parse(rawFilterValue.Value);
+                        ProductFilters.ConfigurationProductFilterType configurationProductFilterType = ProductFilters.ConfigurationProductFilterType.Parse(rawFilterValue.Value);
                         if (configurationProductFilterType != null)
                         {
                             OrderProductFilterBase productFilterBase = configurationProductFilterType.	GetFilter(rawFilterValue.Parameter, _editableOrderDraft);
@@ -932,14 +932,14 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations
                                 // labels come from the formatter on the current context.
                                 await CustomTaskScheduler.Schedule(() =>
                                 {
-                                    label = EditableOrderItem.DecimalFieldLabel;
+                                    label = BusinessLayer.Documents.Orders.EditableOrderItem.DecimalFieldLabel;
                                 });
                                 break;
                             case OrderItemFieldType.ReservedInteger:
                                 field = OrderItemFieldType.ReservedInteger;
                                 await CustomTaskScheduler.Schedule(() =>
                                 {
-                                    label = EditableOrderItem.IntegerFieldLabel;
+                                    label = BusinessLayer.Documents.Orders.EditableOrderItem.IntegerFieldLabel;
                                 });
                                 break;
                             case OrderItemFieldType.InventoryQuantity:

@@ -215,7 +215,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations
       // gets a plain presenter.
       if (_order is EditableOrderDraft)
       {
-        fields2 = new Fields.EditableOrderDraftFieldsPresenter(new CollectionPresenter<FieldGroup>(groups), (EditableOrderDraft)_order);
+        fields2 = new EditableOrderDraftFieldsPresenter(new CollectionPresenter<FieldGroup>(groups), (EditableOrderDraft)_order);
       }
       else
       {
@@ -233,7 +233,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations
         (typeId, type) => type.GetField(typeId, editableOrderItem, editableOrderItem.ItemType.Type == OrderItemType.Rejected));
       var orderFieldsPresenters = new CollectionPresenter<FieldGroup>(availableFieldGroups);
 
-      var editableFieldsPresenter = new Fields.EditableOrderItemFieldsPresenter(orderFieldsPresenters, editableOrderItem);
+      var editableFieldsPresenter = new EditableOrderItemFieldsPresenter(orderFieldsPresenters, editableOrderItem);
 
       return editableFieldsPresenter;
     }

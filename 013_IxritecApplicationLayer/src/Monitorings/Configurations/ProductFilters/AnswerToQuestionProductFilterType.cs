@@ -90,7 +90,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters
                         // ProductInfoTextStaticColumn; otherwise it throws InvalidCastException.
                         ProductInfoTextStaticColumn productionInfo = (ProductInfoTextStaticColumn) question;
 
-                        if (productionInfo.BlTextStaticColumn.StaticColumnType == MonitoringStaticColumnType.SuggestedAssortmentStatus)
+                        if (productionInfo.BlTextStaticColumn.StaticColumnType == MonitoringStaticColumnType.AssortmentStatus)
                         {
                             BusinessCodelists.CodelistItemCollection allItemsInCodelist = BusinessLayer.Monitorings.StaticColumns.TextStaticColumn.AssortmentStatusPossibleValues;
                             allItemsInCodelist.LoadItems();
@@ -99,12 +99,12 @@ namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters
 
                             // Skips the filter when the codelist is empty or an assortment-status
                             // filter was already added by an earlier question.
-                            if (relevantCodelistItems.Any() && !createdStaticColumns.Contains(MonitoringStaticColumnType.SuggestedAssortmentStatus))
+                            if (relevantCodelistItems.Any() && !createdStaticColumns.Contains(MonitoringStaticColumnType.AssortmentStatus))
                             {
                                 filters.Add(filterFactory.CreateTextStaticColumnFilter(productionInfo, relevantCodelistItems));
                                 // Recorded only after the add, so the first matching column is the
                                 // one the filter is built from.
-                                createdStaticColumns.Add(MonitoringStaticColumnType.SuggestedAssortmentStatus);
+                                createdStaticColumns.Add(MonitoringStaticColumnType.AssortmentStatus);
                             
                             }
                         }

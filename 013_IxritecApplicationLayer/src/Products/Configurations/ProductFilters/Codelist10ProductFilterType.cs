@@ -21,13 +21,13 @@ namespace Ixritec.ApplicationLayer.Products.Configurations.ProductFilters
 
         internal override ProductFilter GetFilter(string filterParameter, Customer customer, IEnumerable<SalesTeam> salesTeams)
         {
-            var blPossibleValues = Product.Codelist10PossibleValues;
+            var blPossibleValues = BusinessLayer.Products.Product.Codelist10PossibleValues;
             // The possible values are loaded on each call, so the choices follow the current
             // business data.
             blPossibleValues.LoadItems();
             var possibleValues = blPossibleValues.Select(x => new ApplicationLayer.Codelists.CodelistItem(x)).ToList();
 
-            return new ProductCodelistFilter(ProductFilterType.Codelist10, Product.Codelist10Label, possibleValues, ExecuteSetFilter);
+            return new ProductCodelistFilter(ProductFilterType.Codelist10, BusinessLayer.Products.Product.Codelist10Label, possibleValues, ExecuteSetFilter);
         }
 
         /// <summary>

@@ -21,13 +21,13 @@ namespace Ixritec.ApplicationLayer.Products.Configurations.ProductFilters
 
         internal override ProductFilter GetFilter(string filterParameter, Customer customer, IEnumerable<SalesTeam> salesTeams)
         {
-            var blPossibleValues = Product.Codelist12PossibleValues;
+            var blPossibleValues = BusinessLayer.Products.Product.Codelist12PossibleValues;
             // The possible values are loaded on each call, so the choices follow the current
             // business data.
             blPossibleValues.LoadItems();
             var possibleValues = blPossibleValues.Select(x => new ApplicationLayer.Codelists.CodelistItem(x)).ToList();
 
-            return new ProductCodelistFilter(ProductFilterType.Codelist12, Product.Codelist12Label, possibleValues, ExecuteSetFilter);
+            return new ProductCodelistFilter(ProductFilterType.Codelist12, BusinessLayer.Products.Product.Codelist12Label, possibleValues, ExecuteSetFilter);
         }
 
         /// <summary>

@@ -21,13 +21,13 @@ namespace Ixritec.ApplicationLayer.Products.Configurations.ProductFilters
 
         internal override ProductFilter GetFilter(string filterParameter, Customer customer, IEnumerable<SalesTeam> salesTeams)
         {
-            var blPossibleValues = Product.Codelist2PossibleValues;
+            var blPossibleValues = BusinessLayer.Products.Product.Codelist2PossibleValues;
             // The possible values are loaded on each call, so the choices follow the current
             // business data.
             blPossibleValues.LoadItems();
             var possibleValues = blPossibleValues.Select(x => new ApplicationLayer.Codelists.CodelistItem(x)).ToList();
 
-            return new ProductCodelistFilter(ProductFilterType.Codelist2, Product.Codelist2Label, possibleValues, ExecuteSetFilter);
+            return new ProductCodelistFilter(ProductFilterType.Codelist2, BusinessLayer.Products.Product.Codelist2Label, possibleValues, ExecuteSetFilter);
         }
 
         /// <summary>

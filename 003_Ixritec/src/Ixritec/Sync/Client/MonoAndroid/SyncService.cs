@@ -6,11 +6,8 @@ using Android.OS;
 using Ixritec.Sync.DataCommon;
 using Ixritec.Sync.Client.MonoAndroid;
 using DalleZo.AndroidServices.Core;
-using DalleZo.Core.Implementations.Environment;
 using DalleZo.Core.Implementations.Logging;
 using AndroidSyncService;
-using DalleZo.Core.Interfaces.SyncStructure;
-using DalleZo.Core.Implementations.AppInfo;
 
 namespace Ixritec.Sync.Client.MonoAndroid
 {

@@ -62,7 +62,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
             // so an empty list never becomes an empty picker.
             if (commitment != null && orderDraft.GetAvailableBlBudgets().Count > 0)
                 oneFromManyEditableField = new OneFromManyEditableField<Budget>(ToAlBudget(commitment.Budget),
-                    OneFromManyFieldName.CommitmentBudget, val => { orderDraft.BlOrderDraft.Commitment.Budget = val == null ? null : val.BlBudget; },
+                    OneFromManyFieldName.CommitmentBudget, val => { orderDraft.BlOrderDraft.Commitment.Budget = val == null ? null : val.BlBudget; }, revert: null, setValue: null,
                     getPossibleValues: () => { return GetAvailableBudgetsAsync(orderDraft); });
             return oneFromManyEditableField;
         }

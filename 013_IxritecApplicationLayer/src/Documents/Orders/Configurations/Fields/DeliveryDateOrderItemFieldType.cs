@@ -32,7 +32,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
         {
             // Only standard items get an editable date, saved through the async setter alone;
             // every other item type gets a read-only date.
-            if (orderItem.ItemType == BusinessLayer.Documents.Orders.OrderItemType.Standard)
+            if (orderItem.ItemType == OrderProductItemType.Standard)
             {
                 OrderProductItem orderProductStandardItem = (OrderProductItem)orderItem;
                 return new DateEditableField(await orderItem.GetDeliveryDateAsync(),

@@ -6,6 +6,7 @@ using Ixritec.ApplicationLayer.Core.Fields;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Customers;
+using ManualDiscount = Ixritec.ApplicationLayer.Documents.Orders;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
 {
@@ -49,7 +50,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
                     {
                         // Only article lines get an editable field; other item types show the
                         // current value read-only.
-                        if (orderItem.ItemType == OrderItemType.Article)
+                        if (orderItem.ItemType == OrderProductItemType.Standard)
                         {
                             ManualDiscount.ApplicableManualDiscountValueOption discountValue = await discount.GetSpecialPriceAsync();
                             result = new EditableDiscountOneFromManyField(discountValue, OneFromManyFieldName.SpecialPriceDiscount, applicableDiscount.ManualDiscountInternalId, orderItem.GetIsDiscountAppliedAsync, null, null, discount.SetSpecialPriceAsync, discount.GetAllowedValuesAsync);
@@ -66,7 +67,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
                 else
                 {
                     ManualDiscount.ApplicableManualSpecialPrice discount = (ManualDiscount.ApplicableManualSpecialPrice)applicableDiscount;
-                    if (orderItem.ItemType == OrderItemType.Article)
+                    if (orderItem.ItemType == OrderProductItemType.Standard)
                     {
                         CollectionPresenter<Ixritec.ApplicationLayer.Infrastructure.Range<decimal>> allowedValues = null;
                         // Without a MinMaxRange no allowed range is passed to the field; an open
@@ -181,7 +182,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
             {
                 field = new OneFromManyEditableField<CodelistItem>(GetCodelistItem(order.BlOrder),
                                                                    OneFromManyFieldName.Codelist1,
-                                                                   save: val => { orderDraft.SetCodelist1Value(val); },
+                                                                   save: val => { orderDraft.SetCodelist1Value(val); }, revert: null,
                                                                    setValue: val => { return orderDraft.SetCodelist1ValueAsync(val); },
                                                                    getPossibleValues: () => { return orderDraft.GetCodelist1PossibleValuesAsync(); });
                 field.Label = Ixritec.BusinessLayer.Documents.Orders.Order.Codelist1Label;
@@ -248,7 +249,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
                 {
                     field = new OneFromManyEditableField<CodelistItem>(GetCodelistItem(orderItem.BlEditableOrderItem.Codelist1Value),
                                                                        OneFromManyFieldName.Codelist1,
-                                                                       val => { SetCodelistItem(orderItem, val); },
+                                                                       val => { SetCodelistItem(orderItem, val); }, revert: null, setValue: null,
                                                                        getPossibleValues: () => { return orderItem.GetCodelist1PossibleValuesAsync(); });
                     // The editable field takes the EditableOrderItem label, while both read-only
                     // paths use the ReadOnlyOrderItem label.

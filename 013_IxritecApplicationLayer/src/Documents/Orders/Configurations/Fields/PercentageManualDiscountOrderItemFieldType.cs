@@ -140,8 +140,9 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
                             null,
                             null,
                             val => manualDiscountWithoutRestrictedValues.SetPercentageDiscountAsync(val),
-                            precision: 4,
-                            minMaxPresenter: minMaxPresenter);
+                            numberOfDigits: 10,
+                            numberOfDecimalPlaces: 4,
+                            ranges: minMaxPresenter);
                     }
                     else
                     {

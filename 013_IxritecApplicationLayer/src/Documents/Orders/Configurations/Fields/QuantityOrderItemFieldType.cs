@@ -119,8 +119,11 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
                                    ?
                                ((EditableStandardOrderItem)orderItem).SetQuantityAsync(val.Value)
                                    : null,
-                        precision:3,
-                        isEditable:false);
+                        numberOfDigits: 10,
+                        numberOfDecimalPlaces: 3)
+                    {
+                        IsEnabled = false
+                    };
 
 
                 }
@@ -174,9 +177,12 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
                     result = new DecimalEditableField(
                         orderItem.Quantity,
                         DecimalFieldName.Quantity,
-                        onValidateHandler:
+                        save: null,
+                        revert: null,
+                        setValue:
                             val => ((OrderProductItem)orderItem).SetQuantityAsync(val),
-                        precision: 3)
+                        numberOfDigits: 10,
+                        numberOfDecimalPlaces: 3)
                         {
                             IsAutomaticallyEntered = orderItem.IsAutomaticallyEntered
                         };

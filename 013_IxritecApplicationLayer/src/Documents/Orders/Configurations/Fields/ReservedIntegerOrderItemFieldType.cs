@@ -67,7 +67,9 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
                             // handler sees the new value.
                             orderItem.BlEditableOrderItem.IntegerField = val;
                             orderItem.OnReservedIntegerChanged();
-                        });
+                        },
+                    null,
+                    null);
                 // The editable field always exists, even when empty.
                 field.Label = Ixritec.BusinessLayer.Documents.Orders.EditableOrderItem.IntegerFieldLabel;
             }

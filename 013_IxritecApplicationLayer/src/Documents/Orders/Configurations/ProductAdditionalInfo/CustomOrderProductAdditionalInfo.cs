@@ -3,6 +3,8 @@ using Ixritec.BusinessLayer.Documents.Orders;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductAdditionalInfo
 {
+    using CustomAdditionalInfo = Ixritec.BusinessLayer.Documents.Orders.CustomAdditionalInfo;
+
     /// <summary>
     /// Additional info supplied by an extension; whether it depends on the document comes from the
     /// extension, not from a type.

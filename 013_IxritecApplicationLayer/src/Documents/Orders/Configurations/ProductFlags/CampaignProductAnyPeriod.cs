@@ -21,7 +21,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFlags
 
         internal override OrderProductBuiltInFlag GetProductFlag(OrderProduct orderProduct, EditableOrderDraft editableOrderDraft, ProductFlagsXmlData productFlagsXmlData)
         {
-            return new OrderProductBuiltInFlag(BuiltInProductFlagType.CampaignProductAnyPeriod, orderProduct.BlProduct.CheckIfIsInValidCampaignForCustomer(BusinessLayer.Campaigns.CampaignPeriod.AnyPeriod, editableOrderDraft.BlOrder.Customer, ApplicationSessionContext.Instance.CurrentUser.BlUser), productFlagsXmlData.Color);
+            return new OrderProductBuiltInFlag(BuiltInProductFlagType.CampaignProductAnyPeriod, orderProduct.BlProduct.CheckIfIsInValidCampaignForCustomer(BusinessLayer.Campaigns.CampaignPeriod.Any, editableOrderDraft.BlOrder.Customer, ApplicationSessionContext.Instance.CurrentUser.BlUser), productFlagsXmlData.Color);
         }
 
         #endregion

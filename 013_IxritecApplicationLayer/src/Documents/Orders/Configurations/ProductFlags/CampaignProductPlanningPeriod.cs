@@ -21,7 +21,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFlags
 
         internal override OrderProductBuiltInFlag GetProductFlag(OrderProduct orderProduct, EditableOrderDraft editableOrderDraft, ProductFlagsXmlData productFlagsXmlData)
         {
-            return new OrderProductBuiltInFlag(BuiltInProductFlagType.CampaignProductPlanningPeriod, orderProduct.BlProduct.CheckIfIsInValidCampaignForCustomer(BusinessLayer.Campaigns.CampaignPeriod.PlanningPeriod, editableOrderDraft.BlOrder.Customer, ApplicationSessionContext.Instance.CurrentUser.BlUser), productFlagsXmlData.Color);
+            return new OrderProductBuiltInFlag(BuiltInProductFlagType.CampaignProductPlanningPeriod, orderProduct.BlProduct.CheckIfIsInValidCampaignForCustomer(BusinessLayer.Campaigns.CampaignPeriod.Planning, editableOrderDraft.BlOrder.Customer, ApplicationSessionContext.Instance.CurrentUser.BlUser), productFlagsXmlData.Color);
         }
 
         #endregion

@@ -21,7 +21,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFlags
 
         internal override OrderProductBuiltInFlag GetProductFlag(OrderProduct orderProduct, EditableOrderDraft editableOrderDraft, ProductFlagsXmlData productFlagsXmlData)
         {
-            return new OrderProductBuiltInFlag(BuiltInProductFlagType.CampaignProductWholesalerBuyingPeriod, orderProduct.BlProduct.CheckIfIsInValidCampaignForCustomer(BusinessLayer.Campaigns.CampaignPeriod.WholesalerBuyingPeriod, editableOrderDraft.BlOrder.Customer, ApplicationSessionContext.Instance.CurrentUser.BlUser), productFlagsXmlData.Color);
+            return new OrderProductBuiltInFlag(BuiltInProductFlagType.CampaignProductWholesalerBuyingPeriod, orderProduct.BlProduct.CheckIfIsInValidCampaignForCustomer(BusinessLayer.Campaigns.CampaignPeriod.WholesalerBuying, editableOrderDraft.BlOrder.Customer, ApplicationSessionContext.Instance.CurrentUser.BlUser), productFlagsXmlData.Color);
         }
 
         #endregion

@@ -1,0 +1,6 @@
+namespace Ixritec.SalesFolderService.Client.MonoAndroid.SalesFolderActionExecuting.Downloading
+{
+    public interface IDownloadActionStore : IActionStore
+    {
+    }
+}
