@@ -23,6 +23,7 @@ namespace Servers
             var app = builder.Build();
             new SyncService(dataFolder, builder.Configuration["SyncSchema"] ?? "dbo").Map(app);
             new StorageManagerService(dataFolder).Map(app);
+            SalesFolderStorage.Map(app);
             new IssueReporterService(dataFolder).Map(app);
             new DirService(dataFolder).Map(app);
             new PushNotificationService().Map(app);

@@ -1074,7 +1074,7 @@ namespace AndroidSyncService
 
                             try
                             {
-                                RemuiStartupDispatcher.Instance.ExecuteAsync(async cancellationToken =>  _synchronization.ProcessDownloadPackage(syncInfo.ConnectionString, syncInfo.Key, executeUpgrade, syncInfo.SyncMode == SyncMode.Automatic), _downloadUploadBlobsCancellationToken.Token).Wait(_downloadUploadBlobsCancellationToken.Token);
+                                RemuiStartupDispatcher.Instance.ExecuteAsync(async cancellationToken =>  _synchronization.ProcessDownloadPackage(syncInfo.ConnectionString, syncInfo.Key, executeUpgrade, syncInfo.SyncMode == SyncMode.Full), _downloadUploadBlobsCancellationToken.Token).Wait(_downloadUploadBlobsCancellationToken.Token);
 
                                 blobSynchronization = CreateBlobSynchronization();
 

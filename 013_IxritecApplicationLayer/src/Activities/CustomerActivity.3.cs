@@ -160,9 +160,9 @@ namespace Ixritec.ApplicationLayer.Activities
                                                {
                                                    customer = new Customers.Customer(CustomerActivityBl.Customer);
 
-                                                   notFilledMandatoryForms = CustomerActivityBl.GetNotFilledMandatoryForms().AsFormDefinition(false);
-                                                   notFilledMandatoryMonitorings = CustomerActivityBl.GetNotFilledMandatoryMonitorings().AsMonitoringDefinitions(false);
-                                                   notFilledMandatoryTasks = CustomerActivityBl.GetNotFilledMandatoryTasks().AsExecutionTasks();
+                                                   notFilledMandatoryForms = GetNotFilledMandatoryForms().Select(x => new FormDefinition(x)).ToList();
+                                                   notFilledMandatoryMonitorings = GetNotFilledMandatoryMonitorings().Select(x => new MonitoringDefinition(x, CustomerActivityWrapper.Customer)).ToList();
+                                                   notFilledMandatoryTasks = GetNotFilledMandatoryTasks();
                                                });
 
             // This restores the business object to its state before the edits, so the validation
@@ -193,8 +193,8 @@ namespace Ixritec.ApplicationLayer.Activities
                     ValidationResultType.Error));
             }
 
-            // The presenter is only held for the lifetime of the using block. The filter built
-            // here is not passed on; the high-priority tasks come from the business activity.
+            // The presenter is only held for the lifetime of the using block; the high-priority
+            // tasks are read through it with the filter built here.
             using (var taskPresenter = await GetTaskPresenterAsync())
             {
                 var filterBuilder = new TaskCollectionFilterBuilder();
@@ -207,7 +207,7 @@ namespace Ixritec.ApplicationLayer.Activities
 
                 await CustomTaskScheduler.Schedule(() =>
                                                    {
-                                                       notCompletedHighPriorityTasks = CustomerActivityBl.GetNotCompletedHighPriorityTasks().AsExecutionTasks();
+                                                       notCompletedHighPriorityTasks = taskPresenter.GetExecutionTasks(filterBuilder);
                                                    });
             }
 

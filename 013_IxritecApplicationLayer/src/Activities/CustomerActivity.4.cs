@@ -290,11 +290,11 @@ namespace Ixritec.ApplicationLayer.Activities
 
                 // Synchronisation is skipped when no background synchroniser exists or when the
                 // mode is NoSynchronization. Otherwise the activity-end setting chooses between a
-                // dedicated end-of-visit sync and an ordinary background sync.
+                // normal background sync and an upload-only one.
                 if ((backgroundSynchronization != null) && (backgroundSynchronizationMode != BackgroundSynchronizationMode.NoSynchronization))
                 {
                     var syncMode = (await GetActivityEndBackgroundSynchronizationModeAsync()) == ActivityBackgroundSynchronizationMode.Sync ?
-                        SyncMode.ActivityEndSync : SyncMode.BackgroundSync;
+                        SyncMode.BackgroundNormal : SyncMode.BackgroundUploadOnly;
 
                     await backgroundSynchronization.SynchronizeAsync(syncMode);
                 }
@@ -544,41 +544,10 @@ namespace Ixritec.ApplicationLayer.Activities
         /// </summary>
         private async Task CreateAutomaticTaskAsync(global::Ixritec.ApplicationLayer.Customers.Customer customer, string note, string subject, CodelistItem type, TaskPriority? taskPriority)
         {
-            // DateTime.MinValue means no in-progress start is known, and the task is then left
-            // without a planned start. Otherwise the planned start is the moment the visit
-            // started.
+            // The task is created through CreateTask, due on the moment the visit started.
             var startOfActivity = await GetStartOfInProgressActivityAsync();
             var defaultSalesTeam = await customer.TaskPresenter.GetDefaultSalesTeamAsync();
-            await AyncSupport.CustomTaskScheduler.Schedule(() =>
-            {
-                var customerBl = customer.BlCustomer;
-                var salesTeamBl = defaultSalesTeam.BlSalesTeam;
-                // The task is attached to this activity, assigned to the customer's default sales
-                // team, and created as Opened by the current user.
-                var task = customerBl.Tasks.CreateTask(null, null, null);
-                task.ActivityInternalId = this.CustomerActivityWrapper.ActivityInternalId;
-                task.SalesTeam = salesTeamBl;
-                task.CreatedBy = ApplicationSessionContext.Instance.CurrentUser.BlUser;
-                task.CreationDateTime = DateTime.Now;
-                task.ExternalStatus = ExternalTaskStatus.Opened;
-                // An explicit priority from the task creation data takes precedence. Otherwise the
-                // customer's default for the sales team is used, which is looked up while the
-                // subject is still unset.
-                task.Priority = taskPriority == null ? customerBl.GetDefaultTaskPriority(salesTeamBl, task.Subject) : (global::Ixritec.BusinessLayer.Tasks.TaskPriority)taskPriority;
-                if (startOfActivity == DateTime.MinValue)
-                {
-                    task.PlannedDateTimeFrom = null;
-                }
-                else
-                {
-                    task.PlannedDateTimeFrom = startOfActivity;
-                }
-                task.PlannedDateTimeTo = null;
-                task.Subject = subject;
-                task.Type = type == null ? null : type.BlCodelistItem;
-                task.Type.Load();
-                task.Note = note;
-            });
+            await AyncSupport.CustomTaskScheduler.Schedule(() => CreateTask(startOfActivity, customer, defaultSalesTeam, type, subject, note, taskPriority));
         }
 
         /// <summary>

@@ -62,7 +62,7 @@ namespace Ixritec.ApplicationLayer.Activities
                     notFilledMandatoryTasks = GetNotFilledMandatoryTasks();
                 }
 
-                failedValidations.AddRange(validation.FailedValidations.Select(x => new FinishActivityValidationResult(x.Message, x.Identification, x.Type)));
+                failedValidations.AddRange(validation.FailedValidations.Select(x => x.AsFinishActivityValidationResult()));
             }
 
             // The counts are computed whether or not validation failed, so a count can be nonzero

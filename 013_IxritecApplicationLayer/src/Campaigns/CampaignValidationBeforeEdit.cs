@@ -127,14 +127,16 @@ namespace Ixritec.ApplicationLayer.Campaigns
 
 			await CustomTaskScheduler.Schedule(() =>
 			{
-				var campaignProducts = new List<CampaignProduct>();
+				var campaignProducts = new List<BusinessLayer.Campaigns.CampaignProduct>();
 				var campaignGroups = _campaign.BlCampaign.CampaignProductGroups;
 				campaignGroups.LoadItems();
 
 				foreach (var campaignGroup in campaignGroups)
 				{
 					var campaignProductsInGroup = campaignGroup.CampaignProducts;
-					campaignProductsInGroup.LoadItems(new CampaignProductSortingBuilder().AddSortingByProductName(BusinessLayer.Infrastructure.SortingDirection.Ascending));
+					var sortingBuilder = new CampaignProductSortingBuilder();
+					sortingBuilder.AddSortingByProductName(BusinessLayer.Infrastructure.SortingDirection.Ascending);
+					campaignProductsInGroup.LoadItems(sortingBuilder);
 					campaignProducts.AddRange(campaignProductsInGroup);
 				}
 

@@ -21,7 +21,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
 	{
 		readonly Campaign _campaign;
 		readonly EditableOrderDraft _editableOrderDraft;
-		readonly CampaignConditionGroup _blCampaignConditionGroup;
+		readonly BusinessLayer.Campaigns.CampaignConditionGroup _blCampaignConditionGroup;
 		readonly List<EditableOrderItem> _editableOrderItems;
 		readonly EditableCampaignConditionPresenter _editableCampaignConditionPresenter;
 		readonly Func<EditableCampaignConditionGroup, EditableCampaignConditionProduct, Task> _totalQuantityChanged;
@@ -44,7 +44,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
 			EditableCampaignConditionPresenter editableCampaignConditionPresenter,
 			Campaign campaign, 
 			EditableOrderDraft editableOrderDraft,
-			CampaignConditionGroup campaignConditionGroup,
+			BusinessLayer.Campaigns.CampaignConditionGroup campaignConditionGroup,
 			List<EditableOrderItem> editableOrderItems,
 			Func<EditableCampaignConditionGroup, EditableCampaignConditionProduct, Task> totalQuantityChanged) 
 			: base(campaign, editableOrderDraft, campaignConditionGroup, editableOrderItems)
@@ -425,7 +425,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
 			EditableCampaignConditionPresenter editableCampaignConditionPresenter,
 			Campaign campaign,
 			EditableOrderDraft editableOrderDraft,
-			CampaignConditionGroup campaignConditionGroup,
+			BusinessLayer.Campaigns.CampaignConditionGroup campaignConditionGroup,
 			List<EditableOrderItem> editableOrderItems,
 			Func<EditableCampaignConditionGroup, EditableCampaignConditionProduct, Task> totalQuantityChanged)
 		{

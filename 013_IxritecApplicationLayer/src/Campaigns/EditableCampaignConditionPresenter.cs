@@ -190,7 +190,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
             var filter = new OrderItemCollectionFilterBuilder();
             filter.FilerOrderItemsWhereCampaignConditionProductsIsInCampaign(_editableCampaignOrder.Campaign.BlCampaign);
             var orderItems = _editableCampaignOrder.EditableOrderDraft.BlOrderDraft.OrderItems;
-            orderItems.LoadItems(filter, new OrderProductSortingBuilder());
+            orderItems.LoadItems(filter, new BusinessLayer.Products.OrderProductSortingBuilder());
 
             return orderItems.Where(x => x.Type != null && x.Type.Type == OrderItemTypeType.CampaignConditionProduct).ToList();
         }

@@ -195,7 +195,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
             var filter = new OrderItemCollectionFilterBuilder();
             filter.FilerOrderItemsWhereCampaignProductsIsInCampaign(_editableCampaignOrder.Campaign.BlCampaign);
             var orderItems = _editableCampaignOrder.EditableOrderDraft.BlOrderDraft.OrderItems;
-            orderItems.LoadItems(filter, new OrderProductSortingBuilder());
+            orderItems.LoadItems(filter, new BusinessLayer.Products.OrderProductSortingBuilder());
 
             return orderItems.Where(x => x.Type != null && x.Type.Type == OrderItemTypeType.CampaignProduct).ToList();
         }

@@ -96,7 +96,7 @@ namespace Ixritec.ApplicationLayer.Gamification
         /// </summary>
         internal async Task SaveEventsToDatabaseAsync(List<GameEvent> events)
         {
-            await _repository.SaveGameEventsAsync(events, fromServer: false);
+            await _repository.SaveGameEventsAsync(events, eventsFromServer: false);
             foreach (var gameId in events.Select(x => x.GameId).Distinct())
             {
                 OnGameEventsForGameUpdated(gameId);
@@ -168,7 +168,7 @@ namespace Ixritec.ApplicationLayer.Gamification
             var eventsFromServer = await _gamificationNetworkManager.LoadGameEventsForGameAsync(game);
             if (eventsFromServer != null && !GetGameEventsWereDownloadedForGame(game))
             {
-                await _repository.SaveGameEventsAsync(eventsFromServer, fromServer: true);
+                await _repository.SaveGameEventsAsync(eventsFromServer, eventsFromServer: true);
                 SetGameEventsWereDownloadedForGame(game);
                 OnGameEventsForGameUpdated(game.Id);
             }

@@ -177,7 +177,7 @@ namespace Ixritec.ApplicationLayer.Payments
             {
                 await CustomTaskScheduler.Schedule(() =>
                 {
-                    _paymentConfigurationError = _editablePayment.ValidateConfiguration();
+                    _paymentConfigurationError = (Ixritec.ApplicationLayer.Payments.PaymentConfigurationError?)_editablePayment.ValidateConfiguration();
 
                     if ((_paymentConfigurationError.Equals(PaymentConfigurationError.CorruptedConfiguration)) ||
                         (_paymentConfigurationError.Equals(PaymentConfigurationError.MissingConfiguration)))
@@ -440,7 +440,7 @@ namespace Ixritec.ApplicationLayer.Payments
 
         public async Task<PrintFile> PrintAsync(PaymentPrintTemplate printTemplate, PrintEngineExportType printEngineExportType)
         {
-            PrintFile printFile = null;
+            BusinessLayer.Infrastructure.Printing.PrintFile printFile = null;
             var activity = ApplicationSessionContext.Instance.CurrentCustomerActivity.CustomerActivityBl;
             Exception exception = null;
 
@@ -491,8 +491,8 @@ namespace Ixritec.ApplicationLayer.Payments
             var filter = new PaymentItemCollectionFilterBuilder();
             filter.FilterPaymentItemsWithTypes(new[]
                                                {
-                                                   PaymentItemType.BookingSheet,
-                                                   PaymentItemType.BookingSheet
+                                                   BusinessLayer.Payments.PaymentItemType.BookingSheet,
+                                                   BusinessLayer.Payments.PaymentItemType.BookingSheet
                                                });
 
             await CustomTaskScheduler.Schedule(() =>

@@ -5,8 +5,6 @@ using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Infrastructure;
 using Ixritec.ApplicationLayer.Users;
 using Ixritec.BusinessLayer.Payments;
-using BLPaymentItemCollection = Ixritec.BusinessLayer.Payments.PaymentItemCollection;
-using PaymentItemCollectionType = Ixritec.BusinessLayer.Documents.PaymentItemCollectionType;
 
 namespace Ixritec.ApplicationLayer.Payments
 {
@@ -94,7 +92,7 @@ namespace Ixritec.ApplicationLayer.Payments
         /// </summary>
         private int GetOrderCountWithUnpaidItems(Action<BusinessLayer.Documents.Orders.FinalOrderCollectionFilterBuilder> setFilterAction)
         {
-            return this.GetOrdersWithUnpaidItems(setFilterAction, (result) =>
+            return this.GetOrdersWithUnpaidItems<int>(setFilterAction, (result) =>
             {
                 return result + 1;
             });
@@ -102,7 +100,7 @@ namespace Ixritec.ApplicationLayer.Payments
 
         private int GetCompensationCountWithUnpaidItems(Action<BusinessLayer.Documents.Compensations.FinalCompensationCollectionFilterBuilder> setFilterAction)
         {
-            return this.GetCompensationsWithUnpaidItems(setFilterAction, (result) =>
+            return this.GetCompensationsWithUnpaidItems<int>(setFilterAction, (result) =>
             {
                 return result + 1;
             });
@@ -110,7 +108,7 @@ namespace Ixritec.ApplicationLayer.Payments
 
         private int GetBookingSheetOrderCountWithUnpaidItems(Action<BusinessLayer.BookingSheets.Order.BookingSheetOrderCollectionFilterBuilder> setFilterAction)
         {
-            return this.GetBookingSheetOrdersWithUnpaidItems(setFilterAction, (result) =>
+            return this.GetBookingSheetOrdersWithUnpaidItems<int>(setFilterAction, (result) =>
             {
                 return result + 1;
             });

@@ -257,6 +257,44 @@ namespace Ixritec.ApplicationLayer.Payments
         }
 
         /// <summary>
+        /// Must run on the custom scheduler. The compensation counterpart of
+        /// GetOrdersWithUnpaidItems: compensations marked for settlement, in the same statuses, with
+        /// unpaid compensated items.
+        /// </summary>
+        [SchedulerInvocationRequired]
+        protected T GetCompensationsWithUnpaidItems<T>(Action<BusinessLayer.Documents.Compensations.FinalCompensationCollectionFilterBuilder> setFilterAction, Func<T, T> setResultForUnpaidDocumentAction)
+        {
+            var result = default(T);
+
+            var compensationFilterBuilder = new BusinessLayer.Documents.Compensations.FinalCompensationCollectionFilterBuilder();
+            setFilterAction(compensationFilterBuilder);
+            compensationFilterBuilder.FilterFinalCompensationMarkedForSettlement();
+            compensationFilterBuilder.FilterFinalCompensationsWithStatuses(new[] { BusinessLayer.Documents.Compensations.CompensationStatus.Created, BusinessLayer.Documents.Compensations.CompensationStatus.Accepted, BusinessLayer.Documents.Compensations.CompensationStatus.Delivered });
+
+            var finalCompensations = _customer.BlCustomer.FinalCompensations;
+            finalCompensations.LoadItems(compensationFilterBuilder);
+
+            var compensatedItemFilterBuilder = new BusinessLayer.Documents.Compensations.ReadOnlyCompensatedItemCollectionFilterBuilder();
+            compensatedItemFilterBuilder.FilterUnPaidCompensatedItemsOnly();
+
+            foreach (var finalCompensation in finalCompensations)
+            {
+                var compensatedItems = finalCompensation.CompensatedItems;
+                compensatedItems.LoadItems(compensatedItemFilterBuilder);
+                if (compensatedItems.Any())
+                {
+                    result = setResultForUnpaidDocumentAction(result);
+                    if (typeof(T) == typeof(bool) && (bool)(object)result)
+                    {
+                        break;
+                    }
+                }
+            }
+
+            return result;
+        }
+
+        /// <summary>
         /// Must run on the custom scheduler. Counts a booking-sheet order as unpaid when an unpaid
         /// group with accessible budget has a positive rebate; final sheets also require no
         /// cancellation date.

@@ -90,10 +90,10 @@ namespace Ixritec.ApplicationLayer.Payments
         /// Same grouping as for editable items, applied to saved payment items. Both overloads must
         /// stay in step so the summaries agree.
         /// </summary>
-        internal List<TaxSummaryItem> Calculate(IEnumerable<HistoricalPaymentItem> historicalPaymentItemCollection)
+        internal List<TaxSummaryItem> Calculate(IEnumerable<BusinessLayer.Payments.HistoricalPaymentItem> historicalPaymentItemCollection)
         {
             List<TaxSummaryItem> taxSummaryItems = new List<TaxSummaryItem>();
-            foreach (HistoricalPaymentItem historicalPayment in historicalPaymentItemCollection)
+            foreach (BusinessLayer.Payments.HistoricalPaymentItem historicalPayment in historicalPaymentItemCollection)
             {
                 decimal? vatRate = GetVATRate(historicalPayment);
                 if (vatRate != null)
@@ -259,14 +259,14 @@ namespace Ixritec.ApplicationLayer.Payments
         /// Historical counterpart of the editable accessors. It has the same type dispatch and the
         /// same failure on other types.
         /// </summary>
-        private decimal? GetVAT(HistoricalPaymentItem historicalPayment)
+        private decimal? GetVAT(BusinessLayer.Payments.HistoricalPaymentItem historicalPayment)
         {
             decimal? result;
-            if (historicalPayment.Type == PaymentItemType.Order)
+            if (historicalPayment.Type == BusinessLayer.Payments.PaymentItemType.Order)
             {
-                result = ((HistoricalPaymentOrderItem)historicalPayment).VAT;
+                result = ((BusinessLayer.Payments.HistoricalPaymentOrderItem)historicalPayment).VAT;
             }
-            else if (historicalPayment.Type == PaymentItemType.Compensation)
+            else if (historicalPayment.Type == BusinessLayer.Payments.PaymentItemType.Compensation)
             {
                 result = ((HistoricalPaymentCompensatedItem)historicalPayment).VAT;
             }
@@ -277,14 +277,14 @@ namespace Ixritec.ApplicationLayer.Payments
             return result;
         }
 
-        private decimal? GetVATRate(HistoricalPaymentItem historicalPayment)
+        private decimal? GetVATRate(BusinessLayer.Payments.HistoricalPaymentItem historicalPayment)
         {
             decimal? result;
-            if (historicalPayment.Type == PaymentItemType.Order)
+            if (historicalPayment.Type == BusinessLayer.Payments.PaymentItemType.Order)
             {
-                result = ((HistoricalPaymentOrderItem)historicalPayment).VATRate;
+                result = ((BusinessLayer.Payments.HistoricalPaymentOrderItem)historicalPayment).VATRate;
             }
-            else if (historicalPayment.Type == PaymentItemType.Compensation)
+            else if (historicalPayment.Type == BusinessLayer.Payments.PaymentItemType.Compensation)
             {
                 result = ((HistoricalPaymentCompensatedItem)historicalPayment).VATRate;
             }
@@ -295,14 +295,14 @@ namespace Ixritec.ApplicationLayer.Payments
             return result;
         }
 
-        private decimal? GetVAT2(HistoricalPaymentItem historicalPayment)
+        private decimal? GetVAT2(BusinessLayer.Payments.HistoricalPaymentItem historicalPayment)
         {
             decimal? result;
-            if (historicalPayment.Type == PaymentItemType.Order)
+            if (historicalPayment.Type == BusinessLayer.Payments.PaymentItemType.Order)
             {
-                result = ((HistoricalPaymentOrderItem)historicalPayment).VAT2;
+                result = ((BusinessLayer.Payments.HistoricalPaymentOrderItem)historicalPayment).VAT2;
             }
-            else if (historicalPayment.Type == PaymentItemType.Compensation)
+            else if (historicalPayment.Type == BusinessLayer.Payments.PaymentItemType.Compensation)
             {
                 result = ((HistoricalPaymentCompensatedItem)historicalPayment).VAT2;
             }
@@ -313,14 +313,14 @@ namespace Ixritec.ApplicationLayer.Payments
             return result;
         }
 
-        private decimal? GetVAT2Rate(HistoricalPaymentItem historicalPayment)
+        private decimal? GetVAT2Rate(BusinessLayer.Payments.HistoricalPaymentItem historicalPayment)
         {
             decimal? result;
-            if (historicalPayment.Type == PaymentItemType.Order)
+            if (historicalPayment.Type == BusinessLayer.Payments.PaymentItemType.Order)
             {
-                result = ((HistoricalPaymentOrderItem)historicalPayment).VAT2Rate;
+                result = ((BusinessLayer.Payments.HistoricalPaymentOrderItem)historicalPayment).VAT2Rate;
             }
-            else if (historicalPayment.Type == PaymentItemType.Compensation)
+            else if (historicalPayment.Type == BusinessLayer.Payments.PaymentItemType.Compensation)
             {
                 result = ((HistoricalPaymentCompensatedItem)historicalPayment).VAT2Rate;
             }
@@ -331,14 +331,14 @@ namespace Ixritec.ApplicationLayer.Payments
             return result;
         }
 
-        private decimal? GetVAT3(HistoricalPaymentItem historicalPayment)
+        private decimal? GetVAT3(BusinessLayer.Payments.HistoricalPaymentItem historicalPayment)
         {
             decimal? result;
-            if (historicalPayment.Type == PaymentItemType.Order)
+            if (historicalPayment.Type == BusinessLayer.Payments.PaymentItemType.Order)
             {
-                result = ((HistoricalPaymentOrderItem)historicalPayment).VAT3;
+                result = ((BusinessLayer.Payments.HistoricalPaymentOrderItem)historicalPayment).VAT3;
             }
-            else if (historicalPayment.Type == PaymentItemType.Compensation)
+            else if (historicalPayment.Type == BusinessLayer.Payments.PaymentItemType.Compensation)
             {
                 result = ((HistoricalPaymentCompensatedItem)historicalPayment).VAT3;
             }
@@ -349,14 +349,14 @@ namespace Ixritec.ApplicationLayer.Payments
             return result;
         }
 
-        private decimal? GetVAT3Rate(HistoricalPaymentItem historicalPayment)
+        private decimal? GetVAT3Rate(BusinessLayer.Payments.HistoricalPaymentItem historicalPayment)
         {
             decimal? result;
-            if (historicalPayment.Type == PaymentItemType.Order)
+            if (historicalPayment.Type == BusinessLayer.Payments.PaymentItemType.Order)
             {
-                result = ((HistoricalPaymentOrderItem)historicalPayment).VAT3Rate;
+                result = ((BusinessLayer.Payments.HistoricalPaymentOrderItem)historicalPayment).VAT3Rate;
             }
-            else if (historicalPayment.Type == PaymentItemType.Compensation)
+            else if (historicalPayment.Type == BusinessLayer.Payments.PaymentItemType.Compensation)
             {
                 result = ((HistoricalPaymentCompensatedItem)historicalPayment).VAT3Rate;
             }

@@ -44,5 +44,48 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityActionsValidations
 
             return new StartActivityValidationResult(failure, (ValidationResultType)result.Type);
         }
+
+        /// <summary>
+        /// Maps a business-layer failure of the finish (Closed) validation to the finish result of
+        /// the same name; a failure the finish cannot report throws InvalidOperationException.
+        /// </summary>
+        internal static FinishActivityValidationResult AsFinishActivityValidationResult(this BlActivities.CustomerActivityValidationResult result)
+        {
+            FinishActivityValidationFailure failure;
+            switch (result.Identification)
+            {
+                case BlActivities.CustomerActivityValidationFailure.WrongActivityStatusOperation:
+                    failure = FinishActivityValidationFailure.WrongActivityStatus;
+                    break;
+                case BlActivities.CustomerActivityValidationFailure.OrderNotFilledAndNoNoOrderReasonSelected:
+                    failure = FinishActivityValidationFailure.OrderNotFilledAndNoNoOrderReasonSelected;
+                    break;
+                case BlActivities.CustomerActivityValidationFailure.MandatoryFormNotFilled:
+                    failure = FinishActivityValidationFailure.MandatoryFormNotFilled;
+                    break;
+                case BlActivities.CustomerActivityValidationFailure.MandatoryMonitoringNotFilled:
+                    failure = FinishActivityValidationFailure.MandatoryMonitoringNotFilled;
+                    break;
+                case BlActivities.CustomerActivityValidationFailure.MandatoryTaskNotFilled:
+                    failure = FinishActivityValidationFailure.MandatoryTaskNotFilled;
+                    break;
+                case BlActivities.CustomerActivityValidationFailure.LockedActivityStepsNotCompleted:
+                    failure = FinishActivityValidationFailure.LockedActivityStepsNotCompleted;
+                    break;
+                case BlActivities.CustomerActivityValidationFailure.ActivityOutOfPosition:
+                    failure = FinishActivityValidationFailure.ActivityOutOfPosition;
+                    break;
+                case BlActivities.CustomerActivityValidationFailure.NoOutOfPositionReasonSelected:
+                    failure = FinishActivityValidationFailure.NoOutOfPositionReasonSelected;
+                    break;
+                case BlActivities.CustomerActivityValidationFailure.ReceivablesIssuedAndDueTodayAreUnpaid:
+                    failure = FinishActivityValidationFailure.ReceivablesIssuedAndDueTodayAreUnpaid;
+                    break;
+                default:
+                    throw new InvalidOperationException();
+            }
+
+            return new FinishActivityValidationResult(failure, (ValidationResultType)result.Type);
+        }
     }
 }

@@ -1144,7 +1144,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
             {
                 try
                 {
-                    renderedPrintFile = _compensationDraft.BlCompensationDraft.Print(printTemplate.BlCompensationPrintTemplate, printEngineExportType);
+                    renderedPrintFile = _compensationDraft.BlCompensationDraft.Print(printTemplate.BlCompensationPrintTemplate, (BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception ex)
                 {
@@ -1889,7 +1889,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
             {
                 foreach (var failedValidation in saveAsDraftValidation.FailedValidations)
                 {
-                    if (failedValidation.Identification == BusinessLayer.Documents.Compensations.CompensationValidationFailure.DateMissing)
+                    if (failedValidation.Identification == BusinessLayer.Documents.Compensations.CompensationValidationFailure.MandatoryFieldHasNoValue)
                         failedValidations.Add(new CompensationValidationResult<CompensationSaveAsDraftValidationFailure>(failedValidation.Type, CompensationSaveAsDraftValidationFailure.MandatoryFieldHasNoValue));
                 }
             }

@@ -19,7 +19,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
     {
         private readonly BlobUploader _blobUploader;
 
-        internal EditableCompensationDraftData(BlobUploader blobUploader, CompensationDraft compensationDraft, Customer wholesaler, Customer billTo, Customer shipTo, Customer payer, CodelistItem codelist1Value, CodelistItem codelist2Value, CodelistItem codelist3Value, CodelistItem codelist4Value, CodelistItem codelist5Value, CodelistItem codelist6Value, PaymentTerm paymentTerm)
+        internal EditableCompensationDraftData(BlobUploader blobUploader, BusinessLayer.Documents.Compensations.CompensationDraft compensationDraft, Customer wholesaler, Customer billTo, Customer shipTo, Customer payer, CodelistItem codelist1Value, CodelistItem codelist2Value, CodelistItem codelist3Value, CodelistItem codelist4Value, CodelistItem codelist5Value, CodelistItem codelist6Value, PaymentTerm paymentTerm)
         {
             this.Wholesaler = wholesaler;
             this.BillTo = billTo;

@@ -640,7 +640,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
                 {
                     try
                     {
-                        printFile = _finalCompensation.Print(printTemplate.BlCompensationPrintTemplate, printEngineExportType);
+                        printFile = _finalCompensation.Print(printTemplate.BlCompensationPrintTemplate, (BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                     }
                     catch (Exception ex)
                     {

@@ -388,7 +388,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             {
                 try
                 {
-                    printFile = _finalOrder.Print(printTemplate.BlOrderPrintTemplate, printEngineExportType);
+                    printFile = _finalOrder.Print(printTemplate.BlOrderPrintTemplate, (BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
                 }
                 catch (Exception ex)
                 {

@@ -405,7 +405,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             {
                 try
                 {
-                    printFile = _orderDraft.Print((BusinessLayer.PrintTemplates.OrderPrintTemplate) printTemplate, (BusinessLayer.Infrastructure.Printing.PrintEngineExportType) printEngineExportType);
+                    printFile = _orderDraft.Print(printTemplate.BlOrderPrintTemplate, (BusinessLayer.Infrastructure.Printing.PrintEngineExportType) printEngineExportType);
                 }
                 catch (Exception e)
                 {

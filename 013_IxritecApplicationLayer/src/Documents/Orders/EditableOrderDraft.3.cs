@@ -23,7 +23,6 @@ using DalleZo.Core.Interfaces.IO;
 using DalleZo.IssueReporter.Contract;
 using DalleZo.StorageManager.Contract;
 using System.Linq.Expressions;
-using static Ixritec.ApplicationLayer.Campaigns.CampaignUsageProvider;
 using Ixritec.ApplicationLayer.Campaigns;
 
 
@@ -717,9 +716,9 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         public bool IsExternalPricingAvailable()
         {
             var state = _orderDraft.CheckExternalPricingState();
-            // Only the license error and not-available states count as unavailable. Every other
+            // Only the DLL error and functionality-unavailable states count as unavailable. Every other
             // state, other errors included, reports true.
-            return state != ExternalPricingState.ErrorLicense && state != ExternalPricingState.ErrorNotAvailable;
+            return state != BusinessLayer.Documents.Orders.ExternalPricingState.ErrorDll && state != BusinessLayer.Documents.Orders.ExternalPricingState.FunctionalityUnavailable;
         }
 
         public async Task WaitForInternalPricingFinishedAsync()
@@ -953,6 +952,14 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 });
 
             return result;
+        }
+
+        /// <summary>
+        /// Only the digits before the decimal point count, so 12345.678 has 5.
+        /// </summary>
+        private static bool IsValueExceedMaxDigitsCount(decimal value, int maxDigitsCount)
+        {
+            return Math.Truncate(Math.Abs(value)).ToString(System.Globalization.CultureInfo.InvariantCulture).Length > maxDigitsCount;
         }
     }
 }

@@ -291,7 +291,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 		/// The print runs on the scheduler. Any exception is captured there and thrown again here,
 		/// so the awaiting caller sees the failure.
 		/// </summary>
-		public async Task<Ixritec.BusinessLayer.Infrastructure.Printing.PrintFile> CreateOrderDocumentPrintFileAsync(OrderPrintTemplate printTemplate, PrintEngineExportType printEngineExportType)
+		public async Task<Ixritec.BusinessLayer.Infrastructure.Printing.PrintFile> CreateOrderDocumentPrintFileAsync(PrintTemplates.OrderPrintTemplate printTemplate, PrintEngineExportType printEngineExportType)
 		{
 			var exception = default(Exception);
 			var printFile = default(Ixritec.BusinessLayer.Infrastructure.Printing.PrintFile);
@@ -300,7 +300,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 				{
 					try
 					{
-						printFile = this._orderDraft.Print(printTemplate.BlOrderPrintTemplate, printEngineExportType);
+						printFile = this._orderDraft.Print(printTemplate.BlOrderPrintTemplate, (BusinessLayer.Infrastructure.Printing.PrintEngineExportType)printEngineExportType);
 					}
 					catch (Exception ex)
 					{

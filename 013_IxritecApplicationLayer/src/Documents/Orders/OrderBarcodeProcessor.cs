@@ -46,7 +46,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         {
             // Scanning adds quantity only in order mode with quick order mode off; in other modes
             // the item is identified but its quantity is left unchanged.
-            if (_barcodeScannerMode == BarcodeScannerMode.OrderMode && !_order.OrderMode.IsQuickOrderModeEnabled)
+            if (_barcodeScannerMode == BarcodeScannerMode.FocusOnProductPlusIncrementQty && !_order.OrderMode.IsQuickOrderModeEnabled)
             {
                 // In this mode the identified products are always aggregated products, so the cast
                 // is expected to succeed.
@@ -120,7 +120,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             OrderProductListPresenter orderProducts = null;
             // Products are resolved in the list chosen by OrderDraftProductSet; any other value
             // leaves the result empty.
-            if (OrderDraftProductSet == OrderDraftProductSet.Available)
+            if (OrderDraftProductSet == OrderDraftProductSet.All)
             {
                 orderProducts = _order.AvailableProducts;
             }

@@ -56,9 +56,9 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                     .OrderDraftInitializationDataType;
                 switch (orderDraftInitializationDataType)
                 {
-                    case OrderDraftInitializationDataType.WithDiscounts:
+                    case OrderDraftInitializationDataType.All:
                         return _orderCopyOptionFormatter.WithDiscounts;
-                    case OrderDraftInitializationDataType.WithoutDiscounts:
+                    case OrderDraftInitializationDataType.AllWithoutDiscounts:
                         return _orderCopyOptionFormatter.WithoutDiscounts;
                     case OrderDraftInitializationDataType.RowsOnlyWithDiscounts:
                         return _orderCopyOptionFormatter.RowsOnlyWithDiscounts;

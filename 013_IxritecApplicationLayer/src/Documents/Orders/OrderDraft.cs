@@ -501,11 +501,11 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             {
                 if (_isOutsideActivity)
                 {
-                    copyOfDraftBl = _orderDraft.CreateNewDraft(_orderDraft.Customer, ApplicationSessionContext.Instance.CurrentTrip.BlTrip, ApplicationSessionContext.Instance.CurrentUser.BlUser, orderTypeSTData.Type.BlCodelistItem, OrderDraftInitializationDataType.Copy);
+                    copyOfDraftBl = _orderDraft.CreateNewDraft(_orderDraft.Customer, ApplicationSessionContext.Instance.CurrentTrip.BlTrip, ApplicationSessionContext.Instance.CurrentUser.BlUser, orderTypeSTData.Type.BlCodelistItem, OrderDraftInitializationDataType.All);
                 }
                 else
                 {
-                    copyOfDraftBl = _orderDraft.CreateNewDraft(ApplicationSessionContext.Instance.CurrentCustomerActivity.CustomerActivityBl, orderTypeSTData.Type.BlCodelistItem, OrderDraftInitializationDataType.Copy);
+                    copyOfDraftBl = _orderDraft.CreateNewDraft(ApplicationSessionContext.Instance.CurrentCustomerActivity.CustomerActivityBl, orderTypeSTData.Type.BlCodelistItem, OrderDraftInitializationDataType.All);
                 }
 
                 orderConfigurationAndCustomizationError = (OrderConfigurationAndCustomizationError)copyOfDraftBl.ValidateConfigurationAndCustomization();

@@ -342,11 +342,11 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 {
                     // Outside an activity, the draft is tied to the customer, the current trip and
                     // the current user instead of a customer activity.
-                    blSavedOrder = _orderTemplate.CreateNewDraft(_customer.BlCustomer, ApplicationSessionContext.Instance.CurrentTrip.BlTrip, ApplicationSessionContext.Instance.CurrentUser.BlUser, orderTypeSTData.Type.BlCodelistItem, Bl.Documents.Orders.OrderDraftInitializationDataType.CollectWaitingReservations);
+                    blSavedOrder = _orderTemplate.CreateNewDraft(_customer.BlCustomer, ApplicationSessionContext.Instance.CurrentTrip.BlTrip, ApplicationSessionContext.Instance.CurrentUser.BlUser, orderTypeSTData.Type.BlCodelistItem, Bl.Documents.Orders.OrderDraftInitializationDataType.All);
                 }
                 else
                 {
-                    blSavedOrder = _orderTemplate.CreateNewDraft(ApplicationSessionContext.Instance.CurrentCustomerActivity.CustomerActivityBl, orderTypeSTData.Type.BlCodelistItem, Bl.Documents.Orders.OrderDraftInitializationDataType.CollectWaitingReservations);
+                    blSavedOrder = _orderTemplate.CreateNewDraft(ApplicationSessionContext.Instance.CurrentCustomerActivity.CustomerActivityBl, orderTypeSTData.Type.BlCodelistItem, Bl.Documents.Orders.OrderDraftInitializationDataType.All);
                 }
 
                 // The template is passed on together with the creation callback so the draft can

@@ -95,10 +95,10 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             {
                 List<BusinessLayer.Documents.Orders.OrderSearchField> orderSearchFields = productSearchFields.Where(x => x.IsActive).Select(x => x.BlOrderSearchField).ToList();
 
-                // When SupPONo is selected, OrderedProductId is saved and used for full-text
+                // When PONumber is selected, OrderedProductId is saved and used for full-text
                 // search as well, even if it was not selected; if it was, it is added a second
                 // time.
-                if (orderSearchFields.Contains(BusinessLayer.Documents.Orders.OrderSearchField.SupPONo))
+                if (orderSearchFields.Contains(BusinessLayer.Documents.Orders.OrderSearchField.PONumber))
                 {
                     orderSearchFields.Add(BusinessLayer.Documents.Orders.OrderSearchField.OrderedProductId);
                 }

@@ -100,7 +100,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             await CustomTaskScheduler.Schedule(() =>
             {
                 var finalOrderColection = _customer.BlCustomer.FinalOrders;
-                finalOrderColection.LoadItems(_finalOrderFilter, _finalOrderSortByDeliveryDate ? FinalOrderSorting.NewestDeliveryDate : FinalOrderSorting.NewestCreated);
+                finalOrderColection.LoadItems(_finalOrderFilter, _finalOrderSortByDeliveryDate ? FinalOrderSorting.DeliveryDate : FinalOrderSorting.CreationDate);
 
                 _finalOrdersListPresenter = new FinalOrdersListPresenter(finalOrderColection, CreateFinalOrder);
                 // Every presenter created is kept so Dispose can unhook and dispose all of them,
@@ -579,7 +579,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 // displayed list. Without a stored filter, default loading is used.
                 if (_finalOrderFilter != null)
                 {
-                    finalOrderCol.LoadItems(_finalOrderFilter, _finalOrderSortByDeliveryDate ? FinalOrderSorting.NewestDeliveryDate : FinalOrderSorting.NewestCreated);
+                    finalOrderCol.LoadItems(_finalOrderFilter, _finalOrderSortByDeliveryDate ? FinalOrderSorting.DeliveryDate : FinalOrderSorting.CreationDate);
                 }
                 else
                 {
@@ -627,7 +627,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                     // We need to reload all data as code block is loaded dynamically in the Getter (thus after loading it's not part of the list and false index is calculated)
                     if (_finalOrderFilter != null)
                     {
-                        finalOrderCol.LoadItems(_finalOrderFilter, _finalOrderSortByDeliveryDate ? FinalOrderSorting.NewestDeliveryDate : FinalOrderSorting.NewestCreated);
+                        finalOrderCol.LoadItems(_finalOrderFilter, _finalOrderSortByDeliveryDate ? FinalOrderSorting.DeliveryDate : FinalOrderSorting.CreationDate);
                     }
                     else
                     {

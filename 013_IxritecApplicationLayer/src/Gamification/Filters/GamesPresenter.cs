@@ -125,7 +125,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Filters
             int? collectiblePoints = null;
 
             var customer = await activity.GetCustomerAsync();
-            if (activityStep.Type == ActivityStepType.ActivitiesList)
+            if (activityStep.Type == ActivityStepType.WithCommand)
             {
                 GameContext context = null;
                 switch (((ActivityStepWithCommand)activityStep).ActivityStepWithCommandType)
@@ -186,7 +186,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Filters
                 if (task.IntType == TaskIntType.LinkedToMonitoring)
                 {                    
                     // We handle monitoring
-                    MonitoringDefinition monitoring = await ((TaskLinkedToMonitoring)task).GetMonitoringAsync();
+                    MonitoringDefinition monitoring = await ((Tasks.TaskLinkedToMonitoring)task).GetMonitoringAsync();
                     GameContext monitoringContext = GameContext.CreateGameContextForMonitoringQuests(activity, customer, monitoring);
                     
                     // Put the monitoring contexts points.
@@ -195,7 +195,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Filters
                 else if (task.IntType is TaskIntType.LinkedToForm)
                 {                    
                     // We handle form
-                    FormDefinition form = await ((TaskLinkedToForm)task).GetFormAsync();
+                    FormDefinition form = await ((Tasks.TaskLinkedToForm)task).GetFormAsync();
                     GameContext formContext = GameContext.CreateGameContextForFormQuests(activity, customer, form);
                     
                     // Put the form contexts points.
@@ -582,7 +582,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Filters
                         // Additional criteria are not required here. Collectible points count
                         // every KPI the context could feed, unlike the tips path, which passes
                         // true.
-                        if (context.GetIsKpiValidForContext(kpi, userGame, contextItemsMustMatchAdditionalCriterias: false))
+                        if (context.GetIsKpiValidForContext(kpi, userGame, justForCurrentLevel: false))
                         {
                             bool relevant;
                             if (!relevantKpiIds.TryGetValue(kpi.KpiId, out relevant))
@@ -826,7 +826,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Filters
                     {
                         // Here items must match the additional criteria as well, so tips are
                         // narrower than the collectible-points count.
-                        if (context.GetIsKpiValidForContext(kpi, userGame, contextItemsMustMatchAdditionalCriterias: true))
+                        if (context.GetIsKpiValidForContext(kpi, userGame, justForCurrentLevel: true))
                         {
                             bool relevant;
                             if (!relevantKpiIds.TryGetValue(kpi.KpiId, out relevant))

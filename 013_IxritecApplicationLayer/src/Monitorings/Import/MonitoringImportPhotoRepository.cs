@@ -457,7 +457,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Import
                     var question = questions.FirstOrDefault(x => x.BlMonitoringQuestion.OcrPosition == questionResult.Position);
                     if (question == null || !int.TryParse(questionResult.Value?.Trim(), out var value))
                     {
-                        notImportedQuestions.Add(new NotImportedQuestion(question?.BlMonitoringQuestion.QuestionText, questionResult.Position));
+                        notImportedQuestions.Add(new NotImportedQuestion(question?.Text, questionResult.Position));
                         continue;
                     }
 

@@ -52,7 +52,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations.Data
         protected override async Task ProcessItemAsync(Product product)
         {
             // In any other scanner mode the identified product is not touched here.
-            if (_barcodeScannerMode == BarcodeScannerMode.UpdateQuantity)
+            if (_barcodeScannerMode == BarcodeScannerMode.FocusOnProductPlusIncrementQty)
             {
                 if (CompensationProductType == CompensationDraftProductType.Compensated)
                 {
@@ -67,7 +67,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations.Data
 
                     await UpdateCompensatedItemQuantityAsync(editableItemListPresenter);
                 }
-                else if (CompensationProductType == CompensationDraftProductType.Ordered)
+                else if (CompensationProductType == CompensationDraftProductType.Compensation)
                 {
                     // FirstOrDefault on key/value pairs yields a default pair with a null Value
                     // when nothing matches, so the next line then fails on null rather than here.
@@ -164,7 +164,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations.Data
 
                 FilterByDefaultBarcodeIfNecessary();
             }
-            else if (CompensationProductType == CompensationDraftProductType.Ordered && _editableCompensationDraft.AvailableCompensationProducts != null)
+            else if (CompensationProductType == CompensationDraftProductType.Compensation && _editableCompensationDraft.AvailableCompensationProducts != null)
             {
                 foreach (var orderProduct in _editableCompensationDraft.AvailableCompensationProducts.CompensationProducts.Where(x => itemsIds.Contains(x.Key)).ToList())
                 {

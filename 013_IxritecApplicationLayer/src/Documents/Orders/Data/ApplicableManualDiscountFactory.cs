@@ -18,7 +18,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Data
             {
                 switch (discount.Type)
                 {
-                    case BlDocuments.DiscountType.Percentage:
+                    case BlDocuments.DiscountType.PercentageDiscount:
                         // Restricted variants wrap discounts whose value must be one of a
                         // predefined set.
                         result = new ApplicableManualPercentageDiscountWithRestrictedValue(
@@ -28,7 +28,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Data
                         result = new ApplicableManualSpecialPriceWithRestrictedValue(
                             (BlDocuments.ApplicableManualSpecialPriceWithRestrictedValue) discount);
                         break;
-                    case BlDocuments.DiscountType.Value:
+                    case BlDocuments.DiscountType.ValueDiscount:
                         result = new ApplicableManualValueDiscountWithRestrictedValue(
                             (BlDocuments.ApplicableManualValueDiscountWithRestrictedValue) discount);
                         break;
@@ -38,13 +38,13 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Data
             {
                 switch (discount.Type)
                 {
-                    case BlDocuments.DiscountType.Percentage:
+                    case BlDocuments.DiscountType.PercentageDiscount:
                         result = new ApplicableManualPercentageDiscount((BlDocuments.ApplicableManualPercentageDiscount) discount);
                         break;
                     case BlDocuments.DiscountType.SpecialPrice:
                         result = new ApplicableManualSpecialPrice((BlDocuments.ApplicableManualSpecialPrice) discount);
                         break;
-                    case BlDocuments.DiscountType.Value:
+                    case BlDocuments.DiscountType.ValueDiscount:
                         result = new ApplicableManualValueDiscount((BlDocuments.ApplicableManualValueDiscount) discount);
                         break;
                 }

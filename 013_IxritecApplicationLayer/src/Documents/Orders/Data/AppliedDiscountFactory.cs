@@ -14,7 +14,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Data
 
             switch (discount.Type)
             {
-                case BlDocuments.DiscountType.Percentage:
+                case BlDocuments.DiscountType.PercentageDiscount:
                     // The cast requires the runtime class to match the Type value, otherwise
                     // InvalidCastException.
                     result = new AppliedPercentageDiscount((BlDocuments.AppliedPercentageDiscount) discount);
@@ -22,7 +22,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Data
                 case BlDocuments.DiscountType.SpecialPrice:
                     result = new AppliedSpecialPrice((BlDocuments.AppliedSpecialPrice) discount);
                     break;
-                case BlDocuments.DiscountType.Value:
+                case BlDocuments.DiscountType.ValueDiscount:
                     result = new AppliedValueDiscount((BlDocuments.AppliedValueDiscount) discount);
                     break;
             }

@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
-using Ixritec.ApplicationLayer.Core;
-using Ixritec.ApplicationLayer.Core.ColorPalettes;
+using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Campaigns;
+using Ixritec.ApplicationLayer.Core.AyncSupport;
+using BlCampaigns = Ixritec.BusinessLayer.Campaigns;
 
-namespace Ixritec.ApplicationLayer.Campaigns
+namespace Ixritec.ApplicationLayer.Core.ColorPalettes
 {
     /// <summary>
     /// Gives every campaign its own color from the palette. The color is kept in the application
@@ -51,6 +54,29 @@ namespace Ixritec.ApplicationLayer.Campaigns
         internal ColorPalette GetCampaignColorType(Campaign campaign)
         {
             return _colorRepository.GetColor(campaign.CampaignInternalId.ToString());
+        }
+
+        /// <summary>
+        /// Drops the stored colors of campaigns the signed-in user no longer has. With no user
+        /// signed in, the colors are kept.
+        /// </summary>
+        internal async Task RemoveOldCampaignFromSettingsAsync()
+        {
+            var user = ApplicationSessionContext.Instance.CurrentUser;
+            if (user == null)
+            {
+                return;
+            }
+
+            var campaignIds = new List<string>();
+            await CustomTaskScheduler.Schedule(() => campaignIds.AddRange(new BlCampaigns.CampaignCollection(user.BlUser).LoadItems().Select(x => x.ToString())));
+            foreach (var identifier in _colorRepository.GetCurrentlyStoredUniqueIdentifiers().ToList())
+            {
+                if (!campaignIds.Contains(identifier))
+                {
+                    _colorRepository.DiscardSetting(identifier);
+                }
+            }
         }
 
         #endregion
