@@ -73,12 +73,13 @@ namespace Ixritec.ApplicationLayer.Activities
             return (new ActivityActionsValidations.FinishActivityValidation(failedValidations, null, null, null, null, null, null, null, null, null), countOfNotFilledMandatoryForms, countOfUnFilledMandatoryMonitorings, notFilledMandatoryForms, notFilledMandatoryMonitorings, notFilledMandatoryTasks);
         }
 
-        public List<ExecutionTask> GetTasks(TaskPresenter taskPresenter = TaskPresenter.Customer)
+        public List<ExecutionTask> GetTasks(TaskPresenter taskPresenter = null)
         {
-            TaskCollectionFilterBuilder filterBuilder = new TaskCollectionFilterBuilder();
-            // Takes the tasks of every participant together with that participant's sales teams,
-            // then keeps only those active in the visibility period from the settings.
-            var tasks = CustomerActivityWrapper.Customer.CustomerBl.GetAllTasksForCustomerActivity(ApplicationSessionContext.Instance.CurrentUser.BlUser, CustomerActivityWrapper.ActivityParticipantUserInformations.Select(x => (x.User.BlUser, x.ActivitySaleTeams.Select(y => y.BlSalesTeam))), filterBuilder.Filter, filterBuilder.Sort).TasksActiveInPeriodFilter(ApplicationSessionContext.Instance.SettingContext.VisibilityOfTasks).Select(x => new ExecutionTask(x, taskPresenter));
+            taskPresenter = taskPresenter ?? new TaskPresenter(() => CustomerActivityWrapper.Customer.GetTasks(CustomerActivityBl!.User, _customerActivityBl), new ApplicationLayer.Customers.Customer(CustomerActivityWrapper.Customer), this);
+            var filterBuilder = new Ixritec.BusinessLayer.Tasks.TaskCollectionFilterBuilder();
+            // Keeps only the tasks valid now.
+            filterBuilder.FilterOnlyValidTasks();
+            var tasks = taskPresenter.GetExecutionTasks(filterBuilder);
             // Returns null rather than an empty list when no task matches, so callers must check
             // for null.
             return tasks.Any() == true ? tasks.ToList() : null;

@@ -48,7 +48,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
             // answered count below reflect the added product.
             ClearCache();
             var validationStatus = await GetValidationStatusAsync();
-            // Only a status other than Complete is pushed to the answer here; a Complete status
+            // Only a status other than IsValid is pushed to the answer here; an IsValid status
             // leaves the answer's status untouched.
             if (validationStatus != ValidationStatus.IsValid)
                 await _updateAnswerValidationStatus(validationStatus);

@@ -885,7 +885,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 		}
 
 		/// <summary>
-		/// This maps the business status to a display status. Marked is refined by upload mode, by
+		/// This maps the business status to a display status. Pending is refined by upload mode, by
 		/// uploader metadata for this answer, and by recorded durations.
 		/// </summary>
 		public override async Task<DigitalProcessStatus> GetDigitalProcessStatusAsync()

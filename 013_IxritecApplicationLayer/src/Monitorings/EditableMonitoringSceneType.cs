@@ -181,7 +181,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 
 			if (_scenes != null && _scenes.Count > 0)
 			{
-				// A single scene not yet Processed makes the status SomeScenesUploaded; no scenes,
+				// A single scene not yet Processed makes the status Running; no scenes,
 				// or _scenes null, gives None.
 				result = _scenes.All(x => x.Status == MonitoringSceneStatus.Processed) ? UploadStatus.Completed : UploadStatus.Running;
 			}

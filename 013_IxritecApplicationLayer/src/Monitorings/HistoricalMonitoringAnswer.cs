@@ -374,7 +374,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 
 		/// <summary>
 		/// Maps the business-layer digital status to the presentation status, refining
-		/// MarkedForProcess by upload mode, photo upload progress and recorded analysis timing. Any
+		/// Pending by upload mode, photo upload progress and recorded analysis timing. Any
 		/// business value not handled below stays NotMarked.
 		/// </summary>
 		public override async Task<DigitalProcessStatus> GetDigitalProcessStatusAsync()

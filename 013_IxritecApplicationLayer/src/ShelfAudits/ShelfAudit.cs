@@ -114,7 +114,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                 () =>
                     {
                         // An answer counts unless it is a digital-merchandising answer in
-                        // FINAL_APPROVED status; every non-digital answer always counts.
+                        // Completed status; every non-digital answer always counts.
                         result =
                             this._analyzedMonitoringAnswerBl.Count(
                                 x => !x.MonitoringDefinition.IsDigitalMerchandising || !x.DigitalProcessStatus.Equals(DigitalProcessStatus.Completed));

@@ -73,7 +73,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                         foreach (var historicalMonitoring in GetHistoricalMonitoringAnswers(customerActivity))
                         {
                             var monitoringQuestionCollection = historicalMonitoring.MonitoringDefinition.MonitoringQuestions;
-                            // Questions are loaded on demand; only FacingsEntry questions
+                            // Questions are loaded on demand; only Facings questions
                             // contribute, and each one adds its own target exception count.
                             if (!monitoringQuestionCollection.IsLoaded)
                             {
@@ -207,7 +207,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
         }
 
         /// <summary>
-        /// A product with several FacingsEntry questions can be added once per question it missed.
+        /// A product with several Facings questions can be added once per question it missed.
         /// </summary>
         private void LoadHistoricalMonitoringProducts(Monitorings.HistoricalMonitoringAnswer historicalMonitoringAnswer, HistoricalMonitoringProductCollection historicalMonitoringProductCollection, FacingsMonitoringQuestion question)
         {

@@ -41,7 +41,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                 CustomTaskScheduler.Schedule(() =>
                 {
                     // Counts all non-digital-merchandising answers, and digital ones only while
-                    // their digital processing is not Finished.
+                    // their digital processing is not Completed.
                     result = _analysedMonitoringAnswer.Count(x => !x.MonitoringDefinition.IsDigitalMerchandising || !x.DigitalProcessStatus.Equals(DigitalProcessStatus.Completed));
 
                 });

@@ -35,6 +35,10 @@ namespace Ixritec.ApplicationLayer.Tasks
 
         internal BusinessLayer.Tasks.Task TaskBl { get; private set; }
 
+        public string Subject => TaskBl.Subject;
+
+        public DateTime? ValidTill => TaskBl.ValidTill;
+
         public TaskPriority Priority => (TaskPriority)TaskBl.Priority;
 
         /// <summary>
