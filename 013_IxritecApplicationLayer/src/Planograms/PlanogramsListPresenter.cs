@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Activities;
 using Ixritec.ApplicationLayer.Core.Presenters;
+using Ixritec.ApplicationLayer.Groups;
 using Ixritec.BusinessLayer.Planograms;
 using PlanogramCollection = Ixritec.BusinessLayer.Planograms.PlanogramCollection;
 

@@ -18,6 +18,16 @@ namespace Ixritec.BusinessLayer.Forms
         ProductServiceRequest,
         StartOfDay,
         EndOfDay,
-        RecommendationFeedback
+        RecommendationFeedback,
+        Vin,
+        Delivery,
+        TestDrive,
+        Service,
+        Peepho,
+        IssueTask,
+        IssueTaskClose,
+        IssueTaskItem,
+        IssueTaskItemClose,
+        IssueDeliveryItemPrepared
     }
 }

@@ -22,6 +22,16 @@ namespace Ixritec.BusinessLayer.Forms
         private const string StartOfDay = "StartOfDay";
         private const string EndOfDay = "EndOfDay";
         private const string RecommendationFeedback = "RecommendationFeedback";
+        private const string Vin = "Vin";
+        private const string Delivery = "Delivery";
+        private const string TestDrive = "TestDrive";
+        private const string Service = "Service";
+        private const string Peepho = "Peepho";
+        private const string IssueTask = "IssueTask";
+        private const string IssueTaskClose = "IssueTaskClose";
+        private const string IssueTaskItem = "IssueTaskItem";
+        private const string IssueTaskItemClose = "IssueTaskItemClose";
+        private const string IssueDeliveryItemPrepared = "IssueDeliveryItemPrepared";
 
         private static readonly Dictionary<FormAvailableAt, string> Items = new Dictionary<FormAvailableAt, string>
         {
@@ -37,7 +47,17 @@ namespace Ixritec.BusinessLayer.Forms
             {FormAvailableAt.ProductServiceRequest, ProductServiceRequest},
             {FormAvailableAt.StartOfDay, StartOfDay},
             {FormAvailableAt.EndOfDay, EndOfDay },
-            {FormAvailableAt.RecommendationFeedback, RecommendationFeedback }
+            {FormAvailableAt.RecommendationFeedback, RecommendationFeedback },
+            {FormAvailableAt.Vin, Vin},
+            {FormAvailableAt.Delivery, Delivery},
+            {FormAvailableAt.TestDrive, TestDrive},
+            {FormAvailableAt.Service, Service},
+            {FormAvailableAt.Peepho, Peepho},
+            {FormAvailableAt.IssueTask, IssueTask},
+            {FormAvailableAt.IssueTaskClose, IssueTaskClose},
+            {FormAvailableAt.IssueTaskItem, IssueTaskItem},
+            {FormAvailableAt.IssueTaskItemClose, IssueTaskItemClose},
+            {FormAvailableAt.IssueDeliveryItemPrepared, IssueDeliveryItemPrepared}
         };
 
         internal static string GetDbIdentifier(FormAvailableAt type)

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 namespace Ixritec.ApplicationLayer.Forms.Questions
 {
     using FormQuestionType = Ixritec.BusinessLayer.Forms.FormQuestionType;
+
     /// <summary>
     /// Base for all editable question types. It listens to the business question and must be
     /// disposed to detach that handler.

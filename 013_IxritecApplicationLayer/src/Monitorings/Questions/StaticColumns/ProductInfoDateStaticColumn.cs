@@ -6,6 +6,7 @@ using Ixritec.BusinessLayer.Monitorings;
 namespace Ixritec.ApplicationLayer.Monitorings.Questions.StaticColumns
 {
     using DateMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.DateMonitoringQuestion;
+
     /// <summary>
     /// Read-only date column that shows a product's stored answer to a date question.
     /// </summary>

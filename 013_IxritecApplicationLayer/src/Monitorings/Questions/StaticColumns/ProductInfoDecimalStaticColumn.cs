@@ -7,6 +7,7 @@ using Ixritec.BusinessLayer.Monitorings;
 namespace Ixritec.ApplicationLayer.Monitorings.Questions.StaticColumns
 {
     using DecimalMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.DecimalMonitoringQuestion;
+
     /// <summary>
     /// Read-only decimal column. It can override the question's decimal-place count for display.
     /// </summary>

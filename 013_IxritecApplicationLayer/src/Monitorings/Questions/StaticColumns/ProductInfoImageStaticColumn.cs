@@ -6,6 +6,7 @@ using Ixritec.BusinessLayer.Monitorings;
 namespace Ixritec.ApplicationLayer.Monitorings.Questions.StaticColumns
 {
     using ImageMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.ImageMonitoringQuestion;
+
     /// <summary>
     /// Read-only photo column. The stored answer is a file name that is resolved to a blob.
     /// </summary>

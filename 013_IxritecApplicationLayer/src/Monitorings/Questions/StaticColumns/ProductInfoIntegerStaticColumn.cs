@@ -5,6 +5,7 @@ using Ixritec.BusinessLayer.Monitorings;
 namespace Ixritec.ApplicationLayer.Monitorings.Questions.StaticColumns
 {
     using IntegerMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.IntegerMonitoringQuestion;
+
     /// <summary>
     /// Read-only integer column that shows a product's stored answer to an integer question.
     /// </summary>

@@ -5,6 +5,7 @@ using Ixritec.BusinessLayer.Monitorings;
 namespace Ixritec.ApplicationLayer.Monitorings.Questions.StaticColumns
 {
     using LogicalMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.LogicalMonitoringQuestion;
+
     /// <summary>
     /// Read-only yes/no column that shows a product's stored answer to a logical question.
     /// </summary>

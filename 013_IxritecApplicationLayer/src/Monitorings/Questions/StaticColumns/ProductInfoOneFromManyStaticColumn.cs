@@ -7,6 +7,7 @@ using Ixritec.BusinessLayer.Monitorings;
 namespace Ixritec.ApplicationLayer.Monitorings.Questions.StaticColumns
 {
     using OneFromManyMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.OneFromManyMonitoringQuestion;
+
     /// <summary>
     /// Read-only choice-list column. It wraps the business-layer options in presenter objects.
     /// </summary>

@@ -12,6 +12,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Questions.StaticColumns
     using IntegerMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.IntegerMonitoringQuestion;
     using LogicalMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.LogicalMonitoringQuestion;
     using OneFromManyMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.OneFromManyMonitoringQuestion;
+
     /// <summary>
     /// Base class for read-only columns. They show data but never count as answered.
     /// </summary>
