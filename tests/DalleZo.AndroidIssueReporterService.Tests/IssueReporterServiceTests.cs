@@ -44,9 +44,12 @@ namespace DalleZo.AndroidIssueReporterService.Tests
             Directory.CreateDirectory(_root);
             var logFile = Path.Combine(_root, "crash.log");
             File.WriteAllText(logFile, "crash details");
+            var syncLogs = Path.Combine(_root, "SyncLogs");
+            Directory.CreateDirectory(syncLogs);
+            File.WriteAllText(Path.Combine(syncLogs, "sync.log"), "sync details");
             var uploadPackageData = new XElement("UploadPackageData",
                 new XElement("Files", new XElement("File", logFile)),
-                new XElement("Folders"),
+                new XElement("Folders", new XElement("Folder", syncLogs)),
                 new XElement("Identifier", "normal"),
                 new XElement("Platform", "androidPhone"),
                 new XElement("UserLoginName", "user1"),
@@ -76,9 +79,12 @@ namespace DalleZo.AndroidIssueReporterService.Tests
 
             var package = Path.Combine(_root, "server", "issuereporter", uploaded.Task.Result.GetStringExtra("PackageFileName"));
             using (var archive = ZipFile.OpenRead(package))
-            using (var reader = new StreamReader(archive.GetEntry("crash.log").Open()))
             {
-                Assert.Equal("crash details", reader.ReadToEnd());
+                Assert.Equal(new[] { "SyncLogs/sync.log", "crash.log" }, archive.Entries.Select(x => x.FullName).Where(x => !x.EndsWith("/")).OrderBy(x => x, StringComparer.Ordinal));
+                using (var reader = new StreamReader(archive.GetEntry("crash.log").Open()))
+                {
+                    Assert.Equal("crash details", reader.ReadToEnd());
+                }
             }
         }
     }

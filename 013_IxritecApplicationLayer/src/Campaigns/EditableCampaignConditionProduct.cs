@@ -22,8 +22,6 @@ namespace Ixritec.ApplicationLayer.Campaigns
     {
         #region Private Fields
 
-        private readonly EditableCampaignConditionGroup _editableCampaignConditionGroup;
-        private readonly Campaign _campaign;
         private readonly EditableCampaignConditionPresenter _editableCampaignConditionPresenter;
         private readonly List<EditableOrderItem> _editableOrderItems;
         private readonly EditableOrderDraft _editableOrderDraft;
@@ -46,8 +44,6 @@ namespace Ixritec.ApplicationLayer.Campaigns
             Func<EditableCampaignConditionProduct, Task> totalQuantityChanged)
             : base(editableOrderItem, editableOrderDraft, campaignConditionProduct, unitName, campaignType)
         {
-            _editableCampaignConditionGroup = editableCampaignConditionGroup;
-            _campaign = campaign;
             _editableCampaignConditionPresenter = editableCampaignConditionPresenter;
             _editableOrderItems = editableOrderItems;
             _editableOrderDraft = editableOrderDraft;

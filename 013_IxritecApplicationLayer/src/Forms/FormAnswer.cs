@@ -91,7 +91,7 @@ namespace Ixritec.ApplicationLayer.Forms
                 filter.FilterOnlyWithEditableTaskLog();
                 // The sort order decides which task wins: earliest activity end, then task end,
                 // then task start. Only the first match is used.
-                tasks.LoadItems(filter, TaskSorting.ActivityEndScheduleAscending, TaskSorting.TaskScheduleEndAscending, TaskSorting.TaskScheduleStartAscending);
+                tasks.LoadItems(filter, TaskSorting.ActivityEndScheduleAscending, TaskSorting.TaskScheduleEndAscending, TaskSorting.TaskValidFromAscending);
 
                 if (tasks.Count > 0)
                 {
@@ -124,7 +124,7 @@ namespace Ixritec.ApplicationLayer.Forms
                 filter.FilterOnlyStandardTasks();
                 filter.FilterOnlyWithEditableTaskLog();
                 filter.FilterOnlyTaskLinkedToSpecificForm(BlFormAnswer);
-                tasks.LoadItems(filter, TaskSorting.ActivityEndScheduleAscending, TaskSorting.TaskScheduleEndAscending, TaskSorting.TaskScheduleStartAscending);
+                tasks.LoadItems(filter, TaskSorting.ActivityEndScheduleAscending, TaskSorting.TaskScheduleEndAscending, TaskSorting.TaskValidFromAscending);
 
                 if (tasks.Count > 0)
                 {

@@ -813,8 +813,8 @@ namespace Ixritec.ApplicationLayer.Monitorings
             {
               var blActionColumn = (BusinessLayer.Monitorings.ActionColumn)monitoringQuestion;
               if (!this.PreviewMode ||
-                   (blActionColumn.ActionType != BusinessLayer.Monitorings.ActionColumnType.SessionDataReviewOnly &&
-                    blActionColumn.ActionType != BusinessLayer.Monitorings.ActionColumnType.SessionDataSingleUploadOnly))
+                   (blActionColumn.ActionType != BusinessLayer.Monitorings.ActionColumnType.CompleteMonitoring &&
+                    blActionColumn.ActionType != BusinessLayer.Monitorings.ActionColumnType.CompleteMonitoringWithoutConfirmation))
               {
                 additionalColumns.Add(Questions.ActionColumns.ActionColumn.CreateActionColumn(blActionColumn));
               }
@@ -866,8 +866,8 @@ namespace Ixritec.ApplicationLayer.Monitorings
               {
                 var blActionColumn = (BusinessLayer.Monitorings.ActionColumn)monitoringQuestion;
                 if (!this.PreviewMode ||
-                     (blActionColumn.ActionType != BusinessLayer.Monitorings.ActionColumnType.SessionDataReviewOnly &&
-                      blActionColumn.ActionType != BusinessLayer.Monitorings.ActionColumnType.SessionDataSingleUploadOnly))
+                     (blActionColumn.ActionType != BusinessLayer.Monitorings.ActionColumnType.CompleteMonitoring &&
+                      blActionColumn.ActionType != BusinessLayer.Monitorings.ActionColumnType.CompleteMonitoringWithoutConfirmation))
                 {
                   questions.Add(Questions.ActionColumns.ActionColumn.CreateActionColumn(blActionColumn));
                 }

@@ -6,15 +6,14 @@ using Ixritec.ApplicationLayer.Tasks.Data;
 namespace Ixritec.ApplicationLayer.Tasks
 {
     /// <summary>
-    /// Base of the application-layer tasks: wraps a business-layer task and reports its removal
-    /// and saving to the owning presenter through the given callbacks (either may be null).
-    /// Two wrappers are equal when they wrap the same stored task.
+    /// Base of the application-layer tasks: wraps a business-layer task and reports its saving to
+    /// the owning presenter through the given callback (which may be null).
+    /// Two wrappers are equal when they wrap the same stored task for the same customer and user
+    /// group.
     /// </summary>
     public abstract class Task
     {
         private readonly CustomerActivity _activity;
-        private readonly TaskPresenter _taskPresenter;
-        private readonly Action<Task> _removeAction;
         private readonly Func<Task, bool, System.Threading.Tasks.Task> _saveFunc;
 
         public event EventHandler<Task> WasTransformedToOtherTask;
@@ -24,8 +23,6 @@ namespace Ixritec.ApplicationLayer.Tasks
         {
             TaskBl = task;
             _activity = activity;
-            _taskPresenter = taskPresenter;
-            _removeAction = removeAction;
             _saveFunc = saveFunc;
         }
 
@@ -72,16 +69,6 @@ namespace Ixritec.ApplicationLayer.Tasks
             }
         }
 
-        protected void OnRemoved()
-        {
-            _removeAction?.Invoke(this);
-        }
-
-        protected void OnWasTransformedToOtherTask(Task newTask)
-        {
-            WasTransformedToOtherTask?.Invoke(this, newTask);
-        }
-
         internal virtual void InternalDispose()
         {
         }
@@ -97,7 +84,10 @@ namespace Ixritec.ApplicationLayer.Tasks
             {
                 return true;
             }
-            return TaskBl.TaskInternalId.HasValue && TaskBl.TaskInternalId == other.TaskBl.TaskInternalId;
+            // One stored task is listed once per customer and user group it is assigned to.
+            return TaskBl.TaskInternalId.HasValue && TaskBl.TaskInternalId == other.TaskBl.TaskInternalId
+                && TaskBl.Customer?.CustomerInternalId == other.TaskBl.Customer?.CustomerInternalId
+                && TaskBl.UserGroup?.GroupInternalId == other.TaskBl.UserGroup?.GroupInternalId;
         }
 
         public override int GetHashCode()

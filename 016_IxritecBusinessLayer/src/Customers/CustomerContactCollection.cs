@@ -125,6 +125,11 @@ namespace Ixritec.BusinessLayer.Customers
                 {
                     orderings.Add(new SortingDescription("CUS_Name4 is null, CUS_Name4", SortingDirection.Descending));
                 }
+                else if (sorting == CustomerContactSorting.TelephoneAscending)
+                {
+                    // The phone shown for a person is the one on its default CusContact row.
+                    orderings.Add(new SortingDescription("(select CusContact.CUSC_Phone from CusContact where CusContact.CUS_ID = Customer.CUS_ID and CusContact.CUSC_Default = 1)", SortingDirection.Ascending));
+                }
             }
 
             // Sortings are applied in the order given; values that match no case are skipped.

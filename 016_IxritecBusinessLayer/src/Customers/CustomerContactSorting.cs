@@ -12,5 +12,6 @@ namespace Ixritec.BusinessLayer.Customers
         NameDescending = 3,
         TitleAscending = 4,
         TitleDescending = 5,
+        TelephoneAscending = 6,
     }
 }

@@ -268,6 +268,10 @@ namespace Ixritec.BusinessLayer.Monitorings
                 {
                     sortingDescription.Add(new SortingDescription(MandatoryMonitoringCaseStatement, SortingDirection.Descending));
                 }
+                else if (sorting == MonitoringDefinitionSorting.MonitoringDefinitionSequence)
+                {
+                    sortingDescription.Add(new SortingDescription("MonitoringDef.MTD_ID", SortingDirection.Ascending));
+                }
 
             }
             SetItemsOrder(sortingDescription);

@@ -105,6 +105,15 @@ namespace Ixritec.BusinessLayer.Monitorings
         AssortmentRowCodelist3 = 560,
         AssortmentRowCodelist4 = 561,
         AssortmentRowCodelist5 = 562,
-        AssortmentRowCodelist6 = 563
+        AssortmentRowCodelist6 = 563,
+        ProductCode2 = 134,
+        /// <summary>
+        /// Realized, shelf and cold figures form their own band from 600.
+        /// </summary>
+        RealizedQuantity = 600,
+        RealizedValue = 601,
+        ShelfQuantity = 602,
+        ShelfValue = 603,
+        ColdValue = 604
     }
 }

@@ -315,6 +315,36 @@ namespace Ixritec.BusinessLayer.Tasks
             {
                sortingDescriptions.Add(new SortingDescription("coalesce(TaskLogStatus.TL_Status, 0)", SortingDirection.Descending));
             }
+
+            else if (sorting == TaskSorting.ActivityEndScheduleAscending)
+            {
+               // End of the activity the task log was written in; logs outside an activity sort last.
+               sortingDescriptions.Add(new SortingDescription("coalesce((select Appointment.APP_End from Appointment where Appointment.APP_ID = TaskLogStatus.APP_ID), '9999-01-01')", SortingDirection.Ascending));
+            }
+            else if (sorting == TaskSorting.TaskScheduleEndAscending)
+            {
+               sortingDescriptions.Add(new SortingDescription("coalesce(TaskDefinition.TD_ValidTill, '9999-01-01')", SortingDirection.Ascending));
+            }
+            else if (sorting == TaskSorting.CreationDateDescending)
+            {
+               sortingDescriptions.Add(new SortingDescription("TaskLogStatus.TL_Datetime", SortingDirection.Descending));
+            }
+            else if (sorting == TaskSorting.TaskNumberDescending)
+            {
+               sortingDescriptions.Add(new SortingDescription("TaskDefinition.TD_RealID", SortingDirection.Descending));
+            }
+            else if (sorting == TaskSorting.TaskLineItemIdDescending)
+            {
+               sortingDescriptions.Add(new SortingDescription("TaskLogStatus.TL_ID", SortingDirection.Descending));
+            }
+            else if (sorting == TaskSorting.TaskId)
+            {
+               sortingDescriptions.Add(new SortingDescription("TaskDefinition.TD_ID", SortingDirection.Ascending));
+            }
+            else if (sorting == TaskSorting.UserGroup)
+            {
+               sortingDescriptions.Add(new SortingDescription("TaskDefinition.GRP_IDUSR", SortingDirection.Ascending));
+            }
          }
 
          // The priority sort expressions refer to @taskHighPriority, so it is registered even when

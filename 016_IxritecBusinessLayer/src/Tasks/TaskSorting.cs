@@ -16,6 +16,13 @@ namespace Ixritec.BusinessLayer.Tasks
         TaskMandatoryAscending,
         TaskMandatoryDescending,
         TaskStatusAscending,
-        TaskStatusDescending
+        TaskStatusDescending,
+        ActivityEndScheduleAscending,
+        TaskScheduleEndAscending,
+        CreationDateDescending,
+        TaskNumberDescending,
+        TaskLineItemIdDescending,
+        TaskId,
+        UserGroup
     }
 }

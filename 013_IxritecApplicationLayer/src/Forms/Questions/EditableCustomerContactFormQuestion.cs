@@ -113,7 +113,7 @@ namespace Ixritec.ApplicationLayer.Forms.Questions
 
                     contacts.LoadItems(filter, CustomerContactSorting.SurnameAscending,
                      CustomerContactSorting.NameAscending,
-                     CustomerContactSorting.ByTelephoneAscending);
+                     CustomerContactSorting.TelephoneAscending);
 
                     foreach (var contact in contacts)
                     {
