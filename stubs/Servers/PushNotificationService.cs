@@ -26,6 +26,7 @@ namespace Servers
         private static readonly TimeSpan KeepAliveInterval = TimeSpan.FromSeconds(10);
         private static readonly TimeSpan PollTimeout = TimeSpan.FromSeconds(30);
 
+        private CancellationToken _stopping;
         private readonly ConcurrentDictionary<string, HubClient> _clients = new ConcurrentDictionary<string, HubClient>();
 
         /// <summary>
@@ -43,6 +44,8 @@ namespace Servers
 
         public void Map(WebApplication app)
         {
+            // Open event streams and polls end when the server stops.
+            _stopping = app.Lifetime.ApplicationStopping;
             app.MapGet(HubPath + "/negotiate", NegotiateAsync);
             app.MapMethods(HubPath + "/connect", new[] { "GET", "POST" }, context => ConnectAsync(context, true));
             app.MapMethods(HubPath + "/reconnect", new[] { "GET", "POST" }, context => ConnectAsync(context, false));
@@ -103,10 +106,13 @@ namespace Servers
             {
                 await WriteEventAsync(context, init);
             }
-            while (!context.RequestAborted.IsCancellationRequested)
+            using (var open = CancellationTokenSource.CreateLinkedTokenSource(context.RequestAborted, _stopping))
             {
-                var message = await ReadMessageAsync(client, KeepAliveInterval, context.RequestAborted);
-                await WriteEventAsync(context, message ?? "{}");
+                while (!open.IsCancellationRequested)
+                {
+                    var message = await ReadMessageAsync(client, KeepAliveInterval, open.Token);
+                    await WriteEventAsync(context, message ?? "{}");
+                }
             }
         }
 
@@ -115,8 +121,11 @@ namespace Servers
             var client = GetClient(context);
             if (client != null)
             {
-                await WriteAsync(context, "application/json", await ReadMessageAsync(client, PollTimeout, context.RequestAborted)
-                                                                ?? JsonSerializer.Serialize(new { C = client.MessageId.ToString(), M = new object[0] }));
+                using (var open = CancellationTokenSource.CreateLinkedTokenSource(context.RequestAborted, _stopping))
+                {
+                    await WriteAsync(context, "application/json", await ReadMessageAsync(client, PollTimeout, open.Token)
+                                                                    ?? JsonSerializer.Serialize(new { C = client.MessageId.ToString(), M = new object[0] }));
+                }
             }
         }
 

@@ -17,14 +17,12 @@ namespace Ixritec.ApplicationLayer.Tasks
     public class ExecutionTaskPresenter
     {
         private readonly TaskPresenter _taskPresenter;
-        private readonly Customer _customer;
         private readonly TaskCollectionFilterBuilder _filterBuilder;
         private List<ExecutionTask> _tasks;
 
         internal ExecutionTaskPresenter(TaskPresenter taskPresenter, Customer customer)
         {
             this._taskPresenter = taskPresenter;
-            this._customer = customer;
             this._filterBuilder = new TaskCollectionFilterBuilder();
             this._filterBuilder.FilterOnlyStandardTasks();
             this._filterBuilder.FilterOnlyValidTasks();
@@ -33,8 +31,6 @@ namespace Ixritec.ApplicationLayer.Tasks
         public event EventHandler<CollectionItemAddEventArgs<ExecutionTask>> ExecutionTaskAdded;
 
         public event EventHandler<CollectionItemRemoveEventArgs<ExecutionTask>> ExecutionTaskRemoved;
-
-        public Customer Customer => this._customer;
 
         public async Task<CollectionPresenter<ExecutionTask>> GetExecutionTasksAsync()
         {

@@ -82,16 +82,6 @@ namespace Ixritec.ApplicationLayer.Warehouses
             });
         }
 
-        internal void Dispose()
-        {
-            if (LoadProductListPresenter != null)
-            {
-                LoadProductListPresenter.NumberOfLoadProductsChanged -= HandleNumberOfLoadProductsChanged;
-                LoadProductListPresenter.Dispose();
-            }
-            LoadProducts.Dispose();
-        }
-
         private void HandleNumberOfLoadProductsChanged(object sender, LoadProduct loadProduct)
         {
             if (loadProduct.IsToLoad)

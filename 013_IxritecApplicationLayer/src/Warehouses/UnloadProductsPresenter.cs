@@ -83,16 +83,6 @@ namespace Ixritec.ApplicationLayer.Warehouses
             });
         }
 
-        internal void Dispose()
-        {
-            if (AvailableProductsToUnload != null)
-            {
-                AvailableProductsToUnload.NumberOfUnloadProductsChanged -= HandleNumberOfUnloadProductsChanged;
-                AvailableProductsToUnload.Dispose();
-            }
-            UnloadProducts.Dispose();
-        }
-
         private void HandleNumberOfUnloadProductsChanged(object sender, UnloadProduct unloadProduct)
         {
             if (unloadProduct.IsToUnload)

@@ -181,6 +181,37 @@ namespace Ixritec.BusinessLayer.Customers
        select 1
          from CusTerr 
         where CusTerr.CUS_ID = @customerId limit 1";
+
+      /// <summary>
+      /// The newest activity (by start) of this customer made by any user of the sales team.
+      /// </summary>
+      private const string LastActivityForSalesTeamStatement = @"
+       select Appointment.APP_ID
+         from Appointment
+        where Appointment.CUS_ID = @customerId
+          and exists (select 1
+                        from User_tabST
+                       where User_tabST.USR_ID = Appointment.USR_ID
+                         and User_tabST.ST_ID = @salesTeamId)
+        order by Appointment.APP_Start desc, Appointment.APP_ID desc limit 1";
+
+      /// <summary>
+      /// The customer's own activity type (a customer-specific AppointmentTypeDuration row) among
+      /// the activity types of the sales team; the lowest sequence number wins.
+      /// </summary>
+      private const string CustomerActivityTypeForSalesTeamStatement = @"
+       select AppointmentTypeDuration.APP_Type
+         from AppointmentTypeDuration
+              join Codelist
+                on Codelist.CL_ID = @activityTypeCodelistId
+               and Codelist.CL_KEY = AppointmentTypeDuration.APP_Type
+        where AppointmentTypeDuration.CUS_ID = @customerId
+          and exists (select 1
+                        from CodelistST
+                       where CodelistST.CL_ID = Codelist.CL_ID
+                         and CodelistST.CL_KEY = Codelist.CL_KEY
+                         and CodelistST.ST_ID = @salesTeamId)
+        order by coalesce(Codelist.CL_SeqNo, 2147483647), Codelist.CL_KEY limit 1";
       private const string UpdatePositionStatement =
          @"
          update Customer
@@ -1082,6 +1113,25 @@ namespace Ixritec.BusinessLayer.Customers
       public CustomerActivityType GetCustomerActivityType(CodelistItem type)
       {
          return _customerActivityTypeRepository.Value.GetActivityType(type);
+      }
+
+      public CustomerActivity GetLastActivity(SalesTeam salesTeam)
+      {
+         var activityId = DatabaseContext.Current.Database.ExecuteScalar<int?>(LastActivityForSalesTeamStatement,
+                                                                               true,
+                                                                               new DbIntParameter("customerId", CustomerInternalId),
+                                                                               new DbIntParameter("salesTeamId", salesTeam.SalesTeamInternalId));
+         return activityId.HasValue ? new CustomerActivity(activityId.Value) : null;
+      }
+
+      public CustomerActivityType GetCustomerActivityType(SalesTeam salesTeam)
+      {
+         var type = DatabaseContext.Current.Database.ExecuteScalar<int?>(CustomerActivityTypeForSalesTeamStatement,
+                                                                         true,
+                                                                         new DbIntParameter("activityTypeCodelistId", (int)CodelistItemId.ActivityType),
+                                                                         new DbIntParameter("customerId", CustomerInternalId),
+                                                                         new DbIntParameter("salesTeamId", salesTeam.SalesTeamInternalId));
+         return type.HasValue ? GetCustomerActivityType(new CodelistItem(CodelistItemId.ActivityType, type.Value)) : null;
       }
 
       /// <summary>
