@@ -202,6 +202,14 @@ namespace Android.App
 
         public void AddAssemblyFolder(string folder)
         {
+            if (_folders.Count == 0)
+            {
+                // Native libraries an app folder brings (e.g. SQLite) are found under its runtimes folder.
+                System.Runtime.Loader.AssemblyLoadContext.Default.ResolvingUnmanagedDll += (assembly, name) => _folders
+                    .Select(x => Path.Combine(x, "runtimes", System.Runtime.InteropServices.RuntimeInformation.RuntimeIdentifier, "native", "lib" + name + ".so"))
+                    .Where(File.Exists).Select(System.Runtime.InteropServices.NativeLibrary.Load).FirstOrDefault();
+            }
+
             _folders.Add(Path.GetFullPath(folder));
             _types = null;
         }

@@ -27,6 +27,14 @@ namespace Servers
             new IssueReporterService(dataFolder).Map(app);
             new DirService(dataFolder).Map(app);
             new PushNotificationService().Map(app);
+            new PasswordPolicyService(dataFolder).Map(app);
+            new UpdaterService(dataFolder).Map(app);
+            new RouteOptimizerService(dataFolder).Map(app);
+            new ActivityCalendarPlanningService(dataFolder).Map(app);
+            new ApprovalsService(dataFolder).Map(app);
+            new FactSheetService(dataFolder).Map(app);
+            new GamificationService(dataFolder).Map(app);
+            new DocumentIntelligenceService(dataFolder).Map(app);
             return app;
         }
 

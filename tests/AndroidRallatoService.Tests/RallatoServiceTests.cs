@@ -51,18 +51,46 @@ namespace AndroidRallatoService.Tests
             Application.Components.StartService(Application.Components.FindService("androidRallatoService.RallatoService"), intent);
         }
 
-        [Fact]
-        public async Task SubmittedScenePhotoAndSceneInfoAreUploadedAndBroadcast()
+        private async Task InitializeAsync()
         {
-            var sessionId = Guid.NewGuid();
-            Start("ixritec.rallato.client.initialize", ("ServerPath", _baseUrl), ("SessionId", sessionId.ToString()), ("DeviceId", "7"));
-            // The connect runs in the background; the queue exists once it is done.
             var requests = typeof(RallatoService).Assembly.GetType("AndroidRallatoService.Monitorings.UploadManager")
                 .GetProperty("Requests", BindingFlags.Static | BindingFlags.NonPublic);
-            for (var i = 0; i < 300 && requests.GetValue(null) == null; i++)
+            var before = requests.GetValue(null);
+            Start("ixritec.rallato.client.initialize", ("ServerPath", _baseUrl), ("SessionId", Guid.NewGuid().ToString()), ("DeviceId", "7"));
+            // The connect runs in the background; a new queue exists once it is done.
+            for (var i = 0; i < 300 && requests.GetValue(null) == before; i++)
             {
                 await Task.Delay(100);
             }
+        }
+
+        private static async Task<Intent> WaitForBroadcastAsync(string action, Func<Intent, bool> match, Action start)
+        {
+            var broadcast = new TaskCompletionSource<Intent>();
+            Action<Intent> listener = x =>
+            {
+                if (x.Action == action && match(x))
+                {
+                    broadcast.TrySetResult(x);
+                }
+            };
+            Application.BroadcastSent += listener;
+            try
+            {
+                start();
+                Assert.True(await Task.WhenAny(broadcast.Task, Task.Delay(TimeSpan.FromSeconds(60))) == broadcast.Task, "no " + action + " was broadcast");
+                return broadcast.Task.Result;
+            }
+            finally
+            {
+                Application.BroadcastSent -= listener;
+            }
+        }
+
+        [Fact]
+        public async Task SubmittedScenePhotoAndSceneInfoAreUploadedAndBroadcast()
+        {
+            await InitializeAsync();
 
             var photo = Path.Combine(_root, "shelf.jpg");
             File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 1, 2, 3, 0xFF, 0xD9 });
@@ -72,32 +100,42 @@ namespace AndroidRallatoService.Tests
                 new XElement("MonitoringAnswerId", 42),
                 new XElement("CustomerId", 5),
                 new XElement("Images", new XElement("Image", new XElement("FilePath", photo), new XElement("StitchX", 0), new XElement("StitchY", 1))));
-            var uploaded = new TaskCompletionSource<Intent>();
-            Action<Intent> listener = x =>
-            {
-                if (x.Action == "ixritec.rallato.client.sceneTypeUploaded")
-                {
-                    uploaded.TrySetResult(x);
-                }
-            };
-            Application.BroadcastSent += listener;
-            try
-            {
-                Start("ixritec.rallato.client.submitScene", ("SceneInfo", sceneInfo.ToString()));
-                Assert.True(await Task.WhenAny(uploaded.Task, Task.Delay(TimeSpan.FromSeconds(60))) == uploaded.Task, "no upload was broadcast");
-            }
-            finally
-            {
-                Application.BroadcastSent -= listener;
-            }
+            var uploaded = await WaitForBroadcastAsync("ixritec.rallato.client.sceneTypeUploaded", x => true,
+                () => Start("ixritec.rallato.client.submitScene", ("SceneInfo", sceneInfo.ToString())));
 
-            var broadcast = XElement.Parse(uploaded.Task.Result.GetStringExtra("FiredEventMessage"));
+            var broadcast = XElement.Parse(uploaded.GetStringExtra("FiredEventMessage"));
             Assert.Equal("42", broadcast.Element("MonitoringAnswerId").Value);
             Assert.Equal("3", broadcast.Element("SceneTypeId").Value);
             var session = Assert.Single(Directory.GetDirectories(Path.Combine(_root, "server", "dir")));
             Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(Assert.Single(Directory.GetFiles(Path.Combine(session, "photos")))));
             var stored = XElement.Load(Assert.Single(Directory.GetFiles(session, "SceneInfo_*.xml")));
             Assert.Equal("1", stored.Elements().Single(x => x.Name.LocalName == "NumberOfPhoto").Value);
+        }
+
+        [Fact]
+        public async Task SubmittedMonitoringPhotosAndMetaDataAreUploadedWithProgress()
+        {
+            await InitializeAsync();
+            var photo = Path.Combine(_root, "shelf2.jpg");
+            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 4, 5, 6, 0xFF, 0xD9 });
+            var monitoring = new XElement("Monitoring",
+                new XElement("MonitoringAnswerId", 43),
+                new XElement("MonitoringDefinitionId", 11),
+                new XElement("CustomerId", 5),
+                new XElement("SceneTypeId", 3),
+                new XElement("Images", new XElement("Image", new XElement("FilePath", photo), new XElement("StitchX", 0), new XElement("StitchY", 0))));
+
+            var done = await WaitForBroadcastAsync("ixritec.rallato.client.monitoringProgress",
+                x => XElement.Parse(x.GetStringExtra("FiredEventMessage")).Element("MetaDataUploaded").Value == "true",
+                () => Start("ixritec.rallato.client.submitMonitoring", ("MonitoringMetaData", monitoring.ToString())));
+
+            var progress = XElement.Parse(done.GetStringExtra("FiredEventMessage"));
+            Assert.Equal("43", progress.Element("MonitoringAnswerId").Value);
+            Assert.Equal("true", progress.Element("MetaDataUploaded").Attribute("Result").Value);
+            var session = Assert.Single(Directory.GetDirectories(Path.Combine(_root, "server", "dir")));
+            var metaData = XElement.Load(Path.Combine(session, "MultipleScenes.xml"));
+            var photoName = metaData.Descendants().Single(x => x.Name.LocalName == "PhotoName").Value;
+            Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(Path.Combine(_root, "server", "storage", "DIR", photoName)));
         }
     }
 }

@@ -294,7 +294,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 if ((backgroundSynchronization != null) && (backgroundSynchronizationMode != BackgroundSynchronizationMode.NoSynchronization))
                 {
                     var syncMode = (await GetActivityEndBackgroundSynchronizationModeAsync()) == ActivityBackgroundSynchronizationMode.Sync ?
-                        SyncMode.BackgroundNormal : SyncMode.BackgroundUploadOnly;
+                        SyncMode.AutomaticNormal : SyncMode.AutomaticUploadOnly;
 
                     await backgroundSynchronization.SynchronizeAsync(syncMode);
                 }

@@ -142,6 +142,14 @@ namespace Ixritec.ApplicationLayer.Budgets
             get { return _budgetData; }
         }
 
+        /// <summary>
+        /// The business-layer budget behind this data, or null when it wraps plain budget data.
+        /// </summary>
+        internal BusinessLayer.Budgets.Budget BlBudget
+        {
+            get { return _budgetData as BusinessLayer.Budgets.Budget; }
+        }
+
         #endregion
 
         #region Ctors

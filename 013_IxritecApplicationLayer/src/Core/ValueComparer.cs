@@ -63,6 +63,21 @@ namespace Ixritec.ApplicationLayer.Core
                 || (x != null && y != null && x.BudgetInternalId == y.BlBudget.BudgetInternalId && x.Territory.TerritoryInternalId == y.BlBudget.Territory.TerritoryInternalId);
         }
 
+        /// <summary>
+        /// A full budget is compared as above; other budget data is matched by budget id only.
+        /// </summary>
+        internal bool Equals(BusinessLayer.Budgets.Budget x, Budgets.BudgetData y)
+        {
+            var budget = y as Budgets.Budget;
+            if (budget != null)
+            {
+                return Equals(x, budget);
+            }
+
+            return (x == null && y == null)
+                || (x != null && y != null && x.BudgetInternalId == y.BudgetInternalId);
+        }
+
         internal bool Equals(BusinessLayer.Customers.ICustomerInfo x, Customers.ICustomerInfo y)
         {
             return (x == null && y == null)

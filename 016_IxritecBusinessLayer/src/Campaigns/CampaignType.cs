@@ -3,6 +3,7 @@ namespace Ixritec.BusinessLayer.Campaigns
     public enum CampaignType
     {
         Multiplicated = 0,
-        Scaled = 1
+        Scaled = 1,
+        WizardCampaign = 2
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using Ixritec.BusinessLayer.Codelists;
+using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.WorkingDay;
 
 namespace Ixritec.BusinessLayer.ReceivablePayments
@@ -141,5 +142,10 @@ namespace Ixritec.BusinessLayer.ReceivablePayments
         internal int? CashMovementInternalId { get; set; }
 
         internal EditableReceivablePayment EditableReceivablePayment { get; private set; }
+
+        /// <summary>
+        /// No constructor links an order yet, so a new movement has none.
+        /// </summary>
+        public FinalOrder Order { get; private set; }
     }
 }

@@ -293,11 +293,11 @@ namespace AndroidSyncService.SyncInfoCreating
             }
             else if ("Normal".Equals(syncModeStr, StringComparison.OrdinalIgnoreCase))
             {
-                syncMode = this._isBackgroundSynchronization ? SyncMode.BackgroundNormal : SyncMode.Normal;
+                syncMode = this._isBackgroundSynchronization ? SyncMode.AutomaticNormal : SyncMode.ManualNormal;
             }
             else if ("UploadOnly".Equals(syncModeStr, StringComparison.OrdinalIgnoreCase))
             {
-                syncMode = this._isBackgroundSynchronization ? SyncMode.BackgroundUploadOnly : SyncMode.UploadOnly;
+                syncMode = this._isBackgroundSynchronization ? SyncMode.AutomaticUploadOnly : SyncMode.ManualUploadOnly;
             }
             else
             {

@@ -607,7 +607,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                             foreach (var blOrderItem in blOrderItemsCollection)
                             {
                                 if (blOrderItem.Quantity > 0 ||
-                                    blOrderItem.GetOrderRowQtyChangeStatus() == OrderRowQtyChangeStatus.RemovedForZero)
+                                    blOrderItem.GetOrderRowQtyChangeStatus() == BusinessLayer.Documents.Orders.OrderRowQtyChangeStatus.Rejected)
                                     // Prepsanou objednavku mohou mit nektere radky nastaveny na stav RemovedForZero, ale ne removovany, ty je potreba zobrazit
                                 {
                                     // Wrappers are cached by internal row id, so repeated calls

@@ -515,7 +515,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 {
                     // A new row counts as ordered even with zero quantity, so a freshly added line
                     // shows before any quantity is entered.
-                    if (item.Quantity > 0 || item.GetOrderRowQtyChangeStatus() == OrderRowQtyChangeStatus.NewRow)
+                    if (item.Quantity > 0 || item.GetOrderRowQtyChangeStatus() == BusinessLayer.Documents.Orders.OrderRowQtyChangeStatus.NewRow)
                     {
                         orderedProductInternalIds.Add(itemProductInternalId);
                     }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Budgets;
 using Ixritec.BusinessLayer.Campaigns;
@@ -1144,6 +1146,12 @@ namespace Ixritec.BusinessLayer.Documents.Orders
             _applicableManualDiscount ?? (_applicableManualDiscount =
                 new ApplicableManualDiscountCollection(this, null));
 
+        /// <summary>
+        /// The last full validation of the draft, filled by ValidateOrderOnServerSide and
+        /// UpdateOrderValidation.
+        /// </summary>
+        public OrderValidation OrderValidation { get; set; } = new OrderValidation(true);
+
         [MandatoryField]
         public Customer Wholesaler
         {
@@ -1557,6 +1565,108 @@ namespace Ixritec.BusinessLayer.Documents.Orders
             var result = ValidationManager.GetOrderDraftValidation();
 
             return result;
+        }
+
+        /// <summary>
+        /// Ends the running edit operations: waits until pricing has finished, so the validation
+        /// that follows sees the settled draft.
+        /// </summary>
+        public void BreakEditing()
+        {
+            WaitUntilAllOperationsFinish();
+        }
+
+        /// <summary>
+        /// Runs the full validation of the draft anew (the business layer's own checks; there is no
+        /// remote validation service) and stores the result in OrderValidation.
+        /// </summary>
+        public void ValidateOrderOnServerSide(bool includeSignatureConfiguration, bool runDraftValidationForInvalidRows)
+        {
+            UpdateOrderValidation(GetNewOrderValidation(includeSignatureConfiguration));
+
+            if (runDraftValidationForInvalidRows)
+            {
+                RunDraftValidationForInvalidRows();
+            }
+        }
+
+        /// <summary>
+        /// ValidateOrderOnServerSide on a worker task. A cancelled run stores nothing.
+        /// </summary>
+        public Task<OrderValidation> ValidateOrderOnServerSideAsync(bool includeSignatureConfiguration, bool runDraftValidationForInvalidRows, CancellationToken cancellationToken)
+        {
+            return Task.Run(() =>
+            {
+                var orderValidation = GetNewOrderValidation(includeSignatureConfiguration);
+                cancellationToken.ThrowIfCancellationRequested();
+
+                UpdateOrderValidation(orderValidation);
+                if (runDraftValidationForInvalidRows)
+                {
+                    RunDraftValidationForInvalidRows();
+                }
+
+                return orderValidation;
+            }, cancellationToken);
+        }
+
+        public void UpdateOrderValidation(OrderValidation orderValidation)
+        {
+            OrderValidation.Update(orderValidation);
+        }
+
+        /// <summary>
+        /// When OrderValidation reports failed rows, each row that still fails is validated again
+        /// from scratch, so the row results are current.
+        /// </summary>
+        public void RunDraftValidationForInvalidRows()
+        {
+            if (OrderValidation.FailedValidations.All(x => x.Identification != OrderValidationFailure.OneOrMoreOrderItemValidationsFailed))
+            {
+                return;
+            }
+
+            if (!OrderItems.IsLoaded)
+            {
+                OrderItems.LoadItems();
+            }
+
+            foreach (var orderItem in OrderItems)
+            {
+                if (orderItem.Validate().FailedValidations.Any())
+                {
+                    ValidationManager.ResetOrderItemValidation(orderItem.OrderItemInternalId);
+                    orderItem.Validate();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Checks one row before the final document is made. A row that fails is reported in
+        /// OrderValidation by the failed-rows result, which is added when it is missing.
+        /// </summary>
+        public void ValidateOrderDraftRowBeforeSaveAsFinalDocument(EditableOrderItem orderItem)
+        {
+            var orderItemValidation = orderItem.Validate();
+            if (!orderItemValidation.FailedValidations.Any()
+                || OrderValidation.FailedValidations.Any(x => x.Identification == OrderValidationFailure.OneOrMoreOrderItemValidationsFailed))
+            {
+                return;
+            }
+
+            var itemsFailedResult = new OrderValidationItemsFailedResult(ValidationResultType.Warning, OrderValidationFailure.OneOrMoreOrderItemValidationsFailed);
+            if (!orderItemValidation.Result)
+            {
+                itemsFailedResult.Type = ValidationResultType.Error;
+                itemsFailedResult.ErrorCount++;
+            }
+
+            if (orderItemValidation.FailedValidations.Any(x => x.Type == ValidationResultType.Warning))
+            {
+                itemsFailedResult.WarningCount++;
+            }
+
+            OrderValidation.AddFailedValidation(itemsFailedResult);
         }
 
         public void Delete()
@@ -2279,6 +2389,15 @@ namespace Ixritec.BusinessLayer.Documents.Orders
                             return deliveryDate.Value.Date;
                         });
             }
+        }
+
+        private OrderValidation GetNewOrderValidation(bool includeSignatureConfiguration)
+        {
+            ValidationManager.ResetOrderValidation();
+            var orderValidation = Validate(includeSignatureConfiguration);
+            orderValidation.LastFinishedOrderValidation = DateTime.Now;
+
+            return orderValidation;
         }
 
         private void CheckIfSignatureIsAllowed()

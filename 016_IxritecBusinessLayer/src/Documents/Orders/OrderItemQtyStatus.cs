@@ -17,6 +17,10 @@ namespace Ixritec.BusinessLayer.Documents.Orders
         Delivered = 2,
         Ordered = 3,
         Shipped = 4,
-        Rejected = 5
+        Rejected = 5,
+        D = 6,
+        N = 7,
+        R = 8,
+        M = 9
     }
 }

@@ -7,6 +7,9 @@ namespace Ixritec.BusinessLayer.Documents.Orders
     {
         Standard,
         CampaignProduct,
-        CampaignConditionProduct
+        CampaignConditionProduct,
+        Pallet,
+        CasedGoods,
+        CampaignDiscount
     }
 }

@@ -8,6 +8,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
         NotChange,
         Increase,
         Decrease,
-        Rejected
+        Rejected,
+        NewRow
     }
 }

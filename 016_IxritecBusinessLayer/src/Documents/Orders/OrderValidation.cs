@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixritec.BusinessLayer.Infrastructure;
@@ -15,6 +16,22 @@ namespace Ixritec.BusinessLayer.Documents.Orders
       {
          _failedValidations = new List<OrderValidationResult>();
       }
+
+      /// <summary>
+      /// The validation an order draft holds; automaticValidationEnabled tells whether the draft
+      /// keeps it up to date while it is edited.
+      /// </summary>
+      public OrderValidation(bool automaticValidationEnabled) : this()
+      {
+         AutomaticValidationEnabled = automaticValidationEnabled;
+      }
+
+      public bool AutomaticValidationEnabled { get; }
+
+      /// <summary>
+      /// When the last full validation stored here finished; DateTime.MinValue before the first.
+      /// </summary>
+      public DateTime LastFinishedOrderValidation { get; internal set; }
 
       public bool Result
       {
@@ -36,6 +53,17 @@ namespace Ixritec.BusinessLayer.Documents.Orders
       internal void AddFailedValidation(OrderValidationResult validationResult)
       {
          _failedValidations.Add(validationResult);
+      }
+
+      /// <summary>
+      /// Replaces the held failures and finish time with those of another validation.
+      /// </summary>
+      internal void Update(OrderValidation orderValidation)
+      {
+         var failedValidations = orderValidation.FailedValidations.ToList();
+         _failedValidations.Clear();
+         _failedValidations.AddRange(failedValidations);
+         LastFinishedOrderValidation = orderValidation.LastFinishedOrderValidation;
       }
    }
 }

@@ -27,5 +27,6 @@ namespace Ixritec.BusinessLayer.Documents.Orders
         DisallowEmptyPONumberForCustomersWithMandatoryPONumber,
         SpendingBudgedNotAllowedForSecondaryTerritoryUser,
         DiscountBudgtNotAllocatedForTerritory,
+        NoCampaignIsInBudget,
     }
 }

@@ -99,7 +99,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
       internal OrderItemQtyStatus Convert(int status)
       {
          // The reverse lookup throws InvalidOperationException for a code with no mapped status,
-         // for example 0 or 6.
+         // for example 0 or 10.
          return Items.First(x => status == x.Value).Key;
       }
 
@@ -124,6 +124,18 @@ namespace Ixritec.BusinessLayer.Documents.Orders
                },
                {
                   OrderItemQtyStatus.Rejected, 5
+               },
+               {
+                  OrderItemQtyStatus.D, 6
+               },
+               {
+                  OrderItemQtyStatus.N, 7
+               },
+               {
+                  OrderItemQtyStatus.R, 8
+               },
+               {
+                  OrderItemQtyStatus.M, 9
                }
             };
    }

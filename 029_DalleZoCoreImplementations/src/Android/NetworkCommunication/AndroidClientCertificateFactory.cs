@@ -21,6 +21,12 @@ namespace DalleZo.Core.Implementations.Android.NetworkCommunication
 
         public Task<ClientCertificate> CreateAsync(string certificateAlias)
         {
+            // Without an alias the connection goes without a client certificate.
+            if (string.IsNullOrEmpty(certificateAlias))
+            {
+                return Task.FromResult<ClientCertificate>(null);
+            }
+
             return Task.Run(() =>
             {
                 Java.Security.IPrivateKey privateKey;

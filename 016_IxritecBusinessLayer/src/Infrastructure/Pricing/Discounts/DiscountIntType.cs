@@ -1,7 +1,7 @@
 namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Discounts
 {
     /// <summary>
-    /// Values 2 and 3 are undefined, so do not renumber them.
+    /// Values 2 and 3 are the manual discounts, declared last; do not renumber them.
     /// </summary>
     public enum DiscountIntType
     {
@@ -10,5 +10,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Discounts
         GroupDiscount = 5,
         Subtotals = 6,
         RoundingDifference = 7,
+        AbsoluteManual = 2,
+        RelativeManual = 3,
     }
 }
