@@ -56,6 +56,7 @@ namespace Servers
             context.Response.Headers["FactSheetFileName"] = customerId + "_" + file.LastWriteTimeUtc.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture) + file.Extension;
             context.Response.Headers["FactSheetPrintoutName"] = WebUtility.UrlEncode(file.Name);
             context.Response.ContentType = "application/octet-stream";
+            context.Response.ContentLength = file.Length;
             await context.Response.SendFileAsync(file.FullName);
         }
     }
