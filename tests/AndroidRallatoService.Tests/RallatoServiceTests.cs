@@ -24,9 +24,9 @@ namespace AndroidRallatoService.Tests
         public RallatoServiceTests()
         {
             Application.RootFolder = Path.Combine(_root, "device");
-            // The upload queue is kept in the personal folder.
+            // The upload queue is kept in the personal (documents) folder.
             Environment.SetEnvironmentVariable("HOME", Path.Combine(_root, "home"));
-            Directory.CreateDirectory(Path.Combine(_root, "home"));
+            Directory.CreateDirectory(Path.Combine(_root, "home", "Documents"));
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;

@@ -266,8 +266,7 @@ namespace AndroidRallatoService.Monitorings
                 _broadCastAction.Invoke(sceneTypeUploadedXml, UploadActionName.SceneTypeUploaded);
                 _logger.LogNotice("Upload scene was successful");
                 _logger.LogNotice("RemuiExternalCommunication SetDirStatus Analyzing");
-                // The status uses the last metadata request handled in this run, not this scene.
-                await RemuiExternalCommunication.SetDirStatusAsync(_actualUploadMetaData.MonitoringDefinition, _actualUploadMetaData.MonitoringAnswerId, MonitoringDirStatus.Analyzing);
+                await RemuiExternalCommunication.SetDirStatusAsync(sendSceneInfoRequest.MonitoringDefId, uploadScene.MonitoringAnswerId, MonitoringDirStatus.Analyzing);
             }
             else
             {

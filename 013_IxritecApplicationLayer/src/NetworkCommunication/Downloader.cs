@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using DalleZo.BlobSynchronization.Core;
@@ -58,9 +59,9 @@ namespace Ixritec.ApplicationLayer.NetworkCommunication
 		}
 
 		/// <summary>
-		/// Sends a GET with the session id and the given headers. Returns null when the server
-		/// answers with an error status; otherwise the body is in the file and the asked-for
-		/// headers are returned.
+		/// Sends a GET with the session id and the given headers. An error status throws
+		/// UnauthorizedAccessException for 401/403 and NetworkCommunicationException otherwise;
+		/// on success the body is in the file and the asked-for headers are returned.
 		/// </summary>
 		internal async Task<DownloadHttpResponseResult> DownloadToFileAsync(IFile file, string uri, Guid? sessionId, CancellationToken cancellationToken,
 			Dictionary<string, string> headers, List<string> responseHeaderNames)
@@ -84,7 +85,11 @@ namespace Ixritec.ApplicationLayer.NetworkCommunication
 				{
 					if (!response.IsSuccessStatusCode)
 					{
-						return null;
+						if (response.StatusCode == HttpStatusCode.Unauthorized || response.StatusCode == HttpStatusCode.Forbidden)
+						{
+							throw new UnauthorizedAccessException($"The server refused the download ({(int)response.StatusCode}).");
+						}
+						throw new NetworkCommunicationException(new System.Net.Http.HttpRequestException(await response.ReadAsStringAsync()), (int)response.StatusCode);
 					}
 
 					await CopyToFileAsync(response, file, cancellationToken);

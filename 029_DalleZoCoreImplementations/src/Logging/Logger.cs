@@ -27,6 +27,11 @@ namespace DalleZo.Core.Implementations.Logging
         private readonly LogLevel _logLevel;
         private readonly SemaphoreSlim _writeLock = new SemaphoreSlim(1);
 
+        /// <summary>
+        /// Entries logged while paused; null while not paused.
+        /// </summary>
+        private MemoryStream _pausedEntries;
+
         public Logger(IFolder logFolder, string logName, LogLevel logLevel = LogLevel.Root)
         {
             _logFolder = logFolder;
@@ -89,6 +94,44 @@ namespace DalleZo.Core.Implementations.Logging
             return await _logFolder.GetFilesAsync(CancellationToken.None, LogFileExtension).ConfigureAwait(false);
         }
 
+        /// <summary>
+        /// Holds further entries in memory until Continue, so the log files can be read (e.g. packed
+        /// into an issue report) while the program goes on logging.
+        /// </summary>
+        public void Pause()
+        {
+            _writeLock.Wait();
+            try
+            {
+                _pausedEntries = _pausedEntries ?? new MemoryStream();
+            }
+            finally
+            {
+                _writeLock.Release();
+            }
+        }
+
+        /// <summary>
+        /// Writes the entries held since Pause and logs to the file directly again.
+        /// </summary>
+        public async Task Continue()
+        {
+            await _writeLock.WaitAsync().ConfigureAwait(false);
+            try
+            {
+                if (_pausedEntries != null)
+                {
+                    byte[] bytes = _pausedEntries.ToArray();
+                    _pausedEntries = null;
+                    await WriteToFileAsync(bytes).ConfigureAwait(false);
+                }
+            }
+            finally
+            {
+                _writeLock.Release();
+            }
+        }
+
         public void Dispose()
         {
             // Nothing stays open between writes.
@@ -110,17 +153,28 @@ namespace DalleZo.Core.Implementations.Logging
             await _writeLock.WaitAsync().ConfigureAwait(false);
             try
             {
-                IFile file = await _logFolder.TryGetFileAsync(FileName).ConfigureAwait(false)
-                             ?? await _logFolder.CreateFileAsync(FileName).ConfigureAwait(false);
-                using (Stream stream = await file.OpenStreamForWriteAsync().ConfigureAwait(false))
+                if (_pausedEntries != null)
                 {
-                    stream.Seek(0, SeekOrigin.End);
-                    await stream.WriteAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
+                    _pausedEntries.Write(bytes, 0, bytes.Length);
+                    return;
                 }
+
+                await WriteToFileAsync(bytes).ConfigureAwait(false);
             }
             finally
             {
                 _writeLock.Release();
+            }
+        }
+
+        private async Task WriteToFileAsync(byte[] bytes)
+        {
+            IFile file = await _logFolder.TryGetFileAsync(FileName).ConfigureAwait(false)
+                         ?? await _logFolder.CreateFileAsync(FileName).ConfigureAwait(false);
+            using (Stream stream = await file.OpenStreamForWriteAsync().ConfigureAwait(false))
+            {
+                stream.Seek(0, SeekOrigin.End);
+                await stream.WriteAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
             }
         }
     }

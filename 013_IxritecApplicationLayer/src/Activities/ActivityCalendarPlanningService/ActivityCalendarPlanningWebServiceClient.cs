@@ -34,11 +34,9 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
         internal async Task<int> SaveActivity(Guid sessionId, string activityXml)
         {
             var url = GetUrl("SaveActivity");
-            using (var response = await SendAsync(sessionId, url, client =>
-                client.PostAsync(url, new NetworkClientStringContent(activityXml) { ContentType = "application/xml" })))
-            {
-                return Convert.ToInt32(XElement.Parse(await response.ReadAsStringAsync()).Value, CultureInfo.InvariantCulture);
-            }
+            var content = await SendAsync(sessionId, url, client =>
+                client.PostAsync(url, new NetworkClientStringContent(activityXml) { ContentType = "application/xml" }));
+            return Convert.ToInt32(XElement.Parse(content).Value, CultureInfo.InvariantCulture);
         }
 
         internal async Task<IEnumerable<CustomerActivity>> GetCustomerActivities(Guid sessionId, DateTime start, DateTime end, ActivitySubordinateSource subordinate)
@@ -83,24 +81,20 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
         internal async Task DeleteAppointmentsAsync(Guid sessionId, Activity activity)
         {
             var url = GetUrl("DeleteAppointments") + $"?appointmentId={activity.ActivityInternalId}";
-            using (await SendAsync(sessionId, url, client => client.DeleteAsync(url)))
-            {
-            }
+            await SendAsync(sessionId, url, client => client.DeleteAsync(url));
         }
 
         private async Task<IEnumerable<XElement>> GetAppointmentsAsync(Guid sessionId, string url)
         {
-            using (var response = await SendAsync(sessionId, url, client => client.GetAsync(url)))
-            {
-                return XElement.Parse(await response.ReadAsStringAsync()).Elements();
-            }
+            return XElement.Parse(await SendAsync(sessionId, url, client => client.GetAsync(url))).Elements();
         }
 
         /// <summary>
         /// Throws InternetNotAvailableException without a network, and NetworkCommunicationException
-        /// with the status code when the service answers with an error.
+        /// with the status code when the service answers with an error. Returns the response body,
+        /// read while the network client is still open.
         /// </summary>
-        private async Task<IHttpResponseMessage> SendAsync(Guid sessionId, string requestUri, Func<INetworkClient, Task<IHttpResponseMessage>> send)
+        private async Task<string> SendAsync(Guid sessionId, string requestUri, Func<INetworkClient, Task<IHttpResponseMessage>> send)
         {
             if (!NetworkConnectivityRepository.GetIsNetworkAvailable())
             {
@@ -111,15 +105,16 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
             {
                 httpClient.AddSessionIdToRequestHeader(sessionId.ToString());
                 httpClient.AddDefaultRequestHeader("Accept", "application/xml");
-                var response = await send(httpClient);
-                if (!response.IsSuccessStatusCode)
+                using (var response = await send(httpClient))
                 {
-                    var content = await response.ReadAsStringAsync();
-                    var statusCode = (int)response.StatusCode;
-                    response.Dispose();
-                    throw new NetworkCommunicationException(new HttpRequestException(content), statusCode, requestUri);
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        throw new NetworkCommunicationException(new HttpRequestException(await response.ReadAsStringAsync()),
+                                                                (int)response.StatusCode,
+                                                                requestUri);
+                    }
+                    return await response.ReadAsStringAsync();
                 }
-                return response;
             }
         }
 

@@ -82,7 +82,7 @@ namespace Ixritec.ApplicationLayer.Core.Updates
         {
             // The element names and this namespace have to match what the service expects, or the
             // request will not bind on the server.
-            XNamespace ns = "http://schemas.vendor.example/2012/07/Updater";
+            XNamespace ns = Definitions.Namespace;
             List<XElement> installationResult = new List<XElement>
             {
                 new XElement(ns + "InstallationDate", savedResult.InstallationDate), new XElement(ns + "InstalledPackageFileName", savedResult.InstalledPackageFileName)

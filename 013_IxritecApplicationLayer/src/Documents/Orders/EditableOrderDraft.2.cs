@@ -150,6 +150,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         public void DisalbeAutomaticValidation()
         {
             _automaticValidation = false;
+            _orderDraft.OrderValidation = new OrderValidation(false);
         }
 
         /// <summary>
@@ -165,6 +166,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             });
             // The flag turns on only after both refreshes have run on the scheduler.
             _automaticValidation = true;
+            _orderDraft.OrderValidation = new OrderValidation(true);
         }
 
         public async Task<CollectionPresenter<OrderProductFilterBase>> GetAvailableProductFiltersAsync()

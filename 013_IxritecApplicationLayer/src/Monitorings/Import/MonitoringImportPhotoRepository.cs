@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using DalleZo.BlobSynchronization.Core;
 using DalleZo.Core.Implementations.NetworkCommunication;
 using DalleZo.Core.Interfaces.IO;
+using DalleZo.StorageManager.Contract;
+using DalleZo.StorageManager.Contract.UrlLinkCreator;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Security;
@@ -365,7 +367,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Import
                     {
                         cancellationToken.ThrowIfCancellationRequested();
 
-                        var analyzeResponse = await _analysisClient.AnalyzeDocumentFromUriAsync(GetBlobUri(container.Url, photo.FileName), cancellationToken);
+                        var analyzeResponse = await _analysisClient.AnalyzeDocumentFromUriAsync(GetBlobUri(container, photo.FileName), cancellationToken);
                         photo.AnalyzedResultFileName = photo.PhotoId + AnalyzedResultExtension;
                         await WriteFileAsync(photo.AnalyzedResultFileName, System.Text.Encoding.UTF8.GetBytes(analyzeResponse));
                         await SetStatusAsync(photo, ImportPhotoStatus.Analyzed, answer, importPhotoData);
@@ -501,12 +503,10 @@ namespace Ixritec.ApplicationLayer.Monitorings.Import
             answer?.OnImportStatusChanged(new MonitoringImportStatusChangedEventArgs(new MonitoringImportProgress(importPhotoData.Photos)));
         }
 
-        private static string GetBlobUri(string containerUrl, string fileName)
+        private static string GetBlobUri(StorageConnectionResult container, string fileName)
         {
-            var parts = containerUrl.Split(new[] { '?' }, 2);
-            var uri = parts[0].TrimEnd('/') + "/" + fileName;
-
-            return parts.Length > 1 ? uri + "?" + parts[1] : uri;
+            return new UrlLinkCreatorFactory().Create(container.Type, ApplicationSessionContext.Instance.ServerBasePath)
+                .CreateDownloadUrl(container.Url, Uri.EscapeDataString(fileName));
         }
 
         private static string GetAnswerKey(EditableMonitoringAnswer answer)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Fields;
@@ -583,6 +584,48 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations
             });
 
             return allowed;
+        }
+
+        /// <summary>
+        /// True when the user is asked whether to keep waiting for a long order validation.
+        /// </summary>
+        internal async Task<bool> NotifyOrderValidationTimeoutAsync()
+        {
+            return await GetGeneralSettingsFlagAsync("NotifyOrderValidationTimeout");
+        }
+
+        /// <summary>
+        /// True when a finished order validation is kept and reused for a minute.
+        /// </summary>
+        internal async Task<bool> StoreOrderLastTimeCheckCompletedAsync()
+        {
+            return await GetGeneralSettingsFlagAsync("StoreOrderLastTimeCheckCompleted");
+        }
+
+        /// <summary>
+        /// Reads the Value attribute of a GeneralSettings element of the actual configuration; a
+        /// missing element or a value other than true gives false.
+        /// </summary>
+        private async Task<bool> GetGeneralSettingsFlagAsync(string settingName)
+        {
+            bool enabled = false;
+
+            await CustomTaskScheduler.Schedule(() =>
+            {
+                var xmlDocument = new XmlDocumentFactory().Create(_editableOrderDraft.BlOrder.ActualConfigurationXml);
+                try
+                {
+                    if (xmlDocument.SelectSingleNode("/Configuration/GeneralSettings/" + settingName).TryGetAttributeByName("Value", out XAttribute valueAttr))
+                    {
+                        bool.TryParse(valueAttr.Value, out enabled);
+                    }
+                }
+                catch (XmlDocumentException)
+                {
+                }
+            });
+
+            return enabled;
         }
         
         /// <summary>
