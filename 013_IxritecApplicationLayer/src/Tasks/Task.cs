@@ -32,6 +32,8 @@ namespace Ixritec.ApplicationLayer.Tasks
 
         internal BusinessLayer.Tasks.Task TaskBl { get; private set; }
 
+        public int? TaskInternalId => TaskBl.TaskInternalId;
+
         public string Subject => TaskBl.Subject;
 
         public DateTime? ValidTill => TaskBl.ValidTill;

@@ -247,6 +247,9 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         {
             return await Configuration.GetOrderStatisticsAsync(cultureInfo);
         }
+#if MANUAL_DISCOUNT_HIERARCHY
+        // Written for a hierarchy of manual-discount groups that no part holds; nothing calls it, so it
+        // stays out of the build (see README).
         public async Task<CollectionPresenter<ApplicableManualDiscount>> GetApplicableManualDiscountsAsync()
         {
             // Only root discounts of the hierarchy are offered.
@@ -287,6 +290,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
             return result;
         }
+#endif
         internal Task<CollectionPresenter<DiscountDefinition>> GetManualDiscountForProductAndRowTypeAsync(Product product, BusinessLayer.Codelists.CodelistItem rowType)
         {
             var tcs = new TaskCompletionSource<CollectionPresenter<DiscountDefinition>>();
