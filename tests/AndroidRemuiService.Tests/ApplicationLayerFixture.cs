@@ -1,0 +1,177 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using DalleZo.Core.Implementations.Android.SQLiteDatabase;
+using Ixritec.ApplicationLayer;
+using Ixritec.ApplicationLayer.Android;
+using Ixritec.BusinessLayer.Android;
+using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
+using Xunit;
+
+namespace AndroidRemuiService.Tests
+{
+    /// <summary>
+    /// The program's start as the launcher runs it, shared by every test of the collection: a
+    /// database built by the business layer's CreateDatabase and 013's sync tables, holding one
+    /// user with a synchronized device, a GlobalCfg.xml and a token of that user; then
+    /// RemuiService ixritec.remui.start with the launch extras. The application layer is one per
+    /// process, like on a device.
+    /// </summary>
+    public class ApplicationLayerFixture : IDisposable
+    {
+        public const string ServiceName = "androidRemuiService.RemuiService";
+        public const string StartedAction = "androidRemuiService.RemuiService.started";
+        public const string StoppedAction = "androidRemuiService.RemuiService.stopped";
+        public const string Key = "fixture-key";
+        public const int UserId = 7;
+        public const string UserFirstName = "Jana";
+        public const string UserLastName = "Novak";
+
+        public ApplicationLayerFixture()
+        {
+            Root = Path.Combine(Path.GetTempPath(), "remui-tests-" + Guid.NewGuid().ToString("N"));
+            Application.RootFolder = Path.Combine(Root, "android");
+            DatabasePath = Path.Combine(Root, "data", "client.db");
+            ConfigFolderPath = Path.Combine(Root, "config");
+            CreateDatabase(DatabasePath, Key, UserId, UserFirstName, UserLastName);
+            WriteGlobalConfig(ConfigFolderPath, "http://127.0.0.1:5080");
+
+            var started = Send(StartIntent(), StartedAction);
+            Assert.True(started != null, "no started broadcast; see " + LogFolder);
+        }
+
+        public string Root { get; }
+
+        public string DatabasePath { get; }
+
+        public string ConfigFolderPath { get; }
+
+        /// <summary>
+        /// RemuiService's log (its start errors are written there).
+        /// </summary>
+        public string LogFolder => Path.Combine(Application.RootFolder, "external", "files", "OCB", "Log");
+
+        public ApplicationSessionContext Context => ApplicationSessionContext.Instance;
+
+        /// <summary>
+        /// The token the launching app passes in TokenData for the user.
+        /// </summary>
+        public static string TokenData(int userId)
+        {
+            return "<Token><SessionId>" + Guid.NewGuid() + "</SessionId><UserInternalId>" + userId + "</UserInternalId><ExpirationDate></ExpirationDate></Token>";
+        }
+
+        /// <summary>
+        /// ixritec.remui.start with the extras of 008's IntentParameterNames.
+        /// </summary>
+        public Intent StartIntent()
+        {
+            var intent = new Intent("ixritec.remui.start");
+            intent.PutExtra("AuthenticationType", "Logon");
+            intent.PutExtra("DatabasePath", DatabasePath);
+            intent.PutExtra("TokenData", TokenData(UserId));
+            intent.PutExtra("AccessKey", Key);
+            intent.PutExtra("DeviceType", "Phone");
+            intent.PutExtra("Culture", "en-US");
+            intent.PutExtra("GlobalConfigRootFolderPath", ConfigFolderPath);
+            intent.PutExtra("ImagesAndDocumentsFolderPath", Path.Combine(Root, "images"));
+            intent.PutExtra("SalesFolderFolderPath", Path.Combine(Root, "salesfolder"));
+            intent.PutExtra("ViewType", "Service");
+            intent.PutExtra("PackageName", Application.PackageNameValue);
+            return intent;
+        }
+
+        /// <summary>
+        /// Starts RemuiService with the intent and returns the broadcast of the awaited action, or
+        /// null when the service's start ended without it.
+        /// </summary>
+        public static Intent Send(Intent intent, string awaitedAction)
+        {
+            var received = new TaskCompletionSource<Intent>();
+            Action<Intent> listener = x =>
+            {
+                if (x.Action == awaitedAction)
+                {
+                    received.TrySetResult(x);
+                }
+            };
+            Application.BroadcastSent += listener;
+            try
+            {
+                Application.Components.StartService(Application.Components.FindService(ServiceName), intent);
+                return received.Task.Wait(TimeSpan.FromSeconds(60)) ? received.Task.Result : null;
+            }
+            finally
+            {
+                Application.BroadcastSent -= listener;
+            }
+        }
+
+        /// <summary>
+        /// A new client database as 013 builds one (CreateDatabase, then createSyncTables.sql) with
+        /// a user whose device is synchronized.
+        /// </summary>
+        public static void CreateDatabase(string path, string key, int userId, string firstName, string lastName)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            string syncTables;
+            using (var reader = new StreamReader(typeof(ApplicationSessionContext).Assembly.GetManifestResourceStream("Ixritec.ApplicationLayer.DB.createSyncTables.sql")))
+            {
+                syncTables = reader.ReadToEnd();
+            }
+            using (var database = new Database(new SQLiteConnection(path), key))
+            {
+                database.ExecuteWithinTransaction(() =>
+                {
+                    BusinessLayerState.Instance.CreateDatabase(database);
+                    database.ExecuteAsScript(syncTables);
+                });
+                Insert(database, "User_tab", ("USR_ID", userId), ("USR_FirstName", firstName), ("USR_LastName", lastName));
+                Insert(database, "Devices", ("DEV_ID", 1), ("USR_ID", userId), ("DEV_FLAGS", 2));
+            }
+        }
+
+        /// <summary>
+        /// Inserts one row, values as parameters (synchronized rows hold their values as text).
+        /// </summary>
+        public static void Insert(Database database, string table, params (string Column, object Value)[] values)
+        {
+            database.ExecuteNonQuery(
+                "insert into " + table + " (" + string.Join(", ", values.Select(x => x.Column)) + ") values (" + string.Join(", ", values.Select(x => "@" + x.Column)) + ")",
+                values.Select(x => (DbParameter)new DbStringParameter(x.Column, x.Value == null ? null : Convert.ToString(x.Value, System.Globalization.CultureInfo.InvariantCulture), false)).ToArray());
+        }
+
+        /// <summary>
+        /// Inserts rows into the running program's database (another connection with the key).
+        /// </summary>
+        public void Insert(string table, params (string Column, object Value)[] values)
+        {
+            using (var database = new Database(new SQLiteConnection(DatabasePath), Key))
+            {
+                Insert(database, table, values);
+            }
+        }
+
+        public static void WriteGlobalConfig(string configFolderPath, string serverBasePath)
+        {
+            Directory.CreateDirectory(Path.Combine(configFolderPath, "GlobalCfg"));
+            File.WriteAllText(Path.Combine(configFolderPath, "GlobalCfg", "GlobalCfg.xml"),
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ConfigRoot>\n  <ServerBasePath>" + serverBasePath + "</ServerBasePath>\n  <DefaultLanguage>en</DefaultLanguage>\n  <IsFederatedLoginOn>false</IsFederatedLoginOn>\n</ConfigRoot>\n");
+        }
+
+        public void Dispose()
+        {
+            Send(new Intent("ixritec.remui.stop"), StoppedAction);
+        }
+    }
+
+    [CollectionDefinition(Name)]
+    public class ApplicationLayerCollection : ICollectionFixture<ApplicationLayerFixture>
+    {
+        public const string Name = "Application layer";
+    }
+}
