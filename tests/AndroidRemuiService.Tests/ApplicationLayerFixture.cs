@@ -40,8 +40,8 @@ namespace AndroidRemuiService.Tests
             CreateDatabase(DatabasePath, Key, UserId, UserFirstName, UserLastName);
             WriteGlobalConfig(ConfigFolderPath, "http://127.0.0.1:5080");
 
-            var started = Send(StartIntent(), StartedAction);
-            Assert.True(started != null, "no started broadcast; see " + LogFolder);
+            var run = Send(StartIntent());
+            Assert.True(run.Broadcasts.Contains(StartedAction), run.Log);
         }
 
         public string Root { get; }
@@ -86,29 +86,42 @@ namespace AndroidRemuiService.Tests
         }
 
         /// <summary>
-        /// Starts RemuiService with the intent and returns the broadcast of the awaited action, or
-        /// null when the service's start ended without it.
+        /// Starts RemuiService with the intent as the launcher does and waits until the service
+        /// has handled it; returns the broadcasts sent meanwhile and what the service logged.
         /// </summary>
-        public static Intent Send(Intent intent, string awaitedAction)
+        public ServiceRun Send(Intent intent)
         {
-            var received = new TaskCompletionSource<Intent>();
-            Action<Intent> listener = x =>
-            {
-                if (x.Action == awaitedAction)
-                {
-                    received.TrySetResult(x);
-                }
-            };
+            var run = new ServiceRun();
+            var logFile = Path.Combine(LogFolder, "RemuiService.log");
+            int handled = CountHandled(logFile);
+            long logLength = File.Exists(logFile) ? new FileInfo(logFile).Length : 0;
+            Action<Intent> listener = x => run.Broadcasts.Add(x.Action);
             Application.BroadcastSent += listener;
             try
             {
                 Application.Components.StartService(Application.Components.FindService(ServiceName), intent);
-                return received.Task.Wait(TimeSpan.FromSeconds(60)) ? received.Task.Result : null;
+                var deadline = DateTime.UtcNow.AddSeconds(120);
+                while (CountHandled(logFile) == handled && DateTime.UtcNow < deadline)
+                {
+                    Thread.Sleep(50);
+                }
             }
             finally
             {
                 Application.BroadcastSent -= listener;
             }
+            run.Log = File.ReadAllText(logFile).Substring((int)logLength);
+            return run;
+        }
+
+        private static int CountHandled(string logFile)
+        {
+            if (!File.Exists(logFile))
+            {
+                return 0;
+            }
+            var text = File.ReadAllText(logFile);
+            return text.Split("OnStartCommand end").Length + text.Split("OnStartCommand failed").Length - 2;
         }
 
         /// <summary>
@@ -130,7 +143,7 @@ namespace AndroidRemuiService.Tests
                     BusinessLayerState.Instance.CreateDatabase(database);
                     database.ExecuteAsScript(syncTables);
                 });
-                Insert(database, "User_tab", ("USR_ID", userId), ("USR_FirstName", firstName), ("USR_LastName", lastName));
+                Insert(database, "User_tab", ("USR_ID", userId), ("Active", 1), ("USR_FirstName", firstName), ("USR_LastName", lastName));
                 Insert(database, "Devices", ("DEV_ID", 1), ("USR_ID", userId), ("DEV_FLAGS", 2));
             }
         }
@@ -165,8 +178,15 @@ namespace AndroidRemuiService.Tests
 
         public void Dispose()
         {
-            Send(new Intent("ixritec.remui.stop"), StoppedAction);
+            Send(new Intent("ixritec.remui.stop"));
         }
+    }
+
+    public class ServiceRun
+    {
+        public System.Collections.Generic.List<string> Broadcasts { get; } = new System.Collections.Generic.List<string>();
+
+        public string Log { get; set; }
     }
 
     [CollectionDefinition(Name)]

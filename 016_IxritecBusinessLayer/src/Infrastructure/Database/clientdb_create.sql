@@ -1659,6 +1659,7 @@ CREATE TABLE "CashRegisterItem" (
 )
 ;
 CREATE TABLE "User_tab" (
+  "Active" integer,
   "sr_id" integer,
   "usr_branchrelated" integer,
   "usr_email" nvarchar,
