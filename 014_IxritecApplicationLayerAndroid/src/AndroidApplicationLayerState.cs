@@ -13,6 +13,7 @@ using Ixritec.ApplicationLayer.Android.Android.Sync;
 using Ixritec.ApplicationLayer.Android.IO;
 using Ixritec.ApplicationLayer.Android.PushNotifications;
 using Ixritec.ApplicationLayer.Core;
+using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Dir;
 using Ixritec.ApplicationLayer.Infrastructure.Pricing;
 using Ixritec.ApplicationLayer.Infrastructure.Printing;
@@ -129,6 +130,9 @@ namespace Ixritec.ApplicationLayer.Android
             ApplicationSessionContext.Instance.SetTokenFolder(GetFolder(authenticationSettings.TokenFolderPath));
 
             await ApplyLaunchSettingsAsync(authenticationSettings, dbKey, debugMode);
+
+            // StopAsync turned the scheduler off; the business layer's start is scheduled on it.
+            CustomTaskScheduler.AllowScheduleTasks = true;
 
             return await ApplicationLayerState.StartAppStepStartAsync(debugMode, _upgradingDbAction);
         }

@@ -80,7 +80,7 @@ namespace AndroidRemuiService.Tests
             intent.PutExtra("GlobalConfigRootFolderPath", ConfigFolderPath);
             intent.PutExtra("ImagesAndDocumentsFolderPath", Path.Combine(Root, "images"));
             intent.PutExtra("SalesFolderFolderPath", Path.Combine(Root, "salesfolder"));
-            intent.PutExtra("ViewType", "Service");
+            intent.PutExtra("ViewType", "Dashboard");
             intent.PutExtra("PackageName", Application.PackageNameValue);
             return intent;
         }
@@ -169,6 +169,17 @@ namespace AndroidRemuiService.Tests
             }
         }
 
+        /// <summary>
+        /// ixritec.remui.stop, then ixritec.remui.start: the program reads the database afresh
+        /// (current user, running trip and activity).
+        /// </summary>
+        public void Restart()
+        {
+            Send(new Intent("ixritec.remui.stop"));
+            var run = Send(StartIntent());
+            Assert.True(run.Broadcasts.Contains(StartedAction), run.Log);
+        }
+
         public static void WriteGlobalConfig(string configFolderPath, string serverBasePath)
         {
             Directory.CreateDirectory(Path.Combine(configFolderPath, "GlobalCfg"));
@@ -179,6 +190,13 @@ namespace AndroidRemuiService.Tests
         public void Dispose()
         {
             Send(new Intent("ixritec.remui.stop"));
+            try
+            {
+                Directory.Delete(Root, true);
+            }
+            catch (IOException)
+            {
+            }
         }
     }
 
