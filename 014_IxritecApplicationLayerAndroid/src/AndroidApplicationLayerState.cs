@@ -14,6 +14,8 @@ using Ixritec.ApplicationLayer.Android.IO;
 using Ixritec.ApplicationLayer.Android.PushNotifications;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
+using Ixritec.ApplicationLayer.Core.FlexCelPrinting;
+using Ixritec.ApplicationLayer.Android.Printing;
 using Ixritec.ApplicationLayer.Dir;
 using Ixritec.ApplicationLayer.Infrastructure.Pricing;
 using Ixritec.ApplicationLayer.Infrastructure.Printing;
@@ -96,7 +98,8 @@ namespace Ixritec.ApplicationLayer.Android
                 frontendVersion,
                 new ExcelWorkbookFactory(),
                 new AndroidBarcodeScanner(),
-                printEngine,
+                // Without an engine from the host, the app prints with its own FlexCel engine.
+                printEngine ?? new FlexCelPrintEngine(new FlexcelCanImageResizeUserFunction()),
                 externalPricing,
                 new AndroidPushNotificationHttpClientFactory(),
                 new AndroidDirUploaderFactory(),
