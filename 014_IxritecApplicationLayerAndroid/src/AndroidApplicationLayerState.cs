@@ -107,7 +107,7 @@ namespace Ixritec.ApplicationLayer.Android
                 new SQLiteConnectionFactory(),
                 new AndroidAesEncryption(),
                 new AndroidClientCertificateFactory(context),
-                null,
+                new AndroidExternalCalendarManager(),
                 new Ixritec.BarcodeGenerator.BarcodeGenerator(),
                 () => Thread.CurrentThread.ManagedThreadId,
                 platformType,

@@ -294,12 +294,16 @@ namespace Android.App
                 }
             }
 
+            // Service callbacks run on the main thread, whose context the awaits in them keep.
+            var previous = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(Looper.MainLooper.SynchronizationContext);
             if (created)
             {
                 service.OnCreate();
             }
 
             service.OnStartCommand(intent, 0, System.Threading.Interlocked.Increment(ref _startId));
+            System.Threading.SynchronizationContext.SetSynchronizationContext(previous);
             return new ComponentName(Application.PackageNameValue, type.FullName);
         }
 

@@ -204,6 +204,11 @@ namespace Android.OS
             return Main;
         }
 
+        /// <summary>
+        /// The main thread's SynchronizationContext: awaits started on it go on through Post.
+        /// </summary>
+        internal SynchronizationContext SynchronizationContext => new LooperSynchronizationContext(this);
+
         internal void Post(Action action)
         {
             lock (_syncKey)
@@ -221,6 +226,26 @@ namespace Android.OS
                     }
                 });
             }
+        }
+    }
+
+    internal class LooperSynchronizationContext : SynchronizationContext
+    {
+        private readonly Looper _looper;
+
+        internal LooperSynchronizationContext(Looper looper)
+        {
+            _looper = looper;
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            _looper.Post(() => d(state));
+        }
+
+        public override SynchronizationContext CreateCopy()
+        {
+            return new LooperSynchronizationContext(_looper);
         }
     }
 

@@ -184,7 +184,7 @@ namespace AndroidRemuiService.Tests
         {
             Directory.CreateDirectory(Path.Combine(configFolderPath, "GlobalCfg"));
             File.WriteAllText(Path.Combine(configFolderPath, "GlobalCfg", "GlobalCfg.xml"),
-                "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ConfigRoot>\n  <ServerBasePath>" + serverBasePath + "</ServerBasePath>\n  <DefaultLanguage>en</DefaultLanguage>\n  <IsFederatedLoginOn>false</IsFederatedLoginOn>\n</ConfigRoot>\n");
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<ConfigRoot>\n  <ServerBasePath>" + serverBasePath + "</ServerBasePath>\n  <DefaultLanguage>en</DefaultLanguage>\n  <UILanguage>en</UILanguage>\n  <IsFederatedLoginOn>false</IsFederatedLoginOn>\n</ConfigRoot>\n");
         }
 
         public void Dispose()

@@ -1,6 +1,9 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Activities;
 using Ixritec.ApplicationLayer.Customers;
+using Ixritec.ApplicationLayer.RouteTemplates;
 using Xunit;
 
 namespace AndroidRemuiService.Tests
@@ -16,37 +19,54 @@ namespace AndroidRemuiService.Tests
         }
 
         /// <summary>
-        /// A user works in a sales team (the default one gives the visits' activity type).
+        /// A customer of the user's sales team with the team's visit type, and a template visiting it on day 1, made and saved as the route template page does.
         /// </summary>
-        private void AddSalesTeam(int id)
+        private async Task<RouteTemplate> SaveTemplateAsync(int id, string name)
         {
             _fixture.Insert("SalesTeam", ("ST_ID", id), ("ST_Name", "Team " + id), ("ST_RealID", "ST" + id));
             _fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", id));
             _fixture.Restart();
+            _fixture.Insert("TABID", ("TB_ID", id), ("DEV_ID", 1), ("TB_NAME", "RT_ID"), ("TB_MINID", id), ("TB_ACTUALID", id), ("TB_MAXID", id + 99));
+            _fixture.Insert("Customer", ("CUS_ID", id), ("CUS_INTTYPE", 1), ("CUS_Name", "J17 Shop " + id), ("CUS_Distrib", 0), ("CUS_Flags", 0));
+            _fixture.Insert("CustomerST", ("CUS_ID", id), ("ST_ID", id));
+            _fixture.Insert("Codelist", ("CL_ID", 106), ("CL_KEY", id), ("CL_TParam", "J17 visit"), ("CL_SeqNo", 1), ("CL_Flags", 0));
+            _fixture.Insert("CodelistST", ("CL_ID", 106), ("CL_KEY", id), ("ST_ID", id));
+            var customer = await (await new CustomerPresenter().GetAvailableCustomersAsync()).GetCustomerAsync(id);
+            var presenter = _fixture.Context.CurrentUser.RouteTemplatePresenter;
+            await presenter.GetRouteTemplatesAsync();
+            var template = await presenter.CreateNewRouteTemplateAsync();
+            template.Name = name;
+            await template.GetRouteTemplateItemsAsync();
+            await template.AddRouteTemplateItem(customer, 1);
+            await template.SaveAsync();
+            return template;
         }
 
         [Fact]
         public async Task ASavedRouteTemplateIsListedWithItsVisits()
         {
-            AddSalesTeam(17000);
-            _fixture.Insert("TABID", ("TB_ID", 17000), ("DEV_ID", 1), ("TB_NAME", "RT_ID"), ("TB_MINID", 17000), ("TB_ACTUALID", 17000), ("TB_MAXID", 17999));
-            _fixture.Insert("Customer", ("CUS_ID", 17001), ("CUS_INTTYPE", 1), ("CUS_Name", "J17 Shop"), ("CUS_Distrib", 0), ("CUS_Flags", 0));
-            _fixture.Insert("CustomerST", ("CUS_ID", 17001), ("ST_ID", 17000));
-            var customer = await (await new CustomerPresenter().GetAvailableCustomersAsync()).GetCustomerAsync(17001);
-            var presenter = _fixture.Context.CurrentUser.RouteTemplatePresenter;
-            await presenter.GetRouteTemplatesAsync();
-
-            var template = await presenter.CreateNewRouteTemplateAsync();
-            template.Name = "J17 Monday";
-            await template.GetRouteTemplateItemsAsync();
-            await template.AddRouteTemplateItem(customer, 1);
-            await template.SaveAsync();
+            await SaveTemplateAsync(17000, "J17 Monday");
 
             var saved = (await _fixture.Context.CurrentUser.RouteTemplatePresenter.GetRouteTemplatesAsync()).Single(x => x.Name == "J17 Monday");
             var item = (await saved.GetRouteTemplateItemsAsync()).Single();
             Assert.Equal(1, item.Day);
             Assert.Equal(1, item.Seqno);
-            Assert.Equal(17001, item.Customer.CustomerInternalId);
+            Assert.Equal(17000, item.Customer.CustomerInternalId);
+        }
+
+        [Fact]
+        public async Task ApplyingARouteTemplatePlansItsVisitsFromTheStartDate()
+        {
+            var template = await SaveTemplateAsync(17200, "J17 Applied");
+            _fixture.Insert("TABID", ("TB_ID", 17299), ("DEV_ID", 1), ("TB_NAME", "APP_ID"), ("TB_MINID", 17300), ("TB_ACTUALID", 17300), ("TB_MAXID", 17399));
+            var day = DateTime.Today.AddDays(50);
+
+            await template.ApplyAsync(day);
+
+            var list = (await new ActivitiesPresenter().GetActivitiesListPresenterAsync(day, day, true, new ActivitySubordinateSource[0], new ActivityExternalCalendarSource[0])).Value;
+            var visit = Assert.IsType<CustomerActivity>((await list.GetAllActivitiesAsync()).Single());
+            Assert.Equal(17200, (await visit.GetCustomerAsync()).CustomerInternalId);
+            Assert.Equal(day, visit.Start.Date);
         }
     }
 }

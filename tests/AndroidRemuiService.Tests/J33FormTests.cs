@@ -19,6 +19,10 @@ namespace AndroidRemuiService.Tests
             InsertForm(33001, "J33 Survey", "OutsideVisit", 0);
             InsertForm(33002, "J33 Hidden", "OutsideVisit", 1);
             InsertForm(33003, "J33 Visit", "Visit", 0);
+            // The user gave this form's stop answer: it is not offered again.
+            InsertForm(33004, "J33 Stopped", "OutsideVisit", 0);
+            _fixture.Insert("FormRows", ("FRM_ID", 33004), ("FQ_ID", 33004), ("FR_StopAnswer", "No"));
+            _fixture.Insert("FormLastAnswer", ("FRM_ID", 33004), ("FQ_ID", 33004), ("USR_ID", ApplicationLayerFixture.UserId), ("FLA_Answer", "No"));
 
             var forms = (await _fixture.Context.CurrentUser.GetFormDefinitionCollectionAsync()).Where(x => x.Name.StartsWith("J33")).ToList();
 

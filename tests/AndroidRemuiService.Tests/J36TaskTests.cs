@@ -1,3 +1,5 @@
+using System.Linq;
+using Ixritec.ApplicationLayer.Tasks;
 using Xunit;
 
 namespace AndroidRemuiService.Tests
@@ -26,10 +28,28 @@ namespace AndroidRemuiService.Tests
             Assert.Equal(before + 1, await _fixture.Context.CurrentUser.TaskPresenter.GetNotFinishedTasksCount());
         }
 
-        private void InsertTask(int id, int userId)
+        [Fact]
+        public async System.Threading.Tasks.Task CompletingAnExecutionTaskLogsItAndItIsNoLongerOpen()
         {
-            _fixture.Insert("TaskDefinition", ("TD_ID", id), ("TD_INTTYPE", 1), ("ST_ID", 36000), ("USR_ID", userId), ("TD_Subject", "Task " + id),
-                ("TD_HiddenInList", 0), ("TD_Mandatory", 0), ("TD_Priority", 1), ("TD_ValidFrom", "2020-01-01"));
+            _fixture.Insert("User_TabST", ("ST_ID", 36001), ("USR_ID", ApplicationLayerFixture.UserId));
+            _fixture.Insert("TABID", ("DEV_ID", 1), ("TB_ID", 36001), ("TB_NAME", "TL_ID"), ("TB_MINID", 36100), ("TB_ACTUALID", 36100), ("TB_MAXID", 36999));
+            InsertTask(36101, ApplicationLayerFixture.UserId, 36001);
+            var presenter = _fixture.Context.CurrentUser.TaskPresenter;
+            int before = await presenter.GetNotFinishedTasksCount();
+            var task = Assert.IsType<UnlinkedTask>((await presenter.GetExecutionTaskPresenter().GetExecutionTasksAsync()).Single(x => x.TaskInternalId == 36101));
+            var changed = new System.Threading.Tasks.TaskCompletionSource<TaskStatus>();
+            task.StatusChanged += (sender, e) => changed.TrySetResult(e.Status);
+
+            task.SetAsCompleted();
+
+            Assert.Equal(TaskStatus.Completed, await changed.Task.WaitAsync(System.TimeSpan.FromSeconds(30)));
+            Assert.Equal(before - 1, await _fixture.Context.CurrentUser.TaskPresenter.GetNotFinishedTasksCount());
+        }
+
+        private void InsertTask(int id, int userId, int salesTeamId = 36000)
+        {
+            _fixture.Insert("TaskDefinition", ("TD_ID", id), ("TD_INTTYPE", 1), ("ST_ID", salesTeamId), ("USR_ID", userId), ("TD_Subject", "Task " + id),
+                ("TD_HiddenInList", 0), ("TD_Mandatory", 0), ("TD_Priority", 1), ("TD_RecurAfterCompletion", 0), ("TD_Flags", 0), ("TD_ValidFrom", "2020-01-01"));
         }
     }
 }

@@ -24,7 +24,7 @@ namespace AndroidRemuiService.Tests
             _fixture.Insert("TargetDef", ("TAD_ID", 37001), ("TAD_Subject", "J37 Cases sold"), ("TAD_Group", 37001));
             _fixture.Insert("TargetAchievement", ("TAA_ID", 37001), ("TAD_ID", 37001), ("TER_ID", 37001), ("TAA_TARGET", 120), ("TAA_ACHIEVEMENT", 30),
                 ("TAA_LASTRECALC", DateTime.Today.AddDays(-2).ToString("yyyy-MM-dd HH:mm:ss")));
-            ModulePermissions.Allow(_fixture, "FE Targets - Access");
+            J46DraftAndPermissionTests.AllowAll(_fixture);
 
             var target = (await _fixture.Context.CurrentUser.GetTargetsAsync()).Single(x => x.Subject == "J37 Cases sold");
 

@@ -38,7 +38,7 @@ namespace AndroidRemuiService.Tests
         }
 
         /// <summary>
-        /// Gives user 7 the role allowing every module and restarts, unless it has it already.
+        /// Gives user 7 the role allowing every module but statistics and restarts, unless it has it already.
         /// </summary>
         public static void AllowAll(ApplicationLayerFixture fixture)
         {

@@ -65,7 +65,8 @@ namespace AndroidRemuiService.Tests
         {
             Directory.CreateDirectory(Path.Combine(dataFolder, "upgrades"));
             var script = new System.Text.StringBuilder();
-            var tables = new[] { ("User_tab", "USR_ID"), ("Devices", "DEV_ID"), ("Customer", "CUS_ID"), ("StorageFileNames", "StorageFilename") };
+            // Key columns spelled as in the client's schema (clientdb_create.sql).
+            var tables = new[] { ("User_tab", "usr_id"), ("Devices", "dev_id"), ("Customer", "cus_id"), ("StorageFileNames", "StorageFilename") };
             script.Append("CREATE TABLE IF NOT EXISTS StorageFileNames (StorageFilename TEXT)\r\n;\r\n");
             for (int i = 0; i < tables.Length; i++)
             {
@@ -75,7 +76,7 @@ namespace AndroidRemuiService.Tests
                 script.Append("INSERT INTO SyncTable (ST_ID, SD_ID, ST_SCHEMA, ST_TABLE, ST_UPLOADSCHEMA, ST_UPLOADTABLE, ST_SEQNO) SELECT " + (i + 1) + ", SD_ID, 'dbo', '" + tables[i].Item1 + "', 'dbo', 'Upload_" + tables[i].Item1 + "', " + (i + 1) + " FROM SyncDefinition WHERE SD_DEFINITION = 'SD_default'\r\n;\r\n");
                 script.Append("INSERT INTO SyncTableKey (ST_ID, STK_FIELD) VALUES (" + (i + 1) + ", '" + tables[i].Item2 + "')\r\n;\r\n");
             }
-            script.Append("CREATE TRIGGER Customer_Name_Update AFTER UPDATE OF CUS_Name ON Customer BEGIN INSERT INTO Upload_Customer (CUS_ID, CUS_Name, Action) VALUES (new.CUS_ID, 1, 'U'); UPDATE SyncTable SET ST_CHANGED = 1 WHERE ST_ID = 3; END\r\n;\r\n");
+            script.Append("CREATE TRIGGER Customer_Name_Update AFTER UPDATE OF CUS_Name ON Customer BEGIN INSERT INTO Upload_Customer (cus_id, cus_name, Action) VALUES (new.cus_id, 1, 'U'); UPDATE SyncTable SET ST_CHANGED = 1 WHERE ST_ID = 3; END\r\n;\r\n");
             script.Append("UPDATE DatabaseInfo SET DI_Version = 1 WHERE DI_SyncDefinition = 'SD_default'\r\n");
             File.WriteAllText(Path.Combine(dataFolder, "upgrades", "SD_default_1_0.sql"), script.ToString());
             using (var database = new Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers.Database(new DalleZo.Core.Implementations.Android.SQLiteDatabase.SQLiteConnection(Path.Combine(dataFolder, "sync.db")), null))
@@ -97,6 +98,8 @@ namespace AndroidRemuiService.Tests
         {
             using (var database = new Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers.Database(new DalleZo.Core.Implementations.Android.SQLiteDatabase.SQLiteConnection(path), key))
             {
+                // The program may be writing after a synchronization: wait for its lock.
+                database.ExecuteScalar<string>("PRAGMA busy_timeout = 10000");
                 database.ExecuteNonQuery(statement);
             }
         }
@@ -108,6 +111,7 @@ namespace AndroidRemuiService.Tests
         {
             using (var database = new Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers.Database(new DalleZo.Core.Implementations.Android.SQLiteDatabase.SQLiteConnection(path), key))
             {
+                database.ExecuteScalar<string>("PRAGMA busy_timeout = 10000");
                 return database.ExecuteScalar<string>(statement);
             }
         }

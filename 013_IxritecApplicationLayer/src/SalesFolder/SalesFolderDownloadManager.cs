@@ -375,7 +375,7 @@ namespace Ixritec.ApplicationLayer.SalesFolder
                     NotDownloadedDocumentsCount++;
                 }
             }
-            catch (TaskCanceledException)
+            catch (OperationCanceledException)
             {
                 isCancelled = true;
             }

@@ -1028,7 +1028,7 @@ CREATE TABLE "TaskLog" (
   "tl_datetime" datetime,
   "tl_flags" integer,
   "tl_id" integer,
-  "tl_postponed" integer,
+  "tl_postponed" integer DEFAULT 0,
   "tl_refvalue" integer,
   "tl_status" integer,
   "trip_id" integer,
@@ -2659,7 +2659,7 @@ CREATE TABLE "RouteGroup" (
 )
 ;
 CREATE TABLE "AppointmentContact" (
-  "aco_id" integer,
+  "ACO_ID" integer,
   "aco_lreserved" integer,
   "aco_nreserved" decimal,
   "aco_present" integer,
@@ -3566,7 +3566,7 @@ CREATE TABLE "Absence" (
 )
 ;
 CREATE TABLE "GamificationUserData" (
-  "gud_data" nvarchar,
+  "GUD_Data" nvarchar,
   "usr_id" integer
 )
 ;
@@ -4529,4 +4529,63 @@ CREATE TABLE "TabIDConfig" (
   "tb_name" nvarchar,
   "tbc_prefix" nvarchar
 )
+;
+CREATE TABLE "NoticeRouteAvailability" (
+  "ntc_id" integer,
+  "rou_id" integer
+)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchAttachment" USING fts5(Text)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchBookingSheetDefinition" USING fts5(Text)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchClassificationNode" USING fts5(Text)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchCustomer" USING fts5(Text)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchCustomerModificationRequest" USING fts5(Text)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchDistributionList" USING fts5(Text)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchForm" USING fts5(Text)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchGroup" USING fts5(Text)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchMessage" USING fts5(Text)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchMonitoringDefinition" USING fts5(Text)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchOrder" USING fts5(Order_ID, Order_PONumber, Wholesaler_name)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchPayment" USING fts5(Text)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchProduct" USING fts5(PRD_REALID, PRD_NAME, PRD_LONGNAME, PRD_PLU, PRD_NOTE, PRD_TRESERVED, PRD_TRESERVED2)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchReceivablePayment" USING fts5(Text)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchRecommendation" USING fts5(Text)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchSalesFolderDocument" USING fts5(Text)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchSalesFolderLabelNode" USING fts5(Text)
+;
+-- Full-text index whose rowid is the searched row's key; sync fills it.
+CREATE VIRTUAL TABLE "FullTextSearchTask" USING fts5(Text)
 ;

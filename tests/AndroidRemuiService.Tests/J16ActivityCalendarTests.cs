@@ -1,0 +1,90 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Activities;
+using Ixritec.ApplicationLayer.Customers;
+using Ixritec.ApplicationLayer.RouteTemplates;
+using Xunit;
+
+namespace AndroidRemuiService.Tests
+{
+    [Collection(ApplicationLayerCollection.Name)]
+    public class J16ActivityCalendarTests
+    {
+        private readonly ApplicationLayerFixture _fixture;
+
+        public J16ActivityCalendarTests(ApplicationLayerFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        private static string Stored(DateTime time)
+        {
+            return time.ToString("yyyy-MM-dd HH:mm:sszzz", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// A customer of the user's sales team with a scheduled visit, as synchronized.
+        /// </summary>
+        private void InsertVisit(int id, DateTime start)
+        {
+            _fixture.Insert("SalesTeam", ("ST_ID", id), ("ST_Name", "Team " + id), ("ST_RealID", "ST" + id));
+            _fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", id));
+            _fixture.Insert("Customer", ("CUS_ID", id), ("CUS_INTTYPE", 1), ("CUS_Name", "J16 Shop " + id), ("CUS_Distrib", 0), ("CUS_Flags", 0));
+            _fixture.Insert("CustomerST", ("CUS_ID", id), ("ST_ID", id));
+            _fixture.Insert("Appointment", ("APP_ID", id), ("USR_ID", ApplicationLayerFixture.UserId), ("CUS_ID", id), ("APP_Start", Stored(start)), ("APP_End", Stored(start.AddHours(1))),
+                ("APP_Status", 1), ("APP_Priority", 1), ("APP_Flags", 0));
+        }
+
+        [Fact]
+        public async Task ASubordinatesSharedCalendarIsPlannedAndReadThroughThePlanningService()
+        {
+            var day = DateTime.Today.AddDays(41);
+            _fixture.Insert("User_tab", ("USR_ID", 16008), ("Active", 1), ("USR_FirstName", "Petr"), ("USR_LastName", "Sub"));
+            _fixture.Insert("Territory", ("TER_ID", 16001), ("TER_IDPath", "16001/"), ("TER_Name", "J16 region"));
+            _fixture.Insert("Territory", ("TER_ID", 16002), ("TER_IDPath", "16001/16002/"), ("TER_Name", "J16 area"), ("TER_Super_ID", 16001));
+            _fixture.Insert("UserPrimaryTerritoriesView", ("USR_ID", ApplicationLayerFixture.UserId), ("TER_ID", 16001));
+            _fixture.Insert("UserPrimaryTerritoriesView", ("USR_ID", 16008), ("TER_ID", 16002));
+            _fixture.Insert("Customer", ("CUS_ID", 16002), ("CUS_INTTYPE", 1), ("CUS_Name", "J16 Shared Shop"), ("CUS_Distrib", 0), ("CUS_Flags", 0));
+            _fixture.Insert("CustomerST", ("CUS_ID", 16002), ("ST_ID", 16002));
+            var customer = await (await new CustomerPresenter().GetAvailableCustomersAsync()).GetCustomerAsync(16002);
+            using (var server = new JobServer(_fixture))
+            {
+                await server.SignInAsync();
+                var presenter = new ActivitiesPresenter();
+                var subordinate = (await presenter.GetSubordinatesOfCurrentlySignedUserAsync()).Single();
+                Assert.Equal(16008, subordinate.UserInternalId);
+                var list = await presenter.GetActivitiesListPresenterAsync(day, day, false, new[] { subordinate }, new ActivityExternalCalendarSource[0]);
+                Assert.Equal(RequestActivityServiceResultType.Successful, list.Type);
+
+                var added = await list.Value.AddCustomerActivityAsync(customer, null, day.AddHours(10), day.AddHours(11), subordinate);
+
+                Assert.Equal(RequestActivityServiceResultType.Successful, added.Type);
+                var read = await presenter.GetActivitiesListPresenterAsync(day, day, false, new[] { subordinate }, new ActivityExternalCalendarSource[0]);
+                var visit = Assert.IsType<CustomerActivity>((await read.Value.GetAllActivitiesAsync()).Single());
+                Assert.Equal(added.Value.ActivityInternalId, visit.ActivityInternalId);
+                Assert.Equal(day.AddHours(10), visit.Start);
+            }
+        }
+
+        [Fact]
+        public async Task ADayOfTheCalendarListsItsVisitAndCopiesItToAnotherDay()
+        {
+            var day = DateTime.Today.AddDays(40);
+            InsertVisit(16001, day.AddHours(9));
+            _fixture.Insert("TABID", ("TB_ID", 16000), ("DEV_ID", 1), ("TB_NAME", "APP_ID"), ("TB_MINID", 16100), ("TB_ACTUALID", 16100), ("TB_MAXID", 16999));
+            var presenter = new ActivitiesPresenter();
+
+            var list = (await presenter.GetActivitiesListPresenterAsync(day, day, true, new ActivitySubordinateSource[0], new ActivityExternalCalendarSource[0])).Value;
+            Assert.Equal(new int?[] { 16001 }, (await list.GetAllActivitiesAsync()).Select(x => x.ActivityInternalId).ToArray());
+
+            await presenter.GetCopyActivitiesPresenter(day, day.AddDays(1), _fixture.Context.CurrentUser).CopyAsync(ActivityTypeGroup.All);
+
+            var next = (await presenter.GetActivitiesListPresenterAsync(day.AddDays(1), day.AddDays(1), true, new ActivitySubordinateSource[0], new ActivityExternalCalendarSource[0])).Value;
+            var copy = Assert.IsType<CustomerActivity>((await next.GetAllActivitiesAsync()).Single());
+            Assert.Equal(day.AddDays(1).AddHours(9), copy.Start);
+            Assert.Equal(16001, (await copy.GetCustomerAsync()).CustomerInternalId);
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.WorkingDay;
+using Xunit;
+
+namespace AndroidRemuiService.Tests
+{
+    [Collection(ApplicationLayerCollection.Name)]
+    public class J23OrderTests
+    {
+        private readonly ApplicationLayerFixture _fixture;
+
+        public J23OrderTests(ApplicationLayerFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        private void InsertOrder(int id, int customerId, string status)
+        {
+            _fixture.Insert("Order_tab", ("ORD_TID", id), ("CUS_ID", customerId), ("ST_ID", 23000), ("USR_ID", ApplicationLayerFixture.UserId), ("ORD_IntType", "Order"),
+                ("ORD_Status", status), ("ORD_OrderID", "J23-" + id), ("ORD_Flags", 0), ("ORD_Total", 12.5), ("ORD_ExternalyPriced", 0), ("ORD_LastChange", DateTime.Today.ToString("yyyy-MM-dd")));
+        }
+
+        [Fact]
+        public async Task OrderHistoryOfACustomerHoldsItsSentOrders()
+        {
+            var customer = await J46DraftAndPermissionTests.InsertCustomerAsync(_fixture, 23001, 23000);
+            InsertOrder(23001, 23001, "Created");
+            InsertOrder(23002, 23001, "Storno");
+
+            var history = await (await customer.GetFinalOrdersListPresenterAsync()).GetAllFinalOrdersAsync();
+
+            var order = Assert.Single(history);
+            Assert.Equal(23001, order.OrderInternalId);
+            Assert.Equal("J23-23001", order.OrderNumber);
+        }
+
+        [Fact]
+        public async Task AnOrderCreatedOutsideAVisitIsSavedAsDraftThenSent()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            _fixture.Insert("SalesTeam", ("ST_ID", 23100), ("ST_Name", "J23 team"), ("ST_RealID", "ST23100"));
+            _fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", 23100));
+            _fixture.Insert("Customer", ("CUS_ID", 23101), ("CUS_INTTYPE", 1), ("CUS_Distrib", 0), ("CUS_Flags", 0), ("CUS_Name", "J23 Market"), ("CUS_RealID", "C23101"));
+            _fixture.Insert("Customer", ("CUS_ID", 23102), ("CUS_INTTYPE", 1), ("CUS_Distrib", 1), ("CUS_DefaultDistributor", 1), ("CUS_Flags", 0), ("CUS_Name", "J23 Wholesaler"), ("CUS_RealID", "C23102"));
+            _fixture.Insert("CustomerST", ("CUS_ID", 23102), ("ST_ID", 23100), ("CST_Flags", 0), ("CST_HardListing", 0), ("CST_DocumentSignatureIsMandatory", 0), ("CST_DocumentPONumberIsMandatory", 0));
+            _fixture.Insert("CustomerST", ("CUS_ID", 23101), ("ST_ID", 23100), ("CST_Flags", 0), ("CST_HardListing", 0), ("CST_DocumentSignatureIsMandatory", 0), ("CST_DocumentPONumberIsMandatory", 0));
+            _fixture.Insert("CodeList", ("CL_ID", 210), ("CL_KEY", 23100), ("CL_TParam", "J23 standard order"), ("CL_Flags", 0));
+            _fixture.Insert("DocumentTypeConfiguration", ("CL_ID", 210), ("CL_KEY", 23100), ("DTC_Configuration", "<Configuration version=\"1.30\"><OrderInitialization><DefaultWholesaler><BuiltInWholesaler Value=\"GlobalWholesaler\" /></DefaultWholesaler></OrderInitialization></Configuration>"));
+            _fixture.Insert("CodelistST", ("CL_ID", 210), ("CL_KEY", 23100), ("ST_ID", 23100));
+            _fixture.Insert("HamOptionDef", ("HOD_ID", 23100), ("HOD_Global", 1), ("HOD_IntID", "SR_CREATE_ORDER_OUTSIDE_VISIT"));
+            _fixture.Insert("HamOptionItemDef", ("HOD_ID", 23100), ("HOID_ID", 23101), ("HOID_IntID", "SR_CREATE_ORDER_OUTSIDE_VISIT.ENABLED"), ("HOID_Default", 0));
+            _fixture.Insert("HamOptGlbConfig", ("HOD_ID", 23100), ("HOID_ID", 23101));
+            _fixture.Insert("TABID", ("TB_ID", 23100), ("DEV_ID", 1), ("TB_NAME", "TRIP_ID"), ("TB_MINID", 23100), ("TB_ACTUALID", 23100), ("TB_MAXID", 23199));
+            _fixture.Insert("TABID", ("TB_ID", 23102), ("DEV_ID", 1), ("TB_NAME", "ORD_OrderID"), ("TB_MINID", 23100), ("TB_ACTUALID", 23100), ("TB_MAXID", 23199));
+            _fixture.Insert("TABID", ("TB_ID", 23101), ("DEV_ID", 1), ("TB_NAME", "ORD_TID"), ("TB_MINID", 23100), ("TB_ACTUALID", 23100), ("TB_MAXID", 23199));
+            _fixture.Insert("Product", ("prd_id", 23100), ("prd_realid", "P23100"), ("prd_name", "J23 Water"), ("prd_price", 2), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0));
+            _fixture.Restart();
+            var customer = await J46DraftAndPermissionTests.GetCustomerAsync(23101);
+            await new TripPresenter().StartNewTripAsync();
+            try
+            {
+                var orders = await customer.GetOrdersPresenterAsync();
+                var type = (await orders.GetAvailableOrderTypesAsync()).Single(x => x.Value == "J23 standard order");
+                var typeSTData = (await orders.GetAvailableOrderTypesSTDataForNewDraftAsync(type)).Single();
+                var draft = await orders.CreateNewOrderDraftAsync(typeSTData);
+                await draft.SetIdentifierAsync("J23 PO 1");
+                Assert.Equal(23102, (await draft.GetWholesalerAsync()).CustomerInternalId);
+                var failed = await draft.GetOrderSaveAsDraftValidationResultsAsync();
+                Assert.Empty(failed.Select(x => x.Type + " " + x.Identification + " " + x.CustomValidationText));
+                await draft.SaveAsDraftAsync();
+
+                var saved = Assert.Single(await (await customer.GetOrdersPresenterAsync()).GetOrderDraftsAsync());
+                Assert.Equal(draft.OrderInternalId, saved.OrderInternalId);
+                var final = await draft.SaveAsFinalAsync();
+                Assert.Equal(draft.OrderInternalId, final.OrderInternalId);
+                Assert.Contains(await (await customer.GetFinalOrdersListPresenterAsync()).GetAllFinalOrdersAsync(), x => x.OrderInternalId == final.OrderInternalId);
+                Assert.Empty(await (await customer.GetOrdersPresenterAsync()).GetOrderDraftsAsync());
+            }
+            finally
+            {
+                await new TripPresenter().EndCurrentTripAsync();
+            }
+        }
+    }
+}

@@ -1,0 +1,45 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Payments;
+using Xunit;
+
+namespace AndroidRemuiService.Tests
+{
+    [Collection(ApplicationLayerCollection.Name)]
+    public class J28PaymentTests
+    {
+        private readonly ApplicationLayerFixture _fixture;
+
+        public J28PaymentTests(ApplicationLayerFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        private void InsertPayment(int id, int? payer = null, string cancelled = null)
+        {
+            _fixture.Insert("Payment", ("PMT_ID", id), ("CUS_ID", 28000), ("ST_ID", 28000), ("PMT_PayToCustomer", payer), ("PMT_Creator", 7),
+                ("PMT_PaymentNumber", "P-" + id), ("PMT_DateCreated", "2026-11-10 09:00:00"), ("PMT_DateCancelled", cancelled));
+        }
+
+        [Fact]
+        public async Task HistoryHoldsChequesAndSettledPaymentsWhileOthersWaitForApproval()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            var customer = await J46DraftAndPermissionTests.InsertCustomerAsync(_fixture, 28000, 28000);
+            _fixture.Insert("Customer", ("CUS_ID", 28100), ("CUS_INTTYPE", 1), ("CUS_Distrib", 0), ("CUS_Flags", 0), ("CUS_Name", "J28 payer"));
+            InsertPayment(28001, 28100);
+            _fixture.Insert("CheckPayment", ("PMT_ID", 28001), ("CHPMT_Number", "CH-1"), ("CHPMT_BankName", "J28 bank"));
+            InsertPayment(28002);
+            _fixture.Insert("ApprovalItem", ("PMT_ID", 28002), ("AI_ApprovalStatus", "WaitingForApproval"));
+            InsertPayment(28003, null, "2026-11-11 09:00:00");
+
+            var presenter = Assert.IsType<SalesTeamDependentPaymentsPresenter>(await customer.GetPaymentsPresenterAsync());
+
+            Assert.Equal(28000, Assert.Single(await presenter.GetPossibleSalesTeamsForNewPayment()).SalesTeamInternalId);
+            var history = (await presenter.GetHistoricalPaymentsAsync()).ToList();
+            Assert.Equal(new[] { "P-28001", "P-28003" }, history.Select(x => x.PaymentNumber).OrderBy(x => x).ToArray());
+            Assert.Equal("J28 payer", history.Single(x => x.PaymentNumber == "P-28001").Payer.Name);
+            Assert.Equal("P-28002", Assert.Single(await presenter.GetWaitingForApprovalPaymentsAsync()).PaymentNumber);
+        }
+    }
+}

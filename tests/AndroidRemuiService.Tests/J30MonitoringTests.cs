@@ -1,0 +1,48 @@
+using System.Linq;
+using Xunit;
+
+namespace AndroidRemuiService.Tests
+{
+    [Collection(ApplicationLayerCollection.Name)]
+    public class J30MonitoringTests
+    {
+        private readonly ApplicationLayerFixture _fixture;
+
+        public J30MonitoringTests(ApplicationLayerFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        internal static void InsertMonitoring(ApplicationLayerFixture fixture, int id, string name)
+        {
+            fixture.Insert("MonitoringDef", ("MTD_ID", id), ("MTD_RealID", "M" + id), ("MTD_Name", name), ("MTD_Enabled", 1), ("MTD_Mandatory", 0), ("MTD_HiddenInList", 0),
+                ("MTD_AvailableAt", "Visit"), ("MTD_Flags", 0), ("MTD_DigitalMerchandising", 0), ("MTD_From", "2020-01-01"));
+        }
+
+        private void InsertAnswer(int id, int monitoringId, int customerId, int? activityId, string date)
+        {
+            _fixture.Insert("MonitoringAns", ("MTA_ID", id), ("MTD_ID", monitoringId), ("CUS_ID", customerId), ("USR_ID", ApplicationLayerFixture.UserId),
+                ("APP_ID", activityId), ("MTA_DateTime", date), ("MTA_AnsweredByUser", 1), ("MTA_Flags", 0));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task HistoryHoldsTheCustomersAnswersOfClosedVisitsNewestFirst()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            var customer = await J46DraftAndPermissionTests.InsertCustomerAsync(_fixture, 30000, 30000);
+            InsertMonitoring(_fixture, 30001, "J30 Shelf check");
+            _fixture.Insert("Appointment", ("APP_ID", 30001), ("CUS_ID", 30000), ("USR_ID", ApplicationLayerFixture.UserId), ("APP_Status", 6), ("APP_Start", "2025-01-06 09:00:00"), ("APP_End", "2025-01-06 10:00:00"));
+            _fixture.Insert("Appointment", ("APP_ID", 30002), ("CUS_ID", 30000), ("USR_ID", ApplicationLayerFixture.UserId), ("APP_Status", 2), ("APP_Start", "2025-01-07 09:00:00"), ("APP_End", "2025-01-07 10:00:00"));
+            InsertAnswer(30001, 30001, 30000, null, "2026-01-05 10:00:00");
+            InsertAnswer(30002, 30001, 30000, 30001, "2026-01-06 10:00:00");
+            InsertAnswer(30003, 30001, 30000, 30002, "2026-01-07 10:00:00");
+
+            // Answers without a visit and on the closed visit are history; the open visit's is not.
+            var history = (await customer.GetHistoricalMonitoringsAsync()).ToList();
+
+            Assert.Equal(new[] { 6, 5 }, history.Select(x => x.AnsweredDate.Value.Day));
+            Assert.All(history, x => Assert.Equal("J30 Shelf check", x.MonitoringDefinition.Name));
+            Assert.All(history, x => Assert.True(x.IsReadOnly));
+        }
+    }
+}

@@ -1,0 +1,92 @@
+using System.Linq;
+using Ixritec.ApplicationLayer.Activities;
+using Ixritec.ApplicationLayer.Core.AyncSupport;
+using Ixritec.ApplicationLayer.Locations;
+using Xunit;
+
+namespace AndroidRemuiService.Tests
+{
+    [Collection(ApplicationLayerCollection.Name)]
+    public class J35LocationPlanogramTests
+    {
+        private readonly ApplicationLayerFixture _fixture;
+
+        public J35LocationPlanogramTests(ApplicationLayerFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        /// <summary>
+        /// A closed visit of the customer, as the activity list hands it on (no visit is running).
+        /// </summary>
+        private async System.Threading.Tasks.Task<CustomerActivity> InsertVisitAsync(int id, int customerId)
+        {
+            _fixture.Insert("Appointment", ("APP_ID", id), ("CUS_ID", customerId), ("USR_ID", ApplicationLayerFixture.UserId), ("APP_Status", 6),
+                ("APP_Start", "2026-01-05 09:00:00"), ("APP_End", "2026-01-05 10:00:00"));
+            CustomerActivity activity = null;
+            await CustomTaskScheduler.Schedule(() =>
+            {
+                var activities = new Ixritec.BusinessLayer.Activities.ActivityCollection(_fixture.Context.CurrentUser.BlUser);
+                activities.LoadItems();
+                activity = new CustomerActivity((Ixritec.BusinessLayer.Activities.CustomerActivity)activities.GetActivity(id));
+            });
+            return activity;
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task TheRunningVisitListsTheValidPlanogramsOfTheCustomersSalesTeam()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            await J46DraftAndPermissionTests.InsertCustomerAsync(_fixture, 35100, 35100);
+            JobServer.Execute(_fixture.DatabasePath, ApplicationLayerFixture.Key, "update CustomerST set CST_HardListing = 0, CST_DocumentSignatureIsMandatory = 0, CST_DocumentPONumberIsMandatory = 0 where CUS_ID = 35100");
+            // Finishing the visit reads the booking sheet configuration (J25 inserts the same row).
+            JobServer.Execute(_fixture.DatabasePath, ApplicationLayerFixture.Key, "insert into Config (CFG_Name, CFG_Kind, CFG_DATASD) select 'BookingSheet', 'Configuration', '<Configuration version=\"1.3\" />' where not exists (select 1 from Config where CFG_Name = 'BookingSheet')");
+            _fixture.Insert("TABID", ("TB_ID", 35100), ("DEV_ID", 1), ("TB_NAME", "TRIP_ID"), ("TB_MINID", 35100), ("TB_ACTUALID", 35100), ("TB_MAXID", 35199));
+            _fixture.Insert("Codelist", ("CL_ID", 106), ("CL_KEY", 35100), ("CL_TParam", "J35 visit"), ("CL_SeqNo", 1), ("CL_Flags", 0));
+            _fixture.Insert("CodelistST", ("CL_ID", 106), ("CL_KEY", 35100), ("ST_ID", 35100));
+            var start = System.DateTime.Now.AddMinutes(-10);
+            _fixture.Insert("Appointment", ("APP_ID", 35100), ("APP_Type", 35100), ("USR_ID", ApplicationLayerFixture.UserId), ("CUS_ID", 35100),
+                ("APP_Start", start.ToString("yyyy-MM-dd HH:mm:sszzz")), ("APP_End", start.AddHours(1).ToString("yyyy-MM-dd HH:mm:sszzz")), ("APP_Status", 1), ("APP_Priority", 1), ("APP_Flags", 0));
+            _fixture.Insert("Planogram", ("PLG_ID", 35101), ("PLG_RealID", "PLG35101"), ("PLG_Name", "J35 Chiller"), ("ST_ID", 35100), ("PLG_ValidFrom", "2020-01-01"));
+            _fixture.Insert("Planogram", ("PLG_ID", 35102), ("PLG_RealID", "PLG35102"), ("PLG_Name", "J35 Expired"), ("ST_ID", 35100), ("PLG_ValidTill", "2021-01-01"));
+            _fixture.Insert("Planogram", ("PLG_ID", 35103), ("PLG_RealID", "PLG35103"), ("PLG_Name", "J35 Other team"), ("ST_ID", 35999));
+            var list = (await new ActivitiesPresenter().GetActivitiesListPresenterAsync(System.DateTime.Today, System.DateTime.Today, true, new ActivitySubordinateSource[0], new ActivityExternalCalendarSource[0])).Value;
+            var visit = (CustomerActivity)(await list.GetAllActivitiesAsync()).Single(x => x.ActivityInternalId == 35100);
+            Assert.True((await new Ixritec.ApplicationLayer.WorkingDay.TripPresenter().StartNewTripAsync()).IsEverythingOk);
+            try
+            {
+                Assert.True((await visit.StartActivityAsync(null)).Result);
+
+                var planograms = (await (await visit.GetPlanogramsListPresenterAsync()).GetPlanogramsAsync()).ToList();
+
+                Assert.Equal(new[] { "J35 Chiller" }, planograms.Select(x => x.Name));
+                Assert.True((await visit.FinishActivityAsync()).Result);
+            }
+            finally
+            {
+                await new Ixritec.ApplicationLayer.WorkingDay.TripPresenter().EndCurrentTripAsync();
+            }
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AClosedVisitListsTheCustomersLocationsReadOnlyAndNoPlanograms()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            await J46DraftAndPermissionTests.InsertCustomerAsync(_fixture, 35000, 35000);
+            _fixture.Insert("Codelist", ("CL_ID", 720), ("CL_KEY", 35001), ("CL_TParam", "J35 Entrance"));
+            _fixture.Insert("LocationData", ("LD_ID", 35001), ("CUS_ID", 35000), ("APP_ID", 35009), ("LD_LocationArea", 35001), ("LD_IssuedAt", "2026-01-01 10:00:00"), ("ST_ID", 35000));
+            _fixture.Insert("LocationData", ("LD_ID", 35002), ("CUS_ID", 35000), ("APP_ID", 35009), ("LD_LocationArea", 35001), ("LD_IssuedAt", "2026-01-02 10:00:00"), ("ST_ID", 35000));
+            _fixture.Insert("LocationData", ("LD_ID", 35003), ("CUS_ID", 35999), ("APP_ID", 35009), ("LD_LocationArea", 35001), ("LD_IssuedAt", "2026-01-03 10:00:00"), ("ST_ID", 35000));
+            var visit = await InsertVisitAsync(35001, 35000);
+
+            var locations = (await visit.GetLocationsAsync()).GetLocations().ToList();
+
+            Assert.Equal(2, locations.Count);
+            Assert.All(locations, x => Assert.IsType<ReadOnlyLocation>(x));
+            Assert.Equal(new[] { 2, 1 }, locations.Select(x => x.DateCreated.Value.Day));
+            Assert.Equal("J35 Entrance", (await locations[0].GetLocationAreaAsync()).Name);
+            // Planograms are shown only on the visit being run.
+            await Assert.ThrowsAsync<System.InvalidOperationException>(() => visit.GetPlanogramsListPresenterAsync());
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using DalleZo.Core.Implementations.Android.SQLiteDatabase;
+using Ixritec.ApplicationLayer.Statistics.StatisticsDataRestrictions;
+using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
+using Xunit;
+
+namespace AndroidRemuiService.Tests
+{
+    [Collection(ApplicationLayerCollection.Name)]
+    public class J40StatisticsTests
+    {
+        private const int StatisticsRoleId = 40000;
+
+        private readonly ApplicationLayerFixture _fixture;
+
+        public J40StatisticsTests(ApplicationLayerFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        private void InsertExpense(int id, string date, decimal value)
+        {
+            _fixture.Insert("UserCosts", ("UC_ID", id), ("USR_ID", ApplicationLayerFixture.UserId), ("UC_Date", date), ("UC_Cost", value), ("UC_Note", "J40"));
+        }
+
+        [Fact]
+        public async Task ExpenseStatisticsSumTheExpensesOfThePeriodPerDay()
+        {
+            InsertExpense(40001, "2020-03-01 09:00:00", 10m);
+            InsertExpense(40002, "2020-03-02 16:00:00", 7.5m);
+            InsertExpense(40003, "2020-03-02 08:00:00", 2.5m);
+            InsertExpense(40004, "2020-04-01 08:00:00", 99m);
+            // The statistics module allowed (the tests' usual role denies it): user 7 gets a role of its own.
+            _fixture.Insert("SecurityRole", ("SR_ID", StatisticsRoleId), ("SR_Name", "J40 statistics"), ("SR_SystemRole", 0));
+            _fixture.Insert("SecurityRolePermission", ("SR_ID", StatisticsRoleId), ("SRP_ObjectID", "FE Statistics - Access"), ("SRP_AccessLevel", "Allow"));
+            using (var database = new Database(new SQLiteConnection(_fixture.DatabasePath), ApplicationLayerFixture.Key))
+            {
+                database.ExecuteNonQuery("update User_tab set SR_ID = @srId where USR_ID = @usrId",
+                    new DbIntParameter("srId", StatisticsRoleId), new DbIntParameter("usrId", ApplicationLayerFixture.UserId));
+            }
+            try
+            {
+                _fixture.Restart();
+                var statistics = await _fixture.Context.CurrentUser.GetStatisticsPresenterAsync();
+                statistics.SetStatisticsFilters(new DateRangeStatisticsDataRestriction(new DateTime(2020, 3, 1), new DateTime(2020, 3, 31)), null);
+
+                var expenses = await statistics.GetExpenseDataPresenterAsync();
+
+                Assert.Equal(20m, expenses.TotalValue);
+                var days = (await expenses.GetExpenseStatisticsAsync()).OrderBy(x => x.Day).ToList();
+                Assert.Equal(new[] { new DateTime(2020, 3, 1), new DateTime(2020, 3, 2) }, days.Select(x => x.Day));
+                Assert.Equal(new[] { 2.5m, 7.5m }, days[1].Statistic.Select(x => x.Value.Value));
+            }
+            finally
+            {
+                J46DraftAndPermissionTests.AllowAll(_fixture);
+            }
+        }
+    }
+}

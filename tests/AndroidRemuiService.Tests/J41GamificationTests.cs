@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Gamification;
+using Xunit;
+
+namespace AndroidRemuiService.Tests
+{
+    [Collection(ApplicationLayerCollection.Name)]
+    public class J41GamificationTests
+    {
+        private readonly ApplicationLayerFixture _fixture;
+
+        public J41GamificationTests(ApplicationLayerFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        [Fact]
+        public async Task TheServersGamesArriveWithThePlayersScore()
+        {
+            var from = DateTime.UtcNow.AddDays(-1).ToString("o");
+            var till = DateTime.UtcNow.AddDays(30).ToString("o");
+            using (var server = new JobServer(_fixture, prepare: dir =>
+            {
+                Directory.CreateDirectory(Path.Combine(dir, "gamification", "players"));
+                File.WriteAllText(Path.Combine(dir, "gamification", "players", ApplicationLayerFixture.UserId + ".json"),
+                    "{\"player\":{\"id\":7,\"firstName\":\"Jana\",\"lastName\":\"Novak\"},\"updated\":" + DateTime.UtcNow.Ticks + ",\"games\":[{\"id\":41001,\"name\":\"J41 Spring cup\",\"activeFrom\":\"" + from + "\",\"activeTill\":\"" + till +
+                    "\",\"definition\":{\"levels\":{}},\"kpis\":[],\"metrics\":[{\"gameId\":41001,\"metricName\":\"Score\",\"value\":150}],\"isManager\":false,\"isTargetMode\":true,\"target\":200}]}");
+            }))
+            {
+                await server.SignInAsync();
+                var manager = GamificationManager.Instance;
+                await manager.UpdateGamificationDataAsync();
+                for (int i = 0; i < 100 && !manager.IsGamificationAvailable; i++)
+                {
+                    await Task.Delay(100);
+                }
+
+                Assert.True(manager.IsGamificationAvailable);
+                var game = manager.GamesManager.GetAllGames().Single(x => x.Name == "J41 Spring cup");
+                Assert.Equal(150m, game.GetOverallPoints());
+                Assert.Equal(75m, game.GetOverallTargetPercentage());
+                Assert.Equal("Novak", manager.GamesManager.GetActualPlayer().LastName);
+            }
+        }
+    }
+}
