@@ -211,6 +211,47 @@ namespace Ixritec.ApplicationLayer.Campaigns
 
 		#region Methods (internal)
 
+		/// <summary>
+		/// Lines added since the originals were taken are removed, the others get back their
+		/// quantity and unit. Without originals (never loaded) nothing changes.
+		/// </summary>
+		internal async Task RevertOrderItemsAsync(List<Tuple<BusinessLayer.Documents.Orders.EditableOrderItem, decimal, ProductPackage>> originalOrderItems,
+			Func<List<BusinessLayer.Documents.Orders.EditableOrderItem>> loadOrderItems)
+		{
+			if (originalOrderItems != null)
+			{
+				await CustomTaskScheduler.Schedule(() =>
+				{
+					var orderItems = EditableOrderDraft.BlOrderDraft.OrderItems;
+					foreach (var orderItem in loadOrderItems())
+					{
+						var original = originalOrderItems.FirstOrDefault(x => x.Item1.OrderItemInternalId == orderItem.OrderItemInternalId);
+						if (original == null)
+						{
+							orderItems.RemoveOrderRow(orderItem);
+						}
+						else
+						{
+							orderItem.Unit = original.Item3;
+							orderItem.Quantity = original.Item2;
+						}
+					}
+				});
+			}
+		}
+
+		internal async Task RemoveOrderItemsWithZeroQuantityAsync(Func<List<BusinessLayer.Documents.Orders.EditableOrderItem>> loadOrderItems)
+		{
+			await CustomTaskScheduler.Schedule(() =>
+			{
+				var orderItems = EditableOrderDraft.BlOrderDraft.OrderItems;
+				foreach (var orderItem in loadOrderItems().Where(x => x.Quantity == decimal.Zero))
+				{
+					orderItems.RemoveOrderRow(orderItem);
+				}
+			});
+		}
+
 		internal async Task<int?> GetMaximalNumberOfUsesAsync()
 		{
 			int? result = default(int?);

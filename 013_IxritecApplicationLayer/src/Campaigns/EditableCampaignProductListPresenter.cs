@@ -100,40 +100,14 @@ namespace Ixritec.ApplicationLayer.Campaigns
         /// <summary>
         /// Lines added since the first load are removed, the others get back their quantity and unit.
         /// </summary>
-        internal async Task RevertChangesAsync()
+        internal Task RevertChangesAsync()
         {
-            if (_originalOrderItems != null)
-            {
-                await CustomTaskScheduler.Schedule(() =>
-                {
-                    var orderItems = _editableCampaignOrder.EditableOrderDraft.BlOrderDraft.OrderItems;
-                    foreach (var orderItem in LoadCampaignProductOrderItems())
-                    {
-                        var original = _originalOrderItems.FirstOrDefault(x => x.Item1.OrderItemInternalId == orderItem.OrderItemInternalId);
-                        if (original == null)
-                        {
-                            orderItems.RemoveOrderRow(orderItem);
-                        }
-                        else
-                        {
-                            orderItem.Unit = original.Item3;
-                            orderItem.Quantity = original.Item2;
-                        }
-                    }
-                });
-            }
+            return _editableCampaignOrder.RevertOrderItemsAsync(_originalOrderItems, LoadCampaignProductOrderItems);
         }
 
-        internal async Task ClearItemsWithZeroQuantityAsync()
+        internal Task ClearItemsWithZeroQuantityAsync()
         {
-            await CustomTaskScheduler.Schedule(() =>
-            {
-                var orderItems = _editableCampaignOrder.EditableOrderDraft.BlOrderDraft.OrderItems;
-                foreach (var orderItem in LoadCampaignProductOrderItems().Where(x => x.Quantity == decimal.Zero))
-                {
-                    orderItems.RemoveOrderRow(orderItem);
-                }
-            });
+            return _editableCampaignOrder.RemoveOrderItemsWithZeroQuantityAsync(LoadCampaignProductOrderItems);
         }
 
         private async Task GroupTotalQuantityChangedAsync(EditableCampaignProductGroup group)
