@@ -66,7 +66,7 @@ namespace AndroidRemuiService.Tests
             Directory.CreateDirectory(Path.Combine(dataFolder, "upgrades"));
             var script = new System.Text.StringBuilder();
             // Key columns spelled as in the client's schema (clientdb_create.sql).
-            var tables = new[] { ("User_tab", "usr_id"), ("Devices", "dev_id"), ("Customer", "cus_id"), ("StorageFileNames", "StorageFilename") };
+            var tables = new[] { ("User_tab", "USR_ID"), ("Devices", "DEV_ID"), ("Customer", "CUS_ID"), ("StorageFileNames", "StorageFilename") };
             script.Append("CREATE TABLE IF NOT EXISTS StorageFileNames (StorageFilename TEXT)\r\n;\r\n");
             for (int i = 0; i < tables.Length; i++)
             {

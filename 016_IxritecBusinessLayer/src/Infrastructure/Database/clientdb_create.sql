@@ -1,16 +1,16 @@
 -- Client database: one table per table the business and application layers read or write (plainest form, no data).
 CREATE TABLE "CodeList" (
-  "cl_color" nvarchar,
-  "cl_flags" integer,
-  "cl_id" integer,
-  "cl_key" integer,
-  "cl_lparam" integer,
-  "cl_lreserved" integer,
-  "cl_nparam" decimal,
-  "cl_nreserved" decimal,
-  "cl_seqno" integer,
-  "cl_tparam" nvarchar,
-  "cl_treserved" nvarchar,
+  "CL_Color" nvarchar,
+  "CL_Flags" integer,
+  "CL_ID" integer,
+  "CL_KEY" integer,
+  "CL_LParam" integer,
+  "CL_LReserved" integer,
+  "CL_NParam" decimal,
+  "CL_NReserved" decimal,
+  "CL_SeqNo" integer,
+  "CL_TParam" nvarchar,
+  "CL_TReserved" nvarchar,
   "CL_Other" nvarchar
 )
 ;
@@ -31,43 +31,43 @@ CREATE TABLE "TemporaryMonitoringAnswerRows" (
 )
 ;
 CREATE TABLE "ProdCat" (
-  "prc_id" integer,
-  "prc_idpath" nvarchar,
-  "prc_name" nvarchar,
-  "prc_super_id" integer,
+  "PRC_ID" integer,
+  "PRC_IDPath" nvarchar,
+  "PRC_NAME" nvarchar,
+  "PRC_Super_ID" integer,
   "PRC_SeqNo" integer
 )
 ;
 CREATE TABLE "Product" (
-  "prc_id" integer,
-  "prd_cl1" integer,
-  "prd_cl10" integer,
-  "prd_cl11" integer,
-  "prd_cl12" integer,
-  "prd_cl2" integer,
-  "prd_cl3" integer,
-  "prd_cl4" integer,
-  "prd_cl5" integer,
-  "prd_cl6" integer,
-  "prd_cl7" integer,
-  "prd_cl8" integer,
-  "prd_cl9" integer,
-  "prd_comboproduct" integer,
-  "prd_defaultpackagingunit" nvarchar,
-  "prd_euclass" nvarchar,
-  "prd_facingwidth" decimal,
-  "prd_flags" integer,
-  "prd_id" integer,
-  "prd_longname" nvarchar,
-  "prd_minimalpackagingunit" nvarchar,
-  "prd_name" nvarchar,
-  "prd_price" decimal,
-  "prd_price2" decimal,
-  "prd_realid" nvarchar,
-  "prd_tradeassettype" integer,
-  "prd_validfrom" datetime,
-  "prd_validtill" datetime,
-  "prd_vat" integer,
+  "PRC_ID" integer,
+  "PRD_CL1" integer,
+  "PRD_CL10" integer,
+  "PRD_CL11" integer,
+  "PRD_CL12" integer,
+  "PRD_CL2" integer,
+  "PRD_CL3" integer,
+  "PRD_CL4" integer,
+  "PRD_CL5" integer,
+  "PRD_CL6" integer,
+  "PRD_CL7" integer,
+  "PRD_CL8" integer,
+  "PRD_CL9" integer,
+  "PRD_ComboProduct" integer,
+  "PRD_DefaultPackagingUnit" nvarchar,
+  "PRD_EUClass" nvarchar,
+  "PRD_FacingWidth" decimal,
+  "PRD_Flags" integer,
+  "PRD_ID" integer,
+  "PRD_LongName" nvarchar,
+  "PRD_MinimalPackagingUnit" nvarchar,
+  "PRD_Name" nvarchar,
+  "PRD_PRICE" decimal,
+  "PRD_Price2" decimal,
+  "PRD_REALID" nvarchar,
+  "PRD_TradeAssetType" integer,
+  "PRD_ValidFrom" datetime,
+  "PRD_ValidTill" datetime,
+  "PRD_VAT" integer,
   "PRD_SeqNo" integer,
   "PRD_CL" nvarchar,
   "PRD_LReserved2" integer,
@@ -83,105 +83,105 @@ CREATE TABLE "Product" (
   "PRD_FacingDepth" decimal,
   "PRD_FacingHeight" decimal,
   "PRD_Image_StorageFileName" nvarchar,
-  "PRD_Note" nvarchar
+  "PRD_NOTE" nvarchar
 )
 ;
 CREATE TABLE "CustomerST" (
-  "cst_cl1" integer,
-  "cst_cl10" integer,
-  "cst_cl11" integer,
-  "cst_cl12" integer,
-  "cst_cl2" integer,
-  "cst_cl3" integer,
-  "cst_cl4" integer,
-  "cst_cl5" integer,
-  "cst_cl6" integer,
-  "cst_cl7" integer,
-  "cst_cl8" integer,
-  "cst_cl9" integer,
-  "cst_customerhq" integer,
-  "cst_documentponumberismandatory" integer,
-  "cst_documentsignatureismandatory" integer,
-  "cst_flags" integer,
-  "cst_frequency" integer,
-  "cst_hardlisting" integer,
-  "cst_idpath" nvarchar,
-  "cst_limordsum" decimal,
-  "cst_lreserved" integer,
-  "cst_lreserved2" integer,
-  "cst_minordsum" decimal,
-  "cst_note" nvarchar,
-  "cst_notero" nvarchar,
-  "cst_nreserved" decimal,
-  "cst_nreserved2" decimal,
-  "cst_treserved" nvarchar,
-  "cst_treserved2" nvarchar,
-  "cus_id" integer,
-  "hie_id_assortmentbanner" integer,
-  "hin_id_assortmentbanner" integer,
-  "pl_id" integer,
-  "pl_iddist" integer,
-  "pt_id" integer,
-  "st_id" integer
+  "CST_CL1" integer,
+  "CST_CL10" integer,
+  "CST_CL11" integer,
+  "CST_CL12" integer,
+  "CST_CL2" integer,
+  "CST_CL3" integer,
+  "CST_CL4" integer,
+  "CST_CL5" integer,
+  "CST_CL6" integer,
+  "CST_CL7" integer,
+  "CST_CL8" integer,
+  "CST_CL9" integer,
+  "CST_CustomerHQ" integer,
+  "CST_DocumentPONumberIsMandatory" integer,
+  "CST_DocumentSignatureIsMandatory" integer,
+  "CST_FLAGS" integer,
+  "CST_Frequency" integer,
+  "CST_HardListing" integer,
+  "CST_IDPath" nvarchar,
+  "CST_LimOrdSum" decimal,
+  "CST_LReserved" integer,
+  "CST_LReserved2" integer,
+  "CST_MinOrdSum" decimal,
+  "CST_Note" nvarchar,
+  "CST_NoteRO" nvarchar,
+  "CST_NReserved" decimal,
+  "CST_NReserved2" decimal,
+  "CST_TReserved" nvarchar,
+  "CST_TReserved2" nvarchar,
+  "CUS_ID" integer,
+  "HIE_ID_AssortmentBanner" integer,
+  "HIN_ID_AssortmentBanner" integer,
+  "PL_ID" integer,
+  "PL_IDDIST" integer,
+  "PT_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "MonitoringDefRow" (
-  "cl_id" integer,
-  "mtd_id" integer,
-  "mtdr_anstype" integer,
-  "mtdr_answerbyscanner" integer,
-  "mtdr_cl1" integer,
-  "mtdr_cl2" integer,
-  "mtdr_cl3" integer,
-  "mtdr_cl4" integer,
-  "mtdr_cl5" integer,
-  "mtdr_cl6" integer,
-  "mtdr_condition" nvarchar,
-  "mtdr_flags" integer,
-  "mtdr_id" integer,
-  "mtdr_initparam" nvarchar,
-  "mtdr_inittype" integer,
-  "mtdr_lreserved" integer,
-  "mtdr_name" nvarchar,
-  "mtdr_note" nvarchar,
-  "mtdr_nreserved" decimal,
-  "mtdr_ocrposition" integer,
-  "mtdr_realid" nvarchar,
-  "mtdr_relatedquestion" integer,
-  "mtdr_seqno" integer,
-  "mtdr_stopanswer" nvarchar,
-  "mtdr_superid" integer,
-  "mtdr_treserved" nvarchar,
-  "mtdr_validations" nvarchar,
+  "CL_ID" integer,
+  "MTD_ID" integer,
+  "MTDR_AnsType" integer,
+  "MTDR_AnswerByScanner" integer,
+  "MTDR_CL1" integer,
+  "MTDR_CL2" integer,
+  "MTDR_CL3" integer,
+  "MTDR_CL4" integer,
+  "MTDR_CL5" integer,
+  "MTDR_CL6" integer,
+  "MTDR_Condition" nvarchar,
+  "MTDR_Flags" integer,
+  "MTDR_ID" integer,
+  "MTDR_InitParam" nvarchar,
+  "MTDR_InitType" integer,
+  "MTDR_LReserved" integer,
+  "MTDR_Name" nvarchar,
+  "MTDR_Note" nvarchar,
+  "MTDR_NReserved" decimal,
+  "MTDR_OCRPosition" integer,
+  "MTDR_RealID" nvarchar,
+  "MTDR_RelatedQuestion" integer,
+  "MTDR_SeqNo" integer,
+  "MTDR_StopAnswer" nvarchar,
+  "MTDR_SuperID" integer,
+  "MTDR_TReserved" nvarchar,
+  "MTDR_Validations" nvarchar,
   "MTDR_InitType2" nvarchar
 )
 ;
 CREATE TABLE "Territory" (
-  "st_id" integer,
-  "ter_id" integer,
-  "ter_idpath" nvarchar,
-  "ter_name" nvarchar,
-  "ter_super_id" integer
+  "ST_ID" integer,
+  "TER_ID" integer,
+  "TER_IDPath" nvarchar,
+  "TER_NAME" nvarchar,
+  "TER_Super_ID" integer
 )
 ;
 CREATE TABLE "ProdPackU" (
-  "ppu_depth" decimal,
-  "ppu_gweight" decimal,
-  "ppu_height" decimal,
-  "ppu_id" integer,
-  "ppu_name" nvarchar,
-  "ppu_nweight" decimal,
-  "ppu_qty" decimal,
-  "ppu_volume" decimal,
-  "ppu_width" decimal,
-  "prd_id" integer
+  "PPU_Depth" decimal,
+  "PPU_GWeight" decimal,
+  "PPU_Height" decimal,
+  "PPU_ID" integer,
+  "PPU_Name" nvarchar,
+  "PPU_NWeight" decimal,
+  "PPU_Qty" decimal,
+  "PPU_Volume" decimal,
+  "PPU_Width" decimal,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "GroupDefinition" (
-  "grp_from" datetime,
-  "grp_id" integer,
-  "grp_inttype" integer,
-  "grp_till" datetime
+  "GRP_From" datetime,
+  "GRP_ID" integer,
+  "GRP_INTTYPE" integer,
+  "GRP_Till" datetime
 )
 ;
 CREATE TABLE "TemporaryMonitoringAvailableProducts" (
@@ -237,213 +237,213 @@ CREATE TABLE "TemporaryOrderItem" (
 )
 ;
 CREATE TABLE "OrderRow" (
-  "budgetterritory_bud_id" integer,
-  "budgetterritory_ter_id" integer,
-  "ma_id" integer,
-  "ord_tid" integer,
+  "BudgetTerritory_BUD_ID" integer,
+  "BudgetTerritory_TER_ID" integer,
+  "MA_ID" integer,
+  "ORD_TID" integer,
   "orderinternalid" integer,
-  "ordr_campaignproduct" integer,
-  "ordr_cl1" integer,
-  "ordr_cl2" integer,
-  "ordr_cl3" integer,
-  "ordr_cl4" integer,
-  "ordr_cl5" integer,
-  "ordr_cl6" integer,
-  "ordr_disdesc" nvarchar,
-  "ordr_euclass" nvarchar,
-  "ordr_flags" integer,
-  "ordr_id" integer,
-  "ordr_inttype" integer,
-  "ordr_lreserved" integer,
-  "ordr_markactname" nvarchar,
-  "ordr_note" nvarchar,
-  "ordr_nreserved" decimal,
-  "ordr_photo_storagefilename" nvarchar,
-  "ordr_productlongname" nvarchar,
-  "ordr_productname" nvarchar,
-  "ordr_qty" decimal,
-  "ordr_seqno" integer,
-  "ordr_shippingcarrier" nvarchar,
-  "ordr_subtotal1" decimal,
-  "ordr_subtotal2" decimal,
-  "ordr_subtotal3" decimal,
-  "ordr_subtotal4" decimal,
-  "ordr_subtotal5" decimal,
-  "ordr_taxp" decimal,
-  "ordr_taxp2" decimal,
-  "ordr_taxp3" decimal,
-  "ordr_taxs" decimal,
-  "ordr_taxs2" decimal,
-  "ordr_taxs3" decimal,
-  "ordr_total" decimal,
-  "ordr_totalr" decimal,
-  "ordr_trackingcode" nvarchar,
-  "ordr_trackinglink" nvarchar,
-  "ordr_treserved" nvarchar,
-  "ordr_type" integer,
-  "ordr_unit" nvarchar,
-  "ordr_unitprice" decimal,
-  "ordr_unitqty" integer,
-  "ordr_volume" decimal,
-  "ordr_weight" integer,
-  "prd_id" integer,
+  "ORDR_CampaignProduct" integer,
+  "ORDR_CL1" integer,
+  "ORDR_CL2" integer,
+  "ORDR_CL3" integer,
+  "ORDR_CL4" integer,
+  "ORDR_CL5" integer,
+  "ORDR_CL6" integer,
+  "ORDR_DisDesc" nvarchar,
+  "ORDR_EUClass" nvarchar,
+  "ORDR_Flags" integer,
+  "ORDR_ID" integer,
+  "ORDR_IntType" integer,
+  "ORDR_LReserved" integer,
+  "ORDR_MarkActName" nvarchar,
+  "ORDR_Note" nvarchar,
+  "ORDR_NReserved" decimal,
+  "ORDR_Photo_StorageFileName" nvarchar,
+  "ORDR_ProductLongName" nvarchar,
+  "ORDR_ProductName" nvarchar,
+  "ORDR_Qty" decimal,
+  "ORDR_SeqNo" integer,
+  "ORDR_ShippingCarrier" nvarchar,
+  "ORDR_Subtotal1" decimal,
+  "ORDR_Subtotal2" decimal,
+  "ORDR_Subtotal3" decimal,
+  "ORDR_Subtotal4" decimal,
+  "ORDR_Subtotal5" decimal,
+  "ORDR_TaxP" decimal,
+  "ORDR_TaxP2" decimal,
+  "ORDR_TaxP3" decimal,
+  "ORDR_TaxS" decimal,
+  "ORDR_TaxS2" decimal,
+  "ORDR_TaxS3" decimal,
+  "ORDR_Total" decimal,
+  "ORDR_TotalR" decimal,
+  "ORDR_TrackingCode" nvarchar,
+  "ORDR_TrackingLink" nvarchar,
+  "ORDR_TReserved" nvarchar,
+  "ORDR_Type" integer,
+  "ORDR_Unit" nvarchar,
+  "ORDR_UnitPrice" decimal,
+  "ORDR_UnitQTY" integer,
+  "ORDR_Volume" decimal,
+  "ORDR_Weight" integer,
+  "PRD_ID" integer,
   "ORCM_ProductName" nvarchar,
   "ORCM_ProductLongName" nvarchar,
   "ORCM_ID" integer
 )
 ;
 CREATE TABLE "Order_tab" (
-  "app_id" integer,
-  "cus_id" integer,
-  "dst_id" integer,
-  "grp_idcus" integer,
-  "grp_idusr" integer,
-  "ord_billto_id" integer,
-  "ord_cl1" integer,
-  "ord_cl2" integer,
-  "ord_cl3" integer,
-  "ord_cl4" integer,
-  "ord_cl5" integer,
-  "ord_cl6" integer,
-  "ord_compensationid" nvarchar,
-  "ord_costcenter" integer,
-  "ord_delivery" nvarchar,
-  "ord_deliverydate" datetime,
-  "ord_deliveryroute" nvarchar,
-  "ord_externalypriced" integer,
-  "ord_flags" integer,
-  "ord_inttype" integer,
-  "ord_invoiceid" nvarchar,
-  "ord_lastchange" datetime,
-  "ord_markedforsettlement" integer,
-  "ord_orderid" nvarchar,
-  "ord_payer_id" integer,
-  "ord_printed" integer,
-  "ord_realid" nvarchar,
-  "ord_roundsum" decimal,
-  "ord_shipto_id" integer,
-  "ord_status" nvarchar,
-  "ord_stornoid" nvarchar,
-  "ord_templateinternalid" integer,
-  "ord_templatename" nvarchar,
-  "ord_tid" integer,
-  "ord_total" decimal,
-  "ord_totald" decimal,
-  "ord_totalr" decimal,
-  "ord_totalvolume" decimal,
-  "ord_totalweight" decimal,
-  "ord_type" integer,
-  "ord_validfrom" datetime,
-  "ord_validtill" datetime,
-  "pt_id" integer,
-  "rou_id" integer,
-  "st_id" integer,
-  "trip_id" integer,
-  "usr_id" integer,
+  "APP_ID" integer,
+  "CUS_ID" integer,
+  "DST_ID" integer,
+  "GRP_IDCus" integer,
+  "GRP_IDUsr" integer,
+  "ORD_BillTo_ID" integer,
+  "ORD_CL1" integer,
+  "ORD_CL2" integer,
+  "ORD_CL3" integer,
+  "ORD_CL4" integer,
+  "ORD_CL5" integer,
+  "ORD_CL6" integer,
+  "ORD_CompensationID" nvarchar,
+  "ORD_CostCenter" integer,
+  "ORD_Delivery" nvarchar,
+  "ORD_DeliveryDate" datetime,
+  "ORD_DeliveryRoute" nvarchar,
+  "ORD_ExternalyPriced" integer,
+  "ORD_Flags" integer,
+  "ORD_IntType" integer,
+  "ORD_InvoiceID" nvarchar,
+  "ORD_LastChange" datetime,
+  "ORD_MarkedForSettlement" integer,
+  "ORD_OrderID" nvarchar,
+  "ORD_Payer_ID" integer,
+  "ORD_Printed" integer,
+  "ORD_RealID" nvarchar,
+  "ORD_RoundSum" decimal,
+  "ORD_ShipTo_ID" integer,
+  "ORD_Status" nvarchar,
+  "ORD_StornoID" nvarchar,
+  "ORD_TemplateInternalID" integer,
+  "ORD_TemplateName" nvarchar,
+  "ORD_TID" integer,
+  "ORD_Total" decimal,
+  "ORD_TotalD" decimal,
+  "ORD_TotalR" decimal,
+  "ORD_TotalVolume" decimal,
+  "ORD_TotalWeight" decimal,
+  "ORD_Type" integer,
+  "ORD_ValidFrom" datetime,
+  "ORD_ValidTill" datetime,
+  "PT_ID" integer,
+  "ROU_ID" integer,
+  "ST_ID" integer,
+  "TRIP_ID" integer,
+  "USR_ID" integer,
   "GRP_IDRoute" integer
 )
 ;
 CREATE TABLE "HierarchyNode" (
-  "grp_idcus" integer,
-  "hie_id" integer,
-  "hin_customerhq" integer,
-  "hin_flags" integer,
-  "hin_id" integer,
-  "hin_idpath" nvarchar,
-  "hin_lreserved" integer,
-  "hin_lreserved2" integer,
-  "hin_name" nvarchar,
-  "hin_note" nvarchar,
-  "hin_nreserved" decimal,
-  "hin_nreserved2" decimal,
-  "hin_realid" nvarchar,
-  "hin_superid" integer,
-  "hin_treserved" nvarchar,
-  "hin_treserved2" nvarchar,
-  "hin_validfrom" datetime,
-  "hin_validtill" datetime,
+  "GRP_IDCus" integer,
+  "HIE_ID" integer,
+  "HIN_CustomerHQ" integer,
+  "HIN_FLAGS" integer,
+  "HIN_ID" integer,
+  "HIN_IDPath" nvarchar,
+  "HIN_LReserved" integer,
+  "HIN_LReserved2" integer,
+  "HIN_Name" nvarchar,
+  "HIN_Note" nvarchar,
+  "HIN_NReserved" decimal,
+  "HIN_NReserved2" decimal,
+  "HIN_REALID" nvarchar,
+  "HIN_SuperID" integer,
+  "HIN_TReserved" nvarchar,
+  "HIN_TReserved2" nvarchar,
+  "HIN_VALIDFROM" datetime,
+  "HIN_VALIDTILL" datetime,
   "HIN_SeqNo" integer
 )
 ;
 CREATE TABLE "BookingSheetOrderRow" (
-  "bsoh_id" integer,
-  "bsor_cl1" integer,
-  "bsor_cl2" integer,
-  "bsor_cl3" integer,
-  "bsor_cl4" integer,
-  "bsor_cl5" integer,
-  "bsor_cl6" integer,
-  "bsor_finaldiscountvalue" decimal,
-  "bsor_finalqty" decimal,
-  "bsor_finaltotal" decimal,
-  "bsor_lreserved" integer,
-  "bsor_lreserved2" integer,
-  "bsor_nreserved" decimal,
-  "bsor_nreserved2" decimal,
-  "bsor_packagingunit" nvarchar,
-  "bsor_paid" datetime,
-  "bsor_productlongname" nvarchar,
-  "bsor_productname" nvarchar,
-  "bsor_suggesteddiscountvalue" decimal,
-  "bsor_suggestedqty" decimal,
-  "bsor_suggestedtotal" decimal,
-  "bsor_treserved" nvarchar,
-  "bsor_treserved2" nvarchar,
-  "bsor_unitprice" decimal,
-  "bspg_id" integer,
-  "prd_id" integer
+  "BSOH_ID" integer,
+  "BSOR_CL1" integer,
+  "BSOR_CL2" integer,
+  "BSOR_CL3" integer,
+  "BSOR_CL4" integer,
+  "BSOR_CL5" integer,
+  "BSOR_CL6" integer,
+  "BSOR_FinalDiscountValue" decimal,
+  "BSOR_FinalQty" decimal,
+  "BSOR_FinalTotal" decimal,
+  "BSOR_LReserved" integer,
+  "BSOR_LReserved2" integer,
+  "BSOR_NReserved" decimal,
+  "BSOR_NReserved2" decimal,
+  "BSOR_PackagingUnit" nvarchar,
+  "BSOR_Paid" datetime,
+  "BSOR_ProductLongName" nvarchar,
+  "BSOR_ProductName" nvarchar,
+  "BSOR_SuggestedDiscountValue" decimal,
+  "BSOR_SuggestedQty" decimal,
+  "BSOR_SuggestedTotal" decimal,
+  "BSOR_TReserved" nvarchar,
+  "BSOR_TReserved2" nvarchar,
+  "BSOR_UnitPrice" decimal,
+  "BSPG_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "CusTerr" (
-  "ctr_from" datetime,
-  "ctr_till" datetime,
-  "cus_id" integer,
-  "ter_id" integer
+  "CTR_From" datetime,
+  "CTR_Till" datetime,
+  "CUS_ID" integer,
+  "TER_ID" integer
 )
 ;
 CREATE TABLE "MonitoringAns" (
-  "ad_id" integer,
-  "app_id" integer,
-  "con_id" integer,
-  "cus_id" integer,
-  "mta_answeredbyuser" integer,
-  "mta_datetime" datetime,
-  "mta_digitallyprocessed" nvarchar,
-  "mta_flags" integer,
-  "mta_id" integer,
-  "mtd_id" integer,
-  "usr_id" integer
+  "AD_ID" integer,
+  "APP_ID" integer,
+  "CON_ID" integer,
+  "CUS_ID" integer,
+  "MTA_AnsweredByUser" integer,
+  "MTA_DateTime" datetime,
+  "MTA_DigitallyProcessed" nvarchar,
+  "MTA_Flags" integer,
+  "MTA_ID" integer,
+  "MTD_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "Order_tabLog" (
-  "ord_tid" integer,
-  "ordl_date" datetime,
-  "ordl_flags" integer,
-  "ordl_guid" uniqueidentifier,
-  "ordl_lreserved" integer,
-  "ordl_nreserved" decimal,
-  "ordl_photo_storagefilename" nvarchar,
-  "ordl_reason" nvarchar,
-  "ordl_signature" nvarchar,
-  "ordl_signaturetext" nvarchar,
-  "ordl_status" integer,
-  "ordl_treserved" nvarchar
+  "ORD_TID" integer,
+  "ORDL_Date" datetime,
+  "ORDL_Flags" integer,
+  "ORDL_GUID" uniqueidentifier,
+  "ORDL_LReserved" integer,
+  "ORDL_NReserved" decimal,
+  "ORDL_Photo_StorageFileName" nvarchar,
+  "ORDL_Reason" nvarchar,
+  "ORDL_Signature" nvarchar,
+  "ORDL_SignatureText" nvarchar,
+  "ORDL_Status" integer,
+  "ORDL_TReserved" nvarchar
 )
 ;
 CREATE TABLE "MonitoringAnsRow" (
-  "mta_id" integer,
-  "mtar_answer" nvarchar,
-  "mtar_automaticanswer" nvarchar,
-  "mtar_flags" integer,
-  "mtar_note" nvarchar,
-  "mtar_photocreatedat" datetime,
-  "mtar_photouploaded" integer,
-  "mtar_storagefilename" nvarchar,
-  "mtar_targetdescription" nvarchar,
-  "mtar_targetvalue" decimal,
-  "mtar_useraction" nvarchar,
-  "mtdr_id" integer,
-  "prd_id" integer
+  "MTA_ID" integer,
+  "MTAR_Answer" nvarchar,
+  "MTAR_AutomaticAnswer" nvarchar,
+  "MTAR_Flags" integer,
+  "MTAR_Note" nvarchar,
+  "MTAR_PhotoCreatedAt" datetime,
+  "MTAR_PhotoUploaded" integer,
+  "MTAR_StorageFileName" nvarchar,
+  "MTAR_TargetDescription" nvarchar,
+  "MTAR_TargetValue" decimal,
+  "MTAR_UserAction" nvarchar,
+  "MTDR_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "TemporaryMonitoringAnswerProductCategoryRows" (
@@ -460,132 +460,132 @@ CREATE TABLE "TemporaryMonitoringAnswerProductCategoryRows" (
 )
 ;
 CREATE TABLE "UserPrimaryTerritoriesView" (
-  "ter_id" integer,
-  "ter_idpath" nvarchar,
-  "usr_id" integer
+  "TER_ID" integer,
+  "TER_IDPath" nvarchar,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "CusGroup" (
-  "cus_id" integer,
-  "grp_id" integer
+  "CUS_ID" integer,
+  "GRP_ID" integer
 )
 ;
 CREATE TABLE "Customer" (
-  "cus_account" nvarchar,
-  "cus_cl1" integer,
-  "cus_cl10" integer,
-  "cus_cl11" integer,
-  "cus_cl12" integer,
-  "cus_cl2" integer,
-  "cus_cl3" integer,
-  "cus_cl4" integer,
-  "cus_cl5" integer,
-  "cus_cl6" integer,
-  "cus_cl7" integer,
-  "cus_cl8" integer,
-  "cus_cl9" integer,
-  "cus_credit" decimal,
-  "cus_crlimit" decimal,
-  "cus_defaultdistributor" integer,
-  "cus_distrib" integer,
-  "cus_email" nvarchar,
-  "cus_euregcode" nvarchar,
-  "cus_fax" nvarchar,
-  "cus_flags" integer,
-  "cus_iban" nvarchar,
-  "cus_id" integer,
-  "cus_iln" integer,
-  "cus_inttype" integer,
-  "cus_lat" float,
-  "cus_long" float,
-  "cus_lreserved" integer,
-  "cus_lreserved2" integer,
-  "cus_mobile" nvarchar,
-  "cus_name" nvarchar,
-  "cus_name2" nvarchar,
-  "cus_name3" nvarchar,
-  "cus_name4" nvarchar,
-  "cus_note" nvarchar,
-  "cus_nreserved" decimal,
-  "cus_nreserved2" decimal,
-  "cus_paymentlimit" decimal,
-  "cus_phone" nvarchar,
-  "cus_realid" nvarchar,
-  "cus_regcode" nvarchar,
-  "cus_safetyradius" decimal,
-  "cus_treserved" nvarchar,
-  "cus_treserved2" nvarchar,
-  "cus_vat" decimal,
-  "cus_vat2" decimal,
-  "cus_vat3" decimal,
-  "cus_vatcode" nvarchar,
-  "cus_www" nvarchar,
-  "pl_id" integer,
-  "pl_iddist" integer,
+  "CUS_Account" nvarchar,
+  "CUS_CL1" integer,
+  "CUS_CL10" integer,
+  "CUS_CL11" integer,
+  "CUS_CL12" integer,
+  "CUS_CL2" integer,
+  "CUS_CL3" integer,
+  "CUS_CL4" integer,
+  "CUS_CL5" integer,
+  "CUS_CL6" integer,
+  "CUS_CL7" integer,
+  "CUS_CL8" integer,
+  "CUS_CL9" integer,
+  "CUS_Credit" decimal,
+  "CUS_Crlimit" decimal,
+  "CUS_DefaultDistributor" integer,
+  "CUS_Distrib" integer,
+  "CUS_Email" nvarchar,
+  "CUS_EuRegCode" nvarchar,
+  "CUS_Fax" nvarchar,
+  "CUS_Flags" integer,
+  "CUS_IBAN" nvarchar,
+  "CUS_ID" integer,
+  "CUS_ILN" integer,
+  "CUS_INTTYPE" integer,
+  "CUS_Lat" float,
+  "CUS_Long" float,
+  "CUS_LReserved" integer,
+  "CUS_LReserved2" integer,
+  "CUS_Mobile" nvarchar,
+  "CUS_Name" nvarchar,
+  "CUS_Name2" nvarchar,
+  "CUS_Name3" nvarchar,
+  "CUS_Name4" nvarchar,
+  "CUS_Note" nvarchar,
+  "CUS_NReserved" decimal,
+  "CUS_NReserved2" decimal,
+  "CUS_PaymentLimit" decimal,
+  "CUS_Phone" nvarchar,
+  "CUS_REALID" nvarchar,
+  "CUS_RegCode" nvarchar,
+  "CUS_SafetyRadius" decimal,
+  "CUS_TReserved" nvarchar,
+  "CUS_TReserved2" nvarchar,
+  "CUS_VAT" decimal,
+  "CUS_VAT2" decimal,
+  "CUS_VAT3" decimal,
+  "CUS_VATCode" nvarchar,
+  "CUS_WWW" nvarchar,
+  "PL_ID" integer,
+  "PL_IDDIST" integer,
   "CUS_City" nvarchar,
   "CUS_ZIP" nvarchar
 )
 ;
 CREATE TABLE "User_TabST" (
-  "st_id" integer,
-  "usr_id" integer,
+  "ST_ID" integer,
+  "USR_ID" integer,
   "UST_SEQNO" integer
 )
 ;
 CREATE TABLE "TerritoryUserSecondary" (
-  "ter_id" integer,
-  "tus_from" datetime,
-  "tus_till" datetime,
-  "usr_id" integer
+  "TER_ID" integer,
+  "TUS_From" datetime,
+  "TUS_Till" datetime,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "BookingSheetProductAssignment" (
-  "bspa_cl1" integer,
-  "bspa_cl2" integer,
-  "bspa_cl3" integer,
-  "bspa_cl4" integer,
-  "bspa_cl5" integer,
-  "bspa_cl6" integer,
-  "bspa_lreserved" integer,
-  "bspa_lreserved2" integer,
-  "bspa_nreserved" decimal,
-  "bspa_nreserved2" decimal,
-  "bspa_packagingunit" nvarchar,
-  "bspa_seqno" integer,
-  "bspa_treserved" nvarchar,
-  "bspa_treserved2" nvarchar,
-  "bspg_id" integer,
-  "bud_id" integer,
-  "ma_id" integer,
-  "prd_id" integer
+  "BSPA_CL1" integer,
+  "BSPA_CL2" integer,
+  "BSPA_CL3" integer,
+  "BSPA_CL4" integer,
+  "BSPA_CL5" integer,
+  "BSPA_CL6" integer,
+  "BSPA_LReserved" integer,
+  "BSPA_LReserved2" integer,
+  "BSPA_NReserved" decimal,
+  "BSPA_NReserved2" decimal,
+  "BSPA_PackagingUnit" nvarchar,
+  "BSPA_SeqNo" integer,
+  "BSPA_TReserved" nvarchar,
+  "BSPA_TReserved2" nvarchar,
+  "BSPG_ID" integer,
+  "BUD_ID" integer,
+  "MA_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "Hierarchy" (
-  "hie_id" integer,
-  "hie_inttype" integer,
-  "st_id" integer
+  "HIE_ID" integer,
+  "HIE_IntType" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "Commitment" (
-  "bookingsheetorder_bsoh_id" integer,
-  "bookingsheetorder_bspg_id" integer,
-  "bookingsheetorder_prd_id" integer,
-  "bud_id" integer,
-  "com_commitedat" datetime,
-  "com_commitedby" integer,
-  "com_commitmentamount" decimal,
-  "com_id" integer,
-  "com_note" nvarchar,
-  "com_settledat" datetime,
-  "com_settledby" integer,
-  "com_settlementamount" decimal,
-  "com_settlementreceipt_storagefilename" nvarchar,
-  "com_status" integer,
-  "compensation_ord_tid" integer,
-  "compensation_ordr_id" integer,
-  "cus_id" integer,
-  "order_ord_tid" integer,
-  "ter_id" integer
+  "BookingSheetOrder_BSOH_ID" integer,
+  "BookingSheetOrder_BSPG_ID" integer,
+  "BookingSheetOrder_PRD_ID" integer,
+  "BUD_ID" integer,
+  "COM_CommitedAt" datetime,
+  "COM_CommitedBy" integer,
+  "COM_CommitmentAmount" decimal,
+  "COM_ID" integer,
+  "COM_Note" nvarchar,
+  "COM_SettledAt" datetime,
+  "COM_SettledBy" integer,
+  "COM_SettlementAmount" decimal,
+  "COM_SettlementReceipt_StorageFileName" nvarchar,
+  "COM_Status" integer,
+  "Compensation_ORD_TID" integer,
+  "Compensation_ORDR_ID" integer,
+  "CUS_ID" integer,
+  "Order_ORD_TID" integer,
+  "TER_ID" integer
 )
 ;
 CREATE TABLE "TemporaryOrder" (
@@ -626,44 +626,44 @@ CREATE TABLE "TemporaryOrder" (
 )
 ;
 CREATE TABLE "Prod2Hierarchy" (
-  "hie_id" integer,
-  "hin_id" integer,
+  "HIE_ID" integer,
+  "HIN_ID" integer,
   "p2h_seqno" integer,
   "p2h_validfrom" datetime,
   "p2h_validtill" datetime,
-  "prd_id" integer
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "MonitoringDef" (
-  "grp_idcus" integer,
-  "grp_idprd" integer,
-  "hie_id" integer,
-  "hin_id" integer,
-  "ma_id" integer,
-  "mtd_cl1" integer,
-  "mtd_cl2" integer,
-  "mtd_cl3" integer,
-  "mtd_cl4" integer,
-  "mtd_cl5" integer,
-  "mtd_cl6" integer,
-  "mtd_costcenter" integer,
-  "mtd_digitalmerchandising" integer,
-  "mtd_disabledmessage" nvarchar,
-  "mtd_enabled" integer,
-  "mtd_flags" integer,
-  "mtd_from" datetime,
-  "mtd_hiddeninlist" integer,
-  "mtd_id" integer,
-  "mtd_lreserved" integer,
-  "mtd_mandatory" integer,
-  "mtd_name" nvarchar,
-  "mtd_note" nvarchar,
-  "mtd_nreserved" decimal,
-  "mtd_realid" nvarchar,
-  "mtd_slapriority" nvarchar,
-  "mtd_till" datetime,
-  "mtd_treserved" nvarchar,
-  "st_id" integer,
+  "GRP_IDCus" integer,
+  "GRP_IDPrd" integer,
+  "HIE_ID" integer,
+  "HIN_ID" integer,
+  "MA_ID" integer,
+  "MTD_CL1" integer,
+  "MTD_CL2" integer,
+  "MTD_CL3" integer,
+  "MTD_CL4" integer,
+  "MTD_CL5" integer,
+  "MTD_CL6" integer,
+  "MTD_CostCenter" integer,
+  "MTD_DigitalMerchandising" integer,
+  "MTD_DisabledMessage" nvarchar,
+  "MTD_Enabled" integer,
+  "MTD_Flags" integer,
+  "MTD_FROM" datetime,
+  "MTD_HIDDENINLIST" integer,
+  "MTD_ID" integer,
+  "MTD_LReserved" integer,
+  "MTD_Mandatory" integer,
+  "MTD_Name" nvarchar,
+  "MTD_Note" nvarchar,
+  "MTD_NReserved" decimal,
+  "MTD_RealID" nvarchar,
+  "MTD_SLAPriority" nvarchar,
+  "MTD_TILL" datetime,
+  "MTD_TReserved" nvarchar,
+  "ST_ID" integer,
   "MTD_AvailableAt" nvarchar,
   "ROU_ID" integer,
   "GRP_IDRoute" integer,
@@ -706,14 +706,14 @@ CREATE TABLE "TemporaryCompensationItem" (
 )
 ;
 CREATE TABLE "VatLevel" (
-  "cus_vat" decimal,
-  "cus_vat2" decimal,
-  "cus_vat3" decimal,
-  "prd_vat" integer,
-  "vt_id" integer,
-  "vt_validfrom" datetime,
-  "vt_validtill" datetime,
-  "vt_value" decimal
+  "CUS_VAT" decimal,
+  "CUS_VAT2" decimal,
+  "CUS_VAT3" decimal,
+  "PRD_VAT" integer,
+  "VT_ID" integer,
+  "VT_ValidFrom" datetime,
+  "VT_ValidTill" datetime,
+  "VT_Value" decimal
 )
 ;
 CREATE TABLE "TemporaryMonitoringAnswerProductBrandRows" (
@@ -728,21 +728,21 @@ CREATE TABLE "TemporaryMonitoringAnswerProductBrandRows" (
 )
 ;
 CREATE TABLE "ProductST" (
-  "prd_id" integer,
-  "pst_cl1" integer,
-  "pst_cl10" integer,
-  "pst_cl11" integer,
-  "pst_cl12" integer,
-  "pst_cl2" integer,
-  "pst_cl3" integer,
-  "pst_cl4" integer,
-  "pst_cl5" integer,
-  "pst_cl6" integer,
-  "pst_cl7" integer,
-  "pst_cl8" integer,
-  "pst_cl9" integer,
-  "pst_flags" integer,
-  "st_id" integer,
+  "PRD_ID" integer,
+  "PST_CL1" integer,
+  "PST_CL10" integer,
+  "PST_CL11" integer,
+  "PST_CL12" integer,
+  "PST_CL2" integer,
+  "PST_CL3" integer,
+  "PST_CL4" integer,
+  "PST_CL5" integer,
+  "PST_CL6" integer,
+  "PST_CL7" integer,
+  "PST_CL8" integer,
+  "PST_CL9" integer,
+  "PST_Flags" integer,
+  "ST_ID" integer,
   "PST_ReferenceProduct" integer,
   "PST_Note" nvarchar,
   "PST_TReserved" nvarchar,
@@ -754,20 +754,20 @@ CREATE TABLE "ProductST" (
 )
 ;
 CREATE TABLE "BudgetSpending" (
-  "bs_amount" decimal,
-  "bs_id" integer,
-  "bud_id" integer,
-  "com_id" integer,
-  "compensation_ord_tid" integer,
-  "compensation_ordr_id" integer,
-  "order_ord_tid" integer,
-  "paymentitembso_pmt_id" integer,
-  "paymentitembso_pmti_id" integer,
-  "paymentitemord_pmt_id" integer,
-  "paymentitemord_pmti_id" integer,
-  "ter_id" integer,
-  "uc_id" integer,
-  "usr_id" integer
+  "BS_Amount" decimal,
+  "BS_ID" integer,
+  "BUD_ID" integer,
+  "COM_ID" integer,
+  "Compensation_ORD_TID" integer,
+  "Compensation_ORDR_ID" integer,
+  "Order_ORD_TID" integer,
+  "PaymentItemBSO_PMT_ID" integer,
+  "PaymentItemBSO_PMTI_ID" integer,
+  "PaymentItemORD_PMT_ID" integer,
+  "PaymentItemORD_PMTI_ID" integer,
+  "TER_ID" integer,
+  "UC_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "TemporaryMonitoringAnswer" (
@@ -779,17 +779,17 @@ CREATE TABLE "TemporaryMonitoringAnswer" (
 )
 ;
 CREATE TABLE "Assortment" (
-  "ass_id" integer,
-  "ass_validfrom" datetime,
-  "ass_validtill" datetime,
-  "st_id" integer,
+  "ASS_ID" integer,
+  "ASS_ValidFrom" datetime,
+  "ASS_ValidTill" datetime,
+  "ST_ID" integer,
   "ARD_ID" integer
 )
 ;
 CREATE TABLE "AssortmentHeader" (
-  "ass_id" integer,
-  "assh_id" integer,
-  "assh_status" integer
+  "ASS_ID" integer,
+  "ASSH_ID" integer,
+  "ASSH_Status" integer
 )
 ;
 CREATE TABLE "ListedProducts" (
@@ -850,71 +850,71 @@ CREATE TABLE "TemporaryCompensation" (
 )
 ;
 CREATE TABLE "ProdDiscount" (
-  "bud_id" integer,
-  "comboprd_id" integer,
-  "cus_cl1" integer,
-  "cus_cl10" integer,
-  "cus_cl11" integer,
-  "cus_cl12" integer,
-  "cus_cl2" integer,
-  "cus_cl3" integer,
-  "cus_cl4" integer,
-  "cus_cl5" integer,
-  "cus_cl6" integer,
-  "cus_cl7" integer,
-  "cus_cl8" integer,
-  "cus_cl9" integer,
-  "cus_id" integer,
-  "grp_idcus" integer,
-  "grp_idprd" integer,
-  "ma_id" integer,
-  "prc_id" integer,
-  "prd_cl1" integer,
-  "prd_cl10" integer,
-  "prd_cl11" integer,
-  "prd_cl12" integer,
-  "prd_cl2" integer,
-  "prd_cl3" integer,
-  "prd_cl4" integer,
-  "prd_cl5" integer,
-  "prd_cl6" integer,
-  "prd_cl7" integer,
-  "prd_cl8" integer,
-  "prd_cl9" integer,
-  "prd_id" integer,
-  "prdd_applyskiplabel" integer,
-  "prdd_budgetassignment" nvarchar,
-  "prdd_desc" nvarchar,
-  "prdd_disc" decimal,
-  "prdd_flags" integer,
-  "prdd_from" datetime,
-  "prdd_frompriority" bigint,
-  "prdd_gotopriority" bigint,
-  "prdd_id" integer,
-  "prdd_initialized" integer,
-  "prdd_inttype" integer,
-  "prdd_maxprice" decimal,
-  "prdd_maxqty" decimal,
-  "prdd_minprice" decimal,
-  "prdd_minqty" decimal,
-  "prdd_otherlimitation" decimal,
-  "prdd_price" decimal,
-  "prdd_priceqty" decimal,
-  "prdd_priceqtyunit" nvarchar,
-  "prdd_priority" bigint,
-  "prdd_productassignment" nvarchar,
-  "prdd_qtyunit" nvarchar,
-  "prdd_setskiplabel" integer,
-  "prdd_subtotal" integer,
-  "prdd_till" datetime,
-  "prdd_topriority" bigint,
-  "pt_id" integer
+  "BUD_ID" integer,
+  "ComboPRD_ID" integer,
+  "CUS_CL1" integer,
+  "CUS_CL10" integer,
+  "CUS_CL11" integer,
+  "CUS_CL12" integer,
+  "CUS_CL2" integer,
+  "CUS_CL3" integer,
+  "CUS_CL4" integer,
+  "CUS_CL5" integer,
+  "CUS_CL6" integer,
+  "CUS_CL7" integer,
+  "CUS_CL8" integer,
+  "CUS_CL9" integer,
+  "CUS_ID" integer,
+  "GRP_IDCus" integer,
+  "GRP_IDPrd" integer,
+  "MA_ID" integer,
+  "PRC_ID" integer,
+  "PRD_CL1" integer,
+  "PRD_CL10" integer,
+  "PRD_CL11" integer,
+  "PRD_CL12" integer,
+  "PRD_CL2" integer,
+  "PRD_CL3" integer,
+  "PRD_CL4" integer,
+  "PRD_CL5" integer,
+  "PRD_CL6" integer,
+  "PRD_CL7" integer,
+  "PRD_CL8" integer,
+  "PRD_CL9" integer,
+  "PRD_ID" integer,
+  "PRDD_ApplySkipLabel" integer,
+  "PRDD_BudgetAssignment" nvarchar,
+  "PRDD_Desc" nvarchar,
+  "PRDD_Disc" decimal,
+  "PRDD_FLAGS" integer,
+  "PRDD_FROM" datetime,
+  "PRDD_FromPriority" bigint,
+  "PRDD_GoToPriority" bigint,
+  "PRDD_ID" integer,
+  "PRDD_Initialized" integer,
+  "PRDD_INTTYPE" integer,
+  "PRDD_MaxPrice" decimal,
+  "PRDD_MaxQty" decimal,
+  "PRDD_MinPrice" decimal,
+  "PRDD_MinQty" decimal,
+  "PRDD_OtherLimitation" decimal,
+  "PRDD_Price" decimal,
+  "PRDD_PriceQty" decimal,
+  "PRDD_PriceQtyUnit" nvarchar,
+  "PRDD_PRIORITY" bigint,
+  "PRDD_ProductAssignment" nvarchar,
+  "PRDD_QtyUnit" nvarchar,
+  "PRDD_SetSkipLabel" integer,
+  "PRDD_Subtotal" integer,
+  "PRDD_TILL" datetime,
+  "PRDD_ToPriority" bigint,
+  "PT_ID" integer
 )
 ;
 CREATE TABLE "Appointment" (
   "app_cancelreason" integer,
-  "app_cancelreasonproof_storagefilename" nvarchar,
-  "app_changedbyuser" integer,
+  "APP_CancelReasonProof_StorageFileName" nvarchar,
+  "app_changedByUser" integer,
   "app_cl1" integer,
   "app_cl2" integer,
   "app_cl3" integer,
@@ -922,27 +922,27 @@ CREATE TABLE "Appointment" (
   "app_cl5" integer,
   "app_cl6" integer,
   "app_desc" nvarchar,
-  "app_end" datetime,
+  "APP_End" datetime,
   "app_flags" integer,
-  "app_id" integer,
+  "APP_ID" integer,
   "app_lreserved" integer,
   "app_noorderreason" integer,
   "app_note" nvarchar,
   "app_nreserved" decimal,
-  "app_outofgpspositionatendreason" integer,
-  "app_outofgpspositionatstartreason" integer,
+  "APP_OutOfGPSPositionAtEndReason" integer,
+  "APP_OutOfGPSPositionAtStartReason" integer,
   "app_priority" integer,
   "app_purpose" integer,
   "app_realid" nvarchar,
-  "app_start" datetime,
-  "app_status" integer,
-  "app_tmplname" nvarchar,
+  "APP_Start" datetime,
+  "APP_Status" integer,
+  "APP_TmplName" nvarchar,
   "app_treserved" nvarchar,
-  "app_type" integer,
-  "cus_id" integer,
-  "rt_id" integer,
-  "trip_id" integer,
-  "usr_id" integer
+  "APP_Type" integer,
+  "CUS_ID" integer,
+  "RT_ID" integer,
+  "TRIP_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "TemporaryMonitoringAnswerProductClassificationRows" (
@@ -957,94 +957,94 @@ CREATE TABLE "TemporaryMonitoringAnswerProductClassificationRows" (
 )
 ;
 CREATE TABLE "CusRelationShip" (
-  "cus_id1" integer,
-  "cus_id2" integer,
-  "cusr_default" integer,
-  "cusr_flags" integer,
-  "cusr_id" integer,
-  "cusr_inttype" integer,
-  "cusr_type" integer,
+  "CUS_ID1" integer,
+  "CUS_ID2" integer,
+  "CUSR_Default" integer,
+  "CUSR_Flags" integer,
+  "CUSR_ID" integer,
+  "CUSR_IntType" integer,
+  "CUSR_Type" integer,
   "CUSR_ValidFrom" datetime,
   "CUSR_ValidTill" datetime
 )
 ;
 CREATE TABLE "MarkAct" (
-  "grp_idcus" integer,
-  "ma_assignedtosubterritories" integer,
-  "ma_campaignproductsmaxqty" integer,
-  "ma_campaignproductsmaxqtyunit" nvarchar,
-  "ma_cl1" integer,
-  "ma_cl2" integer,
-  "ma_cl3" integer,
-  "ma_cl4" integer,
-  "ma_cl5" integer,
-  "ma_cl6" integer,
-  "ma_conditionproductsminqty" decimal,
-  "ma_conditionproductsminqtyunit" nvarchar,
-  "ma_conditionsmetby" nvarchar,
-  "ma_flags" integer,
-  "ma_fulfillmentusage" nvarchar,
-  "ma_id" integer,
-  "ma_instoreperiodend" datetime,
-  "ma_instoreperiodstart" datetime,
-  "ma_lreserved" integer,
-  "ma_lreserved2" integer,
-  "ma_maxusagepercustomer" integer,
-  "ma_name" nvarchar,
-  "ma_note" nvarchar,
-  "ma_nreserved" decimal,
-  "ma_nreserved2" decimal,
-  "ma_planningperiodend" datetime,
-  "ma_planningperiodstart" datetime,
-  "ma_scaledcampaign" integer,
-  "ma_treserved" nvarchar,
-  "ma_treserved2" nvarchar,
-  "ma_type" integer,
-  "ma_wholesalerbuyingperiodend" datetime,
-  "ma_wholesalerbuyingperiodstart" datetime,
-  "ter_id" integer
+  "GRP_IDCus" integer,
+  "MA_AssignedToSubterritories" integer,
+  "MA_CampaignProductsMaxQty" integer,
+  "MA_CampaignProductsMaxQtyUnit" nvarchar,
+  "MA_CL1" integer,
+  "MA_CL2" integer,
+  "MA_CL3" integer,
+  "MA_CL4" integer,
+  "MA_CL5" integer,
+  "MA_CL6" integer,
+  "MA_ConditionProductsMinQty" decimal,
+  "MA_ConditionProductsMinQtyUnit" nvarchar,
+  "MA_ConditionsMetBy" nvarchar,
+  "MA_Flags" integer,
+  "MA_FulfillmentUsage" nvarchar,
+  "MA_ID" integer,
+  "MA_InstorePeriodEnd" datetime,
+  "MA_InstorePeriodStart" datetime,
+  "MA_LReserved" integer,
+  "MA_LReserved2" integer,
+  "MA_MaxUsagePerCustomer" integer,
+  "MA_Name" nvarchar,
+  "MA_Note" nvarchar,
+  "MA_NReserved" decimal,
+  "MA_NReserved2" decimal,
+  "MA_PlanningPeriodEnd" datetime,
+  "MA_PlanningPeriodStart" datetime,
+  "MA_ScaledCampaign" integer,
+  "MA_TReserved" nvarchar,
+  "MA_TReserved2" nvarchar,
+  "MA_Type" integer,
+  "MA_WholesalerBuyingPeriodEnd" datetime,
+  "MA_WholesalerBuyingPeriodStart" datetime,
+  "TER_ID" integer
 )
 ;
 CREATE TABLE "AppointmentStepFulfillment" (
-  "app_id" integer,
-  "as_id" integer,
-  "asf_created" datetime,
-  "asf_id" integer,
-  "bs_id" integer,
-  "bsoh_id" integer,
-  "frm_id" integer,
-  "mtd_id" integer,
-  "ord_tid" integer,
-  "plg_id" integer,
-  "sfd_id" integer,
-  "td_id" integer
+  "APP_ID" integer,
+  "AS_ID" integer,
+  "ASF_Created" datetime,
+  "ASF_ID" integer,
+  "BS_ID" integer,
+  "BSOH_ID" integer,
+  "FRM_ID" integer,
+  "MTD_ID" integer,
+  "ORD_TID" integer,
+  "PLG_ID" integer,
+  "SFD_ID" integer,
+  "TD_ID" integer
 )
 ;
 CREATE TABLE "TaskLog" (
-  "ad_id" integer,
-  "app_id" integer,
-  "cus_id" integer,
-  "td_id" integer,
-  "tl_datetime" datetime,
-  "tl_flags" integer,
-  "tl_id" integer,
-  "tl_postponed" integer DEFAULT 0,
-  "tl_refvalue" integer,
-  "tl_status" integer,
-  "trip_id" integer,
-  "usr_id" integer
+  "AD_ID" integer,
+  "APP_ID" integer,
+  "CUS_ID" integer,
+  "TD_ID" integer,
+  "TL_Datetime" datetime,
+  "TL_Flags" integer,
+  "TL_ID" integer,
+  "TL_Postponed" integer DEFAULT 0,
+  "TL_RefValue" integer,
+  "TL_Status" integer,
+  "TRIP_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "AssortmentRankingRow" (
-  "ard_id" integer,
-  "arr_lreserved" integer,
-  "arr_lreserved2" integer,
-  "arr_nreserved" integer,
-  "arr_nreserved2" integer,
-  "arr_number" integer,
-  "arr_treserved" integer,
-  "arr_treserved2" integer,
-  "prd_id" integer,
+  "ARD_ID" integer,
+  "ARR_LReserved" integer,
+  "ARR_LReserved2" integer,
+  "ARR_NReserved" integer,
+  "ARR_NReserved2" integer,
+  "ARR_Number" integer,
+  "ARR_TReserved" integer,
+  "ARR_TReserved2" integer,
+  "PRD_ID" integer,
   "ARR_CL6" integer,
   "ARR_CL3" integer,
   "ARR_CL1" integer,
@@ -1054,10 +1054,10 @@ CREATE TABLE "AssortmentRankingRow" (
 )
 ;
 CREATE TABLE "AssortmentRanking" (
-  "ard_id" integer,
-  "ard_status" integer,
-  "ard_validfrom" datetime,
-  "ard_validtill" datetime
+  "ARD_ID" integer,
+  "ARD_Status" integer,
+  "ARD_ValidFrom" datetime,
+  "ARD_ValidTill" datetime
 )
 ;
 CREATE TABLE "TemporaryOrderManualDiscount" (
@@ -1068,16 +1068,16 @@ CREATE TABLE "TemporaryOrderManualDiscount" (
 )
 ;
 CREATE TABLE "GenInfoT" (
-  "git_position" integer,
-  "git_orderposition" integer,
-  "git_moduletype" integer,
-  "git_ans" nvarchar,
-  "git_desc" nvarchar,
-  "git_group" nvarchar,
-  "git_id" integer,
-  "git_realid" nvarchar,
-  "git_reftab" nvarchar,
-  "git_typ" nvarchar
+  "GIT_Position" integer,
+  "GIT_OrderPosition" integer,
+  "GIT_ModuleType" integer,
+  "GIT_Ans" nvarchar,
+  "GIT_Desc" nvarchar,
+  "GIT_Group" nvarchar,
+  "GIT_ID" integer,
+  "GIT_RealID" nvarchar,
+  "GIT_RefTab" nvarchar,
+  "GIT_TYP" nvarchar
 )
 ;
 CREATE TABLE "TemporaryOrderAvailableProducts" (
@@ -1113,74 +1113,74 @@ CREATE TABLE "TemporaryOrderItemComboMember" (
 )
 ;
 CREATE TABLE "BudgetTerritoryAssignment" (
-  "bta_spendableonsubterritories" integer,
-  "bta_territoryamount" decimal,
-  "bta_totalcommitment" decimal,
-  "bta_totalspending" decimal,
-  "bud_id" integer,
-  "ter_id" integer,
+  "BTA_SpendableOnSubterritories" integer,
+  "BTA_TerritoryAmount" decimal,
+  "BTA_TotalCommitment" decimal,
+  "BTA_TotalSpending" decimal,
+  "BUD_ID" integer,
+  "TER_ID" integer,
   "BTA_TotalAmount" decimal
 )
 ;
 CREATE TABLE "GenInfo" (
-  "gi_id" integer,
-  "gi_info" nvarchar,
-  "gi_ref" nvarchar,
-  "gi_ref2" nvarchar,
-  "git_id" integer
+  "GI_ID" integer,
+  "GI_Info" nvarchar,
+  "GI_Ref" nvarchar,
+  "GI_Ref2" nvarchar,
+  "GIT_ID" integer
 )
 ;
 CREATE TABLE "MarkActRow" (
-  "ma_id" integer,
-  "mag_id" integer,
-  "mar_lreserved" integer,
-  "mar_lreserved2" integer,
-  "mar_note" nvarchar,
-  "mar_nreserved" decimal,
-  "mar_nreserved2" decimal,
-  "mar_recommendedprice" decimal,
-  "mar_treserved" nvarchar,
-  "mar_treserved2" nvarchar,
-  "prd_id" integer
+  "MA_ID" integer,
+  "MAG_ID" integer,
+  "MAR_LReserved" integer,
+  "MAR_LReserved2" integer,
+  "MAR_Note" nvarchar,
+  "MAR_NReserved" decimal,
+  "MAR_NReserved2" decimal,
+  "MAR_RecommendedPrice" decimal,
+  "MAR_TReserved" nvarchar,
+  "MAR_TReserved2" nvarchar,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "Payment" (
-  "app_id" integer,
-  "cus_id" integer,
-  "pmt_contactname" nvarchar,
-  "pmt_contactsignature" blob,
-  "pmt_creator" integer,
-  "pmt_datecancelled" datetime,
-  "pmt_datecreated" datetime,
-  "pmt_id" integer,
-  "pmt_paymentnumber" nvarchar,
-  "pmt_paytocustomer" integer,
-  "pmt_realid" nvarchar,
-  "pmtt_id" integer,
-  "st_id" integer
+  "APP_ID" integer,
+  "CUS_ID" integer,
+  "PMT_ContactName" nvarchar,
+  "PMT_ContactSignature" blob,
+  "PMT_Creator" integer,
+  "PMT_DateCancelled" datetime,
+  "PMT_DateCreated" datetime,
+  "PMT_ID" integer,
+  "PMT_PaymentNumber" nvarchar,
+  "PMT_PayToCustomer" integer,
+  "PMT_RealID" nvarchar,
+  "PMTT_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "Budget" (
-  "bud_allowoverspending" integer,
-  "bud_allowsecodaryuser" integer,
-  "bud_cl1" integer,
-  "bud_cl2" integer,
-  "bud_cl3" integer,
-  "bud_cl4" integer,
-  "bud_cl5" integer,
-  "bud_cl6" integer,
-  "bud_id" integer,
-  "bud_lreserved" integer,
-  "bud_name" nvarchar,
-  "bud_note" nvarchar,
-  "bud_nreserved" decimal,
-  "bud_realid" nvarchar,
-  "bud_treserved" nvarchar,
-  "bud_validfrom" datetime,
-  "bud_validtill" datetime,
-  "grp_idprd" integer,
-  "prc_id" integer,
-  "st_id" integer
+  "BUD_AllowOverspending" integer,
+  "BUD_AllowSecodaryUser" integer,
+  "BUD_CL1" integer,
+  "BUD_CL2" integer,
+  "BUD_CL3" integer,
+  "BUD_CL4" integer,
+  "BUD_CL5" integer,
+  "BUD_CL6" integer,
+  "BUD_ID" integer,
+  "BUD_LReserved" integer,
+  "BUD_Name" nvarchar,
+  "BUD_Note" nvarchar,
+  "BUD_NReserved" decimal,
+  "BUD_RealID" nvarchar,
+  "BUD_TReserved" nvarchar,
+  "BUD_ValidFrom" datetime,
+  "BUD_ValidTill" datetime,
+  "GRP_IDPrd" integer,
+  "PRC_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "TemporaryOrderItemDeliverySchedule" (
@@ -1191,322 +1191,322 @@ CREATE TABLE "TemporaryOrderItemDeliverySchedule" (
 )
 ;
 CREATE TABLE "DocumentTypeConfiguration" (
-  "cl_id" integer,
-  "cl_key" integer,
-  "dtc_intransitrelated" integer,
-  "grp_idcus_allowcreate" integer,
+  "CL_ID" integer,
+  "CL_KEY" integer,
+  "DTC_InTransitRelated" integer,
+  "GRP_IDCus_AllowCreate" integer,
   "DTC_Configuration" nvarchar,
   "DTC_Customization" nvarchar,
   "GRP_IDCus_AllowChange" integer
 )
 ;
 CREATE TABLE "MonitoringLastAnswer" (
-  "cus_id" integer,
-  "mla_2ndlastanswer" nvarchar,
-  "mla_2ndlastanswerdate" datetime,
-  "mla_3rdlastanswer" nvarchar,
-  "mla_3rdlastanswerdate" datetime,
-  "mla_lastanswer" nvarchar,
-  "mla_lastanswerdate" datetime,
-  "mtd_id" integer,
-  "mtdr_id" integer,
-  "prd_id" integer,
-  "usr_id" integer
+  "CUS_ID" integer,
+  "MLA_2ndLastAnswer" nvarchar,
+  "MLA_2ndLastAnswerDate" datetime,
+  "MLA_3rdLastAnswer" nvarchar,
+  "MLA_3rdLastAnswerDate" datetime,
+  "MLA_LastAnswer" nvarchar,
+  "MLA_LastAnswerDate" datetime,
+  "MTD_ID" integer,
+  "MTDR_ID" integer,
+  "PRD_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "MonitoringAnsRowProdCat" (
-  "mta_id" integer,
-  "mtarprc_answer" nvarchar,
-  "mtarprc_automaticanswer" nvarchar,
-  "mtarprc_targetdescription" nvarchar,
-  "mtarprc_targetvalue" decimal,
-  "mtarprc_useraction" nvarchar,
-  "mtdr_id" integer,
-  "prc_id" integer
+  "MTA_ID" integer,
+  "MTARPRC_Answer" nvarchar,
+  "MTARPRC_AutomaticAnswer" nvarchar,
+  "MTARPRC_TargetDescription" nvarchar,
+  "MTARPRC_TargetValue" decimal,
+  "MTARPRC_UserAction" nvarchar,
+  "MTDR_ID" integer,
+  "PRC_ID" integer
 )
 ;
 CREATE TABLE "UserGroup" (
-  "grp_id" integer,
-  "usr_id" integer
+  "GRP_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "Order_tabExt" (
-  "ord_tid" integer,
-  "orde_identifier" nvarchar,
-  "orde_lreserved" integer,
-  "orde_note" nvarchar,
-  "orde_nreserved" decimal,
-  "orde_ponumber" nvarchar,
-  "orde_shippingcarrier" nvarchar,
-  "orde_trackingcode" nvarchar,
-  "orde_trackinglink" nvarchar,
-  "orde_treserved" nvarchar
+  "ORD_TID" integer,
+  "ORDE_Identifier" nvarchar,
+  "ORDE_LReserved" integer,
+  "ORDE_Note" nvarchar,
+  "ORDE_NReserved" decimal,
+  "ORDE_PONumber" nvarchar,
+  "ORDE_ShippingCarrier" nvarchar,
+  "ORDE_TrackingCode" nvarchar,
+  "ORDE_TrackingLink" nvarchar,
+  "ORDE_TReserved" nvarchar
 )
 ;
 CREATE TABLE "OrderRowQty" (
-  "cl_id_reason" integer,
-  "cl_key_reason" integer,
-  "ord_tid" integer,
-  "ordr_id" integer,
-  "ordrq_id" integer,
-  "ordrq_qty" decimal,
-  "ordrq_unit" nvarchar,
-  "ordrq_unitqty" decimal
+  "CL_Id_Reason" integer,
+  "CL_Key_Reason" integer,
+  "ORD_TID" integer,
+  "ORDR_ID" integer,
+  "ORDRQ_ID" integer,
+  "ORDRQ_Qty" decimal,
+  "ORDRQ_Unit" nvarchar,
+  "ORDRQ_UnitQty" decimal
 )
 ;
 CREATE TABLE "ProdGroup" (
-  "grp_id" integer,
-  "prd_id" integer
+  "GRP_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "FormAnswer" (
-  "ad_id" integer,
-  "app_id" integer,
-  "cnt_id" integer,
-  "cus_id" integer,
-  "fa_id" integer,
-  "fa_lastchanged" datetime,
-  "fa_posted" datetime,
-  "fa_signature" blob,
-  "fa_status" nvarchar,
-  "frm_id" integer,
-  "rec_id" integer,
-  "trip_id" integer,
-  "usr_id" integer
+  "AD_ID" integer,
+  "APP_ID" integer,
+  "CNT_ID" integer,
+  "CUS_ID" integer,
+  "FA_ID" integer,
+  "FA_LastChanged" datetime,
+  "FA_Posted" datetime,
+  "FA_Signature" blob,
+  "FA_Status" nvarchar,
+  "FRM_ID" integer,
+  "REC_ID" integer,
+  "TRIP_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "CodelistST" (
-  "cl_id" integer,
-  "cl_key" integer,
-  "st_id" integer
+  "CL_ID" integer,
+  "CL_KEY" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "PaymentItemORD" (
-  "ord_tid" integer,
-  "ordr_id" integer,
-  "pmt_id" integer,
-  "pmti_cl1" integer,
-  "pmti_cl2" integer,
-  "pmti_cl3" integer,
-  "pmti_cl4" integer,
-  "pmti_cl5" integer,
-  "pmti_cl6" integer,
-  "pmti_id" integer,
-  "pmti_lreserved" integer,
-  "pmti_nreserved" decimal,
-  "pmti_taxp" decimal,
-  "pmti_taxp2" decimal,
-  "pmti_taxp3" decimal,
-  "pmti_taxs" decimal,
-  "pmti_taxs2" decimal,
-  "pmti_taxs3" decimal,
-  "pmti_treserved" nvarchar,
-  "pmti_value" decimal
+  "ORD_TID" integer,
+  "ORDR_ID" integer,
+  "PMT_ID" integer,
+  "PMTI_CL1" integer,
+  "PMTI_CL2" integer,
+  "PMTI_CL3" integer,
+  "PMTI_CL4" integer,
+  "PMTI_CL5" integer,
+  "PMTI_CL6" integer,
+  "PMTI_ID" integer,
+  "PMTI_LReserved" integer,
+  "PMTI_NReserved" decimal,
+  "PMTI_TaxP" decimal,
+  "PMTI_TaxP2" decimal,
+  "PMTI_TaxP3" decimal,
+  "PMTI_TaxS" decimal,
+  "PMTI_TaxS2" decimal,
+  "PMTI_TaxS3" decimal,
+  "PMTI_TReserved" nvarchar,
+  "PMTI_Value" decimal
 )
 ;
 CREATE TABLE "Config" (
-  "cfg_datacd" nvarchar,
-  "cfg_datasd" nvarchar,
-  "cfg_datavd" nvarchar,
-  "cfg_dbver" nvarchar,
-  "cfg_id" integer,
-  "cfg_kind" nvarchar,
-  "cfg_name" nvarchar,
-  "cfg_sync2fe" integer,
-  "usr_id" integer
+  "CFG_DATACD" nvarchar,
+  "CFG_DATASD" nvarchar,
+  "CFG_DATAVD" nvarchar,
+  "CFG_DbVer" nvarchar,
+  "CFG_ID" integer,
+  "CFG_Kind" nvarchar,
+  "CFG_Name" nvarchar,
+  "CFG_Sync2FE" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "GroupDefinitionST" (
-  "grp_id" integer,
-  "st_id" integer
+  "GRP_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "ActiveDeployment" (
-  "ad_id" integer,
-  "ad_validfrom" datetime,
-  "ad_validtill" datetime,
-  "bs_id" integer,
-  "cus_id" integer,
-  "frm_id" integer,
-  "mtd_id" integer,
-  "rec_id" integer,
-  "td_id" integer
+  "AD_ID" integer,
+  "AD_ValidFrom" datetime,
+  "AD_ValidTill" datetime,
+  "BS_ID" integer,
+  "CUS_ID" integer,
+  "FRM_ID" integer,
+  "MTD_ID" integer,
+  "REC_ID" integer,
+  "TD_ID" integer
 )
 ;
 CREATE TABLE "SalesFolderDocumentST" (
-  "sfd_id" integer,
-  "st_id" integer
+  "SFD_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "TaskDefinition" (
-  "app_id" integer,
-  "cus_id" integer,
-  "grp_idcus" integer,
-  "grp_idroute" integer,
-  "grp_idusr" integer,
-  "ma_id" integer,
-  "rou_id" integer,
-  "st_id" integer,
-  "td_cmd" integer,
-  "td_cmdparam" nvarchar,
-  "td_costcenter" integer,
-  "td_creator" integer,
-  "td_deadline" datetime,
-  "td_flags" integer,
-  "td_id" integer,
-  "td_inttype" integer,
-  "td_lreserved" integer,
-  "td_mandatory" integer,
-  "td_notice" nvarchar,
-  "td_nreserved" decimal,
-  "td_priority" bigint,
-  "td_realid" nvarchar,
-  "td_recuraftercompletion" integer,
-  "td_recurdefinition" nvarchar,
-  "td_recurid" integer,
-  "td_subject" nvarchar,
-  "td_tobedoneby" nvarchar,
-  "td_treserved" nvarchar,
-  "td_type" integer,
-  "td_validfrom" datetime,
-  "td_validtill" datetime,
-  "td_value" decimal,
-  "usr_id" integer,
+  "APP_ID" integer,
+  "CUS_ID" integer,
+  "GRP_IDCus" integer,
+  "GRP_IDRoute" integer,
+  "GRP_IDUsr" integer,
+  "MA_ID" integer,
+  "ROU_ID" integer,
+  "ST_ID" integer,
+  "TD_Cmd" integer,
+  "TD_CmdParam" nvarchar,
+  "TD_CostCenter" integer,
+  "TD_Creator" integer,
+  "TD_Deadline" datetime,
+  "TD_Flags" integer,
+  "TD_ID" integer,
+  "TD_INTTYPE" integer,
+  "TD_LReserved" integer,
+  "TD_Mandatory" integer,
+  "TD_Notice" nvarchar,
+  "TD_NReserved" decimal,
+  "TD_Priority" bigint,
+  "TD_RealID" nvarchar,
+  "TD_RecurAfterCompletion" integer,
+  "TD_RecurDefinition" nvarchar,
+  "TD_RecurID" integer,
+  "TD_Subject" nvarchar,
+  "TD_ToBeDoneBy" nvarchar,
+  "TD_TReserved" nvarchar,
+  "TD_Type" integer,
+  "TD_ValidFrom" datetime,
+  "TD_ValidTill" datetime,
+  "TD_Value" decimal,
+  "USR_ID" integer,
   "TD_HiddenInList" integer
 )
 ;
 CREATE TABLE "POSDetail" (
-  "cus_id" integer,
-  "pd_cl1" integer,
-  "pd_cl2" integer,
-  "pd_cl3" integer,
-  "pd_cl4" integer,
-  "pd_cl5" integer,
-  "pd_cl6" integer,
-  "pd_id" integer,
-  "pd_lastdelivered" datetime,
-  "pd_lreserved" integer,
-  "pd_lreserved2" integer,
-  "pd_nreserved" decimal,
-  "pd_nreserved2" decimal,
-  "pd_quantity" decimal,
-  "pd_realid" nvarchar,
-  "pd_serialnumber" nvarchar,
-  "pd_tagnumber" nvarchar,
-  "pd_treserved" nvarchar,
-  "pd_treserved2" nvarchar,
-  "prd_id" integer
+  "CUS_ID" integer,
+  "PD_CL1" integer,
+  "PD_CL2" integer,
+  "PD_CL3" integer,
+  "PD_CL4" integer,
+  "PD_CL5" integer,
+  "PD_CL6" integer,
+  "PD_ID" integer,
+  "PD_LastDelivered" datetime,
+  "PD_LReserved" integer,
+  "PD_LReserved2" integer,
+  "PD_NReserved" decimal,
+  "PD_NReserved2" decimal,
+  "PD_Quantity" decimal,
+  "PD_RealID" nvarchar,
+  "PD_SerialNumber" nvarchar,
+  "PD_TagNumber" nvarchar,
+  "PD_TReserved" nvarchar,
+  "PD_TReserved2" nvarchar,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "ProdBarCode" (
-  "prd_id" integer,
-  "prdbc_id" integer,
-  "prdbc_unit" nvarchar
+  "PRD_ID" integer,
+  "PRDBC_ID" integer,
+  "PRDBC_Unit" nvarchar
 )
 ;
 CREATE TABLE "BookingSheet" (
-  "bs_cl1" integer,
-  "bs_cl2" integer,
-  "bs_cl3" integer,
-  "bs_cl4" integer,
-  "bs_cl5" integer,
-  "bs_cl6" integer,
-  "bs_costcenter" integer,
-  "bs_customerhq" nvarchar,
-  "bs_deactivated" integer,
-  "bs_deadline" datetime,
-  "bs_disabledmessage" nvarchar,
-  "bs_enabled" integer,
-  "bs_id" integer,
-  "bs_inttype" integer,
-  "bs_lreserved" integer,
-  "bs_lreserved2" integer,
-  "bs_name" nvarchar,
-  "bs_note" nvarchar,
-  "bs_nreserved" decimal,
-  "bs_nreserved2" decimal,
-  "bs_signaturerequired" integer,
-  "bs_status" nvarchar,
-  "bs_treserved" nvarchar,
-  "bs_treserved2" nvarchar,
-  "bs_validfrom" datetime,
-  "bs_validtill" datetime,
-  "cus_id" integer,
-  "grp_idcus" integer,
-  "st_id" integer
+  "BS_CL1" integer,
+  "BS_CL2" integer,
+  "BS_CL3" integer,
+  "BS_CL4" integer,
+  "BS_CL5" integer,
+  "BS_CL6" integer,
+  "BS_CostCenter" integer,
+  "BS_CustomerHQ" nvarchar,
+  "BS_Deactivated" integer,
+  "BS_Deadline" datetime,
+  "BS_DisabledMessage" nvarchar,
+  "BS_Enabled" integer,
+  "BS_ID" integer,
+  "BS_IntType" integer,
+  "BS_LReserved" integer,
+  "BS_LReserved2" integer,
+  "BS_Name" nvarchar,
+  "BS_Note" nvarchar,
+  "BS_NReserved" decimal,
+  "BS_NReserved2" decimal,
+  "BS_SignatureRequired" integer,
+  "BS_Status" nvarchar,
+  "BS_TReserved" nvarchar,
+  "BS_TReserved2" nvarchar,
+  "BS_ValidFrom" datetime,
+  "BS_ValidTill" datetime,
+  "CUS_ID" integer,
+  "GRP_IDCus" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "BookingSheetOrderHeader" (
-  "ad_id" integer,
-  "app_id" integer,
-  "bs_id" integer,
-  "bsoh_cancelledby" integer,
-  "bsoh_cl1" integer,
-  "bsoh_cl2" integer,
-  "bsoh_cl3" integer,
-  "bsoh_cl4" integer,
-  "bsoh_cl5" integer,
-  "bsoh_cl6" integer,
-  "bsoh_confirmedby" integer,
-  "bsoh_contactname" nvarchar,
-  "bsoh_contactsignature" blob,
-  "bsoh_datecancelled" datetime,
-  "bsoh_dateconfirmed" datetime,
-  "bsoh_datesuggested" datetime,
-  "bsoh_finaltotal" decimal,
-  "bsoh_id" integer,
-  "bsoh_lreserved" integer,
-  "bsoh_lreserved2" integer,
-  "bsoh_note" nvarchar,
-  "bsoh_nreserved" decimal,
-  "bsoh_nreserved2" decimal,
-  "bsoh_ponumber" nvarchar,
-  "bsoh_status" nvarchar,
-  "bsoh_suggestedby" integer,
-  "bsoh_suggestedtotal" decimal,
-  "bsoh_treserved" nvarchar,
-  "bsoh_treserved2" nvarchar,
-  "cus_id" integer
+  "AD_ID" integer,
+  "APP_ID" integer,
+  "BS_ID" integer,
+  "BSOH_CancelledBy" integer,
+  "BSOH_CL1" integer,
+  "BSOH_CL2" integer,
+  "BSOH_CL3" integer,
+  "BSOH_CL4" integer,
+  "BSOH_CL5" integer,
+  "BSOH_CL6" integer,
+  "BSOH_ConfirmedBy" integer,
+  "BSOH_ContactName" nvarchar,
+  "BSOH_ContactSignature" blob,
+  "BSOH_DateCancelled" datetime,
+  "BSOH_DateConfirmed" datetime,
+  "BSOH_DateSuggested" datetime,
+  "BSOH_FinalTotal" decimal,
+  "BSOH_ID" integer,
+  "BSOH_LReserved" integer,
+  "BSOH_LReserved2" integer,
+  "BSOH_Note" nvarchar,
+  "BSOH_NReserved" decimal,
+  "BSOH_NReserved2" decimal,
+  "BSOH_PONumber" nvarchar,
+  "BSOH_Status" nvarchar,
+  "BSOH_SuggestedBy" integer,
+  "BSOH_SuggestedTotal" decimal,
+  "BSOH_TReserved" nvarchar,
+  "BSOH_TReserved2" nvarchar,
+  "CUS_ID" integer
 )
 ;
 CREATE TABLE "Form" (
-  "frm_activesystemform" integer,
-  "frm_allowcopyhistoricalanswer" integer,
-  "frm_allowusehistoricalanswer" integer,
-  "frm_availableat" nvarchar,
-  "frm_cl1" integer,
-  "frm_cl2" integer,
-  "frm_cl3" integer,
-  "frm_cl4" integer,
-  "frm_cl5" integer,
-  "frm_cl6" integer,
-  "frm_costcenter" integer,
-  "frm_disabledmessage" nvarchar,
-  "frm_enabled" integer,
-  "frm_expires" datetime,
-  "frm_hiddeninlist" integer,
-  "frm_id" integer,
-  "frm_lreserved" integer,
-  "frm_mandatory" integer,
-  "frm_name" nvarchar,
-  "frm_note" nvarchar,
-  "frm_nreserved" decimal,
-  "frm_placed" datetime,
-  "frm_realid" nvarchar,
-  "frm_signaturerequired" integer,
-  "frm_start" datetime,
-  "frm_treserved" nvarchar,
-  "grp_idcus" integer,
-  "st_id" integer,
+  "FRM_ActiveSystemForm" integer,
+  "FRM_AllowCopyHistoricalAnswer" integer,
+  "FRM_AllowUseHistoricalAnswer" integer,
+  "FRM_AvailableAt" nvarchar,
+  "FRM_CL1" integer,
+  "FRM_CL2" integer,
+  "FRM_CL3" integer,
+  "FRM_CL4" integer,
+  "FRM_CL5" integer,
+  "FRM_CL6" integer,
+  "FRM_CostCenter" integer,
+  "FRM_DisabledMessage" nvarchar,
+  "FRM_Enabled" integer,
+  "FRM_EXPIRES" datetime,
+  "FRM_HIDDENINLIST" integer,
+  "FRM_ID" integer,
+  "FRM_LReserved" integer,
+  "FRM_Mandatory" integer,
+  "FRM_NAME" nvarchar,
+  "FRM_Note" nvarchar,
+  "FRM_NReserved" decimal,
+  "FRM_Placed" datetime,
+  "FRM_RealID" nvarchar,
+  "FRM_SignatureRequired" integer,
+  "FRM_START" datetime,
+  "FRM_TReserved" nvarchar,
+  "GRP_IDCus" integer,
+  "ST_ID" integer,
   "ROU_ID" integer,
   "GRP_IDRoute" integer,
   "FRM_AssignableOnFE" integer
 )
 ;
 CREATE TABLE "ProdAvail" (
-  "pra_quantity" decimal,
-  "prd_id" integer,
-  "sto_id" integer
+  "PRA_Quantity" decimal,
+  "PRD_ID" integer,
+  "STO_ID" integer
 )
 ;
 CREATE TABLE "TemporaryCompensationItemBatch" (
@@ -1519,17 +1519,17 @@ CREATE TABLE "TemporaryCompensationItemBatch" (
 )
 ;
 CREATE TABLE "ProductQuotaSpending" (
-  "app_id" integer,
-  "cus_id" integer,
-  "ord_tid" integer,
-  "pq_id" integer,
-  "pqs_adjusted" integer,
-  "pqs_amount" decimal,
-  "pqs_id" integer,
-  "pqs_spentat" datetime,
-  "st_id" integer,
-  "ter_id" integer,
-  "usr_id" integer
+  "APP_ID" integer,
+  "CUS_ID" integer,
+  "ORD_TID" integer,
+  "PQ_ID" integer,
+  "PQS_Adjusted" integer,
+  "PQS_Amount" decimal,
+  "PQS_ID" integer,
+  "PQS_SpentAt" datetime,
+  "ST_ID" integer,
+  "TER_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "TemporaryMonitoringActions" (
@@ -1540,18 +1540,18 @@ CREATE TABLE "TemporaryMonitoringActions" (
 )
 ;
 CREATE TABLE "CustomerExt" (
-  "cue_flags" integer,
-  "cue_lastord" datetime,
-  "cue_lastvisit" datetime,
-  "cus_id" integer,
-  "usr_id" integer
+  "CUE_FLAGS" integer,
+  "CUE_LASTORD" datetime,
+  "CUE_LastVisit" datetime,
+  "CUS_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "ComboProductMember" (
-  "cprd_memberproductid" integer,
-  "cprd_parentproductid" integer,
-  "cprd_qty" decimal,
-  "cprd_unit" nvarchar
+  "CPRD_MemberProductID" integer,
+  "CPRD_ParentProductID" integer,
+  "CPRD_QTY" decimal,
+  "CPRD_Unit" nvarchar
 )
 ;
 CREATE TABLE "TemporaryCashMovement" (
@@ -1571,18 +1571,18 @@ CREATE TABLE "TemporaryCashMovement" (
 )
 ;
 CREATE TABLE "AssortmentToCustomerChangeRequest" (
-  "acch_created" datetime,
-  "acch_createdby" nvarchar,
-  "acch_id" integer,
-  "acch_reqnote" nvarchar,
-  "cus_id" integer,
-  "hie_id_category" integer,
-  "hie_id_typology" integer,
-  "hin_id_category" integer,
-  "hin_id_typology_new" integer,
-  "hin_id_typology_old" integer,
-  "prc_id" integer,
-  "st_id" integer
+  "ACCH_Created" datetime,
+  "ACCH_CreatedBy" nvarchar,
+  "ACCH_ID" integer,
+  "ACCH_ReqNote" nvarchar,
+  "CUS_ID" integer,
+  "HIE_ID_Category" integer,
+  "HIE_ID_Typology" integer,
+  "HIN_ID_Category" integer,
+  "HIN_ID_Typology_New" integer,
+  "HIN_ID_Typology_Old" integer,
+  "PRC_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "TemporaryGenInfo" (
@@ -1601,12 +1601,12 @@ CREATE TABLE "TemporaryOrderRemovedManualDiscount" (
 )
 ;
 CREATE TABLE "ApprovalItem" (
-  "ai_approvalstatus" nvarchar,
-  "ai_id" integer,
-  "ai_rejectionreason" integer,
-  "fa_id" integer,
-  "ord_tid" integer,
-  "pmt_id" integer,
+  "AI_ApprovalStatus" nvarchar,
+  "AI_ID" integer,
+  "AI_RejectionReason" integer,
+  "FA_ID" integer,
+  "ORD_TID" integer,
+  "PMT_ID" integer,
   "AI_ObjectType" integer
 )
 ;
@@ -1618,100 +1618,100 @@ CREATE TABLE "TemporaryMonitoringTargets" (
 )
 ;
 CREATE TABLE "FormRows" (
-  "fq_id" integer,
-  "fr_condition" nvarchar,
-  "fr_initfunction" nvarchar,
-  "fr_mandatory" integer,
-  "fr_readonly" integer,
-  "fr_seqno" integer,
-  "fr_stopanswer" nvarchar,
-  "fr_superid" integer,
-  "frm_id" integer
+  "FQ_ID" integer,
+  "FR_Condition" nvarchar,
+  "FR_InitFunction" nvarchar,
+  "FR_Mandatory" integer,
+  "FR_Readonly" integer,
+  "FR_SeqNo" integer,
+  "FR_StopAnswer" nvarchar,
+  "FR_SuperID" integer,
+  "FRM_ID" integer
 )
 ;
 CREATE TABLE "ManualProdDiscountValue" (
-  "mpdv_value" decimal,
-  "prdd_id" integer,
+  "MPDV_Value" decimal,
+  "PRDD_ID" integer,
   "MPDV_ID" integer,
   "MPDV_Desc" nvarchar
 )
 ;
 CREATE TABLE "CashRegisterItem" (
-  "cr_id" integer,
-  "cri_date" datetime,
-  "cri_desc" nvarchar,
-  "cri_documentdate" datetime,
-  "cri_documentnumber" nvarchar,
-  "cri_documentphoto_storagefilename" nvarchar,
-  "cri_emittingentity" nvarchar,
-  "cri_id" integer,
-  "cri_lreserved" integer,
-  "cri_note" nvarchar,
-  "cri_nreserved" decimal,
-  "cri_status" integer,
-  "cri_sum" decimal,
-  "cri_sumsys" decimal,
-  "cri_treserved" nvarchar,
-  "dep_id" integer,
-  "ord_tid" integer,
-  "rp_tid" integer,
-  "trip_id" integer
+  "CR_ID" integer,
+  "CRI_Date" datetime,
+  "CRI_Desc" nvarchar,
+  "CRI_DocumentDate" datetime,
+  "CRI_DocumentNumber" nvarchar,
+  "CRI_DocumentPhoto_StorageFileName" nvarchar,
+  "CRI_EmittingEntity" nvarchar,
+  "CRI_ID" integer,
+  "CRI_LReserved" integer,
+  "CRI_Note" nvarchar,
+  "CRI_NReserved" decimal,
+  "CRI_Status" integer,
+  "CRI_Sum" decimal,
+  "CRI_SumSys" decimal,
+  "CRI_TReserved" nvarchar,
+  "DEP_ID" integer,
+  "ORD_TID" integer,
+  "RP_TID" integer,
+  "TRIP_ID" integer
 )
 ;
 CREATE TABLE "User_tab" (
   "Active" integer,
-  "sr_id" integer,
-  "usr_branchrelated" integer,
-  "usr_email" nvarchar,
-  "usr_fax" nvarchar,
-  "usr_firstname" nvarchar,
-  "usr_id" integer,
-  "usr_lastname" nvarchar,
-  "usr_lname" nvarchar,
-  "usr_mobile" nvarchar,
+  "SR_ID" integer,
+  "USR_BranchRelated" integer,
+  "USR_Email" nvarchar,
+  "USR_Fax" nvarchar,
+  "USR_FirstName" nvarchar,
+  "USR_ID" integer,
+  "USR_LastName" nvarchar,
+  "USR_LNAME" nvarchar,
+  "USR_Mobile" nvarchar,
   "usr_occupation" integer,
-  "usr_phone" nvarchar,
-  "usr_profilepicture_storagefilename" nvarchar,
-  "usr_realid" nvarchar,
-  "usr_selectedroute" integer
+  "USR_Phone" nvarchar,
+  "USR_ProfilePicture_StorageFileName" nvarchar,
+  "USR_RealID" nvarchar,
+  "USR_SelectedRoute" integer
 )
 ;
 CREATE TABLE "MarkActConditionGroupProduct" (
-  "ma_id" integer,
-  "macg_id" integer,
-  "macgp_minqty" integer,
-  "prd_id" integer
+  "MA_ID" integer,
+  "MACG_ID" integer,
+  "MACGP_MinQty" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "LocationData" (
-  "app_id" integer,
-  "cus_id" integer,
-  "ld_id" integer,
-  "ld_issuedat" datetime,
-  "ld_issuedby" nvarchar,
-  "ld_locationarea" integer,
-  "ld_photo_storagefilename" nvarchar,
-  "st_id" integer
+  "APP_ID" integer,
+  "CUS_ID" integer,
+  "LD_ID" integer,
+  "LD_IssuedAt" datetime,
+  "LD_IssuedBy" nvarchar,
+  "LD_LocationArea" integer,
+  "LD_Photo_StorageFileName" nvarchar,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "Recommendation" (
-  "cus_id" integer,
-  "prd_id" integer,
-  "rec_costcenter" integer,
-  "rec_documenturl" nvarchar,
-  "rec_highpriority" integer,
-  "rec_id" integer,
-  "rec_name" nvarchar,
-  "rec_packagingunit" nvarchar,
-  "rec_quantity" decimal,
-  "rec_reporturl" nvarchar,
-  "rec_status" integer,
-  "rec_validfrom" datetime,
-  "rec_validtill" datetime,
-  "rec_value" decimal,
-  "recc_id" integer,
-  "rect_id" integer,
-  "st_id" integer
+  "CUS_ID" integer,
+  "PRD_ID" integer,
+  "REC_CostCenter" integer,
+  "REC_DocumentUrl" nvarchar,
+  "REC_HighPriority" integer,
+  "REC_ID" integer,
+  "REC_Name" nvarchar,
+  "REC_PackagingUnit" nvarchar,
+  "REC_Quantity" decimal,
+  "REC_ReportUrl" nvarchar,
+  "REC_Status" integer,
+  "REC_ValidFrom" datetime,
+  "REC_ValidTill" datetime,
+  "REC_Value" decimal,
+  "RECC_ID" integer,
+  "RECT_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "TemporaryOrderCustomerInventory" (
@@ -1725,9 +1725,9 @@ CREATE TABLE "TemporaryOrderCustomerInventory" (
 )
 ;
 CREATE TABLE "ProdDiscountDocumentST" (
-  "pddst_id" integer,
-  "prdd_id" integer,
-  "st_id" integer
+  "PDDST_ID" integer,
+  "PRDD_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "ProdDiscountDocumentType" (
@@ -1738,39 +1738,39 @@ CREATE TABLE "ProdDiscountDocumentType" (
 )
 ;
 CREATE TABLE "Contract" (
-  "cnt_creator" integer,
-  "cnt_description" nvarchar,
-  "cnt_document_storagefilename" nvarchar,
-  "cnt_documentname" nvarchar,
-  "cnt_id" integer,
-  "cnt_maincustomer" integer,
-  "cnt_note" nvarchar,
-  "cnt_realid" nvarchar,
-  "cnt_status" nvarchar,
-  "cnt_validfrom" datetime,
-  "cnt_validtill" datetime,
-  "ct_id" integer,
-  "ctl_id" integer
+  "CNT_Creator" integer,
+  "CNT_Description" nvarchar,
+  "CNT_Document_StorageFileName" nvarchar,
+  "CNT_DocumentName" nvarchar,
+  "CNT_ID" integer,
+  "CNT_MainCustomer" integer,
+  "CNT_Note" nvarchar,
+  "CNT_RealID" nvarchar,
+  "CNT_Status" nvarchar,
+  "CNT_ValidFrom" datetime,
+  "CNT_ValidTill" datetime,
+  "CT_ID" integer,
+  "CTL_ID" integer
 )
 ;
 CREATE TABLE "StoreRatingHistory" (
-  "app_id" integer,
-  "srh_achievementdata" nvarchar,
-  "srh_storerating" decimal,
-  "st_id" integer
+  "APP_ID" integer,
+  "SRH_AchievementData" nvarchar,
+  "SRH_StoreRating" decimal,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "Order_tabPaymentTerm" (
-  "ord_tid" integer,
-  "ordpt_desc" nvarchar,
-  "ordpt_due" integer,
-  "ordpt_eom" integer,
-  "ordpt_generatereceivable" integer,
-  "ordpt_inttype" integer,
-  "ordpt_lreserved" integer,
-  "ordpt_nreserved" decimal,
-  "ordpt_realid" nvarchar,
-  "ordpt_treserved" nvarchar
+  "ORD_TID" integer,
+  "ORDPT_Desc" nvarchar,
+  "ORDPT_Due" integer,
+  "ORDPT_EOM" integer,
+  "ORDPT_GenerateReceivable" integer,
+  "ORDPT_IntType" integer,
+  "ORDPT_LReserved" integer,
+  "ORDPT_NReserved" decimal,
+  "ORDPT_RealID" nvarchar,
+  "ORDPT_TReserved" nvarchar
 )
 ;
 CREATE TABLE "RestrictedProducts" (
@@ -1780,50 +1780,50 @@ CREATE TABLE "RestrictedProducts" (
 )
 ;
 CREATE TABLE "ReceivablePayment" (
-  "app_id" integer,
-  "cus_id" integer,
-  "rp_date" datetime,
-  "rp_id" nvarchar,
-  "rp_printed" integer,
-  "rp_status" nvarchar,
-  "rp_stornodate" datetime,
-  "rp_stornoid" nvarchar,
-  "rp_sum" decimal,
-  "rp_tid" integer,
-  "trip_id" integer,
-  "usr_id" integer
+  "APP_ID" integer,
+  "CUS_ID" integer,
+  "RP_Date" datetime,
+  "RP_ID" nvarchar,
+  "RP_Printed" integer,
+  "RP_Status" nvarchar,
+  "RP_StornoDate" datetime,
+  "RP_StornoID" nvarchar,
+  "RP_Sum" decimal,
+  "RP_TID" integer,
+  "TRIP_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "EditableFormAnswers" (
-  "ans_id" integer,
-  "app_id" integer,
-  "frm_id" integer
+  "ANS_ID" integer,
+  "APP_ID" integer,
+  "FRM_ID" integer
 )
 ;
 CREATE TABLE "FormAnswerRows" (
-  "fa_id" integer,
-  "far_ans" nvarchar,
-  "far_photocreatedat" datetime,
-  "far_photouploaded" integer,
-  "far_storagefilename" nvarchar,
-  "fq_id" integer
+  "FA_ID" integer,
+  "FAR_Ans" nvarchar,
+  "FAR_PhotoCreatedAt" datetime,
+  "FAR_PhotoUploaded" integer,
+  "FAR_StorageFileName" nvarchar,
+  "FQ_ID" integer
 )
 ;
 CREATE TABLE "CusContact" (
-  "cus_id" integer,
-  "cusc_default" integer,
-  "cusc_email" nvarchar,
-  "cusc_fax" nvarchar,
-  "cusc_flags" integer,
-  "cusc_id" integer,
-  "cusc_mobile" nvarchar,
-  "cusc_phone" nvarchar
+  "CUS_ID" integer,
+  "CUSC_Default" integer,
+  "CUSC_Email" nvarchar,
+  "CUSC_Fax" nvarchar,
+  "CUSC_Flags" integer,
+  "CUSC_ID" integer,
+  "CUSC_Mobile" nvarchar,
+  "CUSC_Phone" nvarchar
 )
 ;
 CREATE TABLE "SalesTeam" (
-  "st_id" integer,
-  "st_name" nvarchar,
-  "st_realid" nvarchar
+  "ST_ID" integer,
+  "ST_Name" nvarchar,
+  "ST_REALID" nvarchar
 )
 ;
 CREATE TABLE "TemporaryOrderCommitment" (
@@ -1836,87 +1836,87 @@ CREATE TABLE "TemporaryOrderCommitment" (
 )
 ;
 CREATE TABLE "GamificationEvent" (
-  "ge_guid" uniqueidentifier,
-  "ge_id" integer,
-  "ge_refvalue1" integer,
-  "ge_refvalue2" nvarchar,
-  "ge_refvalue3" integer,
-  "ge_timestamp" datetime,
-  "ge_type" integer,
-  "ge_uploaded" integer
+  "GE_Guid" uniqueidentifier,
+  "GE_ID" integer,
+  "GE_RefValue1" integer,
+  "GE_RefValue2" nvarchar,
+  "GE_RefValue3" integer,
+  "GE_Timestamp" datetime,
+  "GE_Type" integer,
+  "GE_Uploaded" integer
 )
 ;
 CREATE TABLE "CarBook" (
-  "car_id" integer,
-  "cb_date" datetime,
-  "cb_endcusaddr1" nvarchar,
-  "cb_endcusaddr2" nvarchar,
-  "cb_endcuscity" nvarchar,
-  "cb_endcusid" integer,
-  "cb_endcusname" nvarchar,
-  "cb_endcusstate" nvarchar,
-  "cb_endcuszip" nvarchar,
-  "cb_endlocation" nvarchar,
-  "cb_id" integer,
-  "cb_mileageatend" integer,
-  "cb_mileageatstart" integer,
-  "cb_note" nvarchar,
-  "cb_startcusaddr1" nvarchar,
-  "cb_startcusaddr2" nvarchar,
-  "cb_startcuscity" nvarchar,
-  "cb_startcusid" integer,
-  "cb_startcusname" nvarchar,
-  "cb_startcusstate" nvarchar,
-  "cb_startcuszip" nvarchar,
-  "cb_startlocation" nvarchar,
-  "cb_type" integer,
-  "usr_id" integer
+  "CAR_ID" integer,
+  "CB_Date" datetime,
+  "CB_EndCUSAddr1" nvarchar,
+  "CB_EndCUSAddr2" nvarchar,
+  "CB_EndCUSCity" nvarchar,
+  "CB_EndCUSId" integer,
+  "CB_EndCUSName" nvarchar,
+  "CB_EndCUSState" nvarchar,
+  "CB_EndCUSZip" nvarchar,
+  "CB_EndLocation" nvarchar,
+  "CB_ID" integer,
+  "CB_MileageAtEnd" integer,
+  "CB_MileageAtStart" integer,
+  "CB_Note" nvarchar,
+  "CB_StartCUSAddr1" nvarchar,
+  "CB_StartCUSAddr2" nvarchar,
+  "CB_StartCUSCity" nvarchar,
+  "CB_StartCUSId" integer,
+  "CB_StartCUSName" nvarchar,
+  "CB_StartCUSState" nvarchar,
+  "CB_StartCUSZip" nvarchar,
+  "CB_StartLocation" nvarchar,
+  "CB_Type" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "BookingSheetOrderIncentiveProduct" (
-  "bsoh_id" integer,
-  "bsoip_packagingunit" nvarchar,
-  "bsoip_productlongname" nvarchar,
-  "bsoip_productname" nvarchar,
-  "bsoip_quantity" decimal,
-  "prd_id" integer
+  "BSOH_ID" integer,
+  "BSOIP_PackagingUnit" nvarchar,
+  "BSOIP_ProductLongName" nvarchar,
+  "BSOIP_ProductName" nvarchar,
+  "BSOIP_Quantity" decimal,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "BookingSheetLog" (
-  "app_id" integer,
-  "bs_id" integer,
-  "bsl_createdby" integer,
-  "bsl_id" integer,
-  "bsl_nosalereason" integer,
-  "bsl_notsoldat" datetime,
-  "cus_id" integer
+  "APP_ID" integer,
+  "BS_ID" integer,
+  "BSL_CreatedBy" integer,
+  "BSL_ID" integer,
+  "BSL_NoSaleReason" integer,
+  "BSL_NotSoldAt" datetime,
+  "CUS_ID" integer
 )
 ;
 CREATE TABLE "Order_tabCusInfo" (
-  "ord_tid" integer,
-  "ordci_addr1" nvarchar,
-  "ordci_addr2" nvarchar,
-  "ordci_city" nvarchar,
-  "ordci_country" nvarchar,
-  "ordci_district" nvarchar,
-  "ordci_id" integer,
-  "ordci_name1" nvarchar,
-  "ordci_name2" nvarchar,
-  "ordci_name3" nvarchar,
-  "ordci_name4" nvarchar,
-  "ordci_state" nvarchar,
-  "ordci_zip" nvarchar
+  "ORD_TID" integer,
+  "ORDCI_Addr1" nvarchar,
+  "ORDCI_Addr2" nvarchar,
+  "ORDCI_City" nvarchar,
+  "ORDCI_Country" nvarchar,
+  "ORDCI_District" nvarchar,
+  "ORDCI_ID" integer,
+  "ORDCI_Name1" nvarchar,
+  "ORDCI_Name2" nvarchar,
+  "ORDCI_Name3" nvarchar,
+  "ORDCI_Name4" nvarchar,
+  "ORDCI_State" nvarchar,
+  "ORDCI_ZIP" nvarchar
 )
 ;
 CREATE TABLE "ContractCustomer" (
-  "cnt_id" integer,
-  "cus_id" integer
+  "CNT_ID" integer,
+  "CUS_ID" integer
 )
 ;
 CREATE TABLE "ReceivablePaymentItem" (
-  "rcv_id" integer,
-  "rp_tid" integer,
-  "rpi_sum" decimal
+  "RCV_ID" integer,
+  "RP_TID" integer,
+  "RPI_Sum" decimal
 )
 ;
 CREATE TABLE "MonitoringTargetValuePRD" (
@@ -1926,36 +1926,36 @@ CREATE TABLE "MonitoringTargetValuePRD" (
 )
 ;
 CREATE TABLE "BrandsHierarchyNode" (
-  "hie_id" integer,
-  "hin_id" integer,
-  "hin_idpath" nvarchar
+  "HIE_ID" integer,
+  "HIN_ID" integer,
+  "HIN_IDPath" nvarchar
 )
 ;
 CREATE TABLE "MonitoringAnsRowBrandHierarchy" (
-  "hie_id" integer,
-  "hin_id" integer,
-  "mta_id" integer,
-  "mtarbh_answer" nvarchar,
-  "mtarbh_automaticanswer" nvarchar,
-  "mtdr_id" integer
+  "HIE_ID" integer,
+  "HIN_ID" integer,
+  "MTA_ID" integer,
+  "MTARBH_Answer" nvarchar,
+  "MTARBH_AutomaticAnswer" nvarchar,
+  "MTDR_ID" integer
 )
 ;
 CREATE TABLE "MonitoringAnsRowProductClassification" (
-  "cl_id" integer,
-  "cl_key" integer,
-  "mta_id" integer,
-  "mtarpc_answer" nvarchar,
-  "mtarpc_automaticanswer" nvarchar,
-  "mtdr_id" integer
+  "CL_ID" integer,
+  "CL_KEY" integer,
+  "MTA_ID" integer,
+  "MTARPC_Answer" nvarchar,
+  "MTARPC_AutomaticAnswer" nvarchar,
+  "MTDR_ID" integer
 )
 ;
 CREATE TABLE "MarkActConditionGroup" (
-  "ma_id" integer,
-  "macg_id" integer,
-  "macg_minqty" integer,
-  "macg_minqtyunit" nvarchar,
-  "macg_name" nvarchar,
-  "mag_id" integer
+  "MA_ID" integer,
+  "MACG_ID" integer,
+  "MACG_MinQty" integer,
+  "MACG_MinQtyUnit" nvarchar,
+  "MACG_Name" nvarchar,
+  "MAG_ID" integer
 )
 ;
 CREATE TABLE "TemporaryFormAnswerItemAttachmentTag" (
@@ -1966,55 +1966,55 @@ CREATE TABLE "TemporaryFormAnswerItemAttachmentTag" (
 )
 ;
 CREATE TABLE "RecommendationType" (
-  "grp_idusr" integer,
-  "rect_id" integer
+  "GRP_IDUsr" integer,
+  "RECT_ID" integer
 )
 ;
 CREATE TABLE "CustomerModificationRequestData" (
-  "cmr_id" integer,
-  "cmrd_approvalrequired" integer,
-  "cmrd_fieldid" nvarchar,
-  "cmrd_id" integer,
-  "cmrd_newvalue" nvarchar,
-  "cmrd_oldvalue" nvarchar,
-  "st_id" integer
+  "CMR_ID" integer,
+  "CMRD_ApprovalRequired" integer,
+  "CMRD_FieldID" nvarchar,
+  "CMRD_ID" integer,
+  "CMRD_NewValue" nvarchar,
+  "CMRD_OldValue" nvarchar,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "OrderBatch" (
-  "ob_batch" nvarchar,
-  "ob_bestbefore" datetime,
-  "ob_id" nvarchar,
-  "ob_quantity" decimal,
-  "ord_tid" integer,
-  "ordr_id" integer
+  "OB_Batch" nvarchar,
+  "OB_BestBefore" datetime,
+  "OB_ID" nvarchar,
+  "OB_Quantity" decimal,
+  "ORD_TID" integer,
+  "ORDR_ID" integer
 )
 ;
 CREATE TABLE "OrderRecipient" (
-  "or_mail" nvarchar,
-  "or_recipientname" nvarchar,
-  "ord_tid" integer
+  "OR_Mail" nvarchar,
+  "OR_RecipientName" nvarchar,
+  "ORD_TID" integer
 )
 ;
 CREATE TABLE "TemporaryBookingSheetOrders" (
-  "tbsoh_id" integer
+  "TBSOH_ID" integer
 )
 ;
 CREATE TABLE "BookingSheetUsage" (
-  "bs_id" integer,
-  "bsu_id" integer,
-  "bsu_seen" integer,
-  "cus_id" integer,
-  "usr_id" integer
+  "BS_ID" integer,
+  "BSU_ID" integer,
+  "BSU_Seen" integer,
+  "CUS_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "CustomerInventory" (
-  "ci_id" integer,
-  "ci_quantity" decimal,
-  "ci_unit" nvarchar,
-  "ci_unitqty" decimal,
-  "cus_id" integer,
-  "ord_tid" integer,
-  "prd_id" integer
+  "CI_ID" integer,
+  "CI_Quantity" decimal,
+  "CI_Unit" nvarchar,
+  "CI_UnitQty" decimal,
+  "CUS_ID" integer,
+  "ORD_TID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "TemporaryOneTimeCustomerInfo" (
@@ -2034,74 +2034,74 @@ CREATE TABLE "TemporaryOneTimeCustomerInfo" (
 )
 ;
 CREATE TABLE "ProdDiscountST" (
-  "cst_cl1" integer,
-  "cst_cl10" integer,
-  "cst_cl11" integer,
-  "cst_cl12" integer,
-  "cst_cl2" integer,
-  "cst_cl3" integer,
-  "cst_cl4" integer,
-  "cst_cl5" integer,
-  "cst_cl6" integer,
-  "cst_cl7" integer,
-  "cst_cl8" integer,
-  "cst_cl9" integer,
-  "prdd_id" integer,
-  "prddst_applytotersubhierarchy" integer,
-  "pst_cl1" integer,
-  "pst_cl10" integer,
-  "pst_cl11" integer,
-  "pst_cl12" integer,
-  "pst_cl2" integer,
-  "pst_cl3" integer,
-  "pst_cl4" integer,
-  "pst_cl5" integer,
-  "pst_cl6" integer,
-  "pst_cl7" integer,
-  "pst_cl8" integer,
-  "pst_cl9" integer,
-  "st_id" integer,
-  "ter_id" integer
+  "CST_CL1" integer,
+  "CST_CL10" integer,
+  "CST_CL11" integer,
+  "CST_CL12" integer,
+  "CST_CL2" integer,
+  "CST_CL3" integer,
+  "CST_CL4" integer,
+  "CST_CL5" integer,
+  "CST_CL6" integer,
+  "CST_CL7" integer,
+  "CST_CL8" integer,
+  "CST_CL9" integer,
+  "PRDD_ID" integer,
+  "PRDDST_ApplyToTerSubhierarchy" integer,
+  "PST_CL1" integer,
+  "PST_CL10" integer,
+  "PST_CL11" integer,
+  "PST_CL12" integer,
+  "PST_CL2" integer,
+  "PST_CL3" integer,
+  "PST_CL4" integer,
+  "PST_CL5" integer,
+  "PST_CL6" integer,
+  "PST_CL7" integer,
+  "PST_CL8" integer,
+  "PST_CL9" integer,
+  "ST_ID" integer,
+  "TER_ID" integer
 )
 ;
 CREATE TABLE "OrderVat" (
-  "ord_tid" integer,
-  "ov_total" decimal,
-  "ov_vatp" decimal,
-  "ov_vats" decimal,
-  "ov_vattype" nvarchar
+  "ORD_TID" integer,
+  "OV_Total" decimal,
+  "OV_VATP" decimal,
+  "OV_VATS" decimal,
+  "OV_VATType" nvarchar
 )
 ;
 CREATE TABLE "MonitoringExtendedProductList" (
-  "cus_id" integer,
-  "mta_id" integer,
-  "mtd_id" integer,
-  "prd_id" integer
+  "CUS_ID" integer,
+  "MTA_ID" integer,
+  "MTD_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "PaymentItemBSO" (
-  "bsoh_id" integer,
-  "bspg_id" integer,
-  "pmt_id" integer,
-  "pmti_cl1" integer,
-  "pmti_cl2" integer,
-  "pmti_cl3" integer,
-  "pmti_cl4" integer,
-  "pmti_cl5" integer,
-  "pmti_cl6" integer,
-  "pmti_id" integer,
-  "pmti_lreserved" integer,
-  "pmti_nreserved" decimal,
-  "pmti_treserved" nvarchar,
-  "pmti_value" decimal,
-  "prd_id" integer
+  "BSOH_ID" integer,
+  "BSPG_ID" integer,
+  "PMT_ID" integer,
+  "PMTI_CL1" integer,
+  "PMTI_CL2" integer,
+  "PMTI_CL3" integer,
+  "PMTI_CL4" integer,
+  "PMTI_CL5" integer,
+  "PMTI_CL6" integer,
+  "PMTI_ID" integer,
+  "PMTI_LReserved" integer,
+  "PMTI_NReserved" decimal,
+  "PMTI_TReserved" nvarchar,
+  "PMTI_Value" decimal,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "NoticeReadStatus" (
-  "cus_id" integer,
-  "ns_read" integer,
-  "ntc_id" integer,
-  "usr_id" integer
+  "CUS_ID" integer,
+  "NS_Read" integer,
+  "NTC_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "TemporaryFormAnswer" (
@@ -2124,123 +2124,123 @@ CREATE TABLE "TemporaryFormAnswerItemAttachment" (
 )
 ;
 CREATE TABLE "DistributionList" (
-  "distl_id" integer,
-  "distl_name" nvarchar,
-  "distl_owner" nvarchar,
-  "distl_private" integer,
-  "distl_realid" nvarchar
+  "DISTL_ID" integer,
+  "DISTL_Name" nvarchar,
+  "DISTL_Owner" nvarchar,
+  "DISTL_Private" integer,
+  "DISTL_RealID" nvarchar
 )
 ;
 CREATE TABLE "CustomerModificationRequest" (
-  "cmr_approvalstatus" nvarchar,
-  "cmr_approvedat" datetime,
-  "cmr_approvedby" integer,
-  "cmr_id" integer,
-  "cmr_issuedat" datetime,
-  "cmr_issuedby" integer,
-  "cmr_modifiedcustomer" integer,
-  "cmr_processedat" datetime,
-  "cmr_processingstatus" nvarchar,
-  "fa_id" integer
+  "CMR_ApprovalStatus" nvarchar,
+  "CMR_ApprovedAt" datetime,
+  "CMR_ApprovedBy" integer,
+  "CMR_ID" integer,
+  "CMR_IssuedAt" datetime,
+  "CMR_IssuedBy" integer,
+  "CMR_ModifiedCustomer" integer,
+  "CMR_ProcessedAt" datetime,
+  "CMR_ProcessingStatus" nvarchar,
+  "FA_ID" integer
 )
 ;
 CREATE TABLE "ProdMoveRow" (
-  "cl_id_reason" integer,
-  "cl_key_reason" integer,
-  "pm_tid" integer,
-  "pmr_cl1" integer,
-  "pmr_cl2" integer,
-  "pmr_cl3" integer,
-  "pmr_cl4" integer,
-  "pmr_cl5" integer,
-  "pmr_cl6" integer,
-  "pmr_lreserved" integer,
-  "pmr_note" nvarchar,
-  "pmr_nreserved" decimal,
-  "pmr_photo_storagefilename" nvarchar,
-  "pmr_quantity" decimal,
-  "pmr_row" integer,
-  "pmr_serialnumber" nvarchar,
-  "pmr_tagnumber" nvarchar,
-  "pmr_takeawayreason" integer,
-  "pmr_treserved" nvarchar,
-  "prd_id" integer
+  "CL_Id_Reason" integer,
+  "CL_Key_Reason" integer,
+  "PM_TID" integer,
+  "PMR_CL1" integer,
+  "PMR_CL2" integer,
+  "PMR_CL3" integer,
+  "PMR_CL4" integer,
+  "PMR_CL5" integer,
+  "PMR_CL6" integer,
+  "PMR_LReserved" integer,
+  "PMR_Note" nvarchar,
+  "PMR_NReserved" decimal,
+  "PMR_Photo_StorageFileName" nvarchar,
+  "PMR_Quantity" decimal,
+  "PMR_Row" integer,
+  "PMR_SerialNumber" nvarchar,
+  "PMR_TagNumber" nvarchar,
+  "PMR_TakeAwayReason" integer,
+  "PMR_TReserved" nvarchar,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "Devices" (
-  "dev_desc" nvarchar,
-  "dev_feversion" nvarchar,
-  "dev_flags" integer,
-  "dev_id" integer,
-  "dev_model" nvarchar,
-  "dev_operatingsystem" nvarchar,
-  "dev_realid" nvarchar,
-  "dev_type" integer,
-  "usr_id" integer
+  "DEV_Desc" nvarchar,
+  "DEV_FEVersion" nvarchar,
+  "DEV_FLAGS" integer,
+  "DEV_ID" integer,
+  "DEV_Model" nvarchar,
+  "DEV_OperatingSystem" nvarchar,
+  "DEV_RealID" nvarchar,
+  "DEV_Type" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "CustomerProductCode" (
-  "cpc_value" decimal,
-  "cus_id" integer,
-  "prd_id" integer
+  "CPC_VALUE" decimal,
+  "CUS_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "Route" (
-  "rou_id" integer,
-  "rou_name" nvarchar,
-  "rou_number" nvarchar,
+  "ROU_ID" integer,
+  "ROU_Name" nvarchar,
+  "ROU_Number" nvarchar,
   "ST_ID" integer
 )
 ;
 CREATE TABLE "RecommendationActivityLog" (
-  "ad_id" integer,
-  "app_id" integer,
-  "ral_addressed" integer,
-  "ral_datetime" datetime,
-  "ral_successful" integer,
-  "rec_id" integer
+  "AD_ID" integer,
+  "APP_ID" integer,
+  "RAL_Addressed" integer,
+  "RAL_DateTime" datetime,
+  "RAL_Successful" integer,
+  "REC_ID" integer
 )
 ;
 CREATE TABLE "AppointmentItem" (
-  "app_id" integer,
+  "APP_ID" integer,
   "appi_end" datetime,
   "appi_flags" integer,
-  "appi_id" integer,
+  "APPI_ID" integer,
   "appi_start" datetime
 )
 ;
 CREATE TABLE "AppointmentCostCenter" (
-  "acc_costcenter" integer,
-  "acc_duration" integer,
-  "app_id" integer
+  "ACC_CostCenter" integer,
+  "ACC_Duration" integer,
+  "APP_ID" integer
 )
 ;
 CREATE TABLE "OrderRowComboMember" (
-  "orcm_disdesc" nvarchar,
-  "orcm_id" integer,
-  "orcm_productlongname" nvarchar,
-  "orcm_productname" nvarchar,
-  "orcm_qty" decimal,
-  "orcm_realid" integer,
-  "orcm_subtotal1" decimal,
-  "orcm_subtotal2" decimal,
-  "orcm_subtotal3" decimal,
-  "orcm_subtotal4" decimal,
-  "orcm_subtotal5" decimal,
-  "orcm_taxp" decimal,
-  "orcm_taxp2" decimal,
-  "orcm_taxp3" decimal,
-  "orcm_taxs" decimal,
-  "orcm_taxs2" decimal,
-  "orcm_taxs3" decimal,
-  "orcm_total" decimal,
-  "orcm_totalr" decimal,
-  "orcm_unit" nvarchar,
-  "orcm_unitprice" decimal,
-  "orcm_unitqty" decimal,
-  "ord_tid" integer,
-  "ordr_id" integer,
-  "prd_id" integer
+  "ORCM_DisDesc" nvarchar,
+  "ORCM_ID" integer,
+  "ORCM_ProductLongName" nvarchar,
+  "ORCM_ProductName" nvarchar,
+  "ORCM_Qty" decimal,
+  "ORCM_RealId" integer,
+  "ORCM_Subtotal1" decimal,
+  "ORCM_Subtotal2" decimal,
+  "ORCM_Subtotal3" decimal,
+  "ORCM_Subtotal4" decimal,
+  "ORCM_Subtotal5" decimal,
+  "ORCM_TaxP" decimal,
+  "ORCM_TaxP2" decimal,
+  "ORCM_TaxP3" decimal,
+  "ORCM_TaxS" decimal,
+  "ORCM_TaxS2" decimal,
+  "ORCM_TaxS3" decimal,
+  "ORCM_Total" decimal,
+  "ORCM_TotalR" decimal,
+  "ORCM_Unit" nvarchar,
+  "ORCM_UnitPrice" decimal,
+  "ORCM_UnitQTY" decimal,
+  "ORD_TID" integer,
+  "ORDR_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "TemporaryOrderMailNotificationRecipient" (
@@ -2250,155 +2250,155 @@ CREATE TABLE "TemporaryOrderMailNotificationRecipient" (
 )
 ;
 CREATE TABLE "AssortmentToCustomer" (
-  "cus_id" integer,
-  "hie_id_category" integer,
-  "hie_id_typology" integer,
-  "hin_id_category" integer,
-  "hin_id_typology" integer,
-  "prc_id" integer,
-  "st_id" integer
+  "CUS_ID" integer,
+  "HIE_ID_Category" integer,
+  "HIE_ID_Typology" integer,
+  "HIN_ID_Category" integer,
+  "HIN_ID_Typology" integer,
+  "PRC_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "AssortmentRow" (
-  "ass_id" integer,
-  "assh_id" integer,
-  "assr_assortmentstatus" integer,
-  "assr_cl1" integer,
-  "assr_cl2" integer,
-  "assr_cl3" integer,
-  "assr_cl4" integer,
-  "assr_cl5" integer,
-  "assr_cl6" integer,
-  "assr_id" integer,
-  "assr_lreserved" integer,
-  "assr_lreserved2" integer,
-  "assr_nreserved" decimal,
-  "assr_nreserved2" decimal,
-  "assr_treserved" nvarchar,
-  "assr_treserved2" nvarchar,
-  "assr_validfrom" datetime,
-  "assr_validtill" datetime,
-  "hie_id_typology" integer,
-  "hin_id_typology" integer,
-  "prd_id" integer
+  "ASS_ID" integer,
+  "ASSH_ID" integer,
+  "ASSR_AssortmentStatus" integer,
+  "ASSR_CL1" integer,
+  "ASSR_CL2" integer,
+  "ASSR_CL3" integer,
+  "ASSR_CL4" integer,
+  "ASSR_CL5" integer,
+  "ASSR_CL6" integer,
+  "ASSR_ID" integer,
+  "ASSR_LReserved" integer,
+  "ASSR_LReserved2" integer,
+  "ASSR_NReserved" decimal,
+  "ASSR_NReserved2" decimal,
+  "ASSR_TReserved" nvarchar,
+  "ASSR_TReserved2" nvarchar,
+  "ASSR_ValidFrom" datetime,
+  "ASSR_ValidTill" datetime,
+  "HIE_ID_Typology" integer,
+  "HIN_ID_Typology" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "LocationDataProductAnswer" (
-  "ld_id" integer,
-  "lde_id" integer,
-  "ldpa_decimalnumber1" decimal,
-  "ldpa_decimalnumber2" decimal,
-  "ldpa_decimalnumber3" decimal,
-  "ldpa_decimalnumber4" decimal,
-  "ldpa_id" integer,
-  "ldpa_number1" integer,
-  "ldpa_number2" integer,
-  "ldpa_number3" integer,
-  "ldpa_number4" integer,
-  "ldpa_onefrommany1" nvarchar,
-  "ldpa_onefrommany2" nvarchar,
-  "ldpa_onefrommany3" nvarchar,
-  "ldpa_onefrommany4" nvarchar,
-  "prd_id" integer
+  "LD_ID" integer,
+  "LDE_ID" integer,
+  "LDPA_DecimalNumber1" decimal,
+  "LDPA_DecimalNumber2" decimal,
+  "LDPA_DecimalNumber3" decimal,
+  "LDPA_DecimalNumber4" decimal,
+  "LDPA_ID" integer,
+  "LDPA_Number1" integer,
+  "LDPA_Number2" integer,
+  "LDPA_Number3" integer,
+  "LDPA_Number4" integer,
+  "LDPA_OneFromMany1" nvarchar,
+  "LDPA_OneFromMany2" nvarchar,
+  "LDPA_OneFromMany3" nvarchar,
+  "LDPA_OneFromMany4" nvarchar,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "ContractAttachment" (
-  "ca_filename" nvarchar,
-  "ca_id" integer,
-  "ca_storagefilename" nvarchar,
-  "cnt_id" integer
+  "CA_FileName" nvarchar,
+  "CA_ID" integer,
+  "CA_StorageFileName" nvarchar,
+  "CNT_ID" integer
 )
 ;
 CREATE TABLE "VATException" (
-  "cus_id" integer,
-  "prd_id" integer
+  "CUS_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "VatExceptionDocumentRowType" (
-  "ord_inttype" integer,
-  "ordr_type" integer
+  "ORD_IntType" integer,
+  "ORDR_Type" integer
 )
 ;
 CREATE TABLE "UserCosts" (
-  "app_id" integer,
-  "bud_id" integer,
-  "cb_id" integer,
-  "st_id" integer,
-  "trip_id" integer,
-  "uc_cost" decimal,
-  "uc_date" datetime,
-  "uc_id" integer,
-  "uc_note" nvarchar,
-  "uc_receiptphoto_storagefilename" nvarchar,
-  "uc_type" integer,
-  "usr_id" integer
+  "APP_ID" integer,
+  "BUD_ID" integer,
+  "CB_ID" integer,
+  "ST_ID" integer,
+  "TRIP_ID" integer,
+  "UC_Cost" decimal,
+  "UC_Date" datetime,
+  "UC_ID" integer,
+  "UC_Note" nvarchar,
+  "UC_ReceiptPhoto_StorageFileName" nvarchar,
+  "UC_Type" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "CashRegister" (
-  "cr_cashbal" decimal,
-  "cr_id" integer,
-  "cr_name" nvarchar,
-  "cr_nextcriid" integer,
-  "cr_pay" nvarchar,
-  "usr_id" integer
+  "CR_CashBal" decimal,
+  "CR_ID" integer,
+  "CR_Name" nvarchar,
+  "CR_NextCRIID" integer,
+  "CR_PAY" nvarchar,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "Receivables" (
-  "rcv_cl1" integer,
-  "rcv_cl2" integer,
-  "rcv_cl3" integer,
-  "rcv_cl4" integer,
-  "rcv_cl5" integer,
-  "rcv_cl6" integer,
-  "rcv_cusid" integer,
-  "rcv_deliveryid" integer,
-  "rcv_due" datetime,
-  "rcv_flags" integer,
-  "rcv_id" integer,
-  "rcv_invoiceid" nvarchar,
-  "rcv_issued" datetime,
-  "rcv_lreserved" integer,
-  "rcv_note" nvarchar,
-  "rcv_nreserved" decimal,
-  "rcv_ordbilldate" datetime,
-  "rcv_orddeldate" datetime,
-  "rcv_orderid" nvarchar,
-  "rcv_ordusrname" nvarchar,
-  "rcv_paid" datetime,
-  "rcv_payerid" integer,
-  "rcv_realid" nvarchar,
-  "rcv_returnid" integer,
-  "rcv_sum" decimal,
-  "rcv_sump" decimal,
-  "rcv_transactionid" nvarchar,
-  "rcv_treserved" nvarchar
+  "RCV_CL1" integer,
+  "RCV_CL2" integer,
+  "RCV_CL3" integer,
+  "RCV_CL4" integer,
+  "RCV_CL5" integer,
+  "RCV_CL6" integer,
+  "RCV_CusID" integer,
+  "RCV_DeliveryID" integer,
+  "RCV_Due" datetime,
+  "RCV_Flags" integer,
+  "RCV_ID" integer,
+  "RCV_InvoiceID" nvarchar,
+  "RCV_Issued" datetime,
+  "RCV_LReserved" integer,
+  "RCV_Note" nvarchar,
+  "RCV_NReserved" decimal,
+  "RCV_OrdBillDate" datetime,
+  "RCV_OrdDelDate" datetime,
+  "RCV_OrderID" nvarchar,
+  "RCV_OrdUsrName" nvarchar,
+  "RCV_Paid" datetime,
+  "RCV_PayerID" integer,
+  "RCV_RealID" nvarchar,
+  "RCV_ReturnID" integer,
+  "RCV_Sum" decimal,
+  "RCV_SumP" decimal,
+  "RCV_TransactionID" nvarchar,
+  "RCV_TReserved" nvarchar
 )
 ;
 CREATE TABLE "AppointmentStepAssignment" (
-  "as_id" integer,
-  "asa_id" integer,
-  "asa_seqno" integer,
-  "bs_id" integer,
-  "frm_id" integer,
-  "mtd_id" integer,
-  "ord_tid" integer,
-  "plg_id" integer,
-  "sfd_id" integer,
-  "td_id" integer
+  "AS_ID" integer,
+  "ASA_ID" integer,
+  "ASA_SeqNo" integer,
+  "BS_ID" integer,
+  "FRM_ID" integer,
+  "MTD_ID" integer,
+  "ORD_TID" integer,
+  "PLG_ID" integer,
+  "SFD_ID" integer,
+  "TD_ID" integer
 )
 ;
 CREATE TABLE "MonitoringRestrictedProduct" (
-  "cus_id" integer,
-  "mta_id" integer,
-  "mtd_id" integer,
-  "prd_id" integer
+  "CUS_ID" integer,
+  "MTA_ID" integer,
+  "MTD_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "MonitoringAnsCheckedRow" (
-  "macr_answer" nvarchar,
-  "mta_id" integer,
-  "mtdr_id" integer,
-  "prd_id" integer
+  "MACR_Answer" nvarchar,
+  "MTA_ID" integer,
+  "MTDR_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "TemporaryFormAnswerItemTag" (
@@ -2408,12 +2408,12 @@ CREATE TABLE "TemporaryFormAnswerItemTag" (
 )
 ;
 CREATE TABLE "FormLastAnswer" (
-  "cus_id" integer,
-  "fla_answer" nvarchar,
-  "fla_answerdate" datetime,
-  "fq_id" integer,
-  "frm_id" integer,
-  "usr_id" integer
+  "CUS_ID" integer,
+  "FLA_Answer" nvarchar,
+  "FLA_AnswerDate" datetime,
+  "FQ_ID" integer,
+  "FRM_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "FormQuestion" (
@@ -2443,237 +2443,237 @@ CREATE TABLE "TemporaryFormAnswerItem" (
 )
 ;
 CREATE TABLE "ProdMove" (
-  "app_id" integer,
-  "cus_id" integer,
-  "pm_cl1" integer,
-  "pm_cl2" integer,
-  "pm_cl3" integer,
-  "pm_cl4" integer,
-  "pm_cl5" integer,
-  "pm_cl6" integer,
-  "pm_compensationid" integer,
-  "pm_date" datetime,
-  "pm_desc" nvarchar,
-  "pm_hiddeninlist" integer,
-  "pm_id" nvarchar,
-  "pm_inttype" integer,
-  "pm_lreserved" integer,
-  "pm_note" nvarchar,
-  "pm_nreserved" decimal,
-  "pm_prodmovelinkid" integer,
-  "pm_proposeddate" datetime,
-  "pm_replenishmentid" integer,
-  "pm_signature" nvarchar,
-  "pm_signaturetext" nvarchar,
-  "pm_status" integer,
-  "pm_tid" integer,
-  "pm_treserved" nvarchar,
-  "rou_id" integer,
-  "sto_id" integer,
-  "trip_id" integer,
-  "usr_id" integer
+  "APP_ID" integer,
+  "CUS_ID" integer,
+  "PM_CL1" integer,
+  "PM_CL2" integer,
+  "PM_CL3" integer,
+  "PM_CL4" integer,
+  "PM_CL5" integer,
+  "PM_CL6" integer,
+  "PM_CompensationID" integer,
+  "PM_Date" datetime,
+  "PM_Desc" nvarchar,
+  "PM_HiddenInList" integer,
+  "PM_ID" nvarchar,
+  "PM_IntType" integer,
+  "PM_LReserved" integer,
+  "PM_Note" nvarchar,
+  "PM_NReserved" decimal,
+  "PM_ProdMoveLinkID" integer,
+  "PM_ProposedDate" datetime,
+  "PM_ReplenishmentID" integer,
+  "PM_Signature" nvarchar,
+  "PM_SignatureText" nvarchar,
+  "PM_Status" integer,
+  "PM_TID" integer,
+  "PM_TReserved" nvarchar,
+  "ROU_ID" integer,
+  "STO_ID" integer,
+  "TRIP_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "POSAuditRow" (
-  "fa_id" integer,
-  "pa_id" integer,
-  "par_expectedquantity" decimal,
-  "par_id" integer,
-  "par_missingreason" integer,
-  "par_photo_storagefilename" nvarchar,
-  "par_quantity" decimal,
-  "par_serialnumber" nvarchar,
-  "par_tagnumber" nvarchar,
-  "prd_id" integer
+  "FA_ID" integer,
+  "PA_ID" integer,
+  "PAR_ExpectedQuantity" decimal,
+  "PAR_ID" integer,
+  "PAR_MissingReason" integer,
+  "PAR_Photo_StorageFileName" nvarchar,
+  "PAR_Quantity" decimal,
+  "PAR_SerialNumber" nvarchar,
+  "PAR_TagNumber" nvarchar,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "ProductReturnable" (
-  "pr_productid" integer,
-  "pr_productqty" decimal,
-  "pr_returnableid" integer
+  "PR_ProductID" integer,
+  "PR_ProductQty" decimal,
+  "PR_ReturnableID" integer
 )
 ;
 CREATE TABLE "PlanogramFulFillment" (
-  "app_id" integer,
-  "cus_id" integer,
-  "fa_id" integer,
-  "plg_id" integer,
-  "plgf_created" datetime,
-  "plgf_id" integer,
-  "plgf_status" nvarchar,
-  "usr_id" integer
+  "APP_ID" integer,
+  "CUS_ID" integer,
+  "FA_ID" integer,
+  "PLG_ID" integer,
+  "PLGF_Created" datetime,
+  "PLGF_ID" integer,
+  "PLGF_Status" nvarchar,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "ShoppingListItem" (
-  "cus_id" integer,
-  "prd_id" integer,
-  "sli_prodpack" nvarchar,
-  "sli_quantity" decimal
+  "CUS_ID" integer,
+  "PRD_ID" integer,
+  "SLI_ProdPack" nvarchar,
+  "SLI_Quantity" decimal
 )
 ;
 CREATE TABLE "RouteTemplate" (
-  "rt_creator" integer,
-  "rt_id" integer,
-  "rt_lreserved" integer,
-  "rt_name" nvarchar,
-  "rt_nreserved" decimal,
-  "rt_realid" nvarchar,
-  "rt_treserved" nvarchar,
-  "usr_id" integer
+  "RT_Creator" integer,
+  "RT_ID" integer,
+  "RT_LReserved" integer,
+  "RT_Name" nvarchar,
+  "RT_NReserved" decimal,
+  "RT_RealID" nvarchar,
+  "RT_TReserved" nvarchar,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "RouteTemplateItem" (
-  "cus_id" integer,
-  "rt_id" integer,
-  "rti_apptype" integer,
-  "rti_day" integer,
-  "rti_duration" integer,
-  "rti_id" integer,
-  "rti_seqno" integer,
-  "rti_time" integer
+  "CUS_ID" integer,
+  "RT_ID" integer,
+  "RTI_AppType" integer,
+  "RTI_Day" integer,
+  "RTI_Duration" integer,
+  "RTI_ID" integer,
+  "RTI_SeqNo" integer,
+  "RTI_Time" integer
 )
 ;
 CREATE TABLE "EditableOrderMailNotificationRecipients" (
-  "eomnr_email" nvarchar,
-  "ord_tid" integer
+  "EOMNR_Email" nvarchar,
+  "ORD_TID" integer
 )
 ;
 CREATE TABLE "EditableDocuments" (
-  "ord_tid" integer
+  "ORD_TID" integer
 )
 ;
 CREATE TABLE "Trip" (
-  "trip_end" datetime,
-  "trip_id" integer,
+  "TRIP_End" datetime,
+  "TRIP_ID" integer,
   "trip_lreserved" integer,
   "trip_nreserved" decimal,
   "trip_number" nvarchar,
   "trip_realid" nvarchar,
-  "trip_start" datetime,
+  "TRIP_Start" datetime,
   "trip_treserved" nvarchar,
-  "usr_id" integer
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "CustomerPayer" (
-  "cp_default" integer,
-  "cp_payer" nvarchar,
-  "cus_id" integer,
-  "st_id" integer
+  "CP_Default" integer,
+  "CP_Payer" nvarchar,
+  "CUS_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "MonitoringAppointmentTypeAssignment" (
-  "app_type" integer,
-  "mata_mandatory" integer,
-  "mtd_id" integer
+  "APP_Type" integer,
+  "MATA_Mandatory" integer,
+  "MTD_ID" integer
 )
 ;
 CREATE TABLE "MarkActGroup" (
-  "ma_id" integer,
-  "mag_id" integer,
-  "mag_maxqty" integer,
-  "mag_maxqtyunit" nvarchar,
-  "mag_name" nvarchar
+  "MA_ID" integer,
+  "MAG_ID" integer,
+  "MAG_MaxQty" integer,
+  "MAG_MaxQtyUnit" nvarchar,
+  "MAG_Name" nvarchar
 )
 ;
 CREATE TABLE "PaymentType" (
-  "pmtt_checkpayment" integer,
-  "pmtt_id" integer,
-  "pmtt_mandatorybank" nvarchar,
-  "pmtt_mandatorycheck" nvarchar,
-  "pmtt_mandatorycheckphoto" nvarchar,
-  "pmtt_mandatorysignature" nvarchar,
-  "pmtt_maxcheckdigit" integer,
-  "pmtt_maxvalue" decimal,
-  "pmtt_mincheckdigit" integer,
-  "pmtt_minvalue" decimal,
-  "pmtt_name" nvarchar,
-  "pmtt_realid" integer
+  "PMTT_CheckPayment" integer,
+  "PMTT_ID" integer,
+  "PMTT_MandatoryBank" nvarchar,
+  "PMTT_MandatoryCheck" nvarchar,
+  "PMTT_MandatoryCheckPhoto" nvarchar,
+  "PMTT_MandatorySignature" nvarchar,
+  "PMTT_MaxCheckDigit" integer,
+  "PMTT_MaxValue" decimal,
+  "PMTT_MinCheckDigit" integer,
+  "PMTT_MinValue" decimal,
+  "PMTT_Name" nvarchar,
+  "PMTT_RealID" integer
 )
 ;
 CREATE TABLE "EditablePaymentEmailRecipients" (
-  "eper_mail" nvarchar,
-  "pmt_id" integer
+  "EPER_Mail" nvarchar,
+  "PMT_ID" integer
 )
 ;
 CREATE TABLE "Notice" (
-  "ntc_body" nvarchar,
-  "ntc_created" datetime,
-  "ntc_creator" integer,
-  "ntc_from" nvarchar,
-  "ntc_id" integer,
-  "ntc_realid" nvarchar,
-  "ntc_subject" nvarchar,
-  "ntc_till" datetime,
-  "st_id" integer
+  "NTC_Body" nvarchar,
+  "NTC_Created" datetime,
+  "NTC_Creator" integer,
+  "NTC_From" nvarchar,
+  "NTC_ID" integer,
+  "NTC_RealID" nvarchar,
+  "NTC_Subject" nvarchar,
+  "NTC_Till" datetime,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "FormAnswerRowAttachmentTag" (
-  "fa_id" integer,
-  "fara_id" integer,
-  "fq_id" integer,
-  "fqt_id" integer
+  "FA_ID" integer,
+  "FARA_ID" integer,
+  "FQ_ID" integer,
+  "FQT_ID" integer
 )
 ;
 CREATE TABLE "FormQuestionTag" (
-  "fq_id" integer,
-  "fqt_id" integer,
-  "fqt_tag" nvarchar
+  "FQ_ID" integer,
+  "FQT_ID" integer,
+  "FQT_Tag" nvarchar
 )
 ;
 CREATE TABLE "FormAnswerRowTag" (
-  "fa_id" integer,
-  "fq_id" integer,
-  "fqt_id" integer
+  "FA_ID" integer,
+  "FQ_ID" integer,
+  "FQT_ID" integer
 )
 ;
 CREATE TABLE "FormAppointmentTypeAssignment" (
-  "app_type" integer,
-  "fata_mandatory" integer,
-  "frm_id" integer
+  "APP_Type" integer,
+  "FATA_Mandatory" integer,
+  "FRM_ID" integer
 )
 ;
 CREATE TABLE "FormAnswerRowAttachment" (
-  "fa_id" integer,
-  "fara_createdat" datetime,
-  "fara_id" integer,
-  "fara_seqno" integer,
-  "fara_storagefilename" nvarchar,
-  "fara_uploaded" integer,
-  "fq_id" integer
+  "FA_ID" integer,
+  "FARA_CreatedAt" datetime,
+  "FARA_ID" integer,
+  "FARA_SeqNo" integer,
+  "FARA_StorageFileName" nvarchar,
+  "FARA_Uploaded" integer,
+  "FQ_ID" integer
 )
 ;
 CREATE TABLE "POSAudit" (
-  "app_id" integer,
-  "cus_id" integer,
-  "pa_id" integer,
-  "pa_lreserved" integer,
-  "pa_nreserved" decimal,
-  "pa_placed" datetime,
-  "pa_treserved" nvarchar,
-  "usr_id" integer
+  "APP_ID" integer,
+  "CUS_ID" integer,
+  "PA_ID" integer,
+  "PA_LReserved" integer,
+  "PA_NReserved" decimal,
+  "PA_Placed" datetime,
+  "PA_TReserved" nvarchar,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "RouteGroup" (
-  "grp_id" integer,
-  "rou_id" integer
+  "GRP_ID" integer,
+  "ROU_ID" integer
 )
 ;
 CREATE TABLE "AppointmentContact" (
   "ACO_ID" integer,
-  "aco_lreserved" integer,
-  "aco_nreserved" decimal,
-  "aco_present" integer,
-  "aco_treserved" nvarchar,
-  "app_id" integer,
-  "cus_id" integer
+  "ACO_LReserved" integer,
+  "ACO_NReserved" decimal,
+  "ACO_Present" integer,
+  "ACO_TReserved" nvarchar,
+  "APP_ID" integer,
+  "CUS_ID" integer
 )
 ;
 CREATE TABLE "Cus2Hierarchy" (
   "c2h_validfrom" datetime,
   "c2h_validtill" datetime,
-  "cus_id" integer,
-  "hie_id" integer,
-  "hin_id" integer
+  "CUS_ID" integer,
+  "HIE_ID" integer,
+  "HIN_ID" integer
 )
 ;
 CREATE TABLE "PrintingPaymentItemsView" (
@@ -2711,17 +2711,17 @@ CREATE TABLE "PrintingPaymentItemsView" (
 )
 ;
 CREATE TABLE "BookingSheetOrderRowDelDate" (
-  "bsoh_id" integer,
-  "bsordd_deliverydate" datetime,
-  "bsordd_id" integer,
-  "bsordd_qty" decimal,
-  "bspg_id" integer,
-  "prd_id" integer
+  "BSOH_ID" integer,
+  "BSORDD_DeliveryDate" datetime,
+  "BSORDD_ID" integer,
+  "BSORDD_Qty" decimal,
+  "BSPG_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "EditableBookingSheetOrderRecipients" (
-  "bsoh_id" integer,
-  "ebsor_mail" nvarchar
+  "BSOH_ID" integer,
+  "EBSOR_Mail" nvarchar
 )
 ;
 CREATE TABLE "TemporaryCompensationBasePrice" (
@@ -2731,18 +2731,18 @@ CREATE TABLE "TemporaryCompensationBasePrice" (
 )
 ;
 CREATE TABLE "OrderRowDeliveryDate" (
-  "ord_tid" integer,
-  "ordr_id" integer,
-  "ordrdd_deliverydate" datetime,
-  "ordrdd_qty" decimal
+  "ORD_TID" integer,
+  "ORDR_ID" integer,
+  "ORDRDD_DeliveryDate" datetime,
+  "ORDRDD_Qty" decimal
 )
 ;
 CREATE TABLE "AppointmentStep" (
-  "as_costcenter" integer,
-  "as_id" integer,
-  "asg_id" integer,
+  "AS_CostCenter" integer,
+  "AS_ID" integer,
+  "ASG_ID" integer,
   "AS_RealID" nvarchar,
-  "AS_Cmd" integer,
+  "AS_CMD" integer,
   "AS_Flags" integer,
   "AS_Highlighted" integer,
   "AS_SeqNo" integer,
@@ -2751,8 +2751,8 @@ CREATE TABLE "AppointmentStep" (
 )
 ;
 CREATE TABLE "AppointmentStepGroup" (
-  "asg_id" integer,
-  "ast_id" integer,
+  "ASG_ID" integer,
+  "AST_ID" integer,
   "ASG_RealID" nvarchar,
   "ASG_Label" nvarchar,
   "ASG_SeqNo" integer,
@@ -2762,24 +2762,24 @@ CREATE TABLE "AppointmentStepGroup" (
 )
 ;
 CREATE TABLE "MonitoringAnsImportLog" (
-  "mta_id" integer,
-  "mtail_id" uniqueidentifier,
-  "mtail_importedat" datetime,
-  "mtail_photo_storagefilename" nvarchar,
-  "mtail_result_storagefilename" nvarchar
+  "MTA_ID" integer,
+  "MTAIL_ID" uniqueidentifier,
+  "MTAIL_ImportedAt" datetime,
+  "MTAIL_Photo_StorageFileName" nvarchar,
+  "MTAIL_Result_StorageFileName" nvarchar
 )
 ;
 CREATE TABLE "MonitoringAnsScenes" (
-  "mta_id" integer,
-  "mtasc_heatmapurl" nvarchar,
-  "mtasc_stitchedphotourl" nvarchar,
-  "sc_id" integer,
-  "sct_id" integer
+  "MTA_ID" integer,
+  "MTASC_HeatMapURL" nvarchar,
+  "MTASC_StitchedPhotoURL" nvarchar,
+  "SC_ID" integer,
+  "SCT_ID" integer
 )
 ;
 CREATE TABLE "ListingRow2Hierarchy" (
-  "hie_id" integer,
-  "hin_id" integer,
+  "HIE_ID" integer,
+  "HIN_ID" integer,
   "lr2h_flags" integer,
   "lr2h_listed" integer,
   "lr2h_lreserved" integer,
@@ -2796,13 +2796,13 @@ CREATE TABLE "ListingRow2Hierarchy" (
   "lr2h_treserved2" nvarchar,
   "lr2h_validfrom" datetime,
   "lr2h_validtill" datetime,
-  "prd_id" integer
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "ProdGroup2Hierarchy" (
-  "grp_id" integer,
-  "hie_id" integer,
-  "hin_id" integer,
+  "GRP_ID" integer,
+  "HIE_ID" integer,
+  "HIN_ID" integer,
   "pg2h_listed" integer,
   "pg2h_lreserved" integer,
   "pg2h_lreserved2" integer,
@@ -2816,97 +2816,97 @@ CREATE TABLE "ProdGroup2Hierarchy" (
 )
 ;
 CREATE TABLE "MarkActConditionGroupScale" (
-  "ma_id" integer,
-  "macg_id" integer,
-  "macgs_id" integer,
-  "macgs_scaleqty" integer,
-  "macgs_scaleunit" nvarchar
+  "MA_ID" integer,
+  "MACG_ID" integer,
+  "MACGS_ID" integer,
+  "MACGS_ScaleQty" integer,
+  "MACGS_ScaleUnit" nvarchar
 )
 ;
 CREATE TABLE "CheckPayment" (
-  "chpmt_bankname" nvarchar,
-  "chpmt_date" datetime,
-  "chpmt_number" nvarchar,
-  "chpmt_photo_storagefilename" nvarchar,
-  "pmt_id" integer
+  "CHPMT_BankName" nvarchar,
+  "CHPMT_Date" datetime,
+  "CHPMT_Number" nvarchar,
+  "CHPMT_Photo_StorageFileName" nvarchar,
+  "PMT_ID" integer
 )
 ;
 CREATE TABLE "PaymentRecipient" (
-  "pmt_id" integer,
-  "pmtr_mail" nvarchar,
-  "pmtr_recipientname" nvarchar,
-  "pmtr_sent" datetime
+  "PMT_ID" integer,
+  "PMTR_Mail" nvarchar,
+  "PMTR_RecipientName" nvarchar,
+  "PMTR_Sent" datetime
 )
 ;
 CREATE TABLE "NoticeAttachment" (
-  "na_id" integer,
-  "na_name" nvarchar,
-  "na_storagefilename" nvarchar,
-  "ntc_id" integer
+  "NA_ID" integer,
+  "NA_Name" nvarchar,
+  "NA_StorageFileName" nvarchar,
+  "NTC_ID" integer
 )
 ;
 CREATE TABLE "EditableLocationAnswers" (
-  "app_id" integer,
-  "ld_id" integer
+  "APP_ID" integer,
+  "LD_ID" integer
 )
 ;
 CREATE TABLE "CustomerDistributor" (
-  "cd_default" integer,
-  "cd_distributor" nvarchar,
-  "cus_id" integer,
-  "st_id" integer
+  "CD_Default" integer,
+  "CD_Distributor" nvarchar,
+  "CUS_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "CustomerModificationRequestSTAssignment" (
-  "cmr_id" integer,
-  "cmrsta_approvalrequired" integer,
-  "cmrsta_unassign" integer,
-  "st_id" integer
+  "CMR_ID" integer,
+  "CMRSTA_ApprovalRequired" integer,
+  "CMRSTA_Unassign" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "ProdDiscountBudgetAssignment" (
-  "bud_id" integer,
-  "prdd_id" integer
+  "BUD_ID" integer,
+  "PRDD_ID" integer
 )
 ;
 CREATE TABLE "MessageRecipient" (
-  "mr_read" integer,
-  "msg_id" integer,
-  "usr_id" integer
+  "MR_Read" integer,
+  "MSG_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "PriceListRow" (
-  "pl_id" integer,
-  "plr_price" decimal,
-  "plr_validfrom" datetime,
-  "plr_validtill" datetime,
-  "prd_id" integer
+  "PL_ID" integer,
+  "PLR_PRICE" decimal,
+  "PLR_ValidFrom" datetime,
+  "PLR_ValidTill" datetime,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "PaymentTerm" (
-  "pt_desc" nvarchar,
-  "pt_due" integer,
-  "pt_eom" integer,
-  "pt_generatereceivable" integer,
-  "pt_id" integer,
-  "pt_inttype" integer,
-  "pt_lreserved" integer,
-  "pt_nreserved" decimal,
-  "pt_realid" nvarchar,
-  "pt_treserved" nvarchar
+  "PT_Desc" nvarchar,
+  "PT_Due" integer,
+  "PT_EOM" integer,
+  "PT_GenerateReceivable" integer,
+  "PT_ID" integer,
+  "PT_IntType" integer,
+  "PT_LReserved" integer,
+  "PT_NReserved" decimal,
+  "PT_RealID" nvarchar,
+  "PT_TReserved" nvarchar
 )
 ;
 CREATE TABLE "DailyStartEndPoint" (
-  "dsep_date" datetime,
-  "dsep_daystartinminutes" integer,
-  "dsep_endpoint" nvarchar,
-  "dsep_startpoint" nvarchar,
-  "usr_id" integer
+  "DSEP_Date" datetime,
+  "DSEP_DayStartInMinutes" integer,
+  "DSEP_EndPoint" nvarchar,
+  "DSEP_StartPoint" nvarchar,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "EventUser" (
-  "app_id" integer,
-  "usr_id" integer
+  "APP_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "CustomerSTParentChildView" (
@@ -2916,18 +2916,18 @@ CREATE TABLE "CustomerSTParentChildView" (
 )
 ;
 CREATE TABLE "Car" (
-  "car_added" datetime,
-  "car_currentmileage" integer,
-  "car_depot" nvarchar,
-  "car_description" nvarchar,
-  "car_id" integer,
-  "car_initialmileage" integer,
-  "car_licenseplate" nvarchar,
-  "car_lreserved" integer,
-  "car_maxvolume" decimal,
-  "car_maxweight" decimal,
-  "car_nreserved" decimal,
-  "car_treserved" nvarchar
+  "CAR_Added" datetime,
+  "CAR_CurrentMileage" integer,
+  "CAR_Depot" nvarchar,
+  "CAR_Description" nvarchar,
+  "CAR_ID" integer,
+  "CAR_InitialMileage" integer,
+  "CAR_LicensePlate" nvarchar,
+  "CAR_LReserved" integer,
+  "CAR_MaxVolume" decimal,
+  "CAR_MaxWeight" decimal,
+  "CAR_NReserved" decimal,
+  "CAR_TReserved" nvarchar
 )
 ;
 CREATE TABLE "splitDiscDesc" (
@@ -2992,10 +2992,10 @@ CREATE TABLE "PrintingMonitoringAnswersView" (
 )
 ;
 CREATE TABLE "MarkActUsage" (
-  "cus_id" integer,
-  "ma_id" integer,
-  "mau_uses" integer,
-  "ord_tid" integer
+  "CUS_ID" integer,
+  "MA_ID" integer,
+  "MAU_Uses" integer,
+  "ORD_TID" integer
 )
 ;
 CREATE TABLE "PrintingPaymentHeaderView" (
@@ -3020,9 +3020,9 @@ CREATE TABLE "PrintingPaymentHeaderView" (
 )
 ;
 CREATE TABLE "LocationDataElement" (
-  "ld_id" integer,
-  "lde_id" integer,
-  "lde_type" integer
+  "LD_ID" integer,
+  "LDE_ID" integer,
+  "LDE_Type" integer
 )
 ;
 CREATE TABLE "PrintingStockMovesView" (
@@ -3080,34 +3080,34 @@ CREATE TABLE "PrintingStockMoveItemsView" (
 )
 ;
 CREATE TABLE "BookingSheetOrderRecipient" (
-  "bsoh_id" integer,
-  "bsor_mail" nvarchar,
-  "bsor_recipientname" nvarchar,
-  "bsor_sent" datetime
+  "BSOH_ID" integer,
+  "BSOR_Mail" nvarchar,
+  "BSOR_RecipientName" nvarchar,
+  "BSOR_Sent" datetime
 )
 ;
 CREATE TABLE "BookingSheetOrderProductGroupDiscount" (
-  "bsdd_id" integer,
-  "bsoh_id" integer,
-  "bsopg_discountvalue" decimal,
-  "bspg_id" integer
+  "BSDD_ID" integer,
+  "BSOH_ID" integer,
+  "BSOPG_DiscountValue" decimal,
+  "BSPG_ID" integer
 )
 ;
 CREATE TABLE "ProductQuotaPerCustomerSnapshot" (
-  "cus_id" integer,
-  "pq_id" integer,
-  "pqpcs_spentatcustomer" decimal
+  "CUS_ID" integer,
+  "PQ_ID" integer,
+  "PQPCS_SpentAtCustomer" decimal
 )
 ;
 CREATE TABLE "ProductQuotaInTotalSnapshot" (
-  "pq_id" integer,
-  "pqits_spent" decimal
+  "PQ_ID" integer,
+  "PQITS_Spent" decimal
 )
 ;
 CREATE TABLE "ProductQuotaTerritorySnapshot" (
-  "pq_id" integer,
-  "pqts_spentonterritory" decimal,
-  "ter_id" integer
+  "PQ_ID" integer,
+  "PQTS_SpentOnTerritory" decimal,
+  "TER_ID" integer
 )
 ;
 CREATE TABLE "TemporaryCostCenter" (
@@ -3116,8 +3116,8 @@ CREATE TABLE "TemporaryCostCenter" (
 )
 ;
 CREATE TABLE "TemporaryPreviousStatusActivity" (
-  "tapp_id" integer,
-  "tapp_status" nvarchar
+  "TAPP_ID" integer,
+  "TAPP_STATUS" nvarchar
 )
 ;
 CREATE TABLE "PrintingCompensationsView" (
@@ -3229,15 +3229,15 @@ CREATE TABLE "PrintingDocumentBatchesView" (
 )
 ;
 CREATE TABLE "ProdDiscountLastRowValue" (
-  "cus_id" integer,
-  "ord_type_cl_id" integer,
-  "ord_type_cl_key" nvarchar,
-  "ordr_type_cl_id" integer,
-  "ordr_type_cl_key" nvarchar,
-  "pdlrv_value" decimal,
-  "prd_id" integer,
-  "prdd_id" integer,
-  "st_id" integer
+  "CUS_ID" integer,
+  "ORD_Type_CL_ID" integer,
+  "ORD_Type_CL_Key" nvarchar,
+  "ORDR_Type_CL_ID" integer,
+  "ORDR_Type_CL_Key" nvarchar,
+  "PDLRV_Value" decimal,
+  "PRD_ID" integer,
+  "PRDD_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "PrintingOrdersView" (
@@ -3504,39 +3504,39 @@ CREATE TABLE "PrintingBookingSheetOrderHeaderView" (
 )
 ;
 CREATE TABLE "AppointmentSubtype" (
-  "app_type" integer,
-  "ast_customerhq" nvarchar,
-  "ast_customerhqsalesteam" nvarchar,
-  "ast_id" integer,
-  "ast_locked" integer,
-  "grp_idcus" integer,
+  "APP_Type" integer,
+  "AST_CustomerHQ" nvarchar,
+  "AST_CustomerHQSalesTeam" nvarchar,
+  "AST_ID" integer,
+  "AST_Locked" integer,
+  "GRP_IDCus" integer,
   "AST_SeqNo" integer
 )
 ;
 CREATE TABLE "SceneTypeCustomerList" (
-  "cus_id" integer,
-  "sct_id" integer
+  "CUS_ID" integer,
+  "SCT_ID" integer
 )
 ;
 CREATE TABLE "CodelistAssignment" (
-  "ca_mastercl_id" integer,
-  "ca_mastercl_key" nvarchar,
-  "ca_slavecl_id" integer,
-  "ca_slavecl_key" nvarchar
+  "CA_MasterCL_ID" integer,
+  "CA_MasterCL_Key" nvarchar,
+  "CA_SlaveCL_ID" integer,
+  "CA_SlaveCL_Key" nvarchar
 )
 ;
 CREATE TABLE "MarkActGroupScale" (
-  "mag_id" integer,
-  "mags_id" integer,
-  "mags_scaleqty" integer,
-  "mags_scaleunit" nvarchar
+  "MAG_ID" integer,
+  "MAGS_ID" integer,
+  "MAGS_ScaleQty" integer,
+  "MAGS_ScaleUnit" nvarchar
 )
 ;
 CREATE TABLE "PerfectStoreDef" (
-  "psd_averagerating" nvarchar,
-  "psd_kpidefinition" nvarchar,
-  "sg_id" integer,
-  "sr_id" integer
+  "PSD_AverageRating" nvarchar,
+  "PSD_KPIDefinition" nvarchar,
+  "SG_ID" integer,
+  "SR_ID" integer
 )
 ;
 CREATE TABLE "StoreGroup" (
@@ -3550,134 +3550,134 @@ CREATE TABLE "StoreGroup" (
 )
 ;
 CREATE TABLE "StoreGroupCustomer" (
-  "cus_id" integer,
-  "sg_id" integer
+  "CUS_ID" integer,
+  "SG_ID" integer
 )
 ;
 CREATE TABLE "Absence" (
-  "abs_allday" integer,
-  "abs_end" datetime,
-  "abs_id" integer,
-  "abs_note" nvarchar,
-  "abs_start" datetime,
-  "abs_status" nvarchar,
-  "abs_type" integer,
-  "usr_id" integer
+  "ABS_AllDay" integer,
+  "ABS_End" datetime,
+  "ABS_ID" integer,
+  "ABS_Note" nvarchar,
+  "ABS_Start" datetime,
+  "ABS_Status" nvarchar,
+  "ABS_Type" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "GamificationUserData" (
   "GUD_Data" nvarchar,
-  "usr_id" integer
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "GamificationKpiLastValue" (
-  "gk_id" integer,
-  "gkpilv_value" decimal
+  "GK_ID" integer,
+  "GKPILV_Value" decimal
 )
 ;
 CREATE TABLE "Gamification_ObjectKpiLastValue" (
-  "gk_id" integer,
-  "gokpilv_kpivalue" decimal,
-  "gokpilv_objectid" integer,
-  "gokpilv_objecttype" integer,
-  "usr_id" integer
+  "GK_ID" integer,
+  "GOKPILV_KPIValue" decimal,
+  "GOKPILV_ObjectId" integer,
+  "GOKPILV_ObjectType" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "Message" (
-  "msg_body" nvarchar,
-  "msg_created" datetime,
-  "msg_creator" integer,
-  "msg_highpriority" integer,
-  "msg_id" integer,
-  "msg_realid" nvarchar,
-  "msg_subject" nvarchar,
-  "msg_till" datetime,
+  "MSG_Body" nvarchar,
+  "MSG_Created" datetime,
+  "MSG_Creator" integer,
+  "MSG_HighPriority" integer,
+  "MSG_ID" integer,
+  "MSG_RealID" nvarchar,
+  "MSG_Subject" nvarchar,
+  "MSG_Till" datetime,
   "ROU_ID" integer
 )
 ;
 CREATE TABLE "OperationLog" (
-  "app_id" integer,
-  "dev_id" integer,
-  "oc_definitionrefid" integer,
-  "oc_id" integer,
-  "oc_refid" integer,
-  "ol_applicationtype" nvarchar,
-  "ol_datetime" datetime,
-  "ol_id" integer,
-  "ol_id_start" integer,
-  "ol_lat" float,
-  "ol_long" float,
-  "ol_note" nvarchar,
-  "trip_id" integer,
-  "usr_id" integer
+  "APP_ID" integer,
+  "DEV_ID" integer,
+  "OC_DefinitionRefID" integer,
+  "OC_ID" integer,
+  "OC_RefID" integer,
+  "OL_ApplicationType" nvarchar,
+  "OL_DateTime" datetime,
+  "OL_ID" integer,
+  "OL_ID_Start" integer,
+  "OL_Lat" float,
+  "OL_Long" float,
+  "OL_Note" nvarchar,
+  "TRIP_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "SalesFolderTag_withFullTagView" (
-  "sft_fulltag" nvarchar,
-  "sft_id" integer,
-  "sft_idpath" nvarchar,
-  "sft_parentid" integer,
-  "sft_tag" nvarchar
+  "SFT_FullTag" nvarchar,
+  "SFT_ID" integer,
+  "SFT_IDPath" nvarchar,
+  "SFT_ParentId" integer,
+  "SFT_Tag" nvarchar
 )
 ;
 CREATE TABLE "SalesFolderDocument" (
-  "cus_id" integer,
-  "grp_idcus" integer,
-  "grp_idroute" integer,
-  "grp_idusr" integer,
-  "ma_id" integer,
-  "rou_id" integer,
-  "sfd_addedbyuser" integer,
-  "sfd_description" nvarchar,
-  "sfd_filecreated" datetime,
-  "sfd_filename" nvarchar,
-  "sfd_fileupdated" datetime,
-  "sfd_id" integer,
-  "sfd_inttype" integer,
-  "sfd_size" integer,
-  "sfd_thumbnail_storagefilename" nvarchar,
-  "sfd_url" nvarchar,
-  "sfd_validfrom" datetime,
-  "sfd_validtill" datetime,
-  "usr_id" integer
+  "CUS_ID" integer,
+  "GRP_IDCus" integer,
+  "GRP_IDRoute" integer,
+  "GRP_IDUsr" integer,
+  "MA_ID" integer,
+  "ROU_ID" integer,
+  "SFD_AddedByUser" integer,
+  "SFD_Description" nvarchar,
+  "SFD_FileCreated" datetime,
+  "SFD_FileName" nvarchar,
+  "SFD_FileUpdated" datetime,
+  "SFD_ID" integer,
+  "SFD_IntType" integer,
+  "SFD_Size" integer,
+  "SFD_Thumbnail_StorageFileName" nvarchar,
+  "SFD_Url" nvarchar,
+  "SFD_ValidFrom" datetime,
+  "SFD_ValidTill" datetime,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "SecurityRole" (
-  "hoc_id" integer,
-  "sr_description" nvarchar,
-  "sr_id" integer,
-  "sr_name" nvarchar,
-  "sr_seqno" integer,
-  "sr_systemrole" integer
+  "HOC_ID" integer,
+  "SR_Description" nvarchar,
+  "SR_ID" integer,
+  "SR_Name" nvarchar,
+  "SR_SeqNo" integer,
+  "SR_SystemRole" integer
 )
 ;
 CREATE TABLE "DocLib" (
-  "dl_flags" integer,
-  "dl_id" integer,
-  "dl_inttype" integer,
-  "dl_keywords" nvarchar,
-  "dl_lastconchange" datetime,
-  "dl_name" nvarchar,
-  "dl_note" nvarchar,
-  "dl_realid" nvarchar,
-  "dl_refid" integer,
-  "dl_refid2" nvarchar,
-  "dl_reftab" nvarchar,
-  "dl_storagefilename" nvarchar,
-  "dl_type" integer
+  "DL_Flags" integer,
+  "DL_ID" integer,
+  "DL_IntType" integer,
+  "DL_Keywords" nvarchar,
+  "DL_LastConChange" datetime,
+  "DL_Name" nvarchar,
+  "DL_Note" nvarchar,
+  "DL_RealID" nvarchar,
+  "DL_RefID" integer,
+  "DL_RefID2" nvarchar,
+  "DL_RefTab" nvarchar,
+  "DL_StorageFileName" nvarchar,
+  "DL_Type" integer
 )
 ;
 CREATE TABLE "DocLibST" (
-  "dl_id" integer,
-  "dlst_flags" integer,
-  "st_id" integer
+  "DL_ID" integer,
+  "DLST_Flags" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "HamOptionItemDef" (
-  "hod_id" integer,
-  "hoid_default" integer,
-  "hoid_id" integer,
-  "hoid_intid" integer
+  "HOD_ID" integer,
+  "HOID_Default" integer,
+  "HOID_ID" integer,
+  "HOID_IntID" integer
 )
 ;
 CREATE TABLE "HamOptionDef" (
@@ -3818,63 +3818,63 @@ CREATE TABLE "PrintingPaymentTaxesView" (
 )
 ;
 CREATE TABLE "NoticeRecipient" (
-  "cus_id" integer,
-  "ntc_id" integer
+  "CUS_ID" integer,
+  "NTC_ID" integer
 )
 ;
 CREATE TABLE "LocationDataPOS" (
-  "ld_id" integer,
-  "ldp_type" integer
+  "LD_ID" integer,
+  "LDP_Type" integer
 )
 ;
 CREATE TABLE "DistributionListMember" (
-  "distl_id" integer,
-  "usr_id" integer
+  "DISTL_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "AssortmentHistoryFE" (
-  "afh_assortmentstatus" integer,
-  "ass_id" integer,
-  "assh_id" integer,
-  "hie_id_category" integer,
-  "hie_id_typology" integer,
-  "hin_id_category" integer,
-  "hin_id_typology" integer,
-  "hin_id_typologyrequest" integer,
-  "mta_id" integer,
-  "prc_id" integer,
-  "prd_id" integer
+  "AFH_AssortmentStatus" integer,
+  "ASS_ID" integer,
+  "ASSH_ID" integer,
+  "HIE_ID_Category" integer,
+  "HIE_ID_Typology" integer,
+  "HIN_ID_Category" integer,
+  "HIN_ID_Typology" integer,
+  "HIN_ID_TypologyRequest" integer,
+  "MTA_ID" integer,
+  "PRC_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "ClassificationNode" (
-  "ch_id" integer,
-  "chn_id" integer,
-  "chn_idpath" nvarchar,
-  "chn_name" nvarchar,
-  "chn_realid" nvarchar,
-  "chn_super_id" integer
+  "CH_ID" integer,
+  "CHN_ID" integer,
+  "CHN_IDPath" nvarchar,
+  "CHN_Name" nvarchar,
+  "CHN_RealID" nvarchar,
+  "CHN_Super_Id" integer
 )
 ;
 CREATE TABLE "BookingSheetProductGroup" (
-  "bs_id" integer,
-  "bspg_cl1" integer,
-  "bspg_cl2" integer,
-  "bspg_cl3" integer,
-  "bspg_cl4" integer,
-  "bspg_cl5" integer,
-  "bspg_cl6" integer,
-  "bspg_discounttype" nvarchar,
-  "bspg_id" integer,
-  "bspg_joinedgroupsid" nvarchar,
-  "bspg_lreserved" integer,
-  "bspg_lreserved2" integer,
-  "bspg_name" nvarchar,
-  "bspg_nreserved" decimal,
-  "bspg_nreserved2" decimal,
-  "bspg_packagingunit" nvarchar,
-  "bspg_rebatecap" integer,
-  "bspg_treserved" nvarchar,
-  "bspg_treserved2" nvarchar
+  "BS_ID" integer,
+  "BSPG_CL1" integer,
+  "BSPG_CL2" integer,
+  "BSPG_CL3" integer,
+  "BSPG_CL4" integer,
+  "BSPG_CL5" integer,
+  "BSPG_CL6" integer,
+  "BSPG_DiscountType" nvarchar,
+  "BSPG_ID" integer,
+  "BSPG_JoinedGroupsID" nvarchar,
+  "BSPG_LReserved" integer,
+  "BSPG_LReserved2" integer,
+  "BSPG_Name" nvarchar,
+  "BSPG_NReserved" decimal,
+  "BSPG_NReserved2" decimal,
+  "BSPG_PackagingUnit" nvarchar,
+  "BSPG_RebateCap" integer,
+  "BSPG_TReserved" nvarchar,
+  "BSPG_TReserved2" nvarchar
 )
 ;
 CREATE TABLE "PrintingAppliedDiscountsView" (
@@ -3936,103 +3936,103 @@ CREATE TABLE "PrintingBookingSheetProductDeliveryDatesView" (
 )
 ;
 CREATE TABLE "ProdDiscountProductAssignment" (
-  "prd_id" integer,
-  "prdd_id" integer
+  "PRD_ID" integer,
+  "PRDD_ID" integer
 )
 ;
 CREATE TABLE "SceneType" (
-  "sct_id" integer,
-  "sct_name" nvarchar,
-  "sct_realid" nvarchar,
+  "SCT_ID" integer,
+  "SCT_Name" nvarchar,
+  "SCT_RealID" nvarchar,
   "GRP_IDCus" integer,
   "SCT_CustomerHQ" nvarchar
 )
 ;
 CREATE TABLE "MonitoringTarget" (
-  "grp_idcus" integer,
-  "mt_customerhq" nvarchar,
-  "mt_description" nvarchar,
-  "mt_id" integer,
-  "mt_inttype" integer,
-  "mt_validfrom" datetime,
-  "mt_validtill" datetime,
-  "mtd_id" integer
+  "GRP_IDCus" integer,
+  "MT_CustomerHQ" nvarchar,
+  "MT_Description" nvarchar,
+  "MT_ID" integer,
+  "MT_IntType" integer,
+  "MT_ValidFrom" datetime,
+  "MT_ValidTill" datetime,
+  "MTD_ID" integer
 )
 ;
 CREATE TABLE "MonitoringTargetCustomer" (
-  "cus_id" integer,
-  "mt_id" integer
+  "CUS_ID" integer,
+  "MT_ID" integer
 )
 ;
 CREATE TABLE "MonitoringTargetValuePRC" (
-  "mt_id" integer,
-  "mttvprc_targetvalue" decimal,
-  "prc_id" integer
+  "MT_ID" integer,
+  "MTTVPRC_TargetValue" decimal,
+  "PRC_ID" integer
 )
 ;
 CREATE TABLE "PaymentTypeAssignment" (
-  "cus_id" integer,
-  "pmtt_id" integer,
-  "st_id" integer
+  "CUS_ID" integer,
+  "PMTT_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "RecommendationTypeFormAssignment" (
-  "frm_id" integer,
-  "rect_id" integer
+  "FRM_ID" integer,
+  "RECT_ID" integer
 )
 ;
 CREATE TABLE "FormQuestionAttachment" (
-  "fq_id" integer,
-  "fqa_attachment_storagefilename" nvarchar,
-  "fqa_attachmentname" nvarchar,
-  "fqa_id" integer
+  "FQ_ID" integer,
+  "FQA_Attachment_StorageFileName" nvarchar,
+  "FQA_AttachmentName" nvarchar,
+  "FQA_ID" integer
 )
 ;
 CREATE TABLE "CustomerBillTo" (
-  "cbt_billto" nvarchar,
-  "cbt_default" integer,
-  "cus_id" integer,
-  "st_id" integer
+  "CBT_BillTo" nvarchar,
+  "CBT_Default" integer,
+  "CUS_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "CustomerShipTo" (
-  "csh_default" integer,
-  "csh_shipto" nvarchar,
-  "cus_id" integer,
-  "st_id" integer
+  "CSH_Default" integer,
+  "CSH_ShipTo" nvarchar,
+  "CUS_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "CusAddress" (
-  "cus_id" integer,
-  "cusa_addr1" nvarchar,
-  "cusa_addr2" nvarchar,
-  "cusa_city" nvarchar,
-  "cusa_country" nvarchar,
-  "cusa_default" integer,
-  "cusa_district" nvarchar,
-  "cusa_state" nvarchar,
-  "cusa_zip" nvarchar,
+  "CUS_ID" integer,
+  "CUSA_Addr1" nvarchar,
+  "CUSA_Addr2" nvarchar,
+  "CUSA_City" nvarchar,
+  "CUSA_Country" nvarchar,
+  "CUSA_Default" integer,
+  "CUSA_District" nvarchar,
+  "CUSA_State" nvarchar,
+  "CUSA_Zip" nvarchar,
   "CUSA_ID" integer
 )
 ;
 CREATE TABLE "AbsenceLog" (
-  "abs_id" integer,
-  "absl_date" datetime,
-  "absl_guid" uniqueidentifier,
-  "absl_note" nvarchar,
-  "absl_status" nvarchar,
-  "usr_id" integer
+  "ABS_ID" integer,
+  "ABSL_Date" datetime,
+  "ABSL_GUID" uniqueidentifier,
+  "ABSL_Note" nvarchar,
+  "ABSL_Status" nvarchar,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "TemporarySentMessages" (
-  "msg_id" integer
+  "MSG_ID" integer
 )
 ;
 CREATE TABLE "MessageAttachment" (
-  "msg_id" integer,
-  "msga_id" integer,
-  "msga_name" nvarchar,
-  "msga_storagefilename" nvarchar
+  "MSG_ID" integer,
+  "MSGA_ID" integer,
+  "MSGA_Name" nvarchar,
+  "MSGA_StorageFileName" nvarchar
 )
 ;
 CREATE TABLE "ProductIdMappingView" (
@@ -4043,108 +4043,108 @@ CREATE TABLE "ProductIdMappingView" (
 )
 ;
 CREATE TABLE "PrivacyPolicyConfirmation" (
-  "cus_id" integer,
-  "ppc_confirmed" datetime,
-  "ppc_id" integer,
-  "usr_id" integer
+  "CUS_ID" integer,
+  "PPC_Confirmed" datetime,
+  "PPC_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "SalesFolderDocumentTag" (
-  "sfd_id" integer,
-  "sft_id" integer
+  "SFD_ID" integer,
+  "SFT_ID" integer
 )
 ;
 CREATE TABLE "SecurityRolePermission" (
-  "sr_id" integer,
-  "srp_accesslevel" nvarchar,
-  "srp_objectid" nvarchar
+  "SR_ID" integer,
+  "SRP_AccessLevel" nvarchar,
+  "SRP_ObjectID" nvarchar
 )
 ;
 CREATE TABLE "Planogram" (
-  "grp_idcus" integer,
-  "plg_cl1" integer,
-  "plg_cl2" integer,
-  "plg_cl3" integer,
-  "plg_cl4" integer,
-  "plg_cl5" integer,
-  "plg_cl6" integer,
-  "plg_id" integer,
-  "plg_lreserved" integer,
-  "plg_name" nvarchar,
-  "plg_nreserved" decimal,
-  "plg_photo" nvarchar,
-  "plg_realid" nvarchar,
-  "plg_thumbnail" blob,
-  "plg_treserved" nvarchar,
-  "plg_validfrom" datetime,
-  "plg_validtill" datetime,
-  "st_id" integer,
+  "GRP_IDCus" integer,
+  "PLG_CL1" integer,
+  "PLG_CL2" integer,
+  "PLG_CL3" integer,
+  "PLG_CL4" integer,
+  "PLG_CL5" integer,
+  "PLG_CL6" integer,
+  "PLG_ID" integer,
+  "PLG_LReserved" integer,
+  "PLG_Name" nvarchar,
+  "PLG_NReserved" decimal,
+  "PLG_Photo" nvarchar,
+  "PLG_RealID" nvarchar,
+  "PLG_Thumbnail" blob,
+  "PLG_TReserved" nvarchar,
+  "PLG_ValidFrom" datetime,
+  "PLG_ValidTill" datetime,
+  "ST_ID" integer,
   "PLG_CustomerHQ" nvarchar,
   "HIN_ID" integer,
   "HIE_ID" integer
 )
 ;
 CREATE TABLE "EditablePlanograms" (
-  "app_id" integer,
-  "plg_id" integer
+  "APP_ID" integer,
+  "PLG_ID" integer
 )
 ;
 CREATE TABLE "TaskAppointmentTypeAssignment" (
-  "app_type" integer,
-  "td_id" integer
+  "APP_Type" integer,
+  "TD_ID" integer
 )
 ;
 CREATE TABLE "EditableTaskDefinitions" (
-  "td_id" integer
+  "TD_ID" integer
 )
 ;
 CREATE TABLE "OrderRelatedInvoices" (
-  "ori_invoiceid" nvarchar,
-  "ori_orderinternalid" integer
+  "ORI_InvoiceID" nvarchar,
+  "ORI_OrderInternalID" integer
 )
 ;
 CREATE TABLE "EditablePayments" (
-  "pmt_id" integer
+  "PMT_ID" integer
 )
 ;
 CREATE TABLE "CheckPaymentNumberHistory" (
-  "chpmt_number" nvarchar
+  "CHPMT_Number" nvarchar
 )
 ;
 CREATE TABLE "BookingSheetProductDelDate" (
-  "bspdd_deliverydate" datetime,
-  "bspdd_id" integer,
-  "bspg_id" integer,
-  "prd_id" integer
+  "BSPDD_DeliveryDate" datetime,
+  "BSPDD_ID" integer,
+  "BSPG_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "BookingSheetIncentiveProduct" (
-  "bs_id" integer,
-  "prd_id" integer
+  "BS_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "ProductQuota" (
-  "grp_idcus" integer,
-  "pq_customerhq" integer,
-  "pq_displayunit" nvarchar,
-  "pq_id" integer,
-  "pq_inttype" integer,
-  "pq_realid" nvarchar,
-  "pq_validfrom" datetime,
-  "pq_validtill" datetime,
-  "pq_value" decimal,
-  "prd_id" integer,
-  "ter_id" integer
+  "GRP_IDCus" integer,
+  "PQ_CustomerHQ" integer,
+  "PQ_DisplayUnit" nvarchar,
+  "PQ_ID" integer,
+  "PQ_IntType" integer,
+  "PQ_RealID" nvarchar,
+  "PQ_ValidFrom" datetime,
+  "PQ_ValidTill" datetime,
+  "PQ_Value" decimal,
+  "PRD_ID" integer,
+  "TER_ID" integer
 )
 ;
 CREATE TABLE "SalesFolderDocumentStatusByUser" (
-  "sfd_id" integer,
-  "sfdsu_openedat" datetime,
-  "usr_id" integer
+  "SFD_ID" integer,
+  "SFDSU_OpenedAt" datetime,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "EditableDriversLogs" (
-  "cb_id" integer
+  "CB_ID" integer
 )
 ;
 CREATE TABLE "PrintingBookingSheetGroupsView" (
@@ -4175,11 +4175,11 @@ CREATE TABLE "PrintingBookingSheetGroupsView" (
 )
 ;
 CREATE TABLE "TABID" (
-  "dev_id" integer,
-  "tb_actualid" integer,
-  "tb_id" integer,
-  "tb_maxid" integer,
-  "tb_minid" integer,
+  "DEV_ID" integer,
+  "TB_ACTUALID" integer,
+  "TB_ID" integer,
+  "TB_MAXID" integer,
+  "TB_MINID" integer,
   "tb_name" nvarchar
 )
 ;
@@ -4189,92 +4189,92 @@ CREATE TABLE "CustomerListingNode" (
 )
 ;
 CREATE TABLE "ContractTypeLocalization" (
-  "ct_id" integer,
-  "ctl_id" integer,
-  "ctl_language" nvarchar,
-  "frm_id" integer
+  "CT_ID" integer,
+  "CTL_ID" integer,
+  "CTL_Language" nvarchar,
+  "FRM_ID" integer
 )
 ;
 CREATE TABLE "ContractType" (
-  "ct_allowuploadattachmentonfe" integer,
-  "ct_allowuploadcontractdocumentonfe" integer,
-  "ct_defaultvalidfrom" datetime,
-  "ct_defaultvalidtill" datetime,
-  "ct_description" nvarchar,
-  "ct_id" integer,
-  "ct_realid" nvarchar,
-  "ct_validityrequired" integer,
-  "st_id" integer
+  "CT_AllowUploadAttachmentOnFE" integer,
+  "CT_AllowUploadContractDocumentOnFE" integer,
+  "CT_DefaultValidFrom" datetime,
+  "CT_DefaultValidTill" datetime,
+  "CT_Description" nvarchar,
+  "CT_ID" integer,
+  "CT_RealID" nvarchar,
+  "CT_ValidityRequired" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "ApprovalItemUserAssignment" (
-  "ai_id" integer,
-  "aiua_primaryassignment" integer,
-  "usr_id" integer
+  "AI_ID" integer,
+  "AIUA_PrimaryAssignment" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "NonWorkingDay" (
-  "nwd_day" datetime
+  "NWD_Day" datetime
 )
 ;
 CREATE TABLE "NonWorkingDayException" (
-  "nwd_day" datetime,
-  "sr_id" integer,
-  "st_id" integer,
-  "usr_id" integer
+  "NWD_Day" datetime,
+  "SR_ID" integer,
+  "ST_ID" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "WeekendException" (
-  "sr_id" integer,
-  "st_id" integer,
-  "usr_id" integer,
-  "we_weekendday" integer
+  "SR_ID" integer,
+  "ST_ID" integer,
+  "USR_ID" integer,
+  "WE_WeekendDay" integer
 )
 ;
 CREATE TABLE "MonitoringDefRowDependency" (
-  "mtd_id" integer,
-  "mtdr_id_depending" integer,
-  "mtdr_id_source" integer,
-  "mtdrd_answerdefinition" nvarchar
+  "MTD_ID" integer,
+  "MTDR_ID_Depending" integer,
+  "MTDR_ID_Source" integer,
+  "MTDRD_AnswerDefinition" nvarchar
 )
 ;
 CREATE TABLE "MonitoringLastAnswerProdCat" (
-  "cus_id" integer,
-  "mla_lastanswer" nvarchar,
-  "mla_lastanswerdate" datetime,
-  "mtd_id" integer,
-  "mtdr_id" integer,
-  "prc_id" integer,
+  "CUS_ID" integer,
+  "MLA_LastAnswer" nvarchar,
+  "MLA_LastAnswerDate" datetime,
+  "MTD_ID" integer,
+  "MTDR_ID" integer,
+  "PRC_ID" integer,
   "USR_ID" integer
 )
 ;
 CREATE TABLE "MonitoringLastAnswerBrandHierarchy" (
-  "cus_id" integer,
-  "hie_id" integer,
-  "hin_id" integer,
-  "mla_lastanswer" nvarchar,
-  "mla_lastanswerdate" datetime,
-  "mtd_id" integer,
-  "mtdr_id" integer,
+  "CUS_ID" integer,
+  "HIE_ID" integer,
+  "HIN_ID" integer,
+  "MLA_LastAnswer" nvarchar,
+  "MLA_LastAnswerDate" datetime,
+  "MTD_ID" integer,
+  "MTDR_ID" integer,
   "USR_ID" integer
 )
 ;
 CREATE TABLE "MonitoringLastAnswerProductClassification" (
-  "cl_id" integer,
-  "cl_key" integer,
-  "cus_id" integer,
-  "mla_lastanswer" nvarchar,
-  "mla_lastanswerdate" datetime,
-  "mtd_id" integer,
-  "mtdr_id" integer,
+  "CL_ID" integer,
+  "CL_KEY" integer,
+  "CUS_ID" integer,
+  "MLA_LastAnswer" nvarchar,
+  "MLA_LastAnswerDate" datetime,
+  "MTD_ID" integer,
+  "MTDR_ID" integer,
   "USR_ID" integer
 )
 ;
 CREATE TABLE "MonitoringDefAttachment" (
-  "mtd_id" integer,
-  "mtda_id" integer,
-  "mtda_name" nvarchar,
-  "mtda_storagefilename" nvarchar
+  "MTD_ID" integer,
+  "MTDA_ID" integer,
+  "MTDA_Name" nvarchar,
+  "MTDA_StorageFileName" nvarchar
 )
 ;
 CREATE TABLE "RouteCustomer" (
@@ -4283,13 +4283,13 @@ CREATE TABLE "RouteCustomer" (
 )
 ;
 CREATE TABLE "MapCusID" (
-  "cus_id" integer,
-  "dst_id" integer,
-  "mc_cusid" nvarchar,
-  "mc_id" integer,
-  "mc_note" nvarchar,
-  "mc_realid" nvarchar,
-  "mc_type" integer
+  "CUS_ID" integer,
+  "DST_ID" integer,
+  "MC_CusID" nvarchar,
+  "MC_ID" integer,
+  "MC_Note" nvarchar,
+  "MC_RealID" nvarchar,
+  "MC_Type" integer
 )
 ;
 CREATE TABLE "WholesalerProductcode" (
@@ -4299,42 +4299,42 @@ CREATE TABLE "WholesalerProductcode" (
 )
 ;
 CREATE TABLE "ComboProductCondition" (
-  "cpc_id" integer,
-  "cpc_inttype" nvarchar,
-  "cpc_maxqty" decimal,
-  "cpc_packagingunit" nvarchar,
-  "grp_idcus" integer,
-  "prd_id" integer
+  "CPC_ID" integer,
+  "CPC_IntType" nvarchar,
+  "CPC_MaxQty" decimal,
+  "CPC_PackagingUnit" nvarchar,
+  "GRP_IDCus" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "OperationCodes" (
-  "oc_flags" integer,
-  "oc_id" integer
+  "OC_Flags" integer,
+  "OC_ID" integer
 )
 ;
 CREATE TABLE "Stock" (
-  "dst_id" integer,
-  "sto_id" integer,
-  "sto_name" nvarchar,
-  "sto_realid" nvarchar,
-  "sto_type" integer,
-  "usr_id" integer
+  "DST_ID" integer,
+  "STO_ID" integer,
+  "STO_Name" nvarchar,
+  "STO_RealID" nvarchar,
+  "STO_Type" integer,
+  "USR_ID" integer
 )
 ;
 CREATE TABLE "PlanogramCompSurvey2ST" (
-  "frm_id" integer,
-  "st_id" integer
+  "FRM_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "RecommendationCategory" (
-  "recc_id" integer,
-  "recc_name" nvarchar
+  "RECC_ID" integer,
+  "RECC_Name" nvarchar
 )
 ;
 CREATE TABLE "AppointmentStepRecommendationAssignment" (
-  "as_id" integer,
-  "recc_id" integer,
-  "rect_id" integer
+  "AS_ID" integer,
+  "RECC_ID" integer,
+  "RECT_ID" integer
 )
 ;
 CREATE TABLE "Upload_Blob" (
@@ -4342,11 +4342,11 @@ CREATE TABLE "Upload_Blob" (
 )
 ;
 CREATE TABLE "PrintTemplate" (
-  "pt_compatibility" nvarchar,
-  "pt_friendlyname" nvarchar,
-  "pt_id" integer,
-  "pt_name" nvarchar,
-  "pt_type" nvarchar,
+  "PT_Compatibility" nvarchar,
+  "PT_FriendlyName" nvarchar,
+  "PT_ID" integer,
+  "PT_Name" nvarchar,
+  "PT_Type" nvarchar,
   "PT_Format" nvarchar
 )
 ;
@@ -4358,17 +4358,17 @@ CREATE TABLE "PrintTemplateVersion" (
 )
 ;
 CREATE TABLE "TargetAchievement" (
-  "taa_achievement" decimal,
-  "taa_dailyneed" decimal,
-  "taa_from" datetime,
-  "taa_id" integer,
-  "taa_lastrecalc" datetime,
-  "taa_prediction" decimal,
-  "taa_target" integer,
-  "taa_till" datetime,
-  "taa_weight" integer,
-  "tad_id" integer,
-  "ter_id" integer
+  "TAA_ACHIEVEMENT" decimal,
+  "TAA_DAILYNEED" decimal,
+  "TAA_FROM" datetime,
+  "TAA_ID" integer,
+  "TAA_LASTRECALC" datetime,
+  "TAA_PREDICTION" decimal,
+  "TAA_TARGET" integer,
+  "TAA_Till" datetime,
+  "TAA_WEIGHT" integer,
+  "TAD_ID" integer,
+  "TER_ID" integer
 )
 ;
 CREATE TABLE "TargetDef" (
@@ -4381,14 +4381,14 @@ CREATE TABLE "TargetDef" (
 )
 ;
 CREATE TABLE "HamOptGlbConfig" (
-  "hod_id" integer,
-  "hoid_id" integer
+  "HOD_ID" integer,
+  "HOID_ID" integer
 )
 ;
 CREATE TABLE "HamOptConfigItem" (
-  "hoc_id" integer,
-  "hod_id" integer,
-  "hoid_id" integer
+  "HOC_ID" integer,
+  "HOD_ID" integer,
+  "HOID_ID" integer
 )
 ;
 CREATE TABLE "CustomerPARLevel" (
@@ -4398,55 +4398,55 @@ CREATE TABLE "CustomerPARLevel" (
 )
 ;
 CREATE TABLE "CashRegisterItemBankNote" (
-  "cr_id" integer,
-  "cri_id" integer,
-  "crib_description" nvarchar,
-  "crib_id" integer,
-  "crib_quantity" decimal,
-  "crib_value" decimal
+  "CR_ID" integer,
+  "CRI_ID" integer,
+  "CRIB_Description" nvarchar,
+  "CRIB_ID" integer,
+  "CRIB_Quantity" decimal,
+  "CRIB_Value" decimal
 )
 ;
 CREATE TABLE "Deposit" (
-  "dep_id" integer,
-  "dep_signature" nvarchar,
-  "trip_id" integer
+  "DEP_ID" integer,
+  "DEP_Signature" nvarchar,
+  "TRIP_ID" integer
 )
 ;
 CREATE TABLE "MonitoringDefSceneTypes" (
-  "mtd_id" integer,
-  "sct_id" integer
+  "MTD_ID" integer,
+  "SCT_ID" integer
 )
 ;
 CREATE TABLE "SceneTypeProductList" (
-  "prd_id" integer,
-  "sct_id" integer
+  "PRD_ID" integer,
+  "SCT_ID" integer
 )
 ;
 CREATE TABLE "LocationProductQuestion" (
-  "lpq_answerbyscanner" integer,
-  "lpq_fieldid" nvarchar,
-  "lpq_id" integer,
-  "lpq_lreserved" integer,
-  "lpq_mandatory" integer,
-  "lpq_nreserved" decimal,
-  "lpq_questiontext" nvarchar,
-  "lpq_treserved" nvarchar,
+  "LPQ_AnswerByScanner" integer,
+  "LPQ_FieldID" nvarchar,
+  "LPQ_ID" integer,
+  "LPQ_LReserved" integer,
+  "LPQ_Mandatory" integer,
+  "LPQ_NReserved" decimal,
+  "LPQ_QuestionText" nvarchar,
+  "LPQ_TReserved" nvarchar,
   "ST_ID" integer
 )
 ;
 CREATE TABLE "LocationProductQuestionItem" (
-  "lpq_id" integer,
-  "lpqi_id" integer,
-  "lpqi_itemtext" nvarchar,
-  "lpqi_sequencenumber" integer
+  "LPQ_ID" integer,
+  "LPQI_ID" integer,
+  "LPQI_ItemText" nvarchar,
+  "LPQI_SequenceNumber" integer
 )
 ;
 CREATE TABLE "FormRowValidation" (
-  "fq_id" integer,
-  "frm_id" integer,
-  "frv_type" integer,
-  "frv_validationfunction" nvarchar,
-  "frv_validationmessage" nvarchar
+  "FQ_ID" integer,
+  "FRM_ID" integer,
+  "FRV_Type" integer,
+  "FRV_ValidationFunction" nvarchar,
+  "FRV_ValidationMessage" nvarchar
 )
 ;
 CREATE TABLE "AppointmentTypeDuration" (
@@ -4456,28 +4456,28 @@ CREATE TABLE "AppointmentTypeDuration" (
 )
 ;
 CREATE TABLE "Classification" (
-  "ch_id" integer,
-  "ch_name" nvarchar,
-  "ch_realid" nvarchar
+  "CH_ID" integer,
+  "CH_Name" nvarchar,
+  "CH_RealId" nvarchar
 )
 ;
 CREATE TABLE "ClassificationST" (
-  "ch_id" integer,
-  "st_id" integer
+  "CH_ID" integer,
+  "ST_ID" integer
 )
 ;
 CREATE TABLE "BookingSheetDiscountDef" (
-  "bsdd_discountvalue" decimal,
-  "bsdd_id" integer,
-  "bsdd_minqty" decimal,
-  "bspg_id" integer
+  "BSDD_DiscountValue" decimal,
+  "BSDD_ID" integer,
+  "BSDD_MinQty" decimal,
+  "BSPG_ID" integer
 )
 ;
 CREATE TABLE "BookingSheetAttachment" (
-  "bs_id" integer,
-  "bsa_id" integer,
-  "bsa_name" nvarchar,
-  "bsa_storagefilename" nvarchar
+  "BS_ID" integer,
+  "BSA_ID" integer,
+  "BSA_Name" nvarchar,
+  "BSA_StorageFileName" nvarchar
 )
 ;
 CREATE TABLE "GenInfoTST" (
@@ -4486,53 +4486,53 @@ CREATE TABLE "GenInfoTST" (
 )
 ;
 CREATE TABLE "ProductQuotaTerritoryAssignment" (
-  "pqta_territorykeeps" decimal,
-  "ter_id" integer,
+  "PQTA_TerritoryKeeps" decimal,
+  "TER_ID" integer,
   "PQ_ID" integer
 )
 ;
 CREATE TABLE "customerProductCodeRow" (
-  "prd_id" integer
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "RecommendationTypeFormRowAction" (
-  "fq_id" integer,
-  "frm_id" integer,
-  "rtfra_action" nvarchar,
-  "rtfra_condition" nvarchar
+  "FQ_ID" integer,
+  "FRM_ID" integer,
+  "RTFRA_Action" nvarchar,
+  "RTFRA_Condition" nvarchar
 )
 ;
 CREATE TABLE "SBTAudit" (
-  "app_id" integer
+  "APP_ID" integer
 )
 ;
 CREATE TABLE "AppointmentSubtypeCustomer" (
-  "ast_id" integer,
-  "cus_id" integer
+  "AST_ID" integer,
+  "CUS_ID" integer
 )
 ;
 CREATE TABLE "ComboProductQtyPerActivityView" (
-  "app_id" integer,
+  "APP_ID" integer,
   "atomicunitsold" decimal,
-  "cpc_id" integer,
-  "prd_id" integer
+  "CPC_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "ComboProductQtyPerCustomerView" (
   "atomicunitsold" decimal,
-  "cpc_id" integer,
-  "cus_id" integer,
-  "prd_id" integer
+  "CPC_ID" integer,
+  "CUS_ID" integer,
+  "PRD_ID" integer
 )
 ;
 CREATE TABLE "TabIDConfig" (
   "tb_name" nvarchar,
-  "tbc_prefix" nvarchar
+  "TBC_Prefix" nvarchar
 )
 ;
 CREATE TABLE "NoticeRouteAvailability" (
-  "ntc_id" integer,
-  "rou_id" integer
+  "NTC_ID" integer,
+  "ROU_ID" integer
 )
 ;
 -- Full-text index whose rowid is the searched row's key; sync fills it.
