@@ -1,4 +1,4 @@
-// Stand-in for Android.Content: contexts with their folders under the host's root folder, intents, broadcasts delivered to registered receivers, shared preferences kept in one file per name.
+// Stand-in for Android.Content: contexts with their folders under the host's root folder, content queries (the calendar provider), intents, broadcasts delivered to registered receivers, shared preferences kept in one file per name.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -163,6 +163,25 @@ namespace Android.Content
         public Stream OpenOutputStream(Android.Net.Uri uri)
         {
             return File.Create(uri.Path);
+        }
+
+        /// <summary>
+        /// The host has one content provider, the calendar provider (authority com.android.calendar);
+        /// as on a device, a URI of no provider gives null.
+        /// </summary>
+        public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
+        {
+            return new System.Uri(uri.ToString()).Host == Android.Provider.CalendarContract.Authority
+                ? Android.Provider.CalendarProvider.Query(uri, projection, selection, selectionArgs)
+                : null;
+        }
+    }
+
+    public class ContentUris : Java.Lang.Object
+    {
+        public static Android.Net.Uri.Builder AppendId(Android.Net.Uri.Builder builder, long id)
+        {
+            return builder.AppendEncodedPath(id.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
     }
 

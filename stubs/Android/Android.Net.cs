@@ -83,9 +83,35 @@ namespace Android.Net
             get { return new System.Uri(_value).LocalPath; }
         }
 
+        public Builder BuildUpon()
+        {
+            return new Builder(_value);
+        }
+
         public override string ToString()
         {
             return _value;
+        }
+
+        public sealed class Builder : Java.Lang.Object
+        {
+            private string _value;
+
+            internal Builder(string value)
+            {
+                _value = value;
+            }
+
+            public Builder AppendEncodedPath(string newSegment)
+            {
+                _value = _value.TrimEnd('/') + "/" + newSegment;
+                return this;
+            }
+
+            public Uri Build()
+            {
+                return new Uri(_value);
+            }
         }
     }
 }

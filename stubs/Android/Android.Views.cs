@@ -183,6 +183,7 @@ namespace Android
         {
             public const string Camera = "android.permission.CAMERA";
             public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
+            public const string ReadCalendar = "android.permission.READ_CALENDAR";
         }
     }
 }

@@ -85,6 +85,14 @@ namespace Java.Lang
         }
     }
 
+    public class IllegalArgumentException : RuntimeException
+    {
+        public IllegalArgumentException(string message)
+            : base(message)
+        {
+        }
+    }
+
     public interface IRunnable
     {
         void Run();

@@ -1,7 +1,9 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Android.App;
 using Ixritec.ApplicationLayer.Activities;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.RouteTemplates;
@@ -85,6 +87,23 @@ namespace AndroidRemuiService.Tests
             var copy = Assert.IsType<CustomerActivity>((await next.GetAllActivitiesAsync()).Single());
             Assert.Equal(day.AddDays(1).AddHours(9), copy.Start);
             Assert.Equal(16001, (await copy.GetCustomerAsync()).CustomerInternalId);
+        }
+
+        [Fact]
+        public async Task AnEventOfTheDevicesCalendarShowsInItsDay()
+        {
+            var day = DateTime.Today.AddDays(42);
+            var folder = Directory.CreateDirectory(Path.Combine(Application.RootFolder, "calendar")).FullName;
+            File.WriteAllText(Path.Combine(folder, "calendars.json"), "[{\"_id\": 3, \"calendar_displayName\": \"Work\", \"account_name\": \"jana@example.com\"}]");
+            File.WriteAllText(Path.Combine(folder, "events.json"), "[{\"_id\": 9, \"calendar_id\": 3, \"title\": \"Trade fair\", \"eventLocation\": \"Hall B\", \"allDay\": 0, "
+                + "\"dtstart\": " + new DateTimeOffset(day.AddHours(14)).ToUnixTimeMilliseconds() + ", \"dtend\": " + new DateTimeOffset(day.AddHours(15)).ToUnixTimeMilliseconds() + "}]");
+            var presenter = new ActivitiesPresenter();
+
+            var calendar = (await presenter.GetAvailableExternalCalendarsAsync()).Single();
+            var list = (await presenter.GetActivitiesListPresenterAsync(day, day, false, new ActivitySubordinateSource[0], new[] { calendar })).Value;
+
+            var fair = Assert.IsType<NonCustomerActivity>((await list.GetAllActivitiesAsync()).Single());
+            Assert.Equal(("Work", "Trade fair", "Hall B", day.AddHours(14)), (calendar.Name, fair.Description, fair.Location, fair.Start));
         }
     }
 }
