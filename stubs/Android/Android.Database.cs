@@ -19,7 +19,7 @@ namespace Android.Database
     }
 
     /// <summary>
-    /// Values are read as SQLite reads them: a null number is 0, a number is read as text.
+    /// Values are read as SQLite reads them: a null number is 0, a null text is null, a number is read as text.
     /// </summary>
     public class MatrixCursor : Java.Lang.Object, ICursor
     {
@@ -60,7 +60,8 @@ namespace Android.Database
 
         public string GetString(int columnIndex)
         {
-            return Convert.ToString(_rows[_position][columnIndex], CultureInfo.InvariantCulture);
+            object value = _rows[_position][columnIndex];
+            return value == null ? null : Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         public bool MoveToNext()
