@@ -1,4 +1,6 @@
 using System.Linq;
+using Ixritec.ApplicationLayer.Activities;
+using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Tasks;
 using Xunit;
 
@@ -44,6 +46,25 @@ namespace AndroidRemuiService.Tests
 
             Assert.Equal(TaskStatus.Completed, await changed.Task.WaitAsync(System.TimeSpan.FromSeconds(30)));
             Assert.Equal(before - 1, await _fixture.Context.CurrentUser.TaskPresenter.GetNotFinishedTasksCount());
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task ATaskCreatedOnAVisitIsListedInThatVisitsTasks()
+        {
+            var customer = await J46DraftAndPermissionTests.InsertCustomerAsync(_fixture, 36200, 36200);
+            _fixture.Insert("TABID", ("TB_ID", 36200), ("DEV_ID", 1), ("TB_NAME", "TD_ID"), ("TB_MINID", 36200), ("TB_ACTUALID", 36200), ("TB_MAXID", 36299));
+            _fixture.Insert("Codelist", ("CL_ID", 106), ("CL_KEY", 36200), ("CL_TParam", "J36 visit"), ("CL_SeqNo", 1), ("CL_Flags", 0));
+            _fixture.Insert("Appointment", ("APP_ID", 36200), ("APP_Type", 36200), ("USR_ID", ApplicationLayerFixture.UserId), ("CUS_ID", 36200),
+                ("APP_Start", System.DateTime.Today.AddHours(8).ToString("yyyy-MM-dd HH:mm:ss")), ("APP_End", System.DateTime.Today.AddHours(9).ToString("yyyy-MM-dd HH:mm:ss")), ("APP_Status", 1), ("APP_Priority", 1), ("APP_Flags", 0));
+            var visit = (CustomerActivity)(await (await new ActivitiesPresenter().GetActivitiesListPresenterAsync(System.DateTime.Today, System.DateTime.Today, true, new ActivitySubordinateSource[0], new ActivityExternalCalendarSource[0])).Value
+                .GetAllActivitiesAsync()).Single(x => x.ActivityInternalId == 36200);
+            var salesTeam = await customer.TaskPresenter.GetDefaultSalesTeamAsync();
+
+            await CustomTaskScheduler.Schedule(() => visit.CreateTask(System.DateTime.Now, customer, salesTeam, null, "J36 visit task", null, TaskPriority.High));
+
+            System.Collections.Generic.List<ExecutionTask> tasks = null;
+            await CustomTaskScheduler.Schedule(() => tasks = visit.GetTasks());
+            Assert.Contains("J36 visit task", tasks?.Select(x => x.Subject) ?? new string[0]);
         }
 
         private void InsertTask(int id, int userId, int salesTeamId = 36000)

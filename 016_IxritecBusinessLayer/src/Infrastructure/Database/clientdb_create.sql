@@ -1372,7 +1372,7 @@ CREATE TABLE "TaskDefinition" (
   "TD_ValidTill" datetime,
   "TD_Value" decimal,
   "USR_ID" integer,
-  "TD_HiddenInList" integer
+  "TD_HiddenInList" integer DEFAULT 0
 )
 ;
 CREATE TABLE "POSDetail" (
