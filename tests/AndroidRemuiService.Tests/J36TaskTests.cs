@@ -67,6 +67,35 @@ namespace AndroidRemuiService.Tests
             Assert.Contains("J36 visit task", tasks?.Select(x => x.Subject) ?? new string[0]);
         }
 
+        [Fact]
+        public async System.Threading.Tasks.Task AnOwnTaskIsEditedValidatedSavedAndRemoved()
+        {
+            _fixture.Insert("SalesTeam", ("ST_ID", 36300), ("ST_Name", "Team 36300"), ("ST_RealID", "ST36300"));
+            _fixture.Insert("User_TabST", ("ST_ID", 36300), ("USR_ID", ApplicationLayerFixture.UserId));
+            _fixture.Insert("TABID", ("TB_ID", 36300), ("DEV_ID", 1), ("TB_NAME", "TD_ID"), ("TB_MINID", 36300), ("TB_ACTUALID", 36300), ("TB_MAXID", 36399));
+            var presenter = _fixture.Context.CurrentUser.TaskPresenter;
+            var list = presenter.GetExecutionTaskPresenter();
+            await list.GetExecutionTasksAsync();
+            var added = new System.Threading.Tasks.TaskCompletionSource<ExecutionTask>();
+            var removed = new System.Threading.Tasks.TaskCompletionSource<ExecutionTask>();
+            list.ExecutionTaskAdded += (sender, e) => added.TrySetResult(e.Item);
+            list.ExecutionTaskRemoved += (sender, e) => removed.TrySetResult(e.Item);
+
+            var task = await presenter.CreateNewTaskAsync();
+            var data = await task.GetEditableTaskDataAsync();
+            Assert.Equal(new[] { TaskValidationFailure.EmptySubject }, (await task.ValidateAsync(data)).FailedValidations);
+            data.Subject = "J36 own task";
+            data.Priority = TaskPriority.High;
+            Assert.True((await task.ValidateAsync(data)).Result);
+            await task.SaveAsync(data);
+
+            var listed = await added.Task.WaitAsync(System.TimeSpan.FromSeconds(30));
+            Assert.Equal(("J36 own task", TaskPriority.High), (listed.Subject, listed.Priority));
+            await task.RemoveAsync();
+            Assert.Equal(task.TaskInternalId, (await removed.Task.WaitAsync(System.TimeSpan.FromSeconds(30))).TaskInternalId);
+            Assert.DoesNotContain(task.TaskInternalId, (await list.GetExecutionTasksAsync()).Select(x => x.TaskInternalId));
+        }
+
         private void InsertTask(int id, int userId, int salesTeamId = 36000)
         {
             _fixture.Insert("TaskDefinition", ("TD_ID", id), ("TD_INTTYPE", 1), ("ST_ID", salesTeamId), ("USR_ID", userId), ("TD_Subject", "Task " + id),
