@@ -36,5 +36,41 @@ namespace AndroidRemuiService.Tests
             Assert.Contains((await twin.ValidateAsync()).FailedValidations, x => x.Identification == PersonalDistributionListValidationFailure.NameIsAlreadyUsed);
             await Assert.ThrowsAsync<InvalidOperationException>(() => twin.SaveAsync());
         }
+
+        [Fact]
+        public async Task AConversationIsListedReadAndRepliedInAndANewOneIsStarted()
+        {
+            _fixture.Insert("TABID", ("DEV_ID", 1), ("TB_ID", 44002), ("TB_NAME", "MSG_ID"), ("TB_MINID", 44200), ("TB_ACTUALID", 44200), ("TB_MAXID", 44299));
+            _fixture.Insert("User_tab", ("USR_ID", 44002), ("Active", 1), ("USR_FirstName", "Karel"), ("USR_LastName", "J44Mraz"));
+            _fixture.Insert("Message", ("MSG_ID", 44010), ("MSG_Subject", "J44 Plan"), ("MSG_Body", "See you"), ("MSG_Creator", 44002), ("MSG_HighPriority", 0), ("MSG_Created", DateTime.Now.AddHours(-1).ToString("yyyy-MM-dd HH:mm:ss")));
+            _fixture.Insert("MessageRecipient", ("MSG_ID", 44010), ("USR_ID", ApplicationLayerFixture.UserId), ("MR_Read", 0));
+            var presenter = _fixture.Context.CurrentUser.MessageConversation;
+
+            var conversation = (await presenter.GetMessageConversationsAsync()).Single(x => x.Subject == "J44 Plan");
+            Assert.Equal(1, conversation.UnreadedMessagesCount);
+            await ((ReceivedMessage)conversation.Messages.Single()).MarkAsReadAsync();
+            var reply = await conversation.CreateNewMessageAsync();
+            reply.Body = "Agreed";
+            MessageBase sent = null;
+            conversation.NewMessageSent += (sender, e) => sent = e.NewMessage;
+            await reply.SendAsync();
+            Assert.Equal("Agreed", sent.BodyAsPlainText);
+
+            conversation = (await presenter.GetMessageConversationsAsync()).Single(x => x.Subject == "J44 Plan");
+            Assert.Equal(0, conversation.UnreadedMessagesCount);
+            Assert.Equal(new[] { "See you", "Agreed" }, conversation.Messages.Select(x => x.BodyAsPlainText));
+
+            var draft = await presenter.CreateNewConversationAsync();
+            draft.Subject = "J44 Visit";
+            draft.Body = "Tomorrow?";
+            MessageConversation created = null;
+            presenter.NewConversationCreated += (sender, e) => created = e.Conversation;
+            await Assert.ThrowsAsync<InvalidOperationException>(() => draft.SendAsync());
+            Assert.Null(created);
+            draft.AddRecipient((await conversation.GetParticipantsAsync()).Single(x => x.UserInternalId == 44002));
+            await draft.SendAsync();
+            Assert.Equal("J44 Visit", created.Subject);
+            Assert.Equal("Tomorrow?", (await presenter.GetMessageConversationsAsync()).Single(x => x.Subject == "J44 Visit").LastMessage.BodyAsPlainText);
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Users;
 
 namespace Ixritec.ApplicationLayer.Messages
@@ -18,9 +20,28 @@ namespace Ixritec.ApplicationLayer.Messages
             _messageDraft = messageDraft;
         }
 
-        internal void AddRecipient(User user)
+        public new string Subject { get { return _messageDraft.Subject; } set { _messageDraft.Subject = value; } }
+
+        public string Body { get { return _messageDraft.Body; } set { _messageDraft.Body = value; } }
+
+        public void AddRecipient(User user)
         {
             _messageDraft.Recipients.Add(user.BlUser);
+        }
+
+        /// <summary>
+        /// The business layer refuses a draft without subject, sender or recipient with an
+        /// InvalidOperationException.
+        /// </summary>
+        public virtual async Task<SentMessage> SendAsync()
+        {
+            SentMessage result = null;
+            await CustomTaskScheduler.Schedule(() =>
+            {
+                result = new SentMessage(_messageDraft.Send());
+            });
+
+            return result;
         }
     }
 }
