@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Threading.Tasks;
 using DalleZo.Core.Implementations.Android.SQLiteDatabase;
 using Ixritec.ApplicationLayer.Customers;
@@ -60,6 +62,38 @@ namespace AndroidRemuiService.Tests
             var contact = await list.GetContactAsync(19011);
             Assert.Equal(("Zeman", "Jan"), (contact.Surname, contact.Name));
             Assert.Null(await list.GetContactAsync(19012));
+        }
+
+        [Fact]
+        public async Task RelationsToContactsAreAddedListedAndRemoved()
+        {
+            _fixture.Insert("SalesTeam", ("ST_ID", 19020), ("ST_Name", "Team 19020"), ("ST_RealID", "ST19020"));
+            _fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", 19020));
+            _fixture.Insert("TABID", ("DEV_ID", 1), ("TB_ID", 19020), ("TB_NAME", "CUSR_ID"), ("TB_MINID", 19100), ("TB_ACTUALID", 19100), ("TB_MAXID", 19199));
+            _fixture.Insert("Customer", ("CUS_ID", 19021), ("CUS_INTTYPE", 1), ("CUS_Name", "J19 Relation Market"), ("CUS_RealID", "J19-19021"), ("CUS_Distrib", 0), ("CUS_Flags", 0));
+            _fixture.Insert("Customer", ("CUS_ID", 19022), ("CUS_INTTYPE", 2), ("CUS_Name", "Horak"), ("CUS_Name2", "Petr"), ("CUS_Distrib", 0), ("CUS_Flags", 0));
+            _fixture.Insert("Customer", ("CUS_ID", 19023), ("CUS_INTTYPE", 2), ("CUS_Name", "Kral"), ("CUS_Name2", "Eva"), ("CUS_Distrib", 0), ("CUS_Flags", 0));
+            using (var database = new Database(new SQLiteConnection(_fixture.DatabasePath), ApplicationLayerFixture.Key))
+            {
+                database.ExecuteNonQuery("insert into CustomerST (CUS_ID, ST_ID) select Customer.CUS_ID, ST_ID from Customer, User_TabST where Customer.CUS_ID between 19021 and 19023 and USR_ID = " + ApplicationLayerFixture.UserId);
+            }
+            var customer = await (await new CustomerPresenter().GetAvailableCustomersAsync()).GetCustomerAsync(19021);
+            var contacts = await new CustomerContactPresenter().GetCustomerContactsAsync(true);
+
+            var relation = await customer.CustomerRelationshipsPresenter.AddRelationToContactAsync();
+            Assert.Equal(new[] { CustomerRelationShipValidationError.ContactIsMandatory }, (await relation.ValidateAsync()).FailedValidations);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => relation.SaveAsync());
+            relation.Contact = await contacts.GetContactAsync(19022);
+            await relation.SaveAsync();
+            var contactRelation = await (await contacts.GetContactAsync(19022)).CustomerRelationshipsPresenter.AddRelationToContactAsync();
+            contactRelation.Contact = await contacts.GetContactAsync(19023);
+            await contactRelation.SaveAsync();
+
+            var listed = (await customer.CustomerRelationshipsPresenter.GetRelationsToContactsAsync()).Single();
+            Assert.Equal(("Horak", "Petr"), (listed.Contact.Surname, listed.Contact.Name));
+            Assert.Equal("Kral", (await (await contacts.GetContactAsync(19022)).CustomerRelationshipsPresenter.GetRelationsToContactsAsync()).Single().Contact.Surname);
+            await listed.RemoveRelationshipAsync();
+            Assert.Empty(await customer.CustomerRelationshipsPresenter.GetRelationsToContactsAsync());
         }
     }
 }
