@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DalleZo.Core.Implementations.Android.SQLiteDatabase;
+using Ixritec.ApplicationLayer.Statistics;
 using Ixritec.ApplicationLayer.Statistics.StatisticsDataRestrictions;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Xunit;
@@ -57,6 +59,30 @@ namespace AndroidRemuiService.Tests
             {
                 J46DraftAndPermissionTests.AllowAll(_fixture);
             }
+        }
+
+        [Fact]
+        public void StatisticsArePinnedToALocationListedAndUnpinned()
+        {
+            var presenter = _fixture.Context.StatisticTypePresenter;
+            var pinned = new List<PinnedEventArgs>();
+            PinnedEventArgs unpinned = null;
+            presenter.StatisticTypePinned += (sender, e) => pinned.Add(e);
+            presenter.StatisticTypeUnpinned += (sender, e) => unpinned = e;
+            var numberOfOrders = presenter.GetStatisticTypes().Single(x => x.Type == StatisticType.NumberOfOrders);
+            var salesTrend = presenter.GetStatisticTypes().Single(x => x.Type == StatisticType.SalesTrend);
+
+            presenter.PinStatisticType(numberOfOrders, PinnedLocation.ActivityDashboard);
+            presenter.PinStatisticType(salesTrend, PinnedLocation.ActivityDashboard);
+            presenter.PinStatisticType(numberOfOrders, PinnedLocation.ActivityDashboard);
+            presenter.ResetStatisticTypes();
+
+            Assert.Equal(new[] { StatisticType.NumberOfOrders, StatisticType.SalesTrend }, presenter.GetPinnedStatisticTypes(PinnedLocation.ActivityDashboard).Select(x => x.Type));
+            Assert.Equal(new[] { PinnedLocation.ActivityDashboard, PinnedLocation.ActivityDashboard }, pinned.Select(x => x.Location));
+            Assert.Empty(presenter.GetPinnedStatisticTypes(PinnedLocation.MainDashboard));
+            presenter.UnpinStatisticType(numberOfOrders, PinnedLocation.ActivityDashboard);
+            Assert.Equal(StatisticType.NumberOfOrders, unpinned.Statistic.Type);
+            Assert.Equal(new[] { StatisticType.SalesTrend }, presenter.GetPinnedStatisticTypes(PinnedLocation.ActivityDashboard).Select(x => x.Type));
         }
     }
 }
