@@ -23,7 +23,7 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
-        public async Task OpenReceivablesAndCreditsOfTheCustomerAreListedWithTheirSums()
+        public async Task OpenReceivablesAndCreditsAreListedAndAReceivableIsPaidInCashAndByCheque()
         {
             J46DraftAndPermissionTests.AllowAll(_fixture);
             var customer = await J46DraftAndPermissionTests.InsertCustomerAsync(_fixture, 29000, 29000);
@@ -49,6 +49,18 @@ namespace AndroidRemuiService.Tests
             Assert.DoesNotContain(PayReceivableValidationFailure.ReceivablesNotAvailable, failures);
             Assert.DoesNotContain(PayReceivableValidationFailure.CashDeskMissingAndCreditNotAvailable, failures);
             Assert.Equal("J29 cash", Assert.Single(await new CashDesksPresenter().GetCashDesksAsync()).Name);
+
+            // Paying the overdue receivable in cash and by cheque spreads both over it.
+            _fixture.Insert("CashRegister", ("CR_ID", 29011), ("USR_ID", 7), ("CR_Name", "J29 cheques"), ("CR_PAY", "H"), ("CR_CashBal", 0m));
+            _fixture.Insert("TABID", ("TB_ID", 29020), ("DEV_ID", 1), ("TB_NAME", "RP_TID"), ("TB_MINID", 29020), ("TB_ACTUALID", 29020), ("TB_MAXID", 29099));
+            _fixture.Insert("TABID", ("TB_ID", 29021), ("DEV_ID", 1), ("TB_NAME", "RP_ID"), ("TB_MINID", 29020), ("TB_ACTUALID", 29020), ("TB_MAXID", 29099));
+            var payment = await presenter.GetPayment();
+            await payment.AddReceivableAsync(receivables.Single(x => x.Id == "R-29001"));
+            var cashDesks = await payment.GetCashDeskCollectionAsync();
+            await payment.AddCashDeskMovementAsync(new EditableReceivableCashMovementDataOfTypeCash { CashDesk = cashDesks.OfType<CashDeskOfTypeCash>().Single(), Sum = 25m });
+            await payment.AddChequeDeskMovementAsync(new EditableReceivableCashMovementDataOfTypeDocument { CashDesk = cashDesks.OfType<CashDeskOfTypeCheque>().Single(), Sum = 10m, DocumentNumber = "CH-29" });
+            await payment.SaveAsync();
+            Assert.Equal("35", JobServer.Scalar(_fixture.DatabasePath, ApplicationLayerFixture.Key, "select RPI_Sum from ReceivablePaymentItem where RCV_ID = 29001"));
         }
     }
 }

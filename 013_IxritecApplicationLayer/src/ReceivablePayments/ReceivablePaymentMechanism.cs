@@ -16,8 +16,9 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
         internal override async Task UpdatePaidSumOfPaymentItems(IEnumerable<ReceivablePaymentItem> pamentItems,
             IEnumerable<Credit> credits, IEnumerable<IReceivableCashMovement> cashDesksMovements, Action<ReceivablePaymentItem> paymentItemChanged)
         {
-            // The cast fails at enumeration if any movement is not an EditableCashMovement.
-            var cashDeskMovements = cashDesksMovements.Cast<EditableCashMovement>();
+            // The movements are the business layer's: its cash and cheque movements are both its
+            // EditableCashMovement, which carries the Sum.
+            var cashDeskMovements = cashDesksMovements.Cast<BusinessLayer.ReceivablePayments.EditableCashMovement>();
             decimal amount = cashDeskMovements.Sum(x => x.Sum);
             decimal credit = 0;
             await CustomTaskScheduler.Schedule(() =>
