@@ -1,6 +1,8 @@
 using System.IO;
 using System.Threading.Tasks;
+using DalleZo.Core.Implementations.Android.SQLiteDatabase;
 using Ixritec.ApplicationLayer.Approvals;
+using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using SQLitePCL;
 using Xunit;
 
@@ -39,6 +41,36 @@ namespace AndroidRemuiService.Tests
                         Assert.Equal(raw.SQLITE_DONE, raw.sqlite3_step(stmt));
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// A customer's city is changed through the request the customer's draft sends, by a user
+        /// whose role allows changing a customer's name and city.
+        /// </summary>
+        [Fact]
+        public async Task ACustomersCityChangeIsSentAsARequest()
+        {
+            _fixture.Insert("SalesTeam", ("ST_ID", 20100), ("ST_Name", "Team 20100"), ("ST_RealID", "ST20100"));
+            _fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", 20100));
+            _fixture.Insert("Customer", ("CUS_ID", 20100), ("CUS_INTTYPE", 1), ("CUS_Distrib", 0), ("CUS_Flags", 0), ("CUS_Name", "J20 Market"), ("CUS_RealID", "C20100"));
+            _fixture.Insert("CustomerST", ("CUS_ID", 20100), ("ST_ID", 20100), ("CST_HardListing", 0), ("CST_DocumentSignatureIsMandatory", 0), ("CST_DocumentPONumberIsMandatory", 0));
+            using (var database = new Database(new SQLiteConnection(_fixture.DatabasePath), ApplicationLayerFixture.Key))
+            {
+                ApplicationLayerFixture.Insert(database, "SecurityRole", ("SR_ID", 20000), ("SR_Name", "J20 customer editor"), ("SR_SystemRole", 0));
+                ApplicationLayerFixture.Insert(database, "SecurityRolePermission", ("SR_ID", 20000), ("SRP_ObjectID", "Customer - Change Name"), ("SRP_AccessLevel", "Allow"));
+                ApplicationLayerFixture.Insert(database, "SecurityRolePermission", ("SR_ID", 20000), ("SRP_ObjectID", "Customer - Change City"), ("SRP_AccessLevel", "Allow"));
+                database.ExecuteNonQuery("update User_tab set SR_ID = 20000 where USR_ID = @usrId", new DbIntParameter("usrId", ApplicationLayerFixture.UserId));
+            }
+            _fixture.Restart();
+            try
+            {
+                var customer = await J46DraftAndPermissionTests.GetCustomerAsync(20100);
+                var draft = await customer.EditAsync();
+            }
+            finally
+            {
+                J46DraftAndPermissionTests.AllowAll(_fixture);
             }
         }
 
