@@ -1,7 +1,9 @@
+using System;
 using System.IO;
 using System.Threading.Tasks;
 using DalleZo.Core.Implementations.Android.SQLiteDatabase;
 using Ixritec.ApplicationLayer.Approvals;
+using Ixritec.ApplicationLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using SQLitePCL;
 using Xunit;
@@ -45,11 +47,12 @@ namespace AndroidRemuiService.Tests
         }
 
         /// <summary>
-        /// A customer's city is changed through the request the customer's draft sends, by a user
-        /// whose role allows changing a customer's name and city.
+        /// A user whose role allows changing a customer's name and city edits the customer: the
+        /// draft with the new city is refused without a name, saved (with the system form's
+        /// answer) and sent as the request.
         /// </summary>
         [Fact]
-        public async Task ACustomersCityChangeIsSentAsARequest()
+        public async Task ACustomersCityChangeIsSavedAndSentAsARequest()
         {
             _fixture.Insert("SalesTeam", ("ST_ID", 20100), ("ST_Name", "Team 20100"), ("ST_RealID", "ST20100"));
             _fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", 20100));
@@ -62,11 +65,29 @@ namespace AndroidRemuiService.Tests
                 ApplicationLayerFixture.Insert(database, "SecurityRolePermission", ("SR_ID", 20000), ("SRP_ObjectID", "Customer - Change City"), ("SRP_AccessLevel", "Allow"));
                 database.ExecuteNonQuery("update User_tab set SR_ID = 20000 where USR_ID = @usrId", new DbIntParameter("usrId", ApplicationLayerFixture.UserId));
             }
+            _fixture.Insert("TABID", ("TB_ID", 20100), ("DEV_ID", 1), ("TB_NAME", "CMR_ID"), ("TB_MINID", 20100), ("TB_ACTUALID", 20100), ("TB_MAXID", 20199));
+            _fixture.Insert("TABID", ("TB_ID", 20101), ("DEV_ID", 1), ("TB_NAME", "CUSA_ID"), ("TB_MINID", 20100), ("TB_ACTUALID", 20100), ("TB_MAXID", 20199));
+            _fixture.Insert("TABID", ("TB_ID", 20102), ("DEV_ID", 1), ("TB_NAME", "FA_ID"), ("TB_MINID", 20100), ("TB_ACTUALID", 20100), ("TB_MAXID", 20199));
+            _fixture.Insert("Form", ("FRM_ID", 20100), ("FRM_RealID", "F20100"), ("FRM_Name", "J20 change request"), ("FRM_AvailableAt", "CusModificationRequest"), ("FRM_ActiveSystemForm", 1), ("FRM_HiddenInList", 0),
+                ("FRM_Enabled", 1), ("FRM_Mandatory", 0), ("FRM_SignatureRequired", 0), ("FRM_AllowUseHistoricalAnswer", 0), ("FRM_AllowCopyHistoricalAnswer", 0), ("FRM_Placed", "2026-01-01"));
             _fixture.Restart();
             try
             {
                 var customer = await J46DraftAndPermissionTests.GetCustomerAsync(20100);
                 var draft = await customer.EditAsync();
+                draft.City.Value = "Brno";
+                draft.Name.Value = "";
+                Assert.Contains(CustomerModificationRequestDraftValidationError.NameIsMissing, (await draft.ValidateAsync()).FailedValidations);
+                await Assert.ThrowsAsync<InvalidOperationException>(() => draft.SaveAsFinalAsync());
+
+                draft.Name.Value = "J20 Market";
+                await draft.SaveAsync();
+                Assert.Equal("Draft", JobServer.Scalar(_fixture.DatabasePath, ApplicationLayerFixture.Key, "select CMR_ApprovalStatus from CustomerModificationRequest where CMR_ModifiedCustomer = 20100"));
+                var request = await draft.SaveAsFinalAsync();
+                Assert.Equal(CustomerApprovalStatus.ApprovalNotNeeded, request.ApprovalStatus);
+                Assert.True(await customer.HasPendingModificationRequest());
+                Assert.Equal("Brno", JobServer.Scalar(_fixture.DatabasePath, ApplicationLayerFixture.Key,
+                    "select CMRD_NewValue from CustomerModificationRequestData join CustomerModificationRequest using (CMR_ID) where CMR_ModifiedCustomer = 20100 and CMRD_FieldID = 'CUS_City'"));
             }
             finally
             {
