@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Documents.Orders;
+using Ixritec.ApplicationLayer.Documents.Orders.RapidOrderTaking;
 using Ixritec.ApplicationLayer.WorkingDay;
 using Xunit;
 
@@ -9,6 +12,14 @@ namespace AndroidRemuiService.Tests
     [Collection(ApplicationLayerCollection.Name)]
     public class J23OrderTests
     {
+        /// <summary>
+        /// Answers each message of the import with its own name.
+        /// </summary>
+        public class MessageNames : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => targetMethod.Name.Substring("get_".Length);
+        }
+
         private readonly ApplicationLayerFixture _fixture;
 
         public J23OrderTests(ApplicationLayerFixture fixture)
@@ -47,7 +58,7 @@ namespace AndroidRemuiService.Tests
             _fixture.Insert("CustomerST", ("CUS_ID", 23102), ("ST_ID", 23100), ("CST_Flags", 0), ("CST_HardListing", 0), ("CST_DocumentSignatureIsMandatory", 0), ("CST_DocumentPONumberIsMandatory", 0));
             _fixture.Insert("CustomerST", ("CUS_ID", 23101), ("ST_ID", 23100), ("CST_Flags", 0), ("CST_HardListing", 0), ("CST_DocumentSignatureIsMandatory", 0), ("CST_DocumentPONumberIsMandatory", 0));
             _fixture.Insert("CodeList", ("CL_ID", 210), ("CL_KEY", 23100), ("CL_TParam", "J23 standard order"), ("CL_Flags", 0));
-            _fixture.Insert("DocumentTypeConfiguration", ("CL_ID", 210), ("CL_KEY", 23100), ("DTC_Configuration", "<Configuration version=\"1.30\"><OrderInitialization><DefaultWholesaler><BuiltInWholesaler Value=\"GlobalWholesaler\" /></DefaultWholesaler></OrderInitialization></Configuration>"));
+            _fixture.Insert("DocumentTypeConfiguration", ("CL_ID", 210), ("CL_KEY", 23100), ("DTC_Configuration", "<Configuration version=\"1.30\" />"));
             _fixture.Insert("CodelistST", ("CL_ID", 210), ("CL_KEY", 23100), ("ST_ID", 23100));
             _fixture.Insert("HamOptionDef", ("HOD_ID", 23100), ("HOD_Global", 1), ("HOD_IntID", "SR_CREATE_ORDER_OUTSIDE_VISIT"));
             _fixture.Insert("HamOptionItemDef", ("HOD_ID", 23100), ("HOID_ID", 23101), ("HOID_IntID", "SR_CREATE_ORDER_OUTSIDE_VISIT.ENABLED"), ("HOID_Default", 0));
@@ -55,7 +66,11 @@ namespace AndroidRemuiService.Tests
             _fixture.Insert("TABID", ("TB_ID", 23100), ("DEV_ID", 1), ("TB_NAME", "TRIP_ID"), ("TB_MINID", 23100), ("TB_ACTUALID", 23100), ("TB_MAXID", 23199));
             _fixture.Insert("TABID", ("TB_ID", 23102), ("DEV_ID", 1), ("TB_NAME", "ORD_OrderID"), ("TB_MINID", 23100), ("TB_ACTUALID", 23100), ("TB_MAXID", 23199));
             _fixture.Insert("TABID", ("TB_ID", 23101), ("DEV_ID", 1), ("TB_NAME", "ORD_TID"), ("TB_MINID", 23100), ("TB_ACTUALID", 23100), ("TB_MAXID", 23199));
-            _fixture.Insert("Product", ("prd_id", 23100), ("prd_realid", "P23100"), ("prd_name", "J23 Water"), ("prd_price", 2), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0));
+            _fixture.Insert("Product", ("prd_id", 23100), ("prd_realid", "P23100"), ("prd_name", "J23 Water"), ("prd_price", 2), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0), ("PRD_DefaultPackagingUnit", "PCS"));
+            _fixture.Insert("ProductST", ("PRD_ID", 23100), ("ST_ID", 23100), ("PST_Flags", 0));
+            _fixture.Insert("ProdPackU", ("PPU_ID", 23100), ("PRD_ID", 23100), ("PPU_Name", "PCS"), ("PPU_Qty", 1m));
+            _fixture.Insert("CodeList", ("CL_ID", 822), ("CL_KEY", 23100), ("CL_TParam", "J23 standard row"), ("CL_Flags", 0));
+            _fixture.Insert("CodelistST", ("CL_ID", 822), ("CL_KEY", 23100), ("ST_ID", 23100));
             _fixture.Restart();
             var customer = await J46DraftAndPermissionTests.GetCustomerAsync(23101);
             await new TripPresenter().StartNewTripAsync();
@@ -67,6 +82,24 @@ namespace AndroidRemuiService.Tests
                 var draft = await orders.CreateNewOrderDraftAsync(typeSTData);
                 await draft.SetIdentifierAsync("J23 PO 1");
                 Assert.Equal(23102, (await draft.GetWholesalerAsync()).CustomerInternalId);
+                Assert.Single(Assert.Single((await draft.GetAvailableFieldsAsync()).FieldGroups).Fields);
+                var product = (OrderProductAggregated)Assert.Single(await (await draft.GetAvailableProductsAsync()).GetProductCollectionAsync(0, 10));
+                var items = product.GetEditableOrderItemListPresenter();
+                var item = await items.CreateNewEditableOrderItemAsync((await items.GetAvailableTypesAsync()).First(), 3, null);
+                Assert.Empty(await item.GetApplicableManualDiscountsAsync().WaitAsync(TimeSpan.FromSeconds(30)));
+                Assert.Equal(product.UniqueIdentifier, Assert.Single(await (await draft.GetOrderedProductsAsync()).GetProductCollectionAsync(0, 10)).UniqueIdentifier);
+                var template = await _fixture.Context.ExcelWorkbookFactory.CreateAsync(await draft.GetImportTemplateAsync());
+                var rows = (await template.GetWorksheetsAsync()).Single(x => x.Name == "RapidOrderTaking");
+                Assert.Equal("Product ID", (await rows.ReadCellValueAsync(1, 1)).EvaluateAsString());
+                await rows.WriteStringAsync(2, 1, "J23-NONE");
+                await rows.WriteStringAsync(2, 2, "1");
+                await rows.WriteStringAsync(2, 3, "PCS");
+                var upload = await template.Save(_fixture.Context.TempFolder, "J23 upload.xlsx");
+                var messages = DispatchProxy.Create<IRapidOrderTakingMessageFormatter, MessageNames>();
+                var export = await draft.SaveOrderUploadResultsAsync((ExcelValidImportResult)await draft.GetImportOrderResultsAsync(upload, messages), messages);
+                var exported = (await (await _fixture.Context.ExcelWorkbookFactory.CreateAsync(export)).GetWorksheetsAsync()).Single(x => x.Name == "RapidOrderTaking");
+                Assert.Equal("J23-NONE", (await exported.ReadCellValueAsync(2, 1)).EvaluateAsString());
+                Assert.Equal("ProductNotFoundErrorMessage", (await exported.ReadCellValueAsync(2, 5)).EvaluateAsString());
                 var failed = await draft.GetOrderSaveAsDraftValidationResultsAsync();
                 Assert.Empty(failed.Select(x => x.Type + " " + x.Identification + " " + x.CustomValidationText));
                 await draft.SaveAsDraftAsync();

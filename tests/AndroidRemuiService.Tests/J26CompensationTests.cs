@@ -1,6 +1,10 @@
+using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Activities;
 using Ixritec.ApplicationLayer.Documents.Compensations;
+using Ixritec.ApplicationLayer.WorkingDay;
 using Xunit;
 
 namespace AndroidRemuiService.Tests
@@ -39,6 +43,50 @@ namespace AndroidRemuiService.Tests
             Assert.Equal(CompensationStatus.Created, created.Status);
             Assert.Equal(121.5m, created.TotalValue);
             Assert.Equal(CompensationStatus.Cancelled, compensations.Single(x => x.CompensationNumber == "C-26002").Status);
+        }
+
+        [Fact]
+        public async Task ACompensationItemTakesTheDefaultUnitWhenItsTypeLeavesItOut()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            var start = DateTime.Now.AddMinutes(-10);
+            _fixture.Insert("SalesTeam", ("ST_ID", 26100), ("ST_Name", "J26 team"), ("ST_RealID", "ST26100"));
+            _fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", 26100));
+            _fixture.Insert("Customer", ("CUS_ID", 26101), ("CUS_INTTYPE", 1), ("CUS_Distrib", 0), ("CUS_Flags", 0), ("CUS_Name", "J26 Market"), ("CUS_RealID", "C26101"));
+            _fixture.Insert("CustomerST", ("CUS_ID", 26101), ("ST_ID", 26100), ("CST_Flags", 0), ("CST_HardListing", 0), ("CST_DocumentSignatureIsMandatory", 0), ("CST_DocumentPONumberIsMandatory", 0));
+            _fixture.Insert("Codelist", ("CL_ID", 106), ("CL_KEY", 26100), ("CL_TParam", "J26 visit"), ("CL_SeqNo", 1), ("CL_Flags", 0));
+            _fixture.Insert("CodelistST", ("CL_ID", 106), ("CL_KEY", 26100), ("ST_ID", 26100));
+            _fixture.Insert("Appointment", ("APP_ID", 26100), ("APP_Type", 26100), ("USR_ID", ApplicationLayerFixture.UserId), ("CUS_ID", 26101),
+                ("APP_Start", start.ToString("yyyy-MM-dd HH:mm:sszzz", CultureInfo.InvariantCulture)), ("APP_End", start.AddHours(1).ToString("yyyy-MM-dd HH:mm:sszzz", CultureInfo.InvariantCulture)),
+                ("APP_Status", 1), ("APP_Priority", 1), ("APP_Flags", 0));
+            _fixture.Insert("CodeList", ("CL_ID", 211), ("CL_KEY", 26100), ("CL_TParam", "J26 return"), ("CL_Flags", 0));
+            _fixture.Insert("CodelistST", ("CL_ID", 211), ("CL_KEY", 26100), ("ST_ID", 26100));
+            _fixture.Insert("DocumentTypeConfiguration", ("CL_ID", 211), ("CL_KEY", 26100), ("DTC_Configuration", "<Configuration version=\"1.5\" />"));
+            _fixture.Insert("TABID", ("TB_ID", 26100), ("DEV_ID", 1), ("TB_NAME", "TRIP_ID"), ("TB_MINID", 26100), ("TB_ACTUALID", 26100), ("TB_MAXID", 26199));
+            _fixture.Insert("Product", ("prd_id", 26100), ("prd_realid", "P26100"), ("prd_name", "J26 Juice"), ("prd_price", 2), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0), ("PRD_DefaultPackagingUnit", "PCS"));
+            _fixture.Insert("ProductST", ("PRD_ID", 26100), ("ST_ID", 26100), ("PST_Flags", 8));
+            _fixture.Insert("ProdPackU", ("PPU_ID", 26100), ("PRD_ID", 26100), ("PPU_Name", "PCS"), ("PPU_Qty", 1m));
+            _fixture.Restart();
+            var list = (await new ActivitiesPresenter().GetActivitiesListPresenterAsync(DateTime.Today, DateTime.Today, true, new ActivitySubordinateSource[0], new ActivityExternalCalendarSource[0])).Value;
+            var visit = (CustomerActivity)(await list.GetAllActivitiesAsync()).Single(x => x.ActivityInternalId == 26100);
+            await new TripPresenter().StartNewTripAsync();
+            try
+            {
+                Assert.True((await visit.StartActivityAsync(null)).Result);
+                var compensations = await visit.GetCompensationsPresenterAsync();
+                var type = (await compensations.GetAvailableCompensationTypesSTDataAsync((await compensations.GetAvailableCompensationTypesAsync()).Single(x => x.Value == "J26 return"))).Single();
+                var draft = await (await compensations.CreateNewCompensationDraftAsync(type)).PrepareForEditAsync(type);
+                var product = (CompensationProduct)Assert.Single(await (await draft.GetAvailableCompensationProductsAsync()).GetProductCollectionAsync(0, 10));
+                var items = product.EditableCompensationItemListPresenter;
+                var item = await items.CreateNewEditableCompensationItemAsync(null);
+                Assert.Equal("PCS", (await item.GetUnitAsync()).Name);
+                await draft.RevertChangesAsync();
+                Assert.True((await visit.CancelInProgressActivityAsync()).Result);
+            }
+            finally
+            {
+                await new TripPresenter().EndCurrentTripAsync();
+            }
         }
     }
 }

@@ -11,6 +11,7 @@ using Ixritec.ApplicationLayer.Gamification.JsonSerializableData;
 using Ixritec.ApplicationLayer.Infrastructure.Printing;
 using Ixritec.ApplicationLayer.PaymentTerms;
 using Ixritec.ApplicationLayer.PrintTemplates;
+using Ixritec.ApplicationLayer.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,6 +9,7 @@ using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Customers;
+using Ixritec.ApplicationLayer.Dialogs;
 using Ixritec.ApplicationLayer.Documents.Orders.Data;
 using Ixritec.ApplicationLayer.Documents.Orders.Filters;
 using Ixritec.ApplicationLayer.Documents.Orders.RapidOrderTaking;

@@ -6,6 +6,7 @@ using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.Documents.Orders;
 using System.Threading;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
+using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Documents.Orders.Data;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders
@@ -148,6 +149,24 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 _isDispose = true;
                 UnHookEvents();
             }
+        }
+
+        /// <summary>
+        /// Returns the rows from startIndex, over the ordered list when there is one and otherwise
+        /// over all available products. A disposed presenter returns an empty collection.
+        /// </summary>
+        public async Task<CollectionPresenter<OrderProduct>> GetProductCollectionAsync(int startIndex, int length)
+        {
+            var orderProducts = new List<OrderProduct>();
+
+            if (!IsDisposed)
+            {
+                orderProducts = _orderedProducts != null
+                    ? await GetLoadedOrderedProducts(startIndex, length)
+                    : await GetLoadedProducts(startIndex, length);
+            }
+
+            return new CollectionPresenter<OrderProduct>(orderProducts);
         }
 
         public virtual int GetIndexPerProduct(OrderProduct product)

@@ -34,7 +34,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Documents
         }
 
         internal DocumentItem(string documentInternalId, int documentItemInternalId, int salesTeamInternalId, bool comboProduct, ProductStorage productStorage, PricingSettings pricingSettings) :
-            this(comboProduct ? Calculators.DocumentItemType.ComboProductRow : Calculators.DocumentItemType.Product, documentInternalId, documentItemInternalId, salesTeamInternalId, productStorage, pricingSettings)
+            this(comboProduct ? Calculators.DocumentItemType.ComboProductRow : Calculators.DocumentItemType.Row, documentInternalId, documentItemInternalId, salesTeamInternalId, productStorage, pricingSettings)
         {
             // Key is type and row id, for example a product on row 7 gives "Product_7";
             // DocumentItemStorage matches old and new items by this key.
