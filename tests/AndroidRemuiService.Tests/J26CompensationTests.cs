@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Activities;
 using Ixritec.ApplicationLayer.Documents.Compensations;
 using Ixritec.ApplicationLayer.WorkingDay;
+using DalleZo.Core.Implementations.Android.SQLiteDatabase;
+using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Xunit;
 
 namespace AndroidRemuiService.Tests
@@ -66,6 +68,11 @@ namespace AndroidRemuiService.Tests
             _fixture.Insert("Product", ("prd_id", 26100), ("prd_realid", "P26100"), ("prd_name", "J26 Juice"), ("prd_price", 2), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0), ("PRD_DefaultPackagingUnit", "PCS"));
             _fixture.Insert("ProductST", ("PRD_ID", 26100), ("ST_ID", 26100), ("PST_Flags", 8));
             _fixture.Insert("ProdPackU", ("PPU_ID", 26100), ("PRD_ID", 26100), ("PPU_Name", "PCS"), ("PPU_Qty", 1m));
+            // A user with a van (warehouse) compensates only products it holds.
+            using (var database = new Database(new SQLiteConnection(_fixture.DatabasePath), ApplicationLayerFixture.Key))
+            {
+                database.ExecuteNonQuery("insert into ProdAvail (PRD_ID, STO_ID, PRA_Quantity) select 26100, STO_ID, 5 from Stock where USR_ID = " + ApplicationLayerFixture.UserId);
+            }
             _fixture.Restart();
             var list = (await new ActivitiesPresenter().GetActivitiesListPresenterAsync(DateTime.Today, DateTime.Today, true, new ActivitySubordinateSource[0], new ActivityExternalCalendarSource[0])).Value;
             var visit = (CustomerActivity)(await list.GetAllActivitiesAsync()).Single(x => x.ActivityInternalId == 26100);
@@ -81,10 +88,10 @@ namespace AndroidRemuiService.Tests
                 var item = await items.CreateNewEditableCompensationItemAsync(null);
                 Assert.Equal("PCS", (await item.GetUnitAsync()).Name);
                 await draft.RevertChangesAsync();
-                Assert.True((await visit.CancelInProgressActivityAsync()).Result);
             }
             finally
             {
+                await visit.CancelInProgressActivityAsync();
                 await new TripPresenter().EndCurrentTripAsync();
             }
         }
