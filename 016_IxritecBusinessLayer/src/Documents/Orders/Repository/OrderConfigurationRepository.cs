@@ -163,7 +163,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
         /// version, then corrupted customization, then custom references and SQL. The version
         /// ceiling is checked last, so any structural error is reported instead of a version error.
         /// </summary>
-        internal OrderConfigurationAndCustomizationError CheckConfigurationAndCustomizationValidation()
+        internal Orders.OrderConfigurationAndCustomizationError CheckConfigurationAndCustomizationValidation()
         {
             var orderConfigurationAndCustomizationError = OrderConfigurationAndCustomizationError.EverythingOk;
             var currentVersion = _configurationDocument != null
@@ -208,7 +208,8 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 orderConfigurationAndCustomizationError = OrderConfigurationAndCustomizationError.ConfigurationVersionHigherThanExpected;
             }
 
-            return orderConfigurationAndCustomizationError;
+            // Callers read the public enum, whose members come in another order: handed over by name.
+            return Enum.Parse<Orders.OrderConfigurationAndCustomizationError>(orderConfigurationAndCustomizationError.ToString());
         }
 
         /// <summary>
@@ -408,7 +409,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return result;
@@ -520,7 +521,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return result;
@@ -616,7 +617,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return orderCancellationAvailabilityParameters;
@@ -654,7 +655,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return orderEditAvailability;
@@ -676,7 +677,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return availableForPayment;
@@ -703,7 +704,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
 
@@ -729,7 +730,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return onlyFirstWithLowestStepNumber;
@@ -751,7 +752,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return isSpecificAvailableCampaignTypes;
@@ -791,7 +792,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return result;
@@ -842,7 +843,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return result;
@@ -870,7 +871,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return result;
@@ -899,7 +900,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return result;
@@ -930,7 +931,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return result;
@@ -952,7 +953,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return nextPackagingNotification;
@@ -987,7 +988,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return result;
@@ -1469,7 +1470,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return orderSignatureRequirementParameters;
@@ -1542,7 +1543,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingConfiguration);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingConfiguration);
             }
 
             return result;
@@ -1626,12 +1627,12 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 }
                 else
                 {
-                    throw new OrderException(OrderConfigurationAndCustomizationError.MissingReferencedElementInCustomization);
+                    throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingReferencedElementInCustomization);
                 }
             }
             else
             {
-                throw new OrderException(OrderConfigurationAndCustomizationError.MissingReferencedCustomization);
+                throw new OrderException(Orders.OrderConfigurationAndCustomizationError.MissingReferencedCustomization);
             }
 
             return result;
@@ -2902,4 +2903,23 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
         }
         #endregion
     }
+
+    #region nested
+
+    /// <summary>
+    /// EverythingOk is the first member, so a default-initialised value means no error.
+    /// </summary>
+    internal enum OrderConfigurationAndCustomizationError
+    {
+        EverythingOk,
+        MissingConfiguration,
+        CorruptedConfigurationOrCustomization,
+        WrongSqlInCustomization,
+        ConfigurationVersionHigherThanExpected,
+        MissingReferencedElementInCustomization,
+        MissingReferencedCustomization,
+        CorruptedCustomization
+    }
+
+    #endregion
 }
