@@ -489,16 +489,13 @@ namespace AndroidRallatoService
                 _deviceId != int.Parse(TryGetStringExtra(intent, "DeviceId")) ||
                 UploadManager.Requests == null)
             {
-                if (_uploadManager != null)
-                {
-                    _uploadManager.InitializeUploadRequests(
-                        UserSessionId.Create(new Guid(sessionId)),
-                        int.Parse(TryGetStringExtra(intent, "DeviceId")));
-                }
+                // The cache needs no connection, so it is built before any connect too (clean).
+                UploadManager.InitializeUploadRequests(
+                    UserSessionId.Create(new Guid(sessionId)),
+                    int.Parse(TryGetStringExtra(intent, "DeviceId")),
+                    RallatoService.Logger);
             }
 
-            // The ids are recorded even when no upload manager exists yet. A later call with the
-            // same ids then rebuilds only because Requests is still null.
             _userSessionId = UserSessionId.Create(new Guid(sessionId));
             _deviceId = int.Parse(TryGetStringExtra(intent, "DeviceId"));
             RallatoService.Logger.LogNotice("Create cache of upload requests if needed finish");

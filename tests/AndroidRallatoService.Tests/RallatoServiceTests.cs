@@ -137,5 +137,23 @@ namespace AndroidRallatoService.Tests
             var photoName = metaData.Descendants().Single(x => x.Name.LocalName == "PhotoName").Value;
             Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(Path.Combine(_root, "server", "storage", "DIR", photoName)));
         }
+
+        [Fact]
+        public void CleanInAProcessNotYetInitializedDropsTheScenesOfAnswersNoLongerListed()
+        {
+            // A new process: no connection and no request cache yet; the queue is left from an earlier run.
+            typeof(AndroidRallato).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            typeof(RallatoService).Assembly.GetType("AndroidRallatoService.Monitorings.UploadManager")
+                .GetField("_uploadRequests", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            var queue = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "UploadRequests.xml");
+            new XElement("UploadRequests",
+                new XElement("UploadScene", new XAttribute("SceneId", Guid.NewGuid()), new XElement("SceneInfo", new XElement("MonitoringAnswerId", 44))),
+                new XElement("UploadScene", new XAttribute("SceneId", Guid.NewGuid()), new XElement("SceneInfo", new XElement("MonitoringAnswerId", 45)))).Save(queue);
+
+            Start("ixritec.rallato.client.clean", ("MonitoringAnsIdList", "<MonitoringAnswerIds><Id>45</Id></MonitoringAnswerIds>"),
+                ("SessionId", Guid.NewGuid().ToString()), ("DeviceId", "7"));
+
+            Assert.Equal(new[] { "45" }, XElement.Load(queue).Descendants("MonitoringAnswerId").Select(x => x.Value));
+        }
     }
 }

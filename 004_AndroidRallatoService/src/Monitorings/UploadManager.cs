@@ -49,9 +49,9 @@ namespace AndroidRallatoService.Monitorings
         /// <summary>
         /// Must run before UploadRequests, which reads Requests.
         /// </summary>
-        internal void InitializeUploadRequests(UserSessionId userSessionId, int deviceId)
+        internal static void InitializeUploadRequests(UserSessionId userSessionId, int deviceId, AndroidLogger androidLogger)
         {
-            _uploadRequests = new CacheRequests(userSessionId, deviceId, _logger);
+            _uploadRequests = new CacheRequests(userSessionId, deviceId, androidLogger);
         }
         
         /// <summary>
