@@ -105,6 +105,22 @@ namespace Ixritec.SalesFolderService.Client.MonoAndroid.Tests
 
             Assert.Equal(ReturnCode.RemoveOk, removed.GetIntExtra(BroadcastExtraDataName.ReturnCode, -1));
             Assert.False(Directory.Exists(Path.Combine(storageRoot, "5")));
+
+            // Refused with the service's own codes and messages: the file is gone, the intent id missing.
+            var removedAgain = await Start(SalesFolderActionName.RemoveStart, BroadcastAction.RemoveEnd, new Dictionary<string, string>
+            {
+                [ServiceStartExtraDataName.IntentId] = "remove-2",
+                [ServiceStartExtraDataName.StorageRoot] = storageRoot
+            }, 5);
+            Assert.Equal(ReturnCode.RemoveFileNotFound, removedAgain.GetIntExtra(BroadcastExtraDataName.ReturnCode, -1));
+            Assert.Equal("Remove file not found", removedAgain.GetStringExtra(BroadcastExtraDataName.ReturnCodeDetails));
+            var withoutIntentId = await Start(SalesFolderActionName.RemoveStart, BroadcastAction.RemoveEnd, new Dictionary<string, string>
+            {
+                [ServiceStartExtraDataName.IntentId] = "",
+                [ServiceStartExtraDataName.StorageRoot] = storageRoot
+            }, 5);
+            Assert.Equal(ReturnCode.RemoveFailed, withoutIntentId.GetIntExtra(BroadcastExtraDataName.ReturnCode, -1));
+            Assert.StartsWith("System.Exception: Mandatory parameters missing: " + ServiceStartExtraDataName.IntentId, withoutIntentId.GetStringExtra(BroadcastExtraDataName.ReturnCodeDetails));
         }
 
         [Fact]
