@@ -356,7 +356,7 @@ namespace AndroidPushNotificationService
             {
                 // The exception is rethrown into the connect task. Its faulted state ends
                 // TaskConnectRunning, so the next request can retry.
-                PushNotificationService.Logger.LogNotice("Connect failed. Details: {1}", e.ToString());
+                PushNotificationService.Logger.LogNotice("Connect failed. Details: {0}", e.ToString());
                 throw;
             }
         }

@@ -94,6 +94,18 @@ namespace AndroidPushNotificationService.Tests
         [Fact]
         public async Task NotificationSentByTheServerIsBroadcastAndAcknowledged()
         {
+            // A connect that fails (a session id that is no GUID) is logged with its reason.
+            var wrongConnect = new Intent("ixritec.pushNotification.connect");
+            wrongConnect.PutExtra("ServerPath", _baseUrl);
+            wrongConnect.PutExtra("SessionId", "no-guid");
+            Application.Components.StartService(Application.Components.FindService("androidPushNotificationService.PushNotificationService"), wrongConnect);
+            var log = Path.Combine(_root, "device", "external", "files", "PushNotification", "Log", "PushNotification.log");
+            for (int i = 0; i < 100 && !File.ReadAllText(log).Contains("Connect failed. Details: System.FormatException"); i++)
+            {
+                await Task.Delay(100);
+            }
+            Assert.Contains("Connect failed. Details: System.FormatException", File.ReadAllText(log));
+
             var userSessionId = Guid.NewGuid();
             var connect = new Intent("ixritec.pushNotification.connect");
             connect.PutExtra("ServerPath", _baseUrl);
