@@ -1,5 +1,6 @@
 // Stand-in for the issue reporter (WebConsole/Addons/IssueReporterService/IssueReporterservice.svc): on-premise upload of packages into data/issuereporter.
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -15,6 +16,8 @@ namespace Servers
 
         private readonly string _packageFolder;
         private readonly string _partsFolder;
+        // The package each session (SessionId header) last asked a storage connection for.
+        private readonly ConcurrentDictionary<string, string> _requestedPackages = new ConcurrentDictionary<string, string>();
 
         public IssueReporterService(string dataFolder)
         {
@@ -26,7 +29,7 @@ namespace Servers
         {
             app.MapGet(BasePath + Definitions.GetStorageConnectionUri_v2.TrimEnd('?'), GetStorageConnectionAsync);
             app.MapPost(BasePath + Definitions.UploadPackageUri_v2.TrimEnd('?'), UploadPackageAsync);
-            app.MapPost(BasePath + Definitions.FileWasSuccessfullyUploadedUri_v2, context => Http.WriteAsync(context, new IssueReporterRequestResult { IsSuccessful = true }));
+            app.MapPost(BasePath + Definitions.FileWasSuccessfullyUploadedUri_v2, FileWasSuccessfullyUploadedAsync);
         }
 
         /// <summary>
@@ -35,6 +38,10 @@ namespace Servers
         private Task GetStorageConnectionAsync(HttpContext context)
         {
             string fileName = GetFileName(context);
+            if (fileName != null)
+            {
+                _requestedPackages[context.Request.Headers["SessionId"].ToString()] = fileName;
+            }
             return Http.WriteAsync(context, new StorageConnectionResult
             {
                 IsSuccessful = fileName != null,
@@ -83,6 +90,18 @@ namespace Servers
                 Directory.Delete(partsFolder, true);
             }
             await Http.WriteAsync(context, new UploadPackageResult { IsSuccessful = true });
+        }
+
+        /// <summary>
+        /// Successful when the package the session asked a storage connection for is stored.
+        /// </summary>
+        private Task FileWasSuccessfullyUploadedAsync(HttpContext context)
+        {
+            string fileName;
+            return Http.WriteAsync(context, new IssueReporterRequestResult
+            {
+                IsSuccessful = _requestedPackages.TryGetValue(context.Request.Headers["SessionId"].ToString(), out fileName) && File.Exists(Path.Combine(_packageFolder, fileName))
+            });
         }
 
         private static string GetFileName(HttpContext context)

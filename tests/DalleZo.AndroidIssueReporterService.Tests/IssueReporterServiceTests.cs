@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -47,13 +48,14 @@ namespace DalleZo.AndroidIssueReporterService.Tests
             var syncLogs = Path.Combine(_root, "SyncLogs");
             Directory.CreateDirectory(syncLogs);
             File.WriteAllText(Path.Combine(syncLogs, "sync.log"), "sync details");
+            var userSessionId = Guid.NewGuid().ToString();
             var uploadPackageData = new XElement("UploadPackageData",
                 new XElement("Files", new XElement("File", logFile)),
                 new XElement("Folders", new XElement("Folder", syncLogs)),
                 new XElement("Identifier", "normal"),
                 new XElement("Platform", "androidPhone"),
                 new XElement("UserLoginName", "user1"),
-                new XElement("UserSessionId", Guid.NewGuid()),
+                new XElement("UserSessionId", userSessionId),
                 new XElement("BaseUrl", _baseUrl),
                 new XElement("AllowMobileConnection", true));
             var uploaded = new TaskCompletionSource<Intent>();
@@ -85,6 +87,24 @@ namespace DalleZo.AndroidIssueReporterService.Tests
                 {
                     Assert.Equal("crash details", reader.ReadToEnd());
                 }
+            }
+
+            // The server confirms an upload only for a package it stores.
+            var otherSessionId = Guid.NewGuid().ToString();
+            Assert.Equal(HttpStatusCode.OK, (await SendAsync(HttpMethod.Get, "/GetStorageConnection_v2?fileName_v2=never-sent.zip", otherSessionId)).StatusCode);
+            Assert.Contains("<IsSuccessful>true</IsSuccessful>", await (await SendAsync(HttpMethod.Post, "/FileWasSuccessfullyUploaded_v2", userSessionId)).Content.ReadAsStringAsync());
+            Assert.Contains("<IsSuccessful>false</IsSuccessful>", await (await SendAsync(HttpMethod.Post, "/FileWasSuccessfullyUploaded_v2", otherSessionId)).Content.ReadAsStringAsync());
+        }
+
+        private async Task<HttpResponseMessage> SendAsync(HttpMethod method, string path, string sessionId)
+        {
+            using (var client = new HttpClient())
+            {
+                var request = new HttpRequestMessage(method, _baseUrl + "/WebConsole/Addons/IssueReporterService/IssueReporterservice.svc" + path);
+                request.Headers.Add("SessionId", sessionId);
+                var response = await client.SendAsync(request);
+                await response.Content.LoadIntoBufferAsync();
+                return response;
             }
         }
     }
