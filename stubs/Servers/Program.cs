@@ -1,4 +1,4 @@
-// Stand-in for the outside HTTP services the app calls (sync service, storage manager), bound to 127.0.0.1.
+// Stand-in for the outside HTTP services the app and its services call (one file each here, listed in README.md), bound to 127.0.0.1.
 using System;
 using System.IO;
 using Microsoft.AspNetCore.Builder;

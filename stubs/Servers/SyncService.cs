@@ -19,6 +19,7 @@ namespace Servers
     {
         private const string BasePath = "/Synchronization/SyncService.svc";
 
+        private readonly string _dataFolder;
         private readonly string _databasePath;
         private readonly string _upgradesFolder;
         private readonly string _schema;
@@ -27,6 +28,7 @@ namespace Servers
 
         public SyncService(string dataFolder, string schema)
         {
+            _dataFolder = dataFolder;
             _databasePath = Path.Combine(dataFolder, "sync.db");
             _upgradesFolder = Path.Combine(dataFolder, "upgrades");
             _schema = schema;
@@ -45,6 +47,14 @@ namespace Servers
         private async Task BeginSynchronizationAsync(HttpContext context)
         {
             var request = Http.Deserialize<BeginSynchronizationRequest>(await Http.ReadBodyAsync(context));
+            // The user session (parameter UserSessionId) must be one signed in for the request's user.
+            string userSessionId;
+            var session = request.Parameters != null && request.Parameters.TryGetValue("UserSessionId", out userSessionId) ? DataFiles.GetSession(_dataFolder, userSessionId) : null;
+            if (session == null || session.UserInternalId.ToString(CultureInfo.InvariantCulture) != request.UserId)
+            {
+                await Http.WriteAsync(context, new BeginSynchronizationResponse { WasSessionCreated = false, AuthenticationError = "Unknown user session or session of another user" });
+                return;
+            }
             var sessionId = request.SessionId ?? Guid.NewGuid();
             _sessions[sessionId] = request;
             await Http.WriteAsync(context, new BeginSynchronizationResponse { WasSessionCreated = true, SessionId = sessionId });

@@ -36,6 +36,8 @@ namespace AndroidSyncService.Tests
         private static readonly string Root = Path.Combine(Path.GetTempPath(), "syncservice-tests-" + Guid.NewGuid().ToString("N"));
         private static readonly SemaphoreSlim OneAtATime = new SemaphoreSlim(1);
         private readonly string _root = Path.Combine(Root, Guid.NewGuid().ToString("N"));
+        // User 7's session as the sign-in stand-in keeps it (the sync server accepts only it).
+        private readonly string _userSessionId = Guid.NewGuid().ToString();
         private WebApplication _server;
 
         public SyncServiceTests()
@@ -70,6 +72,8 @@ namespace AndroidSyncService.Tests
             var dataFolder = Path.Combine(_root, "server");
             Directory.CreateDirectory(Path.Combine(dataFolder, "upgrades"));
             File.WriteAllText(Path.Combine(dataFolder, "upgrades", "SD_default_1_0.sql"), UpgradeScript);
+            Directory.CreateDirectory(Path.Combine(dataFolder, "security"));
+            File.WriteAllText(Path.Combine(dataFolder, "security", "sessions.json"), "{\"" + _userSessionId + "\":{\"UserInternalId\":7}}");
             Execute(Path.Combine(dataFolder, "sync.db"), null,
                 "CREATE TABLE Customer (CU_ID INTEGER PRIMARY KEY, CU_NAME TEXT)",
                 "INSERT INTO Customer VALUES (1, 'Alpha')",
@@ -151,7 +155,7 @@ namespace AndroidSyncService.Tests
         /// Sends ixritec.sync.client.Synchronize with the extras the app passes and returns the
         /// ixritec.sync.client.end broadcast.
         /// </summary>
-        private async Task<Intent> Synchronize(string serverUri, string database)
+        private async Task<Intent> Synchronize(string serverUri, string database, string userSessionId = null)
         {
             var intent = new Intent("ixritec.sync.client.Synchronize");
             intent.PutExtra(ServiceStartExtraDataName.ConnectionString, database);
@@ -162,7 +166,7 @@ namespace AndroidSyncService.Tests
             intent.PutExtra(ServiceStartExtraDataName.BlobsFolderPath, Path.Combine(_root, "blobs"));
             intent.PutExtra(ServiceStartExtraDataName.NotificationDescription, "Synchronization");
             intent.PutExtra(ServiceStartExtraDataName.ExecuteUpgrade, true);
-            intent.PutExtra("UserSessionId", Guid.NewGuid().ToString());
+            intent.PutExtra("UserSessionId", userSessionId ?? _userSessionId);
             var end = new TaskCompletionSource<Intent>();
             Action<Intent> listener = x =>
             {
@@ -192,6 +196,11 @@ namespace AndroidSyncService.Tests
         {
             var serverUri = StartServer();
             var database = CreateClientDatabase();
+
+            // A session the server does not know (not signed in) is refused as an authentication failure.
+            var refused = await Synchronize(serverUri, database, Guid.NewGuid().ToString());
+            Assert.True(refused.GetIntExtra(BroadcastExtraDataName.ReturnCode, -1) == 101, refused.GetStringExtra(BroadcastExtraDataName.ReturnDetails));
+            Assert.Empty(Names(database));
 
             var end = await Synchronize(serverUri, database);
 

@@ -37,6 +37,8 @@ namespace Ixritec.Sync.Client.Core.Tests
             "UPDATE DatabaseInfo SET DI_Version = 1 WHERE DI_SyncDefinition = 'SD_default'\r\n";
 
         private readonly string _root = Path.Combine(Path.GetTempPath(), "synctest-" + Guid.NewGuid().ToString("N"));
+        // User 7's session as the sign-in stand-in keeps it (the sync server accepts only it).
+        private readonly string _userSessionId = Guid.NewGuid().ToString();
         private readonly WebApplication _server;
         private readonly string _serverUri;
 
@@ -45,6 +47,8 @@ namespace Ixritec.Sync.Client.Core.Tests
             var dataFolder = Path.Combine(_root, "server");
             Directory.CreateDirectory(Path.Combine(dataFolder, "upgrades"));
             File.WriteAllText(Path.Combine(dataFolder, "upgrades", "SD_default_1_0.sql"), UpgradeScript);
+            Directory.CreateDirectory(Path.Combine(dataFolder, "security"));
+            File.WriteAllText(Path.Combine(dataFolder, "security", "sessions.json"), "{\"" + _userSessionId + "\":{\"UserInternalId\":7}}");
             Execute(Path.Combine(dataFolder, "sync.db"), null,
                 "CREATE TABLE Customer (CU_ID INTEGER PRIMARY KEY, CU_NAME TEXT)",
                 "INSERT INTO Customer VALUES (1, 'Alpha')",
@@ -147,9 +151,18 @@ namespace Ixritec.Sync.Client.Core.Tests
             return path;
         }
 
+        /// <summary>
+        /// The sync info as the app sends it: with the signed-in user's session.
+        /// </summary>
+        private SyncInfo SignedIn(SyncInfo syncInfo)
+        {
+            syncInfo.Parameters["UserSessionId"] = _userSessionId;
+            return syncInfo;
+        }
+
         private void FullSync(ISynchronization engine, string database)
         {
-            var full = engine.Start(new SyncInfo(database, ClientKey, _serverUri, null, null, SyncMode.Full, "7"));
+            var full = engine.Start(SignedIn(new SyncInfo(database, ClientKey, _serverUri, null, null, SyncMode.Full, "7")));
             Assert.True(full.ReturnCode == 0, full.ReturnCodeDetails);
             engine.ProcessDownloadPackage(database, ClientKey, true, true);
         }
@@ -165,7 +178,7 @@ namespace Ixritec.Sync.Client.Core.Tests
 
             Execute(database, ClientKey, "UPDATE Customer SET CU_NAME = 'Gamma' WHERE CU_ID = 2");
             engine.CreateUploadPackage(database, ClientKey, SyncMode.ManualNormal, true);
-            var normal = engine.Start(new SyncInfo(database, ClientKey, _serverUri, null, null, SyncMode.ManualNormal, "7"));
+            var normal = engine.Start(SignedIn(new SyncInfo(database, ClientKey, _serverUri, null, null, SyncMode.ManualNormal, "7")));
             Assert.True(normal.ReturnCode == 0, normal.ReturnCodeDetails);
             Assert.Equal(new[] { "Alpha", "Gamma" }, Names(Path.Combine(_root, "server", "sync.db"), null));
         }
@@ -180,7 +193,7 @@ namespace Ixritec.Sync.Client.Core.Tests
             Execute(database, ClientKey, "UPDATE Customer SET CU_NAME = 'Delta' WHERE CU_ID = 1");
             engine.CreateUploadPackage(database, ClientKey, SyncMode.ManualUploadOnly, true);
             Assert.Equal(ExistUploadPackages.AllUploadOnly, engine.ExistsNotProcessedUploadPackage());
-            var result = engine.Start(new SyncInfo(database, ClientKey, _serverUri, null, null, SyncMode.ManualUploadOnly, "7"));
+            var result = engine.Start(SignedIn(new SyncInfo(database, ClientKey, _serverUri, null, null, SyncMode.ManualUploadOnly, "7")));
 
             Assert.True(result.ReturnCode == 0, result.ReturnCodeDetails);
             Assert.Equal(new[] { "Delta", "Beta" }, Names(Path.Combine(_root, "server", "sync.db"), null));
