@@ -314,11 +314,12 @@ namespace Ixritec.ApplicationLayer.Customers
                 currentCoordinates = c;
             }
             string questSortingSql = string.Empty;
+            var questSortingParameters = new List<BusinessLayer.Infrastructure.Database.DbWrappers.DbParameter>();
             if (customerSorting == CustomerSorting.AvailablePoints)
             {
                 // The context refers to the customer id column by the name "Customer.CUS_ID", and
-                // the resulting SQL fragment is passed as-is to AddSortingByQuests.
-                string s = await GamificationManager.Instance.CustomerFilterProvider.GetSortBySqlAsync(GameContext.CreateGameContextForCustomerFilter("Customer.CUS_ID"));
+                // the resulting SQL fragment is passed as-is, with its parameters, to AddSortingByQuests.
+                string s = await GamificationManager.Instance.CustomerFilterProvider.GetSortBySqlAsync(GameContext.CreateGameContextForCustomerFilter("Customer.CUS_ID"), questSortingParameters);
                 questSortingSql = s;
             }
             await CustomTaskScheduler.Schedule(() =>
@@ -383,7 +384,7 @@ namespace Ixritec.ApplicationLayer.Customers
                         // is always added, so the order stays stable among customers with equal
                         // points, or becomes the whole order when there is no quest SQL.
                         if (!String.IsNullOrWhiteSpace(questSortingSql))
-                            customerSortingBuilder.AddSortingByQuests(questSortingSql);
+                            customerSortingBuilder.AddSortingByQuests(questSortingSql, questSortingParameters);
                         // Sorting by id comes after the quest sort, so it only breaks ties.
                         customerSortingBuilder.AddSortingById(SortingDirection.Ascending);
                         break;

@@ -424,12 +424,13 @@ namespace Ixritec.BusinessLayer.Customers
         }
 
         /// <summary>
-        /// The query text is used as it stands, always descending, and no parameters or joins are
+        /// The query text is used as it stands, always descending, with its parameters; no joins are
         /// added for it.
         /// </summary>
-        public void AddSortingByQuests(string sortingByQuestsQuery)
+        public void AddSortingByQuests(string sortingByQuestsQuery, IEnumerable<DbParameter> sortingByQuestsParameters)
         {
             var sortingDescription = new SortingDescription(sortingByQuestsQuery, SortingDirection.Descending);
+            _dbParameters.AddRange(sortingByQuestsParameters);
             _sortings.Add(sortingDescription);
         }
 

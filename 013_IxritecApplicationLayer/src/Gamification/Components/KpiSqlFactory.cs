@@ -122,14 +122,16 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
 
         /// <summary>
         /// An expression giving the points an object of the context can still collect in the active
-        /// games; it is sorted on descending.
+        /// games; it is sorted on descending. The points of each quest are added to the parameters.
         /// </summary>
-        internal async Task<string> GetSortBySqlAsync(UserGamificationData gamificationData, GameContext context)
+        internal async Task<string> GetSortBySqlAsync(UserGamificationData gamificationData, GameContext context, List<DbParameter> parameters)
         {
             var sortBy = new StringBuilder("(0");
             foreach (var existsQuery in await GetExistsQueriesAsync(gamificationData, context))
             {
-                sortBy.Append($" + (case when {existsQuery.Item2} then {existsQuery.Item1.GetDisplayPoints()} else 0 end)");
+                var points = new DbIntParameter("questPoints" + parameters.Count, existsQuery.Item1.GetDisplayPoints());
+                parameters.Add(points);
+                sortBy.Append($" + (case when {existsQuery.Item2} then @{points.Name} else 0 end)");
             }
 
             return sortBy.Append(")").ToString();

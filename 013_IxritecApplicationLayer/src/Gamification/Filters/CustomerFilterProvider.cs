@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Gamification.Components;
 using Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Get;
+using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
 namespace Ixritec.ApplicationLayer.Gamification.Filters
 {
@@ -41,9 +43,9 @@ namespace Ixritec.ApplicationLayer.Gamification.Filters
             return await _kpiSqlFactory.GetFilterForCustomersKpiAsync(gameKpi, gameContext);
         }
 
-        internal async Task<string> GetSortBySqlAsync(GameContext context)
+        internal async Task<string> GetSortBySqlAsync(GameContext context, List<DbParameter> parameters)
         {
-            return await _kpiSqlFactory.GetSortBySqlAsync(_gamificationData, context);
+            return await _kpiSqlFactory.GetSortBySqlAsync(_gamificationData, context, parameters);
         }
 
         /// <summary>
