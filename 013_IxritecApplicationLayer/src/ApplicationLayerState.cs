@@ -460,8 +460,9 @@ namespace Ixritec.ApplicationLayer
             {
                 var endTripResult = await tripRepository.CheckEndCurrentTripAsync();
                 // The running trip is checked for an activity still in progress. Only the first
-                // one found is restored as the current activity.
-                inProgressActivity = endTripResult.InProgressActivities.FirstOrDefault();
+                // one found is restored as the current activity; TripValidator leaves the list
+                // unset when none is in progress.
+                inProgressActivity = endTripResult.InProgressActivities?.FirstOrDefault();
             }
             await ApplicationSessionContext.SetCurrentActivityAsync(inProgressActivity);
             if (inProgressActivity != null)

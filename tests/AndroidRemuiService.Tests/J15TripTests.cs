@@ -37,6 +37,9 @@ namespace AndroidRemuiService.Tests
 
             Assert.True(start.IsEverythingOk);
             Assert.Equal(TripStatus.Running, ctx.CurrentTrip.Status);
+            // A start with the trip running and no visit in progress restores the trip.
+            _fixture.Restart();
+            Assert.Equal(TripStatus.Running, ctx.CurrentTrip.Status);
 
             var end = await new TripPresenter().EndCurrentTripAsync();
 
