@@ -42,5 +42,21 @@ namespace AndroidRemuiService.Tests
             Assert.Contains((await presenter.ValidateAsync(empty)).FailedValidations, x => x.Identification == Ixritec.ApplicationLayer.Expenses.ExpenseValidationFailure.EmptyValue);
             await Assert.ThrowsAsync<InvalidOperationException>(() => presenter.SaveExpenseAsync(empty));
         }
+
+        /// <summary>
+        /// With a car and no drivers log mode set (Free), the driver enters a journey on the
+        /// journeys page.
+        /// </summary>
+        [Fact]
+        public async Task ADriverWithACarCreatesAJourney()
+        {
+            _fixture.Insert("Car", ("CAR_ID", 43001), ("CAR_LicensePlate", "J43-001"), ("CAR_InitialMileage", 1000), ("CAR_CurrentMileage", 1000));
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            _fixture.Restart();
+            var presenter = await _fixture.Context.CurrentUser.GetJourneysPresenterAsync();
+
+            Assert.True(await presenter.CanCreateNewJourneyAsync());
+            Assert.NotNull(await presenter.CreateNewJourneyAsync());
+        }
     }
 }

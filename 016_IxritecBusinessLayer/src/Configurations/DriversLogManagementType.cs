@@ -10,7 +10,7 @@ namespace Ixritec.BusinessLayer.Configurations
         Mandatory = 2,
         JourneyMandatory = Mandatory,
         MandatoryTracking = Mandatory,
-        Driver = 3,
+        Driver = Free,
         StartFromDriversLogModule = 4,
         VisitBased = 5,
     }
