@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Activities;
+using Ixritec.ApplicationLayer.Core.AyncSupport;
+using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.RouteTemplates;
 using Xunit;
@@ -52,6 +56,66 @@ namespace AndroidRemuiService.Tests
             Assert.Equal(1, item.Day);
             Assert.Equal(1, item.Seqno);
             Assert.Equal(17000, item.Customer.CustomerInternalId);
+        }
+
+        /// <summary>
+        /// A page's thread: what is posted to it runs, in order, only when the test runs it.
+        /// </summary>
+        private sealed class PageContext : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> _posted = new BlockingCollection<Action>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                _posted.Add(() => d(state));
+            }
+
+            public void RunUntil(Task task)
+            {
+                while (!task.IsCompleted)
+                {
+                    if (_posted.TryTake(out var action, 100))
+                    {
+                        action();
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public async Task ACopySavedAndReadRightAfterIsListedOnce()
+        {
+            await SaveTemplateAsync(17400, "J17 Original");
+            var presenter = _fixture.Context.CurrentUser.RouteTemplatePresenter;
+            var copy = await (await presenter.GetRouteTemplatesAsync()).Single(x => x.Name == "J17 Original").CopyAsync();
+            copy.Name = "J17 Original copy";
+            var page = new PageContext();
+            var loaded = new ManualResetEventSlim();
+            var previous = SynchronizationContext.Current;
+            Task<CollectionPresenter<RouteTemplate>> read;
+            SynchronizationContext.SetSynchronizationContext(page);
+            try
+            {
+                // The page saves the copy and reads the templates before the save's handler goes
+                // on; the read loads the list after that.
+                page.RunUntil(copy.SaveAsync());
+                CustomTaskScheduler.Schedule(() =>
+                {
+                    page.Post(x => loaded.Set(), null);
+                    loaded.Wait();
+                });
+                read = presenter.GetRouteTemplatesAsync();
+                page.RunUntil(read);
+            }
+            finally
+            {
+                loaded.Set();
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+            var templates = await read;
+
+            Assert.Single(templates, x => x.Name == "J17 Original");
+            Assert.Single(templates, x => x.Name == "J17 Original copy");
         }
 
         [Fact]

@@ -208,6 +208,7 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
       var template = (RouteTemplate)sender;
       // Index before saving. It is -1 when the template is not yet in the list, such as a newly
       // created one.
+      var routeTemplates = _routeTemplates;
       int oldIndex = _routeTemplates.IndexOf(template);
       int newIndex = oldIndex;
 
@@ -220,8 +221,9 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
 
       // The collection is sorted, so a save can move a template. Remove and re-insert raise
       // removed and added events with the right indexes. For a new template the removal is skipped
-      // and only the add fires.
-      if (oldIndex != newIndex)
+      // and only the add fires. A list GetRouteTemplatesAsync has replaced meanwhile is loaded
+      // with the saved template already and is left as it is.
+      if (oldIndex != newIndex && routeTemplates == _routeTemplates)
       {
         RemoveRouteTemplate(template);
         AddRouteTemplate(template, newIndex);
