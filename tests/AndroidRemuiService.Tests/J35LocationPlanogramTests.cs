@@ -42,6 +42,7 @@ namespace AndroidRemuiService.Tests
             // Finishing the visit reads the booking sheet configuration (J25 inserts the same row).
             JobServer.Execute(_fixture.DatabasePath, ApplicationLayerFixture.Key, "insert into Config (CFG_Name, CFG_Kind, CFG_DATASD) select 'BookingSheet', 'Configuration', '<Configuration version=\"1.3\" />' where not exists (select 1 from Config where CFG_Name = 'BookingSheet')");
             _fixture.Insert("TABID", ("TB_ID", 35100), ("DEV_ID", 1), ("TB_NAME", "TRIP_ID"), ("TB_MINID", 35100), ("TB_ACTUALID", 35100), ("TB_MAXID", 35199));
+            _fixture.Insert("TABID", ("TB_ID", 35101), ("DEV_ID", 1), ("TB_NAME", "LD_ID"), ("TB_MINID", 35150), ("TB_ACTUALID", 35150), ("TB_MAXID", 35199));
             _fixture.Insert("Codelist", ("CL_ID", 106), ("CL_KEY", 35100), ("CL_TParam", "J35 visit"), ("CL_SeqNo", 1), ("CL_Flags", 0));
             _fixture.Insert("CodelistST", ("CL_ID", 106), ("CL_KEY", 35100), ("ST_ID", 35100));
             var start = System.DateTime.Now.AddMinutes(-10);
@@ -49,6 +50,15 @@ namespace AndroidRemuiService.Tests
                 ("APP_Start", start.ToString("yyyy-MM-dd HH:mm:sszzz")), ("APP_End", start.AddHours(1).ToString("yyyy-MM-dd HH:mm:sszzz")), ("APP_Status", 1), ("APP_Priority", 1), ("APP_Flags", 0));
             _fixture.Insert("Planogram", ("PLG_ID", 35101), ("PLG_RealID", "PLG35101"), ("PLG_Name", "J35 Chiller"), ("ST_ID", 35100), ("PLG_ValidFrom", "2020-01-01"));
             _fixture.Insert("Planogram", ("PLG_ID", 35102), ("PLG_RealID", "PLG35102"), ("PLG_Name", "J35 Expired"), ("ST_ID", 35100), ("PLG_ValidTill", "2021-01-01"));
+            int team = 0;
+            await CustomTaskScheduler.Schedule(() => team = _fixture.Context.CurrentUser.BlUser.DefaultSalesTeam.SalesTeamInternalId);
+            _fixture.Insert("Codelist", ("CL_ID", 720), ("CL_KEY", 35110), ("CL_TParam", "J35 Chiller area"), ("CL_Other", "J35 Group"));
+            _fixture.Insert("CodelistST", ("CL_ID", 720), ("CL_KEY", 35110), ("ST_ID", team));
+            _fixture.Insert("Codelist", ("CL_ID", 740), ("CL_KEY", 35120), ("CL_TParam", "J35 Shelf"), ("CL_Flags", 0));
+            _fixture.Insert("CodelistST", ("CL_ID", 740), ("CL_KEY", 35120), ("ST_ID", team));
+            _fixture.Insert("Product", ("PRD_ID", 35130), ("PRD_RealID", "P35130"), ("PRD_Name", "J35 Cola"), ("PRD_Price", 1), ("PRD_Flags", 0), ("PRD_ComboProduct", 0), ("PRD_BarcodeDefault", 0));
+            _fixture.Insert("ProductST", ("PRD_ID", 35130), ("ST_ID", team));
+            _fixture.Insert("LocationProductQuestion", ("LPQ_ID", 35140), ("LPQ_FieldID", "Number1"), ("LPQ_QuestionText", "J35 Facings"), ("LPQ_Mandatory", 0), ("LPQ_AnswerByScanner", 0), ("ST_ID", team));
             _fixture.Insert("Planogram", ("PLG_ID", 35103), ("PLG_RealID", "PLG35103"), ("PLG_Name", "J35 Other team"), ("ST_ID", 35999));
             var list = (await new ActivitiesPresenter().GetActivitiesListPresenterAsync(System.DateTime.Today, System.DateTime.Today, true, new ActivitySubordinateSource[0], new ActivityExternalCalendarSource[0])).Value;
             var visit = (CustomerActivity)(await list.GetAllActivitiesAsync()).Single(x => x.ActivityInternalId == 35100);
@@ -60,6 +70,17 @@ namespace AndroidRemuiService.Tests
                 var planograms = (await (await visit.GetPlanogramsListPresenterAsync()).GetPlanogramsAsync()).ToList();
 
                 Assert.Equal(new[] { "J35 Chiller" }, planograms.Select(x => x.Name));
+
+                // A new location with a product, its question answered, is validated and saved.
+                var location = await (await visit.GetLocationsAsync()).CreateNewLocationAsync();
+                var group = (await location.GetAvailableAreaGroupsAsync()).Single(x => x.Name == "J35 Group");
+                location.SetArea((await group.GetLocationAreasAsync()).Single());
+                var element = await location.AddElementAsync((await location.GetAvailableElementsAsync()).Single(x => x.Name == "J35 Shelf"));
+                var available = await location.GetAvailableProductsForElementAsync(element);
+                var product = await element.AddProductAsync((await available.GetProductCollectionAsync(0, available.Count)).Single(x => x.Name == "J35 Cola"));
+                ((Ixritec.ApplicationLayer.Locations.Questions.EditableNumericLocationQuestion)(await product.GetQuestionsAsync()).Single()).SetAnswer(4);
+                Assert.True((await location.SaveAsync()).Result);
+                Assert.Equal("1", JobServer.Scalar(_fixture.DatabasePath, ApplicationLayerFixture.Key, "select count(*) from LocationData where CUS_ID = 35100"));
                 Assert.True((await visit.FinishActivityAsync()).Result);
             }
             finally

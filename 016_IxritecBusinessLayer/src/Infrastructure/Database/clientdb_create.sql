@@ -4430,6 +4430,7 @@ CREATE TABLE "LocationProductQuestion" (
   "LPQ_Mandatory" integer,
   "LPQ_NReserved" decimal,
   "LPQ_QuestionText" nvarchar,
+  "LPQ_SequenceNumber" integer,
   "LPQ_TReserved" nvarchar,
   "ST_ID" integer
 )
