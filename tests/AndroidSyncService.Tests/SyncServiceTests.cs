@@ -22,13 +22,16 @@ namespace AndroidSyncService.Tests
     {
         private const string ClientKey = "client key";
 
-        // The server's upgrade script for SD_default: the upload table and the synchronized table with its key.
+        // The server's upgrade script for SD_default: the upload table (a changed flag per column of
+        // its table, and the action) and the synchronized table with its key.
         private const string UpgradeScript =
-            "CREATE TABLE Upload_Customer (CU_ID INTEGER, CU_NAME INTEGER, Action TEXT)\r\n" +
+            "CREATE TABLE Upload_Customer AS SELECT * FROM Customer WHERE 0\r\n" +
+            ";\r\n" +
+            "ALTER TABLE Upload_Customer ADD COLUMN Action TEXT\r\n" +
             ";\r\n" +
             "INSERT INTO SyncTable (ST_ID, SD_ID, ST_SCHEMA, ST_TABLE, ST_UPLOADSCHEMA, ST_UPLOADTABLE, ST_SEQNO) SELECT 1, SD_ID, 'dbo', 'Customer', 'dbo', 'Upload_Customer', 1 FROM SyncDefinition WHERE SD_DEFINITION = 'SD_default'\r\n" +
             ";\r\n" +
-            "INSERT INTO SyncTableKey (ST_ID, STK_FIELD) VALUES (1, 'CU_ID')\r\n" +
+            "INSERT INTO SyncTableKey (ST_ID, STK_FIELD) VALUES (1, 'CUS_ID')\r\n" +
             ";\r\n" +
             "UPDATE DatabaseInfo SET DI_Version = 1 WHERE DI_SyncDefinition = 'SD_default'\r\n";
 
@@ -71,7 +74,7 @@ namespace AndroidSyncService.Tests
             Directory.CreateDirectory(Path.Combine(dataFolder, "upgrades"));
             File.WriteAllText(Path.Combine(dataFolder, "upgrades", "SD_default_1_0.sql"), UpgradeScript);
             Execute(Path.Combine(dataFolder, "sync.db"), null,
-                "CREATE TABLE Customer (CU_ID INTEGER PRIMARY KEY, CU_NAME TEXT)",
+                "CREATE TABLE Customer (CUS_ID INTEGER PRIMARY KEY, CUS_Name TEXT)",
                 "INSERT INTO Customer VALUES (1, 'Alpha')",
                 "INSERT INTO Customer VALUES (2, 'Beta')");
             var port = FreePort();
@@ -100,25 +103,26 @@ namespace AndroidSyncService.Tests
             }
         }
 
+        /// <summary>
+        /// A new client database as the README makes it: clientdb_create.sql, then createSyncTables.sql.
+        /// </summary>
         private string CreateClientDatabase()
         {
             var path = Path.Combine(_root, "client.db");
-            string script;
-            using (var reader = new StreamReader(typeof(SyncServiceTests).Assembly.GetManifestResourceStream("createSyncTables.sql")))
+            var statements = new List<string>();
+            foreach (var name in new[] { "clientdb_create.sql", "createSyncTables.sql" })
             {
-                script = reader.ReadToEnd();
-            }
-            var statements = new List<string>
-            {
-                "CREATE TABLE Customer (CU_ID INTEGER PRIMARY KEY, CU_NAME TEXT)",
-                "CREATE TABLE StorageFileNames (StorageFilename TEXT)",
-                "CREATE TABLE Upload_Blob (BT_StorageFileName TEXT)"
-            };
-            foreach (var statement in Regex.Split(script, "\r?\n[\t ]*;"))
-            {
-                if (statement.Trim().Length > 0)
+                string script;
+                using (var reader = new StreamReader(typeof(SyncServiceTests).Assembly.GetManifestResourceStream(name)))
                 {
-                    statements.Add(statement);
+                    script = reader.ReadToEnd();
+                }
+                foreach (var statement in Regex.Split(script, "\r?\n[\t ]*;"))
+                {
+                    if (statement.Trim().Length > 0)
+                    {
+                        statements.Add(statement);
+                    }
                 }
             }
             Execute(path, ClientKey, statements.ToArray());
@@ -134,7 +138,7 @@ namespace AndroidSyncService.Tests
                 connection.Key(ClientKey);
                 using (var command = connection.CreateCommand())
                 {
-                    command.CommandText = "SELECT CU_NAME FROM Customer ORDER BY CU_ID";
+                    command.CommandText = "SELECT CUS_Name FROM Customer ORDER BY CUS_ID";
                     using (var reader = command.ExecuteQuery())
                     {
                         while (reader.Read())

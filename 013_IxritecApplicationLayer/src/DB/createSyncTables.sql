@@ -39,6 +39,11 @@ CREATE TABLE IF NOT EXISTS SyncInfo (
     SyncInProgress INTEGER
 )
 ;
+-- The names of the synchronized blob files (028 reads them before the first upgrade).
+CREATE TABLE IF NOT EXISTS StorageFileNames (
+    StorageFilename TEXT PRIMARY KEY
+)
+;
 -- The engine always sends the default definition SD_default and needs its version row; the
 -- server's upgrade scripts bring the rest.
 INSERT INTO SyncDefinition (SD_DEFINITION, SD_SEQNO)
