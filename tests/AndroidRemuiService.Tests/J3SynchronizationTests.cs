@@ -17,8 +17,21 @@ namespace AndroidRemuiService.Tests
 
         private JobServer StartServer()
         {
-            return new JobServer(_fixture, prepare: data => JobServer.PrepareSync(data,
-                "INSERT INTO Customer VALUES (3001, 1, 'J3 Alpha', 'J3-3001')"), keepDatabase: true);
+            return new JobServer(_fixture, prepare: data =>
+            {
+                JobServer.PrepareSync(data,
+                    "INSERT INTO Customer VALUES (3001, 1, 'J3 Alpha', 'J3-3001')",
+                    "CREATE TABLE Territory (TER_ID INTEGER PRIMARY KEY, TER_NAME TEXT)",
+                    "INSERT INTO Territory VALUES (3101, 'J3 North')",
+                    "CREATE TABLE ProdCat (PRC_ID INTEGER PRIMARY KEY, PRC_NAME TEXT)",
+                    "INSERT INTO ProdCat VALUES (3201, 'J3 Drinks')");
+                // Territory and ProdCat are downloaded only (no upload table), by their keys.
+                File.AppendAllText(Path.Combine(data, "upgrades", "SD_default_1_0.sql"),
+                    ";\r\nINSERT INTO SyncTable (ST_ID, SD_ID, ST_SCHEMA, ST_TABLE, ST_SEQNO) SELECT 5, SD_ID, 'dbo', 'Territory', 5 FROM SyncDefinition WHERE SD_DEFINITION = 'SD_default'\r\n" +
+                    ";\r\nINSERT INTO SyncTableKey (ST_ID, STK_FIELD) VALUES (5, 'TER_ID')\r\n" +
+                    ";\r\nINSERT INTO SyncTable (ST_ID, SD_ID, ST_SCHEMA, ST_TABLE, ST_SEQNO) SELECT 6, SD_ID, 'dbo', 'ProdCat', 6 FROM SyncDefinition WHERE SD_DEFINITION = 'SD_default'\r\n" +
+                    ";\r\nINSERT INTO SyncTableKey (ST_ID, STK_FIELD) VALUES (6, 'PRC_ID')\r\n");
+            }, keepDatabase: true);
         }
 
         private string Local(string statement)
@@ -66,6 +79,10 @@ namespace AndroidRemuiService.Tests
 
                 Assert.True(normal.CoreSyncResult.ReturnCode == 0, normal.CoreSyncResult.ReturnCodeDetails.ToString());
                 Assert.Equal("J3 Beta", Local("select CUS_Name from Customer where CUS_ID = 3002"));
+                // The rows the full synchronization brought are replaced, not added again.
+                Assert.Equal("1", Local("select count(*) from Customer where CUS_ID = 3001"));
+                Assert.Equal("1", Local("select count(*) from Territory where TER_ID = 3101"));
+                Assert.Equal("1", Local("select count(*) from ProdCat where PRC_ID = 3201"));
                 Assert.True(Synchronization.WasLastNormalSyncSuccessful());
             }
         }

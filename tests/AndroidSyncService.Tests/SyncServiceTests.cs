@@ -155,14 +155,14 @@ namespace AndroidSyncService.Tests
         /// Sends ixritec.sync.client.Synchronize with the extras the app passes and returns the
         /// ixritec.sync.client.end broadcast.
         /// </summary>
-        private async Task<Intent> Synchronize(string serverUri, string database)
+        private async Task<Intent> Synchronize(string serverUri, string database, string syncMode = "Full")
         {
             var intent = new Intent("ixritec.sync.client.Synchronize");
             intent.PutExtra(ServiceStartExtraDataName.ConnectionString, database);
             intent.PutExtra(ServiceStartExtraDataName.AccessKey, ClientKey);
             intent.PutExtra(ServiceStartExtraDataName.ServerUri, serverUri);
             intent.PutExtra(ServiceStartExtraDataName.UserId, "7");
-            intent.PutExtra(ServiceStartExtraDataName.SyncMode, "Full");
+            intent.PutExtra(ServiceStartExtraDataName.SyncMode, syncMode);
             intent.PutExtra(ServiceStartExtraDataName.BlobsFolderPath, Path.Combine(_root, "blobs"));
             intent.PutExtra(ServiceStartExtraDataName.NotificationDescription, "Synchronization");
             intent.PutExtra(ServiceStartExtraDataName.ExecuteUpgrade, true);
@@ -198,6 +198,12 @@ namespace AndroidSyncService.Tests
             var database = CreateClientDatabase();
 
             var end = await Synchronize(serverUri, database);
+
+            Assert.True(end.GetIntExtra(BroadcastExtraDataName.ReturnCode, -1) == 0, end.GetStringExtra(BroadcastExtraDataName.ReturnDetails));
+            Assert.Equal(new[] { "Alpha", "Beta" }, Names(database));
+
+            // A normal synchronization brings the same rows again: they replace the ones there.
+            end = await Synchronize(serverUri, database, "Normal");
 
             Assert.True(end.GetIntExtra(BroadcastExtraDataName.ReturnCode, -1) == 0, end.GetStringExtra(BroadcastExtraDataName.ReturnDetails));
             Assert.Equal(new[] { "Alpha", "Beta" }, Names(database));

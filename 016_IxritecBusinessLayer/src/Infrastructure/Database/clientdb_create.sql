@@ -11,7 +11,8 @@ CREATE TABLE "CodeList" (
   "CL_SeqNo" integer,
   "CL_TParam" nvarchar,
   "CL_TReserved" nvarchar,
-  "CL_Other" nvarchar
+  "CL_Other" nvarchar,
+  PRIMARY KEY ("CL_ID", "CL_KEY")
 )
 ;
 CREATE TABLE "TemporaryMonitoringAnswerRows" (
@@ -31,7 +32,7 @@ CREATE TABLE "TemporaryMonitoringAnswerRows" (
 )
 ;
 CREATE TABLE "ProdCat" (
-  "PRC_ID" integer,
+  "PRC_ID" integer PRIMARY KEY,
   "PRC_IDPath" nvarchar,
   "PRC_NAME" nvarchar,
   "PRC_Super_ID" integer,
@@ -57,7 +58,7 @@ CREATE TABLE "Product" (
   "PRD_EUClass" nvarchar,
   "PRD_FacingWidth" decimal,
   "PRD_Flags" integer,
-  "PRD_ID" integer,
+  "PRD_ID" integer PRIMARY KEY,
   "PRD_LongName" nvarchar,
   "PRD_MinimalPackagingUnit" nvarchar,
   "PRD_Name" nvarchar,
@@ -122,7 +123,8 @@ CREATE TABLE "CustomerST" (
   "PL_ID" integer,
   "PL_IDDIST" integer,
   "PT_ID" integer,
-  "ST_ID" integer
+  "ST_ID" integer,
+  PRIMARY KEY ("CUS_ID", "ST_ID")
 )
 ;
 CREATE TABLE "MonitoringDefRow" (
@@ -153,12 +155,13 @@ CREATE TABLE "MonitoringDefRow" (
   "MTDR_SuperID" integer,
   "MTDR_TReserved" nvarchar,
   "MTDR_Validations" nvarchar,
-  "MTDR_InitType2" nvarchar
+  "MTDR_InitType2" nvarchar,
+  PRIMARY KEY ("MTD_ID", "MTDR_ID")
 )
 ;
 CREATE TABLE "Territory" (
   "ST_ID" integer,
-  "TER_ID" integer,
+  "TER_ID" integer PRIMARY KEY,
   "TER_IDPath" nvarchar,
   "TER_NAME" nvarchar,
   "TER_Super_ID" integer
@@ -174,12 +177,13 @@ CREATE TABLE "ProdPackU" (
   "PPU_Qty" decimal,
   "PPU_Volume" decimal,
   "PPU_Width" decimal,
-  "PRD_ID" integer
+  "PRD_ID" integer,
+  PRIMARY KEY ("PRD_ID", "PPU_ID")
 )
 ;
 CREATE TABLE "GroupDefinition" (
   "GRP_From" datetime,
-  "GRP_ID" integer,
+  "GRP_ID" integer PRIMARY KEY,
   "GRP_INTTYPE" integer,
   "GRP_Till" datetime
 )
@@ -289,7 +293,8 @@ CREATE TABLE "OrderRow" (
   "PRD_ID" integer,
   "ORCM_ProductName" nvarchar,
   "ORCM_ProductLongName" nvarchar,
-  "ORCM_ID" integer
+  "ORCM_ID" integer,
+  PRIMARY KEY ("ORD_TID", "ORDR_ID")
 )
 ;
 CREATE TABLE "Order_tab" (
@@ -326,7 +331,7 @@ CREATE TABLE "Order_tab" (
   "ORD_StornoID" nvarchar,
   "ORD_TemplateInternalID" integer,
   "ORD_TemplateName" nvarchar,
-  "ORD_TID" integer,
+  "ORD_TID" integer PRIMARY KEY,
   "ORD_Total" decimal,
   "ORD_TotalD" decimal,
   "ORD_TotalR" decimal,
@@ -348,7 +353,7 @@ CREATE TABLE "HierarchyNode" (
   "HIE_ID" integer,
   "HIN_CustomerHQ" integer,
   "HIN_FLAGS" integer,
-  "HIN_ID" integer,
+  "HIN_ID" integer PRIMARY KEY,
   "HIN_IDPath" nvarchar,
   "HIN_LReserved" integer,
   "HIN_LReserved2" integer,
@@ -391,7 +396,8 @@ CREATE TABLE "BookingSheetOrderRow" (
   "BSOR_TReserved2" nvarchar,
   "BSOR_UnitPrice" decimal,
   "BSPG_ID" integer,
-  "PRD_ID" integer
+  "PRD_ID" integer,
+  PRIMARY KEY ("BSOH_ID", "BSPG_ID", "PRD_ID")
 )
 ;
 CREATE TABLE "CusTerr" (
@@ -410,7 +416,7 @@ CREATE TABLE "MonitoringAns" (
   "MTA_DateTime" datetime,
   "MTA_DigitallyProcessed" nvarchar,
   "MTA_Flags" integer,
-  "MTA_ID" integer,
+  "MTA_ID" integer PRIMARY KEY,
   "MTD_ID" integer,
   "USR_ID" integer
 )
@@ -493,7 +499,7 @@ CREATE TABLE "Customer" (
   "CUS_Fax" nvarchar,
   "CUS_Flags" integer,
   "CUS_IBAN" nvarchar,
-  "CUS_ID" integer,
+  "CUS_ID" integer PRIMARY KEY,
   "CUS_ILN" integer,
   "CUS_INTTYPE" integer,
   "CUS_Lat" float,
@@ -561,7 +567,7 @@ CREATE TABLE "BookingSheetProductAssignment" (
 )
 ;
 CREATE TABLE "Hierarchy" (
-  "HIE_ID" integer,
+  "HIE_ID" integer PRIMARY KEY,
   "HIE_IntType" integer,
   "ST_ID" integer
 )
@@ -574,7 +580,7 @@ CREATE TABLE "Commitment" (
   "COM_CommitedAt" datetime,
   "COM_CommitedBy" integer,
   "COM_CommitmentAmount" decimal,
-  "COM_ID" integer,
+  "COM_ID" integer PRIMARY KEY,
   "COM_Note" nvarchar,
   "COM_SettledAt" datetime,
   "COM_SettledBy" integer,
@@ -653,7 +659,7 @@ CREATE TABLE "MonitoringDef" (
   "MTD_Flags" integer,
   "MTD_FROM" datetime,
   "MTD_HIDDENINLIST" integer,
-  "MTD_ID" integer,
+  "MTD_ID" integer PRIMARY KEY,
   "MTD_LReserved" integer,
   "MTD_Mandatory" integer,
   "MTD_Name" nvarchar,
@@ -750,12 +756,13 @@ CREATE TABLE "ProductST" (
   "PST_NReserved" decimal,
   "PST_NReserved2" decimal,
   "PST_LReserved" integer,
-  "PST_LReserved2" integer
+  "PST_LReserved2" integer,
+  PRIMARY KEY ("PRD_ID", "ST_ID")
 )
 ;
 CREATE TABLE "BudgetSpending" (
   "BS_Amount" decimal,
-  "BS_ID" integer,
+  "BS_ID" integer PRIMARY KEY,
   "BUD_ID" integer,
   "COM_ID" integer,
   "Compensation_ORD_TID" integer,
@@ -890,7 +897,7 @@ CREATE TABLE "ProdDiscount" (
   "PRDD_FROM" datetime,
   "PRDD_FromPriority" bigint,
   "PRDD_GoToPriority" bigint,
-  "PRDD_ID" integer,
+  "PRDD_ID" integer PRIMARY KEY,
   "PRDD_Initialized" integer,
   "PRDD_INTTYPE" integer,
   "PRDD_MaxPrice" decimal,
@@ -924,7 +931,7 @@ CREATE TABLE "Appointment" (
   "app_desc" nvarchar,
   "APP_End" datetime,
   "app_flags" integer,
-  "APP_ID" integer,
+  "APP_ID" integer PRIMARY KEY,
   "app_lreserved" integer,
   "app_noorderreason" integer,
   "app_note" nvarchar,
@@ -961,7 +968,7 @@ CREATE TABLE "CusRelationShip" (
   "CUS_ID2" integer,
   "CUSR_Default" integer,
   "CUSR_Flags" integer,
-  "CUSR_ID" integer,
+  "CUSR_ID" integer PRIMARY KEY,
   "CUSR_IntType" integer,
   "CUSR_Type" integer,
   "CUSR_ValidFrom" datetime,
@@ -984,7 +991,7 @@ CREATE TABLE "MarkAct" (
   "MA_ConditionsMetBy" nvarchar,
   "MA_Flags" integer,
   "MA_FulfillmentUsage" nvarchar,
-  "MA_ID" integer,
+  "MA_ID" integer PRIMARY KEY,
   "MA_InstorePeriodEnd" datetime,
   "MA_InstorePeriodStart" datetime,
   "MA_LReserved" integer,
@@ -1009,7 +1016,7 @@ CREATE TABLE "AppointmentStepFulfillment" (
   "APP_ID" integer,
   "AS_ID" integer,
   "ASF_Created" datetime,
-  "ASF_ID" integer,
+  "ASF_ID" integer PRIMARY KEY,
   "BS_ID" integer,
   "BSOH_ID" integer,
   "FRM_ID" integer,
@@ -1027,7 +1034,7 @@ CREATE TABLE "TaskLog" (
   "TD_ID" integer,
   "TL_Datetime" datetime,
   "TL_Flags" integer,
-  "TL_ID" integer,
+  "TL_ID" integer PRIMARY KEY,
   "TL_Postponed" integer DEFAULT 0,
   "TL_RefValue" integer,
   "TL_Status" integer,
@@ -1074,7 +1081,7 @@ CREATE TABLE "GenInfoT" (
   "GIT_Ans" nvarchar,
   "GIT_Desc" nvarchar,
   "GIT_Group" nvarchar,
-  "GIT_ID" integer,
+  "GIT_ID" integer PRIMARY KEY,
   "GIT_RealID" nvarchar,
   "GIT_RefTab" nvarchar,
   "GIT_TYP" nvarchar
@@ -1119,11 +1126,12 @@ CREATE TABLE "BudgetTerritoryAssignment" (
   "BTA_TotalSpending" decimal,
   "BUD_ID" integer,
   "TER_ID" integer,
-  "BTA_TotalAmount" decimal
+  "BTA_TotalAmount" decimal,
+  PRIMARY KEY ("BUD_ID", "TER_ID")
 )
 ;
 CREATE TABLE "GenInfo" (
-  "GI_ID" integer,
+  "GI_ID" integer PRIMARY KEY,
   "GI_Info" nvarchar,
   "GI_Ref" nvarchar,
   "GI_Ref2" nvarchar,
@@ -1152,7 +1160,7 @@ CREATE TABLE "Payment" (
   "PMT_Creator" integer,
   "PMT_DateCancelled" datetime,
   "PMT_DateCreated" datetime,
-  "PMT_ID" integer,
+  "PMT_ID" integer PRIMARY KEY,
   "PMT_PaymentNumber" nvarchar,
   "PMT_PayToCustomer" integer,
   "PMT_RealID" nvarchar,
@@ -1169,7 +1177,7 @@ CREATE TABLE "Budget" (
   "BUD_CL4" integer,
   "BUD_CL5" integer,
   "BUD_CL6" integer,
-  "BUD_ID" integer,
+  "BUD_ID" integer PRIMARY KEY,
   "BUD_LReserved" integer,
   "BUD_Name" nvarchar,
   "BUD_Note" nvarchar,
@@ -1197,7 +1205,8 @@ CREATE TABLE "DocumentTypeConfiguration" (
   "GRP_IDCus_AllowCreate" integer,
   "DTC_Configuration" nvarchar,
   "DTC_Customization" nvarchar,
-  "GRP_IDCus_AllowChange" integer
+  "GRP_IDCus_AllowChange" integer,
+  PRIMARY KEY ("CL_ID", "CL_KEY")
 )
 ;
 CREATE TABLE "MonitoringLastAnswer" (
@@ -1251,7 +1260,8 @@ CREATE TABLE "OrderRowQty" (
   "ORDRQ_ID" integer,
   "ORDRQ_Qty" decimal,
   "ORDRQ_Unit" nvarchar,
-  "ORDRQ_UnitQty" decimal
+  "ORDRQ_UnitQty" decimal,
+  PRIMARY KEY ("ORD_TID", "ORDR_ID", "ORDRQ_ID")
 )
 ;
 CREATE TABLE "ProdGroup" (
@@ -1264,7 +1274,7 @@ CREATE TABLE "FormAnswer" (
   "APP_ID" integer,
   "CNT_ID" integer,
   "CUS_ID" integer,
-  "FA_ID" integer,
+  "FA_ID" integer PRIMARY KEY,
   "FA_LastChanged" datetime,
   "FA_Posted" datetime,
   "FA_Signature" blob,
@@ -1301,7 +1311,8 @@ CREATE TABLE "PaymentItemORD" (
   "PMTI_TaxS2" decimal,
   "PMTI_TaxS3" decimal,
   "PMTI_TReserved" nvarchar,
-  "PMTI_Value" decimal
+  "PMTI_Value" decimal,
+  PRIMARY KEY ("PMT_ID", "PMTI_ID")
 )
 ;
 CREATE TABLE "Config" (
@@ -1309,7 +1320,7 @@ CREATE TABLE "Config" (
   "CFG_DATASD" nvarchar,
   "CFG_DATAVD" nvarchar,
   "CFG_DbVer" nvarchar,
-  "CFG_ID" integer,
+  "CFG_ID" integer PRIMARY KEY,
   "CFG_Kind" nvarchar,
   "CFG_Name" nvarchar,
   "CFG_Sync2FE" integer,
@@ -1353,7 +1364,7 @@ CREATE TABLE "TaskDefinition" (
   "TD_Creator" integer,
   "TD_Deadline" datetime,
   "TD_Flags" integer,
-  "TD_ID" integer,
+  "TD_ID" integer PRIMARY KEY,
   "TD_INTTYPE" integer,
   "TD_LReserved" integer,
   "TD_Mandatory" integer,
@@ -1383,7 +1394,7 @@ CREATE TABLE "POSDetail" (
   "PD_CL4" integer,
   "PD_CL5" integer,
   "PD_CL6" integer,
-  "PD_ID" integer,
+  "PD_ID" integer PRIMARY KEY,
   "PD_LastDelivered" datetime,
   "PD_LReserved" integer,
   "PD_LReserved2" integer,
@@ -1401,7 +1412,8 @@ CREATE TABLE "POSDetail" (
 CREATE TABLE "ProdBarCode" (
   "PRD_ID" integer,
   "PRDBC_ID" integer,
-  "PRDBC_Unit" nvarchar
+  "PRDBC_Unit" nvarchar,
+  PRIMARY KEY ("PRD_ID", "PRDBC_ID")
 )
 ;
 CREATE TABLE "BookingSheet" (
@@ -1417,7 +1429,7 @@ CREATE TABLE "BookingSheet" (
   "BS_Deadline" datetime,
   "BS_DisabledMessage" nvarchar,
   "BS_Enabled" integer,
-  "BS_ID" integer,
+  "BS_ID" integer PRIMARY KEY,
   "BS_IntType" integer,
   "BS_LReserved" integer,
   "BS_LReserved2" integer,
@@ -1454,7 +1466,7 @@ CREATE TABLE "BookingSheetOrderHeader" (
   "BSOH_DateConfirmed" datetime,
   "BSOH_DateSuggested" datetime,
   "BSOH_FinalTotal" decimal,
-  "BSOH_ID" integer,
+  "BSOH_ID" integer PRIMARY KEY,
   "BSOH_LReserved" integer,
   "BSOH_LReserved2" integer,
   "BSOH_Note" nvarchar,
@@ -1485,7 +1497,7 @@ CREATE TABLE "Form" (
   "FRM_Enabled" integer,
   "FRM_EXPIRES" datetime,
   "FRM_HIDDENINLIST" integer,
-  "FRM_ID" integer,
+  "FRM_ID" integer PRIMARY KEY,
   "FRM_LReserved" integer,
   "FRM_Mandatory" integer,
   "FRM_NAME" nvarchar,
@@ -1506,7 +1518,8 @@ CREATE TABLE "Form" (
 CREATE TABLE "ProdAvail" (
   "PRA_Quantity" decimal,
   "PRD_ID" integer,
-  "STO_ID" integer
+  "STO_ID" integer,
+  PRIMARY KEY ("PRD_ID", "STO_ID")
 )
 ;
 CREATE TABLE "TemporaryCompensationItemBatch" (
@@ -1525,7 +1538,7 @@ CREATE TABLE "ProductQuotaSpending" (
   "PQ_ID" integer,
   "PQS_Adjusted" integer,
   "PQS_Amount" decimal,
-  "PQS_ID" integer,
+  "PQS_ID" integer PRIMARY KEY,
   "PQS_SpentAt" datetime,
   "ST_ID" integer,
   "TER_ID" integer,
@@ -1544,7 +1557,8 @@ CREATE TABLE "CustomerExt" (
   "CUE_LASTORD" datetime,
   "CUE_LastVisit" datetime,
   "CUS_ID" integer,
-  "USR_ID" integer
+  "USR_ID" integer,
+  PRIMARY KEY ("CUS_ID", "USR_ID")
 )
 ;
 CREATE TABLE "ComboProductMember" (
@@ -1573,7 +1587,7 @@ CREATE TABLE "TemporaryCashMovement" (
 CREATE TABLE "AssortmentToCustomerChangeRequest" (
   "ACCH_Created" datetime,
   "ACCH_CreatedBy" nvarchar,
-  "ACCH_ID" integer,
+  "ACCH_ID" integer PRIMARY KEY,
   "ACCH_ReqNote" nvarchar,
   "CUS_ID" integer,
   "HIE_ID_Category" integer,
@@ -1633,7 +1647,8 @@ CREATE TABLE "ManualProdDiscountValue" (
   "MPDV_Value" decimal,
   "PRDD_ID" integer,
   "MPDV_ID" integer,
-  "MPDV_Desc" nvarchar
+  "MPDV_Desc" nvarchar,
+  PRIMARY KEY ("PRDD_ID", "MPDV_ID")
 )
 ;
 CREATE TABLE "CashRegisterItem" (
@@ -1655,7 +1670,8 @@ CREATE TABLE "CashRegisterItem" (
   "DEP_ID" integer,
   "ORD_TID" integer,
   "RP_TID" integer,
-  "TRIP_ID" integer
+  "TRIP_ID" integer,
+  PRIMARY KEY ("CR_ID", "CRI_ID")
 )
 ;
 CREATE TABLE "User_tab" (
@@ -1665,7 +1681,7 @@ CREATE TABLE "User_tab" (
   "USR_Email" nvarchar,
   "USR_Fax" nvarchar,
   "USR_FirstName" nvarchar,
-  "USR_ID" integer,
+  "USR_ID" integer PRIMARY KEY,
   "USR_LastName" nvarchar,
   "USR_LNAME" nvarchar,
   "USR_Mobile" nvarchar,
@@ -1686,7 +1702,7 @@ CREATE TABLE "MarkActConditionGroupProduct" (
 CREATE TABLE "LocationData" (
   "APP_ID" integer,
   "CUS_ID" integer,
-  "LD_ID" integer,
+  "LD_ID" integer PRIMARY KEY,
   "LD_IssuedAt" datetime,
   "LD_IssuedBy" nvarchar,
   "LD_LocationArea" integer,
@@ -1700,7 +1716,7 @@ CREATE TABLE "Recommendation" (
   "REC_CostCenter" integer,
   "REC_DocumentUrl" nvarchar,
   "REC_HighPriority" integer,
-  "REC_ID" integer,
+  "REC_ID" integer PRIMARY KEY,
   "REC_Name" nvarchar,
   "REC_PackagingUnit" nvarchar,
   "REC_Quantity" decimal,
@@ -1742,7 +1758,7 @@ CREATE TABLE "Contract" (
   "CNT_Description" nvarchar,
   "CNT_Document_StorageFileName" nvarchar,
   "CNT_DocumentName" nvarchar,
-  "CNT_ID" integer,
+  "CNT_ID" integer PRIMARY KEY,
   "CNT_MainCustomer" integer,
   "CNT_Note" nvarchar,
   "CNT_RealID" nvarchar,
@@ -1789,7 +1805,7 @@ CREATE TABLE "ReceivablePayment" (
   "RP_StornoDate" datetime,
   "RP_StornoID" nvarchar,
   "RP_Sum" decimal,
-  "RP_TID" integer,
+  "RP_TID" integer PRIMARY KEY,
   "TRIP_ID" integer,
   "USR_ID" integer
 )
@@ -1815,13 +1831,13 @@ CREATE TABLE "CusContact" (
   "CUSC_Email" nvarchar,
   "CUSC_Fax" nvarchar,
   "CUSC_Flags" integer,
-  "CUSC_ID" integer,
+  "CUSC_ID" integer PRIMARY KEY,
   "CUSC_Mobile" nvarchar,
   "CUSC_Phone" nvarchar
 )
 ;
 CREATE TABLE "SalesTeam" (
-  "ST_ID" integer,
+  "ST_ID" integer PRIMARY KEY,
   "ST_Name" nvarchar,
   "ST_REALID" nvarchar
 )
@@ -1836,7 +1852,7 @@ CREATE TABLE "TemporaryOrderCommitment" (
 )
 ;
 CREATE TABLE "GamificationEvent" (
-  "GE_Guid" uniqueidentifier,
+  "GE_Guid" uniqueidentifier PRIMARY KEY,
   "GE_ID" integer,
   "GE_RefValue1" integer,
   "GE_RefValue2" nvarchar,
@@ -1857,7 +1873,7 @@ CREATE TABLE "CarBook" (
   "CB_EndCUSState" nvarchar,
   "CB_EndCUSZip" nvarchar,
   "CB_EndLocation" nvarchar,
-  "CB_ID" integer,
+  "CB_ID" integer PRIMARY KEY,
   "CB_MileageAtEnd" integer,
   "CB_MileageAtStart" integer,
   "CB_Note" nvarchar,
@@ -1886,7 +1902,7 @@ CREATE TABLE "BookingSheetLog" (
   "APP_ID" integer,
   "BS_ID" integer,
   "BSL_CreatedBy" integer,
-  "BSL_ID" integer,
+  "BSL_ID" integer PRIMARY KEY,
   "BSL_NoSaleReason" integer,
   "BSL_NotSoldAt" datetime,
   "CUS_ID" integer
@@ -1905,7 +1921,8 @@ CREATE TABLE "Order_tabCusInfo" (
   "ORDCI_Name3" nvarchar,
   "ORDCI_Name4" nvarchar,
   "ORDCI_State" nvarchar,
-  "ORDCI_ZIP" nvarchar
+  "ORDCI_ZIP" nvarchar,
+  PRIMARY KEY ("ORD_TID", "ORDCI_ID")
 )
 ;
 CREATE TABLE "ContractCustomer" (
@@ -1955,7 +1972,8 @@ CREATE TABLE "MarkActConditionGroup" (
   "MACG_MinQty" integer,
   "MACG_MinQtyUnit" nvarchar,
   "MACG_Name" nvarchar,
-  "MAG_ID" integer
+  "MAG_ID" integer,
+  PRIMARY KEY ("MA_ID", "MACG_ID")
 )
 ;
 CREATE TABLE "TemporaryFormAnswerItemAttachmentTag" (
@@ -1977,7 +1995,8 @@ CREATE TABLE "CustomerModificationRequestData" (
   "CMRD_ID" integer,
   "CMRD_NewValue" nvarchar,
   "CMRD_OldValue" nvarchar,
-  "ST_ID" integer
+  "ST_ID" integer,
+  PRIMARY KEY ("CMR_ID", "CMRD_ID")
 )
 ;
 CREATE TABLE "OrderBatch" (
@@ -1986,7 +2005,8 @@ CREATE TABLE "OrderBatch" (
   "OB_ID" nvarchar,
   "OB_Quantity" decimal,
   "ORD_TID" integer,
-  "ORDR_ID" integer
+  "ORDR_ID" integer,
+  PRIMARY KEY ("ORD_TID", "ORDR_ID", "OB_ID")
 )
 ;
 CREATE TABLE "OrderRecipient" (
@@ -2001,14 +2021,14 @@ CREATE TABLE "TemporaryBookingSheetOrders" (
 ;
 CREATE TABLE "BookingSheetUsage" (
   "BS_ID" integer,
-  "BSU_ID" integer,
+  "BSU_ID" integer PRIMARY KEY,
   "BSU_Seen" integer,
   "CUS_ID" integer,
   "USR_ID" integer
 )
 ;
 CREATE TABLE "CustomerInventory" (
-  "CI_ID" integer,
+  "CI_ID" integer PRIMARY KEY,
   "CI_Quantity" decimal,
   "CI_Unit" nvarchar,
   "CI_UnitQty" decimal,
@@ -2094,7 +2114,8 @@ CREATE TABLE "PaymentItemBSO" (
   "PMTI_NReserved" decimal,
   "PMTI_TReserved" nvarchar,
   "PMTI_Value" decimal,
-  "PRD_ID" integer
+  "PRD_ID" integer,
+  PRIMARY KEY ("PMT_ID", "PMTI_ID")
 )
 ;
 CREATE TABLE "NoticeReadStatus" (
@@ -2124,7 +2145,7 @@ CREATE TABLE "TemporaryFormAnswerItemAttachment" (
 )
 ;
 CREATE TABLE "DistributionList" (
-  "DISTL_ID" integer,
+  "DISTL_ID" integer PRIMARY KEY,
   "DISTL_Name" nvarchar,
   "DISTL_Owner" nvarchar,
   "DISTL_Private" integer,
@@ -2135,7 +2156,7 @@ CREATE TABLE "CustomerModificationRequest" (
   "CMR_ApprovalStatus" nvarchar,
   "CMR_ApprovedAt" datetime,
   "CMR_ApprovedBy" integer,
-  "CMR_ID" integer,
+  "CMR_ID" integer PRIMARY KEY,
   "CMR_IssuedAt" datetime,
   "CMR_IssuedBy" integer,
   "CMR_ModifiedCustomer" integer,
@@ -2171,7 +2192,7 @@ CREATE TABLE "Devices" (
   "DEV_Desc" nvarchar,
   "DEV_FEVersion" nvarchar,
   "DEV_FLAGS" integer,
-  "DEV_ID" integer,
+  "DEV_ID" integer PRIMARY KEY,
   "DEV_Model" nvarchar,
   "DEV_OperatingSystem" nvarchar,
   "DEV_RealID" nvarchar,
@@ -2186,7 +2207,7 @@ CREATE TABLE "CustomerProductCode" (
 )
 ;
 CREATE TABLE "Route" (
-  "ROU_ID" integer,
+  "ROU_ID" integer PRIMARY KEY,
   "ROU_Name" nvarchar,
   "ROU_Number" nvarchar,
   "ST_ID" integer
@@ -2206,7 +2227,8 @@ CREATE TABLE "AppointmentItem" (
   "appi_end" datetime,
   "appi_flags" integer,
   "APPI_ID" integer,
-  "appi_start" datetime
+  "appi_start" datetime,
+  PRIMARY KEY ("APP_ID", "APPI_ID")
 )
 ;
 CREATE TABLE "AppointmentCostCenter" (
@@ -2240,7 +2262,8 @@ CREATE TABLE "OrderRowComboMember" (
   "ORCM_UnitQTY" decimal,
   "ORD_TID" integer,
   "ORDR_ID" integer,
-  "PRD_ID" integer
+  "PRD_ID" integer,
+  PRIMARY KEY ("ORD_TID", "ORDR_ID", "ORCM_ID")
 )
 ;
 CREATE TABLE "TemporaryOrderMailNotificationRecipient" (
@@ -2299,12 +2322,13 @@ CREATE TABLE "LocationDataProductAnswer" (
   "LDPA_OneFromMany2" nvarchar,
   "LDPA_OneFromMany3" nvarchar,
   "LDPA_OneFromMany4" nvarchar,
-  "PRD_ID" integer
+  "PRD_ID" integer,
+  PRIMARY KEY ("LD_ID", "LDE_ID", "LDPA_ID")
 )
 ;
 CREATE TABLE "ContractAttachment" (
   "CA_FileName" nvarchar,
-  "CA_ID" integer,
+  "CA_ID" integer PRIMARY KEY,
   "CA_StorageFileName" nvarchar,
   "CNT_ID" integer
 )
@@ -2327,7 +2351,7 @@ CREATE TABLE "UserCosts" (
   "TRIP_ID" integer,
   "UC_Cost" decimal,
   "UC_Date" datetime,
-  "UC_ID" integer,
+  "UC_ID" integer PRIMARY KEY,
   "UC_Note" nvarchar,
   "UC_ReceiptPhoto_StorageFileName" nvarchar,
   "UC_Type" integer,
@@ -2336,7 +2360,7 @@ CREATE TABLE "UserCosts" (
 ;
 CREATE TABLE "CashRegister" (
   "CR_CashBal" decimal,
-  "CR_ID" integer,
+  "CR_ID" integer PRIMARY KEY,
   "CR_Name" nvarchar,
   "CR_NextCRIID" integer,
   "CR_PAY" nvarchar,
@@ -2354,7 +2378,7 @@ CREATE TABLE "Receivables" (
   "RCV_DeliveryID" integer,
   "RCV_Due" datetime,
   "RCV_Flags" integer,
-  "RCV_ID" integer,
+  "RCV_ID" integer PRIMARY KEY,
   "RCV_InvoiceID" nvarchar,
   "RCV_Issued" datetime,
   "RCV_LReserved" integer,
@@ -2376,7 +2400,7 @@ CREATE TABLE "Receivables" (
 ;
 CREATE TABLE "AppointmentStepAssignment" (
   "AS_ID" integer,
-  "ASA_ID" integer,
+  "ASA_ID" integer PRIMARY KEY,
   "ASA_SeqNo" integer,
   "BS_ID" integer,
   "FRM_ID" integer,
@@ -2417,7 +2441,7 @@ CREATE TABLE "FormLastAnswer" (
 )
 ;
 CREATE TABLE "FormQuestion" (
-  "FQ_ID" integer,
+  "FQ_ID" integer PRIMARY KEY,
   "FQ_RealID" nvarchar,
   "FQ_Text" nvarchar,
   "FQ_TReserved" nvarchar,
@@ -2466,7 +2490,7 @@ CREATE TABLE "ProdMove" (
   "PM_Signature" nvarchar,
   "PM_SignatureText" nvarchar,
   "PM_Status" integer,
-  "PM_TID" integer,
+  "PM_TID" integer PRIMARY KEY,
   "PM_TReserved" nvarchar,
   "ROU_ID" integer,
   "STO_ID" integer,
@@ -2484,7 +2508,8 @@ CREATE TABLE "POSAuditRow" (
   "PAR_Quantity" decimal,
   "PAR_SerialNumber" nvarchar,
   "PAR_TagNumber" nvarchar,
-  "PRD_ID" integer
+  "PRD_ID" integer,
+  PRIMARY KEY ("PA_ID", "PAR_ID")
 )
 ;
 CREATE TABLE "ProductReturnable" (
@@ -2499,7 +2524,7 @@ CREATE TABLE "PlanogramFulFillment" (
   "FA_ID" integer,
   "PLG_ID" integer,
   "PLGF_Created" datetime,
-  "PLGF_ID" integer,
+  "PLGF_ID" integer PRIMARY KEY,
   "PLGF_Status" nvarchar,
   "USR_ID" integer
 )
@@ -2513,7 +2538,7 @@ CREATE TABLE "ShoppingListItem" (
 ;
 CREATE TABLE "RouteTemplate" (
   "RT_Creator" integer,
-  "RT_ID" integer,
+  "RT_ID" integer PRIMARY KEY,
   "RT_LReserved" integer,
   "RT_Name" nvarchar,
   "RT_NReserved" decimal,
@@ -2530,7 +2555,8 @@ CREATE TABLE "RouteTemplateItem" (
   "RTI_Duration" integer,
   "RTI_ID" integer,
   "RTI_SeqNo" integer,
-  "RTI_Time" integer
+  "RTI_Time" integer,
+  PRIMARY KEY ("RT_ID", "RTI_ID")
 )
 ;
 CREATE TABLE "EditableOrderMailNotificationRecipients" (
@@ -2544,7 +2570,7 @@ CREATE TABLE "EditableDocuments" (
 ;
 CREATE TABLE "Trip" (
   "TRIP_End" datetime,
-  "TRIP_ID" integer,
+  "TRIP_ID" integer PRIMARY KEY,
   "trip_lreserved" integer,
   "trip_nreserved" decimal,
   "trip_number" nvarchar,
@@ -2572,12 +2598,13 @@ CREATE TABLE "MarkActGroup" (
   "MAG_ID" integer,
   "MAG_MaxQty" integer,
   "MAG_MaxQtyUnit" nvarchar,
-  "MAG_Name" nvarchar
+  "MAG_Name" nvarchar,
+  PRIMARY KEY ("MA_ID", "MAG_ID")
 )
 ;
 CREATE TABLE "PaymentType" (
   "PMTT_CheckPayment" integer,
-  "PMTT_ID" integer,
+  "PMTT_ID" integer PRIMARY KEY,
   "PMTT_MandatoryBank" nvarchar,
   "PMTT_MandatoryCheck" nvarchar,
   "PMTT_MandatoryCheckPhoto" nvarchar,
@@ -2600,7 +2627,7 @@ CREATE TABLE "Notice" (
   "NTC_Created" datetime,
   "NTC_Creator" integer,
   "NTC_From" nvarchar,
-  "NTC_ID" integer,
+  "NTC_ID" integer PRIMARY KEY,
   "NTC_RealID" nvarchar,
   "NTC_Subject" nvarchar,
   "NTC_Till" datetime,
@@ -2617,7 +2644,8 @@ CREATE TABLE "FormAnswerRowAttachmentTag" (
 CREATE TABLE "FormQuestionTag" (
   "FQ_ID" integer,
   "FQT_ID" integer,
-  "FQT_Tag" nvarchar
+  "FQT_Tag" nvarchar,
+  PRIMARY KEY ("FQ_ID", "FQT_ID")
 )
 ;
 CREATE TABLE "FormAnswerRowTag" (
@@ -2635,7 +2663,7 @@ CREATE TABLE "FormAppointmentTypeAssignment" (
 CREATE TABLE "FormAnswerRowAttachment" (
   "FA_ID" integer,
   "FARA_CreatedAt" datetime,
-  "FARA_ID" integer,
+  "FARA_ID" integer PRIMARY KEY,
   "FARA_SeqNo" integer,
   "FARA_StorageFileName" nvarchar,
   "FARA_Uploaded" integer,
@@ -2645,7 +2673,7 @@ CREATE TABLE "FormAnswerRowAttachment" (
 CREATE TABLE "POSAudit" (
   "APP_ID" integer,
   "CUS_ID" integer,
-  "PA_ID" integer,
+  "PA_ID" integer PRIMARY KEY,
   "PA_LReserved" integer,
   "PA_NReserved" decimal,
   "PA_Placed" datetime,
@@ -2659,7 +2687,7 @@ CREATE TABLE "RouteGroup" (
 )
 ;
 CREATE TABLE "AppointmentContact" (
-  "ACO_ID" integer,
+  "ACO_ID" integer PRIMARY KEY,
   "ACO_LReserved" integer,
   "ACO_NReserved" decimal,
   "ACO_Present" integer,
@@ -2716,7 +2744,8 @@ CREATE TABLE "BookingSheetOrderRowDelDate" (
   "BSORDD_ID" integer,
   "BSORDD_Qty" decimal,
   "BSPG_ID" integer,
-  "PRD_ID" integer
+  "PRD_ID" integer,
+  PRIMARY KEY ("BSOH_ID", "BSPG_ID", "PRD_ID", "BSORDD_ID")
 )
 ;
 CREATE TABLE "EditableBookingSheetOrderRecipients" (
@@ -2739,7 +2768,7 @@ CREATE TABLE "OrderRowDeliveryDate" (
 ;
 CREATE TABLE "AppointmentStep" (
   "AS_CostCenter" integer,
-  "AS_ID" integer,
+  "AS_ID" integer PRIMARY KEY,
   "ASG_ID" integer,
   "AS_RealID" nvarchar,
   "AS_CMD" integer,
@@ -2751,7 +2780,7 @@ CREATE TABLE "AppointmentStep" (
 )
 ;
 CREATE TABLE "AppointmentStepGroup" (
-  "ASG_ID" integer,
+  "ASG_ID" integer PRIMARY KEY,
   "AST_ID" integer,
   "ASG_RealID" nvarchar,
   "ASG_Label" nvarchar,
@@ -2766,7 +2795,8 @@ CREATE TABLE "MonitoringAnsImportLog" (
   "MTAIL_ID" uniqueidentifier,
   "MTAIL_ImportedAt" datetime,
   "MTAIL_Photo_StorageFileName" nvarchar,
-  "MTAIL_Result_StorageFileName" nvarchar
+  "MTAIL_Result_StorageFileName" nvarchar,
+  PRIMARY KEY ("MTA_ID", "MTAIL_ID")
 )
 ;
 CREATE TABLE "MonitoringAnsScenes" (
@@ -2820,7 +2850,8 @@ CREATE TABLE "MarkActConditionGroupScale" (
   "MACG_ID" integer,
   "MACGS_ID" integer,
   "MACGS_ScaleQty" integer,
-  "MACGS_ScaleUnit" nvarchar
+  "MACGS_ScaleUnit" nvarchar,
+  PRIMARY KEY ("MA_ID", "MACG_ID", "MACGS_ID")
 )
 ;
 CREATE TABLE "CheckPayment" (
@@ -2842,7 +2873,8 @@ CREATE TABLE "NoticeAttachment" (
   "NA_ID" integer,
   "NA_Name" nvarchar,
   "NA_StorageFileName" nvarchar,
-  "NTC_ID" integer
+  "NTC_ID" integer,
+  PRIMARY KEY ("NTC_ID", "NA_ID")
 )
 ;
 CREATE TABLE "EditableLocationAnswers" (
@@ -2888,7 +2920,7 @@ CREATE TABLE "PaymentTerm" (
   "PT_Due" integer,
   "PT_EOM" integer,
   "PT_GenerateReceivable" integer,
-  "PT_ID" integer,
+  "PT_ID" integer PRIMARY KEY,
   "PT_IntType" integer,
   "PT_LReserved" integer,
   "PT_NReserved" decimal,
@@ -2920,7 +2952,7 @@ CREATE TABLE "Car" (
   "CAR_CurrentMileage" integer,
   "CAR_Depot" nvarchar,
   "CAR_Description" nvarchar,
-  "CAR_ID" integer,
+  "CAR_ID" integer PRIMARY KEY,
   "CAR_InitialMileage" integer,
   "CAR_LicensePlate" nvarchar,
   "CAR_LReserved" integer,
@@ -3022,7 +3054,8 @@ CREATE TABLE "PrintingPaymentHeaderView" (
 CREATE TABLE "LocationDataElement" (
   "LD_ID" integer,
   "LDE_ID" integer,
-  "LDE_Type" integer
+  "LDE_Type" integer,
+  PRIMARY KEY ("LD_ID", "LDE_ID")
 )
 ;
 CREATE TABLE "PrintingStockMovesView" (
@@ -3529,7 +3562,8 @@ CREATE TABLE "MarkActGroupScale" (
   "MAG_ID" integer,
   "MAGS_ID" integer,
   "MAGS_ScaleQty" integer,
-  "MAGS_ScaleUnit" nvarchar
+  "MAGS_ScaleUnit" nvarchar,
+  PRIMARY KEY ("MAG_ID", "MAGS_ID")
 )
 ;
 CREATE TABLE "PerfectStoreDef" (
@@ -3557,7 +3591,7 @@ CREATE TABLE "StoreGroupCustomer" (
 CREATE TABLE "Absence" (
   "ABS_AllDay" integer,
   "ABS_End" datetime,
-  "ABS_ID" integer,
+  "ABS_ID" integer PRIMARY KEY,
   "ABS_Note" nvarchar,
   "ABS_Start" datetime,
   "ABS_Status" nvarchar,
@@ -3567,11 +3601,11 @@ CREATE TABLE "Absence" (
 ;
 CREATE TABLE "GamificationUserData" (
   "GUD_Data" nvarchar,
-  "USR_ID" integer
+  "USR_ID" integer PRIMARY KEY
 )
 ;
 CREATE TABLE "GamificationKpiLastValue" (
-  "GK_ID" integer,
+  "GK_ID" integer PRIMARY KEY,
   "GKPILV_Value" decimal
 )
 ;
@@ -3580,7 +3614,8 @@ CREATE TABLE "Gamification_ObjectKpiLastValue" (
   "GOKPILV_KPIValue" decimal,
   "GOKPILV_ObjectId" integer,
   "GOKPILV_ObjectType" integer,
-  "USR_ID" integer
+  "USR_ID" integer,
+  PRIMARY KEY ("USR_ID", "GK_ID", "GOKPILV_ObjectId", "GOKPILV_ObjectType")
 )
 ;
 CREATE TABLE "Message" (
@@ -3588,7 +3623,7 @@ CREATE TABLE "Message" (
   "MSG_Created" datetime,
   "MSG_Creator" integer,
   "MSG_HighPriority" integer,
-  "MSG_ID" integer,
+  "MSG_ID" integer PRIMARY KEY,
   "MSG_RealID" nvarchar,
   "MSG_Subject" nvarchar,
   "MSG_Till" datetime,
@@ -3603,7 +3638,7 @@ CREATE TABLE "OperationLog" (
   "OC_RefID" integer,
   "OL_ApplicationType" nvarchar,
   "OL_DateTime" datetime,
-  "OL_ID" integer,
+  "OL_ID" integer PRIMARY KEY,
   "OL_ID_Start" integer,
   "OL_Lat" float,
   "OL_Long" float,
@@ -3632,7 +3667,7 @@ CREATE TABLE "SalesFolderDocument" (
   "SFD_FileCreated" datetime,
   "SFD_FileName" nvarchar,
   "SFD_FileUpdated" datetime,
-  "SFD_ID" integer,
+  "SFD_ID" integer PRIMARY KEY,
   "SFD_IntType" integer,
   "SFD_Size" integer,
   "SFD_Thumbnail_StorageFileName" nvarchar,
@@ -3645,7 +3680,7 @@ CREATE TABLE "SalesFolderDocument" (
 CREATE TABLE "SecurityRole" (
   "HOC_ID" integer,
   "SR_Description" nvarchar,
-  "SR_ID" integer,
+  "SR_ID" integer PRIMARY KEY,
   "SR_Name" nvarchar,
   "SR_SeqNo" integer,
   "SR_SystemRole" integer
@@ -3653,7 +3688,7 @@ CREATE TABLE "SecurityRole" (
 ;
 CREATE TABLE "DocLib" (
   "DL_Flags" integer,
-  "DL_ID" integer,
+  "DL_ID" integer PRIMARY KEY,
   "DL_IntType" integer,
   "DL_Keywords" nvarchar,
   "DL_LastConChange" datetime,
@@ -3848,7 +3883,7 @@ CREATE TABLE "AssortmentHistoryFE" (
 ;
 CREATE TABLE "ClassificationNode" (
   "CH_ID" integer,
-  "CHN_ID" integer,
+  "CHN_ID" integer PRIMARY KEY,
   "CHN_IDPath" nvarchar,
   "CHN_Name" nvarchar,
   "CHN_RealID" nvarchar,
@@ -3864,7 +3899,7 @@ CREATE TABLE "BookingSheetProductGroup" (
   "BSPG_CL5" integer,
   "BSPG_CL6" integer,
   "BSPG_DiscountType" nvarchar,
-  "BSPG_ID" integer,
+  "BSPG_ID" integer PRIMARY KEY,
   "BSPG_JoinedGroupsID" nvarchar,
   "BSPG_LReserved" integer,
   "BSPG_LReserved2" integer,
@@ -3941,7 +3976,7 @@ CREATE TABLE "ProdDiscountProductAssignment" (
 )
 ;
 CREATE TABLE "SceneType" (
-  "SCT_ID" integer,
+  "SCT_ID" integer PRIMARY KEY,
   "SCT_Name" nvarchar,
   "SCT_RealID" nvarchar,
   "GRP_IDCus" integer,
@@ -3985,7 +4020,8 @@ CREATE TABLE "FormQuestionAttachment" (
   "FQ_ID" integer,
   "FQA_Attachment_StorageFileName" nvarchar,
   "FQA_AttachmentName" nvarchar,
-  "FQA_ID" integer
+  "FQA_ID" integer,
+  PRIMARY KEY ("FQ_ID", "FQA_ID")
 )
 ;
 CREATE TABLE "CustomerBillTo" (
@@ -4012,7 +4048,7 @@ CREATE TABLE "CusAddress" (
   "CUSA_District" nvarchar,
   "CUSA_State" nvarchar,
   "CUSA_Zip" nvarchar,
-  "CUSA_ID" integer
+  "CUSA_ID" integer PRIMARY KEY
 )
 ;
 CREATE TABLE "AbsenceLog" (
@@ -4032,7 +4068,8 @@ CREATE TABLE "MessageAttachment" (
   "MSG_ID" integer,
   "MSGA_ID" integer,
   "MSGA_Name" nvarchar,
-  "MSGA_StorageFileName" nvarchar
+  "MSGA_StorageFileName" nvarchar,
+  PRIMARY KEY ("MSG_ID", "MSGA_ID")
 )
 ;
 CREATE TABLE "ProductIdMappingView" (
@@ -4045,7 +4082,7 @@ CREATE TABLE "ProductIdMappingView" (
 CREATE TABLE "PrivacyPolicyConfirmation" (
   "CUS_ID" integer,
   "PPC_Confirmed" datetime,
-  "PPC_ID" integer,
+  "PPC_ID" integer PRIMARY KEY,
   "USR_ID" integer
 )
 ;
@@ -4057,7 +4094,8 @@ CREATE TABLE "SalesFolderDocumentTag" (
 CREATE TABLE "SecurityRolePermission" (
   "SR_ID" integer,
   "SRP_AccessLevel" nvarchar,
-  "SRP_ObjectID" nvarchar
+  "SRP_ObjectID" nvarchar,
+  PRIMARY KEY ("SR_ID", "SRP_ObjectID")
 )
 ;
 CREATE TABLE "Planogram" (
@@ -4068,7 +4106,7 @@ CREATE TABLE "Planogram" (
   "PLG_CL4" integer,
   "PLG_CL5" integer,
   "PLG_CL6" integer,
-  "PLG_ID" integer,
+  "PLG_ID" integer PRIMARY KEY,
   "PLG_LReserved" integer,
   "PLG_Name" nvarchar,
   "PLG_NReserved" decimal,
@@ -4115,7 +4153,8 @@ CREATE TABLE "BookingSheetProductDelDate" (
   "BSPDD_DeliveryDate" datetime,
   "BSPDD_ID" integer,
   "BSPG_ID" integer,
-  "PRD_ID" integer
+  "PRD_ID" integer,
+  PRIMARY KEY ("BSPG_ID", "PRD_ID", "BSPDD_ID")
 )
 ;
 CREATE TABLE "BookingSheetIncentiveProduct" (
@@ -4127,7 +4166,7 @@ CREATE TABLE "ProductQuota" (
   "GRP_IDCus" integer,
   "PQ_CustomerHQ" integer,
   "PQ_DisplayUnit" nvarchar,
-  "PQ_ID" integer,
+  "PQ_ID" integer PRIMARY KEY,
   "PQ_IntType" integer,
   "PQ_RealID" nvarchar,
   "PQ_ValidFrom" datetime,
@@ -4177,7 +4216,7 @@ CREATE TABLE "PrintingBookingSheetGroupsView" (
 CREATE TABLE "TABID" (
   "DEV_ID" integer,
   "TB_ACTUALID" integer,
-  "TB_ID" integer,
+  "TB_ID" integer PRIMARY KEY,
   "TB_MAXID" integer,
   "TB_MINID" integer,
   "tb_name" nvarchar
@@ -4192,7 +4231,8 @@ CREATE TABLE "ContractTypeLocalization" (
   "CT_ID" integer,
   "CTL_ID" integer,
   "CTL_Language" nvarchar,
-  "FRM_ID" integer
+  "FRM_ID" integer,
+  PRIMARY KEY ("CT_ID", "CTL_ID")
 )
 ;
 CREATE TABLE "ContractType" (
@@ -4201,7 +4241,7 @@ CREATE TABLE "ContractType" (
   "CT_DefaultValidFrom" datetime,
   "CT_DefaultValidTill" datetime,
   "CT_Description" nvarchar,
-  "CT_ID" integer,
+  "CT_ID" integer PRIMARY KEY,
   "CT_RealID" nvarchar,
   "CT_ValidityRequired" integer,
   "ST_ID" integer
@@ -4274,7 +4314,8 @@ CREATE TABLE "MonitoringDefAttachment" (
   "MTD_ID" integer,
   "MTDA_ID" integer,
   "MTDA_Name" nvarchar,
-  "MTDA_StorageFileName" nvarchar
+  "MTDA_StorageFileName" nvarchar,
+  PRIMARY KEY ("MTD_ID", "MTDA_ID")
 )
 ;
 CREATE TABLE "RouteCustomer" (
@@ -4286,7 +4327,7 @@ CREATE TABLE "MapCusID" (
   "CUS_ID" integer,
   "DST_ID" integer,
   "MC_CusID" nvarchar,
-  "MC_ID" integer,
+  "MC_ID" integer PRIMARY KEY,
   "MC_Note" nvarchar,
   "MC_RealID" nvarchar,
   "MC_Type" integer
@@ -4299,7 +4340,7 @@ CREATE TABLE "WholesalerProductcode" (
 )
 ;
 CREATE TABLE "ComboProductCondition" (
-  "CPC_ID" integer,
+  "CPC_ID" integer PRIMARY KEY,
   "CPC_IntType" nvarchar,
   "CPC_MaxQty" decimal,
   "CPC_PackagingUnit" nvarchar,
@@ -4309,12 +4350,12 @@ CREATE TABLE "ComboProductCondition" (
 ;
 CREATE TABLE "OperationCodes" (
   "OC_Flags" integer,
-  "OC_ID" integer
+  "OC_ID" integer PRIMARY KEY
 )
 ;
 CREATE TABLE "Stock" (
   "DST_ID" integer,
-  "STO_ID" integer,
+  "STO_ID" integer PRIMARY KEY,
   "STO_Name" nvarchar,
   "STO_RealID" nvarchar,
   "STO_Type" integer,
@@ -4327,7 +4368,7 @@ CREATE TABLE "PlanogramCompSurvey2ST" (
 )
 ;
 CREATE TABLE "RecommendationCategory" (
-  "RECC_ID" integer,
+  "RECC_ID" integer PRIMARY KEY,
   "RECC_Name" nvarchar
 )
 ;
@@ -4344,7 +4385,7 @@ CREATE TABLE "Upload_Blob" (
 CREATE TABLE "PrintTemplate" (
   "PT_Compatibility" nvarchar,
   "PT_FriendlyName" nvarchar,
-  "PT_ID" integer,
+  "PT_ID" integer PRIMARY KEY,
   "PT_Name" nvarchar,
   "PT_Type" nvarchar,
   "PT_Format" nvarchar
@@ -4361,7 +4402,7 @@ CREATE TABLE "TargetAchievement" (
   "TAA_ACHIEVEMENT" decimal,
   "TAA_DAILYNEED" decimal,
   "TAA_FROM" datetime,
-  "TAA_ID" integer,
+  "TAA_ID" integer PRIMARY KEY,
   "TAA_LASTRECALC" datetime,
   "TAA_PREDICTION" decimal,
   "TAA_TARGET" integer,
@@ -4425,7 +4466,7 @@ CREATE TABLE "SceneTypeProductList" (
 CREATE TABLE "LocationProductQuestion" (
   "LPQ_AnswerByScanner" integer,
   "LPQ_FieldID" nvarchar,
-  "LPQ_ID" integer,
+  "LPQ_ID" integer PRIMARY KEY,
   "LPQ_LReserved" integer,
   "LPQ_Mandatory" integer,
   "LPQ_NReserved" decimal,
@@ -4457,7 +4498,7 @@ CREATE TABLE "AppointmentTypeDuration" (
 )
 ;
 CREATE TABLE "Classification" (
-  "CH_ID" integer,
+  "CH_ID" integer PRIMARY KEY,
   "CH_Name" nvarchar,
   "CH_RealId" nvarchar
 )
@@ -4471,14 +4512,16 @@ CREATE TABLE "BookingSheetDiscountDef" (
   "BSDD_DiscountValue" decimal,
   "BSDD_ID" integer,
   "BSDD_MinQty" decimal,
-  "BSPG_ID" integer
+  "BSPG_ID" integer,
+  PRIMARY KEY ("BSPG_ID", "BSDD_ID")
 )
 ;
 CREATE TABLE "BookingSheetAttachment" (
   "BS_ID" integer,
   "BSA_ID" integer,
   "BSA_Name" nvarchar,
-  "BSA_StorageFileName" nvarchar
+  "BSA_StorageFileName" nvarchar,
+  PRIMARY KEY ("BS_ID", "BSA_ID")
 )
 ;
 CREATE TABLE "GenInfoTST" (
