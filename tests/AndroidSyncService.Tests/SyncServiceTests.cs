@@ -171,7 +171,7 @@ namespace AndroidSyncService.Tests
             intent.PutExtra(ServiceStartExtraDataName.NotificationDescription, "Synchronization");
             intent.PutExtra(ServiceStartExtraDataName.ExecuteUpgrade, true);
             intent.PutExtra("UserSessionId", userSessionId ?? _userSessionId);
-            var end = new TaskCompletionSource<Intent>();
+            var end = new TaskCompletionSource<Intent>(TaskCreationOptions.RunContinuationsAsynchronously);
             Action<Intent> listener = x =>
             {
                 if (x.Action == BroadcastAction.End)
@@ -186,6 +186,8 @@ namespace AndroidSyncService.Tests
                 Application.Components.StartService(Application.Components.FindService("ixritec.sync.client.monoandroid.SyncService"), intent);
                 var done = await Task.WhenAny(end.Task, Task.Delay(TimeSpan.FromSeconds(60)));
                 Assert.True(done == end.Task, "no end was broadcast");
+                // The service stops itself after the end broadcast; the next run starts after that.
+                SpinWait.SpinUntil(() => !Application.Components.IsAnyRunning, TimeSpan.FromSeconds(30));
                 return end.Task.Result;
             }
             finally
