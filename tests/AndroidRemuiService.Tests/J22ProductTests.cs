@@ -1,6 +1,9 @@
 using System.Linq;
 using System.Threading.Tasks;
+using DalleZo.Core.Implementations.Android.SQLiteDatabase;
+using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Products;
+using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Xunit;
 
 namespace AndroidRemuiService.Tests
@@ -26,6 +29,32 @@ namespace AndroidRemuiService.Tests
             var product = products.Single(x => x.ProductInternalId == 22001);
             Assert.Equal("J22 Cola", product.Name);
             Assert.Equal("P22001", product.Id);
+        }
+
+        /// <summary>
+        /// The customer is in two sales teams; only team 22201 lists a product (through a listing
+        /// node of its headquarters). Team 22201's listing is built today, team 22202's on an
+        /// earlier day: a restart, which drops the earlier day's listings, keeps today's rows.
+        /// </summary>
+        [Fact]
+        public async Task TodaysListingOfOneSalesTeamSurvivesARestart()
+        {
+            _fixture.Insert("CustomerST", ("CUS_ID", 22200), ("ST_ID", 22201), ("CST_IDPath", "/22200/"));
+            _fixture.Insert("Customer", ("CUS_ID", 22201), ("CUS_INTTYPE", 1), ("CUS_Name", "J22 Shop"), ("CUS_Distrib", 0), ("CUS_Flags", 0));
+            _fixture.Insert("CustomerST", ("CUS_ID", 22201), ("ST_ID", 22201), ("CST_IDPath", "/22200/22201/"));
+            _fixture.Insert("CustomerST", ("CUS_ID", 22201), ("ST_ID", 22202));
+            _fixture.Insert("Hierarchy", ("HIE_ID", 22201), ("HIE_IntType", 3));
+            _fixture.Insert("HierarchyNode", ("HIE_ID", 22201), ("HIN_ID", 22201), ("HIN_CustomerHQ", 22200));
+            _fixture.Insert("ListingRow2Hierarchy", ("HIE_ID", 22201), ("HIN_ID", 22201), ("PRD_ID", 22201), ("LR2H_LISTED", 1), ("LR2H_Flags", 0));
+            Assert.True(await (await (await new CustomerPresenter().GetAvailableCustomersAsync()).GetCustomerAsync(22201)).CheckExistAnyProductListedAtCustomerAsync());
+            using (var database = new Database(new SQLiteConnection(_fixture.DatabasePath), ApplicationLayerFixture.Key))
+            {
+                database.ExecuteNonQuery("update InsertedListedProducts set InsertDate = datetime('now', '-1 day') where CustomerId = 22201 and SalesTeamId = 22202");
+            }
+
+            _fixture.Restart();
+
+            Assert.True(await (await (await new CustomerPresenter().GetAvailableCustomersAsync()).GetCustomerAsync(22201)).CheckExistAnyProductListedAtCustomerAsync());
         }
     }
 }

@@ -761,13 +761,14 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
           where date(InsertDate,'localtime') < date(@currentDateTime,'localtime') ";
 
       /// <summary>
-      /// Rows are picked by CustomerId alone, based on stale entries in InsertedListedProducts. For
-      /// that reason this statement, and the next one, must run before
-      /// DeleteAllOldInsertedListedProductsStatement removes those entries.
+      /// Rows are picked by the customer and sales team of stale entries in InsertedListedProducts
+      /// (the next statement picks them by CustomerId alone). For that reason this statement, and
+      /// the next one, must run before DeleteAllOldInsertedListedProductsStatement removes those
+      /// entries.
       /// </summary>
       private const string DeleteAllOldListedProductsStatement = @"
          delete from ListedProducts
-          where CustomerId in (select InsertedListedProducts.CustomerId
+          where (CustomerId, SalesTeamId) in (select InsertedListedProducts.CustomerId, InsertedListedProducts.SalesTeamId
                                  from InsertedListedProducts
                                 where date(InsertedListedProducts.InsertDate,'localtime') < date(@currentDateTime,'localtime'))";
 
