@@ -50,8 +50,12 @@ namespace AndroidRemuiService.Tests
                 ("APP_Start", start.ToString("yyyy-MM-dd HH:mm:sszzz")), ("APP_End", start.AddHours(1).ToString("yyyy-MM-dd HH:mm:sszzz")), ("APP_Status", 1), ("APP_Priority", 1), ("APP_Flags", 0));
             _fixture.Insert("Planogram", ("PLG_ID", 35101), ("PLG_RealID", "PLG35101"), ("PLG_Name", "J35 Chiller"), ("ST_ID", 35100), ("PLG_ValidFrom", "2020-01-01"));
             _fixture.Insert("Planogram", ("PLG_ID", 35102), ("PLG_RealID", "PLG35102"), ("PLG_Name", "J35 Expired"), ("ST_ID", 35100), ("PLG_ValidTill", "2021-01-01"));
+            _fixture.Insert("Planogram", ("PLG_ID", 35103), ("PLG_RealID", "PLG35103"), ("PLG_Name", "J35 Other team"), ("ST_ID", 35999));
+            var list = (await new ActivitiesPresenter().GetActivitiesListPresenterAsync(System.DateTime.Today, System.DateTime.Today, true, new ActivitySubordinateSource[0], new ActivityExternalCalendarSource[0])).Value;
+            var visit = (CustomerActivity)(await list.GetAllActivitiesAsync()).Single(x => x.ActivityInternalId == 35100);
+            // A new location belongs to the default sales team of the visit's user.
             int team = 0;
-            await CustomTaskScheduler.Schedule(() => team = _fixture.Context.CurrentUser.BlUser.DefaultSalesTeam.SalesTeamInternalId);
+            await CustomTaskScheduler.Schedule(() => team = visit.CustomerActivityBl.User.DefaultSalesTeam.SalesTeamInternalId);
             _fixture.Insert("Codelist", ("CL_ID", 720), ("CL_KEY", 35110), ("CL_TParam", "J35 Chiller area"), ("CL_Other", "J35 Group"));
             _fixture.Insert("CodelistST", ("CL_ID", 720), ("CL_KEY", 35110), ("ST_ID", team));
             _fixture.Insert("Codelist", ("CL_ID", 740), ("CL_KEY", 35120), ("CL_TParam", "J35 Shelf"), ("CL_Flags", 0));
@@ -59,9 +63,6 @@ namespace AndroidRemuiService.Tests
             _fixture.Insert("Product", ("PRD_ID", 35130), ("PRD_RealID", "P35130"), ("PRD_Name", "J35 Cola"), ("PRD_Price", 1), ("PRD_Flags", 0), ("PRD_ComboProduct", 0), ("PRD_BarcodeDefault", 0));
             _fixture.Insert("ProductST", ("PRD_ID", 35130), ("ST_ID", team));
             _fixture.Insert("LocationProductQuestion", ("LPQ_ID", 35140), ("LPQ_FieldID", "Number1"), ("LPQ_QuestionText", "J35 Facings"), ("LPQ_Mandatory", 0), ("LPQ_AnswerByScanner", 0), ("ST_ID", team));
-            _fixture.Insert("Planogram", ("PLG_ID", 35103), ("PLG_RealID", "PLG35103"), ("PLG_Name", "J35 Other team"), ("ST_ID", 35999));
-            var list = (await new ActivitiesPresenter().GetActivitiesListPresenterAsync(System.DateTime.Today, System.DateTime.Today, true, new ActivitySubordinateSource[0], new ActivityExternalCalendarSource[0])).Value;
-            var visit = (CustomerActivity)(await list.GetAllActivitiesAsync()).Single(x => x.ActivityInternalId == 35100);
             Assert.True((await new Ixritec.ApplicationLayer.WorkingDay.TripPresenter().StartNewTripAsync()).IsEverythingOk);
             try
             {
