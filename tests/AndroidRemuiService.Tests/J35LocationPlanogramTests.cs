@@ -38,6 +38,9 @@ namespace AndroidRemuiService.Tests
         {
             J46DraftAndPermissionTests.AllowAll(_fixture);
             await J46DraftAndPermissionTests.InsertCustomerAsync(_fixture, 35100, 35100);
+            // The started program keeps the default sales team it read for its user, while the visit's
+            // user reads it afresh: start anew now that team 35100 is the user's, as after a synchronization.
+            _fixture.Restart();
             JobServer.Execute(_fixture.DatabasePath, ApplicationLayerFixture.Key, "update CustomerST set CST_HardListing = 0, CST_DocumentSignatureIsMandatory = 0, CST_DocumentPONumberIsMandatory = 0 where CUS_ID = 35100");
             // Finishing the visit reads the booking sheet configuration (J25 inserts the same row).
             JobServer.Execute(_fixture.DatabasePath, ApplicationLayerFixture.Key, "insert into Config (CFG_Name, CFG_Kind, CFG_DATASD) select 'BookingSheet', 'Configuration', '<Configuration version=\"1.3\" />' where not exists (select 1 from Config where CFG_Name = 'BookingSheet')");
@@ -53,7 +56,7 @@ namespace AndroidRemuiService.Tests
             _fixture.Insert("Planogram", ("PLG_ID", 35103), ("PLG_RealID", "PLG35103"), ("PLG_Name", "J35 Other team"), ("ST_ID", 35999));
             var list = (await new ActivitiesPresenter().GetActivitiesListPresenterAsync(System.DateTime.Today, System.DateTime.Today, true, new ActivitySubordinateSource[0], new ActivityExternalCalendarSource[0])).Value;
             var visit = (CustomerActivity)(await list.GetAllActivitiesAsync()).Single(x => x.ActivityInternalId == 35100);
-            // A new location belongs to the default sales team of the visit's user.
+            // A new location belongs to the default sales team of the visit's user; its products are of the program's user's.
             int team = 0;
             await CustomTaskScheduler.Schedule(() => team = visit.CustomerActivityBl.User.DefaultSalesTeam.SalesTeamInternalId);
             _fixture.Insert("Codelist", ("CL_ID", 720), ("CL_KEY", 35110), ("CL_TParam", "J35 Chiller area"), ("CL_Other", "J35 Group"));
@@ -86,6 +89,7 @@ namespace AndroidRemuiService.Tests
             }
             finally
             {
+                await visit.CancelInProgressActivityAsync();
                 await new Ixritec.ApplicationLayer.WorkingDay.TripPresenter().EndCurrentTripAsync();
             }
         }
