@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using Ixritec.ApplicationLayer;
 using Ixritec.ApplicationLayer.Activities;
 using Ixritec.ApplicationLayer.Documents.Compensations;
 using Ixritec.ApplicationLayer.WorkingDay;
@@ -68,6 +69,7 @@ namespace AndroidRemuiService.Tests
             _fixture.Insert("Product", ("prd_id", 26100), ("prd_realid", "P26100"), ("prd_name", "J26 Juice"), ("prd_price", 2), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0), ("PRD_DefaultPackagingUnit", "PCS"));
             _fixture.Insert("ProductST", ("PRD_ID", 26100), ("ST_ID", 26100), ("PST_Flags", 8));
             _fixture.Insert("ProdPackU", ("PPU_ID", 26100), ("PRD_ID", 26100), ("PPU_Name", "PCS"), ("PPU_Qty", 1m));
+            _fixture.Insert("ProdBarCode", ("PRD_ID", 26100), ("PRDBC_ID", "2610000000001"));
             // A user with a van (warehouse) compensates only products it holds.
             using (var database = new Database(new SQLiteConnection(_fixture.DatabasePath), ApplicationLayerFixture.Key))
             {
@@ -87,6 +89,11 @@ namespace AndroidRemuiService.Tests
                 var items = product.EditableCompensationItemListPresenter;
                 var item = await items.CreateNewEditableCompensationItemAsync(null);
                 Assert.Equal("PCS", (await item.GetUnitAsync()).Name);
+                draft.CompensationBarcodeProcessor.StartBarcodeScanning();
+                ApplicationSessionContext.Instance.BarcodeScanner.SetScannedBarcode("2610000000001");
+                await draft.CompensationBarcodeProcessor.WaitForAllOperationFinishedAsync();
+                draft.CompensationBarcodeProcessor.StopBarcodeScanning();
+                Assert.Equal(1, item.Quantity);
                 await draft.RevertChangesAsync();
             }
             finally
