@@ -111,6 +111,9 @@ namespace AndroidRemuiService.Tests
             Assert.All(locations, x => Assert.IsType<ReadOnlyLocation>(x));
             Assert.Equal(new[] { 2, 1 }, locations.Select(x => x.DateCreated.Value.Day));
             Assert.Equal("J35 Entrance", (await locations[0].GetLocationAreaAsync()).Name);
+            var days = (await visit.GetLocationsAsync()).GetLocationsGroupedByDay().ToList();
+            Assert.Equal(new[] { new System.DateTime(2026, 1, 2), new System.DateTime(2026, 1, 1) }, days.Select(x => x.Date));
+            Assert.All(days, x => Assert.Single(x.GetLocations()));
             // Planograms are shown only on the visit being run.
             await Assert.ThrowsAsync<System.InvalidOperationException>(() => visit.GetPlanogramsListPresenterAsync());
         }

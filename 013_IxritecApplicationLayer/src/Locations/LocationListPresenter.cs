@@ -74,6 +74,20 @@ namespace Ixritec.ApplicationLayer.Locations
             return new CollectionPresenter<ApplicationLayer.Locations.Location>(this._locations);
         }
 
+        /// <summary>
+        /// Returns the locations grouped by the day they were created; a location not yet saved
+        /// belongs to today.
+        /// </summary>
+        /// <returns>a group of locations for each day, in the order of the list</returns>
+        public CollectionPresenter<LocationGroupByDayListPresenter> GetLocationsGroupedByDay()
+        {
+            return new CollectionPresenter<LocationGroupByDayListPresenter>(
+                this._locations
+                    .GroupBy(x => x.DateCreated?.Date ?? DateTime.Today)
+                    .Select(x => new LocationGroupByDayListPresenter(x.ToList(), x.OfType<EditableLocation>().ToList(), x.Key))
+                    .ToList());
+        }
+
         private void HookEvents()
         {
             if (this._locations != null)
