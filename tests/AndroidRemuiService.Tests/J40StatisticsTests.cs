@@ -84,5 +84,24 @@ namespace AndroidRemuiService.Tests
             Assert.Equal(StatisticType.NumberOfOrders, unpinned.Statistic.Type);
             Assert.Equal(new[] { StatisticType.SalesTrend }, presenter.GetPinnedStatisticTypes(PinnedLocation.ActivityDashboard).Select(x => x.Type));
         }
+
+        [Fact]
+        public void StatisticsOfTheConfigurationAreListedPinnedAndRestoredByTheirId()
+        {
+            _fixture.Insert("Config", ("CFG_ID", 40100), ("CFG_Name", "StatisticsData"), ("CFG_Kind", "Customization"),
+                ("CFG_DATASD", "<Customization><Statistic Id=\"J40Shelf\" Label=\"J40 Shelf\" Parameter=\"Q40\" /></Customization>"));
+            var presenter = _fixture.Context.StatisticTypePresenter;
+            var shelf = (ConfigurationBuildInStatistic)presenter.GetStatisticTypes().Single(x => x.Type == StatisticType.ConfigurationBuildIn);
+            Assert.Equal("Q40", shelf.Parameter);
+
+            presenter.PinStatisticType(shelf, PinnedLocation.DayEndSummary);
+            presenter.ResetStatisticTypes();
+            var restored = (ConfigurationBuildInStatistic)presenter.GetPinnedStatisticTypes(PinnedLocation.DayEndSummary).Single();
+
+            Assert.Equal("J40Shelf", restored.Key);
+            Assert.Equal("J40 Shelf", restored.Label);
+            presenter.UnpinStatisticType(restored, PinnedLocation.DayEndSummary);
+            Assert.Empty(presenter.GetPinnedStatisticTypes(PinnedLocation.DayEndSummary));
+        }
     }
 }

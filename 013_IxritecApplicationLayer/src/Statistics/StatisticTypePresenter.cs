@@ -5,13 +5,17 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Xml;
+using System.Xml.Linq;
 using Ixritec.ApplicationLayer.Core.Presenters;
+using Ixritec.BusinessLayer.Configurations;
 
 namespace Ixritec.ApplicationLayer.Statistics
 {
     /// <summary>
     /// Holds the statistics pinned to each location for the signed-in user. They are kept in the
     /// application settings as a StatisticsConfiguration under a key of the user, by their Key.
+    /// The statistics built from the configuration are read from the StatisticsData
+    /// customization: &lt;Customization&gt; holding a &lt;Statistic Id Label Parameter /&gt; for each.
     /// </summary>
     public class StatisticTypePresenter
     {
@@ -35,13 +39,13 @@ namespace Ixritec.ApplicationLayer.Statistics
         }
 
         /// <summary>
-        /// One statistic of each type; the statistics built from the configuration are not among
-        /// them.
+        /// One statistic of each type, then the statistics built from the configuration.
         /// </summary>
         public CollectionPresenter<Statistic> GetStatisticTypes()
         {
             return new CollectionPresenter<Statistic>(Enum.GetValues(typeof(StatisticType)).Cast<StatisticType>()
-                .Where(x => x != StatisticType.ConfigurationBuildIn).Select(x => new Statistic(x)).ToList());
+                .Where(x => x != StatisticType.ConfigurationBuildIn).Select(x => new Statistic(x))
+                .Concat(GetConfigurationBuildInStatistics()).ToList());
         }
 
         public CollectionPresenter<Statistic> GetPinnedStatisticTypes(PinnedLocation location)
@@ -89,8 +93,8 @@ namespace Ixritec.ApplicationLayer.Statistics
         }
 
         /// <summary>
-        /// The first read after a reset loads every location; keys that name no statistic type are
-        /// skipped.
+        /// The first read after a reset loads every location; keys that name neither a configured
+        /// statistic nor a statistic type are skipped.
         /// </summary>
         private List<Statistic> GetPinnedStatisticTypesList(PinnedLocation location)
         {
@@ -98,13 +102,19 @@ namespace Ixritec.ApplicationLayer.Statistics
             if (pinnedStatisticTypes.StatisticTypes == null)
             {
                 var statisticsConfiguration = ReadStatisticsConfiguration();
+                var configurationBuildInStatistics = GetConfigurationBuildInStatistics();
                 foreach (var pinned in _pinnedStatisticTypes)
                 {
                     pinned.StatisticTypes = new List<Statistic>();
                     foreach (var key in GetPinnedKeys(statisticsConfiguration, pinned.Location) ?? new List<string>())
                     {
                         StatisticType type;
-                        if (Enum.TryParse(key, out type))
+                        var configurationBuildInStatistic = configurationBuildInStatistics.FirstOrDefault(x => x.Id == key);
+                        if (configurationBuildInStatistic != null)
+                        {
+                            pinned.StatisticTypes.Add(configurationBuildInStatistic);
+                        }
+                        else if (Enum.TryParse(key, out type))
                         {
                             pinned.StatisticTypes.Add(new Statistic(type));
                         }
@@ -113,6 +123,19 @@ namespace Ixritec.ApplicationLayer.Statistics
             }
 
             return pinnedStatisticTypes.StatisticTypes;
+        }
+
+        private static List<ConfigurationBuildInStatistic> GetConfigurationBuildInStatistics()
+        {
+            var value = AdditionalStatisticsProvider.Instance.AdditionalStatisticsConfiguration;
+            if (string.IsNullOrEmpty(value))
+            {
+                return new List<ConfigurationBuildInStatistic>();
+            }
+
+            return XDocument.Parse(value).Descendants("Statistic")
+                .Select(x => new ConfigurationBuildInStatistic((string)x.Attribute("Id"), (string)x.Attribute("Label"), (string)x.Attribute("Parameter")))
+                .ToList();
         }
 
         private static List<string> GetPinnedKeys(StatisticsConfiguration statisticsConfiguration, PinnedLocation location)
