@@ -2,6 +2,7 @@ using System.Linq;
 using Ixritec.ApplicationLayer.Activities;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Tasks;
+using Ixritec.ApplicationLayer.Tasks.Filters;
 using Xunit;
 
 namespace AndroidRemuiService.Tests
@@ -36,6 +37,7 @@ namespace AndroidRemuiService.Tests
             _fixture.Insert("User_TabST", ("ST_ID", 36001), ("USR_ID", ApplicationLayerFixture.UserId));
             _fixture.Insert("TABID", ("DEV_ID", 1), ("TB_ID", 36001), ("TB_NAME", "TL_ID"), ("TB_MINID", 36100), ("TB_ACTUALID", 36100), ("TB_MAXID", 36999));
             InsertTask(36101, ApplicationLayerFixture.UserId, 36001);
+            InsertTask(36102, ApplicationLayerFixture.UserId, 36001);
             var presenter = _fixture.Context.CurrentUser.TaskPresenter;
             int before = await presenter.GetNotFinishedTasksCount();
             var task = Assert.IsType<UnlinkedTask>((await presenter.GetExecutionTaskPresenter().GetExecutionTasksAsync()).Single(x => x.TaskInternalId == 36101));
@@ -46,6 +48,12 @@ namespace AndroidRemuiService.Tests
 
             Assert.Equal(TaskStatus.Completed, await changed.Task.WaitAsync(System.TimeSpan.FromSeconds(30)));
             Assert.Equal(before - 1, await _fixture.Context.CurrentUser.TaskPresenter.GetNotFinishedTasksCount());
+            var list = presenter.GetExecutionTaskPresenter();
+            var filters = (await list.GetAvailableFiltersAsync()).ToList();
+            Assert.IsType<TaskStatusFilter>(filters.Single(x => x.Type == TaskFilterType.Status)).Values.Add(TaskStatus.Completed);
+            await list.SetTaskFilterAsync(filters);
+            Assert.True(list.IsAnyFilterActive);
+            Assert.Equal(new int?[] { 36101 }, (await list.GetExecutionTasksAsync()).Select(x => x.TaskInternalId).Where(x => x > 36100 && x < 36200));
         }
 
         [Fact]

@@ -4,10 +4,13 @@ namespace Ixritec.ApplicationLayer.Tasks
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
+    using Ixritec.ApplicationLayer.Codelists;
     using Ixritec.ApplicationLayer.Core;
     using Ixritec.ApplicationLayer.Core.AyncSupport;
     using Ixritec.ApplicationLayer.Core.Presenters;
     using Ixritec.ApplicationLayer.Customers;
+    using Ixritec.ApplicationLayer.SalesTeams;
+    using Ixritec.ApplicationLayer.Tasks.Filters;
     using Ixritec.BusinessLayer.Tasks;
 
     /// <summary>
@@ -17,12 +20,15 @@ namespace Ixritec.ApplicationLayer.Tasks
     public class ExecutionTaskPresenter
     {
         private readonly TaskPresenter _taskPresenter;
-        private readonly TaskCollectionFilterBuilder _filterBuilder;
+        private readonly Customer _customer;
+        private bool _isAnyFilterActive;
+        private TaskCollectionFilterBuilder _filterBuilder;
         private List<ExecutionTask> _tasks;
 
         internal ExecutionTaskPresenter(TaskPresenter taskPresenter, Customer customer)
         {
             this._taskPresenter = taskPresenter;
+            this._customer = customer;
             this._filterBuilder = new TaskCollectionFilterBuilder();
             this._filterBuilder.FilterOnlyStandardTasks();
             this._filterBuilder.FilterOnlyValidTasks();
@@ -31,6 +37,8 @@ namespace Ixritec.ApplicationLayer.Tasks
         public event EventHandler<CollectionItemAddEventArgs<ExecutionTask>> ExecutionTaskAdded;
 
         public event EventHandler<CollectionItemRemoveEventArgs<ExecutionTask>> ExecutionTaskRemoved;
+
+        public bool IsAnyFilterActive => this._isAnyFilterActive;
 
         public async Task<CollectionPresenter<ExecutionTask>> GetExecutionTasksAsync()
         {
@@ -47,6 +55,50 @@ namespace Ixritec.ApplicationLayer.Tasks
 
             this._taskPresenter.AddRangeToInternalList(this._tasks.Select(x => (Task) x).ToList(), true);
             return collectionPresenter;
+        }
+
+        public async Task<CollectionPresenter<TaskFilter>> GetAvailableFiltersAsync()
+        {
+            // The customer's sales teams, or the user's own without a customer; the statuses are
+            // those an execution task can have.
+            CollectionPresenter<CodelistItem> taskTypes = await this._taskPresenter.GetTaskAvailableTypesAsync();
+            CollectionPresenter<SalesTeam> salesTeams = this._customer != null
+                ? await this._customer.GetAllSalesTeamsAsync()
+                : await ApplicationSessionContext.Instance.CurrentUser.GetSalesTeamsForUserOnlyAsync();
+            var filters = new List<TaskFilter>
+            {
+                new TaskSalesTeamFilter(salesTeams),
+                new TaskStatusFilter(Enum.GetValues(typeof(BusinessLayer.Tasks.TaskStatus)).Cast<BusinessLayer.Tasks.TaskStatus>().Select(x => (TaskStatus) x).ToList()),
+                new TaskTypeFilter(taskTypes),
+                new TaskPriorityFilter(),
+                new TaskMandatoryFilter(),
+                new TaskDeadlineFilter()
+            };
+
+            return new CollectionPresenter<TaskFilter>(filters.Where(x => x.HasAvailableItems).ToList());
+        }
+
+        public async System.Threading.Tasks.Task SetTaskFilterAsync(IEnumerable<TaskFilter> filters)
+        {
+            bool isAnyFilterActive = false;
+
+            var filterBuilder = new TaskCollectionFilterBuilder();
+            filterBuilder.FilterOnlyStandardTasks();
+            filterBuilder.FilterOnlyValidTasks();
+
+            if (filters != null)
+            {
+                foreach (var filter in filters)
+                {
+                    if (await filter.SetFilter(filterBuilder))
+                    {
+                        isAnyFilterActive = true;
+                    }
+                }
+            }
+
+            this._isAnyFilterActive = isAnyFilterActive;
+            this._filterBuilder = filterBuilder;
         }
 
         internal void TaskRemoved(ExecutionTask task)
