@@ -43,6 +43,38 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
+        public async Task CustomerFiltersAreStoredListedAppliedAndDiscardedPerScreenUsage()
+        {
+            _fixture.Insert("SalesTeam", ("ST_ID", 19050), ("ST_Name", "Team 19050"), ("ST_RealID", "ST19050"));
+            _fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", 19050));
+            _fixture.Insert("TABID", ("DEV_ID", 1), ("TB_ID", 19050), ("TB_NAME", "CFG_ID"), ("TB_MINID", 19500), ("TB_ACTUALID", 19500), ("TB_MAXID", 19599));
+            _fixture.Insert("Customer", ("CUS_ID", 19051), ("CUS_INTTYPE", 1), ("CUS_Name", "J19 Blocked Market"), ("CUS_RealID", "J19-19051"), ("CUS_Distrib", 0), ("CUS_Flags", 0));
+            _fixture.Insert("CustomerST", ("CUS_ID", 19051), ("ST_ID", 19000), ("CST_FLAGS", 2));
+            InsertCustomer(19052, "J19 Open Market");
+            var presenter = new CustomerPresenter();
+            var filters = await presenter.GetFiltersAsync();
+            filters.OfType<Ixritec.ApplicationLayer.Customers.Filters.CustomerOrderBlockFilter>().Single().Value = true;
+            presenter.SetCustomerFilters(filters);
+            presenter.SetCustomerFulltext("J19");
+            await presenter.SetSortingAsync(CustomerSorting.CustomerNameDescending);
+            await presenter.CreateFilterConfigurationAsync("J19 blocked", StoredFilterScreenUsage.AddToRoute);
+
+            var screen = new CustomerPresenter();
+            var stored = (await screen.GetAvailableFilterConfigurationsAsync(StoredFilterScreenUsage.AddToRoute)).Single(x => x.Name == "J19 blocked");
+            Assert.True(stored.LastUsed);
+            Assert.False((await new CustomerPresenter().GetAvailableFilterConfigurationsAsync(StoredFilterScreenUsage.Customers)).Single(x => x.Name == "J19 blocked").LastUsed);
+            screen.SetCustomerFilters(await screen.GetFilterConfigurationAsync(stored));
+            screen.SetCustomerFulltext(await screen.GetFilterConfigurationFulltextAsync(stored));
+            Assert.Equal(CustomerSorting.CustomerNameDescending, await screen.GetFilterConfigurationSortingAsync(stored));
+            var list = await screen.GetAvailableCustomersAsync();
+            Assert.Equal(1, list.Count);
+            Assert.NotNull(await list.GetCustomerAsync(19051));
+
+            await screen.DiscardFilterAsync(stored);
+            Assert.DoesNotContain(await new CustomerPresenter().GetAvailableFilterConfigurationsAsync(StoredFilterScreenUsage.AddToRoute), x => x.Name == "J19 blocked");
+        }
+
+        [Fact]
         public async Task ContactListHoldsThePersonsOfTheUsersSalesTeam()
         {
             _fixture.Insert("SalesTeam", ("ST_ID", 19010), ("ST_Name", "Team 19010"), ("ST_RealID", "ST19010"));

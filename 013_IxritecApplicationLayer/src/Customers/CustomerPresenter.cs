@@ -7,6 +7,7 @@ using Ixritec.ApplicationLayer.Campaigns;
 using Ixritec.ApplicationLayer.Contracts;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
+using Ixritec.ApplicationLayer.Core.Filters;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Customers.Filters;
 using Ixritec.ApplicationLayer.Gamification;
@@ -37,6 +38,9 @@ namespace Ixritec.ApplicationLayer.Customers
         private IEnumerable<CustomerFilter> _actualFilters;
         private string _fullTextSearch;
         private readonly IEnumerable<Campaign> _campaigns;
+        private readonly CustomerStoredFilterPresenter _customerStoredFilterPresenter;
+        private CustomerSorting _customerSorting;
+        private List<AvailableFilterConfiguration<AvailableFilterType>> _availableFilterConfigurations;
 
         public event EventHandler CustomerCollectionChanged;
 
@@ -50,6 +54,7 @@ namespace Ixritec.ApplicationLayer.Customers
             _customerSortingBuilder = new BusinessLayer.Customers.CustomerSortingBuilder();
             _customerSortingBuilder.AddSortingByName(SortingDirection.Ascending);
             _customerFactory = new CustomerFactory();
+            _customerStoredFilterPresenter = new CustomerStoredFilterPresenter();
         }
 
         /// <summary>
@@ -224,6 +229,7 @@ namespace Ixritec.ApplicationLayer.Customers
             // choices. If the new sorting is None, no order is added at all, unlike the
             // constructor default of name ascending.
             _customerSortingBuilder = new BusinessLayer.Customers.CustomerSortingBuilder();
+            _customerSorting = customerSorting;
             await this.SetCustomerSotingBuilderAsync(user ?? ApplicationSessionContext.Instance.CurrentUser, customerSorting, _customerSortingBuilder);
             OnCustomerCollectionChanged();
         }
@@ -255,6 +261,74 @@ namespace Ixritec.ApplicationLayer.Customers
                 result = items.Count();
             });
             return result;
+        }
+
+        public async Task<List<AvailableFilterConfiguration<AvailableFilterType>>> GetAvailableFilterConfigurationsAsync(StoredFilterScreenUsage storedFilterScreenUsage)
+        {
+            await InitAvailableFilterConfigurationsIfNeededAsync(storedFilterScreenUsage);
+            return _availableFilterConfigurations;
+        }
+
+        /// <summary>
+        /// Returns new, empty filters. Only Custom configurations get stored values restored into
+        /// them by name.
+        /// </summary>
+        public async Task<CollectionPresenter<CustomerFilter>> GetFilterConfigurationAsync(AvailableFilterConfiguration<AvailableFilterType> configuration)
+        {
+            var filterConfiguration = await GetFiltersAsync();
+            if (configuration.Type == AvailableFilterType.Custom)
+            {
+                await _customerStoredFilterPresenter.RestoreFilterValuesAsync(configuration.Name, filterConfiguration);
+            }
+            return filterConfiguration;
+        }
+
+        public async Task<CustomerSorting> GetFilterConfigurationSortingAsync(AvailableFilterConfiguration<AvailableFilterType> configuration)
+        {
+            var sorting = CustomerSorting.CustomerNameAscending;
+            if (configuration.Type == AvailableFilterType.Custom)
+            {
+                sorting = await _customerStoredFilterPresenter.GetSavedSortingAsync(configuration.Name);
+            }
+            return sorting;
+        }
+
+        public async Task<string> GetFilterConfigurationFulltextAsync(AvailableFilterConfiguration<AvailableFilterType> configuration)
+        {
+            string fulltext = null;
+            if (configuration.Type == AvailableFilterType.Custom)
+            {
+                fulltext = await _customerStoredFilterPresenter.GetSavedFulltextAsync(configuration.Name);
+            }
+            return fulltext;
+        }
+
+        public async Task SetLastUsedSavedFilterNameAsync(AvailableFilterConfiguration<AvailableFilterType> configuration, StoredFilterScreenUsage storedFilterScreenUsage)
+        {
+            await SetLastUsedFilterConfigurationAsync(configuration, storedFilterScreenUsage);
+        }
+
+        public async Task SaveFilterConfigurationAsync(AvailableFilterConfiguration<AvailableFilterType> configuration, StoredFilterScreenUsage storedFilterScreenUsage)
+        {
+            await SaveFilterConfigurationInternalAsync(configuration, storedFilterScreenUsage);
+        }
+
+        public async Task CreateFilterConfigurationAsync(string name, StoredFilterScreenUsage storedFilterScreenUsage)
+        {
+            await InitAvailableFilterConfigurationsIfNeededAsync(storedFilterScreenUsage);
+            var newFilterConfiguration = new AvailableFilterConfiguration<AvailableFilterType>
+            {
+                Name = name,
+                Type = AvailableFilterType.Custom
+            };
+            _availableFilterConfigurations.Add(newFilterConfiguration);
+            await SaveFilterConfigurationInternalAsync(newFilterConfiguration, storedFilterScreenUsage);
+        }
+
+        public async Task DiscardFilterAsync(AvailableFilterConfiguration<AvailableFilterType> configuration)
+        {
+            await _customerStoredFilterPresenter.DiscardStoredFilterAsync(configuration.Name);
+            _availableFilterConfigurations.Remove(configuration);
         }
         #endregion
 
@@ -426,6 +500,43 @@ namespace Ixritec.ApplicationLayer.Customers
             }
 
             return customerCollectionFilterBuilder;
+        }
+
+        private async Task SetLastUsedFilterConfigurationAsync(AvailableFilterConfiguration<AvailableFilterType> configuration, StoredFilterScreenUsage storedFilterScreenUsage)
+        {
+            await _customerStoredFilterPresenter.SetLastUsedSavedFilterNameAsync(configuration.Name, storedFilterScreenUsage);
+            _availableFilterConfigurations.ForEach(x => x.LastUsed = false);
+            configuration.LastUsed = true;
+        }
+
+        /// <summary>
+        /// Loaded once. The built-in Default entry comes first, followed by the stored sets, marked
+        /// last used for the given screen usage.
+        /// </summary>
+        private async Task InitAvailableFilterConfigurationsIfNeededAsync(StoredFilterScreenUsage storedFilterScreenUsage)
+        {
+            if (_availableFilterConfigurations == null)
+            {
+                _availableFilterConfigurations =
+                    new List<AvailableFilterConfiguration<AvailableFilterType>>
+                    {
+                        new AvailableFilterConfiguration<AvailableFilterType>
+                        {
+                            Type = AvailableFilterType.Default
+                        }
+                    };
+                _availableFilterConfigurations.AddRange(await _customerStoredFilterPresenter.GetStoredFiltersAsync(storedFilterScreenUsage));
+            }
+        }
+
+        /// <summary>
+        /// Saves the current filters, full-text term and sorting under the configuration's name,
+        /// then marks it last used. With no filters set yet, an empty set is saved.
+        /// </summary>
+        private async Task SaveFilterConfigurationInternalAsync(AvailableFilterConfiguration<AvailableFilterType> newFilterConfiguration, StoredFilterScreenUsage storedFilterScreenUsage)
+        {
+            await _customerStoredFilterPresenter.SaveFilterValuesAsync(newFilterConfiguration.Name, _fullTextSearch, _customerSorting, _actualFilters ?? Enumerable.Empty<CustomerFilter>());
+            await SetLastUsedFilterConfigurationAsync(newFilterConfiguration, storedFilterScreenUsage);
         }
 
         #endregion
