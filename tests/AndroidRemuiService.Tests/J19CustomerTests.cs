@@ -65,7 +65,7 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
-        public async Task RelationsToContactsAreAddedListedAndRemoved()
+        public async Task RelationsToContactsAndCustomersAreAddedListedRevertedAndRemoved()
         {
             _fixture.Insert("SalesTeam", ("ST_ID", 19020), ("ST_Name", "Team 19020"), ("ST_RealID", "ST19020"));
             _fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", 19020));
@@ -73,9 +73,10 @@ namespace AndroidRemuiService.Tests
             _fixture.Insert("Customer", ("CUS_ID", 19021), ("CUS_INTTYPE", 1), ("CUS_Name", "J19 Relation Market"), ("CUS_RealID", "J19-19021"), ("CUS_Distrib", 0), ("CUS_Flags", 0));
             _fixture.Insert("Customer", ("CUS_ID", 19022), ("CUS_INTTYPE", 2), ("CUS_Name", "Horak"), ("CUS_Name2", "Petr"), ("CUS_Distrib", 0), ("CUS_Flags", 0));
             _fixture.Insert("Customer", ("CUS_ID", 19023), ("CUS_INTTYPE", 2), ("CUS_Name", "Kral"), ("CUS_Name2", "Eva"), ("CUS_Distrib", 0), ("CUS_Flags", 0));
+            _fixture.Insert("Customer", ("CUS_ID", 19024), ("CUS_INTTYPE", 1), ("CUS_Name", "J19 Related Market"), ("CUS_RealID", "J19-19024"), ("CUS_Distrib", 0), ("CUS_Flags", 0));
             using (var database = new Database(new SQLiteConnection(_fixture.DatabasePath), ApplicationLayerFixture.Key))
             {
-                database.ExecuteNonQuery("insert into CustomerST (CUS_ID, ST_ID) select Customer.CUS_ID, ST_ID from Customer, User_TabST where Customer.CUS_ID between 19021 and 19023 and USR_ID = " + ApplicationLayerFixture.UserId);
+                database.ExecuteNonQuery("insert into CustomerST (CUS_ID, ST_ID) select Customer.CUS_ID, ST_ID from Customer, User_TabST where Customer.CUS_ID between 19021 and 19024 and USR_ID = " + ApplicationLayerFixture.UserId);
             }
             var customer = await (await new CustomerPresenter().GetAvailableCustomersAsync()).GetCustomerAsync(19021);
             var contacts = await new CustomerContactPresenter().GetCustomerContactsAsync(true);
@@ -92,8 +93,27 @@ namespace AndroidRemuiService.Tests
             var listed = (await customer.CustomerRelationshipsPresenter.GetRelationsToContactsAsync()).Single();
             Assert.Equal(("Horak", "Petr"), (listed.Contact.Surname, listed.Contact.Name));
             Assert.Equal("Kral", (await (await contacts.GetContactAsync(19022)).CustomerRelationshipsPresenter.GetRelationsToContactsAsync()).Single().Contact.Surname);
+            listed.Contact = await contacts.GetContactAsync(19023);
+            await listed.RevertChangesAsync();
+            Assert.Equal("Horak", listed.Contact.Surname);
             await listed.RemoveRelationshipAsync();
             Assert.Empty(await customer.CustomerRelationshipsPresenter.GetRelationsToContactsAsync());
+
+            var toCustomer = await customer.CustomerRelationshipsPresenter.AddRelationToCustomerAsync();
+            toCustomer.Customer = await (await new CustomerPresenter().GetAvailableCustomersAsync()).GetCustomerAsync(19024);
+            await toCustomer.SaveAsync();
+            var fromContact = await (await contacts.GetContactAsync(19023)).CustomerRelationshipsPresenter.AddRelationToCustomerAsync();
+            fromContact.Customer = customer;
+            await fromContact.SaveAsync();
+            var listedCustomer = (await customer.CustomerRelationshipsPresenter.GetRelationsToCustomersAsync()).Single();
+            listedCustomer.Customer = customer;
+            await listedCustomer.RevertChangesAsync();
+            Assert.Equal("J19 Related Market", listedCustomer.Customer.Name);
+            await listedCustomer.RemoveRelationshipAsync();
+            Assert.Empty(await customer.CustomerRelationshipsPresenter.GetRelationsToCustomersAsync());
+            Assert.Equal("J19 Relation Market", (await (await contacts.GetContactAsync(19023)).CustomerRelationshipsPresenter.GetRelationsToCustomersAsync()).Single().Customer.Name);
+            await (await (await contacts.GetContactAsync(19022)).CustomerRelationshipsPresenter.GetRelationsToContactsAsync()).Single().RemoveCustomerContactWithRelationshipAsync();
+            Assert.Null(await (await new CustomerContactPresenter().GetCustomerContactsAsync(true)).GetContactAsync(19023));
         }
     }
 }
