@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Warehouses;
+using Ixritec.ApplicationLayer.Warehouses.Filters;
 using Xunit;
 
 namespace AndroidRemuiService.Tests
@@ -18,9 +19,9 @@ namespace AndroidRemuiService.Tests
             _fixture = fixture;
         }
 
-        private void InsertProduct(int id, string name, decimal? stock)
+        private void InsertProduct(int id, string name, decimal? stock, int flags = 0)
         {
-            _fixture.Insert("Product", ("prd_id", id), ("prd_realid", "P" + id), ("prd_name", name), ("prd_price", 2m), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0));
+            _fixture.Insert("Product", ("prd_id", id), ("prd_realid", "P" + id), ("prd_name", name), ("prd_price", 2m), ("prd_flags", flags), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0));
             _fixture.Insert("ProdPackU", ("PPU_ID", id), ("PRD_ID", id), ("PPU_Name", "BOX"), ("PPU_Qty", 6m));
             if (stock.HasValue)
             {
@@ -41,6 +42,7 @@ namespace AndroidRemuiService.Tests
                 InsertProduct(45010, "J45 water", 12m);
                 InsertProduct(45011, "J45 juice", null);
                 InsertProduct(45012, "J45 tea", 18m);
+                InsertProduct(45013, "J45 banner", 6m, 4);
                 _fixture.Insert("HamOptionDef", ("HOD_ID", 45020), ("HOD_IntID", "SR_INVENTORY_ADJUSTMENT_IN"), ("HOD_Global", 1));
                 _fixture.Insert("HamOptionItemDef", ("HOID_ID", 45021), ("HOD_ID", 45020), ("HOID_IntID", "SR_INVENTORY_ADJUSTMENT_IN.ENABLED"), ("HOID_Default", 0));
                 _fixture.Insert("HamOptGlbConfig", ("HOD_ID", 45020), ("HOID_ID", 45021));
@@ -58,14 +60,21 @@ namespace AndroidRemuiService.Tests
             return (await availabilities.GetProductAvailabilitiesCollectionAsync(0, availabilities.Count)).Single(x => x.ProductName == productName).Quantity;
         }
 
+        private static async Task SetPosMaterialsOnlyAsync(Task<Ixritec.ApplicationLayer.Core.Presenters.CollectionPresenter<WarehouseProductFilter>> filters, bool value)
+        {
+            ((POSMaterialsOnlyWarehouseProductFilter)(await filters).Single(x => x.Type == WarehouseProductFilterType.POSMaterialsOnly)).Value = value;
+        }
+
         [Fact]
         public async Task LoadingAddsToTheVanStock()
         {
             var warehouse = await GetVanAsync();
             Assert.Equal("J45 van", warehouse.Name);
             var load = await warehouse.GetLoadProductsPresenterAsync();
+            await SetPosMaterialsOnlyAsync(load.GetAvailableWarehouseProductFiltersAsync(), false);
             var list = await load.GetLoadProductListPresenterAsync();
             var products = (await list.GetProductsAsync(0, list.Count)).ToList();
+            Assert.DoesNotContain(products, x => x.Product.ProductInternalId == 45013);
             var water = products.Single(x => x.Product.ProductInternalId == 45010);
             var juice = products.Single(x => x.Product.ProductInternalId == 45011);
             Assert.Equal(2m, water.OriginalQuantitInDefaultPackage);
@@ -82,7 +91,11 @@ namespace AndroidRemuiService.Tests
         public async Task UnloadingMoreThanTheVanHoldsIsRefused()
         {
             var unload = await (await GetVanAsync()).GetUnloadProductsPresenterAsync();
+            await SetPosMaterialsOnlyAsync(unload.GetAvailableWarehouseProductFiltersAsync(), true);
             var list = await unload.GetAvailableProductsToUnloadAsync();
+            Assert.Equal(45013, (await list.GetProductsAsync(0, list.Count)).Single().Product.ProductInternalId);
+            (await unload.GetAvailableWarehouseProductFiltersAsync()).Single(x => x.IsActive).ClearValue();
+            list = await unload.GetAvailableProductsToUnloadAsync();
             var tea = (await list.GetProductsAsync(0, list.Count)).Single(x => x.Product.ProductInternalId == 45012);
 
             tea.QuantityToUnloadInCurrentPackage = 4m;

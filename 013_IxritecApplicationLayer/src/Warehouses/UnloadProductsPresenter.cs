@@ -1,6 +1,8 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
+using Ixritec.ApplicationLayer.Core.Presenters;
+using Ixritec.ApplicationLayer.Warehouses.Filters;
 using BlProducts = Ixritec.BusinessLayer.Products;
 using BlWarehouses = Ixritec.BusinessLayer.Warehouses;
 
@@ -16,6 +18,7 @@ namespace Ixritec.ApplicationLayer.Warehouses
         private readonly BlWarehouses.EditableUnload _editableUnload;
         private readonly BlWarehouses.Warehouse _warehouse;
         private readonly Customers.Customer _customer;
+        private CollectionPresenter<WarehouseProductFilter> _availableProductFilter;
 
         internal UnloadProductsPresenter(BlWarehouses.EditableUnload editableUnload, BlWarehouses.Warehouse warehouse, Customers.Customer customer)
         {
@@ -35,23 +38,53 @@ namespace Ixritec.ApplicationLayer.Warehouses
         /// </summary>
         internal UnloadProductListPresenter UnloadProducts { get; private set; }
 
+        /// <summary>
+        /// Gets the available filters for the products in stock that can be unloaded.
+        /// </summary>
+        public async Task<CollectionPresenter<WarehouseProductFilter>> GetAvailableWarehouseProductFiltersAsync()
+        {
+            if (_availableProductFilter == null)
+            {
+                await CustomTaskScheduler.Schedule(() =>
+                {
+                    _availableProductFilter = LoadProductsPresenter.GetAvailableWarehouseProductFilters();
+                });
+            }
+            return _availableProductFilter;
+        }
+
+        /// <summary>
+        /// Sets the filters for the products in stock; null makes the next
+        /// GetAvailableProductsToUnloadAsync rebuild the default filters.
+        /// </summary>
+        public void SetAvailableProductsFilter(CollectionPresenter<WarehouseProductFilter> productsFilters)
+        {
+            _availableProductFilter = productsFilters;
+        }
+
         public async Task<UnloadProductListPresenter> GetAvailableProductsToUnloadAsync()
         {
+            var productFilter = new BlProducts.ProductCollectionFilterBuilder();
+            foreach (var filter in await GetAvailableWarehouseProductFiltersAsync())
+            {
+                await filter.SetFilter(productFilter);
+            }
+
             await CustomTaskScheduler.Schedule(() =>
             {
                 // Only the products the warehouse holds can be unloaded; the product collection
-                // supplies them by id.
-                var productFilter = new BlProducts.ProductCollectionFilterBuilder();
+                // supplies them by id, so only the held products it loaded after the filters are
+                // listed.
                 productFilter.FilterProductsWithPackage();
                 productFilter.FilterNonComboProducts();
                 var products = new BlProducts.ProductCollection();
-                products.LoadItems(productFilter);
+                var filteredProductIds = products.LoadItems(productFilter).ToList();
 
                 var availabilityFilter = new BlWarehouses.ProductAvailabilityCollectionFilterBuilder();
                 availabilityFilter.FilterAvailabilitiesProductsWithPackage();
                 availabilityFilter.FilterNonComboProducts();
                 var productAvailabilities = _warehouse.ProductAvailabilities;
-                var productIds = productAvailabilities.LoadItems(availabilityFilter).ToList();
+                var productIds = productAvailabilities.LoadItems(availabilityFilter).Intersect(filteredProductIds).ToList();
 
                 var unloadItems = _editableUnload.EditableUnloadItems;
                 unloadItems.LoadItems();
