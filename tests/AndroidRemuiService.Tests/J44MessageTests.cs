@@ -61,15 +61,32 @@ namespace AndroidRemuiService.Tests
             Assert.Equal(new[] { "See you", "Agreed" }, conversation.Messages.Select(x => x.BodyAsPlainText));
 
             var draft = await presenter.CreateNewConversationAsync();
+            Assert.Equal(MessageValidationResult.EmptySubject, await draft.ValidateAsync());
             draft.Subject = "J44 Visit";
             draft.Body = "Tomorrow?";
             MessageConversation created = null;
             presenter.NewConversationCreated += (sender, e) => created = e.Conversation;
+            Assert.Equal(MessageValidationResult.EmptyRecipient, await draft.ValidateAsync());
             await Assert.ThrowsAsync<InvalidOperationException>(() => draft.SendAsync());
             Assert.Null(created);
-            draft.AddRecipient((await conversation.GetParticipantsAsync()).Single(x => x.UserInternalId == 44002));
+            _fixture.Insert("User_tab", ("USR_ID", 44003), ("Active", 1), ("USR_FirstName", "Eva"), ("USR_LastName", "J44Bily"));
+            _fixture.Insert("DistributionList", ("DISTL_ID", 44300), ("DISTL_Name", "J44 Field"), ("DISTL_Private", 0));
+            _fixture.Insert("DistributionListMember", ("DISTL_ID", 44300), ("USR_ID", 44002));
+            _fixture.Insert("DistributionListMember", ("DISTL_ID", 44300), ("USR_ID", 44003));
+            var list = (await _fixture.Context.CurrentUser.GetGlobalDistributionLists("J44 Field")).Single();
+            var karel = (await conversation.GetParticipantsAsync()).Single(x => x.UserInternalId == 44002);
+            draft.AddRecipient(karel);
+            draft.AddRecipient(list);
+            draft.AddRecipient(karel);
+            draft.AddRecipient((await _fixture.Context.CurrentUser.GetGlobalDistributionLists("J44 Field")).Single());
+            Assert.Equal(new[] { MessageRecipientType.User, MessageRecipientType.DistributionList }, draft.Recipients.Select(x => x.Type));
             await draft.SendAsync();
             Assert.Equal("J44 Visit", created.Subject);
+            Assert.Equal(new[] { ApplicationLayerFixture.UserId, 44002, 44003 }, (await created.GetParticipantsAsync()).Select(x => x.UserInternalId).OrderBy(x => x));
+            var listDraft = await list.GetMessageDraftAsync();
+            listDraft.RemoveRecipient(listDraft.Recipients.OfType<UserMessageRecipient>().Single(x => x.IsEquivalent(karel)));
+            listDraft.Subject = "J44 Field news";
+            Assert.Equal(new[] { 44003 }, (await (await listDraft.SendAsync()).GetRecipientCollectionAsync()).Select(x => x.UserInternalId));
             Assert.Equal("Tomorrow?", (await presenter.GetMessageConversationsAsync()).Single(x => x.Subject == "J44 Visit").LastMessage.BodyAsPlainText);
         }
     }

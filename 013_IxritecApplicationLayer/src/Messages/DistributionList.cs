@@ -20,6 +20,8 @@ namespace Ixritec.ApplicationLayer.Messages
 
         public string Id { get { return _distributionList.Id; } }
 
+        internal int? DistributionListInternalId { get { return _distributionList.DistributionListInternalId; } }
+
         protected DistributionList(BlMessageRecepient.DistributionList distributionList)
         {
             _distributionList = distributionList;
@@ -35,6 +37,7 @@ namespace Ixritec.ApplicationLayer.Messages
         public async Task<MessageDraft> GetMessageDraftAsync()
         {
             var messageDraft = new MessageDraft();
+            ((BusinessLayer.Messages.MessageDraft)messageDraft.BlMessage).Sender = ApplicationSessionContext.Instance.CurrentUser.BlUser;
 
             CollectionPresenter<User> recipients;
 

@@ -40,6 +40,8 @@ namespace Ixritec.ApplicationLayer.Messages
 
         public override MessageRecipientType Type { get { return MessageRecipientType.DistributionList; } }
 
+        internal bool IsEquivalent(DistributionList distributionList) => _distributionList.DistributionListInternalId == distributionList.DistributionListInternalId;
+
         public async Task<CollectionPresenter<User>> GetUsersAsync()
         {
             // Members are fetched once and the cached collection is reused, so later list changes
