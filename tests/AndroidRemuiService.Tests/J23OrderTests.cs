@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer;
+using Ixritec.ApplicationLayer.Core.Fields;
+using Ixritec.ApplicationLayer.Core.Sync;
 using Ixritec.ApplicationLayer.Documents.Orders;
+using Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields;
 using Ixritec.ApplicationLayer.Documents.Orders.Configurations.OrderScreenFlow;
 using Ixritec.ApplicationLayer.Documents.Orders.RapidOrderTaking;
 using Ixritec.ApplicationLayer.WorkingDay;
@@ -15,7 +19,7 @@ namespace AndroidRemuiService.Tests
     public class J23OrderTests
     {
         /// <summary>
-        /// Answers each message of the import with its own name.
+        /// Answers each message of the import (and each field label) with its own name.
         /// </summary>
         public class MessageNames : DispatchProxy
         {
@@ -33,6 +37,17 @@ namespace AndroidRemuiService.Tests
         {
             _fixture.Insert("Order_tab", ("ORD_TID", id), ("CUS_ID", customerId), ("ST_ID", 23000), ("USR_ID", ApplicationLayerFixture.UserId), ("ORD_IntType", "Order"),
                 ("ORD_Status", status), ("ORD_OrderID", "J23-" + id), ("ORD_Flags", 0), ("ORD_Total", 12.5), ("ORD_ExternalyPriced", 0), ("ORD_LastChange", DateTime.Today.ToString("yyyy-MM-dd")));
+        }
+
+        /// <summary>
+        /// The layer starts anew clearing its caches, as after a synchronization, so it reads the
+        /// global settings again.
+        /// </summary>
+        private static async Task RestartClearingCachesAsync()
+        {
+            var repository = new SynchronizationRepository();
+            await repository.StopApplicationLayerAsync();
+            await repository.StartApplicationLayerAsync(false, true);
         }
 
         [Fact]
@@ -122,10 +137,30 @@ namespace AndroidRemuiService.Tests
                 Assert.Equal(draft.OrderInternalId, final.OrderInternalId);
                 Assert.Contains(await (await customer.GetFinalOrdersListPresenterAsync()).GetAllFinalOrdersAsync(), x => x.OrderInternalId == final.OrderInternalId);
                 Assert.Empty(await (await customer.GetOrdersPresenterAsync()).GetOrderDraftsAsync());
+
+                // In quick entry mode a bulk change gives every product of the list a row, and the
+                // draft lists the changed copy.
+                _fixture.Insert("HamOptionDef", ("HOD_ID", 23110), ("HOD_Global", 1), ("HOD_IntID", "GB_ORDER_SCREEN_MODE"));
+                _fixture.Insert("HamOptionItemDef", ("HOD_ID", 23110), ("HOID_ID", 23111), ("HOID_IntID", "GB_ORDER_SCREEN_MODE.QUICK_ENTRY"), ("HOID_Default", 0));
+                _fixture.Insert("HamOptGlbConfig", ("HOD_ID", 23110), ("HOID_ID", 23111));
+                await RestartClearingCachesAsync();
+                orders = await (await J46DraftAndPermissionTests.GetCustomerAsync(23101)).GetOrdersPresenterAsync();
+                var quickDraft = await orders.CreateNewOrderDraftAsync((await orders.GetAvailableOrderTypesSTDataForNewDraftAsync((await orders.GetAvailableOrderTypesAsync()).Single(x => x.Value == "J23 standard order"))).Single());
+                var list = (QuickOrderProductListPresenter)await quickDraft.GetAvailableProductsAsync();
+                Assert.Single(await list.GetProductCollectionAsync(0, 10));
+                var bulkEdit = list.CreateOrderProductItemBulkEditPresenter(DispatchProxy.Create<IOrderItemFieldLabelFormatter, MessageNames>());
+                await ((IntegerEditableField)(await bulkEdit.GetFieldsAsync()).Values.Single()).SetValueAsync(5);
+                var copy = await bulkEdit.UpdateAllAsync(new List<OrderProductItemBase>());
+                Assert.Same(copy, quickDraft.AvailableProducts);
+                var row = (OrderProductItemBase)Assert.Single(await copy.GetProductCollectionAsync(0, 10));
+                Assert.Equal(5, (await row.GetEditableOrderItemAsync()).Quantity);
+                await quickDraft.RevertChangesAsync();
             }
             finally
             {
                 await new TripPresenter().EndCurrentTripAsync();
+                JobServer.Execute(_fixture.DatabasePath, ApplicationLayerFixture.Key, "delete from HamOptGlbConfig where HOD_ID = 23110");
+                await RestartClearingCachesAsync();
             }
         }
     }

@@ -1122,13 +1122,15 @@ namespace Ixritec.BusinessLayer.Configurations
       {
          get
          {
-            // Computed once from the modules configuration and kept until ClearConfigurations
-            // runs.
+            // Computed once from the modules configuration, else from the global order screen
+            // mode setting, and kept until ClearConfigurations runs.
             if (_orderScreenMode == null)
             {
                _orderScreenMode = OneCodebaseModulesConfiguration.Instance.IsOrdersModuleEnabled 
                   ? OrderScreenMode.OneCodeBase 
-                  : OrderScreenMode.Classic;
+                  : GetCurrentlySetSettingOption(ConfigurationConst.OrderScreenMode, null) == ConfigurationConst.OrderScreenModeQuickEntry
+                     ? OrderScreenMode.QuickEntry
+                     : OrderScreenMode.Classic;
             }
 
             return _orderScreenMode.Value;

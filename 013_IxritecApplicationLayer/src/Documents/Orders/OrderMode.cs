@@ -10,11 +10,12 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         internal OrderMode(OrderScreenMode screenMode)
         {
             Mode = screenMode;
-            // Both quick sales modes, including the one opened from the overview, turn on quick
-            // ordering.
+            // Both quick sales modes, including the one opened from the overview, and the quick
+            // entry mode the order screen mode setting selects turn on quick ordering.
             IsQuickOrderModeEnabled =
                 screenMode == OrderScreenMode.Quicksales
-                || screenMode == OrderScreenMode.QuicksalesFromOverview;
+                || screenMode == OrderScreenMode.QuicksalesFromOverview
+                || screenMode == OrderScreenMode.QuickEntry;
         }
 
         internal OrderScreenMode Mode { get; }

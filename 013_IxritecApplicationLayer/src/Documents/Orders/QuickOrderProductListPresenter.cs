@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
+using Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields;
 using Ixritec.ApplicationLayer.Documents.Orders.Data;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Products;
@@ -28,6 +29,15 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         internal override OrderProductListPresenterType Type => _type;
 
+        /// <summary>
+        /// Bulk edit of this list's rows; each bulk change returns a copy of the list with the rows
+        /// it created.
+        /// </summary>
+        public OrderProductItemBulkEditPresenter CreateOrderProductItemBulkEditPresenter(IOrderItemFieldLabelFormatter formatter)
+        {
+            return new OrderProductItemBulkEditPresenter(this, _editableOrderDraft, _orderedProducts ?? _availableProducts, _loadedProductCollection, formatter);
+        }
+
         internal int? GetItemInternalIdFromUniqueIdentifier(string uniqueIdentifier)
         {
             var separatorIndex = uniqueIdentifier.IndexOf(KeySeparator);
@@ -46,13 +56,16 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         /// <summary>
         /// A new presenter over the same products with the created rows added, each right after the
-        /// last row of its product (or at the end when the product has no row yet).
+        /// last row of its product (or at the end when the product has no row yet). The draft takes
+        /// it in place of this one.
         /// </summary>
         internal QuickOrderProductListPresenter Copy(List<string> createdOrderProductItemIds)
         {
             var orderedProducts = _orderedProducts != null ? InsertKeys(_orderedProducts, createdOrderProductItemIds) : null;
             var availableProducts = InsertKeys(_availableProducts, createdOrderProductItemIds);
-            return new QuickOrderProductListPresenter(_loadedProductCollection, _editableOrderDraft, IsAnyFilterActive, orderedProducts, availableProducts, _type);
+            var copy = new QuickOrderProductListPresenter(_loadedProductCollection, _editableOrderDraft, IsAnyFilterActive, orderedProducts, availableProducts, _type);
+            _editableOrderDraft.ChangeCurrentProductsPresenter(copy);
+            return copy;
         }
 
         /// <summary>
