@@ -1,6 +1,10 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Campaigns.Data.Filters;
+using Ixritec.ApplicationLayer.Documents.Orders;
+using Ixritec.ApplicationLayer.Documents.Orders.Filters;
+using Ixritec.ApplicationLayer.WorkingDay;
 using Xunit;
 
 namespace AndroidRemuiService.Tests
@@ -36,6 +40,73 @@ namespace AndroidRemuiService.Tests
             Assert.Contains(campaigns, x => x.Name == "J24 Summer");
             Assert.DoesNotContain(campaigns, x => x.Name == "J24 Next year");
             Assert.True(await presenter.CountAllCampaignAsync() >= 2);
+        }
+
+        [Fact]
+        public async Task TheCampaignWizardFiltersAndSortsItsProductsAndConditionProducts()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            _fixture.Insert("SalesTeam", ("ST_ID", 24100), ("ST_Name", "J24 team"), ("ST_RealID", "ST24100"));
+            _fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", 24100));
+            _fixture.Insert("Customer", ("CUS_ID", 24101), ("CUS_INTTYPE", 1), ("CUS_Distrib", 0), ("CUS_Flags", 0), ("CUS_Name", "J24 Market"), ("CUS_RealID", "C24101"));
+            _fixture.Insert("Customer", ("CUS_ID", 24102), ("CUS_INTTYPE", 1), ("CUS_Distrib", 1), ("CUS_DefaultDistributor", 1), ("CUS_Flags", 0), ("CUS_Name", "J24 Wholesaler"), ("CUS_RealID", "C24102"));
+            foreach (var customerId in new[] { 24101, 24102 })
+            {
+                _fixture.Insert("CustomerST", ("CUS_ID", customerId), ("ST_ID", 24100), ("CST_Flags", 0), ("CST_HardListing", 0), ("CST_DocumentSignatureIsMandatory", 0), ("CST_DocumentPONumberIsMandatory", 0));
+            }
+            _fixture.Insert("CodeList", ("CL_ID", 210), ("CL_KEY", 24100), ("CL_TParam", "J24 order"), ("CL_Flags", 0));
+            _fixture.Insert("DocumentTypeConfiguration", ("CL_ID", 210), ("CL_KEY", 24100), ("DTC_Configuration", "<Configuration version=\"1.30\" />"));
+            _fixture.Insert("CodelistST", ("CL_ID", 210), ("CL_KEY", 24100), ("ST_ID", 24100));
+            _fixture.Insert("CodeList", ("CL_ID", 822), ("CL_KEY", 24100), ("CL_TParam", "J24 row"), ("CL_Flags", 0));
+            _fixture.Insert("CodelistST", ("CL_ID", 822), ("CL_KEY", 24100), ("ST_ID", 24100));
+            _fixture.Insert("HamOptionDef", ("HOD_ID", 24100), ("HOD_Global", 1), ("HOD_IntID", "SR_CREATE_ORDER_OUTSIDE_VISIT"));
+            _fixture.Insert("HamOptionItemDef", ("HOD_ID", 24100), ("HOID_ID", 24101), ("HOID_IntID", "SR_CREATE_ORDER_OUTSIDE_VISIT.ENABLED"), ("HOID_Default", 0));
+            _fixture.Insert("HamOptGlbConfig", ("HOD_ID", 24100), ("HOID_ID", 24101));
+            _fixture.Insert("TABID", ("TB_ID", 24100), ("DEV_ID", 1), ("TB_NAME", "TRIP_ID"), ("TB_MINID", 24100), ("TB_ACTUALID", 24100), ("TB_MAXID", 24199));
+            _fixture.Insert("TABID", ("TB_ID", 24101), ("DEV_ID", 1), ("TB_NAME", "ORD_TID"), ("TB_MINID", 24100), ("TB_ACTUALID", 24100), ("TB_MAXID", 24199));
+            _fixture.Insert("MarkAct", ("MA_ID", 24100), ("MA_Name", "J24 Wizard"), ("MA_Type", 1), ("MA_Flags", 1), ("MA_ScaledCampaign", 0), ("MA_AssignedToSubterritories", 0), ("MA_FulfillmentUsage", "OneGroup"), ("MA_ConditionsMetBy", "EitherGroup"),
+                ("MA_WholesalerBuyingPeriodStart", DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd")), ("MA_WholesalerBuyingPeriodEnd", DateTime.Today.AddDays(3).ToString("yyyy-MM-dd")));
+            _fixture.Insert("MarkActGroup", ("MA_ID", 24100), ("MAG_ID", 24100), ("MAG_Name", "J24 group"));
+            _fixture.Insert("MarkActConditionGroup", ("MA_ID", 24100), ("MACG_ID", 24100), ("MACG_Name", "J24 conditions"));
+            // Product 24111 is of the team (orderable), 24112 is not; their names sort against their ids.
+            foreach (var (id, name) in new[] { (24111, "J24 Water"), (24112, "J24 Juice") })
+            {
+                _fixture.Insert("Product", ("prd_id", id), ("prd_realid", "P" + id), ("prd_name", name), ("prd_price", 2), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0), ("PRD_DefaultPackagingUnit", "PCS"));
+                _fixture.Insert("ProdPackU", ("PPU_ID", id), ("PRD_ID", id), ("PPU_Name", "PCS"), ("PPU_Qty", 1m));
+                _fixture.Insert("MarkActRow", ("MA_ID", 24100), ("MAG_ID", 24100), ("PRD_ID", id));
+                _fixture.Insert("MarkActConditionGroupProduct", ("MA_ID", 24100), ("MACG_ID", 24100), ("PRD_ID", id));
+            }
+            _fixture.Insert("ProductST", ("PRD_ID", 24111), ("ST_ID", 24100), ("PST_Flags", 0));
+            _fixture.Restart();
+            var customer = await J46DraftAndPermissionTests.GetCustomerAsync(24101);
+            await new TripPresenter().StartNewTripAsync();
+            try
+            {
+                var orders = await customer.GetOrdersPresenterAsync();
+                var type = (await orders.GetAvailableOrderTypesAsync()).Single(x => x.Value == "J24 order");
+                var draft = await orders.CreateNewOrderDraftAsync((await orders.GetAvailableOrderTypesSTDataForNewDraftAsync(type)).Single());
+                var campaigns = await (await (await draft.GetCampaignsPresenterAsync()).GetCampaignListPresenterAsync()).GetCampaignCollectionAsync();
+                var wizard = await campaigns.Single(x => x.Name == "J24 Wizard").PrepareForEditCampaignOrderAsync();
+
+                var products = wizard.EditableCampaignProductListPresenter;
+                var filter = (OrderableFromCampaignFilter)Assert.Single(await products.GetAvailableProductFiltersAsync());
+                filter.Value = CampaignProductOrderableFilterValueType.Orderable;
+                await products.SetProductFiltersAsync(new[] { filter });
+                Assert.True(products.IsAnyFilterActive);
+                var group = Assert.Single(await products.GetCampaignProductGroupsAsync());
+                Assert.Equal(new[] { 24111 }, (await group.GetCampaignProductsAsync()).Select(x => x.ProductInternalId).ToArray());
+
+                var conditions = wizard.EditableCampaignConditionPresenter;
+                var conditionGroup = Assert.Single(await conditions.GetCampaignConditionGroupsAsync());
+                Assert.Equal(new[] { 24112, 24111 }, (await conditionGroup.GetCampaignConditionProductsAsync()).Select(x => x.ProductInternalId).ToArray());
+                conditions.SetProductSorting((await conditions.GetAvailableSortingsAsync()).Single(x => x.SortingType == OrderProductSorting.ProductIdAscending));
+                Assert.Equal(new[] { 24111, 24112 }, (await conditionGroup.GetCampaignConditionProductsAsync()).Select(x => x.ProductInternalId).ToArray());
+                await draft.RevertChangesAsync();
+            }
+            finally
+            {
+                await new TripPresenter().EndCurrentTripAsync();
+            }
         }
     }
 }

@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Campaigns.Data.Filters;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
+using Ixritec.ApplicationLayer.Documents.Orders;
+using Ixritec.ApplicationLayer.Documents.Orders.Filters;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Products;
 using EditableOrderItem = Ixritec.BusinessLayer.Documents.Orders.EditableOrderItem;
@@ -23,19 +26,31 @@ namespace Ixritec.ApplicationLayer.Campaigns
         /// The condition lines with their quantity and unit at the first load; null before it.
         /// </summary>
         private List<Tuple<EditableOrderItem, decimal, BusinessLayer.Products.ProductPackage>> _originalOrderItems;
+        private BusinessLayer.Campaigns.CampaignConditionProductCollectionFilterBuilder _filterBuilder;
+        private BusinessLayer.Campaigns.CampaignProductSortingBuilder _sortingBuilder;
+        private bool _wasFilterSet;
+        private CollectionPresenter<OrderProductFilterBase> _currentGetFilters;
 
         internal EditableCampaignConditionPresenter(EditableCampaignOrder editableCampaignOrder)
         {
             _editableCampaignOrder = editableCampaignOrder;
+            // The groups start sorted by product name until a sorting is chosen.
+            _sortingBuilder = new BusinessLayer.Campaigns.CampaignProductSortingBuilder();
+            _sortingBuilder.AddSortingByProductName(BusinessLayer.Infrastructure.SortingDirection.Ascending);
         }
 
         public event EventHandler AllMaxQuantityCampaignProductsChanged;
 
         public event EventHandler TotalQuantityChanged;
 
+        public bool IsAnyFilterActive { get; set; }
+
         public async Task<CollectionPresenter<EditableCampaignConditionGroup>> GetCampaignConditionGroupsAsync()
         {
             DisposeGroups();
+            // Filters must be in place before the groups are created, each group takes the
+            // builders once below.
+            await InitProductFiltersIfNecessaryAsync();
 
             var campaign = _editableCampaignOrder.Campaign;
             var editableOrderDraft = _editableCampaignOrder.EditableOrderDraft;
@@ -60,11 +75,49 @@ namespace Ixritec.ApplicationLayer.Campaigns
                         ((OrderCampaignConditionItemType)x.Type).CampaignConditionGroup != null &&
                         ((OrderCampaignConditionItemType)x.Type).CampaignConditionGroup.CampaignConditionGroupInternalId == blCampaignConditionGroup.CampaignConditionGroupInternalId).ToList();
 
-                    _campaignConditionGroups.Add(EditableCampaignConditionGroup.Create(this, campaign, editableOrderDraft, blCampaignConditionGroup, groupOrderItems, GroupTotalQuantityChangedAsync));
+                    var group = EditableCampaignConditionGroup.Create(this, campaign, editableOrderDraft, blCampaignConditionGroup, groupOrderItems, GroupTotalQuantityChangedAsync);
+                    group.SetFiltersAndSortings(_filterBuilder, _sortingBuilder, false);
+                    _campaignConditionGroups.Add(group);
                 }
             });
 
             return new CollectionPresenter<EditableCampaignConditionGroup>(_campaignConditionGroups);
+        }
+
+        public async Task<CollectionPresenter<OrderProductFilterBase>> GetAvailableProductFiltersAsync()
+        {
+            var filters = new List<OrderProductFilterBase>();
+            await CustomTaskScheduler.Schedule(() =>
+            {
+                var settings = CampaignProductFilterSettings.Instance.GetFilters(CampaignProductFilterScreenType.CampaignWizardConditionProducts);
+                filters.Add(new OrderableFromCampaignFilter(_editableCampaignOrder.EditableOrderDraft) { Value = settings.OrderableValue });
+            });
+
+            // Filters with nothing to choose are dropped; the first group load reuses this list.
+            _currentGetFilters = new CollectionPresenter<OrderProductFilterBase>(filters.Where(x => x.HasAvailableItems).ToList());
+            return _currentGetFilters;
+        }
+
+        public async Task SetProductFiltersAsync(IEnumerable<OrderProductFilterBase> filters)
+        {
+            // Throws if the sequence holds no orderable filter, so callers pass the one
+            // GetAvailableProductFiltersAsync supplies. The choice is saved for this screen.
+            var settingsValue = new CampaignProductFilterSettingsValue();
+            settingsValue.OrderableValue = ((OrderableFromCampaignFilter)filters.First(x => x.Type == OrderProductFilterType.OrderableFromCampaign)).Value;
+            CampaignProductFilterSettings.Instance.SetFilters(CampaignProductFilterScreenType.CampaignWizardConditionProducts, settingsValue);
+            await SetProductFilterInternalAsync(filters);
+            SetGroupsFiltersAndSortings();
+        }
+
+        public Task<IEnumerable<IOrderProductSorting>> GetAvailableSortingsAsync()
+        {
+            return _editableCampaignOrder.GetAvailableSortingsAsync();
+        }
+
+        public void SetProductSorting(IOrderProductSorting orderProductSorting)
+        {
+            _sortingBuilder = _editableCampaignOrder.GetOrderSortingBuilder(orderProductSorting);
+            SetGroupsFiltersAndSortings();
         }
 
         public void Dispose()
@@ -167,6 +220,46 @@ namespace Ixritec.ApplicationLayer.Campaigns
             orderItems.LoadItems(filter, new BusinessLayer.Products.OrderProductSortingBuilder());
 
             return orderItems.Where(x => x.Type != null && x.Type.Type == OrderItemTypeType.CampaignConditionProduct).ToList();
+        }
+
+        /// <summary>
+        /// Groups already loaded take the builders and tell their listeners to reload the products.
+        /// </summary>
+        private void SetGroupsFiltersAndSortings()
+        {
+            if (_campaignConditionGroups != null)
+            {
+                foreach (var group in _campaignConditionGroups)
+                {
+                    group.SetFiltersAndSortings(_filterBuilder, _sortingBuilder, true);
+                }
+            }
+        }
+
+        private async Task SetProductFilterInternalAsync(IEnumerable<OrderProductFilterBase> filters)
+        {
+            bool isAnyFilterActive = false;
+            // A fresh builder each time, so filters from an earlier call never carry over.
+            var filterBuilder = new BusinessLayer.Campaigns.CampaignConditionProductCollectionFilterBuilder();
+            foreach (var filter in filters)
+            {
+                if (await filter.SetFilter(filterBuilder, _editableCampaignOrder.EditableOrderDraft.BlOrderDraft))
+                {
+                    isAnyFilterActive = true;
+                }
+            }
+
+            IsAnyFilterActive = isAnyFilterActive;
+            _filterBuilder = filterBuilder;
+        }
+
+        private async Task InitProductFiltersIfNecessaryAsync()
+        {
+            if (!_wasFilterSet)
+            {
+                await SetProductFilterInternalAsync(_currentGetFilters ?? await GetAvailableProductFiltersAsync());
+                _wasFilterSet = true;
+            }
         }
 
         private void DisposeGroups()

@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Campaigns.Data.Filters;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
+using Ixritec.ApplicationLayer.Documents.Orders;
+using Ixritec.ApplicationLayer.Documents.Orders.Filters;
 using Ixritec.BusinessLayer.Documents.Orders;
 using EditableOrderItem = Ixritec.BusinessLayer.Documents.Orders.EditableOrderItem;
 using BLBudgets = Ixritec.BusinessLayer.Budgets;
@@ -23,11 +26,18 @@ namespace Ixritec.ApplicationLayer.Campaigns
         /// The campaign product lines with their quantity and unit at the first load; null before it.
         /// </summary>
         private List<Tuple<EditableOrderItem, decimal, BusinessLayer.Products.ProductPackage>> _originalOrderItems;
+        private BusinessLayer.Campaigns.CampaignProductCollectionFilterBuilder _filterBuilder;
+        private BusinessLayer.Campaigns.CampaignProductSortingBuilder _sortingBuilder;
+        private bool _wasFilterSet;
+        private CollectionPresenter<OrderProductFilterBase> _currentGetFilters;
 
         internal EditableCampaignProductListPresenter(EditableCampaignOrder editableCampaignOrder)
         {
             _editableCampaignOrder = editableCampaignOrder;
             ActualCampaignBudgets = new List<CampaignBudget>();
+            // The groups start sorted by product name until a sorting is chosen.
+            _sortingBuilder = new BusinessLayer.Campaigns.CampaignProductSortingBuilder();
+            _sortingBuilder.AddSortingByProductName(BusinessLayer.Infrastructure.SortingDirection.Ascending);
         }
 
         public event EventHandler TotalQuantityChanged;
@@ -38,9 +48,14 @@ namespace Ixritec.ApplicationLayer.Campaigns
         /// </summary>
         internal List<CampaignBudget> ActualCampaignBudgets { get; }
 
+        public bool IsAnyFilterActive { get; set; }
+
         public async Task<CollectionPresenter<EditableCampaignProductGroup>> GetCampaignProductGroupsAsync()
         {
             DisposeGroups();
+            // Filters must be in place before the groups are created, each group takes the
+            // builders once below.
+            await InitProductFiltersIfNecessaryAsync();
 
             var campaign = _editableCampaignOrder.Campaign;
             var editableOrderDraft = _editableCampaignOrder.EditableOrderDraft;
@@ -65,12 +80,50 @@ namespace Ixritec.ApplicationLayer.Campaigns
                         ((OrderCampaignItemType)x.Type).CampaignProductGroup != null &&
                         ((OrderCampaignItemType)x.Type).CampaignProductGroup.CampaignProductGroupInternalId == blCampaignProductGroup.CampaignProductGroupInternalId).ToList();
 
-                    _campaignProductGroups.Add(EditableCampaignProductGroup.Create(this, campaign, editableOrderDraft, blCampaignProductGroup,
-                        groupOrderItems, ActualCampaignBudgets, GroupTotalQuantityChangedAsync, PriceChangedAsync));
+                    var group = EditableCampaignProductGroup.Create(this, campaign, editableOrderDraft, blCampaignProductGroup,
+                        groupOrderItems, ActualCampaignBudgets, GroupTotalQuantityChangedAsync, PriceChangedAsync);
+                    group.SetFiltersAndSortings(_filterBuilder, _sortingBuilder, false);
+                    _campaignProductGroups.Add(group);
                 }
             });
 
             return new CollectionPresenter<EditableCampaignProductGroup>(_campaignProductGroups);
+        }
+
+        public async Task<CollectionPresenter<OrderProductFilterBase>> GetAvailableProductFiltersAsync()
+        {
+            var filters = new List<OrderProductFilterBase>();
+            await CustomTaskScheduler.Schedule(() =>
+            {
+                var settings = CampaignProductFilterSettings.Instance.GetFilters(CampaignProductFilterScreenType.CampaignWizardProducts);
+                filters.Add(new OrderableFromCampaignFilter(_editableCampaignOrder.EditableOrderDraft) { Value = settings.OrderableValue });
+            });
+
+            // Filters with nothing to choose are dropped; the first group load reuses this list.
+            _currentGetFilters = new CollectionPresenter<OrderProductFilterBase>(filters.Where(x => x.HasAvailableItems).ToList());
+            return _currentGetFilters;
+        }
+
+        public async Task SetProductFiltersAsync(IEnumerable<OrderProductFilterBase> filters)
+        {
+            // Throws if the sequence holds no orderable filter, so callers pass the one
+            // GetAvailableProductFiltersAsync supplies. The choice is saved for this screen.
+            var settingsValue = new CampaignProductFilterSettingsValue();
+            settingsValue.OrderableValue = ((OrderableFromCampaignFilter)filters.First(x => x.Type == OrderProductFilterType.OrderableFromCampaign)).Value;
+            CampaignProductFilterSettings.Instance.SetFilters(CampaignProductFilterScreenType.CampaignWizardProducts, settingsValue);
+            await SetProductFilterInternalAsync(filters);
+            SetGroupsFiltersAndSortings();
+        }
+
+        public Task<IEnumerable<IOrderProductSorting>> GetAvailableSortingsAsync()
+        {
+            return _editableCampaignOrder.GetAvailableSortingsAsync();
+        }
+
+        public void SetProductSorting(IOrderProductSorting orderProductSorting)
+        {
+            _sortingBuilder = _editableCampaignOrder.GetOrderSortingBuilder(orderProductSorting);
+            SetGroupsFiltersAndSortings();
         }
 
         public void Dispose()
@@ -172,6 +225,46 @@ namespace Ixritec.ApplicationLayer.Campaigns
             orderItems.LoadItems(filter, new BusinessLayer.Products.OrderProductSortingBuilder());
 
             return orderItems.Where(x => x.Type != null && x.Type.Type == OrderItemTypeType.CampaignProduct).ToList();
+        }
+
+        /// <summary>
+        /// Groups already loaded take the builders and tell their listeners to reload the products.
+        /// </summary>
+        private void SetGroupsFiltersAndSortings()
+        {
+            if (_campaignProductGroups != null)
+            {
+                foreach (var group in _campaignProductGroups)
+                {
+                    group.SetFiltersAndSortings(_filterBuilder, _sortingBuilder, true);
+                }
+            }
+        }
+
+        private async Task SetProductFilterInternalAsync(IEnumerable<OrderProductFilterBase> filters)
+        {
+            bool isAnyFilterActive = false;
+            // A fresh builder each time, so filters from an earlier call never carry over.
+            var filterBuilder = new BusinessLayer.Campaigns.CampaignProductCollectionFilterBuilder();
+            foreach (var filter in filters)
+            {
+                if (await filter.SetFilter(filterBuilder, _editableCampaignOrder.EditableOrderDraft.BlOrderDraft))
+                {
+                    isAnyFilterActive = true;
+                }
+            }
+
+            IsAnyFilterActive = isAnyFilterActive;
+            _filterBuilder = filterBuilder;
+        }
+
+        private async Task InitProductFiltersIfNecessaryAsync()
+        {
+            if (!_wasFilterSet)
+            {
+                await SetProductFilterInternalAsync(_currentGetFilters ?? await GetAvailableProductFiltersAsync());
+                _wasFilterSet = true;
+            }
         }
 
         private void DisposeGroups()
