@@ -62,7 +62,7 @@ namespace AndroidRemuiService.Tests
             var screen = new CustomerPresenter();
             var stored = (await screen.GetAvailableFilterConfigurationsAsync(StoredFilterScreenUsage.AddToRoute)).Single(x => x.Name == "J19 blocked");
             Assert.True(stored.LastUsed);
-            Assert.False((await new CustomerPresenter().GetAvailableFilterConfigurationsAsync(StoredFilterScreenUsage.Customers)).Single(x => x.Name == "J19 blocked").LastUsed);
+            Assert.False((await screen.GetAvailableFilterConfigurationsAsync(StoredFilterScreenUsage.Customers)).Single(x => x.Name == "J19 blocked").LastUsed);
             screen.SetCustomerFilters(await screen.GetFilterConfigurationAsync(stored));
             screen.SetCustomerFulltext(await screen.GetFilterConfigurationFulltextAsync(stored));
             Assert.Equal(CustomerSorting.CustomerNameDescending, await screen.GetFilterConfigurationSortingAsync(stored));

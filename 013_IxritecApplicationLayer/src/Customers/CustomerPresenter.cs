@@ -41,6 +41,7 @@ namespace Ixritec.ApplicationLayer.Customers
         private readonly CustomerStoredFilterPresenter _customerStoredFilterPresenter;
         private CustomerSorting _customerSorting;
         private List<AvailableFilterConfiguration<AvailableFilterType>> _availableFilterConfigurations;
+        private StoredFilterScreenUsage _availableFilterConfigurationsUsage;
 
         public event EventHandler CustomerCollectionChanged;
 
@@ -510,13 +511,14 @@ namespace Ixritec.ApplicationLayer.Customers
         }
 
         /// <summary>
-        /// Loaded once. The built-in Default entry comes first, followed by the stored sets, marked
-        /// last used for the given screen usage.
+        /// Loaded once for each screen usage in turn. The built-in Default entry comes first,
+        /// followed by the stored sets, marked last used for the given screen usage.
         /// </summary>
         private async Task InitAvailableFilterConfigurationsIfNeededAsync(StoredFilterScreenUsage storedFilterScreenUsage)
         {
-            if (_availableFilterConfigurations == null)
+            if (_availableFilterConfigurations == null || _availableFilterConfigurationsUsage != storedFilterScreenUsage)
             {
+                _availableFilterConfigurationsUsage = storedFilterScreenUsage;
                 _availableFilterConfigurations =
                     new List<AvailableFilterConfiguration<AvailableFilterType>>
                     {
