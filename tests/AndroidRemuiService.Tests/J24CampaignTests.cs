@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Ixritec.ApplicationLayer.Campaigns;
 using Ixritec.ApplicationLayer.Campaigns.Data.Filters;
 using Ixritec.ApplicationLayer.Documents.Orders;
 using Ixritec.ApplicationLayer.Documents.Orders.Filters;
@@ -66,6 +67,10 @@ namespace AndroidRemuiService.Tests
             _fixture.Insert("TABID", ("TB_ID", 24101), ("DEV_ID", 1), ("TB_NAME", "ORD_TID"), ("TB_MINID", 24100), ("TB_ACTUALID", 24100), ("TB_MAXID", 24199));
             _fixture.Insert("MarkAct", ("MA_ID", 24100), ("MA_Name", "J24 Wizard"), ("MA_Type", 1), ("MA_Flags", 1), ("MA_ScaledCampaign", 0), ("MA_AssignedToSubterritories", 0), ("MA_FulfillmentUsage", "OneGroup"), ("MA_ConditionsMetBy", "EitherGroup"),
                 ("MA_WholesalerBuyingPeriodStart", DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd")), ("MA_WholesalerBuyingPeriodEnd", DateTime.Today.AddDays(3).ToString("yyyy-MM-dd")));
+            // J24 Closed holds only product 24112, which is not orderable, so its wizard is refused.
+            _fixture.Insert("MarkAct", ("MA_ID", 24120), ("MA_Name", "J24 Closed"), ("MA_Type", 1), ("MA_Flags", 1), ("MA_ScaledCampaign", 0), ("MA_AssignedToSubterritories", 0), ("MA_FulfillmentUsage", "OneGroup"), ("MA_ConditionsMetBy", "EitherGroup"),
+                ("MA_WholesalerBuyingPeriodStart", DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd")), ("MA_WholesalerBuyingPeriodEnd", DateTime.Today.AddDays(3).ToString("yyyy-MM-dd")));
+            _fixture.Insert("MarkActRow", ("MA_ID", 24120), ("PRD_ID", 24112));
             _fixture.Insert("MarkActGroup", ("MA_ID", 24100), ("MAG_ID", 24100), ("MAG_Name", "J24 group"));
             _fixture.Insert("MarkActConditionGroup", ("MA_ID", 24100), ("MACG_ID", 24100), ("MACG_Name", "J24 conditions"));
             // Product 24111 is of the team (orderable), 24112 is not; their names sort against their ids.
@@ -86,6 +91,8 @@ namespace AndroidRemuiService.Tests
                 var type = (await orders.GetAvailableOrderTypesAsync()).Single(x => x.Value == "J24 order");
                 var draft = await orders.CreateNewOrderDraftAsync((await orders.GetAvailableOrderTypesSTDataForNewDraftAsync(type)).Single());
                 var campaigns = await (await (await draft.GetCampaignsPresenterAsync()).GetCampaignListPresenterAsync()).GetCampaignCollectionAsync();
+                var closed = campaigns.Single(x => x.Name == "J24 Closed");
+                await Assert.ThrowsAsync<InvalidOperationException>(() => closed.PrepareForEditCampaignOrderAsync());
                 var wizard = await campaigns.Single(x => x.Name == "J24 Wizard").PrepareForEditCampaignOrderAsync();
 
                 var products = wizard.EditableCampaignProductListPresenter;
@@ -94,7 +101,11 @@ namespace AndroidRemuiService.Tests
                 await products.SetProductFiltersAsync(new[] { filter });
                 Assert.True(products.IsAnyFilterActive);
                 var group = Assert.Single(await products.GetCampaignProductGroupsAsync());
-                Assert.Equal(new[] { 24111 }, (await group.GetCampaignProductsAsync()).Select(x => x.ProductInternalId).ToArray());
+                var product = (EditableCampaignProduct)Assert.Single(await group.GetCampaignProductsAsync());
+                Assert.Equal(24111, product.ProductInternalId);
+                await product.SetQuantityAsync(3);
+                await product.SetUnitAsync(await product.GetDefaultPackageAsync());
+                Assert.True(await draft.HasAnyOrderedItemsAsync());
 
                 var conditions = wizard.EditableCampaignConditionPresenter;
                 var conditionGroup = Assert.Single(await conditions.GetCampaignConditionGroupsAsync());

@@ -630,7 +630,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
         {
             // The null check on the draft comes first, so validation never runs without an open
             // order. Only Error results block editing; other result types are ignored.
-            if ((_editableOrderDraft == null) || (await GetFailedValidationsBeforeEditAsync()).Any((x) => x.Type.Equals(Infra.ValidationResultType.Error)))
+            if ((_editableOrderDraft == null) || (await GetFailedValidationsBeforeEditAsync()).Any((x) => x.Type.Equals(App.Infrastructure.ValidationResultType.Error)))
             {
                 throw new InvalidOperationException("Campaign is not for edit");
             }

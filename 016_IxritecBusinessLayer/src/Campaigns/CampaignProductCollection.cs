@@ -142,9 +142,9 @@ namespace Ixritec.BusinessLayer.Campaigns
         /// <returns>The <see cref="CampaignProduct"/> object</returns>
         protected override CampaignProduct Load(int primaryKey)
         {
-            // Overloaded construction without a draft order. IsOrderable on the items loaded this
-            // way is therefore based on a null order identifier.
-            return new CampaignProduct(primaryKey, _campaign.CampaignInternalId);
+            // IsOrderable is checked against the campaign's draft order; a campaign without a
+            // draft order gives a null order identifier and so no orderable items.
+            return new CampaignProduct(primaryKey, _campaign.CampaignInternalId, _campaign.DocumentSettings?.TemporaryDocumentId);
         }
 
         #endregion
