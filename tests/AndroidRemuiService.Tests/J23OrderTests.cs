@@ -40,6 +40,33 @@ namespace AndroidRemuiService.Tests
         }
 
         /// <summary>
+        /// Sales team <paramref name="id"/> of the user with its market (id + 1) and default
+        /// wholesaler (id + 2), a standard order type and row type (key id) and orders outside a
+        /// visit allowed; trip and order ids are numbered from id.
+        /// </summary>
+        internal static void InsertOrderingCustomer(ApplicationLayerFixture fixture, int id, string job)
+        {
+            fixture.Insert("SalesTeam", ("ST_ID", id), ("ST_Name", job + " team"), ("ST_RealID", "ST" + id));
+            fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", id));
+            fixture.Insert("Customer", ("CUS_ID", id + 1), ("CUS_INTTYPE", 1), ("CUS_Distrib", 0), ("CUS_Flags", 0), ("CUS_Name", job + " Market"), ("CUS_RealID", "C" + (id + 1)));
+            fixture.Insert("Customer", ("CUS_ID", id + 2), ("CUS_INTTYPE", 1), ("CUS_Distrib", 1), ("CUS_DefaultDistributor", 1), ("CUS_Flags", 0), ("CUS_Name", job + " Wholesaler"), ("CUS_RealID", "C" + (id + 2)));
+            foreach (var customerId in new[] { id + 1, id + 2 })
+            {
+                fixture.Insert("CustomerST", ("CUS_ID", customerId), ("ST_ID", id), ("CST_Flags", 0), ("CST_HardListing", 0), ("CST_DocumentSignatureIsMandatory", 0), ("CST_DocumentPONumberIsMandatory", 0));
+            }
+            fixture.Insert("CodeList", ("CL_ID", 210), ("CL_KEY", id), ("CL_TParam", job + " standard order"), ("CL_Flags", 0));
+            fixture.Insert("DocumentTypeConfiguration", ("CL_ID", 210), ("CL_KEY", id), ("DTC_Configuration", "<Configuration version=\"1.30\" />"));
+            fixture.Insert("CodelistST", ("CL_ID", 210), ("CL_KEY", id), ("ST_ID", id));
+            fixture.Insert("CodeList", ("CL_ID", 822), ("CL_KEY", id), ("CL_TParam", job + " standard row"), ("CL_Flags", 0));
+            fixture.Insert("CodelistST", ("CL_ID", 822), ("CL_KEY", id), ("ST_ID", id));
+            fixture.Insert("HamOptionDef", ("HOD_ID", id), ("HOD_Global", 1), ("HOD_IntID", "SR_CREATE_ORDER_OUTSIDE_VISIT"));
+            fixture.Insert("HamOptionItemDef", ("HOD_ID", id), ("HOID_ID", id + 1), ("HOID_IntID", "SR_CREATE_ORDER_OUTSIDE_VISIT.ENABLED"), ("HOID_Default", 0));
+            fixture.Insert("HamOptGlbConfig", ("HOD_ID", id), ("HOID_ID", id + 1));
+            fixture.Insert("TABID", ("TB_ID", id), ("DEV_ID", 1), ("TB_NAME", "TRIP_ID"), ("TB_MINID", id), ("TB_ACTUALID", id), ("TB_MAXID", id + 99));
+            fixture.Insert("TABID", ("TB_ID", id + 1), ("DEV_ID", 1), ("TB_NAME", "ORD_TID"), ("TB_MINID", id), ("TB_ACTUALID", id), ("TB_MAXID", id + 99));
+        }
+
+        /// <summary>
         /// The layer starts anew clearing its caches, as after a synchronization, so it reads the
         /// global settings again.
         /// </summary>
@@ -68,27 +95,12 @@ namespace AndroidRemuiService.Tests
         public async Task AnOrderCreatedOutsideAVisitIsSavedAsDraftThenSent()
         {
             J46DraftAndPermissionTests.AllowAll(_fixture);
-            _fixture.Insert("SalesTeam", ("ST_ID", 23100), ("ST_Name", "J23 team"), ("ST_RealID", "ST23100"));
-            _fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", 23100));
-            _fixture.Insert("Customer", ("CUS_ID", 23101), ("CUS_INTTYPE", 1), ("CUS_Distrib", 0), ("CUS_Flags", 0), ("CUS_Name", "J23 Market"), ("CUS_RealID", "C23101"));
-            _fixture.Insert("Customer", ("CUS_ID", 23102), ("CUS_INTTYPE", 1), ("CUS_Distrib", 1), ("CUS_DefaultDistributor", 1), ("CUS_Flags", 0), ("CUS_Name", "J23 Wholesaler"), ("CUS_RealID", "C23102"));
-            _fixture.Insert("CustomerST", ("CUS_ID", 23102), ("ST_ID", 23100), ("CST_Flags", 0), ("CST_HardListing", 0), ("CST_DocumentSignatureIsMandatory", 0), ("CST_DocumentPONumberIsMandatory", 0));
-            _fixture.Insert("CustomerST", ("CUS_ID", 23101), ("ST_ID", 23100), ("CST_Flags", 0), ("CST_HardListing", 0), ("CST_DocumentSignatureIsMandatory", 0), ("CST_DocumentPONumberIsMandatory", 0));
-            _fixture.Insert("CodeList", ("CL_ID", 210), ("CL_KEY", 23100), ("CL_TParam", "J23 standard order"), ("CL_Flags", 0));
-            _fixture.Insert("DocumentTypeConfiguration", ("CL_ID", 210), ("CL_KEY", 23100), ("DTC_Configuration", "<Configuration version=\"1.30\" />"));
-            _fixture.Insert("CodelistST", ("CL_ID", 210), ("CL_KEY", 23100), ("ST_ID", 23100));
-            _fixture.Insert("HamOptionDef", ("HOD_ID", 23100), ("HOD_Global", 1), ("HOD_IntID", "SR_CREATE_ORDER_OUTSIDE_VISIT"));
-            _fixture.Insert("HamOptionItemDef", ("HOD_ID", 23100), ("HOID_ID", 23101), ("HOID_IntID", "SR_CREATE_ORDER_OUTSIDE_VISIT.ENABLED"), ("HOID_Default", 0));
-            _fixture.Insert("HamOptGlbConfig", ("HOD_ID", 23100), ("HOID_ID", 23101));
-            _fixture.Insert("TABID", ("TB_ID", 23100), ("DEV_ID", 1), ("TB_NAME", "TRIP_ID"), ("TB_MINID", 23100), ("TB_ACTUALID", 23100), ("TB_MAXID", 23199));
+            InsertOrderingCustomer(_fixture, 23100, "J23");
             _fixture.Insert("TABID", ("TB_ID", 23102), ("DEV_ID", 1), ("TB_NAME", "ORD_OrderID"), ("TB_MINID", 23100), ("TB_ACTUALID", 23100), ("TB_MAXID", 23199));
-            _fixture.Insert("TABID", ("TB_ID", 23101), ("DEV_ID", 1), ("TB_NAME", "ORD_TID"), ("TB_MINID", 23100), ("TB_ACTUALID", 23100), ("TB_MAXID", 23199));
             _fixture.Insert("Product", ("prd_id", 23100), ("prd_realid", "P23100"), ("prd_name", "J23 Water"), ("prd_price", 2), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0), ("PRD_DefaultPackagingUnit", "PCS"));
             _fixture.Insert("ProductST", ("PRD_ID", 23100), ("ST_ID", 23100), ("PST_Flags", 0));
             _fixture.Insert("ProdPackU", ("PPU_ID", 23100), ("PRD_ID", 23100), ("PPU_Name", "PCS"), ("PPU_Qty", 1m));
             _fixture.Insert("ProdBarCode", ("PRD_ID", 23100), ("PRDBC_ID", "2310000000001"));
-            _fixture.Insert("CodeList", ("CL_ID", 822), ("CL_KEY", 23100), ("CL_TParam", "J23 standard row"), ("CL_Flags", 0));
-            _fixture.Insert("CodelistST", ("CL_ID", 822), ("CL_KEY", 23100), ("ST_ID", 23100));
             _fixture.Restart();
             var customer = await J46DraftAndPermissionTests.GetCustomerAsync(23101);
             await new TripPresenter().StartNewTripAsync();

@@ -47,24 +47,7 @@ namespace AndroidRemuiService.Tests
         public async Task TheCampaignWizardFiltersAndSortsItsProductsAndConditionProducts()
         {
             J46DraftAndPermissionTests.AllowAll(_fixture);
-            _fixture.Insert("SalesTeam", ("ST_ID", 24100), ("ST_Name", "J24 team"), ("ST_RealID", "ST24100"));
-            _fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", 24100));
-            _fixture.Insert("Customer", ("CUS_ID", 24101), ("CUS_INTTYPE", 1), ("CUS_Distrib", 0), ("CUS_Flags", 0), ("CUS_Name", "J24 Market"), ("CUS_RealID", "C24101"));
-            _fixture.Insert("Customer", ("CUS_ID", 24102), ("CUS_INTTYPE", 1), ("CUS_Distrib", 1), ("CUS_DefaultDistributor", 1), ("CUS_Flags", 0), ("CUS_Name", "J24 Wholesaler"), ("CUS_RealID", "C24102"));
-            foreach (var customerId in new[] { 24101, 24102 })
-            {
-                _fixture.Insert("CustomerST", ("CUS_ID", customerId), ("ST_ID", 24100), ("CST_Flags", 0), ("CST_HardListing", 0), ("CST_DocumentSignatureIsMandatory", 0), ("CST_DocumentPONumberIsMandatory", 0));
-            }
-            _fixture.Insert("CodeList", ("CL_ID", 210), ("CL_KEY", 24100), ("CL_TParam", "J24 order"), ("CL_Flags", 0));
-            _fixture.Insert("DocumentTypeConfiguration", ("CL_ID", 210), ("CL_KEY", 24100), ("DTC_Configuration", "<Configuration version=\"1.30\" />"));
-            _fixture.Insert("CodelistST", ("CL_ID", 210), ("CL_KEY", 24100), ("ST_ID", 24100));
-            _fixture.Insert("CodeList", ("CL_ID", 822), ("CL_KEY", 24100), ("CL_TParam", "J24 row"), ("CL_Flags", 0));
-            _fixture.Insert("CodelistST", ("CL_ID", 822), ("CL_KEY", 24100), ("ST_ID", 24100));
-            _fixture.Insert("HamOptionDef", ("HOD_ID", 24100), ("HOD_Global", 1), ("HOD_IntID", "SR_CREATE_ORDER_OUTSIDE_VISIT"));
-            _fixture.Insert("HamOptionItemDef", ("HOD_ID", 24100), ("HOID_ID", 24101), ("HOID_IntID", "SR_CREATE_ORDER_OUTSIDE_VISIT.ENABLED"), ("HOID_Default", 0));
-            _fixture.Insert("HamOptGlbConfig", ("HOD_ID", 24100), ("HOID_ID", 24101));
-            _fixture.Insert("TABID", ("TB_ID", 24100), ("DEV_ID", 1), ("TB_NAME", "TRIP_ID"), ("TB_MINID", 24100), ("TB_ACTUALID", 24100), ("TB_MAXID", 24199));
-            _fixture.Insert("TABID", ("TB_ID", 24101), ("DEV_ID", 1), ("TB_NAME", "ORD_TID"), ("TB_MINID", 24100), ("TB_ACTUALID", 24100), ("TB_MAXID", 24199));
+            J23OrderTests.InsertOrderingCustomer(_fixture, 24100, "J24");
             _fixture.Insert("MarkAct", ("MA_ID", 24100), ("MA_Name", "J24 Wizard"), ("MA_Type", 1), ("MA_Flags", 1), ("MA_ScaledCampaign", 0), ("MA_AssignedToSubterritories", 0), ("MA_FulfillmentUsage", "OneGroup"), ("MA_ConditionsMetBy", "EitherGroup"),
                 ("MA_WholesalerBuyingPeriodStart", DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd")), ("MA_WholesalerBuyingPeriodEnd", DateTime.Today.AddDays(3).ToString("yyyy-MM-dd")));
             // J24 Closed holds only product 24112, which is not orderable, so its wizard is refused.
@@ -88,7 +71,7 @@ namespace AndroidRemuiService.Tests
             try
             {
                 var orders = await customer.GetOrdersPresenterAsync();
-                var type = (await orders.GetAvailableOrderTypesAsync()).Single(x => x.Value == "J24 order");
+                var type = (await orders.GetAvailableOrderTypesAsync()).Single(x => x.Value == "J24 standard order");
                 var draft = await orders.CreateNewOrderDraftAsync((await orders.GetAvailableOrderTypesSTDataForNewDraftAsync(type)).Single());
                 var campaigns = await (await (await draft.GetCampaignsPresenterAsync()).GetCampaignListPresenterAsync()).GetCampaignCollectionAsync();
                 var closed = campaigns.Single(x => x.Name == "J24 Closed");
