@@ -236,7 +236,15 @@ namespace AndroidPushNotificationService
         private async void HandleOnResendRequest(object sender, EventArgs e)
         {
             PushNotificationService.Logger.LogNotice("Resend request start");
-            await ReconnectAsync();
+            try
+            {
+                await ReconnectAsync();
+            }
+            catch (Exception ex)
+            {
+                PushNotificationService.Logger.LogNotice("Resend request failed. Details: " + ex);
+                return;
+            }
             PushNotificationService.Logger.LogNotice("Resend request finish");
         }
 
@@ -455,7 +463,15 @@ namespace AndroidPushNotificationService
             if (CanReconnectService())
             {
                 PushNotificationService.Logger.LogNotice("Network status changed: Reconnect start");
-                await ReconnectAsync();
+                try
+                {
+                    await ReconnectAsync();
+                }
+                catch (Exception ex)
+                {
+                    PushNotificationService.Logger.LogNotice("Network status changed: Reconnect failed. Details: " + ex);
+                    return;
+                }
                 PushNotificationService.Logger.LogNotice("Network status changed: Reconnect finish");
             }
         }
