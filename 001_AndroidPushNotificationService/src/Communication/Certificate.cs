@@ -86,9 +86,9 @@ namespace AndroidPushNotificationService.Communication
         private static SSLContext GetSslContextForClientKeyManagers(IKeyManager[] clientKeyManagers, KeyStore clientCertificateKeyStore)
         {
             TrustManagerFactory trufManagerFactory = TrustManagerFactory.GetInstance(TrustManagerFactory.DefaultAlgorithm);
-            // When a key store is given, trust is limited to the certificates in that store, which
-            // here is the client's own chain.
-            trufManagerFactory.Init(clientCertificateKeyStore);
+            // Trust always comes from the default trust store; the client key store only supplies
+            // the client key through the key managers.
+            trufManagerFactory.Init((KeyStore)null);
             var trustManagers = trufManagerFactory.GetTrustManagers();
 
             SSLContext sslContext = SSLContext.GetInstance("TLS");
@@ -106,9 +106,9 @@ namespace AndroidPushNotificationService.Communication
             {
                 try
                 {
-                    // Blocks on the async lookup; Result wraps failures in AggregateException,
-                    // which the catch clauses below do not match.
-                    clientCertificate = (AndroidClientCertificate)clientCertificateFactory.CreateAsync(certificateAlias).Result;
+                    // Blocks on the async lookup; GetResult rethrows the original exception,
+                    // so the catch clauses below can match it.
+                    clientCertificate = (AndroidClientCertificate)clientCertificateFactory.CreateAsync(certificateAlias).GetAwaiter().GetResult();
                 }
                 catch (ClientCertificateNotFoundException)
                 {
