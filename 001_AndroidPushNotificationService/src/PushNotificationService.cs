@@ -143,8 +143,12 @@ namespace AndroidPushNotificationService
 
         public override void OnDestroy()
         {
-            _logger.LogNotice("Service was destroyed");
-            _logger.Dispose();
+            lock (_syncKey)
+            {
+                _logger?.LogNotice("Service was destroyed");
+                _logger?.Dispose();
+                _logger = null;
+            }
             
             base.OnDestroy();
         }

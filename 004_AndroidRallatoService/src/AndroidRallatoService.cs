@@ -240,8 +240,12 @@ namespace AndroidRallatoService
 
         public override void OnDestroy()
         {            
-            _logger.LogNotice("Service was destroyed");
-            _logger.Dispose();
+            lock (_syncKey)
+            {
+                _logger?.LogNotice("Service was destroyed");
+                _logger?.Dispose();
+                _logger = null;
+            }
             base.OnDestroy();
         }        
     }

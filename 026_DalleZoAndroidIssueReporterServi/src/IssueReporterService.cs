@@ -60,7 +60,11 @@ namespace DalleZo.AndroidIssueReporterService
 
         public override void OnDestroy()
         {
-            Logger?.Dispose();
+            lock (_syncKey)
+            {
+                _logger?.Dispose();
+                _logger = null;
+            }
 
             base.OnDestroy();
         }
