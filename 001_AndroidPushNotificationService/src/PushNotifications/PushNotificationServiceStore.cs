@@ -282,6 +282,15 @@ namespace AndroidPushNotificationService.PushNotifications
         internal StoredPushNotificationStatus Status { get; set; }
 
         /// <summary>
+        /// Carries <see cref="Status"/> through <see cref="XmlSerializer"/>, which writes only public members.
+        /// </summary>
+        public string StatusValue
+        {
+            get { return Status.ToString(); }
+            set { Status = (StoredPushNotificationStatus)Enum.Parse(typeof(StoredPushNotificationStatus), value); }
+        }
+
+        /// <summary>
         /// Serializes push notification to string using standard serializer <see cref="XmlSerializer"/> 
         /// </summary>
         /// <returns>String with serialized push notification</returns>
