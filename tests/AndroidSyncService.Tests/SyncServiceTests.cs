@@ -221,6 +221,46 @@ namespace AndroidSyncService.Tests
         }
 
         [Fact]
+        public async Task BackgroundSyncStopsTheServiceWhenItsRunEnds()
+        {
+            var serverUri = StartServer();
+            var database = CreateClientDatabase();
+            await Synchronize(serverUri, database);
+            var intent = new Intent("ixritec.sync.client.SynchronizeBackground");
+            intent.PutExtra(ServiceStartExtraDataName.ConnectionString, database);
+            intent.PutExtra(ServiceStartExtraDataName.AccessKey, ClientKey);
+            intent.PutExtra(ServiceStartExtraDataName.ServerUri, serverUri);
+            intent.PutExtra(ServiceStartExtraDataName.UserId, "7");
+            intent.PutExtra(ServiceStartExtraDataName.SyncMode, "Normal");
+            intent.PutExtra(ServiceStartExtraDataName.BlobsFolderPath, Path.Combine(_root, "blobs"));
+            intent.PutExtra("UserSessionId", _userSessionId);
+            intent.PutExtra("allowMobileConnectionForBlobs", true);
+            intent.PutExtra("allowMobileConnectionForData", true);
+            var status = new TaskCompletionSource<Intent>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Action<Intent> listener = x =>
+            {
+                if (x.Action == "ixritec.sync.client.syncStatusChanged" && x.GetIntExtra("syncAction", -1) == 0)
+                {
+                    status.TrySetResult(x);
+                }
+            };
+            await OneAtATime.WaitAsync();
+            Application.BroadcastSent += listener;
+            try
+            {
+                Application.Components.StartService(Application.Components.FindService("ixritec.sync.client.monoandroid.SyncService"), intent);
+                Assert.True(await Task.WhenAny(status.Task, Task.Delay(TimeSpan.FromSeconds(60))) == status.Task, "the background run did not end");
+
+                Assert.True(SpinWait.SpinUntil(() => !Application.Components.IsAnyRunning, TimeSpan.FromSeconds(30)), "the service still runs");
+            }
+            finally
+            {
+                Application.BroadcastSent -= listener;
+                OneAtATime.Release();
+            }
+        }
+
+        [Fact]
         public async Task ServerErrorBroadcastsTheHttpFailureCode()
         {
             var port = FreePort();

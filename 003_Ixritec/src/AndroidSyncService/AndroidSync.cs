@@ -152,6 +152,7 @@ namespace AndroidSyncService
 
             try
             {
+                _isEndBroadcastSent = false;
                 CancelDownloadBlobs(false);
                 ClientSyncService.Logger.LogNotice("Synchronize started");
                 SetIsSyncRunning(true);
@@ -405,16 +406,14 @@ namespace AndroidSyncService
             {
                 ClientSyncService.Logger.LogNotice("SynchronizeBackground finished");
 
-                if (!isStarted)
-                {
-                    EndAction();
-                }
+                EndAction();
             }
         }
         
         public async void ProcessUploadPackages()
         {
             await _semaphoreSlim.WaitAsync();
+            var isActionStarted = false;
 
             try
             {
@@ -428,6 +427,7 @@ namespace AndroidSyncService
                 {
                     ClientSyncService.Logger.LogNotice("ProcessUploadPackages started");
                     StartAction();
+                    isActionStarted = true;
 
                     bool executeUpgrade;
                     bool existsNotProcessedAutomaticUploadPackage;
@@ -539,7 +539,10 @@ namespace AndroidSyncService
             {
                 _semaphoreSlim.Release();
                 ClientSyncService.Logger.LogNotice("ProcessUploadPackages finished");
-                EndAction();
+                if (isActionStarted)
+                {
+                    EndAction();
+                }
             }
 
         }
@@ -1505,7 +1508,14 @@ namespace AndroidSyncService
 
         private async void RunBackgroundSyncTask(Task backgroundSyncTask)
         {
-            await backgroundSyncTask;
+            try
+            {
+                await backgroundSyncTask;
+            }
+            catch (Exception exception)
+            {
+                ClientSyncService.Logger.LogNotice("Background synchronization failed: {0}", exception.ToString());
+            }
             ClientSyncService.Logger.LogNotice("Background synchronization finished.");
             lock (_syncLock)
             {
@@ -1558,7 +1568,10 @@ namespace AndroidSyncService
                     if (result.NetworkCommunicationException.HttpStatusCode == null)
                     {
                         bool? allowMobileConnection = GetAllowMobileConnectionForData();
-                        CreateWorker(allowMobileConnection.Value);
+                        if (allowMobileConnection.HasValue)
+                        {
+                            CreateWorker(allowMobileConnection.Value);
+                        }
                     }
                 }
 
