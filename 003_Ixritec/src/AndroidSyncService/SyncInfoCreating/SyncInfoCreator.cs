@@ -185,7 +185,7 @@ namespace AndroidSyncService.SyncInfoCreating
             {
                 try
                 {
-                    certificate = (AndroidClientCertificate)certificateFactory.CreateAsync(certificateAlias).Result;
+                    certificate = (AndroidClientCertificate)certificateFactory.CreateAsync(certificateAlias).GetAwaiter().GetResult();
                 }
                 catch (ClientCertificateNotFoundException)
                 {
