@@ -110,7 +110,11 @@ internal class CacheRequests
     /// <summary>
     /// This returns a snapshot copy, so callers can iterate it while requests are being removed.
     /// </summary>
-    internal List<UploadItem> GetRequests() => [.. PrivateRequests];
+    internal List<UploadItem> GetRequests()
+    {
+        lock (_requestsLock)
+            return [.. PrivateRequests];
+    }
 
     
     internal void AddSubmitMonitoring(string xmlText)
@@ -133,7 +137,8 @@ internal class CacheRequests
             _document.Save(_filename);
         }
         var submitMonitoring = new SubmitMonitoring(_userSessionId, _deviceId, monitoringDocument.ToString(), _logger);
-		PrivateRequests.Add(submitMonitoring);
+		lock (_requestsLock)
+			PrivateRequests.Add(submitMonitoring);
     }
 
     internal void AddUploadScene(string xmlText)
@@ -159,7 +164,8 @@ internal class CacheRequests
             _document.Save(_filename);
         }
 		var us = new UploadScene(_userSessionId, uploadSceneDocument.ToString(), usGuid);
-		PrivateRequests.Add(us);
+		lock (_requestsLock)
+			PrivateRequests.Add(us);
     }
 
     internal void AddMetaData(string xmlText)
@@ -217,7 +223,8 @@ internal class CacheRequests
         }
         _logger.LogNotice("AddMetaData create  UploadMetaData", []);
         var md = new UploadMetaData(_userSessionId, _deviceId, monitoringMetaDataDocument.ToString(), _logger);
-        PrivateRequests.Add(md);
+        lock (_requestsLock)
+            PrivateRequests.Add(md);
     }
 
     internal void SetSendMetaDataRequestAsString(string sendMetaDataRequest, UploadMetaData uploadMetaData)
@@ -254,7 +261,8 @@ internal class CacheRequests
         new IntermediateResultStore(_logger).RemoveIntermediateResult(sessionId);
         _logger.LogNotice($"AddSendMergedResult create UploadSendMergedResultData - {element}", []);
         var md = new UploadSendMergedResult(_userSessionId, element.ToString());
-        PrivateRequests.Add(md);
+        lock (_requestsLock)
+            PrivateRequests.Add(md);
     }
 
     internal string? GetSendMetaDataRequestAsString(UploadMetaData uploadMetaData)
@@ -274,7 +282,7 @@ internal class CacheRequests
         var monitoringAnswerIdsXml = new MonitoringAnswerIdsXml(monitringAnsIdsXmlString);
         var monitringAnsIds = monitoringAnswerIdsXml.GetMonitoringAnswerIdList();
         // A copy is taken, so the lookups run over a fixed set of requests.
-        var requests = new List<UploadItem>(PrivateRequests);
+        var requests = GetRequests();
         foreach (var id in monitringAnsIds)
         {
             // Ids without a matching metadata request map to null. A duplicate id in the input
@@ -292,7 +300,7 @@ internal class CacheRequests
             var monitoringAnswerIdsXml = new MonitoringAnswerIdsXml(monitringAnsIdsXmlString);
             var monitringAnsIds = monitoringAnswerIdsXml.GetMonitoringAnswerIdList();
             // The loop walks a copy because the remove methods change the live list.
-            foreach (var item in new List<object>(PrivateRequests))
+            foreach (var item in GetRequests())
             {
                 if (item is UploadScene uploadScene && !monitringAnsIds.Contains(uploadScene.MonitoringAnswerId))
                 {
@@ -316,7 +324,8 @@ internal class CacheRequests
     {
         // The item leaves the in-memory list before its XML is removed. If the XML lookup throws,
         // the file still holds the item and it comes back on the next load.
-        PrivateRequests.Remove(submitMonitoring);
+        lock (_requestsLock)
+            PrivateRequests.Remove(submitMonitoring);
         lock (_documentFileLock)
         {
             _document.Descendants(ElementUploadRequests).Descendants(ElementSubmitMonitoring).First(x => x.Descendants("SessionInfo").First().Descendants("MonitoringAnswerId").First().Value.Equals(submitMonitoring.MonitoringAnswerId.ToString())).Remove();
@@ -328,7 +337,8 @@ internal class CacheRequests
 
     internal void RemoveUploadScenes(UploadScene uploadScene)
     {
-        PrivateRequests.Remove(uploadScene);
+        lock (_requestsLock)
+            PrivateRequests.Remove(uploadScene);
         lock (_documentFileLock)
         {
             GetUploadSceneElement(uploadScene).Remove();
@@ -339,7 +349,7 @@ internal class CacheRequests
 
     internal void RemoveUploadScenePhoto(UploadScene uploadScene, UploadScenePhoto uploadScenePhoto)
     {
-        uploadScene.UploadScenePhotos.Remove(uploadScene.UploadScenePhotos.First());
+        uploadScene.UploadScenePhotos.Remove(uploadScenePhoto);
         lock (_documentFileLock)
         {
             GetUploadSceneElement(uploadScene).Descendants("SceneInfo").Descendants("Images").Descendants("Image").First(x => x.Attribute("PhotoId").Value.Equals(uploadScenePhoto.UploadScenePhotoRequest.PhotoId.ToString())).Remove();
@@ -369,7 +379,8 @@ internal class CacheRequests
 
     internal void RemoveUploadMetaData(UploadMetaData uploadMetaData)
     {
-        PrivateRequests.Remove(uploadMetaData);
+        lock (_requestsLock)
+            PrivateRequests.Remove(uploadMetaData);
         // The metadata is flagged as uploaded before its element is removed from the file.
         uploadMetaData.WasUploaded = true;
         lock (_documentFileLock)
@@ -381,7 +392,8 @@ internal class CacheRequests
 
     internal void RemoveMergedResult(UploadSendMergedResult uploadSendMergedResult)
     {
-        PrivateRequests.Remove(uploadSendMergedResult);
+        lock (_requestsLock)
+            PrivateRequests.Remove(uploadSendMergedResult);
         lock (_documentFileLock)
         {
             // The merged result is matched by the SessionId under its MergedResult element.
@@ -394,11 +406,11 @@ internal class CacheRequests
     {
         // The Type check comes before the cast, so the cast only sees items of the right type.
         // ToList materialises the matches before any of them is removed from the list.
-        foreach (UploadScene uploadScene in PrivateRequests.Where(x => x.Type == UploadItemType.Scene && ((UploadScene)x).MonitoringAnswerId == monitoringAnswerId).ToList())
+        foreach (UploadScene uploadScene in GetRequests().Where(x => x.Type == UploadItemType.Scene && ((UploadScene)x).MonitoringAnswerId == monitoringAnswerId).ToList())
         {
             RemoveUploadScenes(uploadScene);
         }
-        foreach (SubmitMonitoring submitMonitoring in PrivateRequests.Where(x => x.Type == UploadItemType.Monitoring && ((SubmitMonitoring)x).GetSendSessionInfoRequest().MonitoringAnsId == monitoringAnswerId).ToList())
+        foreach (SubmitMonitoring submitMonitoring in GetRequests().Where(x => x.Type == UploadItemType.Monitoring && ((SubmitMonitoring)x).GetSendSessionInfoRequest().MonitoringAnsId == monitoringAnswerId).ToList())
         {
             RemoveSubmitMonitoring(submitMonitoring);
         }
