@@ -58,7 +58,15 @@ namespace AndroidRallatoService.Monitorings
 
                 if (dbObject == null)
                 {
-                    LoadRequests();
+                    try
+                    {
+                        LoadRequests();
+                    }
+                    catch
+                    {
+                        _sendMultipleScenesRequest = null;
+                        throw;
+                    }
                     // Serialized after LoadRequests so that the stored copy matches what is
                     // returned now.
                     string strValue = dataSerializer.Serialize(_sendMultipleScenesRequest);
