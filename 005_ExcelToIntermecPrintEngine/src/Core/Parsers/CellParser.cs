@@ -32,7 +32,7 @@ namespace ExcelToIntermecPrintEngine.Core.Parsers
         private Cell ParseValue(Position position, int cellWidth, CellFormat format, CellValue value)
         {
             Cell cell = null;
-            // Only empty, string and number cells are handled; any other type returns null.
+            // Only empty, string and number cells are handled; any other type is printed as an empty cell.
             switch (value.Type)
             {
                 case CellType.Empty:
@@ -43,6 +43,9 @@ namespace ExcelToIntermecPrintEngine.Core.Parsers
                     break;
                 case CellType.Number:
                     cell = ParseNumberCell(position, cellWidth, format, value);
+                    break;
+                default:
+                    cell = ParseEmptyCell(position, cellWidth, format.BorderStyle);
                     break;
             }
 
