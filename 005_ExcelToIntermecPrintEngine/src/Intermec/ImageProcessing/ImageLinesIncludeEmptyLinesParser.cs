@@ -10,8 +10,8 @@ namespace ExcelToIntermecPrintEngine.Intermec.ImageProcessing
     public class ImageLinesIncludeEmptyLinesParser : ILinesParseStrategy
     {
         /// <summary>
-        /// Keeps blank lines by counting runs of them: a run ends with an A advance command, or
-        /// with a G carrying the count when it comes before the first drawn line.
+        /// Keeps blank lines by counting runs of them: a run before a drawn line goes out as an A
+        /// advance command carrying the count.
         /// </summary>
         public IEnumerable<byte> ParseLines(IEnumerable<Line> lines)
         {
@@ -26,11 +26,7 @@ namespace ExcelToIntermecPrintEngine.Intermec.ImageProcessing
                 {
                     if (line.IsEmpty && !previous.IsEmpty)
                     {
-                        result.AddRange(Encoding.ASCII.GetBytes("A")); // Advance paper vertically
-                        // The count goes out as one byte, so a run longer than 255 lines throws an
-                        // overflow exception.
-                        result.Add(Convert.ToByte(count));
-                        count = 0;
+                        count = 1;
                     }
                     else if (line.IsEmpty && previous.IsEmpty)
                     {
@@ -40,7 +36,9 @@ namespace ExcelToIntermecPrintEngine.Intermec.ImageProcessing
                     {
                         if (count > 0)
                         {
-                            result.AddRange(Encoding.ASCII.GetBytes("G"));
+                            result.AddRange(Encoding.ASCII.GetBytes("A")); // Advance paper vertically
+                            // The count goes out as one byte, so a run longer than 255 lines throws an
+                            // overflow exception.
                             result.Add(Convert.ToByte(count));
                         }
 
