@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using ExcelToIntermecPrintEngine.Core.CoreObjects;
 using ExcelToIntermecPrintEngine.Core.CoreObjects.Interfaces;
@@ -141,6 +142,17 @@ namespace ExcelToIntermecPrintEngine.Tests
             Assert.Matches(@"\^FB\d+,1,0,C\^FDTotal\^FS", zpl);
             Assert.Matches(@"\^GB\d+,1,B,0\^FS", zpl);
             Assert.EndsWith("^XZ\n", zpl);
+        }
+
+        [Fact]
+        public async Task ZplLabelLengthCoversTheLastRow()
+        {
+            var zpl = await PrintZpl(BuildSheet(false));
+
+            var bottomMargin = (int)Math.Ceiling(BuildSheet(false).GetPrintMargins().Bottom * 203);
+            var length = int.Parse(Regex.Match(zpl, @"\^LL(\d+)").Groups[1].Value);
+            var totalTop = int.Parse(Regex.Match(zpl, @"\^FO\d+,(\d+)\^FB\d+,1,0,C\^FDTotal").Groups[1].Value);
+            Assert.True(length - bottomMargin > totalTop);
         }
 
         [Fact]

@@ -130,6 +130,7 @@ namespace ExcelToIntermecPrintEngine.ZPL
                 {
                     var desiredBlockWidth = ScaleWidthToLabel(blockWidth);
                     zplBlocks.Add(new ZplBlock(xOffset, yOffset, desiredBlockWidth, desiredRowHeight, ScaleWidthToLabel(blockBorderWidth), blockCell, _config));
+                    isBlockDrawed = true;
                 }
 
                 yOffset += desiredRowHeight;
