@@ -171,6 +171,17 @@ namespace ExcelToIntermecPrintEngine.Tests
         }
 
         [Fact]
+        public async Task ZplPictureFitsOnTheLabel()
+        {
+            var zpl = await PrintZpl(BuildSheet(true));
+
+            var length = int.Parse(Regex.Match(zpl, @"\^LL(\d+)").Groups[1].Value);
+            var picture = Regex.Match(zpl, @"\^FO\d+,(\d+)\^GFA,(\d+),\d+,(\d+),");
+            var rows = int.Parse(picture.Groups[2].Value) / int.Parse(picture.Groups[3].Value);
+            Assert.True(int.Parse(picture.Groups[1].Value) + rows <= length);
+        }
+
+        [Fact]
         public async Task TextIsEncodedWithTheCodePageOfTheSettings()
         {
             var xls = BuildSheet(false);

@@ -42,9 +42,9 @@ namespace ExcelToIntermecPrintEngine.ZPL
 
         private byte[] GetByteDataFromImage()
         {
-            // Only width*height/8 bytes are filled; the rest of the array stays zero but is still
+            // The array holds width*height/8 bytes, one bit per pixel; all of them are filled,
             // sent and counted.
-            byte[] data = new byte[_adjustedHeight * _adjustedWidth];
+            byte[] data = new byte[_adjustedHeight * _adjustedWidth / 8];
             int bitCounter = 0;
             int temp = 0;
             for (int y = 0; y < _adjustedHeight; y++)
