@@ -37,8 +37,25 @@ internal class IntermecBluetoothDevice : IBluetoothDevice
         {
             // Uses an insecure RFCOMM socket, so no authenticated pairing is required for the
             // link.
-            _socket = _device.CreateInsecureRfcommSocketToServiceRecord(DeviceUuid);
-            _socket.Connect();
+            var socket = _device.CreateInsecureRfcommSocketToServiceRecord(DeviceUuid);
+            try
+            {
+                socket.Connect();
+            }
+            catch
+            {
+                try
+                {
+                    socket.Close();
+                }
+                catch (Exception e)
+                {
+                    _logger.LogInfo(e.ToString());
+                }
+                socket.Dispose();
+                throw;
+            }
+            _socket = socket;
             _logger.LogInfo("Bluetooth socket created and connected");
         }
 
