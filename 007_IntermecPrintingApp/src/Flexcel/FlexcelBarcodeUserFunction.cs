@@ -49,7 +49,7 @@ namespace IntermecPrintingApp.Flexcel
             {
                 // Waits on the async generator synchronously; out-of-memory and argument errors
                 // are logged and give null instead of an image.
-                barcode = new BarcodeGenerator().GetBarcodeAsync(barcodeString, type, width, height, margin).Result;
+                barcode = new BarcodeGenerator().GetBarcodeAsync(barcodeString, type, width, height, margin).GetAwaiter().GetResult();
             }
             catch (System.OutOfMemoryException e)
             {
