@@ -94,9 +94,10 @@ public class FlexcelPrintingFile : ExcelToIntermecPrintEngine.Core.CoreObjects.I
 
     public CellFormat GetCellFormat(int row, int col)
     {
+        var value = _file.GetCellValue(row, col);
         var cellType =
             TExcelTypes
-                .ObjectToCellType(_file.GetCellValue(row, col));
+                .ObjectToCellType(value is TFormula formula ? formula.Result : value);
         var formatIndex = _file.GetCellFormat(row, col);
         // Reads the format of the row below too, because a top border there is drawn as this
         // cell's bottom border.
