@@ -25,7 +25,7 @@ namespace IntermecPrintingApp.Flexcel
         public override object Evaluate(object[] parameters)
         {
             string language = parameters[0].ToString();
-            string number = parameters[1].ToString();
+            string number = Convert.ToString(parameters[1], CultureInfo.InvariantCulture);
 
             return TranslateNumber(language, number);
         }
@@ -42,14 +42,14 @@ namespace IntermecPrintingApp.Flexcel
 
             // Only an invariant-culture number may be put into the script, e.g. "1,234.5" passes
             // and "abc" is rejected.
-            if (!double.TryParse(number, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _))
+            if (!double.TryParse(number, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double value))
             {
                 _logger.LogError("Error: The value (" + number + ") is not a number!");
                 throw new ArgumentException("The value (" + number + ") is not a number!");
             }
 
-            // Every "@number" placeholder in the script is replaced by the raw argument text.
-            script = script.Replace("@number", number);
+            // Every "@number" placeholder in the script is replaced by the parsed number in invariant form.
+            script = script.Replace("@number", value.ToString("R", CultureInfo.InvariantCulture));
 
             JavaScriptInterpreter js = new JavaScriptInterpreter();
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using FlexCel.Report;
 using Ixritec.JavaScriptInterpreter;
 
@@ -9,7 +10,7 @@ namespace Ixritec.ApplicationLayer.Core.FlexCelPrinting
         public override object Evaluate(object[] parameters)
         {
             string language = parameters[0].ToString();
-            string number = parameters[1].ToString();
+            string number = Convert.ToString(parameters[1], CultureInfo.InvariantCulture);
             return TranslateNumber(language, number);
         }
 
@@ -23,6 +24,12 @@ namespace Ixritec.ApplicationLayer.Core.FlexCelPrinting
 
             if (!string.IsNullOrEmpty(script))
             {
+                // A number with thousands separators is put into the script in invariant form.
+                if (double.TryParse(number, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double value))
+                {
+                    number = value.ToString("R", CultureInfo.InvariantCulture);
+                }
+
                 script = script.Replace("@number", number);
                 var jsInterpreter = new JavaScriptInterpreter.JavaScriptInterpreter();
                 retVal = jsInterpreter.Execute(script).ToString();
