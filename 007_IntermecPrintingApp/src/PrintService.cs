@@ -54,6 +54,7 @@ namespace IntermecPrintingApp
         private System.Timers.Timer _zebraBluetoothConectionLifeTimer;
         private ZebraPrintingParameters _zebraPrintingParametersQueue;
         private BluetoothDiscoverBroadcastReceiver _bluetoothDiscoverBroadcastReceiver;
+        private readonly System.Threading.SemaphoreSlim _zebraLock = new System.Threading.SemaphoreSlim(1, 1);
 
         public PrintService()
         {
@@ -101,7 +102,8 @@ namespace IntermecPrintingApp
                 _intermecBluetoothDevice.Dispose();
             }
 
-            this.CloseZebraBluetoothConnection(true);
+            _zebraLock.Wait();
+            try { this.CloseZebraBluetoothConnection(true); } finally { _zebraLock.Release(); }
             _zebraBluetoothConectionLifeTimer.Stop();
             _zebraBluetoothConectionLifeTimer.Elapsed -= HandleOnIntervalElapsed;
 
@@ -342,6 +344,9 @@ namespace IntermecPrintingApp
         {
             this.logger.LogNotice("PrintZpl start");
 
+            await _zebraLock.WaitAsync();
+            try
+            {
 
             if (_zebraBluetoothConnectionStatus == ZebraBluetoothConnectionStatus.Closed || (_zebraBluetoothConnectionStatus == ZebraBluetoothConnectionStatus.Opened && _zebraBluetoothDevice.MacAddress == parameters.MacAddress))
             {
@@ -392,6 +397,11 @@ namespace IntermecPrintingApp
                 this.logger.LogNotice("PrintZpl adding intent into queue");
                 _zebraPrintingParametersQueue = new ZebraPrintingParameters(){IntentParameters=parameters, FileForPrinting=fileForPrinting, PrinterSettings=printerSettings};
                 CloseZebraBluetoothConnection(false);
+            }
+            }
+            finally
+            {
+                _zebraLock.Release();
             }
         }
 
@@ -573,13 +583,15 @@ namespace IntermecPrintingApp
         private void CloseZebraBluetoothConnectionAfterBluetoothStatusChanged()
         {
             this.logger.LogNotice($"CloseZebraBluetoothConnectionAfterBluetoothStatusChanged");
-            this.CloseZebraBluetoothConnection(false);
+            _zebraLock.Wait();
+            try { this.CloseZebraBluetoothConnection(false); } finally { _zebraLock.Release(); }
         }
 
         private void HandleOnIntervalElapsed(Object sender, ElapsedEventArgs e)
         {
             this.logger.LogNotice($"HandleOnIntervalElapsed");
-            this.CloseZebraBluetoothConnection(false);
+            _zebraLock.Wait();
+            try { this.CloseZebraBluetoothConnection(false); } finally { _zebraLock.Release(); }
         }
 
         private string GetDatabaseConnectionString(IntentParameters parameters) 
