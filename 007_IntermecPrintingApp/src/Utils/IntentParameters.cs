@@ -52,7 +52,7 @@ namespace IntermecPrintingApp.Utils
             // A missing or unknown culture falls back to en-US.
             try
             {
-                this.Culture = new CultureInfo(culture);
+                this.Culture = new CultureInfo(culture ?? "en-US");
             }
             catch (CultureNotFoundException)
             {
