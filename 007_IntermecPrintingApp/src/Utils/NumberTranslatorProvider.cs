@@ -48,9 +48,9 @@ namespace IntermecPrintingApp.Utils
 
             if (_xmlDocument != null)
             {
-                // Single throws when no script, or more than one, has the requested Id, so the
-                // null check below never sees a missing match.
-                IXmlNodeElement xmlNode = _xmlDocument.SelectNodes(JAVASCRIPT_ELEMENT_PATH).Single(x => x.GetAtributeStringValue(ATTRIBUTE_ID).CompareTo(id) == 0);
+                // SingleOrDefault yields null when no script has the requested Id and throws when
+                // more than one does.
+                IXmlNodeElement xmlNode = _xmlDocument.SelectNodes(JAVASCRIPT_ELEMENT_PATH).SingleOrDefault(x => x.GetAtributeStringValue(ATTRIBUTE_ID).CompareTo(id) == 0);
                 if (xmlNode != null)
                 {
                     result = xmlNode.InnerText;
