@@ -18,7 +18,7 @@ namespace REMUI.Android.Lib.Infrastructure
             {
                 if (_instance == null)
                 {
-                    _instance = new RemuiStartupDispatcher();
+                    Interlocked.CompareExchange(ref _instance, new RemuiStartupDispatcher(), null);
                 }
                 return _instance;
             }
