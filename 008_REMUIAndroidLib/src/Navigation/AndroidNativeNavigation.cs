@@ -379,7 +379,7 @@ namespace REMUI.Android.Lib.Navigation
             {
                 await Ixritec.ApplicationLayer.ApplicationSessionContext.Instance.Logger.LogNoticeAsync("HandleOnAndroiActivityOnWebActivityResult start");
                 var intent = e.Item3;
-                var extras = intent.Extras;
+                var extras = intent?.Extras;
                 var parameters = extras?.KeySet().ToDictionary(key => key, key => extras.Get(key));
                 if(parameters != null)
                 {
