@@ -119,7 +119,7 @@ namespace REMUI.Android.Lib.Navigation
             if (!AndroidApplicationLayerState.Instance.IsStarted)
             {
                 await ApplicationSessionContext.Instance.Logger.LogNoticeAsync("CORE is not started and waiting to start!");
-                await TaskHelper.WaitWhileAsync(() => !AndroidApplicationLayerState.Instance.IsStarted, "CORE is not started!").ConfigureAwait(false);
+                await TaskHelper.WaitWhileAsync(() => !AndroidApplicationLayerState.Instance.IsStarted, "CORE is not started!");
             }
             await ApplicationSessionContext.Instance.Logger.LogNoticeAsync(string.Format("OnActivityResult {0} start", requestCode));
             WebActivityResult?.Invoke(this, new Tuple<int, Result, Intent?>(requestCode, resultCode, intent));
@@ -145,6 +145,7 @@ namespace REMUI.Android.Lib.Navigation
             else
             {
                 RemoveCurrentWebViewContext();
+                NavigationService.Instance.NavigatedToNative -= HandleOnNavigatedToNative;
             }
         }
 
