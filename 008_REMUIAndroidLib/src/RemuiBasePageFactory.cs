@@ -32,9 +32,10 @@ namespace REMUI.Android.Lib
 
             if (parameters == null)
             {
-                // A fresh dictionary here is not assigned to the provider, so with null input the
-                // defaults are built but the provider's Parameters stays null.
+                // A fresh dictionary here is also assigned to the provider, so with null input the
+                // defaults still reach the provider's Parameters.
                 parameters = new Dictionary<string, object>();
+                webView.Parameters = parameters;
             }
 
             AddDefaultParameters(viewType, parameters);
