@@ -59,7 +59,7 @@ namespace Ixritec.SalesFolderService.Client.Core.UriCreating
                 };
                 // Side effect: the storage type from the response is written back into the params
                 // and later decides which auth is sent.
-                var blobStorage = urlProvider.GetBlobStorageServiceUrlAsync(sessionId.GetValue(), salesFolderParams.BaseServerUri, commParams, System.Threading.CancellationToken.None, permissionString, "SalesFolder").Result;
+                var blobStorage = urlProvider.GetBlobStorageServiceUrlAsync(sessionId.GetValue(), salesFolderParams.BaseServerUri, commParams, System.Threading.CancellationToken.None, permissionString, "SalesFolder").GetAwaiter().GetResult();
                 salesFolderParams.StorageType = blobStorage.Type;
                 // The file name is escaped so characters like spaces or slashes stay inside one
                 // path segment.
