@@ -64,8 +64,9 @@ namespace Ixritec.SalesFolderService.Client.DownloadManaging.DownloadTaskExecuti
 				{
 					SalesFolderParams salesFolderParams = CreateSalesFolderParams(downloadTaskInfo, fileStream);
 
-					// Subscribed again on every download and never removed, so each later download
-					// raises progress once per earlier subscription.
+					// Removed before subscribing, so only one subscription exists however many
+					// downloads run on this executor.
+					_salesFolder.ProgressOfDownloadChanged -= ProgressOfDownloadChanged;
 					_salesFolder.ProgressOfDownloadChanged += ProgressOfDownloadChanged;
 
 					// Download returns true when it was cancelled; only in that case is the
