@@ -38,6 +38,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 }
             }
 
+            var originalOldStartDate = oldStartDate;
             foreach (var user in users)
             {
                 // Users whose days were never loaded with travel times have no cache, so nothing
@@ -85,7 +86,7 @@ namespace Ixritec.ApplicationLayer.Activities
                         // or the reverse.
                         if (oldStartDate.HasValue)
                         {
-                            oldStartDate = CalendarDateStorage.Instance.GetCalendarDate(user, oldStartDate.Value);
+                            oldStartDate = CalendarDateStorage.Instance.GetCalendarDate(user, originalOldStartDate.Value);
                             if (oldStartDate.Value.Date != date.Date)
                             {
                                 oldStartDate = oldStartDate.Value.Date;
