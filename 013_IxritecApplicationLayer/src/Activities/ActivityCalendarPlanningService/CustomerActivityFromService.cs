@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
@@ -152,9 +153,9 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
             Note = xmlActivity.Element(defaultNamespace + NoteNodeIdentifier).Value;
             Id = xmlActivity.Element(defaultNamespace + RealIdNodeIdentifier).Value;
             TextField = xmlActivity.Element(defaultNamespace + ReservedTextNodeIdentifier).Value;
-            // Convert.ToDecimal also uses the current culture, so a decimal separator that doesn't
-            // match it can fail or be read differently.
-            DecimalField = string.IsNullOrEmpty(xmlActivity.Element(defaultNamespace + ReservedDecimalNodeIdentifier).Value) ? (decimal?)null : Convert.ToDecimal(xmlActivity.Element(defaultNamespace + ReservedDecimalNodeIdentifier).Value);
+            // Convert.ToDecimal reads the text with the invariant culture, which is the format the
+            // service XML uses for decimals.
+            DecimalField = string.IsNullOrEmpty(xmlActivity.Element(defaultNamespace + ReservedDecimalNodeIdentifier).Value) ? (decimal?)null : Convert.ToDecimal(xmlActivity.Element(defaultNamespace + ReservedDecimalNodeIdentifier).Value, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
