@@ -55,7 +55,7 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
 
         public System.Collections.Generic.IEnumerator<IUser> GetEnumerator()
         {
-            return this._enumerator;
+            return new UserCollectionEnumerator(this.GetUserAtIndex, this._usersCache.Count);
         }
 
         /// <summary>
