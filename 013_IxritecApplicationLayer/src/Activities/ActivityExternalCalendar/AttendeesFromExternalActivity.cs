@@ -50,7 +50,7 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityExternalCalendar
 
         public IEnumerator<IUser> GetEnumerator()
         {
-            return _enumerator;
+            return new UserCollectionEnumerator(GetUserAtIndex, _atendees.Count);
         }
 
         /// <summary>
