@@ -163,8 +163,7 @@ namespace Ixritec.ApplicationLayer.Activities
 		}
 
 		/// <summary>
-		/// Suggested steps have no children, so each adds at most one, and only when it is already
-		/// completed, to ActivityStepsAndChildrenCount.
+		/// Suggested steps have no children, so each adds exactly one to ActivityStepsAndChildrenCount.
 		/// </summary>
 		private async Task InitializeAsync(List<ActivityStepListItem> activityStepListItems, bool allActivityStepsHaveLockedSequence)
 		{
@@ -191,7 +190,7 @@ namespace Ixritec.ApplicationLayer.Activities
 						foreach (SuggestedActivityStep suggestedActivityStep in ((SuggestedActivityStepGroup)item).ActivitySteps)
 						{
 							HookEvents(suggestedActivityStep);
-							ActivityStepsAndChildrenCount += GetCompletedSuggestionActivityStepCount(suggestedActivityStep);
+							ActivityStepsAndChildrenCount += 1;
 						}
 					}
 				}
