@@ -114,6 +114,7 @@ namespace Ixritec.ApplicationLayer.Activities
             int totalSumProducts = 0;
             Dictionary<int, decimal> totalSumQuestionsCollection = new Dictionary<int, decimal>();
             var formattedLocationSummaries = new List<LocationSummary>();
+            var pendingSummaries = new List<Func<LocationSummary>>();
             var questionNames = new Dictionary<int, string>();
 
             await CustomTaskScheduler.Schedule(() =>
@@ -171,9 +172,9 @@ namespace Ixritec.ApplicationLayer.Activities
                     }
                     totalSumProducts += productsCount;
 
-                    // The per-location sums are passed as the dictionary's values, one per
-                    // question id met at this location.
-                    formattedLocationSummaries.Add(new LocationSummary(blLoc, posMaterialsCount, locElemCount, productsCount, questionsCollection.Values));
+                    // The per-location sums are passed once all locations are read, one per
+                    // question id in the order of the question names, with 0 for ids not met here.
+                    pendingSummaries.Add(() => new LocationSummary(blLoc, posMaterialsCount, locElemCount, productsCount, AlignToQuestionNames(questionsCollection, questionNames)));
 
                     // Adds this location's sums into the grand totals by question id. Example: 7
                     // here and 4 at an earlier location give 11.
@@ -194,6 +195,7 @@ namespace Ixritec.ApplicationLayer.Activities
                         totalSumQuestionsCollection[key] = sum;
                     }
                 }
+                formattedLocationSummaries.AddRange(pendingSummaries.Select(p => p()));
             });
             var presenter = new LocationSummaryCollectionPresenter(
                 formattedLocationSummaries, 
@@ -203,6 +205,17 @@ namespace Ixritec.ApplicationLayer.Activities
                 totalSumProducts,
                 totalSumQuestionsCollection.Values);
             return presenter;
+        }
+
+        private static Dictionary<int, decimal>.ValueCollection AlignToQuestionNames(Dictionary<int, decimal> sums, Dictionary<int, string> questionNames)
+        {
+            var aligned = new Dictionary<int, decimal>();
+            foreach (var id in questionNames.Keys)
+            {
+                decimal value;
+                aligned.Add(id, sums.TryGetValue(id, out value) ? value : 0);
+            }
+            return aligned.Values;
         }
 
         public async Task<OrdersPresenter> GetOrdersPresenterAsync()
