@@ -71,6 +71,45 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
+        public async Task AVisitOfTheSharedCalendarTakenOverByTheUserIsSavedWithItsNote()
+        {
+            var day = DateTime.Today.AddDays(43);
+            _fixture.Insert("User_tab", ("USR_ID", 16009), ("Active", 1), ("USR_FirstName", "Pavel"), ("USR_LastName", "Sub"));
+            _fixture.Insert("Territory", ("TER_ID", 16003), ("TER_IDPath", "16003/"), ("TER_Name", "J16 west"));
+            _fixture.Insert("Territory", ("TER_ID", 16004), ("TER_IDPath", "16003/16004/"), ("TER_Name", "J16 town"), ("TER_Super_ID", 16003));
+            _fixture.Insert("UserPrimaryTerritoriesView", ("USR_ID", ApplicationLayerFixture.UserId), ("TER_ID", 16003));
+            _fixture.Insert("UserPrimaryTerritoriesView", ("USR_ID", 16009), ("TER_ID", 16004));
+            _fixture.Insert("TABID", ("TB_ID", 16004), ("DEV_ID", 1), ("TB_NAME", "APP_ID"), ("TB_MINID", 16400), ("TB_ACTUALID", 16400), ("TB_MAXID", 16499));
+            _fixture.Insert("Customer", ("CUS_ID", 16004), ("CUS_INTTYPE", 1), ("CUS_Name", "J16 Taken Shop"), ("CUS_Distrib", 0), ("CUS_Flags", 0));
+            _fixture.Insert("CustomerST", ("CUS_ID", 16004), ("ST_ID", 16004));
+            var customer = await (await new CustomerPresenter().GetAvailableCustomersAsync()).GetCustomerAsync(16004);
+            try
+            {
+                using (var server = new JobServer(_fixture))
+                {
+                    await server.SignInAsync();
+                    var presenter = new ActivitiesPresenter();
+                    var subordinate = (await presenter.GetSubordinatesOfCurrentlySignedUserAsync()).Single(x => x.UserInternalId == 16009);
+                    var list = (await presenter.GetActivitiesListPresenterAsync(day, day, false, new[] { subordinate }, new ActivityExternalCalendarSource[0])).Value;
+                    var visit = (await list.AddCustomerActivityAsync(customer, null, day.AddHours(10), day.AddHours(11), subordinate)).Value;
+
+                    var data = await visit.GetEditableActivityDataAsync();
+                    data.User = _fixture.Context.CurrentUser;
+                    data.Note = "Bring the samples";
+                    Assert.Equal(RequestActivityServiceResultType.Successful, await visit.SaveEditableActivityDataAsync(data));
+
+                    Assert.Equal("Bring the samples", JobServer.Scalar(_fixture.DatabasePath, ApplicationLayerFixture.Key,
+                        "SELECT app_note FROM Appointment WHERE CUS_ID = 16004 AND USR_ID = " + ApplicationLayerFixture.UserId));
+                }
+            }
+            finally
+            {
+                // The other subordinate test expects one subordinate.
+                JobServer.Execute(_fixture.DatabasePath, ApplicationLayerFixture.Key, "DELETE FROM UserPrimaryTerritoriesView WHERE TER_ID IN (16003, 16004)");
+            }
+        }
+
+        [Fact]
         public async Task ADayOfTheCalendarListsItsVisitAndCopiesItToAnotherDay()
         {
             var day = DateTime.Today.AddDays(40);

@@ -385,6 +385,8 @@ namespace Ixritec.ApplicationLayer.Activities
             // Remove cache.
             await TravelTimeStorage.ClearCacheAsync(Start.Date);
 
+            Ixritec.BusinessLayer.Activities.CustomerActivity? customerActivityToAdd = null;
+            BlWrapperCustomerActivity? customerActivityWrapper = null;
             await CustomTaskScheduler.Schedule(delegate ()
             {
                 // The current user's activity collection is loaded so the new activity is added to
@@ -393,16 +395,19 @@ namespace Ixritec.ApplicationLayer.Activities
                 ActivityCollectionFilterBuilder filterBuilder = new ActivityCollectionFilterBuilder();
                 filterBuilder.FilterActivitiesForUser(ApplicationSessionContext.Instance.CurrentUser.BlUser);
                 activityCollection.LoadItems(filterBuilder);
-                Ixritec.BusinessLayer.Activities.CustomerActivity customerActivityToAdd = activityCollection.AddActivity(CustomerActivityWrapper.Customer);
-                BlWrapperCustomerActivity customerActivityWrapper = new Ixritec.ApplicationLayer.Activities.ExternalActivitySupport.BlWrapperCustomerActivity(customerActivityToAdd);
+                customerActivityToAdd = activityCollection.AddActivity(CustomerActivityWrapper.Customer);
+                customerActivityWrapper = new Ixritec.ApplicationLayer.Activities.ExternalActivitySupport.BlWrapperCustomerActivity(customerActivityToAdd);
+            });
 
-                // This cannot be run asynchronously because it is running in a scheduler-task.
-                TransferDataToBlActivityAsync(customerActivityWrapper, editableActivityData);
+            // This is awaited outside a scheduler-task, because it schedules its own work.
+            await TransferDataToBlActivityAsync(customerActivityWrapper!, editableActivityData);
 
-                // The save happens in the same scheduler task that fills in the data, before the
+            await CustomTaskScheduler.Schedule(delegate ()
+            {
+                // The save happens after the data is filled in, before the
                 // wrapper and the business-layer reference are swapped over.
-                customerActivityToAdd.Save(ApplicationSessionContext.Instance.CurrentUser.BlUser);
-                CustomerActivityWrapper = customerActivityWrapper;
+                customerActivityToAdd!.Save(ApplicationSessionContext.Instance.CurrentUser.BlUser);
+                CustomerActivityWrapper = customerActivityWrapper!;
                 _customerActivityBl = customerActivityToAdd;
             });
             // From here on, saves take the local database branches.
