@@ -29,8 +29,8 @@ namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
 
         public IEnumerator<IUser> GetEnumerator()
         {
-            // The enumerator is created in LoadItems, so LoadItems has to run before enumeration.
-            return _enumerator;
+            // A fresh enumerator is created on every call, taking the current count of users.
+            return new UserCollectionEnumerator(GetUserAtIndex, _userCollection.Count());
         }
 
         public IUser GetUser(int userInternalId)
@@ -48,8 +48,8 @@ namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
         public IEnumerable<int> LoadItems()
         {
             IEnumerable<int> itemsId = _userCollection.LoadItems();
-            // The enumerator takes the count at load time; users added or removed afterwards are
-            // not seen by it until LoadItems runs again.
+            // This enumerator takes the count at load time; GetEnumerator creates its own
+            // enumerator with the count at the time of the call.
             _enumerator = new UserCollectionEnumerator(GetUserAtIndex, _userCollection.Count());
             return itemsId;
         }
