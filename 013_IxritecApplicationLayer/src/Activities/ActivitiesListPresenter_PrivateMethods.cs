@@ -1122,7 +1122,7 @@ namespace Ixritec.ApplicationLayer.Activities
 
                         var user = activity.RelatedEntity.Equals(RelatedEntity.Customer)
                             ? await ((CustomerActivity)activity).GetUserAsync().ConfigureAwait(false)
-                            : await ((NonCustomerActivity)activity).GetOrganizedByAsync().ConfigureAwait(false);
+                            : await ((NonCustomerActivity)activity).GetOrganizedByAsync().ConfigureAwait(false) ?? keyValuePair.Key;
                         RemoveServiceActivity(user, activity);
                     }
                 }

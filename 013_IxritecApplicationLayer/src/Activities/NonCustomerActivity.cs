@@ -120,9 +120,9 @@ namespace Ixritec.ApplicationLayer.Activities
             Trip trip = null;
             await CustomTaskScheduler.Schedule(() =>
             {
-                // This reads _nonCustomerActivityBl directly, so on an activity parsed from the
-                // service it fails with a null reference rather than returning no trip.
-                if (_nonCustomerActivityBl.Trip != null)
+                // An activity parsed from the service has no _nonCustomerActivityBl, so it
+                // returns no trip.
+                if (_nonCustomerActivityBl?.Trip != null)
                     trip = new Trip(_nonCustomerActivityBl.Trip);
             });
             return trip;
@@ -203,6 +203,7 @@ namespace Ixritec.ApplicationLayer.Activities
             return (ActivitiesPresenter.CanEditNonCustomerActivityFromPast ||
                     Start.Date >= CurrentDateTime.Instance.Get().Date) &&
                    NonCustomerActivityWrapper.SourceType != ActivitySourceType.ExternalCalendar &&
+                   organizedBy != null &&
                    organizedBy.UserInternalId == ApplicationSessionContext.Instance.CurrentUser.UserInternalId;
         }
 
@@ -300,6 +301,8 @@ namespace Ixritec.ApplicationLayer.Activities
         {
             var isMultiUserEvent = false;
             await _semaphoreSlim.WaitAsync();
+            try
+            {
             if (_attendeesCollection != null)
                 isMultiUserEvent = _attendeesCollection.Any();
             else
@@ -312,8 +315,11 @@ namespace Ixritec.ApplicationLayer.Activities
                     isMultiUserEvent = _attendeesCollection.Any();
                 });
             }
-
-            _semaphoreSlim.Release();
+            }
+            finally
+            {
+                _semaphoreSlim.Release();
+            }
             return isMultiUserEvent;
         }
 
@@ -419,11 +425,13 @@ namespace Ixritec.ApplicationLayer.Activities
 
         /// <summary>
         /// The attendee list is built once and cached. Each call returns a new copy, so callers
-        /// cannot change the cache. The semaphore is released on the normal path only.
+        /// cannot change the cache. The semaphore is always released.
         /// </summary>
         private async Task<List<User>> GetAttendeesInternalAsync()
         {
             await _semaphoreSlim.WaitAsync();
+            try
+            {
             if (_attendees == null)
             {
                 await CustomTaskScheduler.Schedule(() =>
@@ -437,7 +445,11 @@ namespace Ixritec.ApplicationLayer.Activities
                     _attendees = new List<User>(_attendeesCollection.Select(x => new User(x)));
                 });
             }
-            _semaphoreSlim.Release();
+            }
+            finally
+            {
+                _semaphoreSlim.Release();
+            }
 
             return _attendees.ToList();
         }
