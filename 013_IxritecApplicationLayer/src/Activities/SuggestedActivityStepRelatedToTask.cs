@@ -107,12 +107,11 @@ namespace Ixritec.ApplicationLayer.Activities
                     _task.SetAsNotStarted();
                 }
 
-                var wasCompleted = _isCompleted;
+                var oldStatus = Status;
                 _isCompleted = _task.GetStatus() == TaskStatus.Completed;
                 IsMarkedAsTodo = false;
-                // The event fires only when completion changed, so clearing a to-do mark alone
-                // raises nothing.
-                if (wasCompleted != _isCompleted)
+                // The event fires only when the step status changed.
+                if (oldStatus != Status)
                 {
                     RaiseStatusChangedEvent();
                 }
