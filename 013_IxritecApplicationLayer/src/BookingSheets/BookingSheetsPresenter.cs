@@ -912,9 +912,9 @@ namespace Ixritec.ApplicationLayer.BookingSheets
                     var so = (SuggestedBookingSheetOrder)bso;
                     if (await IsSuggestedBookingSheetOrderInCollection(so))
                     {
-                        // The saved instance is removed and then inserted again, so it takes the
+                        // The sender is removed and the saved instance is inserted, so it takes the
                         // position that matches its date.
-                        RemoveSuggestedOrder(so);
+                        RemoveSuggestedOrder(bookingSheetOrder);
                         AddSuggestedOrder(so);
                     }
                     break;
