@@ -190,9 +190,9 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Definition
 						// third item type ever reaches this branch.
 						var lastBookingSheetOrder = (BookingSheetOrder)lastBookingSheetItem;
 
-						// Official and FinalSuggested orders count as Suggested; every other order
-						// type, including plain Suggested, counts as Confirmed.
-						if (lastBookingSheetOrder.Type == BookingSheetOrderType.Official || lastBookingSheetOrder.Type == BookingSheetOrderType.FinalSuggested)
+						// Suggested and FinalSuggested orders count as Suggested; every other order
+						// type, including Official, counts as Confirmed.
+						if (lastBookingSheetOrder.Type == BookingSheetOrderType.Suggested || lastBookingSheetOrder.Type == BookingSheetOrderType.FinalSuggested)
 						{
 							result =  BookingSheetDefinitionStatus.Suggested;
 						}
