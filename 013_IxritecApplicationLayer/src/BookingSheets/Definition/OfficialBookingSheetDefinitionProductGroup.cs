@@ -44,10 +44,16 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Definition
         }
 
         /// <summary>
-        /// Always reports empty for this group type, whatever products it holds.
+        /// Reports empty when this group holds no products.
         /// </summary>
         internal override bool IsEmpty()
         {
+            OfficialBookingSheetProductCollection officialBookingSheetProducts = _officialBookingSheetProductGroup.OfficialBookingSheetProducts;
+            officialBookingSheetProducts.LoadItems();
+            foreach (Ixritec.BusinessLayer.BookingSheets.Definition.OfficialBookingSheetProduct officialBookingSheetProduct in officialBookingSheetProducts)
+            {
+                return false;
+            }
             return true;
         }
     }
