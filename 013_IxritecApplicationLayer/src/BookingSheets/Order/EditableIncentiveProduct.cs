@@ -79,12 +79,11 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             Func<bool> canAddToBasket)
         {
             // With no stored unit, the product's first package is used and written back to the
-            // wrapped line. If the product or its packages are missing, the unit stays null and
-            // line 77 then throws.
+            // wrapped line. If the product or its packages are missing, the unit stays null.
             ProductPackage unit = editableIncentiveProduct.Unit != null
                 ? new ProductPackage(editableIncentiveProduct.Unit)
                 : GetFirstUnitFromAllProductPackages(editableIncentiveProduct);
-            if (editableIncentiveProduct.Unit == null)
+            if (editableIncentiveProduct.Unit == null && unit != null)
                 editableIncentiveProduct.Unit = unit.BlProductPackage;
 
             return new EditableIncentiveProduct(editableIncentiveProduct, canAddToBasket)
