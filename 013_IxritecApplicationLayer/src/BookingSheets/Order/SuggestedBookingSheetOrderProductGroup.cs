@@ -156,7 +156,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
         {
             // _products is null until GetProductsAsync has run, so calling this earlier throws. On
             // an empty list All returns true.
-            return _products.All(product => product.ConfirmedQty != decimal.Zero && product.SuggestedQty != decimal.Zero);
+            return _products.All(product => product.ConfirmedQty == decimal.Zero && product.SuggestedQty == decimal.Zero);
         }
 
         internal void UnHookEvents()
