@@ -313,13 +313,15 @@ namespace Ixritec.ApplicationLayer.Budgets
                         var topSide = (decimal)
                             CurrentDateTime.Instance.Get().Date.Subtract(ValidFrom.Value.Date).Days + 1;
 
-                        // Throws DivideByZeroException if the total and both overruns are all
-                        // zero.
-                        retVal = (actualSpentAmountOfBudget/idealSpentSumOfBudget)*
+                        // If the total and both overruns are all zero, nothing is over budget and
+                        // the ratio counts as 1.
+                        retVal = (idealSpentSumOfBudget == 0 ? 1m : actualSpentAmountOfBudget/idealSpentSumOfBudget)*
                                  (topSide/botherSide);
                     }
                     else
-                        retVal = TotalAmount / (TotalAmount + SpentOverBudgetAmount + CommitedOverBudgetAmount);
+                        retVal = (TotalAmount + SpentOverBudgetAmount + CommitedOverBudgetAmount) == 0
+                            ? 1m
+                            : TotalAmount / (TotalAmount + SpentOverBudgetAmount + CommitedOverBudgetAmount);
                 }
             }
 
