@@ -129,6 +129,7 @@ namespace Ixritec.ApplicationLayer.Budgets
                 throw new InvalidDataException(nameof(ReadOnlyCommitment));
             }
 
+            _readOnlyCommitments.RemoveAt(index);
             RaiseReadOnlyCommitmentRemovedEvent(source, index);
             RaiseSettledCommitmentAddedEvent(settledCommitment);
         }
