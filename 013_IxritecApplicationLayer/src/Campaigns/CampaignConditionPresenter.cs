@@ -106,15 +106,18 @@ namespace Ixritec.ApplicationLayer.Campaigns
             if (_editableOrderDraft != null)
             {
                 CampaignProductFilterSettingsValue settings = new CampaignProductFilterSettingsValue();
-                // Requires an orderable-condition-products filter in the input; First throws when
-                // there is none.
+                // The orderable-condition-products filter may be absent from the input, for example
+                // when it had no available items.
                 CampaignConditionProductOrderableOneFromManyFilter orderableFilter =
-                    (CampaignConditionProductOrderableOneFromManyFilter) filters.First(x => x.Type == CampaignProductFilterType.OrderableConditionProducts);
-                settings.OrderableValue = orderableFilter.Value;
+                    (CampaignConditionProductOrderableOneFromManyFilter) filters.FirstOrDefault(x => x.Type == CampaignProductFilterType.OrderableConditionProducts);
+                if (orderableFilter != null)
+                {
+                    settings.OrderableValue = orderableFilter.Value;
 
-                // The chosen value is saved for this screen type, so
-                // GetAvailableProductFiltersAsync later restores it.
-                CampaignProductFilterSettings.Instance.SetFilters(CampaignProductFilterScreenType.CampaignDetailConditionProducts, settings);
+                    // The chosen value is saved for this screen type, so
+                    // GetAvailableProductFiltersAsync later restores it.
+                    CampaignProductFilterSettings.Instance.SetFilters(CampaignProductFilterScreenType.CampaignDetailConditionProducts, settings);
+                }
                 await SetProductFilterInternalAsync(filters);
 
                 if (_campaignConditionGroups != null)

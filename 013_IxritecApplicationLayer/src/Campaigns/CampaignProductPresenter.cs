@@ -84,13 +84,16 @@ namespace Ixritec.ApplicationLayer.Campaigns
             if (_editableOrderDraft != null)
             {
                 CampaignProductFilterSettingsValue settingsValue = new CampaignProductFilterSettingsValue();
-                // Throws if the sequence holds no orderable-products filter, so callers must pass
-                // at least the one that GetAvailableProductFiltersAsync supplies.
-                CampaignProductOrderableOneFromManyFilter orderableFilter = (CampaignProductOrderableOneFromManyFilter)filters.First(x => x.Type == CampaignProductFilterType.OrderableProducts);
-                settingsValue.OrderableValue = orderableFilter.Value;
-                // The choice is saved before the filters are applied, so it is restored for this
-                // screen next time.
-                CampaignProductFilterSettings.Instance.SetFilters(CampaignProductFilterScreenType.CampaignDetailProducts, settingsValue);
+                // The orderable-products filter may be absent from the input, for example when it
+                // had no available items.
+                CampaignProductOrderableOneFromManyFilter orderableFilter = (CampaignProductOrderableOneFromManyFilter)filters.FirstOrDefault(x => x.Type == CampaignProductFilterType.OrderableProducts);
+                if (orderableFilter != null)
+                {
+                    settingsValue.OrderableValue = orderableFilter.Value;
+                    // The choice is saved before the filters are applied, so it is restored for this
+                    // screen next time.
+                    CampaignProductFilterSettings.Instance.SetFilters(CampaignProductFilterScreenType.CampaignDetailProducts, settingsValue);
+                }
                 await SetProductFilterInternalAsync(filters);
                 // Null until groups have been loaded once; they then pick up the new builder when
                 // they are created.

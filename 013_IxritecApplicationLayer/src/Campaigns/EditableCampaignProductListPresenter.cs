@@ -106,11 +106,15 @@ namespace Ixritec.ApplicationLayer.Campaigns
 
         public async Task SetProductFiltersAsync(IEnumerable<OrderProductFilterBase> filters)
         {
-            // Throws if the sequence holds no orderable filter, so callers pass the one
-            // GetAvailableProductFiltersAsync supplies. The choice is saved for this screen.
+            // The orderable filter may be absent from the input, for example when it had no
+            // available items. The choice is saved for this screen.
             var settingsValue = new CampaignProductFilterSettingsValue();
-            settingsValue.OrderableValue = ((OrderableFromCampaignFilter)filters.First(x => x.Type == OrderProductFilterType.OrderableFromCampaign)).Value;
-            CampaignProductFilterSettings.Instance.SetFilters(CampaignProductFilterScreenType.CampaignWizardProducts, settingsValue);
+            var orderableFilter = (OrderableFromCampaignFilter)filters.FirstOrDefault(x => x.Type == OrderProductFilterType.OrderableFromCampaign);
+            if (orderableFilter != null)
+            {
+                settingsValue.OrderableValue = orderableFilter.Value;
+                CampaignProductFilterSettings.Instance.SetFilters(CampaignProductFilterScreenType.CampaignWizardProducts, settingsValue);
+            }
             await SetProductFilterInternalAsync(filters);
             SetGroupsFiltersAndSortings();
         }
