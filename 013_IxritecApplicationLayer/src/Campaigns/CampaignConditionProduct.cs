@@ -71,15 +71,15 @@ namespace Ixritec.ApplicationLayer.Campaigns
                 SalesTeams.SalesTeam salesTeam = await _editableOrderDraft.GetSalesTeamAsync();
                 DateTime? pricingDate = await _editableOrderDraft.GetPricingDateAsync();
 
-                // Only the wholesaler is checked. Customer and salesTeam are dereferenced without
-                // a null check, so either being null throws.
+                // A missing customer or salesTeam is passed as null, which the base price lookup
+                // accepts.
                 if (wholesaler != null)
                 {
                     await CustomTaskScheduler.Schedule(() =>
                     {
                         // The price depends on customer, wholesaler, sales team and pricing date;
                         // a null pricing date is passed through as it is.
-                        result = _campaignConditionProduct.GetBasePrice(customer.BlCustomer, wholesaler.BlCustomer, pricingDate, salesTeam.BlSalesTeam);
+                        result = _campaignConditionProduct.GetBasePrice(customer?.BlCustomer, wholesaler.BlCustomer, pricingDate, salesTeam?.BlSalesTeam);
                     });
                 }
             }

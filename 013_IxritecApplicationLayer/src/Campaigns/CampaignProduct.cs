@@ -115,10 +115,10 @@ namespace Ixritec.ApplicationLayer.Campaigns
                 {
                     await CustomTaskScheduler.Schedule(() =>
                     {
-                        // Customer and sales team are used without a null check once a wholesaler
-                        // exists.
-                        price = _campaignProduct.GetBasePrice(customer.BlCustomer, wholesaler.BlCustomer, pricingDate,
-                            salesTeam.BlSalesTeam);
+                        // A missing customer or sales team is passed as null, which the base
+                        // price lookup accepts.
+                        price = _campaignProduct.GetBasePrice(customer?.BlCustomer, wholesaler.BlCustomer, pricingDate,
+                            salesTeam?.BlSalesTeam);
                     });
                 }
             }
