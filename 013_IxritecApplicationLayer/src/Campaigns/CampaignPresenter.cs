@@ -179,12 +179,13 @@ namespace Ixritec.ApplicationLayer.Campaigns
         }
 
         /// <summary>
-        /// The argument is not used; it checks the filters stored by the last Get or Set call and
-        /// fails if neither has run.
+        /// Checks the given filters, or without them the filters stored by the last Get or Set
+        /// call; with neither there is no change.
         /// </summary>
         public bool WasChangeSomeFilter(IEnumerable<CampaignFilter> filters)
         {
-            return _campaignFilters.Any(x=>x.WasChanged);
+            var filtersToCheck = filters ?? _campaignFilters;
+            return filtersToCheck != null && filtersToCheck.Any(x=>x.WasChanged);
         }
 
         /// <summary>
