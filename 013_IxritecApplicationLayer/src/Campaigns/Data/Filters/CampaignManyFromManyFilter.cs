@@ -59,7 +59,7 @@ namespace Ixritec.ApplicationLayer.Campaigns.Data.Filters
         public IEnumerable<T> AvailableValues => _availableValues;
         public override void ClearValue()
         {
-            Values.Clear();
+            Values = new List<T>();
         }
         /// <summary>
         /// Returns true only when the filter was active and was added to the builder.
