@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Campaigns;
+using Ixritec.ApplicationLayer.Campaigns.Data;
 using Ixritec.ApplicationLayer.Campaigns.Data.Filters;
 using Ixritec.ApplicationLayer.Documents.Orders;
 using Ixritec.ApplicationLayer.Documents.Orders.Filters;
@@ -41,6 +42,21 @@ namespace AndroidRemuiService.Tests
             Assert.Contains(campaigns, x => x.Name == "J24 Summer");
             Assert.DoesNotContain(campaigns, x => x.Name == "J24 Next year");
             Assert.True(await presenter.CountAllCampaignAsync() >= 2);
+        }
+
+        [Fact]
+        public async Task ATimeRangeChosenTwiceIsStillAFilterChange()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            var presenter = await _fixture.Context.CurrentUser.GetCampaignsPresenterAsync();
+            var filters = await presenter.GetAvailableFiltersAsync();
+            var period = filters.OfType<CampaignTimePeriodWithCampaignTypesFilter>().Single();
+            var range = period.Value.TimeRange == CampaignDisplayedDaysType.TwoDays ? CampaignDisplayedDaysType.ThreeDays : CampaignDisplayedDaysType.TwoDays;
+
+            period.Value.TimeRange = range;
+            period.Value.TimeRange = range;
+
+            Assert.True(presenter.WasChangeSomeFilter(filters));
         }
 
         [Fact]

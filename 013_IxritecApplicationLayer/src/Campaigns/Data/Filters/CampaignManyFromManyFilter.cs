@@ -49,10 +49,9 @@ namespace Ixritec.ApplicationLayer.Campaigns.Data.Filters
         public List<T> Values
         {
             get => _values;
-            // Assigning a new list makes the previous current list the baseline for WasChanged.
+            // The baseline for WasChanged stays the last applied list.
             set
             {
-                _oldValues = _values;
                 _values = value;
             }
         }

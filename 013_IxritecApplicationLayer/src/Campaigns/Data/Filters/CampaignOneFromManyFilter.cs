@@ -49,7 +49,6 @@ namespace Ixritec.ApplicationLayer.Campaigns.Data.Filters
             get => _value;
             set
             {
-                _oldValue = _value;
                 _value = value;
             }
         }
@@ -57,8 +56,7 @@ namespace Ixritec.ApplicationLayer.Campaigns.Data.Filters
         public IEnumerable<T> AvailableValues => _availableValues;
         public override void ClearValue()
         {
-            // Goes through the Value setter, so the cleared value is compared against the previous
-            // one for WasChanged.
+            // The cleared value is compared against the last applied one for WasChanged.
             Value = default(T);
         }
         /// <summary>

@@ -54,7 +54,6 @@ namespace Ixritec.ApplicationLayer.Campaigns.Data.Filters
             get => _value;
             set
             {
-                _oldValue = _value;
                 _value = value;
             }
         }

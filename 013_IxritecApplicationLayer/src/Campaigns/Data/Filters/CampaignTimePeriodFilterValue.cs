@@ -49,11 +49,8 @@ namespace Ixritec.ApplicationLayer.Campaigns.Data.Filters
             get => _timeRangeValue;
             set
             {
-                // The baseline moves to the previous value only when the new value differs from
-                // the baseline. Setting the value back to the baseline therefore leaves WasChanged
-                // false.
-                if (!_timeRangOldeValue.Equals(value))
-                    _timeRangOldeValue = _timeRangeValue;
+                // The baseline stays the last applied value. Setting the value back to it
+                // therefore leaves WasChanged false.
                 _timeRangeValue = value;
             }
         }
@@ -62,8 +59,6 @@ namespace Ixritec.ApplicationLayer.Campaigns.Data.Filters
             get => _dateFromValue;
             set
             {
-                if (!_dateFromOldValue.Equals(value))
-                    _dateFromOldValue = _dateFromValue;
                 _dateFromValue = value;
             }
         }
@@ -73,11 +68,6 @@ namespace Ixritec.ApplicationLayer.Campaigns.Data.Filters
             get => _periodsValue;
             set
             {
-                // Uses the same set comparison as WasChanged, ignoring order and duplicates. A
-                // null value throws here.
-                if (value.Count() > _periodsOldValue.Count() ?
-                 value.Except(_periodsOldValue).Any() : _periodsOldValue.Except(value).Any())
-                    _periodsOldValue = _periodsValue;
                 _periodsValue = value;
             }
         }
