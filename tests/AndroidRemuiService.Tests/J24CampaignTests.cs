@@ -105,6 +105,9 @@ namespace AndroidRemuiService.Tests
                 await product.SetQuantityAsync(3);
                 await product.SetUnitAsync(await product.GetDefaultPackageAsync());
                 Assert.True(await draft.HasAnyOrderedItemsAsync());
+                // Opened again, the campaign order counts the products the draft already holds.
+                var reopened = await campaigns.Single(x => x.Name == "J24 Wizard").PrepareForEditCampaignOrderAsync();
+                Assert.DoesNotContain(await reopened.GetFailedValidationsAsync(), x => x.Identification == CampaignValidationFailure.ZeroCampaignProducts);
 
                 var conditions = wizard.EditableCampaignConditionPresenter;
                 var conditionGroup = Assert.Single(await conditions.GetCampaignConditionGroupsAsync());

@@ -137,9 +137,9 @@ namespace Ixritec.ApplicationLayer.Campaigns
 		{
 			List<CampaignValidationResult> result = new List<CampaignValidationResult>();
 			
-			// A product list presenter that was never created means the rep never opened the
-			// product list, so this counts as zero campaign products without touching the draft.
-			if (_editableCampaignProductListPresenter == null || !await _editableCampaignProductListPresenter.IsAnyCampaignProductAsync())
+			// The product list presenter is created on demand, so products already held by the
+			// draft are counted even if the rep never opened the product list.
+			if (!await EditableCampaignProductListPresenter.IsAnyCampaignProductAsync())
 			{
 				result.Add(new CampaignValidationResult(ValidationResultType.Error, CampaignValidationFailure.ZeroCampaignProducts));
 			}
