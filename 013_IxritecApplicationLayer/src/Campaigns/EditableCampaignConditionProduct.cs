@@ -175,7 +175,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
             await CustomTaskScheduler.Schedule(() =>
             {
                 var objectData = new EditableOrderItemCreatingData(BlProduct, (CodelistItem) null,
-                    productPackage.BlProductPackage, quantity);
+                    productPackage?.BlProductPackage, quantity);
 
                 var createdItems = _editableOrderDraft.BlOrderDraft.OrderItems.AddNewOrderRows(new List<EditableOrderItemCreatingData> {objectData});
 

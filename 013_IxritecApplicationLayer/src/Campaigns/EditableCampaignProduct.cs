@@ -241,7 +241,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
             await CustomTaskScheduler.Schedule(() =>
             {
                 var objectData = new EditableOrderItemCreatingData(_campaignProduct, (CodelistItem) null,
-                    productPackage.BlProductPackage, quantity);
+                    productPackage?.BlProductPackage, quantity);
 
                 var objectDataItems = new List
                     <EditableOrderItemCreatingData> {objectData};
