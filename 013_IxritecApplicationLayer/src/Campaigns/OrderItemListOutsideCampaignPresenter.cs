@@ -73,12 +73,12 @@ namespace Ixritec.ApplicationLayer.Campaigns
                 if (_unit != null)
                 {
                     // Returns null when there is no unit or no line with a positive quantity. When
-                    // at least one line is positive, every line is summed after conversion,
-                    // including zero and negative ones.
+                    // at least one line is positive, every line that has a unit is summed after
+                    // conversion, including zero and negative ones.
                     if (editableOrderItems.Any(x => x.Quantity > decimal.Zero))
                     {
                         result =
-                          editableOrderItems.Sum(
+                          editableOrderItems.Where(x => (object)x.Unit != null).Sum(
                             x => GetRecalculateFromUnitToUnit(x.Quantity, x.Unit, _unit.BlProductPackage));
                     }
                 }
