@@ -61,7 +61,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
                                 // Amount, in entered units, still needed to reach the next whole
                                 // line unit. E.g. 10 pieces, carton 6: move 1, 10 − 6 = 4 left
                                 // over, 6 − 4 = 2 more pieces needed.
-                                result = editableOrderItem.Unit.Qty - (quantity.Value - moveQuantityFromOutsideCampaign * editableOrderItem.Unit.Qty / unit.Qty);
+                                result = editableOrderItem.Unit.Qty / unit.Qty - (quantity.Value - moveQuantityFromOutsideCampaign * editableOrderItem.Unit.Qty / unit.Qty);
                             }
                         }
                     });
