@@ -162,7 +162,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
                             : 0M;
                         // Rounded down to three decimals so that the ordered quantity is never
                         // overstated against the rounded-up minimum.
-                        result = Math.Floor(result.Value * 1000) / 1000;
+                        result = Math.Floor((result ?? 0M) * 1000) / 1000;
                     }
                 });
             }
