@@ -115,11 +115,10 @@ namespace Ixritec.ApplicationLayer.Codelists
             var objCodelistItem = obj as CodelistItem;
             if(objCodelistItem != null)
             {
-                // Reads BlCodelistItem on both sides. If either item was built from an external
-                // item, comparing it with another CodelistItem throws InvalidOperationException
-                // instead of returning false.
+                // Reads the business-layer item on both sides. An item built from an external
+                // item has no type, so it only matches another item that also has none.
                 flag = this.CodelistItemInternalId == objCodelistItem.CodelistItemInternalId
-                    && this.BlCodelistItem.Type == objCodelistItem.BlCodelistItem.Type;
+                    && this._blCodelistItem?.Type == objCodelistItem._blCodelistItem?.Type;
             }
             return flag;
         }
