@@ -745,8 +745,8 @@ namespace Ixritec.ApplicationLayer.Contracts
         }
 
         /// <summary>
-        /// Reloads all state from a freshly fetched business-layer draft. It keeps Type, _isCopy
-        /// and the removal flag.
+        /// Reloads all state from a freshly fetched business-layer draft. It keeps Type and _isCopy,
+        /// and clears the removal flag.
         /// </summary>
         [SchedulerInvocationRequired]
         private void InitContractDraft(BlContractDraft contractDraft)
@@ -789,6 +789,7 @@ namespace Ixritec.ApplicationLayer.Contracts
             _editableFormAnswer = editableFormAnswer;
             _additionalParticipants = participants;
             _attachments = null;
+            _wasCurrentCustomerRemovedFromParticipants = false;
         }
 
         private void RaiseEditableFormAnswerChangedEvent()
