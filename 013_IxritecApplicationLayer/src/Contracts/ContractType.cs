@@ -85,7 +85,7 @@ namespace Ixritec.ApplicationLayer.Contracts
 
         /// <summary>
         /// Equality rests only on the internal id, so separately built wrappers for one type
-        /// compare equal. GetHashCode is not overridden to match.
+        /// compare equal. GetHashCode rests on the same id to match.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -98,6 +98,11 @@ namespace Ixritec.ApplicationLayer.Contracts
             }
 
             return result;
+        }
+
+        public override int GetHashCode()
+        {
+            return BlContractType.ContractTypeInternalId.GetHashCode();
         }
 
         /// <summary>
