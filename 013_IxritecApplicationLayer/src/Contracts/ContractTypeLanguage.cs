@@ -51,6 +51,12 @@ namespace Ixritec.ApplicationLayer.Contracts
             return result;
         }
 
+        public override int GetHashCode()
+        {
+            object id = BlContractTypeLanguage.ContractTypeLanguageInternalId;
+            return id == null ? 0 : id.GetHashCode();
+        }
+
         #endregion public
     }
 }
