@@ -96,7 +96,7 @@ namespace Ixritec.ApplicationLayer.Core.Attributes
         }
         internal static void CheckMethodParameter(this decimal value, object objectClass, string paramterName, [CallerMemberName] string methodName = null)
         {
-            MethodInfo methodInfo = objectClass.GetType().GetRuntimeMethod(methodName, null);
+            MethodInfo methodInfo = objectClass.GetType().GetRuntimeMethods().FirstOrDefault(x => x.Name == methodName && x.GetParameters().Any(p => p.Name == paramterName));
             MinAllowedMethodParameterValueAttribute minAllowedMethodParameterValueAttribute = methodInfo.GetCustomAttribute<MinAllowedMethodParameterValueAttribute>();
             if (minAllowedMethodParameterValueAttribute != null)
             {
