@@ -14,7 +14,7 @@ namespace Ixritec.ApplicationLayer.Core.AyncSupport
         private readonly List<Task> _tasks = new List<Task>();
         private readonly int _maxDegreeOfParallelism = 1;
         private bool _schedulerRunning;
-        private bool _currentThreadIsProcessingItems;
+        [ThreadStatic] private static bool _currentThreadIsProcessingItems;
 
         public Func<int> GetCurrentThreadIdFunc { get; set; }
         public int CurrentThreadId { get; set; }
@@ -45,6 +45,7 @@ namespace Ixritec.ApplicationLayer.Core.AyncSupport
                 if (GetCurrentThreadIdFunc != null)
                     CurrentThreadId = GetCurrentThreadIdFunc.Invoke();
                 _currentThreadIsProcessingItems = true;
+                bool stopped = false;
                 try
                 {
                     while (true)
@@ -57,6 +58,7 @@ namespace Ixritec.ApplicationLayer.Core.AyncSupport
                             if (_tasks.Count == 0)
                             {
                                 _schedulerRunning = false;
+                                stopped = true;
                                 break;
                             }
                             else
@@ -64,12 +66,21 @@ namespace Ixritec.ApplicationLayer.Core.AyncSupport
                                 task = _tasks[0];
                                 _tasks.RemoveAt(0);
                             }
-                        TryExecuteCustomTask(task);
+                        try
+                        {
+                            TryExecuteCustomTask(task);
+                        }
+                        catch (TimeoutException)
+                        {
+                            // Mutex not acquired in time: put the task back at the head to retry.
+                            lock (_tasks) _tasks.Insert(0, task);
+                        }
                     }
                 }
                 finally
                 {
-                    _schedulerRunning = false; _currentThreadIsProcessingItems = false;
+                    if (!stopped) lock (_tasks) _schedulerRunning = false;
+                    _currentThreadIsProcessingItems = false;
                 }
             });
         }
