@@ -166,8 +166,8 @@ namespace Ixritec.ApplicationLayer.Core.Barcodes
 
         /// <summary>
         /// async void because it is an event handler, so exceptions from lookup, audio or
-        /// processing are not returned to a caller. If one is thrown, the count is never
-        /// decremented and waiters only end by timeout.
+        /// processing are not returned to a caller. They are caught here, and the count is always
+        /// decremented so waiters are released.
         /// </summary>
         private async void HandleOnBarcodeScanned(object sender, string barcode)
         {
@@ -176,6 +176,8 @@ namespace Ixritec.ApplicationLayer.Core.Barcodes
                 this._operationCount++;
             }
 
+            try
+            {
             var result = await this.GetBarcodeScanResult(barcode);
             if (result.BarcodeFound)
             {
@@ -216,16 +218,24 @@ namespace Ixritec.ApplicationLayer.Core.Barcodes
 
                 this.OnNoItemFound();
             }
-
-            lock (this._syncKey)
+            }
+            catch (Exception)
             {
-                this._operationCount--;
-                // Only the last scan to finish releases waiters. The source is then cleared so
-                // later waits create a new one.
-                if (this._operationCount == 0 && this._waitForAllOperationFinishedTaskCompletionSource != null)
+                // An async void handler has no caller to receive the exception; the scan ends
+                // without an outcome event.
+            }
+            finally
+            {
+                lock (this._syncKey)
                 {
-                    this._waitForAllOperationFinishedTaskCompletionSource.TrySetResult(true);
-                    this._waitForAllOperationFinishedTaskCompletionSource = null;
+                    this._operationCount--;
+                    // Only the last scan to finish releases waiters. The source is then cleared so
+                    // later waits create a new one.
+                    if (this._operationCount == 0 && this._waitForAllOperationFinishedTaskCompletionSource != null)
+                    {
+                        this._waitForAllOperationFinishedTaskCompletionSource.TrySetResult(true);
+                        this._waitForAllOperationFinishedTaskCompletionSource = null;
+                    }
                 }
             }
         }
