@@ -82,7 +82,7 @@ namespace Ixritec.ApplicationLayer.Core.Fields
         {
           // Integer digits from Log10: 123.4 gives floor(2.09 + 1) = 3, checked against
           // NumberOfDigits minus NumberOfDecimalPlaces, e.g. 5 - 2 = 3 passes.
-          var countDigits = Math.Floor(Math.Log10((double)(decimal)Value) + 1) <= NumberOfDigits - NumberOfDecimalPlaces;
+          var countDigits = Math.Floor(Math.Log10((double)Math.Abs((decimal)Value)) + 1) <= NumberOfDigits - NumberOfDecimalPlaces;
 
           return countDigits && HasValidDecimalPlaces;
         }
