@@ -35,9 +35,8 @@ namespace Ixritec.ApplicationLayer.Core.Fields
             bool wasValueChaged = WasValueChaged();
             if (_save != null && wasValueChaged)
             {
-                // The throw happens when the value is non-null and the field is not nullable; this
-                // is the reverse of the integer field's test.
-                if (Value != null && !_isNullable)
+                // The throw happens when the value is null and the field is not nullable.
+                if (Value == null && !_isNullable)
                 {
                     throw new InvalidOperationException();
                 }
@@ -68,7 +67,7 @@ namespace Ixritec.ApplicationLayer.Core.Fields
             {
                 // Value is already newValue here, so a throw leaves the field holding the new
                 // value.
-                if (Value != null && !_isNullable)
+                if (Value == null && !_isNullable)
                 {
                     throw new InvalidOperationException();
                 }
