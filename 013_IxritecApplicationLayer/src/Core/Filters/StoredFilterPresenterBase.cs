@@ -258,10 +258,10 @@ namespace Ixritec.ApplicationLayer.Core.Filters
 
     private async Task ToggleExistingFilterPinnedAsync(string storedFilterName)
     {
-      // Throws if no filter has this name. A missing "isPinned" gives null, and negating null
-      // stores null, not true.
+      // Throws if no filter has this name. A missing "isPinned" counts as false, so toggling it
+      // stores true.
       var storedFilter = ((JArray)Configuration[StoredFilters]).First(x => x[Name].ToString() == storedFilterName);
-      storedFilter[Pinned] = !storedFilter[Pinned]?.ToObject<bool>();
+      storedFilter[Pinned] = !(storedFilter[Pinned]?.ToObject<bool>() ?? false);
 
       await SaveConfigurationAsync();
     }
