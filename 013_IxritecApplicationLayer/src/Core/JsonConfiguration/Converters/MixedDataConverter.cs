@@ -32,7 +32,7 @@ namespace Ixritec.ApplicationLayer.Core.JsonConfiguration.Converters
                         var convertedItem = item;
                         if (item.Type == JTokenType.Object || item.Type == JTokenType.Array)
                         {
-                            convertedItem = ConvertObjectToken(item);
+                            convertedItem = ConvertToken(item);
                         }
                         convertedItems.Add(convertedItem);
                     }
