@@ -71,7 +71,7 @@ namespace Ixritec.ApplicationLayer.Core.JsonConfiguration
                             }
                         }
 
-                        return null;
+                        return Enumerable.Empty<TKey>();
                     }));
 
             fields.AddRange(
@@ -101,7 +101,7 @@ namespace Ixritec.ApplicationLayer.Core.JsonConfiguration
                             }
                         }
 
-                        return null;
+                        return Enumerable.Empty<TKey>();
                     }));
 
             if (Values != null)
