@@ -477,11 +477,13 @@ namespace Ixritec.ApplicationLayer.Core.ReportIssues
             if (!string.IsNullOrEmpty(actualKey))
             {
                 var newKey = dbKeyProvider.GenerateNewKey();
+                var isSetNewKey = false;
+                var isRekeyed = false;
                 try
                 {
                     // The new key is stored with the key provider before the file is re-keyed. If
                     // storing it fails, the database keeps the old key.
-                    var isSetNewKey = await dbKeyProvider.SetNewKeyAsync(newKey);
+                    isSetNewKey = await dbKeyProvider.SetNewKeyAsync(newKey);
                     if (isSetNewKey)
                         await Task.Run(() =>
                         {
@@ -493,6 +495,7 @@ namespace Ixritec.ApplicationLayer.Core.ReportIssues
                                 if (!string.IsNullOrWhiteSpace(actualKey))
                                     connection.Key(actualKey);
                                 connection.Rekey(newKey);
+                                isRekeyed = true;
                             }
                         });
                     else
@@ -501,6 +504,17 @@ namespace Ixritec.ApplicationLayer.Core.ReportIssues
                 catch (Exception e)
                 {
                     await ApplicationSessionContext.Instance.Logger.LogInfoAsync($"ReencryptDatabaseIfNeededAsync error: {e}");
+                    if (isSetNewKey && !isRekeyed)
+                    {
+                        try
+                        {
+                            await dbKeyProvider.SetNewKeyAsync(actualKey);
+                        }
+                        catch (Exception restoreError)
+                        {
+                            await ApplicationSessionContext.Instance.Logger.LogInfoAsync($"ReencryptDatabaseIfNeededAsync restore key error: {restoreError}");
+                        }
+                    }
                 }
             }
             // This restart is reached only if stopping the layer and reading the key did not
