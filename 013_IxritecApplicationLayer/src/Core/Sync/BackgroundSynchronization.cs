@@ -119,9 +119,8 @@ namespace Ixritec.ApplicationLayer.Core.Sync
 
             try
             {
-                // Stop is async void and is not awaited. The engine Cancel may still be running
-                // while the download package is processed below.
-                Stop();
+                // The engine Cancel completes before the download package is processed below.
+                await StopAsync();
                 // The callback creates the upload package within the same database stop window as
                 // the download processing. An upload package is only built separately when no
                 // download package was pending.
@@ -170,7 +169,7 @@ namespace Ixritec.ApplicationLayer.Core.Sync
                             throw new InvalidOperationException("Background sync on test site is not allowed.");
                         }
 
-                        _backgroundSyncTask = Task.Run(() => ExecuteSynchronization(syncMode));
+                        _backgroundSyncTask = Task.Run(() => ExecuteSynchronization(syncMode, true));
                         RunBackgroundSyncTask(_backgroundSyncTask);
                     }
                 }
@@ -369,7 +368,14 @@ namespace Ixritec.ApplicationLayer.Core.Sync
         /// </summary>
         private async void NetworkConnectivityHandleOnNetworkStatusChanged(object sender, EventArgs e)
         {
-            await ExecuteSyncAsync();
+            try
+            {
+                await ExecuteSyncAsync();
+            }
+            catch (Exception ex)
+            {
+                await _logger.LogNoticeAsync("Network status change synchronization failed: {0}", ex.Message);
+            }
         }
 
         private async Task StopAsync()
@@ -395,16 +401,24 @@ namespace Ixritec.ApplicationLayer.Core.Sync
         }
 
         /// <summary>
-        /// Clears the running-task slot when the task ends. If the task faults, the await throws
-        /// and the slot stays set, which blocks later background syncs.
+        /// Clears the running-task slot when the task ends, also when the task faults.
         /// </summary>
         private async void RunBackgroundSyncTask(Task backgroundSyncTask)
         {
-            await backgroundSyncTask;
-
-            lock (_syncLock)
+            try
             {
-                _backgroundSyncTask = null;
+                await backgroundSyncTask;
+            }
+            catch (Exception ex)
+            {
+                await _logger.LogNoticeAsync("Background synchronization failed: {0}", ex.Message);
+            }
+            finally
+            {
+                lock (_syncLock)
+                {
+                    _backgroundSyncTask = null;
+                }
             }
         }
 
