@@ -154,9 +154,14 @@ namespace Ixritec.ApplicationLayer.Core
         private async Task ExecuteSynchronous(Func<Task> asyncFunc)
         {
             var taskCompletionSource = new TaskCompletionSource<bool>();
-            this.AddTaskCompletionSourceToQueue(taskCompletionSource);
+            IEnumerable<Task> waitingTasks;
+            lock (SyncKey)
+            {
+                waitingTasks = this.GetTasksThatWaitingToComplete(taskCompletionSource);
+                this.AddTaskCompletionSourceToQueue(taskCompletionSource);
+            }
 
-            await Task.WhenAll(this.GetTasksThatWaitingToComplete(taskCompletionSource));
+            await Task.WhenAll(waitingTasks);
 
             try
             {
