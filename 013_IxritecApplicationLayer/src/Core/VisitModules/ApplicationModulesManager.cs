@@ -95,10 +95,9 @@ namespace Ixritec.ApplicationLayer.Core.VisitModules
         {
             // The game list is rebuilt on every call, unlike modules, which are cached.
             await this.InitializeGameModulesAsync(moduleTimeAvailability, formatter);
-            // This takes the module lock, while InitializeGameModulesAsync fills the game
-            // dictionary under the game lock, so this read and that write do not exclude each
-            // other.
-            lock (_moduleDataLock)
+            // This takes the game lock, the same lock InitializeGameModulesAsync uses to fill the
+            // game dictionary, so this read and that write exclude each other.
+            lock (_gameModuleDataLock)
             {
                 return _gameModuleData.Values
                     .Where(x => x.Availability == moduleTimeAvailability || x.Availability == ModuleTimeAvailability.AnyTime)
@@ -145,7 +144,7 @@ namespace Ixritec.ApplicationLayer.Core.VisitModules
         }
 
         /// <summary>
-        /// Empties both caches under the module lock, so the next request checks permissions again
+        /// Empties both caches, each under its own lock, so the next request checks permissions again
         /// and re-reads counts from settings.
         /// </summary>
         internal void ClearCache()
@@ -153,7 +152,10 @@ namespace Ixritec.ApplicationLayer.Core.VisitModules
             lock (_moduleDataLock)
             {
                 _moduleData.Clear();
-                _gameModuleData.Clear();
+                lock (_gameModuleDataLock)
+                {
+                    _gameModuleData.Clear();
+                }
             }
         }
 
