@@ -1322,16 +1322,16 @@ namespace Ixritec.ApplicationLayer.Customers
             var listCustomerSTData = new List<BusinessLayer.Customers.CustomerSTData>();
             var result = false;
 
-            // The lambda is async void. Schedule can complete before GetAllSalesTeamsAsync
-            // finishes, so listCustomerSTData may still be empty when it is read below.
-            await CustomTaskScheduler.Schedule(new Action(async () =>
+            // The sales teams are awaited before the scheduled block, so listCustomerSTData is
+            // filled when it is read below.
+            var listSalesTeam = _customer != null ? await GetAllSalesTeamsAsync() : null;
+            await CustomTaskScheduler.Schedule(() =>
                 {
                     if (_customer != null)
                     {
-                        var listSalesTeam = await GetAllSalesTeamsAsync();
                         listCustomerSTData = listSalesTeam.Select(st => _customer.GetSTData(st.BlSalesTeam)).ToList();
                     }
-                }));
+                });
 
             var isEditCustomerAllowed = await ApplicationSessionContext.Instance.CurrentUser.Configuration.GetCustomerModificationPermissionAsync();
             // An empty sales-team list makes both All checks true, so ProspectOnly and
@@ -1746,14 +1746,15 @@ namespace Ixritec.ApplicationLayer.Customers
                                 }
                             }
 
-                            // The date is advanced before the rating is compared. A newer-dated
-                            // team that loses the Highest/Lowest comparison still moves the date
-                            // cutoff forward for the teams after it.
+                            // The date is advanced before the rating is compared. The
+                            // Highest/Lowest comparison applies only between ratings of the same
+                            // date.
+                            var isSameDate = storeRatingDate == storeRating.Date;
                             storeRatingDate = storeRating.Date.Value;
 
                             if (storeRating.Rating.HasValue)
                             {
-                                if (finalStoreRatingValue.HasValue)
+                                if (finalStoreRatingValue.HasValue && isSameDate)
                                 {
                                     if (!showAllValues && finalStoreRatingValue.Value <= storeRating.Rating.Value)
                                     {
