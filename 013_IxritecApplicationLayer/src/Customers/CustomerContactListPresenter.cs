@@ -32,6 +32,7 @@ namespace Ixritec.ApplicationLayer.Customers
         /// </summary>
         private int _count;
         private List<CustomerContact> _customerContacts;
+        private int _customerContactsStartIndex;
 
         internal CustomerContactListPresenter(BlCustomerContactCollection loadedCustomerContactCollection,
             bool isAnyFilterActive,
@@ -85,6 +86,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 }
                 // Only the latest page is kept; lookups and re-binding work on this page alone.
                 _customerContacts = customerContacts;
+                _customerContactsStartIndex = startIndex;
             });
             return new CollectionPresenter<CustomerContact>(customerContacts);
         }
@@ -137,7 +139,9 @@ namespace Ixritec.ApplicationLayer.Customers
             {
                 if (_customerContacts != null)
                 {
-                    _customerContacts.Insert(newIndex, customerContact);
+                    var pageIndex = newIndex - _customerContactsStartIndex;
+                    if (pageIndex >= 0 && pageIndex <= _customerContacts.Count)
+                        _customerContacts.Insert(pageIndex, customerContact);
                 }
                 ApplicationSessionContext.Instance.PostInUiContext(() => hanlder(this, new CollectionItemAddEventArgs<CustomerContact>(customerContact, newIndex)));
             }
