@@ -33,7 +33,7 @@ namespace Ixritec.ApplicationLayer.Customers.Filters
                     result.AddRange(readList);
                 }
             }
-            else if (reader.Value != null)
+            else if (reader.Value != null || reader.TokenType == JsonToken.StartObject)
             {
                 // An older single value becomes a one-item list. A null token yields an empty
                 // list, not a list holding default.
