@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
 using DalleZo.Dir.Contract;
 using Ixritec.ApplicationLayer.Monitorings;
@@ -37,7 +38,9 @@ namespace Ixritec.ApplicationLayer.Dir
         {
             // The list is replaced before the background work runs, so status events arriving
             // meanwhile match nothing until it is filled.
-            _monitoringAnswes = new List<HistoricalMonitoringAnswer>();
+            var answers = new List<HistoricalMonitoringAnswer>();
+            _monitoringAnswes = answers;
+            List<HistoricalMonitoringAnswer> loaded = answers;
 
             await CustomTaskScheduler.Schedule(() =>
             {
@@ -68,11 +71,12 @@ namespace Ixritec.ApplicationLayer.Dir
                     }
                 }
 
-                // Only the finished list is added, so the shared field never exposes half-built
-                // results.
-                _monitoringAnswes.AddRange(monitoringAnswers2.OrderBy(x=>x.DigitalProcessStart));
+                // Only the finished list is published, and only if no later load replaced the
+                // field, so the shared field never exposes half-built results.
+                loaded = monitoringAnswers2.OrderBy(x=>x.DigitalProcessStart).ToList();
+                Interlocked.CompareExchange(ref _monitoringAnswes, loaded, answers);
             });
-            return new CollectionPresenter<HistoricalMonitoringAnswer>(_monitoringAnswes);
+            return new CollectionPresenter<HistoricalMonitoringAnswer>(loaded);
         }
 
         public override void Dispose()
