@@ -306,6 +306,10 @@ namespace Ixritec.ApplicationLayer.Dir
                         await IntermediateResultStore.Instance.RemoveIntermediateResultAsync(intermediateResult.SessionId);
                     }
                 }
+                catch (Exception ex)
+                {
+                    await ApplicationSessionContext.Instance.Logger.LogWarningAsync(string.Format("Merging of stored intermediate results failed on exception: {0}", ex.ToString()));
+                }
                 finally
                 {
                     _mergeResultLock.Release();
@@ -1014,7 +1018,7 @@ namespace Ixritec.ApplicationLayer.Dir
         }
 
         /// <summary>
-        /// Errors are logged and not rethrown, so callers continue with their next step either way.
+        /// Errors are logged and rethrown, so callers keep the stored result when sending fails.
         /// </summary>
         private async Task SendMergedIntermediateResultAsync(RirFrontendStitchData rirFrontendStitchData)
         {
@@ -1026,6 +1030,7 @@ namespace Ixritec.ApplicationLayer.Dir
             catch (Exception ex)
             {
                 ApplicationSessionContext.Instance.Logger.LogWarningAsync(ex.ToString());
+                throw;
             }
         }
 
@@ -1050,6 +1055,10 @@ namespace Ixritec.ApplicationLayer.Dir
 
                     await IntermediateResultStore.Instance.RemoveMergedIntermediateResultAsync(mergedIntermediateResult.SessionId);
                 }
+            }
+            catch (Exception ex)
+            {
+                await ApplicationSessionContext.Instance.Logger.LogWarningAsync(string.Format("Upload of merged intermediate results failed on exception: {0}", ex.ToString()));
             }
             finally
             {
