@@ -59,7 +59,7 @@ namespace Ixritec.ApplicationLayer.Dir
             {
                 // Re-raises the uploader's progress on the UI context, so handlers may touch UI
                 // state.
-                ApplicationSessionContext.Instance.PostInUiContext(() => { this.FileUploading.Invoke(this, e); });
+                ApplicationSessionContext.Instance.PostInUiContext(() => { this.FileUploading?.Invoke(this, e); });
             }
         }
 
