@@ -140,10 +140,10 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
                     if (isCompensatedNowBool != previousIsCompensated)
                     {
                         _isCompensated = isCompensatedNowBool;
-                        // The event is raised on the UI context and always carries true in its
-                        // arguments, whatever the new value is.
+                        // The event is raised on the UI context and carries the new value in its
+                        // arguments.
                         ApplicationSessionContext.Instance.PostInUiContext(
-                        () => handler(this, new IsCompensatedChangedEventArgs(true)));
+                        () => handler(this, new IsCompensatedChangedEventArgs(isCompensatedNowBool)));
                     }
 
                 }
@@ -182,13 +182,13 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
             }
 
             var validationStatus = ValidationStatus.IsValid;
-            // Any error outranks warnings. If there are no errors but at least one status, the
-            // result is FailedOnlyWarningValidations, even if every item reported IsValid.
+            // Any error outranks warnings. If there are no errors but at least one warning, the
+            // result is FailedOnlyWarningValidations.
             if (validationStatuses.Any(x => x == ValidationStatus.OneOrMoreErrorValidationsFailed))
             {
                 validationStatus = ValidationStatus.OneOrMoreErrorValidationsFailed;
             }
-            else if (validationStatuses.Count > 0)
+            else if (validationStatuses.Any(x => x == ValidationStatus.FailedOnlyWarningValidations))
             {
                 validationStatus = ValidationStatus.FailedOnlyWarningValidations;
             }
