@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer;
 using Ixritec.ApplicationLayer.Activities;
+using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Documents.Compensations;
 using Ixritec.ApplicationLayer.WorkingDay;
 using DalleZo.Core.Implementations.Android.SQLiteDatabase;
@@ -94,6 +95,8 @@ namespace AndroidRemuiService.Tests
                 await draft.CompensationBarcodeProcessor.WaitForAllOperationFinishedAsync();
                 draft.CompensationBarcodeProcessor.StopBarcodeScanning();
                 Assert.Equal(1, item.Quantity);
+                Assert.Equal(ValidationStatus.IsValid, await item.GetValidationStatusAsync());
+                Assert.Equal(ValidationStatus.IsValid, await product.GetValidationStatusAsync());
                 await draft.RevertChangesAsync();
             }
             finally

@@ -123,8 +123,8 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
         }
 
         /// <summary>
-        /// Any error wins; otherwise any collected status at all yields warnings only, so IsValid
-        /// results only when there are no items.
+        /// Any error wins; otherwise any warning yields warnings only, and IsValid results when
+        /// no item reports a failure.
         /// </summary>
         private async Task<ValidationStatus> GetItemsValidationStatusAsync()
         {
@@ -144,7 +144,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
             {
                 validationStatus = ValidationStatus.OneOrMoreErrorValidationsFailed;
             }
-            else if (validationStatuses.Count > 0)
+            else if (validationStatuses.Any(x => x == ValidationStatus.FailedOnlyWarningValidations))
             {
                 validationStatus = ValidationStatus.FailedOnlyWarningValidations;
             }
