@@ -251,9 +251,9 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
 
                 if (oldIndex >= 0)
                 {
-                    // Remove works by reference, so if the list holds a different instance with
-                    // the same id, nothing is removed, yet the event still reports oldIndex.
-                    _compensationDrafts.Remove(compensationDraft);
+                    // The entry at oldIndex is removed, whichever instance of the draft the list
+                    // holds, so the list matches the index the event reports.
+                    _compensationDrafts.RemoveAt(oldIndex);
                     var eventHandler = CompensationDraftRemoved;
                     if (eventHandler != null)
                     {

@@ -686,7 +686,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
                 orderDraft.FreeUpOrderDraftCreatedAction();
 
-                _orderDrafts.Remove(orderDraft);
+                _orderDrafts.RemoveAt(oldIndex);
 
                 ApplicationSessionContext.Instance.PostInUiContext(() => handler.Invoke(this, new CollectionItemRemoveEventArgs<OrderDraft>(orderDraft, oldIndex)));
             }
@@ -718,7 +718,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             {
                 UnhookEvents(orderDraft);
 
-                _orderDrafts.Remove(orderDraft);
+                _orderDrafts.RemoveAt(oldIndex);
             }
 
             var handler = OrderDraftMoved;
