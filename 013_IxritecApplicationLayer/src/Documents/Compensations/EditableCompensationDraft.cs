@@ -2142,6 +2142,8 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
         private Dictionary<string, CompensationValidationBudgetResult> GetOverspentBudgetIds(CompensationValidation compensationValidation)
         {
             var overspendValidations = new Dictionary<string, CompensationValidationBudgetResult>();
+            if (compensationValidation == null)
+                return overspendValidations;
             foreach (var invalidValidation in compensationValidation.FailedValidations)
             {
                 var validationResult = invalidValidation as Ixritec.BusinessLayer.Documents.Compensations.CompensationValidationBudgetResult;
