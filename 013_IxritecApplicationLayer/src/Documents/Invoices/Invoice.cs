@@ -553,14 +553,19 @@ namespace Ixritec.ApplicationLayer.Documents.Invoices
         public override bool Equals(object obj)
         {
             var ret = false;
-            // GetHashCode is not overridden alongside this, so equal invoices can hash differently
-            // in hashed collections.
+            // GetHashCode is overridden alongside this and uses the same id, so equal invoices hash
+            // alike in hashed collections.
             if (obj is Invoice other && other.BlInvoice.InvoiceInternalId == _invoice.InvoiceInternalId)
             {
                 ret = true;
             }
 
             return ret;
+        }
+
+        public override int GetHashCode()
+        {
+            return _invoice.InvoiceInternalId.GetHashCode();
         }
     }
 }
