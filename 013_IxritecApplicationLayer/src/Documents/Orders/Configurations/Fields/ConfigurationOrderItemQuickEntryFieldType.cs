@@ -26,7 +26,17 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
         /// <summary>
         /// Lists only the types added in this class's static constructor.
         /// </summary>
-        internal static IEnumerable<ConfigurationOrderItemFieldType> Instances => PossibleInstances;
+        internal static IEnumerable<ConfigurationOrderItemFieldType> Instances => new ConfigurationOrderItemFieldType[]
+        {
+            QuantityOrderItemFieldType,
+            ReservedIntegerOrderItemFieldType,
+            ReservedDecimalOrderItemFieldType,
+            InventoryQuantityOrderItemFieldType,
+            AbsolutePriceOrderItemFieldType,
+            DeliveryDateOrderItemFieldType,
+            PercentageManualDiscountOrderItemFieldType,
+            OrderItemTypeFieldType
+        };
 
         #endregion Properties
 
