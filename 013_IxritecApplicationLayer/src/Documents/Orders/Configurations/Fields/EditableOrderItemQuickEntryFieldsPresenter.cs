@@ -80,7 +80,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
             if (!_fields.ContainsKey(type))
             {
                 var field = await _editableOrderDraft.Configuration.GetQuickEntryOrderItemFieldAsync(_orderProductItem, type, _formatter);
-                _fields.Add(type, field);
+                _fields[type] = field;
             }
             else if (_fields[type] == null)
             {
