@@ -65,8 +65,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductAdditi
         }
 
         /// <summary>
-        /// Builds a text such as "2.083 Box / 25 Piece", with one part per package in the order the
-        /// packages are loaded.
+        /// Builds a text such as "2.083 Box / 25 Piece", with one part per package with a non-zero
+        /// quantity, in the order the packages are loaded.
         /// </summary>
         private string GetAdditionalInfoValue(IAdditionalInfoFormater additionalInfoFormater, Product blProduct, Decimal quantity)
         {
@@ -77,6 +77,11 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductAdditi
 
             foreach (var package in packages)
             {
+                if (package.Qty == 0)
+                {
+                    continue;
+                }
+
                 decimal calculatedQty;
                 // Fractional products keep three decimals, but only when the package quantity is
                 // non-zero.
