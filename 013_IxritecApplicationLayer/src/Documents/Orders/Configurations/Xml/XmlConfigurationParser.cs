@@ -583,10 +583,10 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Xml
         }
 
         /// <summary>
-        /// Returns the children of the customer's node. When the path is not valid it returns an
-        /// empty list and never falls back to the default document. The flag, statistic,
-        /// additional-info, information, filter and sorting lists are therefore empty when the
-        /// customer file lacks their section.
+        /// Returns the children of the customer's node. When the path is not valid it returns the
+        /// children of the same node in the default document. The flag, statistic,
+        /// additional-info, information, filter and sorting lists therefore come from the default
+        /// file when the customer file lacks their section.
         /// </summary>
         private IEnumerable<IXmlNodeElement> GetNodeListFromValidConfiguration(string pathToXmlNode)
         {
@@ -594,6 +594,10 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Xml
             if (IsConfigurationValid(pathToXmlNode))
             {
                 nodeList = _xmlDocument.SelectSingleNode(pathToXmlNode).ChildNodes;
+            }
+            else
+            {
+                nodeList = _defaultXmlDocument.SelectSingleNode(pathToXmlNode).ChildNodes;
             }
             return nodeList;
         }
