@@ -625,8 +625,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 AvailableContacts = new List<Contact>(availableContacts);
             }
 
-            // The match is exact and case-sensitive. A contact whose Email is null throws here.
-            var contact = AvailableContacts.FirstOrDefault(x => x.Email.Equals(email));
+            // The match is exact and case-sensitive. A contact whose Email is null is skipped.
+            var contact = AvailableContacts.FirstOrDefault(x => x.Email != null && x.Email.Equals(email));
 
             if (contact != null)
             {
