@@ -352,7 +352,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                                                     .ToList();
                                 }
 
-                                break;
+                                return new CollectionPresenter<OrderValidationResult<OrderValidationFailure>>(allResults);
                         }
                     }
                 }
@@ -510,7 +510,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                                 {
                                     allResults = _blOrderDraft.OrderValidation.GetAllValidationResultForType<OrderFinalizedDocumentValidationFailure>();
                                 }
-                                break;
+                                return new CollectionPresenter<OrderValidationResult<OrderFinalizedDocumentValidationFailure>>(allResults);
                         }
                     }
                 }
