@@ -78,7 +78,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
             if (Value != null)
             {
                 // The "All" value is cleared only when nothing is left; any other change is still
-                // reported as a reset, but the value is kept.
+                // reported as a reset, and the value is replaced by the current "All" entry.
                 if (Value.Type == CampaignFilterType.All)
                 {
                     valueWasReset = itemsResetStatus != CampaignProductFilterAvailableItemsResetStatus.NotChanged;
@@ -87,6 +87,11 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
                     {
                         // All items are not longer available so property has to be reset.
                         Value = null;
+                        RaiseValueChanged();
+                    }
+                    else if (valueWasReset)
+                    {
+                        Value = AvailableValues.First(v => v.Type == CampaignFilterType.All);
                         RaiseValueChanged();
                     }
                 }
