@@ -45,7 +45,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Filters.FinalOrder
         }
 
         /// <summary>
-        /// Only Accepted, Delivered and Shipped map to business-layer order statuses; every other
+        /// Only Accepted, Delivered, Shipped and Cancelled map to business-layer order statuses; every other
         /// selection is ignored here and handled as an approval status.
         /// </summary>
         private static List<BlOrders.OrderStatus> PrepareOrderFilterStatusesDeliveredShippedAndAccepted(
@@ -65,6 +65,9 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Filters.FinalOrder
                         break;
                     case Documents.Orders.OrderStatus.Shipped:
                         result.Add(BlOrders.OrderStatus.Shipped);
+                        break;
+                    case Documents.Orders.OrderStatus.Cancelled:
+                        result.Add(BlOrders.OrderStatus.Cancelled);
                         break;
                 }                
             } 
