@@ -104,9 +104,9 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 {
                     CodelistItem orderItemType = standardOrderItem.Type;
                     CollectionPresenter<ApplicableManualDiscount> availableDiscounts = await standardOrderItem.GetApplicableManualDiscountsAsync();
-                    // Dictionary.Add throws if two standard rows share a type id.
+                    // If two standard rows share a type id, the later row's discounts are kept.
                     if(availableDiscounts.Count > 0)
-                        orderProductTypeIdsWithDiscountIds.Add(orderItemType.CodelistItemInternalId, availableDiscounts.ToDictionary(x=> x.ManualDiscountInternalId));
+                        orderProductTypeIdsWithDiscountIds[orderItemType.CodelistItemInternalId] = availableDiscounts.ToDictionary(x=> x.ManualDiscountInternalId);
                 }
             }
 
