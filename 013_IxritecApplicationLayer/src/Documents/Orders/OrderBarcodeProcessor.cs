@@ -175,8 +175,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             BusinessLayer.Documents.Orders.OrderProduct blOrderProduct;
             if (_order.OrderMode.IsQuickOrderModeEnabled)
             {
-                // Prefix matching also accepts longer ids, so id 12 matches key "123".
-                blOrderProduct = products.First(x => (key).StartsWith(x.ProductInternalId.ToString()));
+                // The id must be followed by a non-digit, so id 12 does not match key "123".
+                blOrderProduct = products.First(x => KeyStartsWithId(key, x.ProductInternalId.ToString()));
             }
             else
             {
@@ -194,7 +194,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             {
                 foreach (var foundItem in foundItems)
                 {
-                    var key = products.Keys.Where(x => x.StartsWith(foundItem.ToString())).ToList();
+                    var key = products.Keys.Where(x => KeyStartsWithId(x, foundItem.ToString())).ToList();
                     if (key.Any())
                     {
                         var keyString = key.First();
@@ -208,6 +208,11 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 matchedProducts.AddRange(items.Select(x => new KeyValuePair<string, OrderProduct>(x, products[x])));
             }
             return matchedProducts;
+        }
+
+        private static bool KeyStartsWithId(string key, string id)
+        {
+            return key.StartsWith(id) && (key.Length == id.Length || !char.IsDigit(key[id.Length]));
         }
 
         private void FilterByDefaultBarcodeIfNecessary()
