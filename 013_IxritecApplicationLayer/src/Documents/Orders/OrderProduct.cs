@@ -560,7 +560,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                                                                                          _editableOrderItemForAdditionalInfo?.OrderItemInternalId,
                                                                                          CurrentCulture.Instance.Get(),
                                                                                          customProductInfo);
-                                break;
+                                continue;
                             }
 
                             await UpdateBuiltInProductAdditionalInfoAsync(this,(BuildInOrderProductAdditionalInfo)product);
