@@ -555,6 +555,11 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 newIndex = 0;
             }
 
+            if (_orderDrafts != null && newIndex > _orderDrafts.Count)
+            {
+                newIndex = _orderDrafts.Count;
+            }
+
             // With no draft list loaded, nothing is inserted, but OrderDraftAdded is still raised
             // with the computed index.
             _orderDrafts?.Insert(newIndex, orderDraft);
@@ -674,7 +679,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             {
                 // Only _orderDrafts is searched. A draft held only in _newOrderDrafts is not
                 // removed from there.
-                oldIndex = _orderDrafts.FindIndex(x => x.OrderInternalId == orderDraft.BlOrderDraft.OrderInternalId);
+                oldIndex = _orderDrafts?.FindIndex(x => x.OrderInternalId == orderDraft.BlOrderDraft.OrderInternalId) ?? -1;
             });
 
             var handler = OrderDraftRemoved;
@@ -724,6 +729,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             var handler = OrderDraftMoved;
             if (newIndex >= 0 && oldIndex >= 0)
             {
+                newIndex = Math.Min(newIndex, _orderDrafts.Count);
                 _orderDrafts.Insert(newIndex, orderDraft);
 
                 HookEvents(orderDraft);
