@@ -118,7 +118,11 @@ namespace Ixritec.ApplicationLayer.FactSheet
                 result.FactSheet = result.LastAccessibleFactSheet;
             }
 
-            if (!temporaryFileExist)
+            if (temporaryFile == null)
+            {
+                result.FactSheet = result.LastAccessibleFactSheet;
+            }
+            else if (!temporaryFileExist)
             {
                 // Saving runs before the rename, so it gets the file under its downloaded name.
                 await _localStorageService.SaveNewFactSheetAsync(customerId, temporaryFile, cancellationToken);
