@@ -34,6 +34,20 @@ namespace AndroidRemuiService.Tests
             Assert.Single(await form.GetEditableFormAnswerCollectionAsync(true));
         }
 
+        [Fact]
+        public async System.Threading.Tasks.Task ASavedAnswerIsRevertedBeforeItsQuestionsAreOpened()
+        {
+            InsertForm(33005, "Reverted J33", "OutsideVisit", 0);
+            _fixture.Insert("TABID", ("DEV_ID", 1), ("TB_ID", 33005), ("TB_NAME", "FA_ID"), ("TB_MINID", 33500), ("TB_ACTUALID", 33500), ("TB_MAXID", 33599));
+            var form = (await _fixture.Context.CurrentUser.GetFormDefinitionCollectionAsync()).Single(x => x.Name == "Reverted J33");
+            await form.CreateAnswerForFill().SaveAsync();
+            var answer = (await form.GetEditableFormAnswerCollectionAsync(true)).Single();
+
+            await answer.RevertChangesAsync();
+
+            Assert.Empty(await answer.GetQuestionCollectionAsync());
+        }
+
         private void InsertForm(int id, string name, string availableAt, int hidden)
         {
             _fixture.Insert("Form", ("FRM_ID", id), ("FRM_RealID", "F" + id), ("FRM_Name", name), ("FRM_AvailableAt", availableAt), ("FRM_HiddenInList", hidden),

@@ -284,18 +284,21 @@ namespace Ixritec.ApplicationLayer.Forms
             // After the revert, the question list, the counters and the cached validations are
             // reset. The next read rebuilds them from the reloaded answer. The edit state is
             // cleared too, so PrepareForEditAsync calls Edit again.
-            foreach (var q in _questions.OfType<GroupFormQuestion>())
+            if (_questions != null)
             {
-                q.ExpandStateChanged -= HandleGroupFormQuestionOnExpandStateChanged;
+                foreach (var q in _questions.OfType<GroupFormQuestion>())
+                {
+                    q.ExpandStateChanged -= HandleGroupFormQuestionOnExpandStateChanged;
+                }
+                
+                foreach (var q in _questions)
+                {
+                    q.Dispose();
+                }
+                
+                _questions.Clear();
+                _questions = null;
             }
-            
-            foreach (var q in _questions)
-            {
-                q.Dispose();
-            }
-            
-            _questions.Clear();
-            _questions = null;
 
             _errorCount = 0;
             _warningCount = 0;
