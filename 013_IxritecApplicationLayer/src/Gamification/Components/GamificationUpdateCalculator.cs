@@ -96,7 +96,10 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
                             }
                             else if (kpi.IsCalculatedPerCustomer())
                             {
-                                await ProcessCustomerRelatedQuestUpdate(gameUpdateEvent, game, kpi, customerQuestData);
+                                if (customerQuestData != null)
+                                {
+                                    await ProcessCustomerRelatedQuestUpdate(gameUpdateEvent, game, kpi, customerQuestData);
+                                }
                             }
                             else
                             {
@@ -237,9 +240,9 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
                             {
                                 // Customer progress is saved after each customer KPI as well as
                                 // once at the end.
-                                await InitializeCustomerQuestProgressAsync(game, kpi, customerQuestData);
                                 if (customerQuestData != null)
                                 {
+                                    await InitializeCustomerQuestProgressAsync(game, kpi, customerQuestData);
                                     await _customerKpiManager.SaveToDatabase(customerQuestData);
                                 }
                             }
