@@ -45,5 +45,32 @@ namespace AndroidRemuiService.Tests
                 Assert.Equal("Novak", manager.GamesManager.GetActualPlayer().LastName);
             }
         }
+
+        [Fact]
+        public async Task APlayerPastTheLastLevelHasNoPointsToANextLevel()
+        {
+            var from = DateTime.UtcNow.AddDays(-1).ToString("o");
+            var till = DateTime.UtcNow.AddDays(30).ToString("o");
+            using (var server = new JobServer(_fixture, prepare: dir =>
+            {
+                Directory.CreateDirectory(Path.Combine(dir, "gamification", "players"));
+                File.WriteAllText(Path.Combine(dir, "gamification", "players", ApplicationLayerFixture.UserId + ".json"),
+                    "{\"player\":{\"id\":7,\"firstName\":\"Jana\",\"lastName\":\"Novak\"},\"updated\":" + DateTime.UtcNow.Ticks + ",\"games\":[{\"id\":41002,\"name\":\"J41 Summer cup\",\"activeFrom\":\"" + from + "\",\"activeTill\":\"" + till +
+                    "\",\"definition\":{\"levels\":{\"1\":{\"threshold\":0},\"2\":{\"threshold\":300}}},\"kpis\":[],\"metrics\":[{\"gameId\":41002,\"metricName\":\"Score\",\"value\":450},{\"gameId\":41002,\"metricName\":\"Level\",\"value\":3}],\"isManager\":false,\"isTargetMode\":true,\"target\":500}]}");
+            }))
+            {
+                await server.SignInAsync();
+                var manager = GamificationManager.Instance;
+                await manager.UpdateGamificationDataAsync();
+                for (int i = 0; i < 100 && manager.GamesManager?.GetAllGames().Any(x => x.Name == "J41 Summer cup") != true; i++)
+                {
+                    await Task.Delay(100);
+                }
+
+                var game = manager.GamesManager.GetAllGames().Single(x => x.Name == "J41 Summer cup");
+                Assert.Null(game.GetCurrentLevel());
+                Assert.Equal(0m, game.GetPointsToNextLevel());
+            }
+        }
     }
 }

@@ -114,7 +114,7 @@ namespace Ixritec.ApplicationLayer.Gamification
         {
             InitQuestsIfNeeded();
             List<Quest> quests = new List<Quest>();
-            // Level membership is decided by Quest; a null level is passed through unchecked.
+            // Level membership is decided by Quest; a null level gets only quests without a level.
             foreach (var quest in _quests.Where(x => x.GetQuestBelongsToLevel(level)))
             {
                 quests.Add(quest);
@@ -213,8 +213,8 @@ namespace Ixritec.ApplicationLayer.Gamification
                 InitLevelsIfNeeded();
                 var currentLevel = GetCurrentLevel();
                 // The next level is found by number + 1, so a gap in level numbering makes this
-                // return 0. This also throws if there is no current level.
-                var nextLevel = _levels.FirstOrDefault(x => x.LevelNumber == (currentLevel.LevelNumber + 1));
+                // return 0. This also returns 0 if there is no current level.
+                var nextLevel = currentLevel == null ? null : _levels.FirstOrDefault(x => x.LevelNumber == (currentLevel.LevelNumber + 1));
                 if (nextLevel != null)
                 {
                     // This can be negative when points already exceed the next threshold.

@@ -147,13 +147,13 @@ namespace Ixritec.ApplicationLayer.Gamification
         }
 
         /// <summary>
-        /// A KPI with no level belongs to every level.
+        /// A KPI with no level belongs to every level; a null level holds no KPI with a level.
         /// </summary>
         internal bool GetQuestBelongsToLevel(Level level)
         {
             if (GameKpi.Level.HasValue)
             {
-                return GameKpi.Level.Value == level.LevelNumber;
+                return GameKpi.Level.Value == level?.LevelNumber;
             }
 
             return true;
