@@ -102,10 +102,10 @@ namespace Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Get
 
         /// <summary>
         /// Null-conditional because GetCalculator returns null when no calculator data was sent;
-        /// HasCap and IsOpenQuest lack this guard and throw in that case.
+        /// HasCap and IsOpenQuest use the same guard and treat that case as having no cap.
         /// </summary>
         public bool IsCalculatedPerAppointment() => GetCalculator()?.IsCalculatePerAppointment() ?? false;
-        public bool HasCap() => GetCalculator().HasCap();
+        public bool HasCap() => GetCalculator()?.HasCap() ?? false;
 
         /// <summary>
         /// Reads the mode straight from the data, so it works even without a calculator.
@@ -121,7 +121,7 @@ namespace Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Get
         /// <summary>
         /// An open quest is any goal without a cap, which includes threshold goals.
         /// </summary>
-        public bool IsOpenQuest() => !GetCalculator().HasCap();
+        public bool IsOpenQuest() => !(GetCalculator()?.HasCap() ?? false);
 
         /// <summary>
         /// Caches only a non-null result, so a goal without calculator data is re-checked on every
