@@ -91,7 +91,7 @@ namespace Ixritec.ApplicationLayer.Gamification
         }
 
         /// <summary>
-        /// Unlike GetScoreAsync, the points data is not null-checked here. A missing progress value
+        /// As in GetScoreAsync, missing points data reads as zero. A missing progress value
         /// for the activity reads as zero.
         /// </summary>
         public async Task<decimal> GetPercentageProgress(Activity activity)
@@ -102,7 +102,7 @@ namespace Ixritec.ApplicationLayer.Gamification
             if (activityId.HasValue)
             {
                 ActivityQuestsData points = await _activityGameManager.GetActivityPointsDataAsync();
-                progress = points.GetProgressForActivity(activityId.Value, GameKpiId);
+                progress = points?.GetProgressForActivity(activityId.Value, GameKpiId);
             }
 
             return progress ?? 0;
