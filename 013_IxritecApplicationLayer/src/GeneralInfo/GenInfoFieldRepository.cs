@@ -43,14 +43,15 @@ namespace Ixritec.ApplicationLayer.GeneralInfo
           // same name; names are never merged across the collection.
           if (previousGroupName != genInfo.Group)
           {
-            currentGroup = new Tuple<string, List<FieldBase>>(genInfo.Group, new List<FieldBase>());
-            this.AddGenifoToGroup(isReadOnly, genInfo, currentGroup);
+            var newGroup = new Tuple<string, List<FieldBase>>(genInfo.Group, new List<FieldBase>());
+            this.AddGenifoToGroup(isReadOnly, genInfo, newGroup);
 
             // A new group is added only if its first question produced a field. Otherwise
             // previousGroupName stays unchanged, so the next question of that group opens a fresh
             // group instead of adding to one that was never registered.
-            if (currentGroup.Item2.Count > 0)
+            if (newGroup.Item2.Count > 0)
             {
+              currentGroup = newGroup;
               groups.Add(currentGroup);
               previousGroupName = genInfo.Group;
             }
