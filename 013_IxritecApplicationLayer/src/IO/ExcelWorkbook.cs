@@ -34,10 +34,11 @@ namespace Ixritec.ApplicationLayer.IO
 
         public async Task<IExcelWorksheet> CreateWorkSheet(string sheetName)
         {
-            // SheetName renames the active sheet before AddSheet runs; the index is then looked up
-            // by name.
-            _xls.SheetName = sheetName;
+            // AddSheet appends a sheet, which is made active and then renamed; the index is then
+            // looked up by name.
             _xls.AddSheet();
+            _xls.ActiveSheet = _xls.SheetCount;
+            _xls.SheetName = sheetName;
 
             return new ExcelWorksheet(sheetName, _xls.GetSheetIndex(sheetName), _xls);
         }
