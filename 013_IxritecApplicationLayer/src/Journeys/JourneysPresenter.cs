@@ -165,13 +165,11 @@ namespace Ixritec.ApplicationLayer.Journeys
                 {
                     this._driversLogCollection.LoadItems();
 
-                    // Only final logs are counted, matching the car book, which holds only final
-                    // entries. The index is therefore a position among final logs. Example: with
-                    // one in-progress log listed first, a final log at position 2 of the full
-                    // collection gets index 1.
-                    var journeys = this._driversLogCollection.Where(x => x.Status.Equals(DriversLogStatus.Final)).ToList();
-                    // The cast is valid because the filter above kept only Final status items.
-                    newIndex = journeys.FindIndex(x => ((FinalDriversLog)x).DriversLogInternalId.Equals(finalJourney.DriversLogInternalId));
+                    // In-progress and final logs are counted, matching the cached list built in
+                    // GetDriversLogAsync, so the index is a position in that list.
+                    var journeys = this._driversLogCollection.Where(x => x.Status.Equals(DriversLogStatus.InProgress) || x.Status.Equals(DriversLogStatus.Final)).ToList();
+                    // Only final logs can match, since the added journey is final.
+                    newIndex = journeys.FindIndex(x => x is FinalDriversLog finalLog && finalLog.DriversLogInternalId.Equals(finalJourney.DriversLogInternalId));
                 });
 
                 if (newIndex > -1)
