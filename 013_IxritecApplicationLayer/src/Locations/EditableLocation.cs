@@ -726,9 +726,10 @@ namespace Ixritec.ApplicationLayer.Locations
             // replacement is inserted, so the UI sees a remove followed by an add at the same
             // index.
             RemoveElement(swapedElement);
-            // The new element is not hooked here, so its product add and remove events are only
-            // forwarded after the next GetElementsAsync rehooks every element.
+            // The new element is hooked here, so its product add and remove events are forwarded
+            // right away.
             EditableLocationElement updatedElement = new EditableLocationElement(addedBlElement);
+            HookEvents(updatedElement);
             _editableLocationElements.Insert(oldIndex, updatedElement);
             EventHandler<CollectionItemAddEventArgs<EditableLocationElement>> handler = LocationElementAdded;
             if (handler != null)
