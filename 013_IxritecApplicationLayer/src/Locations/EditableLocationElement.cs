@@ -164,11 +164,12 @@ namespace Ixritec.ApplicationLayer.Locations
             // Reads the list directly, so RemoveProductAsync expects the list to have been built
             // by GetProductsAsync or AddProductAsync first; a product not in the list gives -1 and
             // nothing is removed or reported.
-            int oldIndex = this._editableLocationProducts.IndexOf(editableLocationProduct);
-            if (oldIndex >= 0)
-            {
-                await CustomTaskScheduler.Schedule(
-                    delegate
+            int oldIndex = -1;
+            await CustomTaskScheduler.Schedule(
+                delegate
+                {
+                    oldIndex = this._editableLocationProducts.IndexOf(editableLocationProduct);
+                    if (oldIndex >= 0)
                     {
                         this._editableLocationElement.Products.RemoveLocationProduct(editableLocationProduct.BlLocationProduct);
                         // Clearing the link marks the product as no longer stored on this element
@@ -176,8 +177,8 @@ namespace Ixritec.ApplicationLayer.Locations
                         editableLocationProduct.BlLocationProduct = null;
                         this._editableLocationProducts.RemoveAt(oldIndex);
                     }
-                );
-            }
+                }
+            );
 
             EventHandler<Core.CollectionItemRemoveEventArgs<EditableLocationProduct>> onLocationProductRemoved = this.LocationProductRemoved;
             // The event fires only when something was actually removed, with the index the item
