@@ -60,6 +60,10 @@ namespace Ixritec.ApplicationLayer.Locations
         /// instances that belongs to this product.</returns>
         public override async Task<CollectionPresenter<LocationQuestion>> GetQuestionsAsync()
         {
+            if (this._questionsPresenter != null)
+            {
+                return this._questionsPresenter;
+            }
             // With no linked record, an empty question list is returned rather than null.
             List<LocationQuestion> questions = new List<LocationQuestion>();
             await CustomTaskScheduler.Schedule(
@@ -79,7 +83,7 @@ namespace Ixritec.ApplicationLayer.Locations
                     }
                 }
             );
-            // Each call builds a fresh presenter and replaces the cached one.
+            // The presenter is built once and cached until the linked record changes.
             this._questionsPresenter = new CollectionPresenter<LocationQuestion>(questions);
             return this._questionsPresenter;
         }
