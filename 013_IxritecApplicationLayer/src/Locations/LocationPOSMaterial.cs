@@ -49,6 +49,12 @@ namespace Ixritec.ApplicationLayer.Locations
 
 
         }
+
+        public override int GetHashCode()
+        {
+            object id = this._locationPOSMaterial.POSMaterialInternalId;
+            return id == null ? 0 : id.GetHashCode();
+        }
         #endregion
     }
 }
