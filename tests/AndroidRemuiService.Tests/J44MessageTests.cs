@@ -38,6 +38,23 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
+        public async Task ANewPersonalDistributionListIsRemovedRightAfterItIsSaved()
+        {
+            _fixture.Insert("TABID", ("DEV_ID", 1), ("TB_ID", 44004), ("TB_NAME", "DISTL_ID"), ("TB_MINID", 44400), ("TB_ACTUALID", 44400), ("TB_MAXID", 44499));
+            var presenter = _fixture.Context.CurrentUser.PersonalDistributionListPresenter;
+            var list = await presenter.CreateNewPersonalDistributionList();
+            list.Name = "J44 Short-lived";
+            await list.SaveAsync();
+            PersonalDistributionList removed = null;
+            presenter.PersonalDistributionListRemoved += (sender, e) => removed = e.Item;
+
+            await list.RemoveAsync();
+
+            Assert.Same(list, removed);
+            Assert.Empty(await _fixture.Context.CurrentUser.PersonalDistributionListPresenter.GetPersonalDistributionCollectionAsync("J44 Short-lived"));
+        }
+
+        [Fact]
         public async Task AConversationIsListedReadAndRepliedInAndANewOneIsStarted()
         {
             _fixture.Insert("TABID", ("DEV_ID", 1), ("TB_ID", 44002), ("TB_NAME", "MSG_ID"), ("TB_MINID", 44200), ("TB_ACTUALID", 44200), ("TB_MAXID", 44299));

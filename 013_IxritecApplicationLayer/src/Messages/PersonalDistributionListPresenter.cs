@@ -159,8 +159,11 @@ namespace Ixritec.ApplicationLayer.Messages
             distributionList.PersonalDistributionListRemoved -= this.HandleOnPersonalDistributionListRemoved;
             distributionList.UnhookEvents();
             // The index is taken before removal. For a newly created list not in the set it is -1.
-            var oldIndex = this._distributionLists.IndexOf(distributionList);
-            this._distributionLists.Remove(distributionList);
+            var oldIndex = this._distributionLists != null ? this._distributionLists.IndexOf(distributionList) : -1;
+            if (this._distributionLists != null)
+            {
+                this._distributionLists.Remove(distributionList);
+            }
             this.RaisePersonalDistributionListRemovedEvent(distributionList, oldIndex);
         }
 
