@@ -204,12 +204,13 @@ namespace Ixritec.ApplicationLayer.Monitorings.Data
         }
 
         /// <summary>
-        /// This is synchronous despite its name. It needs EditableMonitoringProductListPresenter to
-        /// be non-null, because no null check is done here.
+        /// This is synchronous despite its name. A null EditableMonitoringProductListPresenter
+        /// counts as not containing the product.
         /// </summary>
         private bool ExistProductInCurrentCollectionAsync(EditableMonitoringProduct product)
         {
-            return _editableMonitoringAnswer.EditableMonitoringProductListPresenter.ContainsProduct(product.BlProduct);
+            var presenter = _editableMonitoringAnswer.EditableMonitoringProductListPresenter;
+            return presenter != null && presenter.ContainsProduct(product.BlProduct);
         }
 
         private async Task SetAnswerInitialProductByScanner(EditableMonitoringProductArgs product, bool isResetFilterNeeded)
