@@ -405,13 +405,14 @@ namespace Ixritec.ApplicationLayer.Monitorings
 				statusForSave = EditableMonitoringAnswerSaveValidationStatus.OneOrMoreErrorValidationsFailed;
 			}
 
-			// Hierarchy results override the product result unconditionally, even downgrading an
-			// error to a warning, since the hierarchy check is applied last.
+			// Hierarchy results override the product result, since the hierarchy check is applied
+			// last, but a hierarchy warning never replaces a product error.
 			if (hierarchyValidationStatus == ValidationStatus.OneOrMoreErrorValidationsFailed)
 			{
 				statusForSave = EditableMonitoringAnswerSaveValidationStatus.OneOrMoreErrorValidationsFailed;
 			}
-			else if (hierarchyValidationStatus == ValidationStatus.FailedOnlyWarningValidations)
+			else if (hierarchyValidationStatus == ValidationStatus.FailedOnlyWarningValidations &&
+			         statusForSave != EditableMonitoringAnswerSaveValidationStatus.OneOrMoreErrorValidationsFailed)
 			{
 				statusForSave = EditableMonitoringAnswerSaveValidationStatus.FailedOnlyWarningValidations;
 			}
