@@ -224,6 +224,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
             {
                 await DigitalMerchandizingDataStorage.Instance.RemoveStitchedPhotoAsync(_stitchedPhotoFile.Name);
                 _stitchedPhotoFile = null;
+                _dirStitchedPhotoData = null;
             }
         }
 
