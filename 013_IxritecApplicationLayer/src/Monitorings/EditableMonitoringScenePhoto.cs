@@ -58,7 +58,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
         }
 
         internal Guid Id { get; }
-        internal PhotoOrientation PhotoOrientation { get; }
+        internal PhotoOrientation PhotoOrientation { get; private set; }
 
         public async Task ChangePhotoAsync(StandardizedPhoto photo, PhotoOrientation photoOrientation, bool isCropped = false)
         {
@@ -90,11 +90,12 @@ namespace Ixritec.ApplicationLayer.Monitorings
             // temporary id, both passed as text.
             var answerId = _row.MonitoringAnswer.MonitoringAnswerInternalId != null ? _row.MonitoringAnswer.MonitoringAnswerInternalId.ToString() : _row.MonitoringAnswer.TemporaryAnswerInternalId.ToString();
 
-            await DigitalMerchandizingDataStorage.Instance.ChangePhotoAsync(answerId, _row.SceneId, _row.MonitoringSceneTypeInternalId, Id.ToString(), isCropped);
+            await DigitalMerchandizingDataStorage.Instance.ChangePhotoAsync(answerId, _row.SceneId, _row.MonitoringSceneTypeInternalId, Id.ToString(), photoOrientation, isCropped);
 
             Photo = photoData.Photo;
             Thumbnail = photoData.Thumbnail;
             IsCropped = isCropped;
+            PhotoOrientation = photoOrientation;
         }
     }
 }

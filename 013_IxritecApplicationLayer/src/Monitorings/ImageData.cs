@@ -6,8 +6,8 @@ namespace Ixritec.ApplicationLayer.Monitorings
     using Newtonsoft.Json.Converters;
 
     /// <summary>
-    /// Every value except IsCropped is set only in the constructor; IsCropped stays writable after
-    /// that.
+    /// Every value except IsCropped and Orientation is set only in the constructor; those two stay
+    /// writable after that, as a changed photo updates them.
     /// </summary>
     internal class ImageData
     {
@@ -23,7 +23,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
         public Guid Id { get; private set; }
         public int X { get; private set; }
         public int Y { get; private set; }
-        public PhotoOrientation Orientation { get; private set; }
+        public PhotoOrientation Orientation { get; set; }
         public bool IsCropped { get; set; }
     }
 }

@@ -239,11 +239,11 @@ namespace Ixritec.ApplicationLayer.Monitorings.Data
 			await _imagesDescriptor.ChangeScenesStatusAsync(answerId, sceneTypeId, status);
 		}
 
-		public async Task ChangePhotoAsync(string answerId, Guid sceneId, int sceneTypeId, string photoId, bool isCropped)
+		public async Task ChangePhotoAsync(string answerId, Guid sceneId, int sceneTypeId, string photoId, PhotoOrientation orientation, bool isCropped)
 		{
 			await InitAsync();
 		   
-			await _imagesDescriptor.ChangeImageAsync(answerId, sceneId, sceneTypeId, photoId, isCropped);
+			await _imagesDescriptor.ChangeImageAsync(answerId, sceneId, sceneTypeId, photoId, orientation, isCropped);
 		}
 
 		internal async Task<IFolder> GetPhotoStorageFolderAsync()

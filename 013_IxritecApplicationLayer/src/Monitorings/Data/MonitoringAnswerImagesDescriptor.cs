@@ -115,13 +115,14 @@ namespace Ixritec.ApplicationLayer.Monitorings.Data
 			return RemoveImageAsync(answerId.ToString(), sceneId, photoId);
 		}
 
-		internal Task ChangeImageAsync(string answerId, Guid sceneId, int sceneTypeId, string photoId, bool isCropped)
+		internal Task ChangeImageAsync(string answerId, Guid sceneId, int sceneTypeId, string photoId, PhotoOrientation orientation, bool isCropped)
 		{
 			return ChangeAsync(() =>
 			{
 				var image = FindScene(answerId, sceneId)?.Images.FirstOrDefault(x => x.Id.ToString() == photoId);
 				if (image != null)
 				{
+					image.Orientation = orientation;
 					image.IsCropped = isCropped;
 				}
 
