@@ -26,6 +26,10 @@ namespace Ixritec.ApplicationLayer.Monitorings
 		private List<ReadOnlyMonitoringScene> _scenes;
 		private bool _wereScenesLoaded;
 		/// <summary>
+		/// Completes when the latest scene load from storage has finished.
+		/// </summary>
+		private Task _scenesLoadTask;
+		/// <summary>
 		/// Starts at None so the first computed status of None raises no UploadStatusChanged; only
 		/// a real change does.
 		/// </summary>
@@ -75,37 +79,50 @@ namespace Ixritec.ApplicationLayer.Monitorings
 			if (!_wereScenesLoaded)
 			{
 				// Set before the awaits so a second call made while loading does not start another
-				// load.
+				// load; such a call waits on _scenesLoadTask instead.
 				_wereScenesLoaded = true;
+				var loadCompletion = new TaskCompletionSource<bool>();
+				_scenesLoadTask = loadCompletion.Task;
 
-				var containsAnswer = _monitoringAnswer.MonitoringAnswerInternalId.HasValue;
-
-				// An answer with no internal id, or one storage doesn't hold yet, leaves _scenes
-				// null and the result null rather than empty.
-				if (containsAnswer)
+				try
 				{
-					containsAnswer = await DigitalMerchandizingDataStorage.Instance.ContainsAnswerAsync(_monitoringAnswer.MonitoringAnswerInternalId.Value);
+					var containsAnswer = _monitoringAnswer.MonitoringAnswerInternalId.HasValue;
+
+					// An answer with no internal id, or one storage doesn't hold yet, leaves _scenes
+					// null and the result null rather than empty.
+					if (containsAnswer)
+					{
+						containsAnswer = await DigitalMerchandizingDataStorage.Instance.ContainsAnswerAsync(_monitoringAnswer.MonitoringAnswerInternalId.Value);
+					}
+
+					if (containsAnswer)
+					{
+						_scenes = new List<ReadOnlyMonitoringScene>();
+						var sceneDatas = await DigitalMerchandizingDataStorage.Instance.GetScenesForSceneTypeAsync(_monitoringAnswer.MonitoringAnswerInternalId.Value, MonitoringSceneTypeInternalId);
+
+						// Any scene past NotSubmited marks the answer as having had a submission, even
+						// when it is the only such scene.
+						if (sceneDatas.Any(x => !x.SceneStatus.Equals(MonitoringSceneStatus.NotSubmited)))
+						{
+							_monitoringAnswer.WasSceneSubmitted = true;
+						}
+
+						// Unsubmitted drafts are left out, so the collection and sequence numbers
+						// count only submitted scenes.
+						foreach (var sceneData in sceneDatas.Where(x => !x.SceneStatus.Equals(MonitoringSceneStatus.NotSubmited)))
+						{
+							_scenes.Add(new ReadOnlyMonitoringScene(sceneData));
+						}
+					}
 				}
-
-				if (containsAnswer)
+				finally
 				{
-					_scenes = new List<ReadOnlyMonitoringScene>();
-					var sceneDatas = await DigitalMerchandizingDataStorage.Instance.GetScenesForSceneTypeAsync(_monitoringAnswer.MonitoringAnswerInternalId.Value, MonitoringSceneTypeInternalId);
-
-					// Any scene past NotSubmited marks the answer as having had a submission, even
-					// when it is the only such scene.
-					if (sceneDatas.Any(x => !x.SceneStatus.Equals(MonitoringSceneStatus.NotSubmited)))
-					{
-						_monitoringAnswer.WasSceneSubmitted = true;
-					}
-
-					// Unsubmitted drafts are left out, so the collection and sequence numbers
-					// count only submitted scenes.
-					foreach (var sceneData in sceneDatas.Where(x => !x.SceneStatus.Equals(MonitoringSceneStatus.NotSubmited)))
-					{
-						_scenes.Add(new ReadOnlyMonitoringScene(sceneData));
-					}
-				}	
+					loadCompletion.SetResult(true);
+				}
+			}
+			else if (_scenesLoadTask != null)
+			{
+				await _scenesLoadTask;
 			}
 
 			if (_scenes != null)
@@ -174,7 +191,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 		{
 			var result = UploadStatus.None;
 
-			if (!_wereScenesLoaded)
+			if (!_wereScenesLoaded || !_scenesLoadTask.IsCompleted)
 			{
 				await GetCapturedScenesAsync();				
 			}
@@ -203,7 +220,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 		/// <returns>A task encapsulating the result.</returns>
 		internal async Task<int> GetNewSequenceNumberAsync()
 		{
-			if (!_wereScenesLoaded)
+			if (!_wereScenesLoaded || !_scenesLoadTask.IsCompleted)
 			{
 				await GetCapturedScenesAsync();
 			}
