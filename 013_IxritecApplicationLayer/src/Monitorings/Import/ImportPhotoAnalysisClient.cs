@@ -7,6 +7,7 @@ using Ixritec.ApplicationLayer.Core.Security;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
+using System.Globalization;
 using Ixritec.ApplicationLayer.Infrastructure;
 using DalleZo.Core.Interfaces.NetworkCommunication;
 
@@ -167,17 +168,23 @@ namespace Ixritec.ApplicationLayer.Monitorings.Import
             // Only the first region of a cell is used. Eight numbers are read as four x,y pairs.
             var polygon = (JArray)line["boundingRegions"].First["polygon"];
 
-            // Values that fail to parse as integers, such as decimals, become 0 with no error.
-            int.TryParse(polygon[0].ToString(), out int x1);
-            int.TryParse(polygon[1].ToString(), out int y1);
-            int.TryParse(polygon[2].ToString(), out int x2);
-            int.TryParse(polygon[3].ToString(), out int y2);
-            int.TryParse(polygon[4].ToString(), out int x3);
-            int.TryParse(polygon[5].ToString(), out int y3);
-            int.TryParse(polygon[6].ToString(), out int x4);
-            int.TryParse(polygon[7].ToString(), out int y4);
+            // Decimals are rounded; values that fail to parse as numbers become 0 with no error.
+            int x1 = ParseCoordinate(polygon[0]);
+            int y1 = ParseCoordinate(polygon[1]);
+            int x2 = ParseCoordinate(polygon[2]);
+            int y2 = ParseCoordinate(polygon[3]);
+            int x3 = ParseCoordinate(polygon[4]);
+            int y3 = ParseCoordinate(polygon[5]);
+            int x4 = ParseCoordinate(polygon[6]);
+            int y4 = ParseCoordinate(polygon[7]);
 
             return new BoundingRegions(x1, y1, x2, y2, x3, y3, x4, y4);
+        }
+
+        private static int ParseCoordinate(JToken value)
+        {
+            double.TryParse(Convert.ToString(((JValue)value).Value, CultureInfo.InvariantCulture), NumberStyles.Float, CultureInfo.InvariantCulture, out double coordinate);
+            return (int)Math.Round(coordinate);
         }
 
         private static bool ProductRowContainsLeastOneQuestion(List<JToken> line)
