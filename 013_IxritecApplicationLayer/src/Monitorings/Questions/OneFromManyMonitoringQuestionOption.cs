@@ -60,8 +60,18 @@ namespace Ixritec.ApplicationLayer.Monitorings.Questions
             if (BlOneFromManyMonitoringQuestionOption != null && comparedOneFromManyQuestionOption.BlOneFromManyMonitoringQuestionOption != null)
                 return BlOneFromManyMonitoringQuestionOption.MonitoringQuestionOptionInternalId == comparedOneFromManyQuestionOption.BlOneFromManyMonitoringQuestionOption.MonitoringQuestionOptionInternalId;
             // If either wrapped option is null, this falls back to reference equality. GetHashCode
-            // is not overridden to match.
+            // is overridden to match.
             return base.Equals(obj);
+        }
+
+        /// <summary>
+        /// Returns hash code consistent with Equals, based on the option internal id when a business layer option is wrapped.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            if (BlOneFromManyMonitoringQuestionOption != null)
+                return BlOneFromManyMonitoringQuestionOption.MonitoringQuestionOptionInternalId.GetHashCode();
+            return base.GetHashCode();
         }
     }
 }
