@@ -511,6 +511,12 @@ namespace Ixritec.ApplicationLayer.Payments
             // Cleared only after the removal has finished, so IsPaid turns false just before
             // IsPaidChanged fires.
             this._editablePaymenOrdertItem = null;
+            this._codelist1Value = null;
+            this._codelist2Value = null;
+            this._codelist3Value = null;
+            this._codelist4Value = null;
+            this._codelist5Value = null;
+            this._codelist6Value = null;
 
             this.RaiseIsPaidChangedEvent();
             this.RaiseBudgetChanged();
