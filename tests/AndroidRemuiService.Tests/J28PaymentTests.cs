@@ -41,5 +41,27 @@ namespace AndroidRemuiService.Tests
             Assert.Equal("J28 payer", history.Single(x => x.PaymentNumber == "P-28001").Payer.Name);
             Assert.Equal("P-28002", Assert.Single(await presenter.GetWaitingForApprovalPaymentsAsync()).PaymentNumber);
         }
+
+        /// <summary>
+        /// The payment page shows a cheque payment's order groups, then its items.
+        /// </summary>
+        [Fact]
+        public async Task ItemsOfAChequePaymentAreListedAfterItsOrderGroups()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            var customer = await J46DraftAndPermissionTests.InsertCustomerAsync(_fixture, 28200, 28200);
+            _fixture.Insert("Payment", ("PMT_ID", 28201), ("CUS_ID", 28200), ("ST_ID", 28200), ("PMT_Creator", 7),
+                ("PMT_PaymentNumber", "P-28201"), ("PMT_DateCreated", "2026-11-10 09:00:00"));
+            _fixture.Insert("CheckPayment", ("PMT_ID", 28201), ("CHPMT_Number", "CH-2"), ("CHPMT_BankName", "J28 bank"));
+            _fixture.Insert("Order_tab", ("ORD_TID", 28201), ("CUS_ID", 28200), ("ST_ID", 28200), ("USR_ID", ApplicationLayerFixture.UserId), ("ORD_IntType", "Order"),
+                ("ORD_Status", "Created"), ("ORD_OrderID", "J28-28201"), ("ORD_Flags", 0), ("ORD_Total", 12.5), ("ORD_ExternalyPriced", 0));
+            _fixture.Insert("PaymentItemORD", ("PMT_ID", 28201), ("PMTI_ID", 1), ("ORD_TID", 28201), ("ORDR_ID", 1), ("PMTI_Value", 12.5));
+
+            var presenter = await customer.GetPaymentsPresenterAsync();
+            var payment = (await presenter.GetHistoricalPaymentsAsync()).Single(x => x.PaymentNumber == "P-28201");
+
+            Assert.Single(await payment.GetHistoricalPaymentOrderTypeGroupsAsync());
+            Assert.Single(await payment.GetHistoricalPaymentItemsAsync());
+        }
     }
 }

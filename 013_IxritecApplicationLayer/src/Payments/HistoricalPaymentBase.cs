@@ -215,9 +215,8 @@ namespace Ixritec.ApplicationLayer.Payments
                     new Dictionary<int, Dictionary<int, HistoricalPaymentFinalBookingSheetOrder>>();
 
                 // Resets the shared flat item cache that GetHistoricalPaymentItemsAsync fills
-                // lazily; a later call to that method then returns an empty list instead of
-                // reloading, because the cache is no longer null.
-                this._historicalPayments = new List<HistoricalPaymentItem>();
+                // lazily; a later call to that method then reloads it, because the cache is null.
+                this._historicalPayments = null;
 
                 BlPayments.PaymentItemCollectionFilterBuilder filterBuilder =
                     new BlPayments.PaymentItemCollectionFilterBuilder();
@@ -256,9 +255,8 @@ namespace Ixritec.ApplicationLayer.Payments
                     new Dictionary<int, Dictionary<int, HistoricalPaymentFinalOrder>>();
 
                 // Resets the shared flat item cache that GetHistoricalPaymentItemsAsync fills
-                // lazily; a later call to that method then sees a non-null empty list and returns
-                // no items.
-                this._historicalPayments = new List<HistoricalPaymentItem>();
+                // lazily; a later call to that method then sees a null cache and reloads the items.
+                this._historicalPayments = null;
 
                 BlPayments.PaymentItemCollectionFilterBuilder filterBuilder =
                     new BlPayments.PaymentItemCollectionFilterBuilder();
@@ -297,9 +295,8 @@ namespace Ixritec.ApplicationLayer.Payments
                     new Dictionary<int, Dictionary<int, HistoricalPaymentFinalCompensation>>();
 
                 // Resets the shared flat item cache that GetHistoricalPaymentItemsAsync fills
-                // lazily; a later call to that method then sees a non-null empty list and returns
-                // no items.
-                this._historicalPayments = new List<HistoricalPaymentItem>();
+                // lazily; a later call to that method then sees a null cache and reloads the items.
+                this._historicalPayments = null;
 
                 BlPayments.PaymentItemCollectionFilterBuilder filterBuilder =
                     new BlPayments.PaymentItemCollectionFilterBuilder();
