@@ -38,7 +38,7 @@ namespace Ixritec.ApplicationLayer.Payments
         /// <summary>
         /// Two instances are equal when both wrap a business object with the same
         /// PaymentTypeInternalId; if either wraps null, reference equality decides. GetHashCode is
-        /// not overridden to match.
+        /// overridden to match.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -52,6 +52,15 @@ namespace Ixritec.ApplicationLayer.Payments
                 }
             }
             return equals;
+        }
+
+        public override int GetHashCode()
+        {
+            if (BlPaymentMethodType != null)
+            {
+                return ((object)BlPaymentMethodType.PaymentTypeInternalId)?.GetHashCode() ?? 0;
+            }
+            return base.GetHashCode();
         }
     }
 }
