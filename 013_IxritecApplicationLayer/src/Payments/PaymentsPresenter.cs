@@ -384,13 +384,14 @@ namespace Ixritec.ApplicationLayer.Payments
         }
 
         /// <summary>
-        /// Removes a cancelled rejected payment from the cached list; no removal event is raised.
+        /// Removes a cancelled rejected payment from the cached list and raises the removal event.
         /// </summary>
         private void HandleRejectedPaymentCanceled(object sender, HistoricalPayment historicalPayment)
         {
             var rejectedPayment = (RejectedPayment)sender;
             var index = _rejectedPayments.IndexOf(rejectedPayment);
             _rejectedPayments.Remove(rejectedPayment);
+            RejectedPaymentRemoved?.Invoke(this, new CollectionItemRemoveEventArgs<RejectedPayment>(rejectedPayment, index));
         }
 
         private void HandleWaitingForApprovalPaymentCanceled(object sender, HistoricalPayment historicalPayment)
@@ -398,6 +399,7 @@ namespace Ixritec.ApplicationLayer.Payments
             var waitingForApprovalPayment = (WaitingForApprovalPayment)sender;
             var index = _waitingForApprovalPayments.IndexOf(waitingForApprovalPayment);
             _waitingForApprovalPayments.Remove(waitingForApprovalPayment);
+            RaiseWaitingForApprovalPaymentRemovedEvent(waitingForApprovalPayment, index);
         }
 
         private void UnhookRejectedPaymentsEvents()
