@@ -57,11 +57,11 @@ namespace Ixritec.ApplicationLayer.Plugins
 
         private async Task InitializationPluginsAsync()
         {
-            // Runs the scan only once; the list is assigned before the awaits, so a concurrent or
-            // failed first scan leaves a partial list that is never rebuilt.
+            // Runs the scan until one completes; the list is assigned only after the whole scan, so
+            // a concurrent or failed scan never exposes a partial list.
             if (this._plugins == null)
             {
-                this._plugins = new List<Plugin>();
+                var plugins = new List<Plugin>();
 
                 var pluginFolders = await this._pluginsFolder.GetFoldersAsync().ConfigureAwait(false);
                 foreach (var pluginFolder in pluginFolders)
@@ -134,9 +134,11 @@ namespace Ixritec.ApplicationLayer.Plugins
                         var plugin = new Plugin(pluginName, pluginPackageFamilyName, 
                             (pluginNode.GetAtributeStringValue(PluginConfigurationConst.PluginProtocolNameAttribute) + ":"), iconFile, fromAvailabilitiesPluginAvailabilityArgs, pluginFolder);
 
-                        this._plugins.Add(plugin);
+                        plugins.Add(plugin);
                     }
                 }
+
+                this._plugins = plugins;
             }
         }
 
