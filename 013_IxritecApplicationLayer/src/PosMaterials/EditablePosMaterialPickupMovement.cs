@@ -983,7 +983,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
                         result++;
                     }
                 }
-                if (result > 0)
+                if (result >= 0)
                 {
                     _currentPosMaterials.Insert(result, posMaterial);
                 }
