@@ -64,16 +64,19 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
             get { return _editablePosAuditItemWithoutSerialNumber.Quantity; }
             set
             {
-                // Compares the found-over-expected state before and after the write. Both events
-                // fire only when that state flips: with expected 4, going from 3 to 5 fires them,
-                // but going from 5 to 6 does not.
+                // Compares the found-under-expected and found-over-expected states before and after
+                // the write. Each event fires only when its own state flips: with expected 4, going
+                // from 3 to 5 fires both, but going from 5 to 6 fires neither.
+                bool wasReasonMandatory = IsReasonMandatory;
                 bool isReasonMandatory = FoundQuantity > TotalQuantity;
                 _editablePosAuditItemWithoutSerialNumber.Quantity = value;
                 bool isReasonMandatory2 = FoundQuantity > TotalQuantity;
 
+                if (wasReasonMandatory != IsReasonMandatory)
+                    OnIsReasonMandatoryChanged();
+
                 if (isReasonMandatory != isReasonMandatory2)
                 {
-                    OnIsReasonMandatoryChanged();
                     OnCanEditCodelistsReservedFieldsAndNoteChanged();
                 }
             }
