@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using DalleZo.Core.Implementations.Android.SQLiteDatabase;
 using Ixritec.ApplicationLayer.Customers;
 using Ixritec.ApplicationLayer.Products;
+using Ixritec.ApplicationLayer.Products.Configurations;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Xunit;
 
@@ -29,6 +30,20 @@ namespace AndroidRemuiService.Tests
             var product = products.Single(x => x.ProductInternalId == 22001);
             Assert.Equal("J22 Cola", product.Name);
             Assert.Equal("P22001", product.Id);
+        }
+
+        /// <summary>
+        /// A product list configured to show the VAT column, for a product that has no VAT.
+        /// </summary>
+        [Fact]
+        public async Task TheVatFieldOfAProductWithoutVatIsEmpty()
+        {
+            _fixture.Insert("Product", ("prd_id", 22003), ("prd_realid", "P22003"), ("prd_name", "J22 Water"), ("prd_price", 0.5), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0));
+            var presenter = new ProductPresenter();
+            await presenter.GetConfigurationErrorAsync();
+            var products = await (await presenter.GetProductCollectionAsync()).GetProductsAsync(0, 1000);
+
+            Assert.Null(await products.Single(x => x.ProductInternalId == 22003).GetFieldValueAsync(ProductConfigurableFields.VAT));
         }
 
         /// <summary>

@@ -681,7 +681,7 @@ namespace Ixritec.ApplicationLayer.Products
                 case ProductConfigurableFields.VAT:
                     var vat = await GetVatAsync();
                     // The VAT display rate is returned.
-                    return vat.DisplayRate;
+                    return vat?.DisplayRate;
                 case ProductConfigurableFields.Price:
                     return Price;
                 case ProductConfigurableFields.Price2:
