@@ -52,7 +52,7 @@ namespace Ixritec.ApplicationLayer.Products.Quota
                 /// <summary>
                 /// When no quotas were loaded yet, the event is raised without loading anything.
                 /// Otherwise the quotas are reloaded, and the event is raised when the count
-                /// differs or when every old id is still present in the new set.
+                /// differs or when some old id is missing from the new set.
                 /// </summary>
                 internal async void OnDeliveryDateWasChanged()
                 {
@@ -69,7 +69,12 @@ namespace Ixritec.ApplicationLayer.Products.Quota
                                 }
                                 else
                                 {
-                                        hadNotSelectedQuotasLoaded = oldProductQuotas.All(quota => _productQuotas.Any(q => quota.Id == q.Id));
+                                        hadNotSelectedQuotasLoaded = !oldProductQuotas.All(quota => _productQuotas.Any(q => quota.Id == q.Id));
+                                }
+                                // With the same quotas, the objects the screen already holds stay in use.
+                                if (!hadNotSelectedQuotasLoaded)
+                                {
+                                        _productQuotas = oldProductQuotas;
                                 }
                         }
 
