@@ -58,7 +58,7 @@ namespace Servers
                 _clients.TryRemove(context.Request.Query["connectionToken"].ToString(), out _);
                 return Task.CompletedTask;
             });
-            // Clients build these urls with a double slash after ".svc".
+            // The method part is matched with or without a leading slash.
             app.MapPost(ServicePath + "/{*method}", AuthenticateAsync);
             app.MapDelete(ServicePath + "/{*method}", AcknowledgeAsync);
             app.MapPost(BasePath + "/SendPushNotification", SendPushNotificationAsync);

@@ -278,7 +278,7 @@ namespace AndroidPushNotificationService.Communication
 
         private string CreateServiceUrl(string method)
         {
-            return string.Format(PushNotificationConstants.PushNotificationServiceUrlPattern, _connectionInitSettings.Url.TrimEnd('/'), method);
+            return string.Format(PushNotificationConstants.PushNotificationServiceUrlPattern, _connectionInitSettings.Url.TrimEnd('/'), method.TrimStart('/'));
         }
     }
 }

@@ -350,7 +350,7 @@ namespace Ixritec.ApplicationLayer.PushNotifications
         {
             string serverBasePath = ApplicationSessionContext.Instance.ServerBasePath;
             serverBasePath = serverBasePath.TrimEnd('/');
-            return $"{serverBasePath}/WebConsole/Addons/PushNotificationService/PushNotificationService.svc/{method}";
+            return $"{serverBasePath}/WebConsole/Addons/PushNotificationService/PushNotificationService.svc/{method.TrimStart('/')}";
         }
         /// <summary>
         /// Requires that the scheduler allows tasks and that either the Dir licence with monitoring
@@ -398,8 +398,9 @@ namespace Ixritec.ApplicationLayer.PushNotifications
             bool hasPermission;
             try
             {
-                bool hasPermissionToCreateCustomer = await ApplicationSessionContext.Instance.CurrentUser.Permissions.HasPermissionToCreateCustomerAsync();
-                bool hasPermissionToEditCustomer = await ApplicationSessionContext.Instance.CurrentUser.Permissions.HasPermissionToEditCustomerAsync();
+                User user = ApplicationSessionContext.Instance.CurrentUser;
+                bool hasPermissionToCreateCustomer = user != null && await user.Permissions.HasPermissionToCreateCustomerAsync();
+                bool hasPermissionToEditCustomer = user != null && await user.Permissions.HasPermissionToEditCustomerAsync();
                 hasPermission = hasPermissionToCreateCustomer || hasPermissionToEditCustomer;
             }
             catch (ArgumentNullException)
