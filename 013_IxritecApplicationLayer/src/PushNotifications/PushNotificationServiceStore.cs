@@ -192,6 +192,13 @@ namespace Ixritec.ApplicationLayer.PushNotifications
         [DataMember]
         internal StoredPushNotificationStatus Status { get; set; }
 
+        // XmlSerializer writes only public members, so Status is carried through this property.
+        public int SerializedStatus
+        {
+            get { return (int)Status; }
+            set { Status = (StoredPushNotificationStatus)value; }
+        }
+
         public string Serialize()
         {
             // The runtime type is used, so a subclass instance is serialized with its own shape,
