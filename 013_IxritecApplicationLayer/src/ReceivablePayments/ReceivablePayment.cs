@@ -37,6 +37,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
         private bool _isExistCashMovement;
         private ReceivablePaymentValidation _receivablePaymentValidationResult;
         private bool _isSaved;
+        private BusinessLayer.ReceivablePayments.HistoricalReceivablePayment _savedHistoricalReceivablePaymentBl;
 
         private ReceivablePayment(Action receivableCollectionChanged, Action availableCreditChanged, ReceivablePaymentMechanismBase receivablePaymentMechanism, EditableReceivablePayment editableReceivablePayment, ReceivablePaymentConfigurationAndCustomizationError receivablePaymentConfigurationAndCustomizationError, ReceivableListRepository receivableListRepository)
         {
@@ -285,7 +286,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
                 throw new InvalidOperationException();
             }
 
-            BusinessLayer.ReceivablePayments.HistoricalReceivablePayment hsrpBl = null;
+            BusinessLayer.ReceivablePayments.HistoricalReceivablePayment hsrpBl = _savedHistoricalReceivablePaymentBl;
             CustomerActivity activity = null;
 
             // Without a current customer visit, the payment is saved with a null activity.
@@ -297,11 +298,17 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
             await CustomTaskScheduler.Schedule(
                 () =>
             {
+                if (hsrpBl != null)
+                {
+                    return;
+                }
+
                 // Credits are turned into payment items before the receivables, and both are added
                 // before Save writes the payment.
                 UseCredits(_editableReceivablePayment);
                 PayReceivables(_editableReceivablePayment);
                 hsrpBl = _editableReceivablePayment.Save(activity);
+                _savedHistoricalReceivablePaymentBl = hsrpBl;
             });
 
             // Cheque photos are uploaded only after the payment has been saved.
