@@ -147,6 +147,10 @@ namespace Ixritec.ApplicationLayer.Recommendations
             {
                 //Nothing to do just finish
             }
+            catch (Exception e)
+            {
+                await ApplicationSessionContext.Instance.Logger.LogErrorAsync("Downloading offline documents exception: {0}", e);
+            }
             finally
             {
                 // Removal and disposal happen under the same lock CancelDownloading uses, so it
