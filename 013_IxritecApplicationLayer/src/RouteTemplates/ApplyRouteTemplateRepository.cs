@@ -123,7 +123,6 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
                 var startWorkDay = dayDate.Date.Add(CalendarDateStorage.Instance.GetStartDay(ApplicationSessionContext.Instance.CurrentUser, dayDate));
                 var (startDay, endDay) = CalendarDateStorage.Instance.GetDayTime(ApplicationSessionContext.Instance.CurrentUser, dayDate, dayDate);
 
-                var durationOfVisit = routeTemplateItem.Duration ?? await GetDefaultDurationOfVisit(routeTemplateItem);
                 DateTime? activityStart = null;
                 DateTime? activityEnd = null;
                 TimeSpan? travelTime;
@@ -136,6 +135,10 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
                     lastInsertDay = routeTemplateItem.Day;
                     activityCollection = await RefreshActivitesAsync(startDay, endDay);
                     dayItems = await GetDayItems(routeTemplateItem.Day, routeTemplateItems);
+                    // GetDayItems filled in the default activity type, which the fallback travel time depends on.
+                    defaultTravelTimeDurationBetweenActivities = useTravelTimeForActivities
+                        && routeTemplateItem.ActivityType != null && routeTemplateItem.ActivityType.Flags.IsSet((int)ActivityTypeFlags.StandardCustomerActivity)
+                        ? new TimeSpan(0, DefaultDuration, 0) : new TimeSpan(0, 0, 0);
 
                     var customerActivities = activityCollection
                         .Where(x => x.RelatedEntity.Equals(RelatedEntity.Customer))
@@ -175,6 +178,7 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
                     startWorkDay = lastCustomerActivity.End.Add(travelTime.GetValueOrDefault(defaultTravelTimeDurationBetweenActivities));
                 }
 
+                var durationOfVisit = routeTemplateItem.Duration ?? await GetDefaultDurationOfVisit(routeTemplateItem);
                 var activityEndTemp = startWorkDay.Add(durationOfVisit);
 
                 // Each pass either settles the start or moves startWorkDay past the latest
@@ -194,7 +198,7 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
                     }
                     else
                     {
-                        var lastActivityFromList = GetLastActivity(startWorkDay, activityEndTemp, activityCollection, travelTimesActivities, true);
+                        var lastActivityFromList = GetLastActivity(startWorkDay, activityEndTemp, activityCollection, travelTimesActivities, false);
 
                         if (lastActivityFromList != null)
                         {
@@ -202,7 +206,7 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
                             // worked out again from that visit's end and location, because the
                             // distance to the remaining items depends on where the previous visit
                             // was.
-                            lastCustomerActivity = GetLastActivity(startWorkDay, activityEndTemp, activityCollection, travelTimesActivities, true) as CustomerActivity;
+                            lastCustomerActivity = lastActivityFromList as CustomerActivity;
 
                             if (lastCustomerActivity != null)
                             {
