@@ -72,7 +72,11 @@ namespace Ixritec.ApplicationLayer.SalesFolder.Filters
 				{
 					// Runs before any label items are added, so every element here is a category
 					// item and the cast holds. An id that matches no category leaves Value null.
-					Value = _items.FirstOrDefault(x => ((SalesFolderFilterCategoryItem)x).CategoryType == (SalesFolderCategoryType)id);
+					var categoryItem = _items.FirstOrDefault(x => ((SalesFolderFilterCategoryItem)x).CategoryType == (SalesFolderCategoryType)id);
+					if (categoryItem != null)
+					{
+						Value = categoryItem;
+					}
 				}
 
 				SalesFolderFilterLabelNodeItem foundSearchTextLabelNode = null;
