@@ -58,8 +58,8 @@ namespace Ixritec.ApplicationLayer.Statistics
             {
                 var costCenter = await orderedActivityCostCenters[i].GetCostCenterCodelistAsync();
                 // Once the slot limit is reached, a duration whose cost center already has a group
-                // still goes to "other", and so does any duration with no cost center.
-                if (costCenter != null && activityCostCenterStatisticsGroupDatas.Count < numberOfStatistics)
+                // still goes to that group; other durations, and any with no cost center, go to "other".
+                if (costCenter != null && (activityCostCenterStatisticsGroupDatas.ContainsKey(costCenter.CodelistItemInternalId) || activityCostCenterStatisticsGroupDatas.Count < numberOfStatistics))
                 {
                     if (!activityCostCenterStatisticsGroupDatas.ContainsKey(costCenter.CodelistItemInternalId))
                     {
