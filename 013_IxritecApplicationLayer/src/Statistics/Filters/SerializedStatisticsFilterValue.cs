@@ -323,7 +323,7 @@ namespace Ixritec.ApplicationLayer.Statistics.Filters
 
                                        break;
                                    case StatisticsFilterType.OrderStatus:
-                                       ((OrderStatusStatisticsFilter)filter).Value = this.OrderStatuses.ToList();
+                                       ((OrderStatusStatisticsFilter)filter).Value = this.OrderStatuses?.ToList();
 
                                        break;
                                    case StatisticsFilterType.OrderWholesaler:
@@ -363,15 +363,15 @@ namespace Ixritec.ApplicationLayer.Statistics.Filters
 
                                        break;
                                    case StatisticsFilterType.CompensationStatus:
-                                       ((CompensationStatusStatisticsFilter)filter).Value = this.CompensationStatuses.ToList();
+                                       ((CompensationStatusStatisticsFilter)filter).Value = this.CompensationStatuses?.ToList();
 
                                        break;
                                    case StatisticsFilterType.BookingSheetOrderStatus:
-                                       ((BookingSheetOrderStatusStatisticsFilter)filter).Value = this.BookingSheetOrderStatuses.ToList();
+                                       ((BookingSheetOrderStatusStatisticsFilter)filter).Value = this.BookingSheetOrderStatuses?.ToList();
 
                                        break;
                                    case StatisticsFilterType.BookingSheetOrderType:
-                                       ((BookingSheetOrderTypeStatisticsFilter)filter).Value = this.BookingSheetOrderTypes.ToList();
+                                       ((BookingSheetOrderTypeStatisticsFilter)filter).Value = this.BookingSheetOrderTypes?.ToList();
 
                                        break;
                                    case StatisticsFilterType.ExpenseBudget:
@@ -426,7 +426,7 @@ namespace Ixritec.ApplicationLayer.Statistics.Filters
 
                                        break;
                                    case StatisticsFilterType.TaskPriority:
-                                       ((TaskPriorityStatisticsFilter)filter).Value = this.TaskPriorities.ToList();
+                                       ((TaskPriorityStatisticsFilter)filter).Value = this.TaskPriorities?.ToList();
 
                                        break;
                                    case StatisticsFilterType.TaskType:

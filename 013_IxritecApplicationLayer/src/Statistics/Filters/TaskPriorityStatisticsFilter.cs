@@ -16,7 +16,7 @@ namespace Ixritec.ApplicationLayer.Statistics.Filters
         /// </summary>
         internal override bool SetFilter(StatisticsFilterSettings settings, IEnumerable<TaskPriority> value)
         {
-            List<TaskPriority> objectValue = value.ToList();
+            List<TaskPriority> objectValue = value?.ToList() ?? new List<TaskPriority>();
             bool isFiltered = objectValue.Count > 0;
             settings.SetTaskPriorities(objectValue);
             return isFiltered;
