@@ -315,7 +315,10 @@ namespace Ixritec.ApplicationLayer.Statistics
                 }
                 justNecessaryStatistics.Add(remainingOrderTypeStats);
                 orderTypesStatistics = new CollectionPresenter<OrderTypeStatistics>(justNecessaryStatistics);
-                UpdatePercentage(orderTypesStatistics);
+                if (justNecessaryStatistics.Sum(x => x.SumOrdersTotalValueWithoutVAT) == sumOrdersTotalValueWithoutVAT)
+                {
+                    UpdatePercentage(orderTypesStatistics);
+                }
             }
             return orderTypesStatistics;
         }
@@ -494,8 +497,8 @@ namespace Ixritec.ApplicationLayer.Statistics
                 if (orderedCategories.Count > numberOfStatistics && counter == numberOfStatistics)
                 {
                     lastCategoryStats = new OrderProductCategoryStatistics();
-                    // CategoriesCount is not incremented for the first category merged here,
-                    // unlike in the later branch.
+                    // CategoriesCount starts at 1 from the constructor, which counts the first
+                    // category merged here; the later branch adds one for each further category.
                     lastCategoryStats.Value = category.Value;
                     orderedCategoriesWithLast.Add(lastCategoryStats);
                 }
@@ -546,7 +549,7 @@ namespace Ixritec.ApplicationLayer.Statistics
                     lastModel = null;
                 }
                 var orderType = type.Key == EmptyTypeId ? null : orderTypes[type.Key].Item1;
-                foreach (var categoryValue in typesCategoriesValue[type.Key])
+                foreach (var categoryValue in typesCategoriesValue.ContainsKey(type.Key) ? typesCategoriesValue[type.Key] : new Dictionary<int, decimal>())
                 {
                     if (categoriesIds.Contains(categoryValue.Key))
                     {
