@@ -149,9 +149,9 @@ namespace Ixritec.ApplicationLayer.StoreRatings
                     {
                         InitStoreRatingsIfNeeded();
 
-                        // The list holds at most one entry here, so the loop can end without a
-                        // value when that rating lacks the category.
-                        foreach (var tuple in GetHistoricalKeyPerformanceIndicators(kpiProductCategory.KeyPerformanceIndicator, true))
+                        // Earlier ratings are examined newest first until one has the category,
+                        // so the loop can end without a value when none of them has it.
+                        foreach (var tuple in GetHistoricalKeyPerformanceIndicators(kpiProductCategory.KeyPerformanceIndicator, false))
                         {
                             var historicalAchievement = tuple.Item1.GetAchievementForProductCategory(kpiProductCategory.ProductCategory.BlProductCategory);
 
@@ -299,12 +299,12 @@ namespace Ixritec.ApplicationLayer.StoreRatings
             var result = new List<Tuple<BusinessLayer.StoreRatings.KeyPerformanceIndicator, BusinessLayer.StoreRatings.StoreRating>>();
             BusinessLayer.StoreRatings.KeyPerformanceIndicator historicalKeyPerformanceIndicator = null;
 
-            // The found indicator is not reset between ratings. After the first match, later
-            // iterations skip the fallback search. A rating whose matching sales driver lacks the
-            // indicator is then paired with the previous rating's indicator.
+            // The found indicator is reset for each rating, so a rating is only paired with an
+            // indicator found in that rating.
             for (var i = _storeRatings.Count - 1; i >= 0 && (!onlyFirst || historicalKeyPerformanceIndicator == null); i--)
             {
                 var storeRating = _storeRatings[i];
+                historicalKeyPerformanceIndicator = null;
 
                 var salesDrivers = storeRating.SalesDrivers;
 
@@ -324,11 +324,15 @@ namespace Ixritec.ApplicationLayer.StoreRatings
 
                 if (historicalKeyPerformanceIndicator == null)
                 {
-                    // The fallback scans the other drivers, but each pass overwrites the previous
-                    // result, including with null. Only the last driver's lookup is kept.
+                    // The fallback scans the other drivers and stops at the first one that holds
+                    // the indicator.
                     foreach (var sd in salesDrivers.Where(x => !x.Equals(salesDriver)))
                     {
                         historicalKeyPerformanceIndicator = GetHistoricalKeyPerformanceIndicator(sd, keyPerformanceIndicator.KeyPerformanceIndicatorBl.KeyPerformanceIndicatorInternalId);
+                        if (historicalKeyPerformanceIndicator != null)
+                        {
+                            break;
+                        }
                     }
                 }
 
