@@ -99,10 +99,12 @@ namespace Ixritec.ApplicationLayer.Tasks
                     // Only a switch between having and not having a customer changes the
                     // assignable objects, because monitorings are offered only when a customer is
                     // set.
-                    if (_customer == null || value == null)
-                        OnAvailableAssignableObjectsChanged();
+                    var presenceChanged = _customer == null || value == null;
 
                     _customer = value;
+
+                    if (presenceChanged)
+                        OnAvailableAssignableObjectsChanged();
 
                     // Sales teams are always re-offered after a customer change, since the
                     // customer narrows which teams are available.
