@@ -74,6 +74,10 @@ namespace Ixritec.ApplicationLayer.Tasks
                 await CustomTaskScheduler.Schedule(new Action(() =>
                 {
                     BusinessLayer.BookingSheets.Order.BookingSheetOrder bookingSheetOrder = this._activity != null ? this._editableTaskLog.GetBookingSheetOrder(this._activity.CustomerActivityBl) : this._editableTaskLog.GetBookingSheetOrder();
+                    if (bookingSheetOrder == null)
+                    {
+                        return;
+                    }
 
                     // An internal id means the order is already saved, so it is shown for preview
                     // instead of being filled again.
