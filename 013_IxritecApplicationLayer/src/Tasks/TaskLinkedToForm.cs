@@ -85,7 +85,11 @@ namespace Ixritec.ApplicationLayer.Tasks
                     else
                     {
                         var form = this._activity != null ? this._editableTaskLog.GetForm(this._activity.CustomerActivityBl) : this._editableTaskLog.GetForm();
-                        // Here the form is not checked for null, unlike in GetFormAnswerAsync.
+                        // A missing form opens nothing, as in GetFormAnswerAsync.
+                        if (form == null)
+                        {
+                            return;
+                        }
                         if (form.IsReadOnly)
                         {
                             this.RaisePreviewMonitoringNeeded(new ReadOnlyFormAnswer(form, new FormDefinition(form.FormDefinition)));
