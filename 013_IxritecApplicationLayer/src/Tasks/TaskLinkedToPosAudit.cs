@@ -40,7 +40,7 @@ namespace Ixritec.ApplicationLayer.Tasks
         public override TaskIntType IntType => TaskIntType.LinkedToPosAudit;
 
         /// <summary>
-        /// Does nothing for rejected tasks. The audit is taken as present, with no null check, and
+        /// Does nothing for rejected tasks. Nothing is raised when no audit is found, and
         /// events are posted to the UI context from inside the scheduled work.
         /// </summary>
         public override async void SetAsCompleted()
@@ -52,6 +52,11 @@ namespace Ixritec.ApplicationLayer.Tasks
                     // Without an activity the log's own audit is used; otherwise the audit for
                     // that activity.
                     var internalPosAudit = _activity == null ? _editableTaskLog.GetPosAudit() : _editableTaskLog.GetPosAudit(_activity.CustomerActivityBl);
+
+                    if (internalPosAudit == null)
+                    {
+                        return;
+                    }
 
                     // Read-only audits are final and shown for preview only.
                     if (internalPosAudit.IsReadOnly)
