@@ -528,7 +528,8 @@ namespace Ixritec.ApplicationLayer.Users
                     {
                         result.Add(new ActivityEndSummarySection(activityEndSummarySection));
                     }
-                    else
+                    else if (activityEndSummarySection.Type != ActivityEndSummarySectionType.Statistics
+                             && activityEndSummarySection.Type != ActivityEndSummarySectionType.MyGames)
                     {
                         result.Add(new ActivityEndSummarySection(activityEndSummarySection));
                     }
