@@ -122,8 +122,8 @@ namespace Ixritec.ApplicationLayer.Warehouses
                     typeof(LoadProduct).GetRuntimeProperty(nameof(QuantityToLoadInCurrentPackage))
                         .GetCustomAttribute<MaxAllowedPropertyValueAttribute>(false);
 
-                // Only an upper bound is enforced here; negative values pass this check.
-                if (value <= maxAllowedPropertyValueAttribute.MaxAllowedValue)
+                // Negative values are refused as well, so no negative amount is stored.
+                if (value >= 0 && value <= maxAllowedPropertyValueAttribute.MaxAllowedValue)
                 {
                     _quantityToLoadInCurrentPackage = value;
                     UpdateQuantityToLoad();
