@@ -144,7 +144,9 @@ namespace Ixritec.ApplicationLayer.Warehouses
         {
             await CustomTaskScheduler.Schedule(() =>
             {
-                if (_loadProducts[product.ProductInternalId] == null)
+                InitLoadItesIfNeeded();
+                LoadProduct loadProduct;
+                if (_loadProducts.TryGetValue(product.ProductInternalId, out loadProduct) && loadProduct == null)
                 {
                     AddProductToPresenter(_productIds.IndexOf(product.ProductInternalId));
                 }

@@ -173,13 +173,15 @@ namespace Ixritec.ApplicationLayer.Warehouses
         }
 
         /// <summary>
-        /// The scanned product must already be in the id list.
+        /// Only creates the row if the scanned product is in the id list; others are skipped.
         /// </summary>
         internal async Task AddProductByBarcodeScannerAsync(Product product)
         {
             await CustomTaskScheduler.Schedule(() =>
             {
-                if (_unloadProducts[product.ProductInternalId] == null)
+                InitLoadItesIfNeeded();
+                UnloadProduct unloadProduct;
+                if (_unloadProducts.TryGetValue(product.ProductInternalId, out unloadProduct) && unloadProduct == null)
                 {
                     AddProductToPresenter(_productIds.IndexOf(product.ProductInternalId));
                 }
