@@ -114,7 +114,7 @@ namespace Ixritec.ApplicationLayer.Warehouses
             {
                  // The limit is read from the attribute on this property, so changing the
                  // attribute changes the check.
-                 if(value <= typeof(UnloadProduct).GetRuntimeProperty("QuantityToUnloadInCurrentPackage").GetCustomAttribute<MaxAllowedPropertyValueAttribute>(false).MaxAllowedValue)
+                 if(value >= 0 && value <= typeof(UnloadProduct).GetRuntimeProperty("QuantityToUnloadInCurrentPackage").GetCustomAttribute<MaxAllowedPropertyValueAttribute>(false).MaxAllowedValue)
                 {
                     _quantityToUnloadInCurrentPackage = value;
                     UpdateQuantityToUnload();
