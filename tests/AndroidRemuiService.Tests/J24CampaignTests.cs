@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Campaigns;
+using Ixritec.ApplicationLayer.Campaigns.Data;
 using Ixritec.ApplicationLayer.Campaigns.Data.Filters;
 using Ixritec.ApplicationLayer.Documents.Orders;
 using Ixritec.ApplicationLayer.Documents.Orders.Filters;
@@ -41,6 +42,21 @@ namespace AndroidRemuiService.Tests
             Assert.Contains(campaigns, x => x.Name == "J24 Summer");
             Assert.DoesNotContain(campaigns, x => x.Name == "J24 Next year");
             Assert.True(await presenter.CountAllCampaignAsync() >= 2);
+        }
+
+        [Fact]
+        public async Task ATimeRangeChosenTwiceIsStillAFilterChange()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            var presenter = await _fixture.Context.CurrentUser.GetCampaignsPresenterAsync();
+            var filters = await presenter.GetAvailableFiltersAsync();
+            var period = filters.OfType<CampaignTimePeriodWithCampaignTypesFilter>().Single();
+            var range = period.Value.TimeRange == CampaignDisplayedDaysType.TwoDays ? CampaignDisplayedDaysType.ThreeDays : CampaignDisplayedDaysType.TwoDays;
+
+            period.Value.TimeRange = range;
+            period.Value.TimeRange = range;
+
+            Assert.True(presenter.WasChangeSomeFilter(filters));
         }
 
         [Fact]
@@ -89,6 +105,9 @@ namespace AndroidRemuiService.Tests
                 await product.SetQuantityAsync(3);
                 await product.SetUnitAsync(await product.GetDefaultPackageAsync());
                 Assert.True(await draft.HasAnyOrderedItemsAsync());
+                // Opened again, the campaign order counts the products the draft already holds.
+                var reopened = await campaigns.Single(x => x.Name == "J24 Wizard").PrepareForEditCampaignOrderAsync();
+                Assert.DoesNotContain(await reopened.GetFailedValidationsAsync(), x => x.Identification == CampaignValidationFailure.ZeroCampaignProducts);
 
                 var conditions = wizard.EditableCampaignConditionPresenter;
                 var conditionGroup = Assert.Single(await conditions.GetCampaignConditionGroupsAsync());

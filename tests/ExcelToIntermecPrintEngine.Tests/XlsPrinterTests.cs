@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using ExcelToIntermecPrintEngine.Core.CoreObjects;
 using ExcelToIntermecPrintEngine.Core.CoreObjects.Interfaces;
@@ -144,6 +145,17 @@ namespace ExcelToIntermecPrintEngine.Tests
         }
 
         [Fact]
+        public async Task ZplLabelLengthCoversTheLastRow()
+        {
+            var zpl = await PrintZpl(BuildSheet(false));
+
+            var bottomMargin = (int)Math.Ceiling(BuildSheet(false).GetPrintMargins().Bottom * 203);
+            var length = int.Parse(Regex.Match(zpl, @"\^LL(\d+)").Groups[1].Value);
+            var totalTop = int.Parse(Regex.Match(zpl, @"\^FO\d+,(\d+)\^FB\d+,1,0,C\^FDTotal").Groups[1].Value);
+            Assert.True(length - bottomMargin > totalTop);
+        }
+
+        [Fact]
         public async Task PictureIsSentAsGraphicsBeforeItsRow()
         {
             var xls = BuildSheet(true);
@@ -156,6 +168,17 @@ namespace ExcelToIntermecPrintEngine.Tests
             Assert.Matches(Esc + @"E" + Esc + @"EZ\{BACK:[1-9]\d*\}\{LP\}", text);
             Assert.Contains("G", text.Substring(graphics));
             Assert.Matches(@"\^FO\d+,\d+\^GFA,\d+,\d+,\d+,[0-9A-F]*F[0-9A-F]*\^FS", zpl);
+        }
+
+        [Fact]
+        public async Task ZplPictureFitsOnTheLabel()
+        {
+            var zpl = await PrintZpl(BuildSheet(true));
+
+            var length = int.Parse(Regex.Match(zpl, @"\^LL(\d+)").Groups[1].Value);
+            var picture = Regex.Match(zpl, @"\^FO\d+,(\d+)\^GFA,(\d+),\d+,(\d+),");
+            var rows = int.Parse(picture.Groups[2].Value) / int.Parse(picture.Groups[3].Value);
+            Assert.True(int.Parse(picture.Groups[1].Value) + rows <= length);
         }
 
         [Fact]

@@ -49,17 +49,16 @@ namespace Ixritec.ApplicationLayer.Campaigns.Data.Filters
         public List<T> Values
         {
             get => _values;
-            // Assigning a new list makes the previous current list the baseline for WasChanged.
+            // The baseline for WasChanged stays the last applied list.
             set
             {
-                _oldValues = _values;
                 _values = value;
             }
         }
         public IEnumerable<T> AvailableValues => _availableValues;
         public override void ClearValue()
         {
-            Values.Clear();
+            Values = new List<T>();
         }
         /// <summary>
         /// Returns true only when the filter was active and was added to the builder.
