@@ -236,15 +236,7 @@ namespace AndroidPushNotificationService
         private async void HandleOnResendRequest(object sender, EventArgs e)
         {
             PushNotificationService.Logger.LogNotice("Resend request start");
-            try
-            {
-                await ReconnectAsync();
-            }
-            catch (Exception ex)
-            {
-                PushNotificationService.Logger.LogNotice("Resend request failed. Details: " + ex);
-                return;
-            }
+            await ReconnectAsync();
             PushNotificationService.Logger.LogNotice("Resend request finish");
         }
 
@@ -444,7 +436,16 @@ namespace AndroidPushNotificationService
             var connectionWrapper = _connectionWrapper;
             if (connectionWrapper != null)
             {
-                await connectionWrapper.ReconnectAsync(UserSessionId.Create(new Guid(await _securityKeysHandler.GetValueAsync(_lastInitializeSessionIdKey) ?? string.Empty)), _deviceSerialNumber);
+                // Both callers are async void handlers, so a failed reconnect is logged here
+                // rather than escaping and crashing the process.
+                try
+                {
+                    await connectionWrapper.ReconnectAsync(UserSessionId.Create(new Guid(await _securityKeysHandler.GetValueAsync(_lastInitializeSessionIdKey) ?? string.Empty)), _deviceSerialNumber);
+                }
+                catch (Exception ex)
+                {
+                    PushNotificationService.Logger.LogNotice("Reconnect failed. Details: " + ex);
+                }
             }
         }
 
@@ -463,15 +464,7 @@ namespace AndroidPushNotificationService
             if (CanReconnectService())
             {
                 PushNotificationService.Logger.LogNotice("Network status changed: Reconnect start");
-                try
-                {
-                    await ReconnectAsync();
-                }
-                catch (Exception ex)
-                {
-                    PushNotificationService.Logger.LogNotice("Network status changed: Reconnect failed. Details: " + ex);
-                    return;
-                }
+                await ReconnectAsync();
                 PushNotificationService.Logger.LogNotice("Network status changed: Reconnect finish");
             }
         }
