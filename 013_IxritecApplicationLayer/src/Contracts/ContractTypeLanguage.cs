@@ -53,8 +53,7 @@ namespace Ixritec.ApplicationLayer.Contracts
 
         public override int GetHashCode()
         {
-            object id = BlContractTypeLanguage.ContractTypeLanguageInternalId;
-            return id == null ? 0 : id.GetHashCode();
+            return BlContractTypeLanguage.ContractTypeLanguageInternalId.GetHashCode();
         }
 
         #endregion public

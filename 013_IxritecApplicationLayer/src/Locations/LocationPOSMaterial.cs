@@ -52,8 +52,7 @@ namespace Ixritec.ApplicationLayer.Locations
 
         public override int GetHashCode()
         {
-            object id = this._locationPOSMaterial.POSMaterialInternalId;
-            return id == null ? 0 : id.GetHashCode();
+            return this._locationPOSMaterial.POSMaterialInternalId.GetHashCode();
         }
         #endregion
     }

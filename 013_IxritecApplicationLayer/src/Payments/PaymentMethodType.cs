@@ -58,7 +58,7 @@ namespace Ixritec.ApplicationLayer.Payments
         {
             if (BlPaymentMethodType != null)
             {
-                return ((object)BlPaymentMethodType.PaymentTypeInternalId)?.GetHashCode() ?? 0;
+                return BlPaymentMethodType.PaymentTypeInternalId.GetHashCode();
             }
             return base.GetHashCode();
         }
