@@ -63,7 +63,7 @@ namespace Ixritec.ApplicationLayer.Warehouses
             var loadProducts = new System.Collections.Generic.List<UnloadProduct>();
             await CustomTaskScheduler.Schedule(() =>
             {
-                // The id-to-item lookup is built once on first page request, inside the scheduler,
+                // The id-to-item lookup is built once on first use, inside the scheduler,
                 // before any row needs it.
                 InitLoadItesIfNeeded();
                 loadProducts = GetAvailableProducts(startIndex, length);
@@ -211,6 +211,7 @@ namespace Ixritec.ApplicationLayer.Warehouses
 
         private EditableUnloadItem GetIEditableLoadItem(int productInternalId)
         {
+            InitLoadItesIfNeeded();
             EditableUnloadItem item = null;
             if (_loadItems.ContainsKey(productInternalId))
             {
