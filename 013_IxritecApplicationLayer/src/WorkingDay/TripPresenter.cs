@@ -24,6 +24,7 @@ namespace Ixritec.ApplicationLayer.WorkingDay
 		private BusinessLayer.WorkingDay.TripPresenter _tripPresenterBl;
 		private StartTripJourney _startTripJourney;
 		private bool _tripJourneyIsLoaded;
+		private BusinessLayer.WorkingDay.Trip _newBlTrip;
 
 		public TripPresenter()
 		{
@@ -110,7 +111,7 @@ namespace Ixritec.ApplicationLayer.WorkingDay
 			if (syncResult != BackgroundSyncResult.MissingUser)
 			{
 				// A new trip is added to the user's collection here, before the checks run.
-				// CheckStartNewTripAsync adds its own separate trip to run StartCheck on.
+				// CheckStartNewTripAsync runs StartCheck on this same trip and removes it if a check fails.
 				var blTrip = await GetNewBlTripAsync();
 				result = await CheckStartNewTripAsync();
 				if (result.IsEverythingOk)
@@ -124,6 +125,7 @@ namespace Ixritec.ApplicationLayer.WorkingDay
 					
 					var applicationType = PlatformTypeToApplicationTypeConverter.Convert(ApplicationSessionContext.Instance.PlatformType);
 					await CustomTaskScheduler.Schedule(() => { blTrip.StartTrip(applicationType); });
+					_newBlTrip = null;
 
 					// This runs before the new trip becomes the current trip in the session.
 					await StartBackgroundSyncIfNeed(isEndDay: false);
@@ -235,6 +237,11 @@ namespace Ixritec.ApplicationLayer.WorkingDay
 			await CustomTaskScheduler.Schedule(() =>
 			{
 				result = new StartTripResult(trip.StartCheck(), journeyValidation, updateCheck, successfulSyncMissing);
+				if (!result.IsEverythingOk)
+				{
+					ApplicationSessionContext.Instance.CurrentUser.Trips.RemoveTrip(trip);
+					_newBlTrip = null;
+				}
 			});
 
 			return result;
@@ -294,12 +301,17 @@ namespace Ixritec.ApplicationLayer.WorkingDay
 
 		private async Task<BusinessLayer.WorkingDay.Trip> GetNewBlTripAsync()
 		{
+			if (_newBlTrip != null)
+			{
+				return _newBlTrip;
+			}
 			BusinessLayer.WorkingDay.Trip trip = null;
 			await CustomTaskScheduler.Schedule(() =>
 			{
 				var tripCollection = ApplicationSessionContext.Instance.CurrentUser.Trips;
 				trip = tripCollection.AddTrip();
 			});
+			_newBlTrip = trip;
 			return trip;
 		}
 

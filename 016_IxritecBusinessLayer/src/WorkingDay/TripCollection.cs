@@ -36,6 +36,11 @@ namespace Ixritec.BusinessLayer.WorkingDay
             return trip;
         }
 
+        public void RemoveTrip(Trip trip)
+        {
+            DeleteItem(trip);
+        }
+
         public IEnumerable<int> LoadItems(TripCollectionFilterBuilder filterBuilder)
         {
             return LoadItems((BusinessObjectCollectionFilterBuilder)filterBuilder);
