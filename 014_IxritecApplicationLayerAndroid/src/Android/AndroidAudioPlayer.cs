@@ -42,8 +42,7 @@ namespace Ixritec.ApplicationLayer.Android.Android
             {
                 if (_availableResources.TryGetValue(audioFileName, out var soundId))
                 {
-                    _soundId = soundId;
-                    _soundPool.Play(_soundId.Value, 1f, 1f, 1, Math.Max(count - 1, 0), 1f);
+                    _soundId = _soundPool.Play(soundId, 1f, 1f, 1, Math.Max(count - 1, 0), 1f);
                 }
             });
         }
