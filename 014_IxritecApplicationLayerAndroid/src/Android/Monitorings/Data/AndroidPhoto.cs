@@ -62,7 +62,7 @@ namespace Ixritec.ApplicationLayer.Android.Android.Monitorings.Data
         {
             byte[] resizedImage;
 
-            Bitmap originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length);
+            using Bitmap originalImage = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length);
 
             // Ratio of requested long side to actual long side, e.g. 1600 for a 4000x3000 photo
             // gives 0.4.
@@ -82,7 +82,7 @@ namespace Ixritec.ApplicationLayer.Android.Android.Monitorings.Data
             var newWidth = originalImage.Width * aspectRatio;
             var newHeight = originalImage.Height * aspectRatio;
 
-            Bitmap processedImage = await ProcessImageAsync(imageData, originalImage, (int)newWidth, (int)newHeight);
+            using Bitmap processedImage = await ProcessImageAsync(imageData, originalImage, (int)newWidth, (int)newHeight);
 
             using (var ms = new MemoryStream())
             {
@@ -126,7 +126,15 @@ namespace Ixritec.ApplicationLayer.Android.Android.Monitorings.Data
                 rotationMatrix.PostRotate(180);
             }
 
-            return Bitmap.CreateBitmap(rotatedOriginalImage, 0, 0, rotatedOriginalImage.Width, rotatedOriginalImage.Height, rotationMatrix, false);
+            var result = Bitmap.CreateBitmap(rotatedOriginalImage, 0, 0, rotatedOriginalImage.Width, rotatedOriginalImage.Height, rotationMatrix, false);
+
+            if (!ReferenceEquals(rotatedOriginalImage, result) && !ReferenceEquals(rotatedOriginalImage, originalImage))
+            {
+                rotatedOriginalImage.Recycle();
+                rotatedOriginalImage.Dispose();
+            }
+
+            return result;
 
         }
     }
