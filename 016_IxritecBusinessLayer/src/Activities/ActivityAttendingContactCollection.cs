@@ -61,14 +61,13 @@ namespace Ixritec.BusinessLayer.Activities
 
       public ActivityAttendingContact GetAttendingContactAtIndex(int index)
       {
-         if (_allActivityAttendingContactItems == null)
+         if (_activityAttendingContactItems == null)
          {
             throw new System.InvalidOperationException();
          }
 
-         // Indexes the unfiltered dictionary in its own order, not the sorted view that Count and
-         // the enumerator use.
-         var contact = _allActivityAttendingContactItems.Values.ElementAtOrDefault(index);
+         // Indexes the filtered, sorted view that Count and the enumerator use.
+         var contact = _activityAttendingContactItems.ElementAtOrDefault(index);
          if (contact == null)
          {
             throw new System.InvalidOperationException();
