@@ -23,6 +23,7 @@ namespace Ixritec.BusinessLayer.Activities
                      from User_tabST
                             join CustomerST
                               on CustomerST.CUS_ID = Appointment.CUS_ID
+                             and CustomerST.ST_ID = User_tabST.ST_ID
                      where User_tabST.USR_ID = @userId)
               or
               Appointment.CUS_ID is null)";
