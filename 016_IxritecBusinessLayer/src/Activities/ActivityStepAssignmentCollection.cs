@@ -230,7 +230,7 @@ namespace Ixritec.BusinessLayer.Activities
                   or (AppointmentStepAssignment.MTD_ID is not null)
                   or EXISTS(select 1     
                            from Planogram
-                           join GroupDefinition
+                           left outer join GroupDefinition
                              on GroupDefinition.GRP_ID = Planogram.GRP_IDCus
                           where Planogram.PLG_ID = AppointmentStepAssignment.PLG_ID
                             and (   (date(Planogram.PLG_VALIDTILL) >= date(@currentDateTime))
@@ -239,7 +239,7 @@ namespace Ixritec.BusinessLayer.Activities
                             and (   (date(Planogram.PLG_VALIDFROM) <= date(@currentDateTime))
                                  or 
                                     (Planogram.PLG_VALIDFROM is NULL))
-                            and (    Planogram.GRP_IDCus = null
+                            and (    Planogram.GRP_IDCus is null
                                  or 
                                     (    Coalesce(date(GroupDefinition.GRP_From), date(@currentDateTime)) <= date(@currentDateTime) 
                                      and Coalesce(date(GroupDefinition.GRP_Till), date(@currentDateTime)) >= date(@currentDateTime)))
