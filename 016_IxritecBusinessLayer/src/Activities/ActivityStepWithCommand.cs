@@ -322,7 +322,7 @@ namespace Ixritec.BusinessLayer.Activities
 			this.IsCollapsed = !flags.IsSet(2);
 			this.IsForWindows = flags.IsSet(4);
 			this.IsForIos = flags.IsSet(8);
-			this.IsForAndroid = flags.IsSet(22);
+			this.IsForAndroid = flags.IsSet(16);
 			this.IsHiddenIfNoLinkedObjects = flags.IsSet(32);
 
 			int? costCenterId = readerRow.GetIntValue("CostCenter");
