@@ -71,6 +71,7 @@ namespace Ixritec.BusinessLayer.BookingSheets
 						}
 
 						_curentIdentificatorChars.Add(CharacterA);
+						looped = true;
 					}
 					else
 					{
