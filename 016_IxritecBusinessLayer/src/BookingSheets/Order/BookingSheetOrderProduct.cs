@@ -245,15 +245,15 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order
       internal int ProductInternalId { get; private set; }
 
       /// <summary>
-      /// Order id, underscore, then group and product ids joined with no separator, e.g. order 12,
-      /// group 3, product 45 gives "12_345", the same as group 34, product 5.
+      /// Order id, underscore, then group and product ids joined by an underscore, e.g. order 12,
+      /// group 3, product 45 gives "12_3_45".
       /// </summary>
       internal string Identifier
       {
          get
          {
             return _bookingSheetOrder.BookingSheetOrderInternalId + "_"
-                   + this.BookingSheetProductGroupInternalId + ProductInternalId;
+                   + this.BookingSheetProductGroupInternalId + "_" + ProductInternalId;
          }
       }
 
