@@ -125,7 +125,7 @@ namespace Ixritec.BusinessLayer.Payments
             if (paymentEmailRecipient.IsReadOnly)
                 throw new InvalidOperationException();
 
-            _recipients.Remove(_recipients.FirstOrDefault(x => x.Email.Equals(paymentEmailRecipient.Email)));
+            _recipients.Remove(_recipients.FirstOrDefault(x => x.Email == paymentEmailRecipient.Email));
         }
 
         /// <summary>

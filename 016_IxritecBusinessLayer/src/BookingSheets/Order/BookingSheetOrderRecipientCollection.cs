@@ -67,7 +67,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order
          }
          // Removes the first entry with the same e-mail, not necessarily the instance passed in;
          // if none matches, Remove(null) changes nothing.
-         _recipients.Remove(_recipients.FirstOrDefault(x => x.Email.Equals(bookingSheetOrderRecipient.Email)));
+         _recipients.Remove(_recipients.FirstOrDefault(x => x.Email == bookingSheetOrderRecipient.Email));
       }
       /// <summary>
       /// Adds BookingSheetOrderRecipient

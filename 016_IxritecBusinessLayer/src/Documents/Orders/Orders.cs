@@ -366,7 +366,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
          // The match is by exact, case-sensitive e-mail, and only the first match is removed. If
          // nothing matches, Remove(null) returns false and the list is left unchanged.
-         _recipients.Remove(_recipients.FirstOrDefault(x => x.Email.Equals(recipient.Email)));
+         _recipients.Remove(_recipients.FirstOrDefault(x => x.Email == recipient.Email));
 
          if ((_order is OrderDraft) && ((OrderDraft)_order).OpenEdit)
          {
