@@ -75,11 +75,10 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order
             // only the filled filter applies.
             if (filterBuilder.FilledBookingSheetOrderProductsOnly)
             {
-                // With no sub-filter, "filled" only checks ConfirmedQty and ignores Unit, so a
-                // product with a confirmed quantity but no unit counts here, though
-                // FilledConfirmedProducts would exclude it.
+                // With no sub-filter, "filled" checks ConfirmedQty and Unit, matching
+                // FilledConfirmedProducts.
                 _products = filterBuilder.FilteredProductsOnly.HasValue ? GetFilledFilteredProductsOnly(filterBuilder)
-                    : _allProducts.Where(x => x.ConfirmedQty.HasValue).ToList();
+                    : _allProducts.Where(x => x.ConfirmedQty.HasValue && x.Unit != null).ToList();
             }
             else if (filterBuilder.NonFilledBookingSheetOrderProductsOnly)
             {

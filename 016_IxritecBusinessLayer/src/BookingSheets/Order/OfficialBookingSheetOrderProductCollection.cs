@@ -89,7 +89,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order
                     }
                 }
                 else
-                    _products = _allProducts.Where(x => x.ConfirmedQty != null).ToList();
+                    _products = _allProducts.Where(x => x.ConfirmedQty != null && x.Unit != null).ToList();
             }
             else if (filterBuilder.NonFilledBookingSheetOrderProductsOnly)
             {
