@@ -55,10 +55,10 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order
         /// Defines the OrderByStatement
         /// </summary>
         private const string OrderByStatement = @"
-         (select coalesce(BookingSheetProductAssignment.BSPA_SeqNo, 2147483647)
+         coalesce((select BookingSheetProductAssignment.BSPA_SeqNo
             from BookingSheetProductAssignment
            where BookingSheetProductAssignment.BSPG_ID = @productGroupId
-             and BookingSheetProductAssignment.PRD_ID = ProductId)";
+             and BookingSheetProductAssignment.PRD_ID = ProductId), 2147483647)";
 
         #endregion
 
