@@ -624,9 +624,45 @@ namespace Ixritec.BusinessLayer.Budgets.Repository
       }
 
       /// <summary>
-      /// Same steps as the official booking sheet overload, applied to confirmed suggested orders.
+      /// Same steps as the official booking sheet overload, applied to suggested orders.
       /// </summary>
-      internal void DeleteCommitment(ConfirmedSuggestedBookingSheetOrder confirmedSuggestedBookingSheetOrder)
+      internal void DeleteCommitment(SuggestedBookingSheetOrder suggestedBookingSheetOrder)
+      {
+         if (!suggestedBookingSheetOrder.ProductGroups.IsLoaded)
+         {
+            suggestedBookingSheetOrder.ProductGroups.LoadItems();
+         }
+
+         foreach (SuggestedBookingSheetOrderProductGroup productGroup in suggestedBookingSheetOrder.ProductGroups.AllProductGroups)
+         {
+            if (!productGroup.SuggestedBookingSheetOrderProducts.IsLoaded)
+            {
+               productGroup.SuggestedBookingSheetOrderProducts.LoadItems();
+            }
+
+            foreach (SuggestedBookingSheetOrderProduct product in productGroup.SuggestedBookingSheetOrderProducts.AllProducts.Where(x => x.ReadOnlyBookingSheetCommitment != null))
+            {
+               DatabaseContext.Current.Database.ExecuteNonQuery(DeleteCommitmentStatement, true,
+                  new DbIntParameter("@comId", product.ReadOnlyBookingSheetCommitment.CommitmentInternalId));
+
+               product.Budget.ReloadTotals();
+               product.Budget.TotalCommitment -= product.ReadOnlyBookingSheetCommitment.Amount;
+
+               DatabaseContext.Current.Database.ExecuteNonQuery(UpdateBudgetTerritoryAsssignmentCommitmentStatement, true,
+                  new DbDecimalParameter("totalCommitment", product.Budget.TotalCommitment),
+                  new DbIntParameter("budgetId", product.Budget.BudgetInternalId),
+                  new DbIntParameter("terId", product.Budget.TerritoryInternalId));
+
+               // zeroing out the bookingsheetcommitment
+               product.SetReadOnlyBookingSheetCommitment(null);
+            }
+         }
+      }
+
+      /// <summary>
+      /// Same steps as the official booking sheet overload, applied to confirmed and final suggested orders.
+      /// </summary>
+      internal void DeleteCommitment(IConfirmedSuggestedBookingSheetOrder confirmedSuggestedBookingSheetOrder)
       {
          if (!confirmedSuggestedBookingSheetOrder.ProductGroups.IsLoaded)
          {

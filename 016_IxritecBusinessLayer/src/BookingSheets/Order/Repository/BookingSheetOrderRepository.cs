@@ -975,9 +975,10 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
                 }
                 
                 // Old rows are deleted before being rewritten. Unlike the official save, this path
-                // deletes neither delivery dates nor existing budget commitments before inserting
-                // new commitments.
+                // does not delete delivery dates. Existing budget commitments are deleted before
+                // new commitments are inserted.
                 this.DeleteBookingSheetOrderRows(suggestedBookingSheetOrder.BookingSheetOrderInternalId.Value);
+                this._budgetCommitmentRepository.DeleteCommitment(suggestedBookingSheetOrder);
 
                 // The product groups are loaded before writing the rows.
                 if (!suggestedBookingSheetOrder.ProductGroups.IsLoaded)
@@ -1157,9 +1158,10 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
                 // This matches the finalized date stored in the header.
                 finalSuggestedBookingSheetOrder.FinalizedDate = now;
 
-                // Rows are deleted and rewritten. This path deletes neither delivery dates nor
-                // existing budget commitments before inserting new commitments.
+                // Rows are deleted and rewritten. This path does not delete delivery dates, but
+                // existing budget commitments are deleted before new commitments are inserted.
                 this.DeleteBookingSheetOrderRows(finalSuggestedBookingSheetOrder.BookingSheetOrderInternalId.Value);
+                this._budgetCommitmentRepository.DeleteCommitment(finalSuggestedBookingSheetOrder);
 
                 // The product groups are loaded before writing the rows.
                 if (!finalSuggestedBookingSheetOrder.ProductGroups.IsLoaded)
