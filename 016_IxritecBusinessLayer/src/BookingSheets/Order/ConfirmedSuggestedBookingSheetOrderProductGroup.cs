@@ -19,6 +19,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order
                 exists(select 1
                          from BookingSheetOrderRow
                         where BookingSheetOrderRow.BSOH_ID = @bookingSheetOrderId
+                          and BookingSheetOrderRow.BSPG_ID = @productGrouptId
                           and not exists (select ProdPackU.PPU_Name
                                             from ProdPackU
                                            where ProdPackU.PRD_ID = BookingSheetOrderRow.PRD_ID
@@ -45,8 +46,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order
             _rebateRepository = new RebateRepository();
             _productGroupRebateRepository = new ProductGroupRebateRepository();
 
-            // One row of sums for this group within the order; SomeProductsNotUnit is worked out
-            // over the whole order, not only this group.
+            // One row of sums for this group within the order, SomeProductsNotUnit included.
             using (DbDataReaderRow row = DatabaseContext.Current.Database.ExecuteQueryTopOne(ProductGroupStatement, true,
                     new DbIntParameter("bookingSheetOrderId", _bookingSheetOrder.BookingSheetOrderInternalId), new DbIntParameter("productGrouptId", bookingSheetProductGroupId)))
             {

@@ -19,6 +19,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order
                 exists(select 1
                          from BookingSheetOrderRow
                         where BookingSheetOrderRow.BSOH_ID = @bookingSheetOrderId
+                          and BookingSheetOrderRow.BSPG_ID = @productGrouptId
                           and not exists (select ProdPackU.PPU_Name
                                             from ProdPackU
                                            where ProdPackU.PRD_ID = BookingSheetOrderRow.PRD_ID
