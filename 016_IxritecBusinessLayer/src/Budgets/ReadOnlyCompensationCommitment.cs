@@ -96,8 +96,8 @@ namespace Ixritec.BusinessLayer.Budgets
          var itemType = dataReaderRow.GetIntValue("CompensationItemType");
          // A null item type stays null, so neither case below matches.
          CompensationItemType? compensationItemType = itemType.HasValue ? (CompensationItemType)itemType.Value : (CompensationItemType?)null;
-         // With a null or unlisted item type both item fields stay unset and reading
-         // CompensatedItem or CompensationItem throws NullReferenceException.
+         // With a null or unlisted item type both CompensatedItem and CompensationItem
+         // return null.
          switch (compensationItemType)
          {
             case CompensationItemType.Compensated:
@@ -113,6 +113,10 @@ namespace Ixritec.BusinessLayer.Budgets
                _compensationItem = new Lazy<ReadOnlyCompensationItem>(() => !existsCompensationItemInternalId.HasValue
                                                                           ? null
                                                                           : new ReadOnlyCompensationItem(_finalCompensation.Value, this.CompensationItemInternalId));
+               break;
+            default:
+               _compensatedItem = new Lazy<ReadOnlyCompensatedItem>(() => null);
+               _compensationItem = new Lazy<ReadOnlyCompensationItem>(() => null);
                break;
          }
       }
