@@ -105,8 +105,8 @@ namespace Ixritec.BusinessLayer.Budgets
             });
 
          // The type comes from the joined order row, so it is null when that row is missing. A
-         // null or unlisted type matches no case and leaves both item fields null, so reading
-         // either item property throws NullReferenceException.
+         // null or unlisted type falls to the default case, where both item properties return
+         // null.
          switch ((CompensationItemType?)dataReaderRow.GetIntValue("CompensationItemType"))
          {
             case CompensationItemType.Compensated:
@@ -145,6 +145,10 @@ namespace Ixritec.BusinessLayer.Budgets
                      return new ReadOnlyCompensationItem(this._finalCompensation.Value, this.CompensationItemInternalId);
                   });
 
+               break;
+            default:
+               this._compensatedItem = new Lazy<ReadOnlyCompensatedItem>(() => null);
+               this._compensationItem = new Lazy<ReadOnlyCompensationItem>(() => null);
                break;
          }
       }
