@@ -118,7 +118,9 @@ namespace Ixritec.BusinessLayer.Cars
             {
                 throw new InvalidOperationException();
             }
-            return _driversLogRepository.SaveAsFinal(this);
+            var finalDriversLog = _driversLogRepository.SaveAsFinal(this);
+            _isSave = true;
+            return finalDriversLog;
         }
         
         /// <summary>
