@@ -85,7 +85,9 @@ namespace Ixritec.BusinessLayer.Cars
 
                 throw new InvalidOperationException("ValidationResult: false, Identifications: " + identifications);
             }
-            return _driversLogRepository.SaveAsFinal(this);
+            var finalLog = _driversLogRepository.SaveAsFinal(this);
+            _isSave = true;
+            return finalLog;
         }
 
         /// <summary>
@@ -105,7 +107,9 @@ namespace Ixritec.BusinessLayer.Cars
 
                 throw new InvalidOperationException("ValidationResult: false, Identifications: " + identifications);
             }
-            return _driversLogRepository.SaveAsInProgress(this);
+            var inProgressLog = _driversLogRepository.SaveAsInProgress(this);
+            _isSave = true;
+            return inProgressLog;
         }
 
         /// <summary>
