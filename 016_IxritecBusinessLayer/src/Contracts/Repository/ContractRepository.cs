@@ -118,6 +118,9 @@ namespace Ixritec.BusinessLayer.Contracts.Repository
          DatabaseIdGenerator idGenerator = new DatabaseIdGenerator(user.Device);
          // All writes below run in one transaction, so a failure part way through leaves no
          // half-saved contract, attachments or participants in the database.
+         bool isNewContract = contractDraft.ContractDraftInternalId == null;
+         try
+         {
          DatabaseContext.Current.Database.ExecuteWithinTransaction(() =>
          {
             // A null internal id marks a contract that has never been saved. It gets a new id and
@@ -179,9 +182,6 @@ namespace Ixritec.BusinessLayer.Contracts.Repository
                      new DbStringParameter("attachmentName", ca.FileName),
                      new DbStringParameter("attachment", ca.BlobFileName));
             }
-            // The change lists are cleared only after every delete and insert has run, so a repeat
-            // save does not write the same changes again.
-            contractDraft.Attachments.ClearChanges();
 
 
             // Participants are replaced as a whole set. All existing rows are deleted, then the
@@ -217,6 +217,19 @@ namespace Ixritec.BusinessLayer.Contracts.Repository
                formAnswer.SaveAsContractAnswer(user, activity, contractDraft.Customer, contractStatus.Equals(ContractStatus.Draft), contractDraft.ContractDraftInternalId.Value);
             }
          });
+         }
+         catch
+         {
+            // A rolled back insert leaves no row, so the contract is treated as new again.
+            if (isNewContract)
+            {
+               contractDraft.ContractDraftInternalId = null;
+            }
+            throw;
+         }
+         // The change lists are cleared only after the transaction has committed, so a repeat
+         // save does not write the same changes again.
+         contractDraft.Attachments.ClearChanges();
          // Only a submitted contract produces a FinalContract; any other status returns null.
          if (contractStatus.Equals(ContractStatus.Submitted))
          {
