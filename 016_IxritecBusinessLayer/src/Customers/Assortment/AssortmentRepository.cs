@@ -205,7 +205,7 @@ namespace Ixritec.BusinessLayer.Customers.Assortment
                 max(AssortmentRow.ASS_ID),                
                 max(AssortmentRow.ASSH_ID), 
                 max(coalesce(AssortmentToCustomerChangeRequest.HIE_ID_Typology, AssortmentToCustomer.HIE_ID_Typology)),
-                max(AssortmentToCustomer.HIE_ID_Typology),
+                max(AssortmentToCustomer.HIN_ID_Typology),
                 max(AssortmentToCustomerChangeRequest.HIN_ID_Typology_New),
                 max(AssortmentRow.ASSR_AssortmentStatus)
          
