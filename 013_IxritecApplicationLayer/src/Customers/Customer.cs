@@ -962,7 +962,7 @@ namespace Ixritec.ApplicationLayer.Customers
         {
             var result = false;
 
-            // Equality is by internal id only. GetHashCode is not overridden to match.
+            // Equality is by internal id only, as is the hash code.
             var customer = obj as Customer;
             if (customer != null)
             {
@@ -970,6 +970,11 @@ namespace Ixritec.ApplicationLayer.Customers
             }
 
             return result;
+        }
+
+        public override int GetHashCode()
+        {
+            return CustomerInternalId.GetHashCode();
         }
 
         /// <summary>

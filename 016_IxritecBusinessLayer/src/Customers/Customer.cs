@@ -1151,6 +1151,11 @@ namespace Ixritec.BusinessLayer.Customers
          return result;
       }
 
+      public override int GetHashCode()
+      {
+         return CustomerInternalId.GetHashCode();
+      }
+
       public PrintFile Print(CustomerExtendedSummaryPrintTemplate printTemplate, PrintEngineExportType printEngineExportType)
       {
          return new PrintFile(BusinessLayerStateInternal.Instance.PrintEngine.Print(printTemplate, printEngineExportType, new PrintEngineParameter("CustomerInternalID", CustomerInternalId)), printTemplate, printEngineExportType, this);
