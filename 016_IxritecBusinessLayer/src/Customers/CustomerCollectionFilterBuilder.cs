@@ -750,10 +750,9 @@ namespace Ixritec.BusinessLayer.Customers
       public void FilterCustomersWithContacts(IEnumerable<ContractType> types, IEnumerable<ContractStatus> statuses, DateTime? date, FilterComparisonOperator? dateComparisonOperator)
       {
          var statusWhereClauseConverter = new ContractStatusToDbValueConverter();
-         string dateOperator = null;
+         string dateOperator = "=";
          // With no date the operator is irrelevant, because @till is null and the date clause is
-         // true. An unknown or null operator with a date leaves dateOperator null, which empties
-         // the macro.
+         // true. An unknown or null operator with a date falls back to equality.
          if (!date.HasValue || dateComparisonOperator == FilterComparisonOperator.Equal)
          {
             dateOperator = "=";
