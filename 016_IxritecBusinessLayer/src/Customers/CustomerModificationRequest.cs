@@ -59,7 +59,7 @@ namespace Ixritec.BusinessLayer.Customers
          // stay null until the repository stores the request.
          this._issuedBy = new Lazy<User>(() => user);
          this.ApprovedDateTime = null;
-         this._approvedBy = null;
+         this._approvedBy = new Lazy<User>(() => null);
          this.ApprovalStatus = CustomerApprovalStatus.Draft;
          this.ApprovaProcessinglStatus = CustomerApprovalProcessingStatus.Created;
          this._customer = new Lazy<Customer>(() => customer);
