@@ -174,8 +174,8 @@ namespace Ixritec.BusinessLayer.Customers.Repository
             }
             else
             {
-                // An update never adds the reserved customer, address or contact id rows; those
-                // are added only when a new request is stored as final directly.
+                // An update stored as final also adds the reserved customer, address or contact
+                // id rows that a draft does not hold.
                 UpdateRequest(customerModificationRequestDraft, formAnswer, false);
                 result = new CustomerModificationRequest(customerModificationRequestDraft.CustomerModificationRequestInternalId.Value);
             }
@@ -596,7 +596,39 @@ namespace Ixritec.BusinessLayer.Customers.Repository
                         customerModification.CustomerModificationInternalId = customerModificationDataInternalId;
                     }
                 }
+
+                if (!saveAsDraft)
+                    AddReservedIdRows(databaseIdGenerator, customerFieldToDbValueConverter, customerModificationRequestDraft, customerModificationRequestDraft.CustomerModificationRequestInternalId.Value);
             });
+        }
+
+        private static void AddReservedIdRows(Infrastructure.Database.IdGenerator.DatabaseIdGenerator databaseIdGenerator, CustomerFieldToDbValueConverter customerFieldToDbValueConverter, CustomerModificationRequestDraft customerModificationRequestDraft, int customerModificationRequestInternalId)
+        {
+            var customerInternalId = customerModificationRequestDraft.Customer?.CustomerInternalId;
+            Action<CustomerField, string> insert = (field, newValue) => DatabaseContext.Current.Database.ExecuteNonQuery(
+                InsertNewCustomerModificationRequestData,
+                true,
+                new DbParameter[]
+                {
+                    new DbIntParameter("cmrId", customerModificationRequestInternalId),
+                    new DbIntParameter("cmrdId", databaseIdGenerator.GenerateMaxPlusOneId(Infrastructure.Database.IdGenerator.DatabaseTable.CustomerModificationRequestData, customerModificationRequestInternalId)),
+                    new DbStringParameter("fieldId", customerFieldToDbValueConverter.Convert(field)),
+                    new DbIntParameter("stId"),
+                    new DbStringParameter("oldValue"),
+                    new DbStringParameter("newValue", newValue),
+                    new DbBoolParamter("approvalRequired", false),
+                });
+
+            if (customerInternalId == null)
+                insert(CustomerField.InternalCustomerId, databaseIdGenerator.GenerateTabId(Infrastructure.Database.IdGenerator.DatabaseTable.Customer).ToString());
+
+            if (CusAddressFields.Any(x => customerModificationRequestDraft.Modifications.Any(y => y.ModifiedField == x)) &&
+                (customerInternalId == null || DatabaseContext.Current.Database.ExecuteScalar<int?>(SelectCustomerDefaultAddressIdStatement, false, new DbIntParameter("customerId", customerInternalId.Value)) == null))
+                insert(CustomerField.InternalCustomerAddressId, databaseIdGenerator.GenerateTabId(Infrastructure.Database.IdGenerator.DatabaseTable.CustomerAddress).ToString());
+
+            if (CusContactFields.Any(x => customerModificationRequestDraft.Modifications.Any(y => y.ModifiedField == x)) &&
+                (customerInternalId == null || DatabaseContext.Current.Database.ExecuteScalar<int?>(SelectCustomerDefaultContactIdStatement, false, new DbIntParameter("customerId", customerInternalId.Value)) == null))
+                insert(CustomerField.InternalCustomerContactId, databaseIdGenerator.GenerateTabId(Infrastructure.Database.IdGenerator.DatabaseTable.CustomerContact).ToString());
         }
 
 
