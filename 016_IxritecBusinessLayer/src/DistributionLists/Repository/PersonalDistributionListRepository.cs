@@ -69,6 +69,9 @@ namespace Ixritec.BusinessLayer.DistributionLists.Repository
 
         internal void Save(PersonalDistributionList distributionList, User owner)
         {
+            var isNew = !distributionList.DistributionListInternalId.HasValue;
+            try
+            {
             DatabaseContext.Current.Database.ExecuteWithinTransaction(() =>
                 {
                     // Having an id means the list was saved before, so the row is updated in
@@ -90,7 +93,7 @@ namespace Ixritec.BusinessLayer.DistributionLists.Repository
                         // The id is made from the owner's device, so the owner must have one.
                         var idGenerator = new DatabaseIdGenerator(owner.Device);
                         // The id is set on the object before the insert; if the transaction fails,
-                        // the object keeps an id with no row, and the next save runs an update.
+                        // it is cleared again, so the next save runs an insert.
                         distributionList.DistributionListInternalId = idGenerator.GenerateTabId(DatabaseTable.DistributionList);
 
                         DatabaseContext.Current.Database.ExecuteNonQuery(InsertDistributionListStatement, false,
@@ -134,6 +137,15 @@ namespace Ixritec.BusinessLayer.DistributionLists.Repository
                         }
                     }
                 });
+            }
+            catch
+            {
+                if (isNew)
+                {
+                    distributionList.DistributionListInternalId = null;
+                }
+                throw;
+            }
         }
     }
 }
