@@ -142,17 +142,16 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
         #region Protected Methods
 
         /// <summary>
-        /// Assigning through the public setters also writes the loaded values back to storage and
-        /// clears validation results on every load; BatchInternalId is set first so those writes
-        /// target this batch.
+        /// Loaded values are assigned to the backing fields directly, so loading neither writes
+        /// back to storage nor clears validation results.
         /// </summary>
         private void FillFieldsFromDataReader(DbDataReaderRow dataReaderRow)
         {
             // A null id or quantity becomes 0.
             BatchInternalId = dataReaderRow.GetIntValue("BatchInternalId").GetValueOrDefault();
-            BatchNumber = dataReaderRow.GetStringValue("BatchNumber", true);
-            Quantity = dataReaderRow.GetDecimalValue("Quantity").GetValueOrDefault();
-            BestBeforeDate = dataReaderRow.GetDateTimeValue("BestBefore");
+            _batchNumber = dataReaderRow.GetStringValue("BatchNumber", true);
+            _quantity = dataReaderRow.GetDecimalValue("Quantity").GetValueOrDefault();
+            _bestBeforeDate = dataReaderRow.GetDateTimeValue("BestBefore");
         }
 
         #endregion
