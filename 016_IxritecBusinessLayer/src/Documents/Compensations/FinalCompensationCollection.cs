@@ -97,11 +97,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
                                                              on Payment.PMT_ID = PaymentItemORD.PMT_ID                                          
                                                             and Payment.PMT_DateCancelled is null
                                                       where PaymentItemORD.ORD_TID = OrderRow.ORD_TID
-                                                        and PaymentItemORD.ORDR_ID = OrderRow.ORDR_ID))
-         and exists (select 1
-                       from OrderRow
-                      where OrderRow.ORD_TID = Order_tab.ORD_TID
-                        and OrderRow.ORDR_IntType = @compensated
+                                                        and PaymentItemORD.ORDR_ID = OrderRow.ORDR_ID)
                         and OrderRow.ORDR_ID not in (select BudgetSpending.Compensation_ORDR_ID
                                                        from BudgetSpending
                                                       where BudgetSpending.Compensation_ORD_TID = OrderRow.ORD_TID
@@ -159,11 +155,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
                                                              on Payment.PMT_ID = PaymentItemORD.PMT_ID                                          
                                                             and Payment.PMT_DateCancelled is null
                                                       where PaymentItemORD.ORD_TID = OrderRow.ORD_TID
-                                                        and PaymentItemORD.ORDR_ID = OrderRow.ORDR_ID))
-         and exists (select 1
-                       from OrderRow
-                      where OrderRow.ORD_TID = Order_tab.ORD_TID
-                        and OrderRow.ORDR_IntType = @compensated
+                                                        and PaymentItemORD.ORDR_ID = OrderRow.ORDR_ID)
                         and OrderRow.ORDR_ID not in (select BudgetSpending.Compensation_ORDR_ID
                                                        from BudgetSpending
                                                       where BudgetSpending.Compensation_ORD_TID = OrderRow.ORD_TID
