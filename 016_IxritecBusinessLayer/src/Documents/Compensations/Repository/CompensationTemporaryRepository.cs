@@ -112,7 +112,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
             (select Order_tabLog.ORDL_Photo_StorageFileName
                from Order_tabLog
               where Order_tabLog.ORD_TID = Order_tab.ORD_TID
-                and Order_tabLog.ORDL_Signature is not null
+                and Order_tabLog.ORDL_Photo_StorageFileName is not null
                 and Order_tabLog.ORDL_Date >= (select Order_tabLog.ORDL_Date
                                                   from Order_tabLog
                                                  where Order_tabLog.ORDL_Status = @statusCreated
