@@ -329,10 +329,9 @@ namespace Ixritec.BusinessLayer.Documents.Invoices
             // Unlike the customer, a null user id gives a null User.
             _user = new Lazy<User>(() => userId == null ? null : new User(userId.Value));
 
-            // A null wholesaler becomes id 0 and a Customer is still built from it, so a Customer
-            // is returned even when no wholesaler is set.
-            int wholesalerId = dataReader.GetIntValue("WholesalerInternalId").GetValueOrDefault();
-            _wholesaler = new Lazy<Customer>(() => new Customer(wholesalerId));
+            // A null wholesaler id gives a null Customer, so Wholesaler is null when none is set.
+            var wholesalerId = dataReader.GetIntValue("WholesalerInternalId");
+            _wholesaler = new Lazy<Customer>(() => wholesalerId == null ? null : new Customer(wholesalerId.Value));
 
             var salesTeamId = dataReader.GetIntValue("SalesTeamId");
             _salesTeam = new Lazy<SalesTeam>(() => salesTeamId == null ? null : new SalesTeam(salesTeamId.Value));
