@@ -100,8 +100,8 @@ namespace Ixritec.BusinessLayer.Documents.Orders
       {
          get
          {
-            // A positive percentage counts as a surcharge here.
-            return PercentageDiscount > 0;
+            // A negative percentage counts as a surcharge here.
+            return PercentageDiscount < 0;
          }
       }
 
