@@ -95,8 +95,8 @@ namespace Ixritec.BusinessLayer.Documents.Orders
       {
          get
          {
-            // A positive value counts as a surcharge here.
-            return ValueDiscount > 0;
+            // A negative value counts as a surcharge here.
+            return ValueDiscount < 0;
          }
       }
 
