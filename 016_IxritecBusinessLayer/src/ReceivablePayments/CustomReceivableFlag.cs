@@ -13,8 +13,8 @@ namespace Ixritec.BusinessLayer.ReceivablePayments
             using (DbDataReaderRow resultRow = openItem.ReceivablePaymentConfigurationRepository.Value
                 .GetResultCustomSqlStatement(sqlStatement, null, null))
             {
-                // No result row means inactive; a row whose field is null throws on Value.
-                IsActive = resultRow != null && resultRow.GetBoolValue(sqlField).Value;
+                // No result row, or a null field, means inactive.
+                IsActive = resultRow != null && resultRow.GetBoolValue(sqlField) == true;
             }
 
             ExtensionId = extensionId;

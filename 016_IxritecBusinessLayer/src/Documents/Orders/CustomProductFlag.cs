@@ -15,9 +15,9 @@ namespace Ixritec.BusinessLayer.Documents.Orders
         {
             using (var result = order.OrderConfigurationRepository.Value.GetResultCustomSqlStatement(sqlStatement, product.ProductInternalId, null, Array.Empty<Infrastructure.Database.DbWrappers.DbParameter>()))
             {
-                // False when the statement returns no row. Value on a null column would throw
-                // instead of returning false.
-                IsActive = result != null && result.GetBoolValue(sqlField).Value;
+                // False when the statement returns no row. A null column also
+                // yields false.
+                IsActive = result != null && result.GetBoolValue(sqlField) == true;
             }
 
             ExtensionId = extensionId;
