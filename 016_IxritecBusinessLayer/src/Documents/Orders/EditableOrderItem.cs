@@ -291,6 +291,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
             // is re-derived, then totals, pricing, validation reset and returnables follow.
             set
             {
+                CheckIfIsEditable();
                 SetProductPackage(value);
                 SetChangeReasonType();
                 _orderTemporaryStorage.SetTotalsOrder(_order);
