@@ -557,6 +557,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
             _copyOrderRepository = new Lazy<CopyOrderRepository>(() => new CopyOrderRepository());
             _externalPricingRepository = new Lazy<ExternalPricingRepository>(() => new ExternalPricingRepository(this));
             _availableProductCollection = new Lazy<OrderProductCollection>(() => new OrderProductCollection(this));
+            _readOnlyOrderRowCollection = new Lazy<ReadOnlyOrderItemCollection>(() => new ReadOnlyOrderItemCollection(this, false));
             _entryValidationRepository = new EntryValidationRepository();
             _initializationDataType = OrderDraftInitializationDataType.All;
 
@@ -573,8 +574,8 @@ namespace Ixritec.BusinessLayer.Documents.Orders
                 return OrderTypeInternal.Value;
             }
             // Changing the order type is allowed only before editing is opened. The configuration
-            // is reloaded and the partner fields are re-read from the stored order, so this reads
-            // OrderInternalId and expects that order to exist.
+            // is reloaded and the partner fields are re-read from the stored order, or set to
+            // defaults when no stored order exists.
             set
             {
                 if (_openEdit)
@@ -2287,13 +2288,13 @@ namespace Ixritec.BusinessLayer.Documents.Orders
                     new DbIntParameter("ordTid", OrderInternalId))
             )
             {
-                // There is no null check on the row. The query expects the order with
-                // OrderInternalId to exist.
-                int? wholesalerId = dataReaderRow.GetIntValue("WholesalerId");
-                int? billToId = dataReaderRow.GetIntValue("OrdBillTo");
-                int? shipToId = dataReaderRow.GetIntValue("OrdShipTo");
-                int? payerId = dataReaderRow.GetIntValue("OrdPayer");
-                DateTime? deliveryDate = dataReaderRow.GetDateTimeValue("OrdDeliveryDate");
+                // When no order with OrderInternalId exists, the row is null and every value is
+                // read as null, so the defaults below apply.
+                int? wholesalerId = dataReaderRow?.GetIntValue("WholesalerId");
+                int? billToId = dataReaderRow?.GetIntValue("OrdBillTo");
+                int? shipToId = dataReaderRow?.GetIntValue("OrdShipTo");
+                int? payerId = dataReaderRow?.GetIntValue("OrdPayer");
+                DateTime? deliveryDate = dataReaderRow?.GetDateTimeValue("OrdDeliveryDate");
 
                 var orderInitializationRepository = new OrderInitializationRepository(this);
 
