@@ -77,7 +77,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
             WITH splitDiscDesc(DiscDescRow, DiscDesc, RowId, hascomma) AS (
                select '', OrderRow.ORDR_DisDesc, OrderRow.ORDR_ID, 1
                  from OrderRow
-                where OrderRow.OrderInternalId = @orderInternalId
+                where OrderRow.ORD_TID = @ordTid
                union all 
                select substr(DiscDesc, 0, case when instr(DiscDesc, char(10))
                                             then instr(DiscDesc, char(10))
@@ -107,7 +107,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
       /// together with the WITH clause that FilterOrderItemsWithBudgetDiscount sets alongside it.
       /// </summary>
       private const string OnlyOrderItemWithBudgetDiscountStatement2 = @"
-          and OrderRow.OrderInternalId in (select splitDiscDescRow.RowId 
+          and OrderRow.ORDR_ID in (select splitDiscDescRow.RowId 
                                              from splitDiscDescRow 
                                                 join ProdDiscount
                                                   on ProdDiscount.PRDD_ID = splitDiscDescRow.DiscountId
