@@ -210,18 +210,24 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             OrderItemPricingData orderItemPricingData = null;
             var key = GetDocumentItemKey(orderItemInternalId, comboMemberInternalId);
             // Returns null when the row has not been recalculated yet or after
-            // ActualOrderItemPricingDataClear; this dictionary is read without the lock the event
+            // ActualOrderItemPricingDataClear; this dictionary is read under the same lock the event
             // handlers hold when writing it.
-            if (_actualOrderItemPricingData.ContainsKey(key))
+            lock (DocumentPricingDataLock)
             {
-                orderItemPricingData = _actualOrderItemPricingData[key];
+                if (_actualOrderItemPricingData.ContainsKey(key))
+                {
+                    orderItemPricingData = _actualOrderItemPricingData[key];
+                }
             }
 
             return orderItemPricingData;
         }
         internal void ActualOrderItemPricingDataClear()
         {
-            _actualOrderItemPricingData.Clear();
+            lock (DocumentPricingDataLock)
+            {
+                _actualOrderItemPricingData.Clear();
+            }
         }
 
         /// <summary>
