@@ -937,19 +937,19 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                     and Codelist_CL6.CL_KEY = TmpOrderRow.Codelist6   
                left outer join OrderRowQty as OrderRowQty_Confirmed
                  on     TmpOrderRow.OrderInternalId = OrderRowQty_Confirmed.ORD_TID
-                    and TmpOrderRow.SequenceNumber = OrderRowQty_Confirmed.ORDR_ID
+                    and TmpOrderRow.OrderItemInternalId = OrderRowQty_Confirmed.ORDR_ID
                     and OrderRowQty_Confirmed.ORDRQ_ID = 1                                                  
                left outer join OrderRowQty as OrderRowQty_Delivered
                  on     TmpOrderRow.OrderInternalId = OrderRowQty_Delivered.ORD_TID
-                    and TmpOrderRow.SequenceNumber = OrderRowQty_Delivered.ORDR_ID
+                    and TmpOrderRow.OrderItemInternalId = OrderRowQty_Delivered.ORDR_ID
                     and OrderRowQty_Delivered.ORDRQ_ID = 2                 
                left outer join OrderRowQty as OrderRowQty_Shipped
                  on     TmpOrderRow.OrderInternalId = OrderRowQty_Shipped.ORD_TID
-                    and TmpOrderRow.SequenceNumber = OrderRowQty_Shipped.ORDR_ID
+                    and TmpOrderRow.OrderItemInternalId = OrderRowQty_Shipped.ORDR_ID
                     and OrderRowQty_Shipped.ORDRQ_ID = 4
                left outer join OrderRowQty as OrderRowQty_Rejected
                  on     TmpOrderRow.OrderInternalId = OrderRowQty_Rejected.ORD_TID
-                    and TmpOrderRow.SequenceNumber = OrderRowQty_Rejected.ORDR_ID
+                    and TmpOrderRow.OrderItemInternalId = OrderRowQty_Rejected.ORDR_ID
                     and OrderRowQty_Rejected.ORDRQ_ID = 5
                left outer join Codelist as Codelist_Rejected
                  on     OrderRowQty_Rejected.CL_ID_Reason = Codelist_Rejected.CL_ID
