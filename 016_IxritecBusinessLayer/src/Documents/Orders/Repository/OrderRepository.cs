@@ -1271,7 +1271,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                   // temporary row must carry the flag.
                   if (temporaryOrderItem.GetBoolValue("PRD_ComboProduct").Value)
                   {
-                     using (var comboMemberItems = _orderTemporaryRepository.GetOrderRowComboMembers(orderDraft.TemporaryOrderInternalId, orderItemInternalId))
+                     using (var comboMemberItems = _orderTemporaryRepository.GetOrderRowComboMembers(orderDraft.TemporaryOrderInternalId, temporaryOrderItemInternalId))
                      {
                         // Combo members are numbered from 1 within each row.
                         var orderItemMemberInternalId = 1;
@@ -1387,7 +1387,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                                                     new DbIntParameter("customerInternalId", temporaryOrderCustomerProductInventory.GetIntValue("CustomerInternalId")),
                                                     new DbIntParameter("productInternalId", temporaryOrderCustomerProductInventory.GetIntValue("ProductInternalId")),
                                                     new DbDecimalParameter("quantity", temporaryOrderCustomerProductInventory.GetDecimalValue("Quantity")),
-                                                    new DbIntParameter("unitName", temporaryOrderCustomerProductInventory.GetIntValue("UnitName")),
+                                                    new DbStringParameter("unitName", temporaryOrderCustomerProductInventory.GetStringValue("UnitName")),
                                                     new DbIntParameter("unitQty", temporaryOrderCustomerProductInventory.GetIntValue("UnitQuantity")));
                }
                else
@@ -1397,7 +1397,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                   DatabaseContext.Current.Database.ExecuteNonQuery(UpdateOrderCustomerProductInventoryStatement, true,
                                                     new DbIntParameter("customerInventoryInternalId", customerInventoryInternalId),
                                                     new DbDecimalParameter("quantity", temporaryOrderCustomerProductInventory.GetDecimalValue("Quantity")),
-                                                    new DbIntParameter("unitName", temporaryOrderCustomerProductInventory.GetIntValue("UnitName")),
+                                                    new DbStringParameter("unitName", temporaryOrderCustomerProductInventory.GetStringValue("UnitName")),
                                                     new DbIntParameter("unitQty", temporaryOrderCustomerProductInventory.GetIntValue("UnitQuantity")));
                }
             }
