@@ -106,7 +106,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             if (editDraft == true)
             {
                 // This is null when the order is not an OrderDraft. UpdateInitializationFields
-                // then does nothing, and the one-time customer block is skipped.
+                // then does nothing, and the one-time customer block and draft rows are skipped.
                 OrderDraft orderDraft = order as OrderDraft;
 
                 this.UpdateInitializationFields(orderDraft);
@@ -162,11 +162,11 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
 
                     // Available products are set up before the draft rows are filled.
                     orderDraft.InitAvailableProducts();
-                }
 
-                // The temporary order id is passed in as the original order id for the row
-                // statement.
-                this.InitEditDraftOrderItems(orderDraft, order.TemporaryOrderInternalId);
+                    // The temporary order id is passed in as the original order id for the row
+                    // statement.
+                    this.InitEditDraftOrderItems(orderDraft, order.TemporaryOrderInternalId);
+                }
 
                 {
                     DbParameter[] parameters =
