@@ -285,7 +285,14 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
             OrderRowComboMember.PRD_ID, 
             OrderRowComboMember.ORCM_Qty, 
             OrderRowComboMember.ORCM_Unit, 
-            0,
+            coalesce((select ComboProductMember.CPRD_QTY
+                        from OrderRow
+                        join ComboProductMember
+                          on ComboProductMember.CPRD_ParentProductID = OrderRow.PRD_ID
+                         and ComboProductMember.CPRD_MemberProductID = OrderRowComboMember.PRD_ID
+                       where OrderRow.ORD_TID = OrderRowComboMember.ORD_TID
+                         and OrderRow.ORDR_ID = OrderRowComboMember.ORDR_ID
+                       limit 1), 0),
             OrderRowComboMember.ORCM_UnitQTY, 
             OrderRowComboMember.ORCM_UnitPrice, 
             OrderRowComboMember.ORCM_TaxP, 
