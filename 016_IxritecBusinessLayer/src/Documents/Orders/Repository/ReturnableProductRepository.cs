@@ -52,7 +52,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 join TemporaryOrderItem
                   on TemporaryOrderItem.OrderInternalId = @orderId
                  and TemporaryOrderItem.ProductInternalId = ProductReturnable.PR_ProductID
-                left outer join TemporaryOrderItem as TemporaryOrderItemReturnableProduct 
+                left outer join (select distinct OrderInternalId, ProductInternalId from TemporaryOrderItem) as TemporaryOrderItemReturnableProduct 
                   on TemporaryOrderItemReturnableProduct.OrderInternalId = TemporaryOrderItem.OrderInternalId
                  and TemporaryOrderItemReturnableProduct.ProductInternalId = ReturnableProduct.PRD_ID
           where ReturnableProduct.PRD_ID = @productReturnableID";
