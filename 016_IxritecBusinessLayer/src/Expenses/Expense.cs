@@ -246,8 +246,12 @@ namespace Ixritec.BusinessLayer.Expenses
                 }
 
                 // The original value is taken back out of spending only when the expense was
-                // loaded with a budget and territory, so an edit is not counted twice.
-                decimal originalValue = OriginalBudget != null ? OriginalValue : decimal.Zero;
+                // loaded with this same budget and territory, so an edit is not counted twice.
+                decimal originalValue = OriginalBudget != null
+                                        && OriginalBudget.BudgetInternalId == budget.BudgetInternalId
+                                        && OriginalBudget.TerritoryInternalId == budget.TerritoryInternalId
+                                            ? OriginalValue
+                                            : decimal.Zero;
                 // Totals are reloaded so the check sees current database figures.
                 budget.ReloadTotals();
                 decimal availableAmount =
