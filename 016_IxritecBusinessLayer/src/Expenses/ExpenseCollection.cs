@@ -57,7 +57,10 @@ namespace Ixritec.BusinessLayer.Expenses
             {
                 foreach (Expense expense in this)
                 {
-                    CacheExpenses.Add(expense);
+                    if (!CacheExpenses.Contains(expense))
+                    {
+                        CacheExpenses.Add(expense);
+                    }
                 }
             }
 
@@ -73,7 +76,10 @@ namespace Ixritec.BusinessLayer.Expenses
                 base.LoadItems();
                 foreach (Expense expense in this)
                 {
-                    CacheExpenses.Add(expense);
+                    if (!CacheExpenses.Contains(expense))
+                    {
+                        CacheExpenses.Add(expense);
+                    }
                 }
             }
         
@@ -166,7 +172,8 @@ namespace Ixritec.BusinessLayer.Expenses
 
         protected override Expense Load(int primaryKey)
         {
-            return new Expense(primaryKey, _userOwner, this);
+            // A reload hands back the cached instance, so the cache never holds two of one expense.
+            return CacheExpenses?.FirstOrDefault(x => x.ExpenseInternalId == primaryKey) ?? new Expense(primaryKey, _userOwner, this);
         }
     }
 }
