@@ -83,7 +83,7 @@ namespace Ixritec.BusinessLayer.Forms
         {
             // The list is cleared in place, so a list the caller passed to the Answer setter is
             // emptied as well.
-            _answer.Clear();
+            _answer?.Clear();
             AnswerData = GetAnswerDataString(_answer);
             RecalculateDependentQuestions(allowedEventsChanged);
             UpdateTemporaryAnswer();
