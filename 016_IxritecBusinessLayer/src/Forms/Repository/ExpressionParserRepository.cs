@@ -191,6 +191,11 @@ namespace Ixritec.BusinessLayer.Forms.Repository
 					}
 					else
 					{
+						if (currChar == CharString)
+						{
+							this._inString = !this._inString;
+						}
+
 						currIndex++;
 						// A '%' with no matching end is copied through unchanged, for example "5 %
 						// 2" stays "5 % 2".
