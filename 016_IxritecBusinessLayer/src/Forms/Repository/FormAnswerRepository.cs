@@ -465,6 +465,16 @@ namespace Ixritec.BusinessLayer.Forms.Repository
       private static void DeleteAnswer(int? answerInternalId)
       {
             DatabaseContext.Current.Database.ExecuteNonQuery(
+               DeleteAnswerTagsStatement,
+               false,
+               new DbIntParameter("answerId", answerInternalId));
+
+            DatabaseContext.Current.Database.ExecuteNonQuery(
+               DeleteAnswerAttachmentTagStatement,
+               false,
+               new DbIntParameter("answerId", answerInternalId));
+
+            DatabaseContext.Current.Database.ExecuteNonQuery(
                DeleteAnswerAttachmentStatement,
                false,
                new DbIntParameter("answerId", answerInternalId));
