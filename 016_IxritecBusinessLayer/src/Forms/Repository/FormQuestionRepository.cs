@@ -419,9 +419,10 @@ namespace Ixritec.BusinessLayer.Forms.Repository
         /// </summary>
         internal void CopyLastAnswerForQuestions(int? parentInternalId, int? parentSeqNo, string parentAnswer)
         {
+            Forms.GroupFormQuestion parentGroup = QuestionStorage.Values.OfType<Forms.GroupFormQuestion>().FirstOrDefault(x => x.QuestionInternalId == parentInternalId);
             foreach (var question in QuestionStorage.Values.Where(x => x.SuperId == parentSeqNo).OrderBy(x => x.SeqNo))
             {
-                bool isSuitable = !parentInternalId.HasValue || parentAnswer != null;
+                bool isSuitable = !parentInternalId.HasValue || parentAnswer != null || parentGroup != null;
 
                 if (question.Condition != null)
                 {
