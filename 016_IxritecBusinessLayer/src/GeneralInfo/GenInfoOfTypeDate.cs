@@ -26,16 +26,16 @@ namespace Ixritec.BusinessLayer.GeneralInfo
                 }
                 try
                 {
-                    // The hh pattern is 12-hour, so the formats without tt only accept hours 01 to
-                    // 12.
+                    // The hh pattern is 12-hour, so the formats without tt use HH and accept hours
+                    // 00 to 23.
                     string[] formats = { "M/d/yyyy hh:mm:ss tt",
                                  "MM/dd/yyyy hh:mm:ss tt",
                                  "d/M/yyyy hh:mm:ss tt",
                                  "dd/MM/yyyy hh:mm:ss tt",
-                                 "M/d/yyyy hh:mm:ss",
-                                 "MM/dd/yyyy hh:mm:ss",
-                                 "d/M/yyyy hh:mm:ss",
-                                  "dd/MM/yyyy hh:mm:ss"
+                                 "M/d/yyyy HH:mm:ss",
+                                 "MM/dd/yyyy HH:mm:ss",
+                                 "d/M/yyyy HH:mm:ss",
+                                  "dd/MM/yyyy HH:mm:ss"
                                };
 
 
