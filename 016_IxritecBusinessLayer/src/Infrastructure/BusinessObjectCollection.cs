@@ -483,6 +483,7 @@ namespace Ixritec.BusinessLayer.Infrastructure
         protected void ReplaceItem(TItem item, int index)
         {
             SetupPrimaryKeysIfRequired();
+            var oldItem = _items[index];
             _items[index] = item;
             if (BusinessCollectionChanged != null)
             {
@@ -490,7 +491,7 @@ namespace Ixritec.BusinessLayer.Infrastructure
                     this,
                     new BusinessCollectionChangedArgs(
                         new NotifyCollectionChangedEventArgs(
-                            NotifyCollectionChangedAction.Add, item, index),
+                            NotifyCollectionChangedAction.Replace, item, oldItem, index),
                             Count));
             }
         }
