@@ -15,17 +15,17 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
     {
         /// <summary>
         /// Finds products by the customer's own codes, matched by prefix, for the requested
-        /// customer and every customer whose CST_IDPATH lies between a prefix of the requested path
-        /// and the path itself. The prefix keeps the leading digits plus one character: for
-        /// "12/34/" the leading digits are "12" (6 - 4 = 2), so 2 + 1 = 3 characters give "12/",
-        /// and customers from "12/" to "12/34/" are included.
+        /// customer and every ancestor customer whose CST_IDPATH starts the requested path and lies
+        /// between a prefix of the requested path and the path itself. The prefix keeps the leading
+        /// digits plus one character: for "12/34/" the leading digits are "12" (6 - 4 = 2), so
+        /// 2 + 1 = 3 characters give "12/", and ancestor customers from "12/" to "12/34/" are included.
         /// </summary>
         private const string ProductIdMappingStatement = @"
          select Map.PRD_ID
            from CustomerST as ReuestedCustomerST
                 left outer join CustomerST as ParentCustomerST
                   on  ParentCustomerST.CST_IDPATH between substr(ReuestedCustomerST.CST_IDPATH,1,length(ReuestedCustomerST.CST_IDPATH) - length(ltrim(ReuestedCustomerST.CST_IDPATH, '0123456789')) + 1) and ReuestedCustomerST.CST_IDPATH
-                 and ParentCustomerST.CST_IDPATH like ParentCustomerST.CST_IDPATH || '%'
+                 and ReuestedCustomerST.CST_IDPATH like ParentCustomerST.CST_IDPATH || '%'
                 join CustomerProductCode as Map
                   on Map.CUS_ID = ParentCustomerST.CUS_ID            
                  and Map.CPC_VALUE like @searchTextProductIdMapping ESCAPE '^'
