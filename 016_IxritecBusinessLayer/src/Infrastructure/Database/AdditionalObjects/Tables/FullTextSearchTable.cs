@@ -79,8 +79,8 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
             var joinedExcluded = string.Join(" ", excluded);
 
             // The "- {cols} :" filter searches every column except those listed, e.g. ' -
-            // {Order_ID} : "ab" * '.
-            transformedSearchText = $"' - {{{joinedExcluded}}} : {joinedFormattedSearchText} * '";
+            // {Order_ID} : ("ab" *) '.
+            transformedSearchText = $"' - {{{joinedExcluded}}} : ({joinedFormattedSearchText} *) '";
          }
 
          return transformedSearchText;
