@@ -196,14 +196,15 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
           where date(InsertDate,'localtime') < date(@currentDateTime,'localtime') ";
 
         /// <summary>
-        /// Filters by customer only, so an old marker removes rows for that customer under every
-        /// sales team.
+        /// Filters by customer and sales team, so an old marker removes rows only for its own pair.
         /// </summary>
         private const string DeleteAllOldRestrictedProductsStatement = @"
          delete from RestrictedProducts
-          where CustomerId in (select InsertedRestrictedProducts.CustomerId
-                                 from InsertedRestrictedProducts
-                                where date(InsertedRestrictedProducts.InsertDate,'localtime') < date(@currentDateTime,'localtime'))";
+          where exists (select 1
+                          from InsertedRestrictedProducts
+                         where InsertedRestrictedProducts.CustomerId = RestrictedProducts.CustomerId
+                           and InsertedRestrictedProducts.SalesTeamId = RestrictedProducts.SalesTeamId
+                           and date(InsertedRestrictedProducts.InsertDate,'localtime') < date(@currentDateTime,'localtime'))";
         
         /// <summary>
         /// In-memory mirror of InsertedRestrictedProducts, loaded lazily on first use. It is
