@@ -20,10 +20,9 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers
         private readonly Dictionary<string, IDbCommand> _commandCache;
         private readonly object _syncLock = new object();
         /// <summary>
-        /// Static, so the nesting depth is shared by every Database instance in the process, not
-        /// counted per connection.
+        /// Per instance, so the nesting depth is counted per connection.
         /// </summary>
-        private static int _transactionDepth;
+        private int _transactionDepth;
 
         /// <summary>
         /// The connection is opened here, and the key is applied only when it is not blank.
@@ -158,13 +157,13 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers
             try
             {
                 action();
-                // The depth is lowered before the commit, so a commit that throws lands in the
-                // catch and lowers it a second time.
-                _transactionDepth--;
+                // The depth is lowered after the commit, so a commit that throws lands in the
+                // catch and lowers it only there.
                 if (transaction != null)
                 {
                     transaction.CommitTransaction();
                 }
+                _transactionDepth--;
             }
             catch (Exception e)
             {
