@@ -153,10 +153,10 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Database.Repository
                     foreach (var dr in rd)
                     {
                         // Header rows (null line id) and line rows are both returned, so the same
-                        // discount id can appear twice; Dictionary.Add throws ArgumentException on
-                        // a duplicate key. A null id is stored as 0 and a null value as 0.
-                        result.Add(dr.GetIntValue("DiscountInternalId").GetValueOrDefault(),
-                            dr.GetDecimalValue("Value").GetValueOrDefault());
+                        // discount id can appear twice; the row read later overwrites the earlier
+                        // one. A null id is stored as 0 and a null value as 0.
+                        result[dr.GetIntValue("DiscountInternalId").GetValueOrDefault()] =
+                            dr.GetDecimalValue("Value").GetValueOrDefault();
                     }
                 }
 
