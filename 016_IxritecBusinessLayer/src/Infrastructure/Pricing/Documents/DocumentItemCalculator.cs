@@ -164,7 +164,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Documents
             decimal? vat3Value;
             VatCalculator.RecalculateVat(_pricingSettings, _roundingTools, priceWithoutVat, documentItem.VatRate, documentItem.Vat2Rate, documentItem.Vat3Rate, out vatValue, out vat2Value, out vat3Value);
             // When prices include VAT, VAT is taken out of each value after it has been worked
-            // out, so all three values are net; all use the VAT of the discounted price.
+            // out, so all three values are net; each uses the VAT of its own value.
             if (_pricingSettings.PricesIncludeVat)
             {
                 var totalVatValue = vatValue.GetValueOrDefault(0);
@@ -178,8 +178,8 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Documents
                 }
 
                 priceWithoutVat = _roundingTools.Round(_roundingTools.Round(priceWithoutVat - totalVatValue, _pricingSettings.DiscountsRounding), _pricingSettings.EndPricesRounding);
-                priceWithoutDiscountAndVat = _roundingTools.Round(_roundingTools.Round(priceWithoutDiscountAndVat - totalVatValue, _pricingSettings.DiscountsRounding), _pricingSettings.EndPricesRounding);
-                initialPriceWithoutVat = _roundingTools.Round(_roundingTools.Round(initialPriceWithoutVat - totalVatValue, _pricingSettings.DiscountsRounding), _pricingSettings.EndPricesRounding);
+                priceWithoutDiscountAndVat = _roundingTools.Round(_roundingTools.Round(priceWithoutDiscountAndVat - GetTotalVatValue(priceWithoutDiscountAndVat, documentItem), _pricingSettings.DiscountsRounding), _pricingSettings.EndPricesRounding);
+                initialPriceWithoutVat = _roundingTools.Round(_roundingTools.Round(initialPriceWithoutVat - GetTotalVatValue(initialPriceWithoutVat, documentItem), _pricingSettings.DiscountsRounding), _pricingSettings.EndPricesRounding);
             }
 
             // Only rounded here; the unit price is not recomputed from the discounted value.
@@ -201,6 +201,15 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Documents
                     discountCollection.Subtotals[discountId] = subtotal;
                 }
             }
+        }
+
+        private decimal GetTotalVatValue(decimal price, DocumentItem documentItem)
+        {
+            decimal? vatValue;
+            decimal? vat2Value;
+            decimal? vat3Value;
+            VatCalculator.RecalculateVat(_pricingSettings, _roundingTools, price, documentItem.VatRate, documentItem.Vat2Rate, documentItem.Vat3Rate, out vatValue, out vat2Value, out vat3Value);
+            return vatValue.GetValueOrDefault(0) + vat2Value.GetValueOrDefault(0) + vat3Value.GetValueOrDefault(0);
         }
 
         /// <summary>
