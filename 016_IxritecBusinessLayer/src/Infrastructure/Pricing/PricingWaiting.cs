@@ -35,18 +35,24 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing
             {
                 runningTask = _pricingTasks.ToList();
             }
-            // If any task faulted, Wait throws AggregateException and the snapshot tasks stay in
-            // the list.
-            Task.WhenAll(runningTask).Wait(60000);
+            // If any task faulted, Wait throws AggregateException; the snapshot tasks are still
+            // removed from the list.
             bool wait;
-            lock (_pricingTasks)
+            try
             {
-                foreach (var task in runningTask)
+                Task.WhenAll(runningTask).Wait(60000);
+            }
+            finally
+            {
+                lock (_pricingTasks)
                 {
-                    _pricingTasks.Remove(task);
-                }
+                    foreach (var task in runningTask)
+                    {
+                        _pricingTasks.Remove(task);
+                    }
 
-                wait = _pricingTasks.Any();
+                    wait = _pricingTasks.Any();
+                }
             }
 
             // This repeats while tasks were added during the wait, so it returns only once a round
