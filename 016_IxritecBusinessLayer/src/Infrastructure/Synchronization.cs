@@ -42,7 +42,7 @@ namespace Ixritec.BusinessLayer.Infrastructure
             using(var dbReader = DatabaseContext.Current.Database.ExecuteQueryTopOne(SynchronizedUserSqlStatement, false,
                                           new DbIntParameter("flagSynchronized", Device.FlagSynchronized)))
             {
-               int? synchronizedUserId = dbReader.GetIntValue("UserId");
+               int? synchronizedUserId = dbReader?.GetIntValue("UserId");
                if(synchronizedUserId != null)
                   _synchronizedUser = new User((int)synchronizedUserId);
             }
@@ -60,7 +60,7 @@ namespace Ixritec.BusinessLayer.Infrastructure
             using(var dbReader = DatabaseContext.Current.Database.ExecuteQueryTopOne(SynchronizedDeviceIdSqlStatement, false,
                                           new DbIntParameter("flagSynchronized", Device.FlagSynchronized)))
             {
-               int? synchronizedDeviceId = dbReader.GetIntValue("DeviceId");
+               int? synchronizedDeviceId = dbReader?.GetIntValue("DeviceId");
                if(synchronizedDeviceId != null)
                   _currentDevice = new Device((int)synchronizedDeviceId);
             }
