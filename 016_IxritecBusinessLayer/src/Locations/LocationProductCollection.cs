@@ -59,6 +59,8 @@ namespace Ixritec.BusinessLayer.Locations
         /// </summary>
         internal void SetDefaultCondition(int? locationElelementInternalId)
         {
+            _locationElelementInternalId = locationElelementInternalId;
+            ClearDefaultCondition();
             AddDefaultCondition(@"
          and LocationDataProductAnswer.LD_ID = @locationId
          and LocationDataProductAnswer.LDE_ID = @elementId", 
@@ -95,7 +97,7 @@ namespace Ixritec.BusinessLayer.Locations
          and LocationDataProductAnswer.LDE_ID = @elementId";
 
         private readonly Location _location;
-        private readonly int? _locationElelementInternalId;
+        private int? _locationElelementInternalId;
         private readonly Lazy<LocationProductRepository> _locationProductRepository;
     }
 }
