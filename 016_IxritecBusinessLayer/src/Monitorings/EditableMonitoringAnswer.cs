@@ -346,6 +346,7 @@ namespace Ixritec.BusinessLayer.Monitorings
             _monitoringDefinition = new Lazy<MonitoringDefinition>(() => new MonitoringDefinition(AsMonitoringAnswer.MonitoringId, customer, user) { PreviewMode = true });
             _monitoringPrintingRepository = new Lazy<MonitoringPrintingRepository>(() => new MonitoringPrintingRepository());
             _monitoringScenes = new Lazy<MonitoringSceneCollection>(() => new MonitoringSceneCollection(this));
+            _importLogs = new Lazy<MonitoringAnswerImportLogCollection>(() => new MonitoringAnswerImportLogCollection(this));
             _monitoringProductCategories = new Lazy<EditableMonitoringProductCategoryCollection>(() => new EditableMonitoringProductCategoryCollection(this, true));
             _monitoringProductBrands = new Lazy<EditableMonitoringProductBrandCollection>(() => new EditableMonitoringProductBrandCollection(this, true));
             _monitoringProductCodelists = new Lazy<EditableMonitoringProductCodelistCollection>(
