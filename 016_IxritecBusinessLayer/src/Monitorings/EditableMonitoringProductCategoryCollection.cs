@@ -70,7 +70,7 @@ namespace Ixritec.BusinessLayer.Monitorings
          ProdCat as ProdCatBase
             left outer join TemporaryMonitoringAnswerProductCategoryRows
               on ProdCatBase.PRC_ID = TemporaryMonitoringAnswerProductCategoryRows.ProductCategoryID
-             and TemporaryMonitoringAnswerProductCategoryRows.GuID = @temporaryAnswerId",
+             and TemporaryMonitoringAnswerProductCategoryRows.GuID = @guId",
              onlyRootBrands ? @"
          and ProdCatBase.PRC_Super_ID is null" : string.Empty,
              new DbGuidParameter("guId", monitoringAnswer.TemporaryAnswerInternalId))
@@ -105,7 +105,7 @@ namespace Ixritec.BusinessLayer.Monitorings
          ProdCat as ProdCatBase
             left outer join TemporaryMonitoringAnswerProductCategoryRows
               on ProdCatBase.PRC_ID = TemporaryMonitoringAnswerProductCategoryRows.ProductCategoryID
-             and TemporaryMonitoringAnswerProductCategoryRows.GuID = @temporaryAnswerId",
+             and TemporaryMonitoringAnswerProductCategoryRows.GuID = @guId",
              @"
          and ProdCatBase.PRC_Super_ID = @parentId",
              new DbIntParameter("parentId", parentProductCategoryInternalId),
