@@ -61,9 +61,9 @@ namespace Ixritec.BusinessLayer.Monitorings
       internal void RefreshCollection()
       {
          ClearDefaultCondition();
-         // Replaces the default condition with an empty one while keeping the answerId parameter,
-         // so the answer filter set in the constructor is no longer applied after this call.
-         AddDefaultCondition(string.Empty, new DbIntParameter("answerId", _answer.MonitoringAnswerInternalId));
+         // Replaces the default condition with the answer filter and its answerId parameter,
+         // so only this answer's logs are loaded after this call.
+         AddDefaultCondition(OnlyMonitoringAnswerLogStatement, new DbIntParameter("answerId", _answer.MonitoringAnswerInternalId));
       }
 
       internal override Guid CreatePrimaryKey(DbDataReaderData dataReaderData)
