@@ -77,10 +77,10 @@ namespace Ixritec.BusinessLayer.Monitorings
                     if (productInternalId.HasValue)
                     {
                         questionDefinitionStatmentParameters.Add(new DbIntParameter("@productId", productInternalId.Value));
-                        // With a product the WHERE part is replaced, not appended, so any
-                        // conditional-question predicate built above is dropped for product-scoped
+                        // With a product the product condition is appended to the WHERE part, so
+                        // any conditional-question predicate built above is kept for product-scoped
                         // rows.
-                        additionalInsertInitStatementsWherePart = InitAnswersTmpMonitoringRowConditionForProductStatement;
+                        additionalInsertInitStatementsWherePart = $"{additionalInsertInitStatementsWherePart} {InitAnswersTmpMonitoringRowConditionForProductStatement}";
                     }
 
                     // A failing formula is logged and swallowed so one bad calculated question
@@ -357,7 +357,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 if (!string.IsNullOrEmpty(condition))
                 {
                     condition = condition.Replace("%PARENT_ANSWER%", InitAnswersTmpMonitoringStatementParentAnswerValueSnippet);
-                    // Unlike the product path above, here the condition is appended with a leading
+                    // As in the product path above, the condition is appended with a leading
                     // space to whatever WHERE part the init type produced.
                     additionalInsertInitStatementsWherePart = $"{additionalInsertInitStatementsWherePart} {condition}";
                 }
