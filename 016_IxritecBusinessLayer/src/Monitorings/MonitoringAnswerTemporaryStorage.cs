@@ -1428,8 +1428,8 @@ namespace Ixritec.BusinessLayer.Monitorings
           where ProdCat.PRC_ID = @prcId";
 
         /// <summary>
-        /// Counts products in the category subtree that have no row at all. It also counts products
-        /// whose row for this question has neither answer nor automatic answer.
+        /// Counts products in the category subtree that have no row for this question. It also counts
+        /// products whose row for this question has neither answer nor automatic answer.
         /// </summary>
         private const string TmpProductCountOfSubtreeQuestionIsNotAnsweredStatement =
             @"
@@ -1445,6 +1445,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 left outer join TemporaryMonitoringAnswerRows
                   on TemporaryMonitoringAnswerRows.GuID = TemporaryMonitoringAvailableProducts.GuID
                  and TemporaryMonitoringAnswerRows.ProductID = TemporaryMonitoringAvailableProducts.ProductId
+                 and TemporaryMonitoringAnswerRows.QuestionID = @questionId
           where ProdCat.PRC_ID = @prcId
             and ((TemporaryMonitoringAnswerRows.QuestionID is null) 
                   or
@@ -1881,7 +1882,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                  and TemporaryMonitoringAnswerProductCategoryRows.QuestionID = MonitoringDefRow.MTDR_ID
           where MonitoringAnsRowProdCat.MTA_ID = @mtaId
             and TemporaryMonitoringAnswerProductCategoryRows.ProductCategoryID is null
-          group by MonitoringAnsRowProdCat.PRC_ID, MonitoringDefRow.MTDR_ID";
+          group by MonitoringProdCat.PRC_ID, MonitoringDefRow.MTDR_ID";
 
         /// <summary>
         /// Copies saved category values into the temporary rows. Stored targets win, but the
@@ -3013,7 +3014,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                               and TmpMonitoringAnswerProductClassificationRows.CodelistKey = Codelist.CL_Key
                               and TmpMonitoringAnswerProductClassificationRows.QuestionID = MonitoringDefRow.MTDR_ID
                  where Product.PRD_ID = @productId
-                   and %PRODUCT_CODELIST_FIELD% not null
+                   and %PRODUCT_CODELIST_FIELD% = Codelist.CL_Key
                    and TmpMonitoringAnswerProductClassificationRows.CodelistID is null)";
 
         /// <summary>
@@ -3366,6 +3367,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                                 and MonitoringDefRow.MTDR_StopAnswer is not null
                                left outer join TemporaryMonitoringAnswerRows
                                  on TemporaryMonitoringAnswerRows.GuID = TemporaryMonitoringAvailableProducts.GuID
+                                and TemporaryMonitoringAnswerRows.ProductID = TemporaryMonitoringAvailableProducts.ProductID
                                 and TemporaryMonitoringAnswerRows.QuestionID = MonitoringDefRow.MTDR_ID
                                 and case (MonitoringDefRow.MTDR_AnsType)
                                       when @QDecimal then cast(coalesce(TemporaryMonitoringAnswerRows.Answer, TemporaryMonitoringAnswerRows.AutomaticAnswer) as numeric) = cast(MonitoringDefRow.MTDR_StopAnswer as numeric) 
@@ -3377,7 +3379,8 @@ namespace Ixritec.BusinessLayer.Monitorings
                          where TemporaryMonitoringAvailableProducts.GuID = @guId
                            and TemporaryMonitoringAvailableProducts.ProductID = MonitoringRestrictedProduct.PRD_ID
                            and TemporaryMonitoringAvailableProducts.InitializedProduct = 1
-                           and TemporaryMonitoringAnswerRows.ProductID is null
+                         group by TemporaryMonitoringAvailableProducts.ProductID
+                        having count(TemporaryMonitoringAnswerRows.ProductID) = 0
                         )";
 
         /// <summary>
