@@ -357,8 +357,8 @@ namespace Ixritec.BusinessLayer.Monitorings
     {
       // This builds a "not exists", so the filter keeps categories whose subtree has no product
       // with a target, or no target miss when onlyWithException is true.
-      string statement = OnlyProductCategoriesWithFacingsTargetStatement 
-                         + (onlyWithException ? OnlyProductCategoriesWithFacingsTargetExceptionStatement : string.Empty);
+      string statement = OnlyProductCategoriesWithFacingsTargetStatement.Replace(MacroTargetException,
+                         onlyWithException ? OnlyProductCategoriesWithFacingsTargetExceptionStatement : string.Empty);
       AddFilter(new Filter(statement,
                            new DbIntParameter("questionIdWithTarget", question.MonitoringQuestionInternalId)));
     }
