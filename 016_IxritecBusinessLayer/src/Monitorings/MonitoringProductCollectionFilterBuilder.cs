@@ -1297,10 +1297,9 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
     private void FilterProductsWithBoolAnswer(MonitoringQuestion monitoringQuestion, PreferedMonitoringAnswerType preferedMonitoringAnswerType, bool? answer)
     {
-      // Only the data type is used as the suffix here, without the question id. Two boolean
-      // filters on questions of the same data type would therefore produce the same
-      // @questionId/@answer names.
-      string questionIdText = monitoringQuestion.DataType.ToString();
+      // The suffix is the data type followed by the question id, so boolean filters on several
+      // questions of the same data type keep distinct @questionId/@answer names.
+      string questionIdText = monitoringQuestion.DataType + monitoringQuestion.MonitoringQuestionInternalId.ToString();
 
       if (answer != null)
       {
