@@ -12,7 +12,7 @@ namespace Ixritec.BusinessLayer.Monitorings
    {
       #region Constants
       /// <summary>
-      /// AnsType comes from the joined source row, not from the depending one.
+      /// AnsType comes from the joined depending row, not from the source one.
       /// </summary>
       private const String MonitoringQuestionDependencyStatement = @"
       select MonitoringDefRowDependency.MTDR_ID_Depending as MonitoringQuestionDependencyInternalId,
@@ -21,7 +21,7 @@ namespace Ixritec.BusinessLayer.Monitorings
       from MonitoringDefRowDependency
            join MonitoringDefRow 
                 on MonitoringDefRowDependency.MTD_ID = MonitoringDefRow.MTD_ID
-               and MonitoringDefRowDependency.MTDR_ID_Source = MonitoringDefRow.MTDR_ID
+               and MonitoringDefRowDependency.MTDR_ID_Depending = MonitoringDefRow.MTDR_ID
       where     MonitoringDefRowDependency.MTD_ID = @monitoringId 
             and MonitoringDefRowDependency.MTDR_ID_Source = @monitoringSourceQuestionId
             and MonitoringDefRowDependency.MTDR_ID_Depending = @monitoringDependingQuestionId";
@@ -64,7 +64,7 @@ namespace Ixritec.BusinessLayer.Monitorings
          MonitoringQuestionDataType ansType = (MonitoringQuestionDataType)readerRow.GetIntValue("AnsType").GetValueOrDefault();
 
          // The depending question is built on first access, using the answer type read from the
-         // source row.
+         // depending row.
          this._question = new Lazy<MonitoringQuestion>(
                () => monitoringQuestionFactory
                         .CreateQuestion(MonitoringQuestionDependencyInternalId, ansType));
