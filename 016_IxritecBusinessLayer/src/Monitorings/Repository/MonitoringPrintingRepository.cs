@@ -101,7 +101,8 @@ namespace Ixritec.BusinessLayer.Monitorings.Repository
                left outer join Codelist as Codelist_CL6
                      on Codelist_CL6.CL_ID = @monitoringCodelist6
                         and Codelist_CL6.CL_KEY = MonitoringDef.MTD_CL6
-        where MonitoringDef.MTD_ID = @definitionId";
+        where MonitoringDef.MTD_ID = @definitionId
+          and MonitoringAns.MTA_ID = @monitoringInternalId";
 
       private const string InitPrintingMonitoringAnswersViewStatement =
          @"
@@ -163,7 +164,7 @@ namespace Ixritec.BusinessLayer.Monitorings.Repository
               when 16 then @priceQText
             end as ""Question type"",
             case 
-              when MonitoringDefRow.MTDR_AnsType in (@QLogical, @QOutOfStock, @QDistribution, @QShelfLevelCompliance, @QPrice) then
+              when MonitoringDefRow.MTDR_AnsType in (@QLogical, @QOutOfStock, @QDistribution, @QShelfLevelCompliance) then
                 case coalesce(MonitoringAnsRow.MTAR_Answer, MonitoringAnsRow.MTAR_AutomaticAnswer) 
                    when '0' then 'False'
                    when '1' then 'True'
@@ -514,7 +515,8 @@ namespace Ixritec.BusinessLayer.Monitorings.Repository
       }
 
       /// <summary>
-      /// Writes the header rows of a saved questionnaire, matched by its definition's internal id.
+      /// Writes the header row of a saved questionnaire, matched by its own and its definition's
+      /// internal id.
       /// </summary>
       private void InitPrintingMonitoringsForFinalView(HistoricalMonitoringAnswer historicalMonitoringAnswer)
       {
