@@ -146,9 +146,8 @@ namespace Ixritec.BusinessLayer.Monitorings.Repository
 					// When at least one filter was added, the result is " and (<init-check> or ( 1
 					// = 1 and ...))", so products already in the answer's initial list pass
 					// regardless of the type filters. With withInitMonitoringProduct false the
-					// left side is "1 = 1", which lets every row through and makes the type
-					// filters have no effect.
-					sqlText = " and (" + (withInitMonitoringProduct ? InitMonitoringProductStatement : "1 = 1") + " or ( 1 = 1" + sqlText + "))";
+					// left side is "1 = 0", so only the type filters decide which rows pass.
+					sqlText = " and (" + (withInitMonitoringProduct ? InitMonitoringProductStatement : "1 = 0") + " or ( 1 = 1" + sqlText + "))";
 				}
 			}
 
