@@ -117,6 +117,9 @@ namespace Ixritec.BusinessLayer.Notices.Repository
       {
          var db = DatabaseContext.Current.Database;
          var idGenerator = new DatabaseIdGenerator(notice.User.Device);
+         var isNew = notice.NoticeInternalId == null;
+         try
+         {
          db.ExecuteWithinTransaction(() =>
          {
             // A null internal id marks a notice that has never been stored; the id and creation
@@ -176,6 +179,13 @@ namespace Ixritec.BusinessLayer.Notices.Repository
             // changes stay on the notice and can be saved again.
             notice.Attachments.ClearChanges();
          });
+         }
+         catch
+         {
+            if (isNew)
+               notice.NoticeInternalId = null;
+            throw;
+         }
       }
 
       /// <summary>
