@@ -19,7 +19,7 @@ namespace Ixritec.BusinessLayer.Objectives
       /// </summary>
       private const string DataSourceStatement = @"
          TaskDefinition
-            left outer join TaskLog
+            left outer join (select distinct TD_ID from TaskLog) TaskLog
               on TaskLog.TD_ID = TaskDefinition.TD_ID";
 
       private const string OnlyObjectivesStatement = @"
