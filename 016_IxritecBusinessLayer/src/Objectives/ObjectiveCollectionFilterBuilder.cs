@@ -15,16 +15,20 @@ namespace Ixritec.BusinessLayer.Objectives
       private const string OnlyNotStartedAndInProgressStatement = @"
          and TaskDefinition.TD_ID in (select TaskDefinitionRow.TD_ID
                                         from TaskDefinition as TaskDefinitionRow
-                                             left outer join TaskLog
-                                               on TaskLog.TD_ID = TaskDefinitionRow.TD_ID
-                                             join (select TL_ID, Max(TL_Datetime)
+                                             left outer join (select TD_ID, Max(TL_Datetime) as LastDatetime
                                                      from TaskLog
                                                     where TL_Postponed = 0
                                                       and TD_ID = TaskDefinition.TD_ID
                                                       and USR_ID = @userId
                                                       and CUS_ID = @cusId
                                                  group by TaskLog.TD_ID) as LastTaskLog 
-                                               on LastTaskLog.TL_ID = TaskLog.TL_ID
+                                               on LastTaskLog.TD_ID = TaskDefinitionRow.TD_ID
+                                             left outer join TaskLog
+                                               on TaskLog.TD_ID = LastTaskLog.TD_ID
+                                              and TaskLog.TL_Datetime = LastTaskLog.LastDatetime
+                                              and TaskLog.TL_Postponed = 0
+                                              and TaskLog.USR_ID = @userId
+                                              and TaskLog.CUS_ID = @cusId
                                        where TaskDefinitionRow.TD_ID = TaskDefinition.TD_ID
                                          and (   TaskLog.TL_STATUS is null
                                               or TaskLog.TL_STATUS = @NotStarted
