@@ -216,7 +216,7 @@ namespace Ixritec.BusinessLayer.Objectives.Repository
 
       /// <summary>
       /// Saves the description, then writes the status. With no existing entry, a new one is
-      /// inserted; it always gets NotStarted and ignores objective.Status. Otherwise the existing
+      /// inserted and then given objective.Status. Otherwise the existing
       /// entry gets the status, the current time and the trip. Returns the entry id in use, and the
       /// caller should keep it for the next save.
       /// </summary>
@@ -231,6 +231,7 @@ namespace Ixritec.BusinessLayer.Objectives.Repository
             objectiveItemInternalId = idGenerator.GenerateTabId(DatabaseTable.TaskLog);
 
             InsertObjectiveItem(objectiveInternalId, objectiveItemInternalId.Value, customer, currentActivity, trip);
+            UpdateObjectiveItem(objectiveItemInternalId.Value, objective.Status, trip);
          }
          else
          {
