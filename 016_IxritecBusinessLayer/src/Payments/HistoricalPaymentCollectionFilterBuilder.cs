@@ -189,9 +189,9 @@ namespace Ixritec.BusinessLayer.Payments
 
             filterStatement += ") ";
 
-            // The filter is added only when at least one parameterised status was given. An empty
-            // list, or NoStatus alone, adds no filter, and every payment stays in the result.
-            if(parameters.Count > 0)
+            // The filter is added only when at least one status was given. An empty list adds no
+            // filter, and every payment stays in the result.
+            if(parameters.Count > 0 || statusesList.Contains(ApprovalPaymentStatus.NoStatus))
             {
                 AddFilter(new Filter(filterStatement, parameters.ToArray()));
             }
