@@ -158,7 +158,7 @@ namespace Ixritec.BusinessLayer.Payments
 
         public IEnumerator<PaymentEmailRecipient> GetEnumerator()
         {
-            return _recipients.GetEnumerator();
+            return (_recipients ?? Enumerable.Empty<PaymentEmailRecipient>()).GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()

@@ -26,7 +26,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order
       public BookingSheetOrderRecipient GetBookingSheetOrderRecipient(string email)
       {
          // Every member except the enumerator needs LoadItems to have run first; GetEnumerator on
-         // an unloaded collection hits a null list instead.
+         // an unloaded collection yields nothing.
          if(!IsLoaded)
          {
             throw new InvalidOperationException();
@@ -165,7 +165,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order
       /// </returns>
       public IEnumerator<BookingSheetOrderRecipient> GetEnumerator()
       {
-         return _recipients.GetEnumerator();
+         return (_recipients ?? Enumerable.Empty<BookingSheetOrderRecipient>()).GetEnumerator();
       }
       /// <summary>
       /// Returns an enumerator that iterates through a collection.

@@ -414,7 +414,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
       public IEnumerator<OrderMailNotificationRecipient> GetEnumerator()
       {
-         return _recipients.GetEnumerator();
+         return (_recipients ?? Enumerable.Empty<OrderMailNotificationRecipient>()).GetEnumerator();
       }
 
       System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
