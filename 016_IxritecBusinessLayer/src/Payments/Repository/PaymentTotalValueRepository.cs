@@ -19,7 +19,7 @@ namespace Ixritec.BusinessLayer.Payments.Repository
             left outer join PaymentItemORD
               on PaymentItemORD.PMT_ID = Payment.PMT_ID            
          WHERE Payment.PMT_ID = @paymentInternalId
-         union
+         union all
          SELECT SUM(PaymentItemBSO.PMTI_Value) as TotalValue,
                 SUM(PaymentItemBSO.PMTI_Value) as TotalValueWithoutVAT
          FROM Payment
