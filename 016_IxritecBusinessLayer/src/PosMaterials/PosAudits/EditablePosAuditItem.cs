@@ -249,7 +249,9 @@ namespace Ixritec.BusinessLayer.PosMaterials.PosAudits
             bool formAnswerIsValid = true;
             if (FormAnswer != null)
             {
-                formAnswerIsValid = FormAnswer.FormDefinition.FormDefinitionInternalId == GetCorrectFormDefinition().FormDefinitionInternalId;
+                FormDefinition correctFormDefinition = GetCorrectFormDefinition();
+                formAnswerIsValid = correctFormDefinition != null &&
+                    FormAnswer.FormDefinition.FormDefinitionInternalId == correctFormDefinition.FormDefinitionInternalId;
             }
             return formAnswerIsValid;
         }
