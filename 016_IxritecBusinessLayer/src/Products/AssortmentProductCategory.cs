@@ -41,9 +41,8 @@ namespace Ixritec.BusinessLayer.Products {
 		private readonly Lazy<AssortmentProductCategoryCollection> _childrenAssortmentProductCategoryCollection;
 
 		/// <summary>
-		/// Sales-team variant: the hierarchy is resolved by the default condition, and children are
-		/// looked up the same way. Parent is never assigned here, so reading Parent on such an
-		/// instance fails.
+		/// Sales-team variant: the hierarchy is resolved by the default condition, and children and
+		/// the parent are looked up the same way.
 		/// </summary>
 		internal AssortmentProductCategory(SalesTeam salesTeam, int assortmentProductCategoryInternalId) {
 			this.AssortmentProductCategoryInternalId = assortmentProductCategoryInternalId;
@@ -60,6 +59,8 @@ namespace Ixritec.BusinessLayer.Products {
 
 			// Children are queried only on first access to Childrend, not when the node is loaded.
 			this._childrenAssortmentProductCategoryCollection = new Lazy<AssortmentProductCategoryCollection>(() => new AssortmentProductCategoryCollection(salesTeam, assortmentProductCategoryInternalId));
+			this._parentAssortmentProductCategory = new Lazy<AssortmentProductCategory>(
+				() => this.SuperId.HasValue ? new AssortmentProductCategory(salesTeam, this.SuperId.Value) : null);
 		}
 
 		internal AssortmentProductCategory(int hierarchyInternalId, int assortmentProductCategoryInternalId) {
