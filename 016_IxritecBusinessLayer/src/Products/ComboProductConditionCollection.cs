@@ -18,7 +18,7 @@ namespace Ixritec.BusinessLayer.Products
         const string DataSourceStatement = @"
               ComboProductCondition
          join GroupDefinition
-           on GroupDefinition.GRP_ID
+           on GroupDefinition.GRP_ID = ComboProductCondition.GRP_IdCus
           and Coalesce(date(GroupDefinition.GRP_From), date(@date)) <= date(@date) 
           and Coalesce(date(GroupDefinition.GRP_Till), date(@date)) >= date(@date)";
 		const string OnlyConditionsForProductAndCustomer = @"
