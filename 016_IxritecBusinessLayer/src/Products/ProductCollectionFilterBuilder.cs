@@ -344,6 +344,10 @@ namespace Ixritec.BusinessLayer.Products
 @"
          and MonitoringAnsRow.MTAR_AutomaticAnswer = @answer%MACROQUESTIONTYPE%";
 
+        private const string OnlyProductsFromMonitoringAnswerWithOnlyAnswerStatement =
+@"
+         and MonitoringAnsRow.MTAR_Answer = @answer%MACROQUESTIONTYPE%";
+
         private const string OnlyProductsFromMonitoringAnswerWithOnlyAnswerBeforeAutomaticAnswerStatement =
 @"
          and coalesce(MonitoringAnsRow.MTAR_Answer, MonitoringAnsRow.MTAR_AutomaticAnswer) = @answer%MACROQUESTIONTYPE%";
@@ -1149,15 +1153,14 @@ namespace Ixritec.BusinessLayer.Products
                 {
                     string statement = string.Empty;
 
-                    // Picks which answer column is compared. OnlyAnswer and
-                    // AnswerBeforeAnswerFromDigitalMerchandising both use coalesce(MTAR_Answer,
-                    // MTAR_AutomaticAnswer). So OnlyAnswer here also falls back to the automatic
-                    // answer when the manual one is null. A value not listed leaves statement
+                    // Picks which answer column is compared. OnlyAnswer compares MTAR_Answer
+                    // alone, and AnswerBeforeAnswerFromDigitalMerchandising uses
+                    // coalesce(MTAR_Answer, MTAR_AutomaticAnswer). A value not listed leaves statement
                     // empty, and the filter then adds no condition.
                     switch (preferedMonitoringAnswerType)
                     {
                         case PreferedMonitoringAnswerType.OnlyAnswer:
-                            statement = OnlyProductsFromMonitoringAnswerWithAnswerStatement.Replace(PrefixOnlyAnswer, OnlyProductsFromMonitoringAnswerWithOnlyAnswerBeforeAutomaticAnswerStatement);
+                            statement = OnlyProductsFromMonitoringAnswerWithAnswerStatement.Replace(PrefixOnlyAnswer, OnlyProductsFromMonitoringAnswerWithOnlyAnswerStatement);
                             break;
                         case PreferedMonitoringAnswerType.OnlyAnswerFromDigitalMerchandising:
                             statement = OnlyProductsFromMonitoringAnswerWithAnswerStatement.Replace(PrefixOnlyAnswer, OnlyProductsFromMonitoringAnswerWithOnlyAutomaticAnswerStatement);
