@@ -256,10 +256,11 @@ namespace Ixritec.BusinessLayer.ReceivablePayments.Repository
        select Deposit.DEP_ID as ""Deposit internal id"",
               Deposit.TRIP_ID as ""Trip internal id"",
               Deposit.DEP_Signature as ""User signature""
-         from CashRegisterItem as CashRegisterItem
-           join Deposit as Deposit
-             on Deposit.DEP_ID = CashRegisterItem.DEP_ID
-          where CashRegisterItem.RP_TID = @receivablePaymentInternalId;";
+         from Deposit as Deposit
+          where Deposit.DEP_ID in (
+                select CashRegisterItem.DEP_ID
+                  from CashRegisterItem as CashRegisterItem
+                 where CashRegisterItem.RP_TID = @receivablePaymentInternalId);";
 
         private const string DeletePrintingReceivablePaymentsViewStatement = @"
          delete from PrintingReceivablePaymentsView";
