@@ -377,14 +377,17 @@ namespace Ixritec.BusinessLayer.StoreRatings.Repository
             if (extendedSql != null && StoreRating.ActivityInternalId != null)
             {
                 List<Dictionary<string, string>> results = new List<Dictionary<string, string>>();
-                foreach (var row in GetExtendedDataSqlStatementAsDbDataReader(extendedSql))
+                using (var dbDataReader = GetExtendedDataSqlStatementAsDbDataReader(extendedSql))
                 {
-                    Dictionary<string, string> result = new Dictionary<string, string>();
-                    foreach (string columnName in row.GetAllColumnNames())
+                    foreach (var row in dbDataReader)
                     {
-                        result[columnName] = row.GetStringValue(columnName);
+                        Dictionary<string, string> result = new Dictionary<string, string>();
+                        foreach (string columnName in row.GetAllColumnNames())
+                        {
+                            result[columnName] = row.GetStringValue(columnName);
+                        }
+                        results.Add(result);
                     }
-                    results.Add(result);
                 }
                 return results;
             }
