@@ -309,7 +309,7 @@ namespace Ixritec.BusinessLayer.StoreRatings.Repository
             // KeyPerformanceIndicators element.
             foreach (var salesDriver in _allActualSalesDrivers.Value)
             {
-                var kpiAchievement = GetKpiAchievement(salesDriver);
+                var kpiAchievement = storeRatingConfigurationRepository.GetKpiAchievement(salesDriver);
 
                 var salesDriverElement = new XElement("SalesDriver",
                     new XAttribute("Id", salesDriver.SalesDriverInternalId),
@@ -622,8 +622,15 @@ namespace Ixritec.BusinessLayer.StoreRatings.Repository
                     {
                         var genInfoElement = new XElement("Exception");
                         genInfoElement.Add(new XAttribute("Type", genInfo.Item1.Name));
-                        genInfoElement.Add(new XAttribute("Value", genInfo.Item2.OriginalValue));
-                        genInfoElement.Add(new XAttribute("Target", genInfo.Item2.TargetValue));
+                        if (genInfo.Item2.OriginalValue != null)
+                        {
+                            genInfoElement.Add(new XAttribute("Value", genInfo.Item2.OriginalValue));
+                        }
+
+                        if (genInfo.Item2.TargetValue != null)
+                        {
+                            genInfoElement.Add(new XAttribute("Target", genInfo.Item2.TargetValue));
+                        }
                         genInfoElement.Add(new XAttribute("FormattedValue", genInfo.Item2.Value));
 
                         exceptionElement.Add(genInfoElement);
