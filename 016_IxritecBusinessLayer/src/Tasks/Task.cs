@@ -381,7 +381,7 @@ namespace Ixritec.BusinessLayer.Tasks
 
         public User Creator
         {
-            get { return _creator.Value; }
+            get { return _creator?.Value; }
         }
 
         public string Note
