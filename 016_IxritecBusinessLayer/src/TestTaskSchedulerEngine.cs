@@ -11,7 +11,8 @@ namespace Ixritec.BusinessLayer
         private readonly List<Task> _tasks = new List<Task>();
         private readonly int _maxDegreeOfParallelism = 1;
         private bool _schedulerRunning;
-        private bool _currentThreadIsProcessingItems;
+        [ThreadStatic]
+        private static bool _currentThreadIsProcessingItems;
         public Func<int> GetCurrentThreadIdFunc { get; set; }
         public int CurrentThreadId { get; set; }
         public override sealed int MaximumConcurrencyLevel => _maxDegreeOfParallelism;
@@ -139,6 +140,7 @@ namespace Ixritec.BusinessLayer
         /// </summary>
         private void RunTasks()
         {
+            var runAgain = false;
             try
             {
                 // Process all available items in the queue.
@@ -155,11 +157,14 @@ namespace Ixritec.BusinessLayer
 
                         // Get the next item from the queue
                         item = _tasks[0];
-                        _tasks.RemoveAt(0);
                     }
 
                     // Execute the task we pulled out of the queue
                     TryExecuteTask(item);
+                    lock (_tasks)
+                    {
+                        _tasks.Remove(item);
+                    }
                 }
             }
             finally
@@ -172,7 +177,7 @@ namespace Ixritec.BusinessLayer
                     if (_tasks.Count > 0)
                     {
                         _schedulerRunning = true;
-                        RunTasks();
+                        runAgain = true;
                     }
                     else
                     {
@@ -181,6 +186,11 @@ namespace Ixritec.BusinessLayer
                         CurrentThreadId = 0;
                         _schedulerRunning = false;
                     }
+                }
+
+                if (runAgain)
+                {
+                    RunTasks();
                 }
             }
         }
