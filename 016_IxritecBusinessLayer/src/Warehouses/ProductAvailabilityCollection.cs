@@ -36,7 +36,7 @@ namespace Ixritec.BusinessLayer.Warehouses
                                   left outer join ProdAvail
                                     on ProdAvail.PRD_ID = ComboProductMember.CPRD_MemberProductID
                                    and ProdAvail.STO_ID = Stock.STO_ID
-                                   and (ProdAvail.PRA_Quantity / ComboProductMember.CPRD_QTY / ProdPackU.PPU_Qty) > 0
+                                   and (ProdAvail.PRA_Quantity / ComboProductMember.CPRD_QTY / coalesce(ProdPackU.PPU_Qty, 1)) > 0
                             where ComboProductMember.CPRD_ParentProductID = Product.PRD_ID
                               and ProdAvail.PRD_ID is null))
          ))";
@@ -75,7 +75,7 @@ namespace Ixritec.BusinessLayer.Warehouses
                                   left outer join ProdAvail
                                     on ProdAvail.PRD_ID = ComboProductMember.CPRD_MemberProductID
                                    and ProdAvail.STO_ID = Stock.STO_ID
-                                   and (ProdAvail.PRA_Quantity / ComboProductMember.CPRD_QTY / ProdPackU.PPU_Qty) > 0
+                                   and (ProdAvail.PRA_Quantity / ComboProductMember.CPRD_QTY / coalesce(ProdPackU.PPU_Qty, 1)) > 0
                             where ComboProductMember.CPRD_ParentProductID = Product.PRD_ID
                               and ProdAvail.PRD_ID is null))
          )";
