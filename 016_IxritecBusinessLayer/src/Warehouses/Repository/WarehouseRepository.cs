@@ -211,16 +211,9 @@ namespace Ixritec.BusinessLayer.Warehouses.Repository
                                 new DbIntParameter("productId", editableUnloadItem.Product.ProductInternalId),
                                 new DbIntParameter("depotId", editableUnload.Warehouse.WarehouseInternalId)))
                         {
-                            // When no stock row exists, a row is inserted holding the unloaded
-                            // quantity as a positive amount.
-                            if (prodAvailInfo == null)
-                            {
-                                DatabaseContext.Current.Database.ExecuteNonQuery(InsertProdAvailStatement, true,
-                                        new DbIntParameter("productId", editableUnloadItem.Product.ProductInternalId),
-                                        new DbIntParameter("depotId", editableUnload.Warehouse.WarehouseInternalId),
-                                        new DbDecimalParameter("qty", editableUnloadItem.Quantity));
-                            }
-                            else if (prodAvailInfo.GetDecimalValue("Quantity") <= editableUnloadItem.Quantity)
+                            // With no stock row, or no more stock than is unloaded, no row is
+                            // left, so on-hand stock ends at zero.
+                            if (prodAvailInfo == null || prodAvailInfo.GetDecimalValue("Quantity") <= editableUnloadItem.Quantity)
                             {
                                 DatabaseContext.Current.Database.ExecuteNonQuery(DeleteProdAvailStatement, true,
                                         new DbIntParameter("productId", editableUnloadItem.Product.ProductInternalId),
