@@ -20,7 +20,7 @@ internal class NonWorkingDaysRepository
            from NonWorkingDayException
            join User_tab
              on User_tab.USR_ID = @usrId
-           join User_tabST
+      left join User_tabST
              on User_tabST.USR_ID = User_tab.USR_ID   
           where NonWorkingDayException.NWD_Day = @date
             and (   NonWorkingDayException.ST_ID = User_tabST.ST_ID
@@ -31,7 +31,7 @@ internal class NonWorkingDaysRepository
            from WeekendException
            join User_tab
              on User_tab.USR_ID = @usrId
-           join User_tabST
+      left join User_tabST
              on User_tabST.USR_ID = User_tab.USR_ID   
           where WeekendException.WE_WeekendDay = @weekendDay
             and (   WeekendException.ST_ID = User_tabST.ST_ID
