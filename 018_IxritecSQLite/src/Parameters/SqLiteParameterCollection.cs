@@ -69,7 +69,10 @@ namespace Ixritec.SQLite.Parameters
             _parameters.Add(parameter);
             // Names must be unique; a duplicate throws from the dictionary after the list already
             // holds the parameter.
-            _parameterNames.Add(parameter.Name, parameter);
+            if (parameter.Name != null)
+            {
+                _parameterNames.Add(parameter.Name, parameter);
+            }
         }
 
         /// <summary>
