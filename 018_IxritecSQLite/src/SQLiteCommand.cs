@@ -6,12 +6,13 @@ using Ixritec.SQLite.Core;
 namespace Ixritec.SQLite
 {
     /// <summary>
-    /// Wraps one prepared statement. The handle is reused across executions until Dispose finalizes
-    /// it.
+    /// Wraps one prepared statement. The handle is reused across executions until CommandText
+    /// changes or Dispose finalizes it.
     /// </summary>
     public class SQLiteCommand : IDisposable
     {
         IntPtr _stmt;
+        string _preparedText;
         SQLiteParameterCollection _parameters;
 
         public SQLiteCommand(SQLiteConnection connection)
@@ -42,13 +43,18 @@ namespace Ixritec.SQLite
         {
             // Parameter indices are assigned only here. Parameters added after the first execution
             // never get an index.
+            if (IsPrepared)
+            {
+                SQLiteInterface.Finalize(_stmt);
+            }
             _stmt = SQLiteInterface.Prepare2(Connection.Handle, CommandText);
+            _preparedText = CommandText;
             PrepareParameters();
         }
 
         public void ExecuteNonQuery()
         {
-            if (!IsPrepared)
+            if (!IsPrepared || _preparedText != CommandText)
             {
                 Prepare();
             }
@@ -75,7 +81,7 @@ namespace Ixritec.SQLite
 
         public SQLiteDataReader ExecuteQuery()
         {
-            if (!IsPrepared)
+            if (!IsPrepared || _preparedText != CommandText)
             {
                 Prepare();
             }
@@ -92,9 +98,12 @@ namespace Ixritec.SQLite
             {
                 var columnName = SQLiteInterface.ColumnName16(_stmt, i);
                 columnNames[i] = columnName;
-                // Add throws on a repeated column name, such as two unaliased columns sharing a
-                // name in a join.
-                columnOrdinals.Add(columnName, i);
+                // A repeated column name, such as two unaliased columns sharing a name in a join,
+                // maps to its first ordinal.
+                if (!columnOrdinals.ContainsKey(columnName))
+                {
+                    columnOrdinals.Add(columnName, i);
+                }
             }
 
             return new SQLiteDataReader(Connection.Handle, _stmt, columnNames, columnOrdinals);
