@@ -88,10 +88,18 @@ namespace Ixritec.SQLite
             // This connection is the source and the given connection the destination;
             // numberOfPages is not used, all pages are copied at once.
             var handle = SQLiteInterface.BackupInit(connection.Handle, destinationName, Handle, sourceName);
-			// Results of the step and finish calls are not checked, so a failed backup raises no
-			// exception here.
+			if (handle == IntPtr.Zero)
+			{
+				throw new InvalidOperationException(String.Format("Could not start backup to: {0}", destinationName));
+			}
+			// The step result is not checked here; the finish call reports any error raised by the
+			// step.
 			SQLiteInterface.BackupStep(handle, CopyAllPagesParameter);
-			SQLiteInterface.BackupFinish(handle);
+			var result = SQLiteInterface.BackupFinish(handle);
+			if (result != SQLiteMessage.OK)
+			{
+				throw new SQLiteException(result, String.Format("Could not backup database: {0} ({1})", ConnectionString, result));
+			}
 		}
 		
 		/// <summary>
