@@ -28,9 +28,10 @@ namespace Ixritec.Sync.CommonImplementations.Database
 
     public IDatabaseCommand CreateCommand()
     {
-      // The command's Transaction is not set, so providers that require it will reject commands
-      // created here.
+      // The command's Transaction is set so that commands created here run within this
+      // transaction.
       IDbCommand dbCommand = transaction.Connection.CreateCommand();
+      dbCommand.Transaction = transaction;
       IDatabaseCommand databaseCommand = new DatabaseCommand(dbCommand);
 
       return databaseCommand;
