@@ -66,7 +66,7 @@ namespace Ixritec.Sync.CommonImplementations.SQLiteDatabase
       // "date" has a DbFieldType mapping but no CLR mapping, so Convert returns string for it.
       typeMapping.Add("datetime", typeof(DateTime));
       typeMapping.Add("decimal", typeof(Decimal));
-      typeMapping.Add("float", typeof(Single));
+      typeMapping.Add("float", typeof(Double));
       typeMapping.Add("image", typeof(Byte[]));
       typeMapping.Add("integer", typeof(int));
       // Money, numeric and real map to Double, while decimal maps to Decimal, so they are read
