@@ -65,9 +65,14 @@ namespace Ixritec.Sync.CommonImplementations.SQLiteDatabase
       // as a new parameter.
       SQLiteParameter parameterToCheck = dbCommand.Parameters.FirstOrDefault(x => x.Name.Equals(databaseCommandParameter.Name));
 
-      // An existing parameter is overwritten as text, so this path assumes the stored parameter is
-      // a SQLiteTextParameter; a blob here fails the cast.
-      if (parameterToCheck != null)
+      // An existing parameter is overwritten in place, keeping its stored kind: a blob takes the
+      // byte array and any other parameter takes the value as text.
+      SQLiteBlobParameter blobParameterToCheck = parameterToCheck as SQLiteBlobParameter;
+      if (blobParameterToCheck != null)
+      {
+        blobParameterToCheck.Value = (byte[])databaseCommandParameter.Value;
+      }
+      else if (parameterToCheck != null)
       {
         ((SQLiteTextParameter)parameterToCheck).Value = databaseCommandParameter.Value == null
           ? null
