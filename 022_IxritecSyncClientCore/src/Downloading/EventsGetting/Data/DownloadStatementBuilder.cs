@@ -104,10 +104,10 @@ namespace Ixritec.Sync.Client.Core.Downloading.EventsGetting.Data
             string join2 = string.Join(string.Empty, syncClientTable.PrimaryKeys.Select(x => string.Format("Upload_{0}.{1} = @{1} and ", tableName, x)));
 
             // Rows deleted locally and still waiting for upload are not brought back.
-            stringBuilder.Append(string.Format(@" where not exists (select 1 from Upload_{0} where {1} Upload_{0}.Action = 'D')", tableName, join2));
+            stringBuilder.Append(string.Format(@" where not exists (select 1 from Upload_{0} where {1} Upload_{0}.Action = 'D') and not exists (select 1 from {0} where {2}1)", tableName, join2, pkWhere));
 
-            // Of the union, only the first row is inserted, so an existing local row with its
-            // merged columns wins over the plain downloaded row.
+            // The second select is empty when the key exists locally, so at most one row is
+            // inserted and an existing local row with its merged columns wins.
             stringBuilder.Append(@" limit 1");
             return stringBuilder.ToString();
         }
