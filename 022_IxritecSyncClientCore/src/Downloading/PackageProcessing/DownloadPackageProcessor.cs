@@ -43,15 +43,15 @@ namespace Ixritec.Sync.Client.Core.Downloading.PackageProcessing
 
                 var exisingPackages = isFullSync ?
                     files.Where(x => x.Name.Contains(SyncMode.Full.ToString())).OrderByDescending(x => x.DateCreated).ToList() :
-                    files.Where(x => !x.Name.Contains(SyncMode.Full.ToString())).OrderByDescending(x => x.DateCreated).ToList();
+                    files.Where(x => !x.Name.Contains(SyncMode.Full.ToString())).OrderBy(x => x.DateCreated).ToList();
                 if (exisingPackages.Count > 1)
                 {
                     var packages = exisingPackages.Select(x => x.Name);
                     ClientLogger.LogNotice("!Exist more than one download package: {0}", string.Join(",", packages));
                 }
 
-                // Only the newest package by creation date is applied; older ones stay in the
-                // folder and are only logged.
+                // One package is applied per call: the newest full package, or the oldest other
+                // package, so the others stay in the folder for the next calls in turn.
                 downloadPackage = exisingPackages.FirstOrDefault();
             }
 
@@ -75,7 +75,10 @@ namespace Ixritec.Sync.Client.Core.Downloading.PackageProcessing
                     // Deletion runs only if Execute did not throw, so a failed package stays for a
                     // later attempt.
                     downloadPackage.DeleteAsync().Wait();
-                    downloadPackageFolder.DeleteAsync().Wait();
+                    if (isFullSync || !downloadPackageFolder.GetFilesAsync(CancellationToken.None, ".xml").Result.Any())
+                    {
+                        downloadPackageFolder.DeleteAsync().Wait();
+                    }
                 }
                 
                 // After a full sync, pending uploads and upgrade scripts are discarded; the
