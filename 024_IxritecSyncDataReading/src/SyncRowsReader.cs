@@ -88,7 +88,7 @@ namespace Ixritec.Sync.DataReading
                     {
                         ClearAction();
                     }
-                    if (IsTableElement())
+                    if (_reader.Name == "Table")
                     {
                         ClearTableName();
                     }
