@@ -43,25 +43,25 @@ namespace Ixritec.Sync.DataWriting.DataRowConverting
                     // values get seconds, 2024-03-05 14:07:09, without fraction or zone.
                     if (databaseRow.GetDbType(fieldNumber) == DbFieldType.Date)
                     {
-                        convertedValue = ((DateTime) value).ToString("yyyy-MM-dd");
+                        convertedValue = ((DateTime) value).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     }
                     else
                     {
-                        convertedValue = ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss");
+                        convertedValue = ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                     }
                 }
                 else if (value is DateTimeOffset)
                 {
                     // The offset comes after the seconds, for example 14:07:09+01:00.
-                    convertedValue = ((DateTimeOffset) value).ToString(format: "yyyy-MM-dd HH:mm:sszzz");
+                    convertedValue = ((DateTimeOffset) value).ToString("yyyy-MM-dd HH:mm:sszzz", CultureInfo.InvariantCulture);
                 }
                 else if ((value is string) &&
                          (databaseRow.GetDbType(fieldNumber) == DbFieldType.DateTime ||
                           databaseRow.GetDbType(fieldNumber) == DbFieldType.DateTime2))
                 {
-                    // String values in DateTime or DateTime2 columns are reparsed using the
-                    // current culture, then written in the same format as DateTime values.
-                    convertedValue = DateTime.Parse((string) value).ToString("yyyy-MM-dd HH:mm:ss");
+                    // String values in DateTime or DateTime2 columns are reparsed as invariant
+                    // text, then written in the same format as DateTime values.
+                    convertedValue = DateTime.Parse((string) value, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                 }
                 else
                 {
