@@ -675,10 +675,17 @@ namespace DalleZo.BlobSynchronization.Core
             try
             {
                 await LogNoticeAsync("RunDownloadTask is running").ConfigureAwait(false);
-                // Any exception from the task, including cancellation, skips the reset below.
-                // _downloadTask then remains non-null, so IsRunning stays true and later
-                // DownloadBlobs calls do nothing.
-                await _downloadTask.ConfigureAwait(false);
+                // Any exception from the task, including cancellation, is recorded and logged at
+                // the end. The reset below still runs, so later DownloadBlobs calls can start a
+                // new run.
+                try
+                {
+                    await _downloadTask.ConfigureAwait(false);
+                }
+                catch (Exception taskEx)
+                {
+                    exception = taskEx;
+                }
                 await LogNoticeAsync("RunDownloadTask finished").ConfigureAwait(false);
                 lock (_syncDownloadLock)
                 {
@@ -709,7 +716,14 @@ namespace DalleZo.BlobSynchronization.Core
             try
             {
                 await LogNoticeAsync("RunUploadTask is running").ConfigureAwait(false);
-                await _uploadTask.ConfigureAwait(false);
+                try
+                {
+                    await _uploadTask.ConfigureAwait(false);
+                }
+                catch (Exception taskEx)
+                {
+                    exception = taskEx;
+                }
                 await LogNoticeAsync("RunUploadTask finished").ConfigureAwait(false);
                 lock (_syncUploadLock)
                 {
