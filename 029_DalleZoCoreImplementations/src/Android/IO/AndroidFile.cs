@@ -69,6 +69,11 @@ namespace DalleZo.Core.Implementations.Android.IO
 
             await Task.Run(() =>
             {
+                if (string.Equals(System.IO.Path.GetFullPath(System.IO.Path.Combine(directoryNamePath, Name)), System.IO.Path.GetFullPath(destination), StringComparison.Ordinal))
+                {
+                    return;
+                }
+
                 // File.Move fails when the destination exists, so the old target is deleted first
                 // only when replacing is asked for.
                 if (replaceExising && File.Exists(destination))
