@@ -270,9 +270,9 @@ namespace DalleZo.Core.Implementations.Android.NetworkCommunication
 						}
 
 						request.WriteBytes(lineEnd);
-						// WriteBytes keeps only the low byte of each char, so non-Latin-1 text
-						// does not arrive as UTF-8.
-						request.WriteBytes(stringContent.Content);
+						// The text is sent as UTF-8 bytes.
+						byte[] stringBytes = Encoding.UTF8.GetBytes(stringContent.Content);
+						request.Write(stringBytes, 0, stringBytes.Length);
 						request.WriteBytes(lineEnd);
 					}
 					else if (item is NetworkClientStreamContent)
