@@ -17,9 +17,9 @@ namespace DalleZo.Core.Implementations.Xml
         public string Id => _element.Name.LocalName;
 
         /// <summary>
-        /// Descendants gives every element below this one at any depth, not only direct children.
+        /// Elements gives only the direct child elements of this one, not deeper descendants.
         /// </summary>
-        public IEnumerable<IXmlNodeElement> ChildNodes => _element.Descendants().Select(x => new XmlNodeElement(x));
+        public IEnumerable<IXmlNodeElement> ChildNodes => _element.Elements().Select(x => new XmlNodeElement(x));
 
         /// <summary>
         /// Reading joins all nested text; setting replaces all child nodes with plain text.
