@@ -33,8 +33,8 @@ namespace DalleZo.IssueReporter.Core
 		private readonly Logger _loger;
 
 		/// <summary>
-		/// These semaphores are static but are replaced in every constructor call. Two instances
-		/// therefore do not share the locks a previous instance is holding.
+		/// These semaphores are static and are created once by the first constructor call. All
+		/// instances therefore share the same locks.
 		/// </summary>
 		private static SemaphoreSlim _createPackageSemaphoreSlim;
 		private static SemaphoreSlim _uploadPackageSemaphoreSlim;
@@ -57,9 +57,9 @@ namespace DalleZo.IssueReporter.Core
 			this._clientCertificateFactory = clientCertificateFactory;
 			this._loger = loger;
 
-			_createPackageSemaphoreSlim = new SemaphoreSlim(1);
-			_uploadPackageSemaphoreSlim = new SemaphoreSlim(1);
-			_uploadNotUploadedPackageSemaphoreSlim = new SemaphoreSlim(1);
+			Interlocked.CompareExchange(ref _createPackageSemaphoreSlim, new SemaphoreSlim(1), null);
+			Interlocked.CompareExchange(ref _uploadPackageSemaphoreSlim, new SemaphoreSlim(1), null);
+			Interlocked.CompareExchange(ref _uploadNotUploadedPackageSemaphoreSlim, new SemaphoreSlim(1), null);
 		}
 
 		public event EventHandler<PackageCreatedEventArgs> PackageCreated;
@@ -183,9 +183,16 @@ namespace DalleZo.IssueReporter.Core
 				await _loger.LogDebugAsync("Not uploaded packages count = {0}", notUploadedPackages.Length).ConfigureAwait(false);
 				foreach (var notUploadedPackage in notUploadedPackages)
 				{
-					var storageServiceDataFileName = Path.GetFileNameWithoutExtension(notUploadedPackage.Name) + Constants.DataFileExtension;
-					var storageServiceDataFile = await uploadFolder.GetFileAsync(storageServiceDataFileName);
-					await UploadPackageFromPackageFolder(notUploadedPackage, storageServiceDataFile).ConfigureAwait(false);
+					try
+					{
+						var storageServiceDataFileName = Path.GetFileNameWithoutExtension(notUploadedPackage.Name) + Constants.DataFileExtension;
+						var storageServiceDataFile = await uploadFolder.GetFileAsync(storageServiceDataFileName);
+						await UploadPackageFromPackageFolder(notUploadedPackage, storageServiceDataFile).ConfigureAwait(false);
+					}
+					catch (Exception ex)
+					{
+						await _loger.LogWarningAsync(ex.ToString()).ConfigureAwait(false);
+					}
 				}
 			}
 			finally
