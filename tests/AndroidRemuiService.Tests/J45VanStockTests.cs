@@ -108,5 +108,19 @@ namespace AndroidRemuiService.Tests
             await unload.SaveAsync();
             Assert.Equal(6m, await GetStockAsync("J45 tea"));
         }
+
+        [Fact]
+        public async Task UnloadingAllBeforeAnyPageIsShownUnloadsTheWholeStock()
+        {
+            var unload = await (await GetVanAsync()).GetUnloadProductsPresenterAsync();
+            await SetPosMaterialsOnlyAsync(unload.GetAvailableWarehouseProductFiltersAsync(), false);
+            var list = await unload.GetAvailableProductsToUnloadAsync();
+
+            await list.UnloadAllProductsAsync();
+
+            var tea = (await list.GetProductsAsync(0, list.Count)).Single(x => x.Product.ProductInternalId == 45012);
+            Assert.True(tea.IsToUnload);
+            Assert.Equal(tea.OriginalQuantitInDefaultPackage, tea.QuantityToUnloadInCurrentPackage);
+        }
     }
 }
