@@ -100,5 +100,58 @@ namespace Ixritec.SQLite.Tests
             }
             Assert.True(FileIsPlainSQLite());
         }
+
+        [Fact]
+        public void ACommandRunsItsNewTextAfterTheTextIsChanged()
+        {
+            using (var connection = Open(null))
+            using (var command = connection.CreateCommand())
+            {
+                Execute(connection, "CREATE TABLE Customer (Id INTEGER PRIMARY KEY, Name TEXT)");
+                command.CommandText = "INSERT INTO Customer (Id, Name) VALUES (7, 'Alpha')";
+                command.ExecuteNonQuery();
+                command.CommandText = "UPDATE Customer SET Name = 'Beta' WHERE Id = 7";
+                command.ExecuteNonQuery();
+                Assert.Equal("Beta", ReadName(connection));
+            }
+        }
+
+        [Fact]
+        public void AJoinSelectingTwoColumnsOfOneNameIsRead()
+        {
+            using (var connection = Open(null))
+            using (var command = connection.CreateCommand())
+            {
+                Execute(connection, "CREATE TABLE Customer (Id INTEGER PRIMARY KEY, Name TEXT)");
+                Execute(connection, "CREATE TABLE Contact (Id INTEGER PRIMARY KEY, CustomerId INTEGER, Name TEXT)");
+                Execute(connection, "INSERT INTO Customer VALUES (7, 'Alpha')");
+                Execute(connection, "INSERT INTO Contact VALUES (1, 7, 'Jana')");
+                command.CommandText = "SELECT Customer.Name, Contact.Name FROM Customer JOIN Contact ON Contact.CustomerId = Customer.Id";
+                using (var reader = command.ExecuteQuery())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal("Alpha", reader.GetText(0));
+                    Assert.Equal("Jana", reader.GetText(1));
+                }
+            }
+        }
+
+        [Fact]
+        public void ABackupIntoALockedDatabaseThrows()
+        {
+            var copyPath = _path + ".copy";
+            using (var connection = Open(null))
+            using (var locker = new SQLiteConnection(copyPath, null))
+            using (var copy = new SQLiteConnection(copyPath, null))
+            {
+                Execute(connection, "CREATE TABLE Customer (Id INTEGER PRIMARY KEY, Name TEXT)");
+                locker.Open();
+                Execute(locker, "BEGIN EXCLUSIVE");
+                copy.Open();
+                Assert.Throws<SQLiteException>(() => connection.Backup(copy, "main", "main", -1));
+                Execute(locker, "COMMIT");
+            }
+            File.Delete(copyPath);
+        }
     }
 }
