@@ -175,5 +175,46 @@ namespace AndroidRemuiService.Tests
                 await RestartClearingCachesAsync();
             }
         }
+
+        /// <summary>
+        /// A combo's members go to the final order with its row, also when an earlier row was
+        /// removed, so the temporary and final row numbers differ.
+        /// </summary>
+        [Fact]
+        public async Task AComboKeepsItsMembersWhenAnEarlierRowWasRemoved()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            InsertOrderingCustomer(_fixture, 23200, "J23C");
+            _fixture.Insert("TABID", ("TB_ID", 23202), ("DEV_ID", 1), ("TB_NAME", "ORD_OrderID"), ("TB_MINID", 23200), ("TB_ACTUALID", 23200), ("TB_MAXID", 23299));
+            foreach (var (id, combo) in new[] { (23200, 0), (23201, 1), (23202, 0) })
+            {
+                _fixture.Insert("Product", ("prd_id", id), ("prd_realid", "P" + id), ("prd_name", "J23C " + id), ("prd_price", 2), ("prd_flags", 0), ("prd_comboproduct", combo), ("PRD_BarcodeDefault", 0), ("PRD_DefaultPackagingUnit", "PCS"));
+                _fixture.Insert("ProdPackU", ("PPU_ID", id), ("PRD_ID", id), ("PPU_Name", "PCS"), ("PPU_Qty", 1m));
+            }
+            _fixture.Insert("ProductST", ("PRD_ID", 23200), ("ST_ID", 23200), ("PST_Flags", 0));
+            _fixture.Insert("ProductST", ("PRD_ID", 23201), ("ST_ID", 23200), ("PST_Flags", 0));
+            _fixture.Insert("ComboProductMember", ("CPRD_ParentProductID", 23201), ("CPRD_MemberProductID", 23202), ("CPRD_QTY", 2m), ("CPRD_Unit", "PCS"));
+            _fixture.Restart();
+            await new TripPresenter().StartNewTripAsync();
+            try
+            {
+                var orders = await (await J46DraftAndPermissionTests.GetCustomerAsync(23201)).GetOrdersPresenterAsync();
+                var draft = await orders.CreateNewOrderDraftAsync((await orders.GetAvailableOrderTypesSTDataForNewDraftAsync((await orders.GetAvailableOrderTypesAsync()).Single(x => x.Value == "J23C standard order"))).Single());
+                var products = (await (await draft.GetAvailableProductsAsync()).GetProductCollectionAsync(0, 10)).Cast<OrderProductAggregated>().ToList();
+                var waterItems = products.Single(x => x.ProductInternalId == 23200).GetEditableOrderItemListPresenter();
+                var water = await waterItems.CreateNewEditableOrderItemAsync((await waterItems.GetAvailableTypesAsync()).First(), 1, null);
+                var comboItems = products.Single(x => x.ProductInternalId == 23201).GetEditableOrderItemListPresenter();
+                await comboItems.CreateNewEditableOrderItemAsync((await comboItems.GetAvailableTypesAsync()).First(), 1, null);
+                await waterItems.RemoveEditableOrderItemAsync(water);
+
+                var final = await draft.SaveAsFinalAsync();
+
+                Assert.Equal("23202", JobServer.Scalar(_fixture.DatabasePath, ApplicationLayerFixture.Key, "select PRD_ID from OrderRowComboMember where ORD_TID = " + final.OrderInternalId + " and ORDR_ID = 1"));
+            }
+            finally
+            {
+                await new TripPresenter().EndCurrentTripAsync();
+            }
+        }
     }
 }
