@@ -160,6 +160,16 @@ namespace Ixritec.Sync.Client.Core.Tests
             return syncInfo;
         }
 
+        /// <summary>
+        /// Puts a download package with the given Customer rows where the engine keeps them.
+        /// </summary>
+        private void WriteDownloadPackage(string name, string rows)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(_root, "client", "Synchronization", "DownloadPackages")).FullName;
+            File.WriteAllText(Path.Combine(folder, name),
+                "<Data><InsertUpdates><Table schema=\"dbo\" name=\"Customer\" syncDefinition=\"SD_default\">" + rows + "</Table></InsertUpdates></Data>");
+        }
+
         private void FullSync(ISynchronization engine, string database)
         {
             var full = engine.Start(SignedIn(new SyncInfo(database, ClientKey, _serverUri, null, null, SyncMode.Full, "7")));
@@ -199,6 +209,19 @@ namespace Ixritec.Sync.Client.Core.Tests
             Assert.Equal(new[] { "Delta", "Beta" }, Names(Path.Combine(_root, "server", "sync.db"), null));
             Assert.Equal(ExistUploadPackages.No, engine.ExistsNotProcessedUploadPackage());
             Assert.False(engine.ExistsNotProcessedDownloadPackage());
+        }
+
+        [Fact]
+        public void PackageWithExplicitRowEndTagsUpdatesEveryRowOfTheTable()
+        {
+            var database = CreateClientDatabase();
+            var engine = CreateEngine();
+            FullSync(engine, database);
+
+            WriteDownloadPackage("7_ManualNormal_20260101000000.xml", "<Row CU_ID=\"1\" CU_NAME=\"Gamma\"></Row><Row CU_ID=\"2\" CU_NAME=\"Delta\"></Row>");
+            engine.ProcessDownloadPackage(database, ClientKey);
+
+            Assert.Equal(new[] { "Gamma", "Delta" }, Names(database, ClientKey));
         }
     }
 }
