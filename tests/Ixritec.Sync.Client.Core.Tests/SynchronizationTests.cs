@@ -223,5 +223,23 @@ namespace Ixritec.Sync.Client.Core.Tests
 
             Assert.Equal(new[] { "Gamma", "Delta" }, Names(database, ClientKey));
         }
+
+        [Fact]
+        public void EveryWaitingDownloadPackageIsProcessedInTurn()
+        {
+            var database = CreateClientDatabase();
+            var engine = CreateEngine();
+            FullSync(engine, database);
+
+            WriteDownloadPackage("7_ManualNormal_20260101000000.xml", "<Row CU_ID=\"1\" CU_NAME=\"Gamma\" />");
+            System.Threading.Thread.Sleep(50);
+            WriteDownloadPackage("7_ManualNormal_20260101000001.xml", "<Row CU_ID=\"1\" CU_NAME=\"Delta\" />");
+            engine.ProcessDownloadPackage(database, ClientKey);
+            Assert.True(engine.ExistsNotProcessedDownloadPackage());
+            engine.ProcessDownloadPackage(database, ClientKey);
+
+            // The older package goes first, so the newer value stays.
+            Assert.Equal(new[] { "Delta", "Beta" }, Names(database, ClientKey));
+        }
     }
 }
