@@ -241,5 +241,30 @@ namespace Ixritec.Sync.Client.Core.Tests
             // The older package goes first, so the newer value stays.
             Assert.Equal(new[] { "Delta", "Beta" }, Names(database, ClientKey));
         }
+
+        [Fact]
+        public void DateTimeValueIsUploadedAsInvariantTextUnderAnotherCulture()
+        {
+            var database = CreateClientDatabase();
+            Execute(database, ClientKey, "DROP TABLE Customer", "CREATE TABLE Customer (CU_ID INTEGER PRIMARY KEY, CU_NAME DATETIME)");
+            var engine = CreateEngine();
+            FullSync(engine, database);
+
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fi-FI");
+            try
+            {
+                Execute(database, ClientKey, "UPDATE Customer SET CU_NAME = '2024-03-05 14:07:09' WHERE CU_ID = 1");
+                engine.CreateUploadPackage(database, ClientKey, SyncMode.ManualUploadOnly, true);
+                var result = engine.Start(SignedIn(new SyncInfo(database, ClientKey, _serverUri, null, null, SyncMode.ManualUploadOnly, "7")));
+                Assert.True(result.ReturnCode == 0, result.ReturnCodeDetails);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+
+            Assert.Equal(new[] { "2024-03-05 14:07:09", "Beta" }, Names(Path.Combine(_root, "server", "sync.db"), null));
+        }
     }
 }
