@@ -30,8 +30,8 @@ namespace AndroidRemuiService.Tests
         public async Task ExtendedSummaryTemplatePrintsTheCustomerToPdf()
         {
             _fixture.Insert("Customer", ("CUS_ID", 11001), ("CUS_Name", "Jedenact Trade"));
-            InsertTemplate(11001, "CustomerExtendedSummary", "xlsx", CreateTemplate("db.SELECT CUS_Name FROM Customer WHERE CUS_ID = 11001"));
-            InsertTemplate(11002, "CustomerExtendedSummary", "frx", new byte[] { 1 });
+            InsertTemplate(_fixture, 11001, "CustomerExtendedSummary", "xlsx", CreateTemplate("db.SELECT CUS_Name FROM Customer WHERE CUS_ID = 11001"));
+            InsertTemplate(_fixture, 11002, "CustomerExtendedSummary", "frx", new byte[] { 1 });
 
             var templates = (await CustomerPresenter.GetAvailableExtendedSummaryPrintTemplates()).ToList();
             var template = Assert.Single(templates, x => x.PrintTemplateInternalId >= 11000 && x.PrintTemplateInternalId < 12000);
@@ -45,7 +45,7 @@ namespace AndroidRemuiService.Tests
             Assert.DoesNotContain("<#", text);
         }
 
-        private static byte[] CreateTemplate(string customerSource)
+        internal static byte[] CreateTemplate(string customerSource)
         {
             using (var workbook = new XSSFWorkbook())
             {
@@ -66,10 +66,10 @@ namespace AndroidRemuiService.Tests
             }
         }
 
-        private void InsertTemplate(int id, string type, string format, byte[] data)
+        internal static void InsertTemplate(ApplicationLayerFixture fixture, int id, string type, string format, byte[] data)
         {
-            _fixture.Insert("PrintTemplate", ("pt_id", id), ("pt_name", "J11-" + id), ("pt_type", type), ("pt_compatibility", "HAM"), ("PT_Format", format));
-            var connection = new SQLiteConnection(_fixture.DatabasePath);
+            fixture.Insert("PrintTemplate", ("pt_id", id), ("pt_name", "J11-" + id), ("pt_type", type), ("pt_compatibility", "HAM"), ("PT_Format", format));
+            var connection = new SQLiteConnection(fixture.DatabasePath);
             try
             {
                 connection.Open();

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Text;
+using Ixritec.ApplicationLayer.Infrastructure.Printing;
 using Xunit;
 
 namespace AndroidRemuiService.Tests
@@ -43,6 +45,29 @@ namespace AndroidRemuiService.Tests
             Assert.Equal(new[] { 6, 5 }, history.Select(x => x.AnsweredDate.Value.Day));
             Assert.All(history, x => Assert.Equal("J30 Shelf check", x.MonitoringDefinition.Name));
             Assert.All(history, x => Assert.True(x.IsReadOnly));
+        }
+
+        [Fact]
+        public async System.Threading.Tasks.Task PrintingASavedAnswerPrintsOnlyThatAnswerWithItsPrice()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            var customer = await J46DraftAndPermissionTests.InsertCustomerAsync(_fixture, 30100, 30100);
+            InsertMonitoring(_fixture, 30101, "J30 Prices");
+            _fixture.Insert("MonitoringDefRow", ("MTDR_ID", 30101), ("MTD_ID", 30101), ("MTDR_AnsType", 16), ("MTDR_Name", "Shelf price"));
+            _fixture.Insert("Product", ("prd_id", 30101), ("prd_realid", "P30101"), ("prd_name", "J30 Cola"), ("prd_price", 1), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0));
+            InsertAnswer(30101, 30101, 30100, null, "2026-02-05 10:00:00");
+            InsertAnswer(30102, 30101, 30100, null, "2026-02-06 10:00:00");
+            _fixture.Insert("MonitoringAnsRow", ("MTA_ID", 30102), ("MTDR_ID", 30101), ("PRD_ID", 30101), ("MTAR_Answer", "12.5"));
+            // One line per prepared header: its answer id and the printed price of the answer rows.
+            J11PrintTemplateTests.InsertTemplate(_fixture, 30101, "Monitoring", "xlsx", J11PrintTemplateTests.CreateTemplate("db.SELECT 'J30 answer ' || \"Monitoring internal id\" || ' price ' || " +
+                "coalesce((select group_concat(\"Answer text\") from PrintingMonitoringAnswersView), '-') AS CUS_Name FROM PrintingMonitoringsView"));
+
+            var answer = (await customer.GetHistoricalMonitoringsAsync()).Single(x => x.AnsweredDate.Value.Day == 6);
+            var template = (await answer.GetAvailablePrintTemplates()).Single(x => x.PrintTemplateInternalId == 30101);
+            var text = Encoding.Latin1.GetString((await answer.PrintAsync(template, PrintEngineExportType.Pdf)).Data);
+
+            Assert.Contains("(J30 answer 30102 price 12.5)", text);
+            Assert.DoesNotContain("30101", text);
         }
     }
 }
