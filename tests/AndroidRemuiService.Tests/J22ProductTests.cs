@@ -47,6 +47,28 @@ namespace AndroidRemuiService.Tests
         }
 
         /// <summary>
+        /// A combo whose member is counted in a unit without a pack row (eaches): the member's
+        /// stock of 8 makes 4 combos of 2 in the warehouse holding it.
+        /// </summary>
+        [Fact]
+        public async Task AComboIsAvailableWhereItsMemberIsInStock()
+        {
+            _fixture.Insert("Stock", ("STO_ID", 22300), ("STO_RealID", "WH22300"), ("STO_Name", "J22 warehouse"), ("STO_Type", "LocalWarehouse"));
+            _fixture.Insert("Product", ("prd_id", 22301), ("prd_realid", "P22301"), ("prd_name", "J22 Duo"), ("prd_price", 3), ("prd_flags", 0), ("prd_comboproduct", 1), ("PRD_BarcodeDefault", 0));
+            _fixture.Insert("ProdPackU", ("PPU_ID", 22301), ("PRD_ID", 22301), ("PPU_Name", "PCS"), ("PPU_Qty", 1m));
+            _fixture.Insert("Product", ("prd_id", 22302), ("prd_realid", "P22302"), ("prd_name", "J22 Juice"), ("prd_price", 1.5), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0));
+            _fixture.Insert("ComboProductMember", ("CPRD_ParentProductID", 22301), ("CPRD_MemberProductID", 22302), ("CPRD_QTY", 2), ("CPRD_Unit", "EA"));
+            _fixture.Insert("ProdAvail", ("PRD_ID", 22302), ("STO_ID", 22300), ("PRA_Quantity", 8));
+            var presenter = new ProductPresenter();
+            await presenter.GetConfigurationErrorAsync();
+            var combo = (await (await presenter.GetProductCollectionAsync()).GetProductsAsync(0, 1000)).Single(x => x.ProductInternalId == 22301);
+
+            var availability = Assert.Single(await combo.GetProductAvailabilitiesAsync());
+            Assert.Equal("J22 warehouse", availability.Warehouse.Name);
+            Assert.Equal(4m, availability.Quantity);
+        }
+
+        /// <summary>
         /// The customer is in two sales teams; only team 22201 lists a product (through a listing
         /// node of its headquarters). Team 22201's listing is built today, team 22202's on an
         /// earlier day: a restart, which drops the earlier day's listings, keeps today's rows.
