@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using DalleZo.Core.Implementations.Android.SQLiteDatabase;
@@ -92,6 +93,24 @@ namespace AndroidRemuiService.Tests
             _fixture.Restart();
 
             Assert.True(await (await (await new CustomerPresenter().GetAvailableCustomersAsync()).GetCustomerAsync(22201)).CheckExistAnyProductListedAtCustomerAsync());
+        }
+
+        /// <summary>
+        /// The customer's restricted products of team 22402 were worked out today, those of team
+        /// 22401 on an earlier day: a restart drops the earlier day's rows only.
+        /// </summary>
+        [Fact]
+        public void TodaysRestrictedProductsOfOneSalesTeamSurviveARestart()
+        {
+            foreach (var (salesTeamId, day) in new[] { (22401, -1), (22402, 0) })
+            {
+                _fixture.Insert("RestrictedProducts", ("CustomerId", 22400), ("SalesTeamId", salesTeamId), ("ProductId", 22400));
+                _fixture.Insert("InsertedRestrictedProducts", ("CustomerId", 22400), ("SalesTeamId", salesTeamId), ("InsertDate", DateTime.UtcNow.AddDays(day).ToString("s")));
+            }
+
+            _fixture.Restart();
+
+            Assert.Equal("22402", JobServer.Scalar(_fixture.DatabasePath, ApplicationLayerFixture.Key, "select group_concat(SalesTeamId) from RestrictedProducts where CustomerId = 22400"));
         }
     }
 }
