@@ -63,5 +63,21 @@ namespace AndroidRemuiService.Tests
             Assert.Single(await payment.GetHistoricalPaymentOrderTypeGroupsAsync());
             Assert.Single(await payment.GetHistoricalPaymentItemsAsync());
         }
+
+        [Fact]
+        public async Task TheTotalAddsAnOrderItemAndABookingSheetItemOfTheSameValue()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            var customer = await J46DraftAndPermissionTests.InsertCustomerAsync(_fixture, 28300, 28300);
+            _fixture.Insert("Payment", ("PMT_ID", 28301), ("CUS_ID", 28300), ("ST_ID", 28300), ("PMT_Creator", 7),
+                ("PMT_PaymentNumber", "P-28301"), ("PMT_DateCreated", "2026-11-10 09:00:00"));
+            _fixture.Insert("CheckPayment", ("PMT_ID", 28301), ("CHPMT_Number", "CH-3"), ("CHPMT_BankName", "J28 bank"));
+            _fixture.Insert("PaymentItemORD", ("PMT_ID", 28301), ("PMTI_ID", 1), ("PMTI_Value", 12.5));
+            _fixture.Insert("PaymentItemBSO", ("PMT_ID", 28301), ("PMTI_ID", 1), ("PMTI_Value", 12.5));
+
+            var payment = (await (await customer.GetPaymentsPresenterAsync()).GetHistoricalPaymentsAsync()).Single(x => x.PaymentNumber == "P-28301");
+
+            Assert.Equal(25m, await payment.GetTotalValueAsync());
+        }
     }
 }
