@@ -88,6 +88,9 @@ namespace AndroidRemuiService.Tests
                 Assert.True(await customer.HasPendingModificationRequest());
                 Assert.Equal("Brno", JobServer.Scalar(_fixture.DatabasePath, ApplicationLayerFixture.Key,
                     "select CMRD_NewValue from CustomerModificationRequestData join CustomerModificationRequest using (CMR_ID) where CMR_ModifiedCustomer = 20100 and CMRD_FieldID = 'CUS_City'"));
+                // The customer has no default address, so the final request reserves one for the new city.
+                Assert.Equal("1", JobServer.Scalar(_fixture.DatabasePath, ApplicationLayerFixture.Key,
+                    "select count(*) from CustomerModificationRequestData join CustomerModificationRequest using (CMR_ID) where CMR_ModifiedCustomer = 20100 and CMRD_FieldID = 'InternalID_CUSA_ID'"));
             }
             finally
             {
