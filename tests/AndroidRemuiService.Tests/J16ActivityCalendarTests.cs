@@ -129,6 +129,21 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
+        public async Task AVisitAtACustomerOfAnotherSalesTeamIsNotListed()
+        {
+            var day = DateTime.Today.AddDays(44);
+            InsertVisit(16005, day.AddHours(9));
+            _fixture.Insert("Customer", ("CUS_ID", 16006), ("CUS_INTTYPE", 1), ("CUS_Name", "J16 Foreign Shop"), ("CUS_Distrib", 0), ("CUS_Flags", 0));
+            _fixture.Insert("CustomerST", ("CUS_ID", 16006), ("ST_ID", 16006));
+            _fixture.Insert("Appointment", ("APP_ID", 16006), ("USR_ID", ApplicationLayerFixture.UserId), ("CUS_ID", 16006), ("APP_Start", Stored(day.AddHours(11))), ("APP_End", Stored(day.AddHours(12))),
+                ("APP_Status", 1), ("APP_Priority", 1), ("APP_Flags", 0));
+
+            var list = (await new ActivitiesPresenter().GetActivitiesListPresenterAsync(day, day, true, new ActivitySubordinateSource[0], new ActivityExternalCalendarSource[0])).Value;
+
+            Assert.Equal(new int?[] { 16005 }, (await list.GetAllActivitiesAsync()).Select(x => x.ActivityInternalId).ToArray());
+        }
+
+        [Fact]
         public async Task AnEventOfTheDevicesCalendarShowsInItsDay()
         {
             var day = DateTime.Today.AddDays(42);
