@@ -366,7 +366,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
          // The match is by exact, case-sensitive e-mail, and only the first match is removed. If
          // nothing matches, Remove(null) returns false and the list is left unchanged.
-         _recipients.Remove(_recipients.FirstOrDefault(x => x.Email.Equals(recipient.Email)));
+         _recipients.Remove(_recipients.FirstOrDefault(x => x.Email == recipient.Email));
 
          if ((_order is OrderDraft) && ((OrderDraft)_order).OpenEdit)
          {
@@ -414,7 +414,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
       public IEnumerator<OrderMailNotificationRecipient> GetEnumerator()
       {
-         return _recipients.GetEnumerator();
+         return (_recipients ?? Enumerable.Empty<OrderMailNotificationRecipient>()).GetEnumerator();
       }
 
       System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
