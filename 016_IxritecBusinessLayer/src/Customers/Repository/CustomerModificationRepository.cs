@@ -334,111 +334,7 @@ namespace Ixritec.BusinessLayer.Customers.Repository
                     // Extra data rows are only added for a final save; drafts hold only the user's
                     // own modifications and the system rows are added when the request becomes
                     // final. A null customer id means the request creates a new customer.
-                    if (customerInternalId == null)
-                    {
-                        // A new customer's id is reserved now and stored as the new value of the
-                        // InternalCustomerId field, so the customer created during approval gets a
-                        // known id. This row never requires approval, and its old value and sales
-                        // team are left null.
-                        var cusInternalIdCusRequestDataInternalId = databaseIdGenerator.GenerateMaxPlusOneId(
-                        Infrastructure.Database.IdGenerator.DatabaseTable.CustomerModificationRequestData,
-                        customerModificationRequestInternalId);
-                        var cusInternalIdCustomerInternalId = databaseIdGenerator.GenerateTabId(Infrastructure.Database.IdGenerator.DatabaseTable.Customer);
-
-                        DatabaseContext.Current.Database.ExecuteNonQuery(
-                            InsertNewCustomerModificationRequestData,
-                            cacheCommand: true,
-                            parameters:
-                            new DbParameter[]
-                            {
-                            new DbIntParameter("cmrId", customerModificationRequestInternalId),
-                            new DbIntParameter("cmrdId", cusInternalIdCusRequestDataInternalId),
-                            new DbStringParameter("fieldId", customerFieldToDbValueConverter.Convert(CustomerField.InternalCustomerId)),
-                            new DbIntParameter("stId"),
-                            new DbStringParameter("oldValue"),
-                            new DbStringParameter("newValue", cusInternalIdCustomerInternalId.ToString()),
-                            new DbBoolParamter("approvalRequired", false),
-                            });
-                    }
-
-                    /* Get internal id of address that is to become default address upon approving the customer. */
-                    var defaultCustomerAddressInternalId = customerInternalId == null
-                        ? null
-                        : DatabaseContext.Current.Database.ExecuteScalar<int?>(
-                            SelectCustomerDefaultAddressIdStatement,
-                            cacheCommand: false,
-                            parameters: new DbIntParameter("customerId", customerInternalId.Value));
-
-                    // This holds when any address field is modified and the customer has no
-                    // default address, which includes every new customer because the lookup is
-                    // skipped for a null customer id.
-                    if (CusAddressFields.Any(x => customerModificationRequestDraft.Modifications.Any(y => y.ModifiedField == x)) && defaultCustomerAddressInternalId == null)
-                    {
-                        /* At least one new address field will be created for the customer, and the customer has no default
-                         * address assigned at the moment of creating modification request. This means that in the process
-                         * of approval of modification request, new address needs to be added to the customer and it needs
-                         * to be assigned as default. For this reason we are adding CUS_InternalCustomerAddressId as 
-                         * modification request data with new value being generated internal id for the address. */
-                        var cusInternalIdCusRequestDataInternalId = databaseIdGenerator.GenerateMaxPlusOneId(
-                        Infrastructure.Database.IdGenerator.DatabaseTable.CustomerModificationRequestData,
-                        customerModificationRequestInternalId);
-                        var cusInternalIdCustomerAddressInternalId = databaseIdGenerator.GenerateTabId(
-                            Infrastructure.Database.IdGenerator.DatabaseTable.CustomerAddress);
-
-                        DatabaseContext.Current.Database.ExecuteNonQuery(
-                            InsertNewCustomerModificationRequestData,
-                            cacheCommand: true,
-                            parameters:
-                            new DbParameter[]
-                            {
-                            new DbIntParameter("cmrId", customerModificationRequestInternalId),
-                            new DbIntParameter("cmrdId", cusInternalIdCusRequestDataInternalId),
-                            new DbStringParameter("fieldId", customerFieldToDbValueConverter.Convert(CustomerField.InternalCustomerAddressId)),
-                            new DbIntParameter("stId"),
-                            new DbStringParameter("oldValue"),
-                            new DbStringParameter("newValue", cusInternalIdCustomerAddressInternalId.ToString()),
-                            new DbBoolParamter("approvalRequired", false),
-                            });
-                    }
-
-                    /* Get internal id of contact that is to become default contact after approving the customer. */
-                    var defaultCustomerContactInternalId = customerInternalId == null
-                        ? null
-                        : DatabaseContext.Current.Database.ExecuteScalar<int?>(
-                            SelectCustomerDefaultContactIdStatement,
-                            cacheCommand: false,
-                            parameters: new DbIntParameter("customerId", customerInternalId.Value));
-
-                    // The same rule as for addresses, applied to the contact fields: any modified
-                    // contact field with no default contact reserves a new contact id.
-                    if (CusContactFields.Any(x => customerModificationRequestDraft.Modifications.Any(y => y.ModifiedField == x)) && defaultCustomerContactInternalId == null)
-                    {
-                        /* At least one new contact field will be created for the customer, and the customer has no default
-                         * contact assigned at the moment of creating modification request. This means that in the process
-                         * of approval of modification request, new contact needs to be added to the customer and it needs
-                         * to be assigned as default. For this reason we are adding CUS_InternalCustomerContactId as modification
-                         * request data with new value being generated internal id for the contact. */
-                        var customerModificationRequestDataInternalId = databaseIdGenerator.GenerateMaxPlusOneId(
-                        Infrastructure.Database.IdGenerator.DatabaseTable.CustomerModificationRequestData,
-                        customerModificationRequestInternalId);
-                        var customerContactInternalId = databaseIdGenerator.GenerateTabId(
-                            Infrastructure.Database.IdGenerator.DatabaseTable.CustomerContact);
-
-                        DatabaseContext.Current.Database.ExecuteNonQuery(
-                            InsertNewCustomerModificationRequestData,
-                            cacheCommand: true,
-                            parameters:
-                            new DbParameter[]
-                            {
-                            new DbIntParameter("cmrId", customerModificationRequestInternalId),
-                            new DbIntParameter("cmrdId", customerModificationRequestDataInternalId),
-                            new DbStringParameter("fieldId", customerFieldToDbValueConverter.Convert(CustomerField.InternalCustomerContactId)),
-                            new DbIntParameter("stId"),
-                            new DbStringParameter("oldValue"),
-                            new DbStringParameter("newValue", customerContactInternalId.ToString()),
-                            new DbBoolParamter("approvalRequired", false),
-                            });
-                    }
+                    AddReservedIdRows(databaseIdGenerator, customerFieldToDbValueConverter, customerModificationRequestDraft, customerModificationRequestInternalId);
                 }
             });
 
@@ -605,30 +501,112 @@ namespace Ixritec.BusinessLayer.Customers.Repository
         private static void AddReservedIdRows(Infrastructure.Database.IdGenerator.DatabaseIdGenerator databaseIdGenerator, CustomerFieldToDbValueConverter customerFieldToDbValueConverter, CustomerModificationRequestDraft customerModificationRequestDraft, int customerModificationRequestInternalId)
         {
             var customerInternalId = customerModificationRequestDraft.Customer?.CustomerInternalId;
-            Action<CustomerField, string> insert = (field, newValue) => DatabaseContext.Current.Database.ExecuteNonQuery(
-                InsertNewCustomerModificationRequestData,
-                true,
-                new DbParameter[]
-                {
-                    new DbIntParameter("cmrId", customerModificationRequestInternalId),
-                    new DbIntParameter("cmrdId", databaseIdGenerator.GenerateMaxPlusOneId(Infrastructure.Database.IdGenerator.DatabaseTable.CustomerModificationRequestData, customerModificationRequestInternalId)),
-                    new DbStringParameter("fieldId", customerFieldToDbValueConverter.Convert(field)),
-                    new DbIntParameter("stId"),
-                    new DbStringParameter("oldValue"),
-                    new DbStringParameter("newValue", newValue),
-                    new DbBoolParamter("approvalRequired", false),
-                });
 
             if (customerInternalId == null)
-                insert(CustomerField.InternalCustomerId, databaseIdGenerator.GenerateTabId(Infrastructure.Database.IdGenerator.DatabaseTable.Customer).ToString());
+            {
+                // A new customer's id is reserved now and stored as the new value of the
+                // InternalCustomerId field, so the customer created during approval gets a
+                // known id. This row never requires approval, and its old value and sales
+                // team are left null.
+                var cusInternalIdCusRequestDataInternalId = databaseIdGenerator.GenerateMaxPlusOneId(
+                Infrastructure.Database.IdGenerator.DatabaseTable.CustomerModificationRequestData,
+                customerModificationRequestInternalId);
+                var cusInternalIdCustomerInternalId = databaseIdGenerator.GenerateTabId(Infrastructure.Database.IdGenerator.DatabaseTable.Customer);
 
-            if (CusAddressFields.Any(x => customerModificationRequestDraft.Modifications.Any(y => y.ModifiedField == x)) &&
-                (customerInternalId == null || DatabaseContext.Current.Database.ExecuteScalar<int?>(SelectCustomerDefaultAddressIdStatement, false, new DbIntParameter("customerId", customerInternalId.Value)) == null))
-                insert(CustomerField.InternalCustomerAddressId, databaseIdGenerator.GenerateTabId(Infrastructure.Database.IdGenerator.DatabaseTable.CustomerAddress).ToString());
+                DatabaseContext.Current.Database.ExecuteNonQuery(
+                    InsertNewCustomerModificationRequestData,
+                    cacheCommand: true,
+                    parameters:
+                    new DbParameter[]
+                    {
+                    new DbIntParameter("cmrId", customerModificationRequestInternalId),
+                    new DbIntParameter("cmrdId", cusInternalIdCusRequestDataInternalId),
+                    new DbStringParameter("fieldId", customerFieldToDbValueConverter.Convert(CustomerField.InternalCustomerId)),
+                    new DbIntParameter("stId"),
+                    new DbStringParameter("oldValue"),
+                    new DbStringParameter("newValue", cusInternalIdCustomerInternalId.ToString()),
+                    new DbBoolParamter("approvalRequired", false),
+                    });
+            }
 
-            if (CusContactFields.Any(x => customerModificationRequestDraft.Modifications.Any(y => y.ModifiedField == x)) &&
-                (customerInternalId == null || DatabaseContext.Current.Database.ExecuteScalar<int?>(SelectCustomerDefaultContactIdStatement, false, new DbIntParameter("customerId", customerInternalId.Value)) == null))
-                insert(CustomerField.InternalCustomerContactId, databaseIdGenerator.GenerateTabId(Infrastructure.Database.IdGenerator.DatabaseTable.CustomerContact).ToString());
+            /* Get internal id of address that is to become default address upon approving the customer. */
+            var defaultCustomerAddressInternalId = customerInternalId == null
+                ? null
+                : DatabaseContext.Current.Database.ExecuteScalar<int?>(
+                    SelectCustomerDefaultAddressIdStatement,
+                    cacheCommand: false,
+                    parameters: new DbIntParameter("customerId", customerInternalId.Value));
+
+            // This holds when any address field is modified and the customer has no
+            // default address, which includes every new customer because the lookup is
+            // skipped for a null customer id.
+            if (CusAddressFields.Any(x => customerModificationRequestDraft.Modifications.Any(y => y.ModifiedField == x)) && defaultCustomerAddressInternalId == null)
+            {
+                /* At least one new address field will be created for the customer, and the customer has no default
+                 * address assigned at the moment of creating modification request. This means that in the process
+                 * of approval of modification request, new address needs to be added to the customer and it needs
+                 * to be assigned as default. For this reason we are adding CUS_InternalCustomerAddressId as 
+                 * modification request data with new value being generated internal id for the address. */
+                var cusInternalIdCusRequestDataInternalId = databaseIdGenerator.GenerateMaxPlusOneId(
+                Infrastructure.Database.IdGenerator.DatabaseTable.CustomerModificationRequestData,
+                customerModificationRequestInternalId);
+                var cusInternalIdCustomerAddressInternalId = databaseIdGenerator.GenerateTabId(
+                    Infrastructure.Database.IdGenerator.DatabaseTable.CustomerAddress);
+
+                DatabaseContext.Current.Database.ExecuteNonQuery(
+                    InsertNewCustomerModificationRequestData,
+                    cacheCommand: true,
+                    parameters:
+                    new DbParameter[]
+                    {
+                    new DbIntParameter("cmrId", customerModificationRequestInternalId),
+                    new DbIntParameter("cmrdId", cusInternalIdCusRequestDataInternalId),
+                    new DbStringParameter("fieldId", customerFieldToDbValueConverter.Convert(CustomerField.InternalCustomerAddressId)),
+                    new DbIntParameter("stId"),
+                    new DbStringParameter("oldValue"),
+                    new DbStringParameter("newValue", cusInternalIdCustomerAddressInternalId.ToString()),
+                    new DbBoolParamter("approvalRequired", false),
+                    });
+            }
+
+            /* Get internal id of contact that is to become default contact after approving the customer. */
+            var defaultCustomerContactInternalId = customerInternalId == null
+                ? null
+                : DatabaseContext.Current.Database.ExecuteScalar<int?>(
+                    SelectCustomerDefaultContactIdStatement,
+                    cacheCommand: false,
+                    parameters: new DbIntParameter("customerId", customerInternalId.Value));
+
+            // The same rule as for addresses, applied to the contact fields: any modified
+            // contact field with no default contact reserves a new contact id.
+            if (CusContactFields.Any(x => customerModificationRequestDraft.Modifications.Any(y => y.ModifiedField == x)) && defaultCustomerContactInternalId == null)
+            {
+                /* At least one new contact field will be created for the customer, and the customer has no default
+                 * contact assigned at the moment of creating modification request. This means that in the process
+                 * of approval of modification request, new contact needs to be added to the customer and it needs
+                 * to be assigned as default. For this reason we are adding CUS_InternalCustomerContactId as modification
+                 * request data with new value being generated internal id for the contact. */
+                var customerModificationRequestDataInternalId = databaseIdGenerator.GenerateMaxPlusOneId(
+                Infrastructure.Database.IdGenerator.DatabaseTable.CustomerModificationRequestData,
+                customerModificationRequestInternalId);
+                var customerContactInternalId = databaseIdGenerator.GenerateTabId(
+                    Infrastructure.Database.IdGenerator.DatabaseTable.CustomerContact);
+
+                DatabaseContext.Current.Database.ExecuteNonQuery(
+                    InsertNewCustomerModificationRequestData,
+                    cacheCommand: true,
+                    parameters:
+                    new DbParameter[]
+                    {
+                    new DbIntParameter("cmrId", customerModificationRequestInternalId),
+                    new DbIntParameter("cmrdId", customerModificationRequestDataInternalId),
+                    new DbStringParameter("fieldId", customerFieldToDbValueConverter.Convert(CustomerField.InternalCustomerContactId)),
+                    new DbIntParameter("stId"),
+                    new DbStringParameter("oldValue"),
+                    new DbStringParameter("newValue", customerContactInternalId.ToString()),
+                    new DbBoolParamter("approvalRequired", false),
+                    });
+            }
         }
 
 
