@@ -587,6 +587,25 @@ namespace Ixritec.BusinessLayer.Budgets.Repository
       }
 
       /// <summary>
+      /// Removes one booking sheet product's commitment and subtracts its stored amount from the
+      /// product's budget total. The three booking sheet order overloads below use it.
+      /// </summary>
+      private static void DeleteCommitment(BookingSheetOrderProduct bookingSheetOrderProduct)
+      {
+         DatabaseContext.Current.Database.ExecuteNonQuery(DeleteCommitmentStatement, true,
+            new DbIntParameter("@comId", bookingSheetOrderProduct.ReadOnlyBookingSheetCommitment.CommitmentInternalId));
+
+         var budget = bookingSheetOrderProduct.BudgetTerritoryAssignment;
+         budget.ReloadTotals();
+         budget.TotalCommitment -= bookingSheetOrderProduct.ReadOnlyBookingSheetCommitment.Amount;
+
+         DatabaseContext.Current.Database.ExecuteNonQuery(UpdateBudgetTerritoryAsssignmentCommitmentStatement, true,
+            new DbDecimalParameter("totalCommitment", budget.TotalCommitment),
+            new DbIntParameter("budgetId", budget.BudgetInternalId),
+            new DbIntParameter("terId", budget.TerritoryInternalId));
+      }
+
+      /// <summary>
       /// Loads the product groups and products if they are not loaded yet, then removes each
       /// product's commitment and subtracts its stored amount.
       /// </summary>
@@ -606,16 +625,7 @@ namespace Ixritec.BusinessLayer.Budgets.Repository
 
             foreach (OfficialBookingSheetOrderProduct officialBookingSheetOrderProduct in officialBookingSheetOrderProductGroup.OfficialBookingSheetOrderProducts.AllProducts.Where(x => x.ReadOnlyBookingSheetCommitment != null))
             {
-               DatabaseContext.Current.Database.ExecuteNonQuery(DeleteCommitmentStatement, true,
-                  new DbIntParameter("@comId", officialBookingSheetOrderProduct.ReadOnlyBookingSheetCommitment.CommitmentInternalId));
-
-               officialBookingSheetOrderProduct.Budget.ReloadTotals();
-               officialBookingSheetOrderProduct.Budget.TotalCommitment -= officialBookingSheetOrderProduct.ReadOnlyBookingSheetCommitment.Amount;
-
-               DatabaseContext.Current.Database.ExecuteNonQuery(UpdateBudgetTerritoryAsssignmentCommitmentStatement, true,
-                  new DbDecimalParameter("totalCommitment", officialBookingSheetOrderProduct.Budget.TotalCommitment),
-                  new DbIntParameter("budgetId", officialBookingSheetOrderProduct.Budget.BudgetInternalId),
-                  new DbIntParameter("terId", officialBookingSheetOrderProduct.Budget.TerritoryInternalId));
+               DeleteCommitment(officialBookingSheetOrderProduct);
 
                // zeroing out the bookingsheetcommitment
                officialBookingSheetOrderProduct.SetReadOnlyBookingSheetCommitment(null);
@@ -642,16 +652,7 @@ namespace Ixritec.BusinessLayer.Budgets.Repository
 
             foreach (SuggestedBookingSheetOrderProduct product in productGroup.SuggestedBookingSheetOrderProducts.AllProducts.Where(x => x.ReadOnlyBookingSheetCommitment != null))
             {
-               DatabaseContext.Current.Database.ExecuteNonQuery(DeleteCommitmentStatement, true,
-                  new DbIntParameter("@comId", product.ReadOnlyBookingSheetCommitment.CommitmentInternalId));
-
-               product.Budget.ReloadTotals();
-               product.Budget.TotalCommitment -= product.ReadOnlyBookingSheetCommitment.Amount;
-
-               DatabaseContext.Current.Database.ExecuteNonQuery(UpdateBudgetTerritoryAsssignmentCommitmentStatement, true,
-                  new DbDecimalParameter("totalCommitment", product.Budget.TotalCommitment),
-                  new DbIntParameter("budgetId", product.Budget.BudgetInternalId),
-                  new DbIntParameter("terId", product.Budget.TerritoryInternalId));
+               DeleteCommitment(product);
 
                // zeroing out the bookingsheetcommitment
                product.SetReadOnlyBookingSheetCommitment(null);
@@ -678,16 +679,7 @@ namespace Ixritec.BusinessLayer.Budgets.Repository
 
             foreach (ConfirmedSuggestedBookingSheetOrderProduct product in productGroup.ConfirmedSuggestedBookingSheetOrderProducts.AllProducts.Where(x => x.ReadOnlyBookingSheetCommitment != null))
             {
-               DatabaseContext.Current.Database.ExecuteNonQuery(DeleteCommitmentStatement, true,
-                  new DbIntParameter("@comId", product.ReadOnlyBookingSheetCommitment.CommitmentInternalId));
-
-               product.Budget.ReloadTotals();
-               product.Budget.TotalCommitment -= product.ReadOnlyBookingSheetCommitment.Amount;
-
-               DatabaseContext.Current.Database.ExecuteNonQuery(UpdateBudgetTerritoryAsssignmentCommitmentStatement, true,
-                  new DbDecimalParameter("totalCommitment", product.Budget.TotalCommitment),
-                  new DbIntParameter("budgetId", product.Budget.BudgetInternalId),
-                  new DbIntParameter("terId", product.Budget.TerritoryInternalId));
+               DeleteCommitment(product);
 
                // zeroing out the bookingsheetcommitment
                product.SetReadOnlyBookingSheetCommitment(null);
