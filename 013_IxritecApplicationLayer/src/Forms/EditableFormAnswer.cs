@@ -284,21 +284,8 @@ namespace Ixritec.ApplicationLayer.Forms
             // After the revert, the question list, the counters and the cached validations are
             // reset. The next read rebuilds them from the reloaded answer. The edit state is
             // cleared too, so PrepareForEditAsync calls Edit again.
-            if (_questions != null)
-            {
-                foreach (var q in _questions.OfType<GroupFormQuestion>())
-                {
-                    q.ExpandStateChanged -= HandleGroupFormQuestionOnExpandStateChanged;
-                }
-                
-                foreach (var q in _questions)
-                {
-                    q.Dispose();
-                }
-                
-                _questions.Clear();
-                _questions = null;
-            }
+            ReleaseQuestions();
+            _questions = null;
 
             _errorCount = 0;
             _warningCount = 0;
@@ -737,6 +724,14 @@ namespace Ixritec.ApplicationLayer.Forms
                 BlFormAnswer.Questions.BusinessCollectionChanged -= HandleQuestionBusinessCollectionChanged;
             }
 
+            ReleaseQuestions();
+        }
+
+        /// <summary>
+        /// The group handlers are removed before the questions are disposed and the list cleared.
+        /// </summary>
+        private void ReleaseQuestions()
+        {
             if (_questions != null)
             {
                 foreach (var q in _questions.OfType<GroupFormQuestion>())
