@@ -33,26 +33,20 @@ namespace Ixritec.ApplicationLayer.Activities
             // id; both the to-do and completed groups must be emptied, or stale markers would
             // reappear for this activity.
             var applicationSettingsMarked= ApplicationSessionContext.Instance.ApplicationSettingsFactory.CreateWithGroup(ActivityStep.ActivityStepMarkedAsTodoSettingsPrefix);
-            // Prefix matching on the id alone also matches other activities whose id starts with
-            // the same digits, e.g. id 12 also matches keys for 123, so such keys are skipped.
-            var markedSettings= applicationSettingsMarked.GetSettingKeysStartingOn($"{ActivityInternalId}").Where(IsOwnSettingKey).ToList();
+            // Every key is "{id}_...", and the trailing '_' keeps activity 12 from matching the
+            // keys of activity 123.
+            var markedSettings= applicationSettingsMarked.GetSettingKeysStartingOn($"{ActivityInternalId}_").ToList();
             foreach (var setting in markedSettings)
             {
                 applicationSettingsMarked.DiscardSetting(setting);
             }
 
             var applicationSettingsCompleted = ApplicationSessionContext.Instance.ApplicationSettingsFactory.CreateWithGroup(ActivityStep.ActivityStepCompletedSettingsPrefix);
-            var completedSettings = applicationSettingsCompleted.GetSettingKeysStartingOn($"{ActivityInternalId}").Where(IsOwnSettingKey).ToList();
+            var completedSettings = applicationSettingsCompleted.GetSettingKeysStartingOn($"{ActivityInternalId}_").ToList();
             foreach (var setting in completedSettings)
             {
                 applicationSettingsCompleted.DiscardSetting(setting);
             }
-        }
-
-        private bool IsOwnSettingKey(string key)
-        {
-            var prefix = $"{ActivityInternalId}";
-            return key.Length == prefix.Length || !char.IsDigit(key[prefix.Length]);
         }
 
         private bool IsDeployed(ActivityStepAssignment activityStepAssignment)
