@@ -15,8 +15,6 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
     /// </summary>
     internal class UserCollectionFromService : IUserCollection
     {
-        private readonly UserCollectionEnumerator _enumerator;
-
         /// <summary>
         /// Dictionary of all users. Where key is user ID and Value is User class instance.
         /// When value null then User in still not loaded.
@@ -37,10 +35,6 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
             {
                 this._usersCache.Add(userId, null);
             }
-
-            // The enumerator resolves users by position through GetUserAtIndex, so it has to be
-            // told the new count whenever entries are added or removed.
-            this._enumerator = new UserCollectionEnumerator(this.GetUserAtIndex, this._usersCache.Count());
         }
 
         public int Count
@@ -87,8 +81,6 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
         public IEnumerable<int> LoadItems()
         {
             this.IsLoaded = true;
-            this._enumerator.UpdateCount(this._usersCache.Count);
-
             return this._usersCache.Keys;
         }
 
@@ -98,7 +90,6 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
         public void AddUser(User user)
         {
             this._usersCache.Add(user.UserInternalId, new BlWrapperUser(user));
-            this._enumerator.UpdateCount(this._usersCache.Count);
         }
 
         /// <summary>
@@ -109,7 +100,6 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
             if (this._usersCache.ContainsKey(user.UserInternalId))
             {
                 this._usersCache.Remove(user.UserInternalId);
-                this._enumerator.UpdateCount(this._usersCache.Count);
             }
         }
 

@@ -31,15 +31,9 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityExternalCalendar
                 _usersCache.Add(id, null);
                 id++;
             }
-
-            // The count is fixed at construction, which matches this collection because it cannot
-            // be added to or removed from.
-            _enumerator = new UserCollectionEnumerator(GetUserAtIndex, atendees.Count);
-
         }
 
         private readonly List<ExternalCalendarActivityUser> _atendees;
-        private readonly UserCollectionEnumerator _enumerator;
         private readonly Dictionary<int, IUser> _usersCache;
 
 

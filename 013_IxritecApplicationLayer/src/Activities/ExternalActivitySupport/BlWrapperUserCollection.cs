@@ -18,7 +18,6 @@ namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
         }
 
         private readonly NonCustomerActivityAttendingUserCollection _userCollection;
-        private UserCollectionEnumerator _enumerator;
         /// <summary>
         /// Counted on the underlying collection at each call, so it reflects users added or removed
         /// since loading.
@@ -48,9 +47,6 @@ namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
         public IEnumerable<int> LoadItems()
         {
             IEnumerable<int> itemsId = _userCollection.LoadItems();
-            // This enumerator takes the count at load time; GetEnumerator creates its own
-            // enumerator with the count at the time of the call.
-            _enumerator = new UserCollectionEnumerator(GetUserAtIndex, _userCollection.Count());
             return itemsId;
         }
 

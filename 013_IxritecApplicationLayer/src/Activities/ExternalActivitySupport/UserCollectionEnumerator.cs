@@ -52,14 +52,5 @@ namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
         {
             _eunmeratorPosition = -1;
         }
-
-        /// <summary>
-        /// Lets the owner change the upper bound without creating a new enumerator; the current
-        /// position is kept.
-        /// </summary>
-        internal void UpdateCount(int count)
-        {
-            _count = count;
-        }
     }
 }
