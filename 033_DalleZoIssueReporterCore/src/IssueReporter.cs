@@ -33,12 +33,11 @@ namespace DalleZo.IssueReporter.Core
 		private readonly Logger _loger;
 
 		/// <summary>
-		/// These semaphores are static and are created once by the first constructor call. All
-		/// instances therefore share the same locks.
+		/// These semaphores are static and created once, so all instances share the same locks.
 		/// </summary>
-		private static SemaphoreSlim _createPackageSemaphoreSlim;
-		private static SemaphoreSlim _uploadPackageSemaphoreSlim;
-		private static SemaphoreSlim _uploadNotUploadedPackageSemaphoreSlim;
+		private static readonly SemaphoreSlim _createPackageSemaphoreSlim = new SemaphoreSlim(1);
+		private static readonly SemaphoreSlim _uploadPackageSemaphoreSlim = new SemaphoreSlim(1);
+		private static readonly SemaphoreSlim _uploadNotUploadedPackageSemaphoreSlim = new SemaphoreSlim(1);
 
 		public IssueReporter(
 			IFolder workingFolder,
@@ -56,10 +55,6 @@ namespace DalleZo.IssueReporter.Core
 			this._networkConnectivityFactory = networkConnectivityFactory;
 			this._clientCertificateFactory = clientCertificateFactory;
 			this._loger = loger;
-
-			Interlocked.CompareExchange(ref _createPackageSemaphoreSlim, new SemaphoreSlim(1), null);
-			Interlocked.CompareExchange(ref _uploadPackageSemaphoreSlim, new SemaphoreSlim(1), null);
-			Interlocked.CompareExchange(ref _uploadNotUploadedPackageSemaphoreSlim, new SemaphoreSlim(1), null);
 		}
 
 		public event EventHandler<PackageCreatedEventArgs> PackageCreated;
