@@ -287,7 +287,6 @@ namespace AndroidSyncService
             bool debugMode;
             bool executeUpgrade;
 
-            bool isStarted = false;
             try
             {
                 ClientSyncService.Logger.LogNotice("SynchronizeBackground started");
@@ -365,7 +364,6 @@ namespace AndroidSyncService
                             {
                                 if (_backgroundSyncTask == null)
                                 {
-                                    isStarted = true;
                                     ClientSyncService.Logger.LogNotice("SynchronizeBackground run background synchronization");
                                     _backgroundSyncTask = Task.Run(() => ExecuteSynchronization(androidSyncInfo, executeUpgrade));
                                     RunBackgroundSyncTask( _backgroundSyncTask);
