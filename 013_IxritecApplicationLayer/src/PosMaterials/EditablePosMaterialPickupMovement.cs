@@ -983,10 +983,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
                         result++;
                     }
                 }
-                if (result >= 0)
-                {
-                    _currentPosMaterials.Insert(result, posMaterial);
-                }
+                _currentPosMaterials.Insert(result, posMaterial);
             }
             return result;
         }
