@@ -83,6 +83,17 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
             }
         }
 
+        /// <summary>
+        /// Fallback travel time between visits on the same day: 30 minutes only when travel times
+        /// are in use and the item is a standard customer visit, otherwise zero.
+        /// </summary>
+        private static TimeSpan GetDefaultTravelTime(bool useTravelTimeForActivities, RouteTemplateItem routeTemplateItem)
+        {
+            return useTravelTimeForActivities
+                && routeTemplateItem.ActivityType != null && routeTemplateItem.ActivityType.Flags.IsSet((int)ActivityTypeFlags.StandardCustomerActivity)
+                ? new TimeSpan(0, DefaultDuration, 0) : new TimeSpan(0, 0, 0);
+        }
+
         private async Task<TimeSpan> GetDefaultDurationOfVisit(RouteTemplateItem routTemplateItem)
         {
             var activityType = routTemplateItem.ActivityType;
@@ -112,12 +123,7 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
             {
                 var useTravelTimeForActivities = await _travelTimeProvider.GetUseTravelTimesAsync();
 
-                // Fallback travel time between visits on the same day: 30 minutes only when travel
-                // times are in use and the item is a standard customer visit, otherwise zero.
-                TimeSpan defaultTravelTimeDurationBetweenActivities = useTravelTimeForActivities
-                    ? routeTemplateItem.ActivityType != null && routeTemplateItem.ActivityType.Flags.IsSet((int)ActivityTypeFlags.StandardCustomerActivity) ?
-                        new TimeSpan(0, DefaultDuration, 0) : new TimeSpan(0, 0, 0)
-                    : new TimeSpan(0, 0, 0, 0);
+                TimeSpan defaultTravelTimeDurationBetweenActivities = GetDefaultTravelTime(useTravelTimeForActivities, routeTemplateItem);
 
                 var dayDate = startDate.Date.AddDays(routeTemplateItem.Day - 1);
                 var startWorkDay = dayDate.Date.Add(CalendarDateStorage.Instance.GetStartDay(ApplicationSessionContext.Instance.CurrentUser, dayDate));
@@ -136,9 +142,7 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
                     activityCollection = await RefreshActivitesAsync(startDay, endDay);
                     dayItems = await GetDayItems(routeTemplateItem.Day, routeTemplateItems);
                     // GetDayItems filled in the default activity type, which the fallback travel time depends on.
-                    defaultTravelTimeDurationBetweenActivities = useTravelTimeForActivities
-                        && routeTemplateItem.ActivityType != null && routeTemplateItem.ActivityType.Flags.IsSet((int)ActivityTypeFlags.StandardCustomerActivity)
-                        ? new TimeSpan(0, DefaultDuration, 0) : new TimeSpan(0, 0, 0);
+                    defaultTravelTimeDurationBetweenActivities = GetDefaultTravelTime(useTravelTimeForActivities, routeTemplateItem);
 
                     var customerActivities = activityCollection
                         .Where(x => x.RelatedEntity.Equals(RelatedEntity.Customer))
