@@ -24,9 +24,9 @@ namespace Ixritec.ApplicationLayer.Monitorings
 		/// </summary>
 		private readonly EditableMonitoringAnswer _monitoringAnswer;
 		private List<ReadOnlyMonitoringScene> _scenes;
-		private bool _wereScenesLoaded;
 		/// <summary>
-		/// Completes when the latest scene load from storage has finished.
+		/// Completes when the latest scene load from storage has finished; null until a load
+		/// starts, and again after an all-sent notification.
 		/// </summary>
 		private Task _scenesLoadTask;
 		/// <summary>
@@ -75,12 +75,11 @@ namespace Ixritec.ApplicationLayer.Monitorings
 			CollectionPresenter<ReadOnlyMonitoringScene> result = null;
 
 			// Scenes load from storage once; later calls reuse _scenes, which submit handling
-			// extends, until an all-sent notification clears the flag.
-			if (!_wereScenesLoaded)
+			// extends, until an all-sent notification clears the task.
+			if (_scenesLoadTask == null)
 			{
 				// Set before the awaits so a second call made while loading does not start another
 				// load; such a call waits on _scenesLoadTask instead.
-				_wereScenesLoaded = true;
 				var loadCompletion = new TaskCompletionSource<bool>();
 				_scenesLoadTask = loadCompletion.Task;
 
@@ -120,7 +119,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 					loadCompletion.SetResult(true);
 				}
 			}
-			else if (_scenesLoadTask != null)
+			else
 			{
 				await _scenesLoadTask;
 			}
@@ -191,7 +190,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 		{
 			var result = UploadStatus.None;
 
-			if (!_wereScenesLoaded || !_scenesLoadTask.IsCompleted)
+			if (_scenesLoadTask == null || !_scenesLoadTask.IsCompleted)
 			{
 				await GetCapturedScenesAsync();				
 			}
@@ -220,7 +219,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 		/// <returns>A task encapsulating the result.</returns>
 		internal async Task<int> GetNewSequenceNumberAsync()
 		{
-			if (!_wereScenesLoaded || !_scenesLoadTask.IsCompleted)
+			if (_scenesLoadTask == null || !_scenesLoadTask.IsCompleted)
 			{
 				await GetCapturedScenesAsync();
 			}
@@ -274,7 +273,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 		{
 			// Forces the next status query to reload from storage, since scene statuses have
 			// changed there.
-			_wereScenesLoaded = false;
+			_scenesLoadTask = null;
 			await this.RaiseUploadStatusChangedIfNeededAsync();
 		}
 
