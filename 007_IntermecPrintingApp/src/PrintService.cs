@@ -102,8 +102,7 @@ namespace IntermecPrintingApp
                 _intermecBluetoothDevice.Dispose();
             }
 
-            _zebraLock.Wait();
-            try { this.CloseZebraBluetoothConnection(true); } finally { _zebraLock.Release(); }
+            this.CloseZebraBluetoothConnectionLocked(true);
             _zebraBluetoothConectionLifeTimer.Stop();
             _zebraBluetoothConectionLifeTimer.Elapsed -= HandleOnIntervalElapsed;
 
@@ -556,6 +555,15 @@ namespace IntermecPrintingApp
             return result;
         }
 
+        /// <summary>
+        /// Closes the connection while holding the lock that a running Zebra print holds.
+        /// </summary>
+        private void CloseZebraBluetoothConnectionLocked(Boolean onDestroy)
+        {
+            _zebraLock.Wait();
+            try { this.CloseZebraBluetoothConnection(onDestroy); } finally { _zebraLock.Release(); }
+        }
+
         private void CloseZebraBluetoothConnection(Boolean onDestroy)
         {
             this.logger.LogNotice($"CloseZebraBluetoothConnection");
@@ -583,15 +591,13 @@ namespace IntermecPrintingApp
         private void CloseZebraBluetoothConnectionAfterBluetoothStatusChanged()
         {
             this.logger.LogNotice($"CloseZebraBluetoothConnectionAfterBluetoothStatusChanged");
-            _zebraLock.Wait();
-            try { this.CloseZebraBluetoothConnection(false); } finally { _zebraLock.Release(); }
+            this.CloseZebraBluetoothConnectionLocked(false);
         }
 
         private void HandleOnIntervalElapsed(Object sender, ElapsedEventArgs e)
         {
             this.logger.LogNotice($"HandleOnIntervalElapsed");
-            _zebraLock.Wait();
-            try { this.CloseZebraBluetoothConnection(false); } finally { _zebraLock.Release(); }
+            this.CloseZebraBluetoothConnectionLocked(false);
         }
 
         private string GetDatabaseConnectionString(IntentParameters parameters) 
