@@ -405,12 +405,12 @@ internal class CacheRequests
     internal void RemoveAllRequestsForMonitoringAnswer(int monitoringAnswerId)
     {
         // The Type check comes before the cast, so the cast only sees items of the right type.
-        // ToList materialises the matches before any of them is removed from the list.
-        foreach (UploadScene uploadScene in GetRequests().Where(x => x.Type == UploadItemType.Scene && ((UploadScene)x).MonitoringAnswerId == monitoringAnswerId).ToList())
+        // GetRequests is a copy, so the matches can be removed from the list while it is walked.
+        foreach (UploadScene uploadScene in GetRequests().Where(x => x.Type == UploadItemType.Scene && ((UploadScene)x).MonitoringAnswerId == monitoringAnswerId))
         {
             RemoveUploadScenes(uploadScene);
         }
-        foreach (SubmitMonitoring submitMonitoring in GetRequests().Where(x => x.Type == UploadItemType.Monitoring && ((SubmitMonitoring)x).GetSendSessionInfoRequest().MonitoringAnsId == monitoringAnswerId).ToList())
+        foreach (SubmitMonitoring submitMonitoring in GetRequests().Where(x => x.Type == UploadItemType.Monitoring && ((SubmitMonitoring)x).GetSendSessionInfoRequest().MonitoringAnsId == monitoringAnswerId))
         {
             RemoveSubmitMonitoring(submitMonitoring);
         }
