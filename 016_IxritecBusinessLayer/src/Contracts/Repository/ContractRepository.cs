@@ -119,8 +119,6 @@ namespace Ixritec.BusinessLayer.Contracts.Repository
          // All writes below run in one transaction, so a failure part way through leaves no
          // half-saved contract, attachments or participants in the database.
          bool isNewContract = contractDraft.ContractDraftInternalId == null;
-         try
-         {
          DatabaseContext.Current.Database.ExecuteWithinTransaction(() =>
          {
             // A null internal id marks a contract that has never been saved. It gets a new id and
@@ -216,17 +214,14 @@ namespace Ixritec.BusinessLayer.Contracts.Repository
             {
                formAnswer.SaveAsContractAnswer(user, activity, contractDraft.Customer, contractStatus.Equals(ContractStatus.Draft), contractDraft.ContractDraftInternalId.Value);
             }
-         });
-         }
-         catch
+         }, () =>
          {
             // A rolled back insert leaves no row, so the contract is treated as new again.
             if (isNewContract)
             {
                contractDraft.ContractDraftInternalId = null;
             }
-            throw;
-         }
+         });
          // The change lists are cleared only after the transaction has committed, so a repeat
          // save does not write the same changes again.
          contractDraft.Attachments.ClearChanges();

@@ -70,8 +70,6 @@ namespace Ixritec.BusinessLayer.DistributionLists.Repository
         internal void Save(PersonalDistributionList distributionList, User owner)
         {
             var isNew = !distributionList.DistributionListInternalId.HasValue;
-            try
-            {
             DatabaseContext.Current.Database.ExecuteWithinTransaction(() =>
                 {
                     // Having an id means the list was saved before, so the row is updated in
@@ -136,16 +134,13 @@ namespace Ixritec.BusinessLayer.DistributionLists.Repository
                             }
                         }
                     }
-                });
-            }
-            catch
-            {
-                if (isNew)
+                }, () =>
                 {
-                    distributionList.DistributionListInternalId = null;
-                }
-                throw;
-            }
+                    if (isNew)
+                    {
+                        distributionList.DistributionListInternalId = null;
+                    }
+                });
         }
     }
 }

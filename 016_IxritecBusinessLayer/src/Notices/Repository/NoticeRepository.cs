@@ -118,8 +118,6 @@ namespace Ixritec.BusinessLayer.Notices.Repository
          var db = DatabaseContext.Current.Database;
          var idGenerator = new DatabaseIdGenerator(notice.User.Device);
          var isNew = notice.NoticeInternalId == null;
-         try
-         {
          db.ExecuteWithinTransaction(() =>
          {
             // A null internal id marks a notice that has never been stored; the id and creation
@@ -178,14 +176,11 @@ namespace Ixritec.BusinessLayer.Notices.Repository
             // Cleared only after all statements have run, so if the transaction fails the pending
             // changes stay on the notice and can be saved again.
             notice.Attachments.ClearChanges();
-         });
-         }
-         catch
+         }, () =>
          {
             if (isNew)
                notice.NoticeInternalId = null;
-            throw;
-         }
+         });
       }
 
       /// <summary>

@@ -178,6 +178,23 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers
         }
 
         /// <summary>
+        /// As above; when the action or the commit throws, onFailure runs before the exception
+        /// goes on, e.g. to take back an id given to an object whose insert was rolled back.
+        /// </summary>
+        public void ExecuteWithinTransaction(Action action, Action onFailure)
+        {
+            try
+            {
+                ExecuteWithinTransaction(action);
+            }
+            catch
+            {
+                onFailure();
+                throw;
+            }
+        }
+
+        /// <summary>
         /// Without the cacheCommand flag the command is not cached.
         /// </summary>
         public DbDataReader ExecuteQuery(string statement, params DbParameter[] parameters)
