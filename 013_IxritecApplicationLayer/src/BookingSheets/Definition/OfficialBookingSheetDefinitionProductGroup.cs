@@ -50,11 +50,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Definition
         {
             OfficialBookingSheetProductCollection officialBookingSheetProducts = _officialBookingSheetProductGroup.OfficialBookingSheetProducts;
             officialBookingSheetProducts.LoadItems();
-            foreach (Ixritec.BusinessLayer.BookingSheets.Definition.OfficialBookingSheetProduct officialBookingSheetProduct in officialBookingSheetProducts)
-            {
-                return false;
-            }
-            return true;
+            return officialBookingSheetProducts.Count == 0;
         }
     }
 }
