@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Sv = Ixritec.BusinessLayer.PosMaterials.PosAudits;
+using BlPosAudits = Ixritec.BusinessLayer.PosMaterials.PosAudits;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.BusinessLayer.Forms;
 
@@ -14,7 +14,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
     /// </summary>
     public abstract class EditableFoundPosAuditItem : EditablePosAuditItem
     {
-        private readonly Sv.EditablePosAuditItem _editablePosAuditItem;
+        private readonly BlPosAudits.EditablePosAuditItem _editablePosAuditItem;
         private readonly bool _canEditAdditionFields;
         private readonly PosMaterial _posMaterial;
         private Ixritec.BusinessLayer.Codelists.CodelistItem _codelist1Value;
@@ -34,7 +34,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
         /// Passes isNew as true and hideFormAnswer as false to the base for every found item,
         /// whatever the caller intends.
         /// </summary>
-        protected EditableFoundPosAuditItem(Sv.EditablePosAuditItem editablePosAuditItem, bool canEditAdditionFields, PosMaterial posMaterial, Func<EditablePosAuditItem, Task> removeAfterRevertChangesAsync, Func<EditablePosAuditItem, Task> itemSavedAsync)
+        protected EditableFoundPosAuditItem(BlPosAudits.EditablePosAuditItem editablePosAuditItem, bool canEditAdditionFields, PosMaterial posMaterial, Func<EditablePosAuditItem, Task> removeAfterRevertChangesAsync, Func<EditablePosAuditItem, Task> itemSavedAsync)
             : base(editablePosAuditItem, posMaterial, removeAfterRevertChangesAsync, itemSavedAsync, true, false)
         {
             _editablePosAuditItem = editablePosAuditItem;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Sv = Ixritec.BusinessLayer.PosMaterials.PosAudits;
+using BlPosAudits = Ixritec.BusinessLayer.PosMaterials.PosAudits;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Forms.Data;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;
@@ -14,13 +14,13 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
     /// </summary>
     public class EditableFoundPosAuditItemWithSerialNumber : EditableFoundPosAuditItem
     {
-        private readonly Sv.EditablePosAuditItemWithSerialNumber _editablePosAuditItemWithSerialNumber;
+        private readonly BlPosAudits.EditablePosAuditItemWithSerialNumber _editablePosAuditItemWithSerialNumber;
         private readonly BlobUploader _blobUploader;
 
         #region Constructors
 
         internal EditableFoundPosAuditItemWithSerialNumber(BlobUploader blobUploader,
-            Sv.EditablePosAuditItemWithSerialNumber editablePosAuditItemWithSerialNumber,
+            BlPosAudits.EditablePosAuditItemWithSerialNumber editablePosAuditItemWithSerialNumber,
             bool canEditAdditionFields,
             PosMaterialWithSerialNumber posMaterial,
             Func<EditablePosAuditItem, Task> removeAfterRevertChangesAsync,

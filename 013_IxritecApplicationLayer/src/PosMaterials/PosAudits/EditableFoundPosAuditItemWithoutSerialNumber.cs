@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Sv = Ixritec.BusinessLayer.PosMaterials.PosAudits;
+using BlPosAudits = Ixritec.BusinessLayer.PosMaterials.PosAudits;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Forms.Data;
 
@@ -13,12 +13,12 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
     /// </summary>
     public class EditableFoundPosAuditItemWithoutSerialNumber : EditableFoundPosAuditItem
     {
-        private readonly Sv.EditablePosAuditItemWithoutSerialNumber _editablePosAuditItemWithoutSerialNumber;
+        private readonly BlPosAudits.EditablePosAuditItemWithoutSerialNumber _editablePosAuditItemWithoutSerialNumber;
 
         #region Constructors
 
         internal EditableFoundPosAuditItemWithoutSerialNumber(
-            Sv.EditablePosAuditItemWithoutSerialNumber editablePosAuditItemWithoutSerialNumber,
+            BlPosAudits.EditablePosAuditItemWithoutSerialNumber editablePosAuditItemWithoutSerialNumber,
             bool canEditAdditionFields,
             PosMaterialWithoutSerialNumber posMaterial,
             Func<EditablePosAuditItem, Task> removeAfterRevertChangesAsync,

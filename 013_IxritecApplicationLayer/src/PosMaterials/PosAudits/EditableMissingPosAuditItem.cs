@@ -2,7 +2,7 @@ using Ap = Ixritec.ApplicationLayer;
 using Codelists = Ixritec.ApplicationLayer.Codelists;
 using System;
 using System.Threading.Tasks;
-using Sv = Ixritec.BusinessLayer.PosMaterials.PosAudits;
+using BlPosAudits = Ixritec.BusinessLayer.PosMaterials.PosAudits;
 using Ixritec.ApplicationLayer.PosMaterials;
 using Ixritec.BusinessLayer.Forms;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;
@@ -15,12 +15,12 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
     /// </summary>
     public abstract class EditableMissingPosAuditItem : EditablePosAuditItem
     {
-        private readonly Sv.EditablePosAuditItem _editablePosAuditItem;
+        private readonly BlPosAudits.EditablePosAuditItem _editablePosAuditItem;
         private readonly PosMaterial _posMaterial;
 
         #region Constructors
 
-        protected EditableMissingPosAuditItem(Sv.EditablePosAuditItem editablePosAuditItem, PosMaterial posMaterial, Func<EditablePosAuditItem, Task> removeAfterRevertChangesAsync, Func<EditablePosAuditItem, Task> itemSavedAsync, bool isNew, bool hideFormAnswer)
+        protected EditableMissingPosAuditItem(BlPosAudits.EditablePosAuditItem editablePosAuditItem, PosMaterial posMaterial, Func<EditablePosAuditItem, Task> removeAfterRevertChangesAsync, Func<EditablePosAuditItem, Task> itemSavedAsync, bool isNew, bool hideFormAnswer)
             : base(editablePosAuditItem, posMaterial, removeAfterRevertChangesAsync, itemSavedAsync, isNew, hideFormAnswer)
         {
             _editablePosAuditItem = editablePosAuditItem;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Sv = Ixritec.BusinessLayer.PosMaterials.PosAudits;
+using BlPosAudits = Ixritec.BusinessLayer.PosMaterials.PosAudits;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Forms.Data;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;
@@ -13,12 +13,12 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
     /// </summary>
     public class EditableMissingPosAuditItemWithSerialNumber : EditableMissingPosAuditItem
     {
-        private readonly Sv.EditablePosAuditItemWithSerialNumber _editablePosAuditItemWithSerialNumber;
+        private readonly BlPosAudits.EditablePosAuditItemWithSerialNumber _editablePosAuditItemWithSerialNumber;
 
         #region Constructors
 
         internal EditableMissingPosAuditItemWithSerialNumber(
-            Sv.EditablePosAuditItemWithSerialNumber editablePosAuditItemWithSerialNumber,
+            BlPosAudits.EditablePosAuditItemWithSerialNumber editablePosAuditItemWithSerialNumber,
             PosMaterialWithSerialNumber posMaterial,
             Func<EditablePosAuditItem, Task> removeAfterRevertChangesAsync,
             Func<EditablePosAuditItem, Task> itemSavedAsync) :

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Sv = Ixritec.BusinessLayer.PosMaterials.PosAudits;
+using BlPosAudits = Ixritec.BusinessLayer.PosMaterials.PosAudits;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;
 using Ixritec.ApplicationLayer.Products;
@@ -15,12 +15,12 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
     /// </summary>
     public abstract class EditableNewPosAuditItem : EditablePosAuditItem
     {
-        private readonly Sv.EditablePosAuditItem _editablePosAuditItem;
+        private readonly BlPosAudits.EditablePosAuditItem _editablePosAuditItem;
         private readonly bool _canEditAdditionFields;
 
         #region Constructors
 
-        protected EditableNewPosAuditItem(Sv.EditablePosAuditItem editablePosAuditItem, bool canEditAdditionFields, Product product, Func<EditablePosAuditItem, Task> removeAfterRevertChangesAsync, Func<EditablePosAuditItem, Task> itemSavedAsync, bool isNew, bool hideFormAnswer)
+        protected EditableNewPosAuditItem(BlPosAudits.EditablePosAuditItem editablePosAuditItem, bool canEditAdditionFields, Product product, Func<EditablePosAuditItem, Task> removeAfterRevertChangesAsync, Func<EditablePosAuditItem, Task> itemSavedAsync, bool isNew, bool hideFormAnswer)
             : base(editablePosAuditItem, product, removeAfterRevertChangesAsync, itemSavedAsync, isNew, hideFormAnswer)
         {
             _editablePosAuditItem = editablePosAuditItem;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Sv = Ixritec.BusinessLayer.PosMaterials.PosAudits;
+using BlPosAudits = Ixritec.BusinessLayer.PosMaterials.PosAudits;
 using Ixritec.ApplicationLayer.Core;
 using Ixritec.ApplicationLayer.Forms.Data;
 using Ixritec.ApplicationLayer.Products;
@@ -14,13 +14,13 @@ namespace Ixritec.ApplicationLayer.PosMaterials.PosAudits
     /// </summary>
     public class EditableNewPosAuditItemWithoutSerialNumber : EditableNewPosAuditItem
     {
-        private readonly Sv.EditablePosAuditItemWithoutSerialNumber _editablePosAuditItemWithoutSerialNumber;
+        private readonly BlPosAudits.EditablePosAuditItemWithoutSerialNumber _editablePosAuditItemWithoutSerialNumber;
         private readonly bool _isNew;
 
         #region Constructors
 
         internal EditableNewPosAuditItemWithoutSerialNumber(
-            Sv.EditablePosAuditItemWithoutSerialNumber editablePosAuditItemWithoutSerialNumber,
+            BlPosAudits.EditablePosAuditItemWithoutSerialNumber editablePosAuditItemWithoutSerialNumber,
             bool canEditAdditionFields,
             Product product,
             Func<EditablePosAuditItem, Task> removeAfterRevertChangesAsync,
