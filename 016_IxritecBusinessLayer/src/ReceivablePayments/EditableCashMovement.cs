@@ -58,8 +58,7 @@ namespace Ixritec.BusinessLayer.ReceivablePayments
             get
             {
                 // A balance at or above the cap gives 0 rather than a negative allowance.
-                var maximalCashDeskLoad = 9999999999999.9999m - CashDesk.CashBalance > 0 ? 9999999999999.9999m - CashDesk.CashBalance : 0;
-                return maximalCashDeskLoad;
+                return 9999999999999.9999m - CashDesk.CashBalance > 0 ? 9999999999999.9999m - CashDesk.CashBalance : 0;
             }
         }
 

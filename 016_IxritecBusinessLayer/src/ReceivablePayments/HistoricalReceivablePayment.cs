@@ -121,14 +121,12 @@ namespace Ixritec.BusinessLayer.ReceivablePayments
 			_receivablePaymentPrintingRepository.Value.Save(this);
 
 			// The print engine gets only the payment id and reads the data itself.
-			var files = new PrintFile(BusinessLayerStateInternal.Instance.PrintEngine.Print(printTemplate,
+			return new PrintFile(BusinessLayerStateInternal.Instance.PrintEngine.Print(printTemplate,
 					printEngineExportType,
 					new PrintEngineParameter("ReceivablePaymentInternalID", PaymentInternalId)),
 				printTemplate,
 				printEngineExportType,
 				Customer);
-
-			return files;
 		}
 
 		public Trip Trip { get { return _trip.Value; } }

@@ -109,22 +109,20 @@ namespace Ixritec.BusinessLayer.WorkingDay
       internal int GetFinishedTripsCount(User user, DateTime date)
       {
          // The result is cached by the database layer, as cacheCommand is true.
-         var result = DatabaseContext.Current.Database.ExecuteScalar<int>(FinishedTripsForDayStatement,
+         return DatabaseContext.Current.Database.ExecuteScalar<int>(FinishedTripsForDayStatement,
                                                                                 cacheCommand: true,
                                                                                 parameters: new DbParameter[]
                                                                                                {
                                                                                                   new DbIntParameter("usr_id", user.UserInternalId),
                                                                                                   new DbDateTimeParameter("date", date)
                                                                                                });
-         return result;
       }
 
       internal decimal GetTotalNotDepositedValue(Trip trip)
       {
-         var result = DatabaseContext.Current.Database.ExecuteScalar<decimal>(GetTotalNotDepositedStatement,
+         return DatabaseContext.Current.Database.ExecuteScalar<decimal>(GetTotalNotDepositedStatement,
                                                                                 true,
                                                                                 new DbIntParameter("tripId", trip.TripInternalId));
-         return result;
       }
 
       /// <summary>

@@ -450,16 +450,12 @@ namespace Ixritec.BusinessLayer.ReceivablePayments.Repository
         {
             // ToList reads the document once, so callers enumerating the result several times do
             // not re-query the tree.
-            IEnumerable<XElement> receivablePaymentValidations =
-                _configurationDocument.Descendants("Configuration").Descendants("ReceivablePaymentValidations").Descendants().ToList();
-            return receivablePaymentValidations;
+            return _configurationDocument.Descendants("Configuration").Descendants("ReceivablePaymentValidations").Descendants().ToList();
         }
 
         private IEnumerable<XElement> GetCashMovementValidationsElements()
         {
-            IEnumerable<XElement> cashMovementValidations =
-                _configurationDocument.Descendants("Configuration").Descendants("CashMovementValidations").Descendants().ToList();
-            return cashMovementValidations;
+            return _configurationDocument.Descendants("Configuration").Descendants("CashMovementValidations").Descendants().ToList();
         }
 
         /// <summary>
@@ -469,27 +465,24 @@ namespace Ixritec.BusinessLayer.ReceivablePayments.Repository
         {
             IEnumerable<XElement> customReceivablePaymentValidations
                 = GetAllElements(_customizationDocument.Descendants("Customization"), "CustomReceivablePaymentValidations");
-            XElement retElement = GetAllElements(customReceivablePaymentValidations, "Validation")
+            return GetAllElements(customReceivablePaymentValidations, "Validation")
                 .FirstOrDefault(x => GetAttributeValue(x.Attribute("Id")) == extensionId);
-            return retElement;
         }
 
         private XElement GetCustomCashMovementValidationElement(string extensionId)
         {
             IEnumerable<XElement> customReceivablePaymentValidations
                 = GetAllElements(_customizationDocument.Descendants("Customization"), "CustomCashMovementValidations");
-            XElement retElement = GetAllElements(customReceivablePaymentValidations, "Validation")
+            return GetAllElements(customReceivablePaymentValidations, "Validation")
                 .FirstOrDefault(x => GetAttributeValue(x.Attribute("Id")) == extensionId);
-            return retElement;
         }
 
         private XElement GetCustomAvailableReceivablesPriceElement(string extensionId)
         {
             IEnumerable<XElement> customAvailableReceivablesPrice
                 = GetAllElements(_customizationDocument.Descendants("Customization"), "CustomGeneralSettings");
-            XElement retElement = GetAllElements(customAvailableReceivablesPrice, "CustomAvailableReceivables")
+            return GetAllElements(customAvailableReceivablesPrice, "CustomAvailableReceivables")
                 .FirstOrDefault(x => GetAttributeValue(x.Attribute("Id")) == extensionId);
-            return retElement;
         }
 
         /// <summary>
@@ -648,16 +641,13 @@ namespace Ixritec.BusinessLayer.ReceivablePayments.Repository
         {
             IEnumerable<XElement> customReceivableFlags
                 = GetAllElements(_customizationDocument.Descendants("Customization"), "CustomReceivableFlags");
-            XElement retElement = GetAllElements(customReceivableFlags, "CustomFlag")
+            return GetAllElements(customReceivableFlags, "CustomFlag")
                 .FirstOrDefault(x => GetAttributeValue(x.Attribute("Id")) == extensionId);
-            return retElement;
         }
 
         private IEnumerable<XElement> GetReceivableFlagsElements()
         {
-            IEnumerable<XElement> receivableFlags =
-                _configurationDocument.Descendants("Configuration").Descendants("ReceivableFlags").Descendants().ToList();
-            return receivableFlags;
+            return _configurationDocument.Descendants("Configuration").Descendants("ReceivableFlags").Descendants().ToList();
         }
 
         private void LogWarning(ReceivablePaymentConfigurationAndCustomizationError receivablePaymentConfigurationAndCustomizationError)
