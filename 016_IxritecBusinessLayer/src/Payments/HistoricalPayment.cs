@@ -360,7 +360,7 @@ namespace Ixritec.BusinessLayer.Payments
             ApprovalPaymentStatusToDbValueConverter approvalPaymentStatusToDbValueConverter = new ApprovalPaymentStatusToDbValueConverter();
             string approvalStatus = dataReaderRow.GetStringValue("ApprovalStatus", true);
             // When no approval row exists the status falls back to the enum default value.
-            this.ApprovalStatus = approvalStatus != null ? (ApprovalPaymentStatus)approvalPaymentStatusToDbValueConverter.Convert(approvalStatus) : default(ApprovalPaymentStatus);
+            this.ApprovalStatus = approvalStatus != null ? approvalPaymentStatusToDbValueConverter.Convert(approvalStatus) : default(ApprovalPaymentStatus);
 
             int? rejectionReason = dataReaderRow.GetIntValue("RejectionReason");
             // The rejection reason column holds a codelist item id, looked up in the

@@ -1,6 +1,5 @@
 namespace Ixritec.BusinessLayer.Products
 {
-    using System;
     using Ixritec.BusinessLayer.Customers;
     using Ixritec.BusinessLayer.Infrastructure;
     using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
@@ -31,7 +30,7 @@ namespace Ixritec.BusinessLayer.Products
 		internal ComboProductConditionCollection(Customer customer, int productInternalId)
             : base("distinct CPC_ID", DataSourceStatement,
 					OnlyConditionsForProductAndCustomer,
-                    new DbDateParameter("date", (DateTime)CurrentDateTime.Instance.Get()), 
+                    new DbDateParameter("date", CurrentDateTime.Instance.Get()), 
 					new DbIntParameter("customerId", customer.CustomerInternalId), 
 					new DbIntParameter("productId", productInternalId))
         {

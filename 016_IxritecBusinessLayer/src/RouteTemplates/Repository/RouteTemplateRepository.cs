@@ -207,7 +207,7 @@ namespace Ixritec.BusinessLayer.RouteTemplates.Repository
 
             // Counts whole minutes including hours and days, and rounds half up away from zero.
             // Example: 1 h 30.5 min gives 91.
-            return (int)System.Convert.ToInt32(System.Math.Round(duration.Value.TotalMinutes, 0, System.MidpointRounding.AwayFromZero));
+            return System.Convert.ToInt32(System.Math.Round(duration.Value.TotalMinutes, 0, System.MidpointRounding.AwayFromZero));
         }
     }
 }
