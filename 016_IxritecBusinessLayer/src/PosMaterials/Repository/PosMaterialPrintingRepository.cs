@@ -475,13 +475,13 @@ namespace Ixritec.BusinessLayer.PosMaterials.Repository
          DatabaseContext.Current.Database.ExecuteNonQuery(
             InitPrintingStockMoveItemsViewForPosMaterialMovementStatement, true,
             new DbIntParameter("prodMoveInternalId", posMaterialMovementInternalId),
-            new DbIntParameter("reasonId", 1106),
-            new DbIntParameter("codelist1Id", 1100),
-            new DbIntParameter("codelist2Id", 1101),
-            new DbIntParameter("codelist3Id", 1102),
-            new DbIntParameter("codelist4Id", 1103),
-            new DbIntParameter("codelist5Id", 1104),
-            new DbIntParameter("codelist6Id", 1105));
+            new DbIntParameter("reasonId", (int)CodelistItemId.PosMaterialMovementItemReason),
+            new DbIntParameter("codelist1Id", (int)CodelistItemId.PosMaterialMovementItemCodelist1),
+            new DbIntParameter("codelist2Id", (int)CodelistItemId.PosMaterialMovementItemCodelist2),
+            new DbIntParameter("codelist3Id", (int)CodelistItemId.PosMaterialMovementItemCodelist3),
+            new DbIntParameter("codelist4Id", (int)CodelistItemId.PosMaterialMovementItemCodelist4),
+            new DbIntParameter("codelist5Id", (int)CodelistItemId.PosMaterialMovementItemCodelist5),
+            new DbIntParameter("codelist6Id", (int)CodelistItemId.PosMaterialMovementItemCodelist6));
       }
 
       /// <summary>

@@ -2,6 +2,7 @@ namespace Ixritec.BusinessLayer.ReceivablePayments.Repository
 {
     using Ixritec.BusinessLayer.Infrastructure.Database;
     using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
+    using Ixritec.BusinessLayer.Codelists;
 
     /// <summary>
     /// Fills the print staging tables with a snapshot of one receivable payment, so a receipt can
@@ -338,12 +339,12 @@ namespace Ixritec.BusinessLayer.ReceivablePayments.Repository
                 new DbIntParameter("receivablePaymentInternalId", historicalReceivablePaymentId),
                 new DbStringParameter("creditItem", ReceivablesCreditItem),
                 new DbStringParameter("receivableItem", ReceivablesReceivableItem),
-                new DbIntParameter("openItemCodelist1", 680),
-                new DbIntParameter("openItemCodelist2", 681),
-                new DbIntParameter("openItemCodelist3", 682),
-                new DbIntParameter("openItemCodelist4", 683),
-                new DbIntParameter("openItemCodelist5", 684),
-                new DbIntParameter("openItemCodelist6", 685));
+                new DbIntParameter("openItemCodelist1", (int)CodelistItemId.OpenItemCodelist1),
+                new DbIntParameter("openItemCodelist2", (int)CodelistItemId.OpenItemCodelist2),
+                new DbIntParameter("openItemCodelist3", (int)CodelistItemId.OpenItemCodelist3),
+                new DbIntParameter("openItemCodelist4", (int)CodelistItemId.OpenItemCodelist4),
+                new DbIntParameter("openItemCodelist5", (int)CodelistItemId.OpenItemCodelist5),
+                new DbIntParameter("openItemCodelist6", (int)CodelistItemId.OpenItemCodelist6));
         }
 
         private void InitPrintingCashRegistersForFinalView(int historicalReceivablePaymentId)

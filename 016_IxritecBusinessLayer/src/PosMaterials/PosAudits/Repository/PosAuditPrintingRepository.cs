@@ -5,6 +5,7 @@ namespace Ixritec.BusinessLayer.PosMaterials.PosAudits.Repository
     using Infrastructure.Database;
     using Infrastructure.Database.DbWrappers;
     using Activities;
+    using Codelists;
 
     /// <summary>
     /// Fills the PrintingPosAuditsView and PrintingPosAuditItemsView tables that printing reads.
@@ -225,7 +226,7 @@ namespace Ixritec.BusinessLayer.PosMaterials.PosAudits.Repository
                 InitPrintingPosAuditItemsViewForPosAuditStatement,
                 true,
                 new DbIntParameter("posAuditInternalId", posAuditInternalId),
-                new DbIntParameter("reasonId", 1126));
+                new DbIntParameter("reasonId", (int)CodelistItemId.PosAuditItemReason));
         }
 
         /// <summary>
