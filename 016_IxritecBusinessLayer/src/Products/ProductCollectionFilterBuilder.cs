@@ -539,7 +539,7 @@ namespace Ixritec.BusinessLayer.Products
         /// </summary>
         public void FilterProductsWhereCodelist1ValueIs(CodelistItem codelist1Value)
         {
-            if (codelist1Value.CodelistInternalId != 240)
+            if (codelist1Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist1)
             {
                 throw new ArgumentException();
             }
@@ -550,7 +550,7 @@ namespace Ixritec.BusinessLayer.Products
 
         public void FilterProductsWhereCodelist2ValueIs(CodelistItem codelist2Value)
         {
-            if (codelist2Value.CodelistInternalId != 241)
+            if (codelist2Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist2)
             {
                 throw new ArgumentException();
             }
@@ -561,7 +561,7 @@ namespace Ixritec.BusinessLayer.Products
 
         public void FilterProductsWhereCodelist3ValueIs(CodelistItem codelist3Value)
         {
-            if (codelist3Value.CodelistInternalId != 242)
+            if (codelist3Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist3)
             {
                 throw new ArgumentException();
             }
@@ -572,7 +572,7 @@ namespace Ixritec.BusinessLayer.Products
 
         public void FilterProductsWhereCodelist4ValueIs(CodelistItem codelist4Value)
         {
-            if (codelist4Value.CodelistInternalId != 243)
+            if (codelist4Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist4)
             {
                 throw new ArgumentException();
             }
@@ -583,7 +583,7 @@ namespace Ixritec.BusinessLayer.Products
 
         public void FilterProductsWhereCodelist5ValueIs(CodelistItem codelist5Value)
         {
-            if (codelist5Value.CodelistInternalId != 244)
+            if (codelist5Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist5)
             {
                 throw new ArgumentException();
             }
@@ -594,7 +594,7 @@ namespace Ixritec.BusinessLayer.Products
 
         public void FilterProductsWhereCodelist6ValueIs(CodelistItem codelist6Value)
         {
-            if (codelist6Value.CodelistInternalId != 245)
+            if (codelist6Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist6)
             {
                 throw new ArgumentException();
             }
@@ -605,7 +605,7 @@ namespace Ixritec.BusinessLayer.Products
 
         public void FilterProductsWhereCodelist7ValueIs(CodelistItem codelist7Value)
         {
-            if (codelist7Value.CodelistInternalId != 253)
+            if (codelist7Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist7)
             {
                 throw new ArgumentException();
             }
@@ -616,7 +616,7 @@ namespace Ixritec.BusinessLayer.Products
 
         public void FilterProductsWhereCodelist8ValueIs(CodelistItem codelist8Value)
         {
-            if (codelist8Value.CodelistInternalId != 254)
+            if (codelist8Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist8)
             {
                 throw new ArgumentException();
             }
@@ -627,7 +627,7 @@ namespace Ixritec.BusinessLayer.Products
 
         public void FilterProductsWhereCodelist9ValueIs(CodelistItem codelist9Value)
         {
-            if (codelist9Value.CodelistInternalId != 255)
+            if (codelist9Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist9)
             {
                 throw new ArgumentException();
             }
@@ -638,7 +638,7 @@ namespace Ixritec.BusinessLayer.Products
 
         public void FilterProductsWhereCodelist10ValueIs(CodelistItem codelist10Value)
         {
-            if (codelist10Value.CodelistInternalId != 256)
+            if (codelist10Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist10)
             {
                 throw new ArgumentException();
             }
@@ -649,7 +649,7 @@ namespace Ixritec.BusinessLayer.Products
 
         public void FilterProductsWhereCodelist11ValueIs(CodelistItem codelist11Value)
         {
-            if (codelist11Value.CodelistInternalId != 257)
+            if (codelist11Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist11)
             {
                 throw new ArgumentException();
             }
@@ -660,7 +660,7 @@ namespace Ixritec.BusinessLayer.Products
 
         public void FilterProductsWhereCodelist12ValueIs(CodelistItem codelist12Value)
         {
-            if (codelist12Value.CodelistInternalId != 258)
+            if (codelist12Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist12)
             {
                 throw new ArgumentException();
             }
@@ -924,7 +924,7 @@ namespace Ixritec.BusinessLayer.Products
             SalesTeam salesTeam,
             CodelistItem salesTeamCodelist1Value)
         {
-            if (salesTeamCodelist1Value.CodelistInternalId != 500)
+            if (salesTeamCodelist1Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist1)
             {
                 throw new ArgumentException();
             }
@@ -938,7 +938,7 @@ namespace Ixritec.BusinessLayer.Products
             SalesTeam salesTeam,
             CodelistItem salesTeamCodelist2Value)
         {
-            if (salesTeamCodelist2Value.CodelistInternalId != 501)
+            if (salesTeamCodelist2Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist2)
             {
                 throw new ArgumentException();
             }
@@ -952,7 +952,7 @@ namespace Ixritec.BusinessLayer.Products
             SalesTeam salesTeam,
             CodelistItem salesTeamCodelist3Value)
         {
-            if (salesTeamCodelist3Value.CodelistInternalId != 502)
+            if (salesTeamCodelist3Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist3)
             {
                 throw new ArgumentException();
             }
@@ -966,7 +966,7 @@ namespace Ixritec.BusinessLayer.Products
             SalesTeam salesTeam,
             CodelistItem salesTeamCodelist4Value)
         {
-            if (salesTeamCodelist4Value.CodelistInternalId != 503)
+            if (salesTeamCodelist4Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist4)
             {
                 throw new ArgumentException();
             }
@@ -980,7 +980,7 @@ namespace Ixritec.BusinessLayer.Products
             SalesTeam salesTeam,
             CodelistItem salesTeamCodelist5Value)
         {
-            if (salesTeamCodelist5Value.CodelistInternalId != 504)
+            if (salesTeamCodelist5Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist5)
             {
                 throw new ArgumentException();
             }
@@ -994,7 +994,7 @@ namespace Ixritec.BusinessLayer.Products
             SalesTeam salesTeam,
             CodelistItem salesTeamCodelist6Value)
         {
-            if (salesTeamCodelist6Value.CodelistInternalId != 505)
+            if (salesTeamCodelist6Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist6)
             {
                 throw new ArgumentException();
             }
@@ -1008,7 +1008,7 @@ namespace Ixritec.BusinessLayer.Products
             SalesTeam salesTeam,
             CodelistItem salesTeamCodelist7Value)
         {
-            if (salesTeamCodelist7Value.CodelistInternalId != 506)
+            if (salesTeamCodelist7Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist7)
             {
                 throw new ArgumentException();
             }
@@ -1022,7 +1022,7 @@ namespace Ixritec.BusinessLayer.Products
             SalesTeam salesTeam,
             CodelistItem salesTeamCodelist8Value)
         {
-            if (salesTeamCodelist8Value.CodelistInternalId != 507)
+            if (salesTeamCodelist8Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist8)
             {
                 throw new ArgumentException();
             }
@@ -1036,7 +1036,7 @@ namespace Ixritec.BusinessLayer.Products
             SalesTeam salesTeam,
             CodelistItem salesTeamCodelist9Value)
         {
-            if (salesTeamCodelist9Value.CodelistInternalId != 508)
+            if (salesTeamCodelist9Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist9)
             {
                 throw new ArgumentException();
             }
@@ -1050,7 +1050,7 @@ namespace Ixritec.BusinessLayer.Products
             SalesTeam salesTeam,
             CodelistItem salesTeamCodelist10Value)
         {
-            if (salesTeamCodelist10Value.CodelistInternalId != 509)
+            if (salesTeamCodelist10Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist10)
             {
                 throw new ArgumentException();
             }
@@ -1064,7 +1064,7 @@ namespace Ixritec.BusinessLayer.Products
             SalesTeam salesTeam,
             CodelistItem salesTeamCodelist11Value)
         {
-            if (salesTeamCodelist11Value.CodelistInternalId != 510)
+            if (salesTeamCodelist11Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist11)
             {
                 throw new ArgumentException();
             }
@@ -1078,7 +1078,7 @@ namespace Ixritec.BusinessLayer.Products
             SalesTeam salesTeam,
             CodelistItem salesTeamCodelist12Value)
         {
-            if (salesTeamCodelist12Value.CodelistInternalId != 511)
+            if (salesTeamCodelist12Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist12)
             {
                 throw new ArgumentException();
             }
