@@ -1258,7 +1258,7 @@ namespace Ixritec.BusinessLayer.Products
             // The type value 10 selects brand hierarchies and must match HIE_IntType in the data.
             int? brandId = DatabaseContext.Current.Database.ExecuteScalar<int?>(GetCurrentBrandStatement, true,
                 new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get()),
-                new DbIntParameter("brandHierarchyIntType", 10),
+                new DbIntParameter("brandHierarchyIntType", ProductBrand.IntType),
                 new DbIntParameter("productId", ProductInternalId));
 
             if (brandId != null)

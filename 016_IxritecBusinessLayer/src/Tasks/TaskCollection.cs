@@ -349,7 +349,7 @@ namespace Ixritec.BusinessLayer.Tasks
 
          // The priority sort expressions refer to @taskHighPriority, so it is registered even when
          // no priority sort is requested.
-         this.AddSortingParameter(new DbIntParameter("taskHighPriority", 9));
+         this.AddSortingParameter(new DbIntParameter("taskHighPriority", (int)TaskPriority.High));
 
          // With no sortings passed, the list is empty; the default TD_ValidFrom order set in the
          // constructor is not re-added here.
