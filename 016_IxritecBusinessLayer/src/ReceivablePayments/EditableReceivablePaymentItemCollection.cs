@@ -23,14 +23,14 @@ namespace Ixritec.BusinessLayer.ReceivablePayments
 
         public EditableReceivablePaymentItem AddPaymentItem(OpenItem openItem, decimal sum)
         {
-            var cashMovement = new EditableReceivablePaymentItem
+            var paymentItem = new EditableReceivablePaymentItem
             {
                 OpenItem = openItem,
                 Sum = sum
             };
             // A second allocation to the same open item collides on its key.
-            AddItem(openItem.OpenItemInternalId, cashMovement);
-            return cashMovement;
+            AddItem(openItem.OpenItemInternalId, paymentItem);
+            return paymentItem;
         }
 
         public void RemovePaymentItem(EditableReceivablePaymentItem receivablePaymentItem)
