@@ -86,10 +86,7 @@ namespace Ixritec.ApplicationLayer.Journeys {
                 .HasPermissionToViewExpensesAsync();
             // The expenses are read through a delegate, so the presenter always sees the log's
             // current collection.
-            var expenseListPresenter =
-                new ExpenseListPresenter(() => _inProgressDriversLog.Expenses, this, viewExpenses);
-
-            return expenseListPresenter;
+            return new ExpenseListPresenter(() => _inProgressDriversLog.Expenses, this, viewExpenses);
         }
 
         internal async System.Threading.Tasks.Task<JourneyValidation> ValidateAsync()

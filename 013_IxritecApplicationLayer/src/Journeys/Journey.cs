@@ -177,8 +177,7 @@ namespace Ixritec.ApplicationLayer.Journeys
                 .HasPermissionToViewExpensesAsync();
             // The in-progress log is passed as the owner even for a finished journey, where it is
             // null.
-            var expenseListPresenter = new ExpenseListPresenter(expenseCollectionFunc, _inProgressDriversLog, viewExpenses);
-            return expenseListPresenter;
+            return new ExpenseListPresenter(expenseCollectionFunc, _inProgressDriversLog, viewExpenses);
         }
         
         /// <summary>
