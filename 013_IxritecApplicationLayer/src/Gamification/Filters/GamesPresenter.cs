@@ -251,11 +251,9 @@ namespace Ixritec.ApplicationLayer.Gamification.Filters
             }
 
             // Prepare the ordered result.
-            var result = games
+            return games
                 .OrderBy(x => x.ActiveFrom)
                 .ThenBy(x => x.Name);
-
-            return result;
         }
 
         /// <summary>

@@ -44,13 +44,12 @@ namespace Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Get
             var target = GetTarget();
             // All or nothing: below the target the score is 0, and once reached it is always the
             // full capped score.
-            var score = progress.CompareTo(target) < 0
+            return progress.CompareTo(target) < 0
                 ? 0 : CalculateScoreFromProgress(
                     target.Value,
                     _points,
                     _per,
                     denominator == null);
-            return score;
         }
 
         internal override decimal GetFlooredKpiValue(decimal kpiValue)
