@@ -338,8 +338,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
                 case MonitoringHierarchyType.None:
                 default:
                     // Without a hierarchy, the count is the whole loaded collection.
-                    var totalProductCount = await GetCountAsync(false);
-                    return totalProductCount;
+                    return await GetCountAsync(false);
             }
         }
 

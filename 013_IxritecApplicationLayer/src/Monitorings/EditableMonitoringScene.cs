@@ -68,8 +68,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
             {
                 // When the scene holds exactly one photo, replacing it may switch orientation,
                 // because no other photo would be left to disagree with.
-                var orientation = _rows.Sum(row => row.PhotosCount) == 1 ? PhotoOrientation.NotSpecified : AllowedNewPhotoOrientation;
-                return orientation;
+                return _rows.Sum(row => row.PhotosCount) == 1 ? PhotoOrientation.NotSpecified : AllowedNewPhotoOrientation;
             }
         }
 

@@ -145,36 +145,28 @@ namespace Ixritec.ApplicationLayer.Monitorings
 		{
             var monitoringProductCategories = await GetMonitoringProductCategoriesCollection();
 
-            var productCategoryPresenter = await MonitoringProductCategoryRepository.GetHistoricalProductCategoriesForQuestionAsync<HistoricalFacingsMonitoringProductCategory, FacingsMonitoringQuestion>(this, monitoringProductCategories, facingsMonitoringQuestion, (category, answer) => new HistoricalFacingsMonitoringProductCategory(category, facingsMonitoringQuestion, answer));
-
-		    return productCategoryPresenter;
+            return await MonitoringProductCategoryRepository.GetHistoricalProductCategoriesForQuestionAsync<HistoricalFacingsMonitoringProductCategory, FacingsMonitoringQuestion>(this, monitoringProductCategories, facingsMonitoringQuestion, (category, answer) => new HistoricalFacingsMonitoringProductCategory(category, facingsMonitoringQuestion, answer));
 		}
 
         public async Task<CollectionPresenter<HistoricalDistributionMonitoringProductCategory>> GetProductCategoriesAsync(DistributionMonitoringQuestion distributionMonitoringQuestion)
 		{
             var monitoringProductCategories = await GetMonitoringProductCategoriesCollection();
 
-            var productCategoryPresenter = await MonitoringProductCategoryRepository.GetHistoricalProductCategoriesForQuestionAsync<HistoricalDistributionMonitoringProductCategory, DistributionMonitoringQuestion>(this, monitoringProductCategories, distributionMonitoringQuestion, (category, answer) => new HistoricalDistributionMonitoringProductCategory(category, distributionMonitoringQuestion, answer));
-
-		    return productCategoryPresenter;
+            return await MonitoringProductCategoryRepository.GetHistoricalProductCategoriesForQuestionAsync<HistoricalDistributionMonitoringProductCategory, DistributionMonitoringQuestion>(this, monitoringProductCategories, distributionMonitoringQuestion, (category, answer) => new HistoricalDistributionMonitoringProductCategory(category, distributionMonitoringQuestion, answer));
 		}
 
 		public async Task<CollectionPresenter<HistoricalOutOfStockMonitoringProductCategory>> GetProductCategoriesAsync(OutOfStockMonitoringQuestion outOfStockMonitoringQuestion)
 		{
             var monitoringProductCategories = await GetMonitoringProductCategoriesCollection();
 
-            var productCategoryPresenter = await MonitoringProductCategoryRepository.GetHistoricalProductCategoriesForQuestionAsync<HistoricalOutOfStockMonitoringProductCategory, OutOfStockMonitoringQuestion>(this, monitoringProductCategories, outOfStockMonitoringQuestion, (category, answer) => new HistoricalOutOfStockMonitoringProductCategory(category, outOfStockMonitoringQuestion, answer));
-
-		    return productCategoryPresenter;
+            return await MonitoringProductCategoryRepository.GetHistoricalProductCategoriesForQuestionAsync<HistoricalOutOfStockMonitoringProductCategory, OutOfStockMonitoringQuestion>(this, monitoringProductCategories, outOfStockMonitoringQuestion, (category, answer) => new HistoricalOutOfStockMonitoringProductCategory(category, outOfStockMonitoringQuestion, answer));
 		}
 
         public async Task<CollectionPresenter<HistoricalShareOfShelfMonitoringProductCategory>> GetProductCategoriesAsync(ShareOfShelfMonitoringCategoryQuestion shareOfShelfMonitoringCategoryQuestion)
         {
             var monitoringProductCategories = await GetMonitoringProductCategoriesCollection();
 
-            var productCategoryPresenter = await MonitoringProductCategoryRepository.GetHistoricalProductCategoriesForCategoryQuestionAsync<HistoricalShareOfShelfMonitoringProductCategory, ShareOfShelfMonitoringCategoryQuestion>(this, monitoringProductCategories, shareOfShelfMonitoringCategoryQuestion, (category, answer) => new HistoricalShareOfShelfMonitoringProductCategory(category, shareOfShelfMonitoringCategoryQuestion, answer));
-
-            return productCategoryPresenter;
+            return await MonitoringProductCategoryRepository.GetHistoricalProductCategoriesForCategoryQuestionAsync<HistoricalShareOfShelfMonitoringProductCategory, ShareOfShelfMonitoringCategoryQuestion>(this, monitoringProductCategories, shareOfShelfMonitoringCategoryQuestion, (category, answer) => new HistoricalShareOfShelfMonitoringProductCategory(category, shareOfShelfMonitoringCategoryQuestion, answer));
         }
 
         public async Task<CollectionPresenter<IShareOfShelfMonitoringProductBrand>> GetProductBrandsAsync(ShareOfShelfMonitoringCategoryQuestion shareOfShelfMonitoringCategoryQuestion)

@@ -422,9 +422,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
             int? answer = await GetAnswerAsync(question);
             int? historicalAnswer = await GetHistoricalAnswerAsync(question, historicalMonitoringAnswer);
 
-            int answerTrend = (answer ?? 0) - (historicalAnswer ?? 0);
-
-            return answerTrend;
+            return (answer ?? 0) - (historicalAnswer ?? 0);
         }
         /// <summary>
         /// Yes/no values map to true = 1, false = -1 and missing = 0, so the trend ranges from -2
@@ -436,18 +434,14 @@ namespace Ixritec.ApplicationLayer.Monitorings
             bool? answer = await GetAnswerAsync(question);
             bool? historicalAnswer = await GetHistoricalAnswerAsync(question, historicalMonitoringAnswer);
 
-            int answerTrend = (answer != null ? BoolAnswerToInt(answer.Value) : 0) - (historicalAnswer != null ? BoolAnswerToInt(historicalAnswer.Value) : 0);
-
-            return answerTrend;
+            return (answer != null ? BoolAnswerToInt(answer.Value) : 0) - (historicalAnswer != null ? BoolAnswerToInt(historicalAnswer.Value) : 0);
         }
         public async Task<int> GetAnswerTrendAsync(OutOfStockMonitoringQuestion question, HistoricalMonitoringAnswer historicalMonitoringAnswer)
         {
             bool? answer = await GetAnswerAsync(question);
             bool? historicalAnswer = await GetHistoricalAnswerAsync(question, historicalMonitoringAnswer);
 
-            int answerTrend = (answer != null ? BoolAnswerToInt(answer.Value) : 0) - (historicalAnswer != null ? BoolAnswerToInt(historicalAnswer.Value) : 0);
-
-            return answerTrend;
+            return (answer != null ? BoolAnswerToInt(answer.Value) : 0) - (historicalAnswer != null ? BoolAnswerToInt(historicalAnswer.Value) : 0);
         }     
         public async Task<CollectionPresenter<AdditionalColumn>> GetQuestionAdditionalColumnsAsync(MonitoringQuestion monitoringQuestion)
         {

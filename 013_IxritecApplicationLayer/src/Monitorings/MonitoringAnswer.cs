@@ -165,8 +165,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
             if (_monitoringStaticColumnAssignment == null)
                 _monitoringStaticColumnAssignment = await MonitoringDefinition.GetAdditionalColumsAsync();
 
-            var retVal = new CollectionPresenter<AdditionalColumn>(await CreateStaticColumns(_monitoringStaticColumnAssignment.GetAssignedStaticColumns(monitoringQuestion.BlMonitoringQuestion), allHistoricalAnswerColumns));
-            return retVal;
+            return new CollectionPresenter<AdditionalColumn>(await CreateStaticColumns(_monitoringStaticColumnAssignment.GetAssignedStaticColumns(monitoringQuestion.BlMonitoringQuestion), allHistoricalAnswerColumns));
         }
 
         private async Task<List<AdditionalColumn>> CreateStaticColumns(List<BusinessLayer.Monitorings.MonitoringQuestion> columns, bool allHistoricalAnswerColumns)

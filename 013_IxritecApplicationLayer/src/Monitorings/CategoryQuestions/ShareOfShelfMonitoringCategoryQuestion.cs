@@ -42,8 +42,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.CategoryQuestions
                 }
             });
 
-            var result = new CollectionPresenter<CodelistItem>(userActions);
-            return result;
+            return new CollectionPresenter<CodelistItem>(userActions);
         }
     }
 }

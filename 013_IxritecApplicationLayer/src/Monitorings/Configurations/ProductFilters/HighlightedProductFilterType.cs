@@ -20,10 +20,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters
             // editable and historical results always match one to one.
             EditableMonitoringProductFilter filter = new EditableMonitoringHighlightedProductFilter();
 
-            List<EditableMonitoringProductFilter> resultEditableFilters = new
-                List<EditableMonitoringProductFilter> { filter };
-
-            return resultEditableFilters;
+            return new List<EditableMonitoringProductFilter> { filter };
         }
 
         internal override IEnumerable<HistoricalMonitoringProductFilter> GetHistoricalFilters(string filterParameter, Customer customer,
@@ -33,10 +30,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters
             // same choice.
             HistoricalMonitoringProductFilter filter = new HistoricalMonitoringHighlightedProductFilter();
 
-            List<HistoricalMonitoringProductFilter> resultHistoricalFilters = new
-                List<HistoricalMonitoringProductFilter> { filter };
-
-            return resultHistoricalFilters;
+            return new List<HistoricalMonitoringProductFilter> { filter };
         }
     }
 }

@@ -18,10 +18,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters
         {
             EditableMonitoringProductFilter filter = new EditableMonitoringNewProductProductFilter();
 
-            List<EditableMonitoringProductFilter> resultEditableFilters = new
-                List<EditableMonitoringProductFilter> { filter };
-
-            return resultEditableFilters;
+            return new List<EditableMonitoringProductFilter> { filter };
         }
 
         internal override IEnumerable<HistoricalMonitoringProductFilter> GetHistoricalFilters(string filterParameter, Customer customer,
@@ -31,9 +28,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Configurations.ProductFilters
             // shape.
             HistoricalMonitoringProductFilter filter = new HistoricalMonitoringNewProductProductFilter();
 
-            List<HistoricalMonitoringProductFilter> resultHistoricalFilters = new List<HistoricalMonitoringProductFilter> { filter };
-            
-            return resultHistoricalFilters;
+            return new List<HistoricalMonitoringProductFilter> { filter };
         }
     }
 }
