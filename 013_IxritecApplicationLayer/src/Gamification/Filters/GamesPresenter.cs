@@ -471,7 +471,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Filters
                             }
                         }
 
-                        // Handle for Territorial game teams... currently hotfix SF-8492
+                        // Handle for Territorial game teams.
                         List<Tuple<Territory, List<User>>> collection = new List<Tuple<Territory, List<User>>>();
 
                         TerritoryCollection t1 = new TerritoryCollection(false);
@@ -619,9 +619,6 @@ namespace Ixritec.ApplicationLayer.Gamification.Filters
         /// </summary>
         private async void GetLeaderboardForGameAsync(Game game, GameTeam team)
         {
-            // HF-9
-            // Calculate the HotFix for gamification leaderboard. Just mark leaderboard - designation
-            // for actual user by his id and for game by his mode.
             var leaderboardData = await _gamificationManager.GetLeaderboardForGameAsync(game);
             // Each row is flagged for the current player by id and tagged with the game's mode
             // before caching. FilterGameTeams depends on IsRelatedToCurrentPlayer.
@@ -725,7 +722,6 @@ namespace Ixritec.ApplicationLayer.Gamification.Filters
         private List<GameTeam> FilterGameTeams(Game game, IEnumerable<ILeaderboardItem> leaderboard)
         {
             var leaderboardList = leaderboard.ToList();
-            // HF-9 - gamification rework
             LeaderboardGameTeam currentPlayerTerritorialLeaderboardTeam = null;
 
             var gameTeams = new List<GameTeam>();
@@ -755,7 +751,6 @@ namespace Ixritec.ApplicationLayer.Gamification.Filters
                 }
                 else if (gameTeam.Type == GameTeamType.Territorial)
                 {
-                    // HF-9 - gamification rework
                     var territorialGameTeam = (TerritorialGameTeam)gameTeam;
                     // Territorial teams yield LeaderboardGameTeam items, and the cast relies on
                     // that.
@@ -772,7 +767,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Filters
                     }
                     else if (game.IsCurrentPlayerGameManager)
                     {
-                        // HF-9 - for management
+                        // For management
                         // add current player's selected team, it have to be displayed in team tab
                         var selectedTeam = territorialGameTeam.CompetitiveTeams.FirstOrDefault(x => x.Territory.TerritoryInternalId == territorialGameTeam.Territory.TerritoryInternalId);
                         if (selectedTeam != null)
