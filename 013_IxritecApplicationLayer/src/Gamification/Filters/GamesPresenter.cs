@@ -763,7 +763,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Filters
                     {
                         // The player's own territory team becomes the reference. The next
                         // territorial teams in _allTeams use it to mark their related items.
-                        currentPlayerTerritorialLeaderboardTeam = (LeaderboardGameTeam)currentPlayerTeam;
+                        currentPlayerTerritorialLeaderboardTeam = currentPlayerTeam;
                     }
                     else if (game.IsCurrentPlayerGameManager)
                     {
