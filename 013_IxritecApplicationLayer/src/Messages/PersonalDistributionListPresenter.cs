@@ -101,7 +101,7 @@ namespace Ixritec.ApplicationLayer.Messages
             await CustomTaskScheduler.Schedule(() =>
             {
                 var distributionList = this.DistributionListsCollection.AddDistributionList();
-                result = new PersonalDistributionList((BusinessLayer.DistributionLists.PersonalDistributionList)distributionList)
+                result = new PersonalDistributionList(distributionList)
                 {
                     RemoveAction = () =>
                     {
