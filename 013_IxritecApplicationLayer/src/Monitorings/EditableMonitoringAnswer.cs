@@ -315,7 +315,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
 				// This builds the default filter builder only on the first load. Filters from
 				// SetProductsFiltersAsync are kept.
 				SetDefaultProductFilters();
-				var ids = new List<int>(monitoringProductCollection.LoadItems((BusinessLayerMonitorings.MonitoringProductCollectionFilterBuilder)_productFilterBuilder, ProductSortingBuilder));
+				var ids = new List<int>(monitoringProductCollection.LoadItems(_productFilterBuilder, ProductSortingBuilder));
 
 				result = new EditableMonitoringProductListPresenter(monitoringProductCollection, _productFilterBuilder, ProductSortingBuilder, this, _filterProductStatus, _filterShoppingListOption, _filterCheckedProductOption, _isAnyFilterActive, ids);
 			});
