@@ -23,18 +23,18 @@ namespace Ixritec.BusinessLayer.Monitorings
         {
             if (!_values.ContainsKey(product.ProductInternalId))
             {
-                var eddd = new List<Tuple<DateTime, DateTime?>>();
-                foreach (var aaa in historicalMonitoringAnswerStorageProxy.GetLastDbAnswers(product.ProductInternalId, RelatedQuestion, IntParam))
+                var values = new List<Tuple<DateTime, DateTime?>>();
+                foreach (var answer in historicalMonitoringAnswerStorageProxy.GetLastDbAnswers(product.ProductInternalId, RelatedQuestion, IntParam))
                 {
                     // Stored dates use the exact "yyyyMMdd" form, for example "20240131"; blank
                     // values become null, and any other form throws FormatException.
-                    var eek = new Tuple<DateTime, DateTime?>(aaa.Item1, !string.IsNullOrWhiteSpace(aaa.Item2) ? DateTime.ParseExact(aaa.Item2, "yyyyMMdd", CultureInfo.InvariantCulture):(DateTime?)null);
-                    eddd.Add(eek);
+                    var tuple = new Tuple<DateTime, DateTime?>(answer.Item1, !string.IsNullOrWhiteSpace(answer.Item2) ? DateTime.ParseExact(answer.Item2, "yyyyMMdd", CultureInfo.InvariantCulture):(DateTime?)null);
+                    values.Add(tuple);
                 }
 
                 // The cache is keyed by product internal id; a product is loaded again only if it
                 // has never been requested before.
-                _values.Add(product.ProductInternalId, eddd );
+                _values.Add(product.ProductInternalId, values );
             }
 
             return _values[product.ProductInternalId];

@@ -23,16 +23,16 @@ namespace Ixritec.BusinessLayer.Monitorings
         {
             if (!_values.ContainsKey(product.ProductInternalId))
             {
-                var eddd = new List<Tuple<DateTime, decimal?>>();
-                foreach (var aaa in historicalMonitoringAnswerStorageProxy.GetLastDbAnswers(product.ProductInternalId, RelatedQuestion, IntParam))
+                var values = new List<Tuple<DateTime, decimal?>>();
+                foreach (var answer in historicalMonitoringAnswerStorageProxy.GetLastDbAnswers(product.ProductInternalId, RelatedQuestion, IntParam))
                 {
                     // Parsed with the invariant culture, so "12.5" is 12.5 whatever the device
                     // locale is; blank values become null.
-                    var eek = new Tuple<DateTime, decimal?>(aaa.Item1, !string.IsNullOrWhiteSpace(aaa.Item2) ? decimal.Parse(aaa.Item2, CultureInfo.InvariantCulture):(decimal?)null);
-                    eddd.Add(eek);
+                    var tuple = new Tuple<DateTime, decimal?>(answer.Item1, !string.IsNullOrWhiteSpace(answer.Item2) ? decimal.Parse(answer.Item2, CultureInfo.InvariantCulture):(decimal?)null);
+                    values.Add(tuple);
                 }
 
-                _values.Add(product.ProductInternalId, eddd );
+                _values.Add(product.ProductInternalId, values );
             }
 
             return _values[product.ProductInternalId];

@@ -21,16 +21,16 @@ namespace Ixritec.BusinessLayer.Monitorings
         {
             if (!_values.ContainsKey(product.ProductInternalId))
             {
-                var eddd = new List<Tuple<DateTime, bool?>>();
-                foreach (var aaa in historicalMonitoringAnswerStorageProxy.GetLastDbAnswers(product.ProductInternalId, RelatedQuestion, IntParam))
+                var values = new List<Tuple<DateTime, bool?>>();
+                foreach (var answer in historicalMonitoringAnswerStorageProxy.GetLastDbAnswers(product.ProductInternalId, RelatedQuestion, IntParam))
                 {
                     // Any non-blank value other than "1" counts as false; blank values become
                     // null.
-                    var eek = new Tuple<DateTime,bool?>(aaa.Item1,!string.IsNullOrWhiteSpace(aaa.Item2)?aaa.Item2.Equals("1"):(bool?)null);
-                    eddd.Add(eek);
+                    var tuple = new Tuple<DateTime,bool?>(answer.Item1,!string.IsNullOrWhiteSpace(answer.Item2)?answer.Item2.Equals("1"):(bool?)null);
+                    values.Add(tuple);
                 }
 
-                _values.Add(product.ProductInternalId, eddd );
+                _values.Add(product.ProductInternalId, values );
             }
 
             return _values[product.ProductInternalId];
