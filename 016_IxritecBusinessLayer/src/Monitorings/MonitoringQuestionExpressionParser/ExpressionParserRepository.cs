@@ -76,8 +76,8 @@ namespace Ixritec.BusinessLayer.Monitorings.MonitoringQuestionExpressionParser
                     stringBuilder.Append(c);
                     if (c == CharMacroEnd)
                     {
-                        var miqem = ConvertMacro(stringBuilder.ToString());
-                        if (miqem == null)
+                        var parserMacroValue = ConvertMacro(stringBuilder.ToString());
+                        if (parserMacroValue == null)
                         {
                             // The text was not a valid macro, so step back one character. The
                             // closing percent sign is then read again as the opening of the next
@@ -87,7 +87,7 @@ namespace Ixritec.BusinessLayer.Monitorings.MonitoringQuestionExpressionParser
                         }
                         else if (!parameters.ContainsKey(stringBuilder.ToString()))
                         {
-                            parameters.Add(stringBuilder.ToString(), miqem);
+                            parameters.Add(stringBuilder.ToString(), parserMacroValue);
                         }
 
                         stringEnd = true;
@@ -110,11 +110,11 @@ namespace Ixritec.BusinessLayer.Monitorings.MonitoringQuestionExpressionParser
         {
             // Strips all percent signs, so "%Product.X%" becomes "Product.X".
             var expressionParserMacroString = macroString.Replace(CharMacroEnd.ToString(), string.Empty);
-            var miqem = _globalMacroCache.ContainsKey(expressionParserMacroString)
+            var parserMacroValue = _globalMacroCache.ContainsKey(expressionParserMacroString)
                 ? _globalMacroCache[expressionParserMacroString]
                 : null;
 
-            if (miqem == null)
+            if (parserMacroValue == null)
             {
                 // Split at the first dot only. For "Product.A.B" the type is "Product" and the
                 // reference is "A.B".
@@ -124,18 +124,18 @@ namespace Ixritec.BusinessLayer.Monitorings.MonitoringQuestionExpressionParser
                     var macroType = macroSplit[0];
                     var macroReference = macroSplit[1];
 
-                    var miqemt = GetMacroMonitoringQuestionExpressionParserType(macroType);
+                    var parserMacroType = GetMacroMonitoringQuestionExpressionParserType(macroType);
 
-                    if (miqemt != null)
+                    if (parserMacroType != null)
                     {
-                        miqem = new ExpressionParserMacroValue(miqemt, macroReference);
+                        parserMacroValue = new ExpressionParserMacroValue(parserMacroType, macroReference);
                         // Only valid macros are cached. Invalid text is parsed again every time.
-                        _globalMacroCache.Add(expressionParserMacroString, miqem);
+                        _globalMacroCache.Add(expressionParserMacroString, parserMacroValue);
                     }
                 }
             }
 
-            return miqem;
+            return parserMacroValue;
         }
 
         /// <summary>
