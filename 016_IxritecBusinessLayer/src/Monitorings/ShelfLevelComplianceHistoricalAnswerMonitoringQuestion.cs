@@ -31,14 +31,14 @@ namespace Ixritec.BusinessLayer.Monitorings
                 var tmp = new List<Tuple<DateTime, bool?>>();
                 foreach (var tuple in historicalMonitoringAnswerStorageProxy.GetLastDbAnswers(product.ProductInternalId, RelatedQuestion, IntParam))
                 {
-                    var valueString = tuple.Item1;
+                    var date = tuple.Item1;
                     bool? value;
                     if (!string.IsNullOrWhiteSpace(tuple.Item2))
                         value =  tuple.Item2.Equals("1");
                     else
                         value = null;
 
-                    var value2 = new Tuple<DateTime, bool?>(valueString, value);
+                    var value2 = new Tuple<DateTime, bool?>(date, value);
                     tmp.Add(value2);
                 }
                 
