@@ -392,8 +392,7 @@ namespace Ixritec.BusinessLayer.Infrastructure
             }
             else
             {
-                IEnumerable<TItem> items = new List<TItem>();
-                return items;
+                return new List<TItem>();
             }
         }
 

@@ -30,31 +30,23 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
       {
          // The leading " and " expects this fragment to be appended to an existing where clause.
          var valueStatement = $" and {primaryKeyField} in ({GetFilterFullTextSearchStatement(searchText)})";
-         var builtFilter = new Filter(valueStatement, Array.Empty<DbParameter>());
-
-         return builtFilter;
+         return new Filter(valueStatement, Array.Empty<DbParameter>());
       }
 
       internal virtual Filter GetFilter(string searchText, string primaryKeyField, FullTextSearchTableField[] unusedSearchTableFields)
       {
          var valueStatement = $" and {primaryKeyField} in ({GetFilterFullTextSearchStatement(searchText, unusedSearchTableFields)})";
-         var builtFilter = new Filter(valueStatement, Array.Empty<DbParameter>());
-
-         return builtFilter;
+         return new Filter(valueStatement, Array.Empty<DbParameter>());
       }
 
       internal string GetFilterFullTextSearchStatement(string searchText)
       {
-         var filter = string.Format(FilterFullTextSearchStatement, _fullTextSearchTableName, TransformToSearchText(searchText));
-
-         return filter;
+         return string.Format(FilterFullTextSearchStatement, _fullTextSearchTableName, TransformToSearchText(searchText));
       }
 
       internal string GetFilterFullTextSearchStatement(string searchText, FullTextSearchTableField[] unusedSearchTableFields)
       {
-         var filter = string.Format(FilterFullTextSearchStatement, _fullTextSearchTableName, TransformToSearchText(searchText, unusedSearchTableFields));
-
-         return filter;
+         return string.Format(FilterFullTextSearchStatement, _fullTextSearchTableName, TransformToSearchText(searchText, unusedSearchTableFields));
       }
 
       private string TransformToSearchText(string searchText, FullTextSearchTableField[] unusedSearchTableFields = null)

@@ -17,9 +17,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
          var ftsGroup = new FullTextSearchGroup();
          var valueStatement = $" and ({primaryKeyField} in ({GetFilterFullTextSearchStatement(searchText)})" +
             $"  or {primaryKeyUserGroupField} in ({ftsGroup.GetFilterFullTextSearchStatement(searchText)}))";
-         var builtFilter = new Filter(valueStatement);
-
-         return builtFilter;
+         return new Filter(valueStatement);
       }
    }
 }
