@@ -129,8 +129,7 @@ namespace Ixritec.BusinessLayer.Monitorings
     public override IEnumerable<int> LoadItems()
     {
       _monitoringAnswerStorageProxy = _monitoringAnswer.GetMonitoringReadOnlyAnswerStorageProxy();
-      var itemIds = base.LoadItems();
-      return itemIds;
+      return base.LoadItems();
     }
     #endregion
 

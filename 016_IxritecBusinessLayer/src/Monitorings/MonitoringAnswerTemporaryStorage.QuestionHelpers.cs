@@ -84,9 +84,7 @@ namespace Ixritec.BusinessLayer.Monitorings
 			                              };
 			// The open reader is returned to the caller, which is responsible for reading and
 			// disposing it.
-			var reader = DatabaseContext.Current.Database.ExecuteQuery(statement, true, parameters);
-
-			return reader;
+			return DatabaseContext.Current.Database.ExecuteQuery(statement, true, parameters);
 		}
 
 		/// <summary>
@@ -100,9 +98,7 @@ namespace Ixritec.BusinessLayer.Monitorings
 									new DbIntParameter("@QDecimal", (int)MonitoringQuestionDataType.Decimal),
 			                              new DbIntParameter("@TCalculated", (int)MonitoringStaticColumnType.Calculated)
 			                              };
-			var reader = DatabaseContext.Current.Database.ExecuteQuery(SelectAllCalculatedQuestionStatement, true, parameters);
-
-			return reader;
+			return DatabaseContext.Current.Database.ExecuteQuery(SelectAllCalculatedQuestionStatement, true, parameters);
 		}
 
 		// Общий для всех вызовов метод инициализации монитоинговых ответов
@@ -136,8 +132,7 @@ namespace Ixritec.BusinessLayer.Monitorings
 		{
 			// This is the same substitution InitializeQuestion does, but without the product
 			// filter or any parameters.
-			string statement = InitAnswersTmpMonitoringRowWithAnswerMacroStatement.Replace(AnswerMacro, answerStatement);
-			return statement;
+			return InitAnswersTmpMonitoringRowWithAnswerMacroStatement.Replace(AnswerMacro, answerStatement);
 		}
 
 

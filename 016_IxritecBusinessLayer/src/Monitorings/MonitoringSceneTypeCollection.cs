@@ -89,8 +89,7 @@ namespace Ixritec.BusinessLayer.Monitorings
 
         protected override MonitoringSceneType Load(int primaryKey)
         {
-            MonitoringSceneType monitoringSceneType = new MonitoringSceneType(primaryKey);
-            return monitoringSceneType;
+            return new MonitoringSceneType(primaryKey);
         }
     }
 }
