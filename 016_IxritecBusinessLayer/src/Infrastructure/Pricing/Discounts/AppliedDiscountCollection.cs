@@ -341,7 +341,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Discounts
                 discountBasePrice = (discountFromPriceBasePrice);
             }
 
-            return (decimal)(discountBasePrice ?? 0);
+            return discountBasePrice ?? 0;
         }
 
         private bool ResolveApplicability(Discount discount, bool affectedDocumentItem)

@@ -173,7 +173,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Documents
                     var vatRate = vat.VatRate;
                     if (this._pricingSettings.PricesIncludeVat)
                     {
-                        var valueWithVat = (decimal)vat.VatTotalValueWithVat;
+                        var valueWithVat = vat.VatTotalValueWithVat;
                         currentVat = System.Decimal.Multiply(valueWithVat, vatRate);
                         // VAT extracted from a gross amount: 121 gross at 21% gives 121 × 21 / 121
                         // = 21.
@@ -184,7 +184,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Documents
                         currentVat = this._roundingTools.RoundVat(currentVat, this._pricingSettings.VatRounding);
 
                         vat.VatValue = currentVat;
-                        vat.VatTotalValue = (decimal)System.Decimal.Subtract(valueWithVat, currentVat);
+                        vat.VatTotalValue = System.Decimal.Subtract(valueWithVat, currentVat);
                     }
                     else
                     {
@@ -246,7 +246,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Documents
                     var valueWithVat = vat.VatTotalValueWithVat;
 
                     valueWithVat = System.Decimal.Add(valueWithVat, this.CentRoundingValue);
-                    decimal currentVat = System.Decimal.Multiply((decimal)valueWithVat, vatRate);
+                    decimal currentVat = System.Decimal.Multiply(valueWithVat, vatRate);
                     // VAT is always taken out of the gross amount here, whatever PricesIncludeVat
                     // says.
                     currentVat = System.Decimal.Divide(currentVat, System.Decimal.Add(OneHunred, vatRate));
@@ -255,7 +255,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Documents
 
                     vat.VatValue = currentVat;
                     vat.VatTotalValueWithVat = valueWithVat;
-                    vat.VatTotalValue = System.Decimal.Subtract((decimal)valueWithVat, currentVat);
+                    vat.VatTotalValue = System.Decimal.Subtract(valueWithVat, currentVat);
                 }
            }
         }

@@ -206,7 +206,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
 				DatabaseContext.Current.Database.ExecuteNonQuery(
 					InsertInsertedDateMinimumMustListProductsStatement
 					, false
-					, new DbIntParameter( "customerId" , (int)customerInternalId )
+					, new DbIntParameter( "customerId" , customerInternalId )
 					, new DbDateTimeParameter( "currentDateTime" , dateTime ));
 
 				_minimumMustListCache.Value.Add( customerInternalId , ((DateTime)dateTime).Date );
@@ -216,7 +216,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
 					UpdateInsertedDateMinimumMustListProductsStatement
 					, false
 					, new DbDateTimeParameter( "currentDateTime" , dateTime )
-					, new DbIntParameter( "customerId" , (int)customerInternalId ) );
+					, new DbIntParameter( "customerId" , customerInternalId ) );
 
 				_minimumMustListCache.Value[customerInternalId] = ((DateTime)dateTime).Date;
 			}
