@@ -714,7 +714,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                new DbGuidParameter("guId",_editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                new DbIntParameter("questionId", question.MonitoringQuestionInternalId),
                new DbIntParameter("sosAnsType", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
-               new DbIntParameter("initType", (int)initType),
+               new DbIntParameter("initType", initType),
                new DbDecimalParameter("totalSpaceNode", totalSpaceForNode),
                new DbIntParameter("brandId", brandInternalId),
                new DbIntParameter("brandHierarchyId", brandHierarchyId) };
@@ -737,9 +737,9 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                new DbGuidParameter("guId", _editableMonitoringAnswerStorageProxy.MonitoringAnswer.TemporaryAnswerInternalId),
                new DbIntParameter("questionId", question.MonitoringQuestionInternalId),
                new DbIntParameter("sosAnsType", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
-               new DbIntParameter("initType", (int)initType),
+               new DbIntParameter("initType", initType),
                new DbDecimalParameter("totalSpaceNode", totalSpaceForNode),
-               new DbIntParameter("codelistId", (int)codelistInternalId),
+               new DbIntParameter("codelistId", codelistInternalId),
                new DbIntParameter("codelistKey", codelistItemInternalId) };
 
             var productCodelistColumn = ((CodelistItemId)codelistInternalId).ToProductCodelistColumn();
@@ -942,7 +942,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
                new DbIntParameter("questionId", question.MonitoringQuestionInternalId),
                new DbIntParameter("sosAnsType", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
                new DbDecimalParameter("totalSpace", totalSpaceNode),
-               new DbIntParameter("initType", (int)initType),
+               new DbIntParameter("initType", initType),
                new DbIntParameter("categoryId", categoryInternalId) };
 
             DatabaseContext.Current.Database.ExecuteNonQuery(statement,
