@@ -670,7 +670,7 @@ namespace Ixritec.BusinessLayer.Forms
             var approvalStatus = dataReaderRow.GetStringValue("ApprovalStatus", true);
             // A missing ApprovalItem row leaves the enum at its default value.
             this.ApprovalStatus = approvalStatus != null
-                ? (FormAnswerApprovalStatus)new FormAnswerApprovalStatusToDbValueConverter().Convert(approvalStatus)
+                ? new FormAnswerApprovalStatusToDbValueConverter().Convert(approvalStatus)
                 : default(FormAnswerApprovalStatus);
 
             this.Posted = dataReaderRow.GetDateTimeValue("Posted");
@@ -737,7 +737,7 @@ namespace Ixritec.BusinessLayer.Forms
             
             var approvalStatus = dataReaderRow.GetStringValue("ApprovalStatus", true);
             this.ApprovalStatus = approvalStatus != null
-                ? (FormAnswerApprovalStatus)new FormAnswerApprovalStatusToDbValueConverter().Convert(approvalStatus)
+                ? new FormAnswerApprovalStatusToDbValueConverter().Convert(approvalStatus)
                 : default(FormAnswerApprovalStatus);
 
             this.FormAnswerStatus = (FormAnswerStatus) dataReaderRow.GetIntValue("Status").GetValueOrDefault();
