@@ -16,10 +16,10 @@ namespace Ixritec.BusinessLayer.Monitorings
       /// </summary>
       internal void InsertTemporaryAnswerBrandRows(Guid guId, int monitoringId, int userId, int customerId, int? productId, Flags answerFlags)
       {
-         // When the last-answer follow setting is 0, the last-answer lookup is limited by the user
+         // When the last-answer follow setting is User, the last-answer lookup is limited by the user
          // condition; any other value removes the macro so the lookup ignores which user answered.
          string selectLatAnsweStatementLocal = SelectLastAnswerBrandHierarchyStatement.Replace(AutomaticAnswerForHierarchiesFollowUserMacro,
-            (int)Configuration.LastAnswerFollow == 0 ? LastAnswerBrandHierarchyFollowUserConditionStatement : string.Empty);
+            (int)Configuration.LastAnswerFollow == (int)LastAnswerFollow.User ? LastAnswerBrandHierarchyFollowUserConditionStatement : string.Empty);
 
          // Without a product, rows are limited to brands that have products in the monitoring;
          // with a product, only the ancestor brands of that product's brand are added.
@@ -99,7 +99,7 @@ namespace Ixritec.BusinessLayer.Monitorings
          if (_monitoringDefaultHierarchyType.IsCodelist())
          {
             string selectLatAnsweStatementLocal = SelectLastAnswerProductClassificationStatement.Replace(AutomaticAnswerForHierarchiesFollowUserMacro,
-               (int)Configuration.LastAnswerFollow == 0 ? LastAnswerProductClassificationFollowUserConditionStatement : string.Empty);
+               (int)Configuration.LastAnswerFollow == (int)LastAnswerFollow.User ? LastAnswerProductClassificationFollowUserConditionStatement : string.Empty);
             int? codelistInternalId = (int)_monitoringDefaultHierarchyType.ToCodelistItemId();
 
             if (productId == null)
