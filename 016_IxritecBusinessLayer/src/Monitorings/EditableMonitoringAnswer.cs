@@ -1080,40 +1080,40 @@ namespace Ixritec.BusinessLayer.Monitorings
             switch (defaultHierarchyType)
             {
                 case MonitoringDefaultHierarchyType.Codelist1:
-                    codelistItemType = 240;
+                    codelistItemType = (int)CodelistItemId.ProductCodelist1;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist2:
-                    codelistItemType = 241;
+                    codelistItemType = (int)CodelistItemId.ProductCodelist2;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist3:
-                    codelistItemType = 242;
+                    codelistItemType = (int)CodelistItemId.ProductCodelist3;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist4:
-                    codelistItemType = 243;
+                    codelistItemType = (int)CodelistItemId.ProductCodelist4;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist5:
-                    codelistItemType = 244;
+                    codelistItemType = (int)CodelistItemId.ProductCodelist5;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist6:
-                    codelistItemType = 245;
+                    codelistItemType = (int)CodelistItemId.ProductCodelist6;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist7:
-                    codelistItemType = 253;
+                    codelistItemType = (int)CodelistItemId.ProductCodelist7;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist8:
-                    codelistItemType = 254;
+                    codelistItemType = (int)CodelistItemId.ProductCodelist8;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist9:
-                    codelistItemType = 255;
+                    codelistItemType = (int)CodelistItemId.ProductCodelist9;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist10:
-                    codelistItemType = 256;
+                    codelistItemType = (int)CodelistItemId.ProductCodelist10;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist11:
-                    codelistItemType = 257;
+                    codelistItemType = (int)CodelistItemId.ProductCodelist11;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist12:
-                    codelistItemType = 258;
+                    codelistItemType = (int)CodelistItemId.ProductCodelist12;
                     break;
             }
 

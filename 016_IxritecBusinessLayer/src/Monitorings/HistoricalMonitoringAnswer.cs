@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ixritec.BusinessLayer.Activities;
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Configurations;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
@@ -389,40 +390,40 @@ namespace Ixritec.BusinessLayer.Monitorings
             switch (defaultHierarchyType)
             {
                 case MonitoringDefaultHierarchyType.Codelist1:
-                    result = 240;
+                    result = (int)CodelistItemId.ProductCodelist1;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist2:
-                    result = 241;
+                    result = (int)CodelistItemId.ProductCodelist2;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist3:
-                    result = 242;
+                    result = (int)CodelistItemId.ProductCodelist3;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist4:
-                    result = 243;
+                    result = (int)CodelistItemId.ProductCodelist4;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist5:
-                    result = 244;
+                    result = (int)CodelistItemId.ProductCodelist5;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist6:
-                    result = 245;
+                    result = (int)CodelistItemId.ProductCodelist6;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist7:
-                    result = 253;
+                    result = (int)CodelistItemId.ProductCodelist7;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist8:
-                    result = 254;
+                    result = (int)CodelistItemId.ProductCodelist8;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist9:
-                    result = 255;
+                    result = (int)CodelistItemId.ProductCodelist9;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist10:
-                    result = 256;
+                    result = (int)CodelistItemId.ProductCodelist10;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist11:
-                    result = 257;
+                    result = (int)CodelistItemId.ProductCodelist11;
                     break;
                 case MonitoringDefaultHierarchyType.Codelist12:
-                    result = 258;
+                    result = (int)CodelistItemId.ProductCodelist12;
                     break;
             }
             return result;

@@ -1,3 +1,4 @@
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Configurations;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
@@ -60,20 +61,20 @@ namespace Ixritec.BusinessLayer.Monitorings
             AddSortingParameter(new DbIntParameter("@campaignIdForSorting", _historicalMonitoringAnswer.CampaignId));
             AddSortingParameter(new DbIntParameter("@productFlagForSorting", Ixritec.BusinessLayer.Products.Product.FlagOutOfStock));
             // These codelist numbers are passed to the sorting SQL as they stand.
-            AddSortingParameter(new DbIntParameter("@productCodelist1ForSorting", 240));
-            AddSortingParameter(new DbIntParameter("@productCodelist2ForSorting", 241));
-            AddSortingParameter(new DbIntParameter("@productCodelist3ForSorting", 242));
-            AddSortingParameter(new DbIntParameter("@productCodelist4ForSorting", 243));
-            AddSortingParameter(new DbIntParameter("@productCodelist5ForSorting", 244));
-            AddSortingParameter(new DbIntParameter("@productCodelist6ForSorting", 245));
-            AddSortingParameter(new DbIntParameter("@productCodelist7ForSorting", 253));
-            AddSortingParameter(new DbIntParameter("@productCodelist8ForSorting", 254));
-            AddSortingParameter(new DbIntParameter("@productCodelist9ForSorting", 255));
-            AddSortingParameter(new DbIntParameter("@productCodelist10ForSorting", 256));
-            AddSortingParameter(new DbIntParameter("@productCodelist11ForSorting", 257));
-            AddSortingParameter(new DbIntParameter("@productCodelist12ForSorting", 258));
+            AddSortingParameter(new DbIntParameter("@productCodelist1ForSorting", (int)CodelistItemId.ProductCodelist1));
+            AddSortingParameter(new DbIntParameter("@productCodelist2ForSorting", (int)CodelistItemId.ProductCodelist2));
+            AddSortingParameter(new DbIntParameter("@productCodelist3ForSorting", (int)CodelistItemId.ProductCodelist3));
+            AddSortingParameter(new DbIntParameter("@productCodelist4ForSorting", (int)CodelistItemId.ProductCodelist4));
+            AddSortingParameter(new DbIntParameter("@productCodelist5ForSorting", (int)CodelistItemId.ProductCodelist5));
+            AddSortingParameter(new DbIntParameter("@productCodelist6ForSorting", (int)CodelistItemId.ProductCodelist6));
+            AddSortingParameter(new DbIntParameter("@productCodelist7ForSorting", (int)CodelistItemId.ProductCodelist7));
+            AddSortingParameter(new DbIntParameter("@productCodelist8ForSorting", (int)CodelistItemId.ProductCodelist8));
+            AddSortingParameter(new DbIntParameter("@productCodelist9ForSorting", (int)CodelistItemId.ProductCodelist9));
+            AddSortingParameter(new DbIntParameter("@productCodelist10ForSorting", (int)CodelistItemId.ProductCodelist10));
+            AddSortingParameter(new DbIntParameter("@productCodelist11ForSorting", (int)CodelistItemId.ProductCodelist11));
+            AddSortingParameter(new DbIntParameter("@productCodelist12ForSorting", (int)CodelistItemId.ProductCodelist12));
             AddSortingParameter(new DbDateTimeParameter("@currentDateTimeSorting", CurrentDateTime.Instance.Get()));
-            AddSortingParameter(new DbIntParameter("@assortmentRowStatus", 1570));
+            AddSortingParameter(new DbIntParameter("@assortmentRowStatus", (int)CodelistItemId.AssortmentRowStatus));
             // Gives 10 for BrandHierarchy and 11 for AssortmentProductHierarchy. Any other
             // assortment mode binds null.
             AddSortingParameter(new DbIntParameter("@hierarchyIntType",

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Configurations;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
@@ -149,7 +150,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                         // The numbers are not consecutive across the twelve codelists: 240 to 245,
                         // then 253 to 258. Each one has to stay paired with its own CodelistN
                         // field.
-                        parameters.Add(new DbIntParameter("@codelistId", 240));
+                        parameters.Add(new DbIntParameter("@codelistId", (int)CodelistItemId.ProductCodelist1));
                         automaticAnswerStatement = resultC.Statement;
                         additionalWhereStatement = resultC.AdditionalWhereStatement;
                     }
@@ -158,7 +159,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 case MonitoringStaticColumnType.ProductCodelist2:
                     {
                         resultD = InitializeQuestion(ProductCodelistInitAnswerMacro.Replace(CodelistFieldMacro, Codelist2Field), null);
-                        parameters.Add(new DbIntParameter("@codelistId", 241));
+                        parameters.Add(new DbIntParameter("@codelistId", (int)CodelistItemId.ProductCodelist2));
                         automaticAnswerStatement = resultD.Statement;
                         additionalWhereStatement = resultD.AdditionalWhereStatement;
                     }
@@ -167,7 +168,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 case MonitoringStaticColumnType.ProductCodelist3:
                     {
                         resultDat = InitializeQuestion(ProductCodelistInitAnswerMacro.Replace(CodelistFieldMacro, Codelist3Field), null);
-                        parameters.Add(new DbIntParameter("@codelistId", 242));
+                        parameters.Add(new DbIntParameter("@codelistId", (int)CodelistItemId.ProductCodelist3));
                         automaticAnswerStatement = resultDat.Statement;
                         additionalWhereStatement = resultDat.AdditionalWhereStatement;
                     }
@@ -176,7 +177,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 case MonitoringStaticColumnType.ProductCodelist4:
                     {
                         resultI = InitializeQuestion(ProductCodelistInitAnswerMacro.Replace(CodelistFieldMacro, Codelist4Field), null);
-                        parameters.Add(new DbIntParameter("@codelistId", 243));
+                        parameters.Add(new DbIntParameter("@codelistId", (int)CodelistItemId.ProductCodelist4));
                         automaticAnswerStatement = resultI.Statement;
                         additionalWhereStatement = resultI.AdditionalWhereStatement;
                     }
@@ -185,7 +186,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 case MonitoringStaticColumnType.ProductCodelist5:
                     {
                         resultL = InitializeQuestion(ProductCodelistInitAnswerMacro.Replace(CodelistFieldMacro, Codelist5Field), null);
-                        parameters.Add(new DbIntParameter("@codelistId", 244));
+                        parameters.Add(new DbIntParameter("@codelistId", (int)CodelistItemId.ProductCodelist5));
                         automaticAnswerStatement = resultL.Statement;
                         additionalWhereStatement = resultL.AdditionalWhereStatement;
                     }
@@ -194,7 +195,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 case MonitoringStaticColumnType.ProductCodelist6:
                     {
                         resultM = InitializeQuestion(ProductCodelistInitAnswerMacro.Replace(CodelistFieldMacro, Codelist6Field), null);
-                        parameters.Add(new DbIntParameter("@codelistId", 245));
+                        parameters.Add(new DbIntParameter("@codelistId", (int)CodelistItemId.ProductCodelist6));
                         automaticAnswerStatement = resultM.Statement;
                         additionalWhereStatement = resultM.AdditionalWhereStatement;
                     }
@@ -203,7 +204,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 case MonitoringStaticColumnType.ProductCodelist7:
                     {
                         resultN = InitializeQuestion(ProductCodelistInitAnswerMacro.Replace(CodelistFieldMacro, Codelist7Field), null);
-                        parameters.Add(new DbIntParameter("@codelistId", 253));
+                        parameters.Add(new DbIntParameter("@codelistId", (int)CodelistItemId.ProductCodelist7));
                         automaticAnswerStatement = resultN.Statement;
                         additionalWhereStatement = resultN.AdditionalWhereStatement;
                     }
@@ -212,7 +213,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 case MonitoringStaticColumnType.ProductCodelist8:
                     {
                         resultO = InitializeQuestion(ProductCodelistInitAnswerMacro.Replace(CodelistFieldMacro, Codelist8Field), null);
-                        parameters.Add(new DbIntParameter("@codelistId", 254));
+                        parameters.Add(new DbIntParameter("@codelistId", (int)CodelistItemId.ProductCodelist8));
                         automaticAnswerStatement = resultO.Statement;
                         additionalWhereStatement = resultO.AdditionalWhereStatement;
                     }
@@ -221,7 +222,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 case MonitoringStaticColumnType.ProductCodelist9:
                     {
                         resultP = InitializeQuestion(ProductCodelistInitAnswerMacro.Replace(CodelistFieldMacro, Codelist9Field), null);
-                        parameters.Add(new DbIntParameter("@codelistId", 255));
+                        parameters.Add(new DbIntParameter("@codelistId", (int)CodelistItemId.ProductCodelist9));
                         automaticAnswerStatement = resultP.Statement;
                         additionalWhereStatement = resultP.AdditionalWhereStatement;
                     }
@@ -230,7 +231,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 case MonitoringStaticColumnType.ProductCodelist10:
                     {
                         resultQ = InitializeQuestion(ProductCodelistInitAnswerMacro.Replace(CodelistFieldMacro, Codelist10Field), null);
-                        parameters.Add(new DbIntParameter("@codelistId", 256));
+                        parameters.Add(new DbIntParameter("@codelistId", (int)CodelistItemId.ProductCodelist10));
                         automaticAnswerStatement = resultQ.Statement;
                         additionalWhereStatement = resultQ.AdditionalWhereStatement;
                     }
@@ -239,7 +240,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 case MonitoringStaticColumnType.ProductCodelist11:
                     {
                         resultS = InitializeQuestion(ProductCodelistInitAnswerMacro.Replace(CodelistFieldMacro, Codelist11Field), null);
-                        parameters.Add(new DbIntParameter("@codelistId", 257));
+                        parameters.Add(new DbIntParameter("@codelistId", (int)CodelistItemId.ProductCodelist11));
                         automaticAnswerStatement = resultS.Statement;
                         additionalWhereStatement = resultS.AdditionalWhereStatement;
                     }
@@ -248,7 +249,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 case MonitoringStaticColumnType.ProductCodelist12:
                     {
                         resultT = InitializeQuestion(ProductCodelistInitAnswerMacro.Replace(CodelistFieldMacro, Codelist12Field), null);
-                        parameters.Add(new DbIntParameter("@codelistId", 258));
+                        parameters.Add(new DbIntParameter("@codelistId", (int)CodelistItemId.ProductCodelist12));
                         automaticAnswerStatement = resultT.Statement;
                         additionalWhereStatement = resultT.AdditionalWhereStatement;
                     }

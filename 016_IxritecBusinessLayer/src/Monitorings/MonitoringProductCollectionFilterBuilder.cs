@@ -922,7 +922,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
       // A non-null item must come from the codelist tied to this column number. A null item is
       // allowed and binds a null parameter, which together with "is" keeps products whose column
       // is null.
-      if (codelist1Value != null && codelist1Value.CodelistInternalId != 240)
+      if (codelist1Value != null && codelist1Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist1)
       {
         throw new ArgumentException();
       }
@@ -932,7 +932,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
     public void FilterMonitoringProductsWhereCodelist2Is(CodelistItem codelist2Value)
     {
-      if (codelist2Value != null && codelist2Value.CodelistInternalId != 241)
+      if (codelist2Value != null && codelist2Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist2)
       {
         throw new ArgumentException();
       }
@@ -942,7 +942,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
     public void FilterMonitoringProductsWhereCodelist3Is(CodelistItem codelist3Value)
     {
-      if (codelist3Value != null && codelist3Value.CodelistInternalId != 242)
+      if (codelist3Value != null && codelist3Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist3)
       {
         throw new ArgumentException();
       }
@@ -952,7 +952,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
     public void FilterMonitoringProductsWhereCodelist4Is(CodelistItem codelist4Value)
     {
-      if (codelist4Value != null && codelist4Value.CodelistInternalId != 243)
+      if (codelist4Value != null && codelist4Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist4)
       {
         throw new ArgumentException();
       }
@@ -962,7 +962,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
     public void FilterMonitoringProductsWhereCodelist5Is(CodelistItem codelist5Value)
     {
-      if (codelist5Value != null && codelist5Value.CodelistInternalId != 244)
+      if (codelist5Value != null && codelist5Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist5)
       {
         throw new ArgumentException();
       }
@@ -972,7 +972,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
     public void FilterMonitoringProductsWhereCodelist6Is(CodelistItem codelist6Value)
     {
-      if (codelist6Value != null && codelist6Value.CodelistInternalId != 245)
+      if (codelist6Value != null && codelist6Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist6)
       {
         throw new ArgumentException();
       }
@@ -982,7 +982,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
     public void FilterMonitoringProductsWhereCodelist7Is(CodelistItem codelist7Value)
     {
-      if (codelist7Value != null && codelist7Value.CodelistInternalId != 253)
+      if (codelist7Value != null && codelist7Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist7)
       {
         throw new ArgumentException();
       }
@@ -992,7 +992,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
     public void FilterMonitoringProductsWhereCodelist8Is(CodelistItem codelist8Value)
     {
-      if (codelist8Value != null && codelist8Value.CodelistInternalId != 254)
+      if (codelist8Value != null && codelist8Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist8)
       {
         throw new ArgumentException();
       }
@@ -1002,7 +1002,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
     public void FilterMonitoringProductsWhereCodelist9Is(CodelistItem codelist9Value)
     {
-      if (codelist9Value != null && codelist9Value.CodelistInternalId != 255)
+      if (codelist9Value != null && codelist9Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist9)
       {
         throw new ArgumentException();
       }
@@ -1012,7 +1012,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
     public void FilterMonitoringProductsWhereCodelist10Is(CodelistItem codelist10Value)
     {
-      if (codelist10Value != null && codelist10Value.CodelistInternalId != 256)
+      if (codelist10Value != null && codelist10Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist10)
       {
         throw new ArgumentException();
       }
@@ -1022,7 +1022,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
     public void FilterMonitoringProductsWhereCodelist11Is(CodelistItem codelist11Value)
     {
-      if (codelist11Value != null && codelist11Value.CodelistInternalId != 257)
+      if (codelist11Value != null && codelist11Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist11)
       {
         throw new ArgumentException();
       }
@@ -1032,7 +1032,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
 
     public void FilterMonitoringProductsWhereCodelist12Is(CodelistItem codelist12Value)
     {
-      if (codelist12Value != null && codelist12Value.CodelistInternalId != 258)
+      if (codelist12Value != null && codelist12Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist12)
       {
         throw new ArgumentException();
       }
