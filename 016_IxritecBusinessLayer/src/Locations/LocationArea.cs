@@ -1,3 +1,4 @@
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
@@ -30,7 +31,7 @@ namespace Ixritec.BusinessLayer.Locations
       internal LocationArea(int locationAreaInternalId)
       {
          using (var dataReaderRow = DatabaseContext.Current.Database.ExecuteQueryTopOne(LocationAreaStatement, true,
-            new DbIntParameter("@clId", 720),
+            new DbIntParameter("@clId", (int)CodelistItemId.LocationArea),
             new DbIntParameter("@clKey", locationAreaInternalId)))
          {
             if (dataReaderRow == null)

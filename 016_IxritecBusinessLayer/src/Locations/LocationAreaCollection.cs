@@ -1,3 +1,4 @@
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
@@ -36,7 +37,7 @@ namespace Ixritec.BusinessLayer.Locations
       internal LocationAreaCollection(string nameAreaGroup, int salesTeamInternalId)
          : base("Codelist.CL_KEY", DataSourceStatement, OnlyLocationAreaStatement + OnlyLocationAreaGroupStatement,
             new DbIntParameter("salesTeamId", salesTeamInternalId),
-            new DbIntParameter("codelistId", 720),
+            new DbIntParameter("codelistId", (int)CodelistItemId.LocationArea),
             new DbStringParameter("codelistOther", nameAreaGroup, true))
       {
          // Entries without a sequence number are ordered after numbered ones, since the null is

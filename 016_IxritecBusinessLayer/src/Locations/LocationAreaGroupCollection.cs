@@ -1,3 +1,4 @@
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
@@ -38,7 +39,7 @@ namespace Ixritec.BusinessLayer.Locations
       internal LocationAreaGroupCollection(Location location)
          : base("distinct Codelist.CL_Other", DataSourceStatement, OnlyLocationAreaStatement,
             new DbIntParameter("salesTeamId", location.SalesTeamInternalId),
-            new DbIntParameter("codelistId", 720))
+            new DbIntParameter("codelistId", (int)CodelistItemId.LocationArea))
       {
          SetItemsOrder(new SortingDescription("Codelist.CL_Other", SortingDirection.Ascending));
          _salesTeamInternalId = location.SalesTeamInternalId;

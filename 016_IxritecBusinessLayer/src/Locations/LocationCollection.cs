@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Ixritec.BusinessLayer.Activities;
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
@@ -43,7 +44,7 @@ namespace Ixritec.BusinessLayer.Locations
 
       internal LocationCollection(Customer customer, CustomerActivity activity)
          : base("LocationData.LD_ID", dataSourceStatement, OnlyCustomerStatement,
-            new DbIntParameter("@clIdArea", 720),
+            new DbIntParameter("@clIdArea", (int)CodelistItemId.LocationArea),
             new DbIntParameter("customerId", customer.CustomerInternalId))
       {
          _activity = activity;

@@ -1,4 +1,5 @@
 using System;
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Locations.Repository;
@@ -67,7 +68,7 @@ namespace Ixritec.BusinessLayer.Locations
         {
             ClearDefaultCondition();
             SetJoinConditionStatement(onlyCodelistElementStatement, 
-                new DbIntParameter("@clIdElement", 740));
+                new DbIntParameter("@clIdElement", (int)CodelistItemId.LocationElement));
 
             AddDefaultCondition(OnlyLocationStatement, 
                 new DbIntParameter("locationId", _location.LocationInternalId));

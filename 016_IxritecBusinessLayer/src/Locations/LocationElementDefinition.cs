@@ -1,3 +1,4 @@
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
@@ -24,7 +25,7 @@ namespace Ixritec.BusinessLayer.Locations
 
             using (var reader = DatabaseContext.Current.Database.ExecuteQueryTopOne(statement, true,
                 new DbIntParameter("@flagTradeEquipment", FlagTradeEquipment),
-                new DbIntParameter("@clId", 740),
+                new DbIntParameter("@clId", (int)CodelistItemId.LocationElement),
                 new DbIntParameter("@clKey", locationElementDefinitionInternalId)))
             {
                 // An unknown key fails construction instead of producing an empty definition.

@@ -1,3 +1,4 @@
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
@@ -9,7 +10,7 @@ namespace Ixritec.BusinessLayer.Locations
     /// </summary>
     public class LocationElementDefinitionCollection : BusinessObjectCollection<int, LocationElementDefinition>
     {
-        internal LocationElementDefinitionCollection(int salesTeamInternalId) : base("Codelist.CL_KEY", DataSourceStatement, OnlyLocationPOSMaterialStatement, new DbIntParameter("salesTeamId", salesTeamInternalId), new DbIntParameter("codelistId", 740))
+        internal LocationElementDefinitionCollection(int salesTeamInternalId) : base("Codelist.CL_KEY", DataSourceStatement, OnlyLocationPOSMaterialStatement, new DbIntParameter("salesTeamId", salesTeamInternalId), new DbIntParameter("codelistId", (int)CodelistItemId.LocationElement))
         {
             // Entries without a sequence number sort as 32768, which puts them after numbered
             // ones; ties are ordered by name.

@@ -1,3 +1,4 @@
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
@@ -21,7 +22,7 @@ namespace Ixritec.BusinessLayer.Locations
            and Codelist.CL_KEY = @clKey";
 
             using (var reader = DatabaseContext.Current.Database.ExecuteQueryTopOne(statement, true,
-                new DbIntParameter("@clId", 730),
+                new DbIntParameter("@clId", (int)CodelistItemId.LocationPosMaterial),
                 new DbIntParameter("@clKey", locationPOSMaterialInternalId)))
             {
                 // A missing entry throws, so no instance exists without its codelist row.

@@ -1,3 +1,4 @@
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
@@ -9,7 +10,7 @@ namespace Ixritec.BusinessLayer.Locations
     /// </summary>
     public class LocationPOSMaterialDefinitionCollection : BusinessObjectCollection<int, LocationPOSMaterial>
     {
-        internal LocationPOSMaterialDefinitionCollection(int salesTeamInternalId) : base("Codelist.CL_KEY", DataSourceStatement, OnlyLocationPOSMaterialStatement, new DbIntParameter("salesTeamId", salesTeamInternalId), new DbIntParameter("codelistId", 730))
+        internal LocationPOSMaterialDefinitionCollection(int salesTeamInternalId) : base("Codelist.CL_KEY", DataSourceStatement, OnlyLocationPOSMaterialStatement, new DbIntParameter("salesTeamId", salesTeamInternalId), new DbIntParameter("codelistId", (int)CodelistItemId.LocationPosMaterial))
         {
             // Same order as element definitions: numbered entries first, unnumbered ones last as
             // 32768, then by name.
