@@ -1,3 +1,4 @@
+using Ixritec.BusinessLayer.Codelists;
 namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
 {
     using System.Collections.Generic;
@@ -295,7 +296,7 @@ left outer join Codelist
 
             parameters.Add(new DbIntParameter("@customerIdPosMaterial", customer.CustomerInternalId));
             // Both POS statements read the same @fulltextTradeAssetType parameter name.
-            parameters.Add(new DbIntParameter("@fulltextTradeAssetType", 318));
+            parameters.Add(new DbIntParameter("@fulltextTradeAssetType", (int)CodelistItemId.PosMaterialType));
             parameters.Add(new DbStringParameter("@fulltextPosMaterialStart", $"{transformedSearchText}%", true));
             parameters.Add(new DbStringParameter("@fulltextPosMaterialEnd", $"%{transformedSearchText}", true));
             
@@ -308,7 +309,7 @@ left outer join Codelist
 
             var transformedSearchText = TransformSeachTestForLike(searchText);
 
-            parameters.Add(new DbIntParameter("@fulltextTradeAssetType", 318));
+            parameters.Add(new DbIntParameter("@fulltextTradeAssetType", (int)CodelistItemId.PosMaterialType));
             parameters.Add(new DbStringParameter("@fulltextPosMaterialStart", $"{transformedSearchText}%", true));
             parameters.Add(new DbStringParameter("@fulltextPosMaterialEnd", $"%{transformedSearchText}", true));
 
