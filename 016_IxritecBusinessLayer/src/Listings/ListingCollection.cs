@@ -84,7 +84,7 @@ namespace Ixritec.BusinessLayer.Listings
                   ListingDefaultConditionStatement,
                   new DbParameter[]
                   {
-                      new DbIntParameter("hierarchyIntType", 3),
+                      new DbIntParameter("hierarchyIntType", Listing.IntType),
                       new DbBoolParamter("listingSalesTeamDependent", Configuration.ListingSalesTeamDependent),
                       new DbIntParameter("customerId", customer.CustomerInternalId),
                       new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get())

@@ -1089,7 +1089,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
             true,
             new DbIntParameter("salesTeamId", listedPrimaryKey.SalesTeamInternalId),
             new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get()),
-            new DbIntParameter("listingIntType", 3),
+            new DbIntParameter("listingIntType", Listings.Listing.IntType),
             new DbBoolParamter("listingSalesTeamDependent", Configuration.ListingSalesTeamDependent),
             new DbIntParameter("customerId", listedPrimaryKey.CustomerInternalId));
       }
@@ -1139,23 +1139,23 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
             new DbIntParameter("customerId", listedPrimaryKey.CustomerInternalId),
             new DbIntParameter("salesTeamId", listedPrimaryKey.SalesTeamInternalId),
             new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get()),
-            new DbIntParameter("typologyIntType", 12),
+            new DbIntParameter("typologyIntType", Customers.Assortment.AssortmentTypology.IntType),
             new DbGuidParameter("temporaryAnswerId", typologyChangedWithTemporaryId ?? Guid.Empty),
-            new DbIntParameter("brandIntType", 10),
-            new DbIntParameter("assortmentProductIntType", 11)
+            new DbIntParameter("brandIntType", Products.ProductBrand.IntType),
+            new DbIntParameter("assortmentProductIntType", Products.AssortmentProductCategory.IntType)
          };
          switch (assortmentMode)
          {
-            // A null hierarchy type selects the ProdCat branch of the query. The values 10 and 11
-            // are the same values passed as brandIntType and assortmentProductIntType.
+            // A null hierarchy type selects the ProdCat branch of the query. The brand and assortment
+            // types are the same values passed as brandIntType and assortmentProductIntType.
             case AssortmentMode.ProductHierarchy :
                dbParameterList.Add(new DbIntParameter("hierarchyIntType", null));
                break;
             case AssortmentMode.BrandHierarchy :
-               dbParameterList.Add(new DbIntParameter("hierarchyIntType", 10));
+               dbParameterList.Add(new DbIntParameter("hierarchyIntType", Products.ProductBrand.IntType));
                break;
             case AssortmentMode.AssortmentProductHierarchy :
-               dbParameterList.Add(new DbIntParameter("hierarchyIntType", 11));
+               dbParameterList.Add(new DbIntParameter("hierarchyIntType", Products.AssortmentProductCategory.IntType));
                break;
          }
 

@@ -245,7 +245,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables
                     DatabaseContext.Current.Database.ExecuteNonQuery(CustomerListingNodeStatement + InsertRestrictedProductsStatement1, true,
                         new DbIntParameter("salesTeamId", salesTeamInternalId),
                         new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get()),
-                        new DbIntParameter("listingIntType", 3),
+                        new DbIntParameter("listingIntType", Listings.Listing.IntType),
                         new DbBoolParamter("listingSalesTeamDependent", Configuration.ListingSalesTeamDependent),
                         new DbIntParameter("customerId", customerInternalId));
 
