@@ -80,7 +80,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                                               on HierarchyNode.HIE_ID = Hierarchy.HIE_ID                                    
                                        where Hierarchy.HIE_IntType = @brandHierarchyType
                                       )",
-        new DbIntParameter("brandHierarchyType", 10));
+        new DbIntParameter("brandHierarchyType", Products.ProductBrand.IntType));
 
 
       var monitoringProductBrandRepository = new MonitoringProductBrandRepository();
@@ -130,7 +130,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                                               on HierarchyNode.HIE_ID = Hierarchy.HIE_ID                                    
                                        where Hierarchy.HIE_IntType = @brandHierarchyType
                                       )",
-        new DbIntParameter("brandHierarchyType", 10));
+        new DbIntParameter("brandHierarchyType", Products.ProductBrand.IntType));
 
       var monitoringProductBrandRepository = new MonitoringProductBrandRepository();
 
