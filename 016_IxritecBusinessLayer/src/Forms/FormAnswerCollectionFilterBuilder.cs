@@ -197,12 +197,12 @@ namespace Ixritec.BusinessLayer.Forms
                 if (_filterReadOnlyAnswers)
                 {
                     AddFilter(new Filter(OnlyReadOnlyAnswersStatement,
-                        new DbIntParameter("statusReadOnly", 1)));
+                        new DbIntParameter("statusReadOnly", (int)FormAnswerStatus.Delayed)));
                 }
                 if (_filterEditableAnswers)
                 {
                     AddFilter(new Filter(OnlyEditableAnswersStatement,
-                        new DbIntParameter("status", 1)));
+                        new DbIntParameter("status", (int)FormAnswerStatus.Delayed)));
                 }
             }
             else

@@ -486,7 +486,7 @@ namespace Ixritec.BusinessLayer.Forms
          // in FilterFormsAnsweredOnActivity so the two filters stay complementary.
          AddFilter(new Filter(OnlyNotAnsweredOnActivityStatement,
                               new DbIntParameter("filterNActivityId", activity.GetActivityInternalId()),
-                              new DbIntParameter("filterNFormStatusId", 1)));
+                              new DbIntParameter("filterNFormStatusId", (int)FormAnswerStatus.Delayed)));
       }
 
       public void FilterFormsAnsweredOnActivity(CustomerActivity activity)
@@ -495,7 +495,7 @@ namespace Ixritec.BusinessLayer.Forms
          // answered and not answered on one activity.
          AddFilter(new Filter(OnlyAnsweredOnActivityStatement,
                               new DbIntParameter("filterActivityId", activity.GetActivityInternalId()),
-                              new DbIntParameter("filterFormDelayedStatusId", 1)));
+                              new DbIntParameter("filterFormDelayedStatusId", (int)FormAnswerStatus.Delayed)));
       }
 
       public void FilterFormsForSalesTeam(SalesTeam salesTeam)
