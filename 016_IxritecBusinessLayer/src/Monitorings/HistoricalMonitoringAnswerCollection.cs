@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Customers;
@@ -63,7 +64,7 @@ namespace Ixritec.BusinessLayer.Monitorings
             : base("MonitoringAns.MTA_ID", DataSourceStatement,
                    OnlyCustomerStatement + OnlyNotEditableAnswersStatement,
                    new DbIntParameter("cusId", customer.CustomerInternalId),
-                   new DbIntParameter("statusClosed", 6))
+                   new DbIntParameter("statusClosed", (int)ActivityStatus.Closed))
 
         {
             _monintoringCustomer = customer;
@@ -81,7 +82,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                    OnlyCustomerStatement + OnlyNotEditableAnswersStatement + OnlyDefinitionStatement,
                    new DbIntParameter("cusId", customer.CustomerInternalId),
                    new DbIntParameter("mtdId", definition.MonitoringDefinitionInternalId),
-                   new DbIntParameter("statusClosed", 6))
+                   new DbIntParameter("statusClosed", (int)ActivityStatus.Closed))
         {
             _monintoringCustomer = customer;
             SetItemsOrder(new SortingDescription("datetime(MTA_DateTime,'localtime')",
