@@ -26,20 +26,20 @@ namespace Ixritec.BusinessLayer.Monitorings
 	                    new DbBoolParamter("@initPrd", false),
                         new DbBoolParamter("@productList", false),
                         new DbIntParameter("@mtdId", monitoringId),
-                        new DbIntParameter("@QText", 1),
-                        new DbIntParameter("@QDecimal", 2),
-                        new DbIntParameter("@QInteger", 3),
-                        new DbIntParameter("@QLogical", 4),
-                        new DbIntParameter("@QDate", 5),
-                        new DbIntParameter("@QOneFromMany", 6),
-                        new DbIntParameter("@QImage", 7),
-                        new DbIntParameter("@QFacings", 8),
-                        new DbIntParameter("@QLinearSpace", 12),
-                        new DbIntParameter("@QOutOfStock", 9),
-                        new DbIntParameter("@QDistribution", 10),
-                        new DbIntParameter("@QShelfLevelCompliance", 15),
-                        new DbIntParameter("@QPrice", 16),
-                        new DbIntParameter("@brandHierarchyType", 10),
+                        new DbIntParameter("@QText", (int)MonitoringQuestionDataType.Text),
+                        new DbIntParameter("@QDecimal", (int)MonitoringQuestionDataType.Decimal),
+                        new DbIntParameter("@QInteger", (int)MonitoringQuestionDataType.Integer),
+                        new DbIntParameter("@QLogical", (int)MonitoringQuestionDataType.Logical),
+                        new DbIntParameter("@QDate", (int)MonitoringQuestionDataType.Date),
+                        new DbIntParameter("@QOneFromMany", (int)MonitoringQuestionDataType.OneFromMany),
+                        new DbIntParameter("@QImage", (int)MonitoringQuestionDataType.Image),
+                        new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
+                        new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
+                        new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock),
+                        new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution),
+                        new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringQuestionDataType.ShelfLevelCompliance),
+                        new DbIntParameter("@QPrice", (int)MonitoringQuestionDataType.Price),
+                        new DbIntParameter("@brandHierarchyType", BrandHierarchyTypeValue),
                         new DbDateParameter("@currentDateTimeBrand",CurrentDateTime.Instance.Get())
 	                };
 	            #endregion Parameter Variables
@@ -84,7 +84,7 @@ namespace Ixritec.BusinessLayer.Monitorings
 	                                            new DbStringParameter("@answer", string.IsNullOrWhiteSpace(answerString) ? null : answerString),
 	                                            new DbGuidParameter("@guId", guId),
 	                                            new DbIntParameter("@monitoringId", monitoringId),
-	                                            new DbIntParameter("@QFacings", 8),
+	                                            new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
 	                                            new DbStringParameter("@MtFacings", _monitoringTargetTypeToDbValueConvertor.GetDbIdentifier(MonitoringTargetType.Facings)),
 	                                            new DbIntParameter("@questionId", questionInternalId),
 	                                            new DbIntParameter("@productId", productId),
@@ -134,7 +134,7 @@ namespace Ixritec.BusinessLayer.Monitorings
 	                DatabaseContext.Current.Database.ExecuteNonQuery(InsertTmpMonitoringAutomaticAnswerRowStatement, true,
 	                                            new DbStringParameter("@automaticAnswer", automaticAnswerString),
 	                                            new DbGuidParameter("@guId", guId),
-	                                            new DbIntParameter("@QFacings", 8),
+	                                            new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
 	                                            new DbStringParameter("@MtFacings", _monitoringTargetTypeToDbValueConvertor.GetDbIdentifier(MonitoringTargetType.Facings)),
                                                 new DbIntParameter("@monitoringId", monitoringId),
 	                                            new DbIntParameter("@questionId", questionInternalId),
@@ -156,7 +156,7 @@ namespace Ixritec.BusinessLayer.Monitorings
 	                                            new DbIntParameter("@userActionID", userActionInternalId),
 	                                            new DbGuidParameter("@guId", guId),
 	                                            new DbIntParameter("@monitoringId", monitoringId),
-	                                            new DbIntParameter("@QFacings", 8),
+	                                            new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
 	                                            new DbStringParameter("@MtFacings",
 	                                                                  _monitoringTargetTypeToDbValueConvertor.GetDbIdentifier(
 	                                                                      MonitoringTargetType.Facings)),
@@ -180,19 +180,19 @@ namespace Ixritec.BusinessLayer.Monitorings
 	        {
 	            using (var dataReader = DatabaseContext.Current.Database.ExecuteQueryTopOne(CheckAllProductsAnsweredStatement, true,
                                                                                          new DbGuidParameter("@guId", guId),
-                                                                                         new DbIntParameter("@QText", 1),
-                                                                                         new DbIntParameter("@QDecimal", 2),
-                                                                                         new DbIntParameter("@QInteger", 3),
-                                                                                         new DbIntParameter("@QLogical", 4),
-                                                                                         new DbIntParameter("@QDate", 5),
-                                                                                         new DbIntParameter("@QOneFromMany", 6),
-                                                                                         new DbIntParameter("@QImage", 7),
-                                                                                         new DbIntParameter("@QFacings", 8),
-                                                                                         new DbIntParameter("@QLinearSpace", 12),
-                                                                                         new DbIntParameter("@QOutOfStock", 9),
-                                                                                         new DbIntParameter("@QDistribution", 10),
-                                                                                         new DbIntParameter("@QShelfLevelCompliance", 15),
-                                                                                         new DbIntParameter("@QPrice", 16)))
+                                                                                         new DbIntParameter("@QText", (int)MonitoringQuestionDataType.Text),
+                                                                                         new DbIntParameter("@QDecimal", (int)MonitoringQuestionDataType.Decimal),
+                                                                                         new DbIntParameter("@QInteger", (int)MonitoringQuestionDataType.Integer),
+                                                                                         new DbIntParameter("@QLogical", (int)MonitoringQuestionDataType.Logical),
+                                                                                         new DbIntParameter("@QDate", (int)MonitoringQuestionDataType.Date),
+                                                                                         new DbIntParameter("@QOneFromMany", (int)MonitoringQuestionDataType.OneFromMany),
+                                                                                         new DbIntParameter("@QImage", (int)MonitoringQuestionDataType.Image),
+                                                                                         new DbIntParameter("@QFacings", (int)MonitoringQuestionDataType.Facings),
+                                                                                         new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
+                                                                                         new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock),
+                                                                                         new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution),
+                                                                                         new DbIntParameter("@QShelfLevelCompliance", (int)MonitoringQuestionDataType.ShelfLevelCompliance),
+                                                                                         new DbIntParameter("@QPrice", (int)MonitoringQuestionDataType.Price)))
 	                return dataReader != null;
 	        }
 
@@ -206,10 +206,10 @@ namespace Ixritec.BusinessLayer.Monitorings
 	            DatabaseContext.Current.Database.ExecuteNonQuery(InsertTmpMonitoringProductCategoryRowsFromMonitoringAnsOutInitProdCatStatement, true,
                                                                  new DbGuidParameter("@guId", guId),
 	                                                             new DbIntParameter("@mtdId", monitoringId),
-                                                                 new DbIntParameter("@QShareOfShelf", 11),
-	                                                             new DbIntParameter("@QOutOfStock", 9),
-	                                                             new DbIntParameter("@QDistribution", 10),
-	                                                             new DbIntParameter("@QLinearSpace", 12),
+                                                                 new DbIntParameter("@QShareOfShelf", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
+	                                                             new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock),
+	                                                             new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution),
+	                                                             new DbIntParameter("@QLinearSpace", (int)MonitoringQuestionDataType.LinearSpace),
 	                                                             new DbIntParameter("@mtaId", answerInternalId));
 	        }
 
@@ -248,9 +248,9 @@ namespace Ixritec.BusinessLayer.Monitorings
 	                                                             new DbIntParameter("@monitoringAnswerId", monitoringAnswerInternalId));
 	            DatabaseContext.Current.Database.ExecuteNonQuery(InsertTmpMonitoringProductCategoryRowsAutomatiAnswersStatement, false,
 	                                                             new DbGuidParameter("@guId", guId),
-	                                                             new DbIntParameter("@QShareOfShelf", 11),
-                                                                 new DbIntParameter("@QOutOfStock", 9),
-                                                                 new DbIntParameter("@QDistribution", 10),
+	                                                             new DbIntParameter("@QShareOfShelf", (int)MonitoringCategoryQuestionDataType.ShareOfShelf),
+                                                                 new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock),
+                                                                 new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution),
 	                                                             new DbIntParameter("@monitoringAnswerId", monitoringAnswerInternalId));
 
                 UpdateAllTemporaryProductCategoryRowAutomaticAnswersDistributionAndOutOfStock(guId, monitoringInternalId);	                                                             
@@ -287,8 +287,8 @@ namespace Ixritec.BusinessLayer.Monitorings
                                                                                and MonitoringDefRow.MTDR_AnsType in (@QDistribution, @QOutOfStock))", false,
 	                                                             new DbGuidParameter("@guId", guId),
                                                                  new DbIntParameter("@monitoringId", monitoringInternalId),
-                                                                 new DbIntParameter("@QOutOfStock", 9),
-	                                                             new DbIntParameter("@QDistribution", 10));
+                                                                 new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock),
+	                                                             new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution));
 
                 // The follow-up action recalculation runs after the percentage update above, so it
                 // sees the new category automatic answers; distribution and out-of-stock run as
@@ -296,12 +296,12 @@ namespace Ixritec.BusinessLayer.Monitorings
                 DatabaseContext.Current.Database.ExecuteNonQuery(UpdateTmpMonitoringRecalculateUserActionProductCategoryRowsDistributionStatement, false,
 	                                                             new DbGuidParameter("@guId", guId),
                                                                  new DbIntParameter("@monitoringId", monitoringInternalId),	                                                             
-	                                                             new DbIntParameter("@QDistribution", 10));
+	                                                             new DbIntParameter("@QDistribution", (int)MonitoringQuestionDataType.Distribution));
 
 	            DatabaseContext.Current.Database.ExecuteNonQuery(UpdateTmpMonitoringRecalculateUserActionProductCategoryRowsOutOfStockStatement, false,
 	                                                             new DbGuidParameter("@guId", guId),
                                                                  new DbIntParameter("@monitoringId", monitoringInternalId),
-	                                                             new DbIntParameter("@QOutOfStock", 9));
+	                                                             new DbIntParameter("@QOutOfStock", (int)MonitoringQuestionDataType.OutOfStock));
 	        }       
 	    }
 }

@@ -304,7 +304,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                         // @monitoringId and @refTab are referenced inside the statement above.
                         // Without them the query cannot bind.
                         parameters.Add(new DbIntParameter("@monitoringId", monitoringAnswer.MonitoringId));
-                        parameters.Add(new DbIntParameter("@refTab", 3));
+                        parameters.Add(new DbIntParameter("@refTab", (int)GeneralInfo.GenInfoReference.Product));
                     }
                     break;
 
@@ -320,7 +320,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                         // different @refTab than the product-only case.
                         parameters.Add(new DbIntParameter("@monitoringId", monitoringAnswer.MonitoringId));
                         parameters.Add(new DbIntParameter("@customerId", customerId));
-                        parameters.Add(new DbIntParameter("@refTab", 18));
+                        parameters.Add(new DbIntParameter("@refTab", (int)GeneralInfo.GenInfoReference.ProductAtCustomer));
                     }
                     break;
 
