@@ -1058,7 +1058,7 @@ left outer join TemporaryMonitoringAnswerRows as TmpMonitoringAnswerRows
       // 10 is passed as the hierarchy type that the statement treats as the brand type. Brand
       // links are only checked while they are valid on the current date.
       AddFilter(new Filter(OnlyNoBrandProductsStatement,
-        new DbIntParameter("brandIntType", 10),
+        new DbIntParameter("brandIntType", ProductBrand.IntType),
         new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get())));
     }
 

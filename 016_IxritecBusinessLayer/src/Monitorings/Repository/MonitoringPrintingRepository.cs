@@ -1,5 +1,6 @@
 using System;
 
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Infrastructure.Database.IdGenerator;
@@ -506,12 +507,12 @@ namespace Ixritec.BusinessLayer.Monitorings.Repository
             new DbStringParameter("@linearSpaceQText", LinearSpaceQuestionText, true),
             new DbStringParameter("@shelfLevelComplianceQText", ShelfLevelComplianceQuestionText, true),
             new DbStringParameter("@priceQText", PriceQuestionText, true),
-            new DbIntParameter("monitoringAnsCodelist1", 660),
-            new DbIntParameter("monitoringAnsCodelist2", 661),
-            new DbIntParameter("monitoringAnsCodelist3", 662),
-            new DbIntParameter("monitoringAnsCodelist4", 663),
-            new DbIntParameter("monitoringAnsCodelist5", 664),
-            new DbIntParameter("monitoringAnsCodelist6", 665));
+            new DbIntParameter("monitoringAnsCodelist1", (int)CodelistItemId.MonitoringDefinitionRowCodelist1),
+            new DbIntParameter("monitoringAnsCodelist2", (int)CodelistItemId.MonitoringDefinitionRowCodelist2),
+            new DbIntParameter("monitoringAnsCodelist3", (int)CodelistItemId.MonitoringDefinitionRowCodelist3),
+            new DbIntParameter("monitoringAnsCodelist4", (int)CodelistItemId.MonitoringDefinitionRowCodelist4),
+            new DbIntParameter("monitoringAnsCodelist5", (int)CodelistItemId.MonitoringDefinitionRowCodelist5),
+            new DbIntParameter("monitoringAnsCodelist6", (int)CodelistItemId.MonitoringDefinitionRowCodelist6));
       }
 
       /// <summary>
@@ -529,12 +530,12 @@ namespace Ixritec.BusinessLayer.Monitorings.Repository
             new DbIntParameter(
                "definitionId", 
                historicalMonitoringAnswer.MonitoringDefinition.MonitoringDefinitionInternalId),
-            new DbIntParameter("monitoringCodelist1", 560),
-            new DbIntParameter("monitoringCodelist2", 561),
-            new DbIntParameter("monitoringCodelist3", 562),
-            new DbIntParameter("monitoringCodelist4", 563),
-            new DbIntParameter("monitoringCodelist5", 564),
-            new DbIntParameter("monitoringCodelist6", 565));
+            new DbIntParameter("monitoringCodelist1", (int)CodelistItemId.MonitoringDefinitionCodelist1),
+            new DbIntParameter("monitoringCodelist2", (int)CodelistItemId.MonitoringDefinitionCodelist2),
+            new DbIntParameter("monitoringCodelist3", (int)CodelistItemId.MonitoringDefinitionCodelist3),
+            new DbIntParameter("monitoringCodelist4", (int)CodelistItemId.MonitoringDefinitionCodelist4),
+            new DbIntParameter("monitoringCodelist5", (int)CodelistItemId.MonitoringDefinitionCodelist5),
+            new DbIntParameter("monitoringCodelist6", (int)CodelistItemId.MonitoringDefinitionCodelist6));
       }
 
       /// <summary>
@@ -590,12 +591,12 @@ namespace Ixritec.BusinessLayer.Monitorings.Repository
             new DbStringParameter("@priceQText", PriceQuestionText, true),
             new DbIntParameter("monitoringDefId", editableMonitoringAnswer.MonitoringDefinition.MonitoringDefinitionInternalId),
             new DbGuidParameter("guId", editableMonitoringAnswer.TemporaryAnswerInternalId),
-            new DbIntParameter("monitoringAnsCodelist1", 660),
-            new DbIntParameter("monitoringAnsCodelist2", 661),
-            new DbIntParameter("monitoringAnsCodelist3", 662),
-            new DbIntParameter("monitoringAnsCodelist4", 663),
-            new DbIntParameter("monitoringAnsCodelist5", 664),
-            new DbIntParameter("monitoringAnsCodelist6", 665));
+            new DbIntParameter("monitoringAnsCodelist1", (int)CodelistItemId.MonitoringDefinitionRowCodelist1),
+            new DbIntParameter("monitoringAnsCodelist2", (int)CodelistItemId.MonitoringDefinitionRowCodelist2),
+            new DbIntParameter("monitoringAnsCodelist3", (int)CodelistItemId.MonitoringDefinitionRowCodelist3),
+            new DbIntParameter("monitoringAnsCodelist4", (int)CodelistItemId.MonitoringDefinitionRowCodelist4),
+            new DbIntParameter("monitoringAnsCodelist5", (int)CodelistItemId.MonitoringDefinitionRowCodelist5),
+            new DbIntParameter("monitoringAnsCodelist6", (int)CodelistItemId.MonitoringDefinitionRowCodelist6));
       }
 
       /// <summary>
@@ -613,12 +614,12 @@ namespace Ixritec.BusinessLayer.Monitorings.Repository
             new DbIntParameter("customerInternalId", editableMonitoringAnswer.Customer.CustomerInternalId),
             new DbIntParameter("appointmentInternalId", editableMonitoringAnswer.ActivityId),
             new DbDateTimeParameter("answeredAt", editableMonitoringAnswer.AnsweredDate),
-            new DbIntParameter("monitoringCodelist1", 560),
-            new DbIntParameter("monitoringCodelist2", 561),
-            new DbIntParameter("monitoringCodelist3", 562),
-            new DbIntParameter("monitoringCodelist4", 563),
-            new DbIntParameter("monitoringCodelist5", 564),
-            new DbIntParameter("monitoringCodelist6", 565));
+            new DbIntParameter("monitoringCodelist1", (int)CodelistItemId.MonitoringDefinitionCodelist1),
+            new DbIntParameter("monitoringCodelist2", (int)CodelistItemId.MonitoringDefinitionCodelist2),
+            new DbIntParameter("monitoringCodelist3", (int)CodelistItemId.MonitoringDefinitionCodelist3),
+            new DbIntParameter("monitoringCodelist4", (int)CodelistItemId.MonitoringDefinitionCodelist4),
+            new DbIntParameter("monitoringCodelist5", (int)CodelistItemId.MonitoringDefinitionCodelist5),
+            new DbIntParameter("monitoringCodelist6", (int)CodelistItemId.MonitoringDefinitionCodelist6));
       }
 
       /// <summary>
