@@ -252,7 +252,7 @@ namespace Ixritec.ApplicationLayer.Activities
             if (endingPoint is LocationPoint endingLocationPoint)
                 if (endingLocationPoint.LocationTypePoint.Equals(LocationTypePoint.Depot) || endingLocationPoint.LocationTypePoint.Equals(LocationTypePoint.Home))
                     endingPointsLocationType = endingLocationPoint.LocationTypePoint;
-            if (endingPoint is Activity equndomgPointActivity)
+            if (endingPoint is Activity endingPointActivity)
                 endingPointsLocationType = LocationTypePoint.Customer;
             await SetLocationPointsAsync(date, startingPointsLocationType, endingPointsLocationType);
         }
