@@ -421,8 +421,7 @@ namespace Ixritec.ApplicationLayer.Activities
             // negative length.
             if (startTravelTime > activity.Start)
                 startTravelTime = activity.Start;
-            TravelTime result = new TravelTime(startTravelTime.Value, activity.Start, calendarDate, travelTimeData, activity);
-            return result;
+            return new TravelTime(startTravelTime.Value, activity.Start, calendarDate, travelTimeData, activity);
         }
 
         internal static async System.Threading.Tasks.Task<bool> IsActivityForTravelTimeAsync(User user, Activity activity)

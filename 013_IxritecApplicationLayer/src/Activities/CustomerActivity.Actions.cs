@@ -569,9 +569,7 @@ namespace Ixritec.ApplicationLayer.Activities
         /// </summary>
         internal static CustomerActivity ParseActivityFromXml(XElement xmlElement, XNamespace defaultNamespace)
         {
-            var customerActivity = new CustomerActivity(new CustomerActivityFromService(xmlElement, defaultNamespace));
-
-            return customerActivity;
+            return new CustomerActivity(new CustomerActivityFromService(xmlElement, defaultNamespace));
         }
 
         /// <summary>

@@ -95,8 +95,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 // Activities loaded from the local database compose the info here. Any other
                 // activity is assumed to wrap a CustomerActivityFromService, and the cast throws
                 // InvalidCastException if it does not.
-                string customerInfo = IsFromLocalDatabase ? ComposeCustomerInfo() : ((CustomerActivityFromService)CustomerActivityWrapper).CustomerInfo;
-                return customerInfo;
+                return IsFromLocalDatabase ? ComposeCustomerInfo() : ((CustomerActivityFromService)CustomerActivityWrapper).CustomerInfo;
             }
         }
 

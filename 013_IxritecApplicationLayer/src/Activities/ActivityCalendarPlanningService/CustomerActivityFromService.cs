@@ -709,9 +709,7 @@ namespace Ixritec.ApplicationLayer.Activities.ActivityCalendarPlanningService
             noVisitReasonCodelistItems.LoadItems(noVisitReasonCollectionFilterBuilder);
 
             bool isEditable = noVisitReasonCodelistItems.Count > 1;
-            CustomerActivityFromServiceValidation validation = new CustomerActivityFromServiceValidation(this, validateStatus, isEditable);
-
-            return validation;
+            return new CustomerActivityFromServiceValidation(this, validateStatus, isEditable);
         }
 
         /// <summary>

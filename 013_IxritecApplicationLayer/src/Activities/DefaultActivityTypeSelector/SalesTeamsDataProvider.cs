@@ -33,8 +33,7 @@ namespace Ixritec.ApplicationLayer.Activities.DefaultActivityTypeSelector
             IEnumerable<ApplicationLayer.SalesTeams.SalesTeam> salesTeams = GetSalesTeamsForUserAndCustomer();
             // The available activity types are limited to those the presenter returns for the
             // shared sales teams.
-            IEnumerable<ICodelistItem> activityTypes = _activitiesPresenter.GetAllAvailableActivityTypes(salesTeams);
-            return activityTypes;
+            return _activitiesPresenter.GetAllAvailableActivityTypes(salesTeams);
         }
 
         public IEnumerable<ISalesTeam> GetAvailableSalesTeams()

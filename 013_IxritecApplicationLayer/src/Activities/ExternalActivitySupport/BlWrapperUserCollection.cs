@@ -46,8 +46,7 @@ namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
 
         public IEnumerable<int> LoadItems()
         {
-            IEnumerable<int> itemsId = _userCollection.LoadItems();
-            return itemsId;
+            return _userCollection.LoadItems();
         }
 
         public void AddUser(User user)
