@@ -491,8 +491,7 @@ namespace Ixritec.ApplicationLayer
             var tokenUser = await tokenStorage.GetTokenAsync();
             // This assumes both a token and a synchronized user exist. The caller checks
             // HasAnySynchronizedUser, but a null token here would throw.
-            var sameUsers = tokenUser.UserInternalId == synchronizedUser.UserInternalId;
-            return sameUsers;
+            return tokenUser.UserInternalId == synchronizedUser.UserInternalId;
         }
 
         internal static async Task<User> GetSynchronizedUserAsync()

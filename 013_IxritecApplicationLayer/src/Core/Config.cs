@@ -57,8 +57,7 @@ namespace Ixritec.ApplicationLayer.Core
             {
                 using (StreamReader reader = new StreamReader(stream))
                 {
-                    var xmlDocument = _xmlDocumentFactory.Create(reader.ReadToEnd());
-                    return xmlDocument;
+                    return _xmlDocumentFactory.Create(reader.ReadToEnd());
                 }
             }
         }

@@ -17,8 +17,7 @@ namespace Ixritec.ApplicationLayer.Core
         {
             // Returns whatever the settings store holds for the key, including null if no login
             // was ever saved.
-            string userLogin = ApplicationSessionContext.Instance.ApplicationSettingsFactory.Create().GetSettingAsString(CurrentUserLoginKey);
-            return userLogin;
+            return ApplicationSessionContext.Instance.ApplicationSettingsFactory.Create().GetSettingAsString(CurrentUserLoginKey);
         }
     }
 }

@@ -454,8 +454,7 @@ namespace Ixritec.ApplicationLayer.Core.ReportIssues
             var blobStorageUrlProvider = new DalleZo.BlobSynchronization.Core.BlobStorageUrlProvider(networkClientFactory);
             var blobStorageService = new DalleZo.BlobSynchronization.Core.BlobStorageService(networkClientFactory);
             var folder = ApplicationSessionContext.Instance.WorkingFolder;
-            var blobSynchronization = new DalleZo.BlobSynchronization.Core.BlobSynchronization(dbConnectionFactory, blobStorageUrlProvider, blobStorageService, folder, null);
-            return blobSynchronization;
+            return new DalleZo.BlobSynchronization.Core.BlobSynchronization(dbConnectionFactory, blobStorageUrlProvider, blobStorageService, folder, null);
         }
 
         /// <summary>

@@ -223,9 +223,7 @@ namespace Ixritec.ApplicationLayer.Core.SuspendedObjects
 
         public async Task<EditableMonitoringAnswer> GetSuspendedMonitoringAsync()
         {
-            var result = await GetSuspendedMonitoringAnswer();
-
-            return result;
+            return await GetSuspendedMonitoringAnswer();
         }
 
         public async Task<Tuple<EditableMonitoringAnswer, ActivityStep>> GetSuspendedMonitoringViaActivityStepAsync()
@@ -300,14 +298,12 @@ namespace Ixritec.ApplicationLayer.Core.SuspendedObjects
 
         public bool GetSuspendedDuringPhotoTaking()
         {
-            var result = _suspendedObjectSettings.GetSuspendedDuringPhotoTaking();
-            return result;
+            return _suspendedObjectSettings.GetSuspendedDuringPhotoTaking();
         }
 
         public bool GetPhotoTakingThroughMonitoring()
         {
-            var result = _suspendedObjectSettings.GetPhotoTakingThroughMonitoring();
-            return result;
+            return _suspendedObjectSettings.GetPhotoTakingThroughMonitoring();
         }
 
         /// <summary>
@@ -316,8 +312,7 @@ namespace Ixritec.ApplicationLayer.Core.SuspendedObjects
         /// </summary>
         public int GetNumberOfSameSuspendedObject()
         {
-            var result = _suspendedObjectSettings.GetNumberOfSameSuspendedObject();
-            return result;
+            return _suspendedObjectSettings.GetNumberOfSameSuspendedObject();
         }
 
         public void SetSuspendedOrder(EditableOrderDraft editableOrderDraft)
