@@ -86,7 +86,7 @@ namespace Ixritec.ApplicationLayer.Activities
                     var activities = await serviceClient.GetCustomerActivities(sessionId, startActivity, endActivity, subordinate).ConfigureAwait(false);
                     // First throws if the service does not return the new id inside the requested
                     // window.
-                    activityResult = (CustomerActivity)activities.First(x => x.ActivityInternalId == newActivityInternalId);
+                    activityResult = activities.First(x => x.ActivityInternalId == newActivityInternalId);
                     activityResult.SetActivityChanged(RefreshCacheCalendarItems);
                     // This assumes the subordinate already has an entry in _activitiesFromService;
                     // First throws if there is none.
@@ -189,7 +189,7 @@ namespace Ixritec.ApplicationLayer.Activities
                             new ActivitySubordinateSource(subordinate.BlUser)).GetXmlString().ConfigureAwait(false)).ConfigureAwait(false);
 
                     activityInternalId = newActivityInternalId;
-                    var result = (NonCustomerActivity)(await serviceClient.GetNonCustomerActivities(sessionId, startActivity, endActivity, new ActivitySubordinateSource(subordinate.BlUser)).ConfigureAwait(false)).First(x => x.ActivityInternalId == newActivityInternalId);
+                    var result = (await serviceClient.GetNonCustomerActivities(sessionId, startActivity, endActivity, new ActivitySubordinateSource(subordinate.BlUser)).ConfigureAwait(false)).First(x => x.ActivityInternalId == newActivityInternalId);
 
 
                     // Each attendee other than the signed-in user gets a presenter copy added to

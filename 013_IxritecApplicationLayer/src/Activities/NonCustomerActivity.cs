@@ -651,12 +651,12 @@ namespace Ixritec.ApplicationLayer.Activities
                     var newActivityInternalId = await serviceClient.SaveActivity(sessionId, await newActivity.GetXmlString());
                     var activities = await serviceClient.GetNonCustomerActivities(sessionId, data.Start,
                         data.End, new ActivitySubordinateSource(subordinate.BlUser));
-                    var newCreatedActivity = ((NonCustomerActivity)activities.First(x => x.ActivityInternalId == newActivityInternalId)).NonCustomerActivityWrapper;
+                    var newCreatedActivity = activities.First(x => x.ActivityInternalId == newActivityInternalId).NonCustomerActivityWrapper;
                     await UpdateActivityOnService(newCreatedActivity, data);
                     activityFromService = newCreatedActivity;
                 }
                 else
-                    activityFromService = ((NonCustomerActivity) activityInAttendeesCalendar).NonCustomerActivityWrapper;
+                    activityFromService = activityInAttendeesCalendar.NonCustomerActivityWrapper;
             }
             else
             {

@@ -339,8 +339,8 @@ namespace Ixritec.ApplicationLayer.Activities
                     _optimizeCalendarItems =
                         await _calendarPresenter.GetCalendarItemsAsync(ApplicationSessionContext.Instance.CurrentUser,
                                                                     customerActivities,
-                                                                    new Tuple<LocationTypePoint, LocationTypePoint>((LocationTypePoint)(_startingPoint.CalendarItemType.Equals(CalendarItemType.LocationPoint) ? ((LocationPoint)_startingPoint).LocationTypePoint : LocationTypePoint.Customer),
-                                                                    (LocationTypePoint)(_endingPoint.CalendarItemType.Equals(CalendarItemType.LocationPoint) ? ((LocationPoint)_endingPoint).LocationTypePoint : LocationTypePoint.Customer)),
+                                                                    new Tuple<LocationTypePoint, LocationTypePoint>(_startingPoint.CalendarItemType.Equals(CalendarItemType.LocationPoint) ? ((LocationPoint)_startingPoint).LocationTypePoint : LocationTypePoint.Customer,
+                                                                    _endingPoint.CalendarItemType.Equals(CalendarItemType.LocationPoint) ? ((LocationPoint)_endingPoint).LocationTypePoint : LocationTypePoint.Customer),
                                                                     IsTodayAndExistsCurrentTrip());                    
 
                     // The working list never holds location points. The start and end live only in
@@ -618,8 +618,8 @@ namespace Ixritec.ApplicationLayer.Activities
                                                                         activities,
                                                                         startGeographicCoordinates,
                                                                         endGeographicCoordinates,
-                                                                        (LocationTypePoint)(_startingPoint.CalendarItemType.Equals(CalendarItemType.LocationPoint) ? ((LocationPoint)_startingPoint).LocationTypePoint : LocationTypePoint.Customer),
-                                                                        (LocationTypePoint)(_endingPoint.CalendarItemType.Equals(CalendarItemType.LocationPoint) ? ((LocationPoint)_endingPoint).LocationTypePoint : LocationTypePoint.Customer),
+                                                                        _startingPoint.CalendarItemType.Equals(CalendarItemType.LocationPoint) ? ((LocationPoint)_startingPoint).LocationTypePoint : LocationTypePoint.Customer,
+                                                                        _endingPoint.CalendarItemType.Equals(CalendarItemType.LocationPoint) ? ((LocationPoint)_endingPoint).LocationTypePoint : LocationTypePoint.Customer,
                                                                         _calendarPresenter);
             // A result that exceeds the day is still applied. Any other result leaves the lists
             // unchanged, but it is still marked as optimized.

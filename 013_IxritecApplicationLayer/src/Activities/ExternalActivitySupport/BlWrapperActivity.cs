@@ -84,7 +84,7 @@ namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
         /// Null while the activity has no internal id, so unsaved activities have no unique
         /// identifier.
         /// </summary>
-        public string UniqueIdentifier { get => ((int?)this._activity.ActivityInternalId)?.ToString(); }
+        public string UniqueIdentifier { get => this._activity.ActivityInternalId?.ToString(); }
 
         public CodelistItem Codelist1Value { get => this._activity.Codelist1Value; set => this._activity.Codelist1Value = value; }
         public CodelistItem Codelist2Value { get => this._activity.Codelist2Value; set => this._activity.Codelist2Value = value; }
