@@ -39,7 +39,7 @@ namespace Ixritec.ApplicationLayer.Campaigns.Data.Filters
         private Task ExecuteSetFilter(CampaignConditionProductCollectionFilterBuilder filter,
             CampaignProductOrderableFilterValueType itemValue)
         {
-            switch ((CampaignProductOrderableFilterValueType)itemValue)
+            switch (itemValue)
             {
                 case CampaignProductOrderableFilterValueType.Orderable:
                     filter.FilterOnlyOrderableCampaignconditionProducts(_editableOrderDraft.BlOrderDraft);
