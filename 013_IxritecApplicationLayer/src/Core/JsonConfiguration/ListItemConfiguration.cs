@@ -59,7 +59,7 @@ namespace Ixritec.ApplicationLayer.Core.JsonConfiguration
                                             labelData =>
                                             {
                                                 var labelDataAsJObject = labelData as JObject;
-                                                return (TKey)((labelDataAsJObject != null) &&
+                                                return ((labelDataAsJObject != null) &&
                                                                (labelDataAsJObject.Type == JTokenType.Object)
                                                           ? labelDataAsJObject.ToObject<BaseAttributeData<TKey>>().Value
                                                           : default(TKey));
@@ -89,7 +89,7 @@ namespace Ixritec.ApplicationLayer.Core.JsonConfiguration
                                             specialItemData =>
                                             {
                                                 var specialItem = specialItemData as JObject;
-                                                return (TKey)
+                                                return
                                                     ((specialItem != null) && (specialItem["Value"] != null)
                                                           ? specialItem.ToObject<BaseAttributeData<TKey>>().Value
                                                           : default(TKey));
