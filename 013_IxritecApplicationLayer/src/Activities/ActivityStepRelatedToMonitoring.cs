@@ -142,7 +142,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 else if(_monitoring.IsDigitalMerchandising)
                 {
                     // If this is a digital merchandising then we should check whether photo was taken / status is not pending / edited was not processed by user
-                    result = (int)(await currentAnswer.GetDigitalProcessStatusAsync()) != 0 || 
+                    result = await currentAnswer.GetDigitalProcessStatusAsync() != DigitalProcessStatus.NotMarked || 
                         (ApplicationSessionContext.Instance.UploadDirDataPresenter.Type == Ixritec.ApplicationLayer.Dir.UploadDirDataPresenterType.Foreground && await currentAnswer.GetLeastOneCapturedSceneExists());
                 }
             }
