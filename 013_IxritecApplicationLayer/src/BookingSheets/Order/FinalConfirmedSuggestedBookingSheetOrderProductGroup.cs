@@ -4,8 +4,8 @@ using Ixritec.ApplicationLayer.BookingSheets.Definition;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Attributes;
-using BLBookingSheetEditGroup = Ixritec.BusinessLayer.BookingSheets.Order.FinalConfirmedSuggestedBookingSheetOrderProductGroup;
-using BLEditableBookingSheetProductCollection = Ixritec.BusinessLayer.BookingSheets.Order.FinalConfirmedSuggestedBookingSheetOrderProductCollection;
+using BLFinalConfirmedSuggestedBookingSheetOrderProductGroup = Ixritec.BusinessLayer.BookingSheets.Order.FinalConfirmedSuggestedBookingSheetOrderProductGroup;
+using BLFinalConfirmedSuggestedBookingSheetOrderProductCollection = Ixritec.BusinessLayer.BookingSheets.Order.FinalConfirmedSuggestedBookingSheetOrderProductCollection;
 
 namespace Ixritec.ApplicationLayer.BookingSheets.Order
 {
@@ -14,10 +14,10 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
     /// </summary>
     public class FinalConfirmedSuggestedBookingSheetOrderProductGroup : BookingSheetProductGroup
     {
-        private readonly BLBookingSheetEditGroup _finalConfirmedSuggestedBookingSheetOrderProductGroup;
+        private readonly BLFinalConfirmedSuggestedBookingSheetOrderProductGroup _finalConfirmedSuggestedBookingSheetOrderProductGroup;
         private readonly BookingSheetDefinition _bookingSheetDefinition;
         private readonly SuggestedBookingSheetOrderProductGroupFilterType _suggestedBookingSheetOrderProductGroupFilterType;
-        private BLEditableBookingSheetProductCollection _finalConfirmedSuggestedBookingSheetOrderProductCollection;
+        private BLFinalConfirmedSuggestedBookingSheetOrderProductCollection _finalConfirmedSuggestedBookingSheetOrderProductCollection;
 
         /// <summary>
         /// Constructor
@@ -28,7 +28,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
         /// <param name="suggestedBookingSheetOrderProductGroupFilterType"></param>
         /// <param name="isVirtual"></param>
         private FinalConfirmedSuggestedBookingSheetOrderProductGroup(
-            BLBookingSheetEditGroup finalConfirmedSuggestedBookingSheetOrderProductGroup, BookingSheetDefinition bookingSheetDefinition, string commonGroupIdentificator,
+            BLFinalConfirmedSuggestedBookingSheetOrderProductGroup finalConfirmedSuggestedBookingSheetOrderProductGroup, BookingSheetDefinition bookingSheetDefinition, string commonGroupIdentificator,
             SuggestedBookingSheetOrderProductGroupFilterType suggestedBookingSheetOrderProductGroupFilterType, bool isVirtual)
             : base(finalConfirmedSuggestedBookingSheetOrderProductGroup, commonGroupIdentificator, isVirtual)
         {
@@ -126,7 +126,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
         /// <param name="suggestedBookingSheetOrderProductGroupFilterType">Filter type</param>
         /// <returns></returns>
         [SchedulerInvocationRequired]
-        internal static FinalConfirmedSuggestedBookingSheetOrderProductGroup Create(BLBookingSheetEditGroup finalBookingSheetOrderProductGroup,
+        internal static FinalConfirmedSuggestedBookingSheetOrderProductGroup Create(BLFinalConfirmedSuggestedBookingSheetOrderProductGroup finalBookingSheetOrderProductGroup,
             BookingSheetDefinition bookingSheetDefinition, string commonGroupIdentificator,
             SuggestedBookingSheetOrderProductGroupFilterType suggestedBookingSheetOrderProductGroupFilterType)
         {
@@ -152,7 +152,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
             return applicationLayerBookingSheetProductGroup;
         }
 
-        private void RecalculateQuantities(BLBookingSheetEditGroup finalBookingSheetOrderProductGroup)
+        private void RecalculateQuantities(BLFinalConfirmedSuggestedBookingSheetOrderProductGroup finalBookingSheetOrderProductGroup)
         {
             // Every product is converted to the group's unit before summing, so products kept in
             // different packages add up in one unit.
