@@ -723,7 +723,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 var activityType = customerActivityData.ActivityType;
                 // When travel times are on and the type has flag 1, a fallback gap of 30 minutes
                 // is used where no computed travel time exists.
-                var defaultTravelTime = useTravelTimes && activityType != null && activityType.Flags.IsSet(1)
+                var defaultTravelTime = useTravelTimes && activityType != null && activityType.Flags.IsSet(ActivityTypeFlags.OnLocation)
                     ? new TimeSpan(0, 30, 0)
                     : new TimeSpan(0, 0, 0);
 
@@ -740,7 +740,7 @@ namespace Ixritec.ApplicationLayer.Activities
                         // the day starts at home or the depot.
                         var startTravelTime = useTravelTimes
                                               && customerActivityData.ActivityType != null
-                                              && customerActivityData.ActivityType.Flags.IsSet(1)
+                                              && customerActivityData.ActivityType.Flags.IsSet(ActivityTypeFlags.OnLocation)
                                               && (calendarLocationPoints.StartLocationTypePoint.Equals(LocationTypePoint.Home)
                                                   || calendarLocationPoints.StartLocationTypePoint.Equals(LocationTypePoint.Depot))
                             ? new TimeSpan(0, 30, 0)
@@ -988,7 +988,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 // being copied from the same list.
                 var activity = reorderActivities.First(x => x.ActivityInternalId == customerActivityData.ActivityIdentificator);
 
-                var defaultTravelTime = useTravelTimes && customerActivityData.ActivityType != null && customerActivityData.ActivityType.Flags.IsSet(1)
+                var defaultTravelTime = useTravelTimes && customerActivityData.ActivityType != null && customerActivityData.ActivityType.Flags.IsSet(ActivityTypeFlags.OnLocation)
                     ? new TimeSpan(0, 30, 0)
                     : new TimeSpan(0, 0, 0);
 
@@ -1003,7 +1003,7 @@ namespace Ixritec.ApplicationLayer.Activities
                     {
                         var startTravelTime = useTravelTimes
                                               && customerActivityData.ActivityType != null
-                                              && customerActivityData.ActivityType.Flags.IsSet(1)
+                                              && customerActivityData.ActivityType.Flags.IsSet(ActivityTypeFlags.OnLocation)
                                               && (calendarLocationPoints.StartLocationTypePoint.Equals(LocationTypePoint.Home)
                                                   || calendarLocationPoints.StartLocationTypePoint.Equals(LocationTypePoint.Depot))
                             ? new TimeSpan(0, 30, 0)
