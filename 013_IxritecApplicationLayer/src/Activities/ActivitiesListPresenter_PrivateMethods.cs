@@ -724,7 +724,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 // When travel times are on and the type has flag 1, a fallback gap of 30 minutes
                 // is used where no computed travel time exists.
                 var defaultTravelTime = useTravelTimes && activityType != null && activityType.Flags.IsSet(ActivityTypeFlags.OnLocation)
-                    ? new TimeSpan(0, 30, 0)
+                    ? new TimeSpan(0, CalendarPresenter.TravelTimeDuration, 0)
                     : new TimeSpan(0, 0, 0);
 
                 if (!lastEnd.HasValue)
@@ -743,7 +743,7 @@ namespace Ixritec.ApplicationLayer.Activities
                                               && customerActivityData.ActivityType.Flags.IsSet(ActivityTypeFlags.OnLocation)
                                               && (calendarLocationPoints.StartLocationTypePoint.Equals(LocationTypePoint.Home)
                                                   || calendarLocationPoints.StartLocationTypePoint.Equals(LocationTypePoint.Depot))
-                            ? new TimeSpan(0, 30, 0)
+                            ? new TimeSpan(0, CalendarPresenter.TravelTimeDuration, 0)
                             : new TimeSpan(0, 0, 0);
 
                         customerActivityData.Start = dateTimeForStartPoint.Add(
@@ -989,7 +989,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 var activity = reorderActivities.First(x => x.ActivityInternalId == customerActivityData.ActivityIdentificator);
 
                 var defaultTravelTime = useTravelTimes && customerActivityData.ActivityType != null && customerActivityData.ActivityType.Flags.IsSet(ActivityTypeFlags.OnLocation)
-                    ? new TimeSpan(0, 30, 0)
+                    ? new TimeSpan(0, CalendarPresenter.TravelTimeDuration, 0)
                     : new TimeSpan(0, 0, 0);
 
                 DateTime start;
@@ -1006,7 +1006,7 @@ namespace Ixritec.ApplicationLayer.Activities
                                               && customerActivityData.ActivityType.Flags.IsSet(ActivityTypeFlags.OnLocation)
                                               && (calendarLocationPoints.StartLocationTypePoint.Equals(LocationTypePoint.Home)
                                                   || calendarLocationPoints.StartLocationTypePoint.Equals(LocationTypePoint.Depot))
-                            ? new TimeSpan(0, 30, 0)
+                            ? new TimeSpan(0, CalendarPresenter.TravelTimeDuration, 0)
                             : new TimeSpan(0, 0, 0);
 
                         start = calendarDate + newStartTimeForStartPoint.Add(customerActivityData.TravelTimeData?.TravelTimeToActivity ?? startTravelTime);
