@@ -892,7 +892,7 @@ namespace Ixritec.ApplicationLayer.Activities
 
                 // The point has a fixed length of 30 minutes. Example: travel from 07:40 gives a
                 // point from 07:10 to 07:40.
-                var start = startPoint.AddMinutes(-30);
+                var start = startPoint.AddMinutes(-CalendarPresenter.StartAndEnpPointDuration);
                 var end = startPoint;
 
                 startPointForRemove = new LocationPoint(start, end, Date.Date, point);
@@ -933,7 +933,7 @@ namespace Ixritec.ApplicationLayer.Activities
                                 : _lastOriginalTravelTime.Item1.End;
 
                 var start = startPoint;
-                var end = startPoint.AddMinutes(30);
+                var end = startPoint.AddMinutes(CalendarPresenter.StartAndEnpPointDuration);
 
                 endingPointForRemove = new LocationPoint(start, end, Date.Date, point);
 
