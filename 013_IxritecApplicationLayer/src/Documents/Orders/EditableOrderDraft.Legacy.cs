@@ -339,47 +339,47 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         /// </summary>
         private OrderProductSortingBuilder GetOrderSortingBuilder(IOrderProductSorting sorting)
         {
-            var sortocBuilder = new OrderProductSortingBuilder();
+            var sortingBuilder = new OrderProductSortingBuilder();
 
             switch (sorting.SortingType)
             {
                 case OrderProductSorting.ProductIdAscending:
-                    sortocBuilder.AddSortingByProductId(SortingDirection.Ascending);
+                    sortingBuilder.AddSortingByProductId(SortingDirection.Ascending);
                     break;
 
                 case OrderProductSorting.ProductNameAscending:
-                    sortocBuilder.AddSortingByProductName(SortingDirection.Ascending);
+                    sortingBuilder.AddSortingByProductName(SortingDirection.Ascending);
                     break;
 
                 case OrderProductSorting.ProductSequenceNumberAscending:
-                    sortocBuilder.AddSortingByProductSequenceNumber(SortingDirection.Ascending);
-                    sortocBuilder.AddSortingByProductName(SortingDirection.Ascending);
+                    sortingBuilder.AddSortingByProductSequenceNumber(SortingDirection.Ascending);
+                    sortingBuilder.AddSortingByProductName(SortingDirection.Ascending);
                     break;
 
                 case OrderProductSorting.ProductTemplateSequenceNumberAscending:
-                    sortocBuilder.AddSortingByTemplateSequenceNumber(SortingDirection.Ascending);
-                    sortocBuilder.AddSortingByProductName(SortingDirection.Ascending);
+                    sortingBuilder.AddSortingByTemplateSequenceNumber(SortingDirection.Ascending);
+                    sortingBuilder.AddSortingByProductName(SortingDirection.Ascending);
                     break;
 
                 case OrderProductSorting.ProductListingSequenceNumberAscending:
-                    sortocBuilder.AddSortingByProductListingSequenceNumber(
+                    sortingBuilder.AddSortingByProductListingSequenceNumber(
                         _customer,
                         new[] {_salesTeam},
                         SortingDirection.Ascending);
-                    sortocBuilder.AddSortingByProductName(SortingDirection.Ascending);
+                    sortingBuilder.AddSortingByProductName(SortingDirection.Ascending);
                     break;
 
                 case OrderProductSorting.ProductPowerSequenceNumberAscending:
-                    sortocBuilder.AddSortingByProductMinimumMustListSequenceNumber(
+                    sortingBuilder.AddSortingByProductMinimumMustListSequenceNumber(
                         _customer,
                         new[] {_salesTeam},
                         SortingDirection.Ascending);
-                    sortocBuilder.AddSortingByProductName(SortingDirection.Ascending);
+                    sortingBuilder.AddSortingByProductName(SortingDirection.Ascending);
                     break;
 
                 case OrderProductSorting.ProductAsOrderedAscending:
-                    sortocBuilder.AddSortingByAsOrderedSequence(SortingDirection.Ascending);
-                    sortocBuilder.AddSortingByProductName(SortingDirection.Ascending);
+                    sortingBuilder.AddSortingByAsOrderedSequence(SortingDirection.Ascending);
+                    sortingBuilder.AddSortingByProductName(SortingDirection.Ascending);
                     break;
 
                 case OrderProductSorting.CustomSorting:
@@ -388,14 +388,14 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                     // cast throws.
                     var customSorting = (CustomOrderProductSorting) sorting;
 
-                    sortocBuilder.AddSortingByCustom(
+                    sortingBuilder.AddSortingByCustom(
                         BlOrderDraft,
                         customSorting.BlCustomOrderProductSorting);
-                    sortocBuilder.AddSortingByProductName(SortingDirection.Ascending);
+                    sortingBuilder.AddSortingByProductName(SortingDirection.Ascending);
                     break;
             }
 
-            return sortocBuilder;
+            return sortingBuilder;
         }
 
         /// <summary>
