@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using VA = Ixritec.ApplicationLayer.Users;
-using VAS = Ixritec.ApplicationLayer.SalesTeams;
-using VAF = Ixritec.ApplicationLayer.Forms;
-using VAC = Ixritec.ApplicationLayer.Codelists;
-using VAD = Ixritec.ApplicationLayer.Documents;
-using VABL = Ixritec.BusinessLayer;
-using VABLC = Ixritec.BusinessLayer.Customers;
-using VACR = Ixritec.ApplicationLayer.Core.Attributes;
+using Users = Ixritec.ApplicationLayer.Users;
+using SalesTeams = Ixritec.ApplicationLayer.SalesTeams;
+using Forms = Ixritec.ApplicationLayer.Forms;
+using Codelists = Ixritec.ApplicationLayer.Codelists;
+using Documents = Ixritec.ApplicationLayer.Documents;
+using Bl = Ixritec.BusinessLayer;
+using BlCustomers = Ixritec.BusinessLayer.Customers;
+using CoreAttributes = Ixritec.ApplicationLayer.Core.Attributes;
 
 namespace Ixritec.ApplicationLayer.Customers
 {
@@ -26,7 +26,7 @@ namespace Ixritec.ApplicationLayer.Customers
         /// Business-layer request this view wraps. Status, dates, issuer, approver, form answer and
         /// the raw modification list are all read through it.
         /// </summary>
-        private readonly VABLC::CustomerModificationRequest _customerModificationRequest;
+        private readonly BlCustomers::CustomerModificationRequest _customerModificationRequest;
 
         /// <summary>
         /// Null when the request creates a new customer. Many checks below depend on this.
@@ -69,54 +69,54 @@ namespace Ixritec.ApplicationLayer.Customers
         /// codelist value is asynchronous. They stay null until the matching GetCodelistNValueAsync
         /// call builds and caches them.
         /// </summary>
-        private CustomerModificationProperty<VAC.CodelistItem> _codelist1;
-        private CustomerModificationProperty<VAC.CodelistItem> _codelist2;
-        private CustomerModificationProperty<VAC.CodelistItem> _codelist3;
-        private CustomerModificationProperty<VAC.CodelistItem> _codelist4;
-        private CustomerModificationProperty<VAC.CodelistItem> _codelist5;
-        private CustomerModificationProperty<VAC.CodelistItem> _codelist6;
-        private CustomerModificationProperty<VAC.CodelistItem> _codelist7;
-        private CustomerModificationProperty<VAC.CodelistItem> _codelist8;
-        private CustomerModificationProperty<VAC.CodelistItem> _codelist9;
-        private CustomerModificationProperty<VAC.CodelistItem> _codelist10;
-        private CustomerModificationProperty<VAC.CodelistItem> _codelist11;
-        private CustomerModificationProperty<VAC.CodelistItem> _codelist12;
+        private CustomerModificationProperty<Codelists.CodelistItem> _codelist1;
+        private CustomerModificationProperty<Codelists.CodelistItem> _codelist2;
+        private CustomerModificationProperty<Codelists.CodelistItem> _codelist3;
+        private CustomerModificationProperty<Codelists.CodelistItem> _codelist4;
+        private CustomerModificationProperty<Codelists.CodelistItem> _codelist5;
+        private CustomerModificationProperty<Codelists.CodelistItem> _codelist6;
+        private CustomerModificationProperty<Codelists.CodelistItem> _codelist7;
+        private CustomerModificationProperty<Codelists.CodelistItem> _codelist8;
+        private CustomerModificationProperty<Codelists.CodelistItem> _codelist9;
+        private CustomerModificationProperty<Codelists.CodelistItem> _codelist10;
+        private CustomerModificationProperty<Codelists.CodelistItem> _codelist11;
+        private CustomerModificationProperty<Codelists.CodelistItem> _codelist12;
 
         /// <summary>
         /// Working list of assigned sales teams. It starts as a separate copy of the initial list,
         /// so changes to it do not touch _initiallyAssignedSalesTeams.
         /// </summary>
-        private List<VAS.SalesTeam> _currentlyAssignedSalesTeams;
-        private readonly VABL.Users.SecurityPermissionCollection _permissions;
+        private List<SalesTeams.SalesTeam> _currentlyAssignedSalesTeams;
+        private readonly Bl.Users.SecurityPermissionCollection _permissions;
 
         /// <summary>
         /// Per-sales-team data cache keyed by the application-layer SalesTeam instance. A lookup
         /// only hits when the caller passes a key the dictionary treats as equal to a cached one.
         /// </summary>
-        private Dictionary<VAS.SalesTeam, CustomerModificationSTData> _stDataDictionary;
+        private Dictionary<SalesTeams.SalesTeam, CustomerModificationSTData> _stDataDictionary;
 
-        private List<VAS.SalesTeam> _initiallyAssignedSalesTeams;
+        private List<SalesTeams.SalesTeam> _initiallyAssignedSalesTeams;
         /// <summary>
         /// Modifications that are not tied to a sales team, keyed by field. Create adds with
         /// Dictionary.Add, so each field appears at most once.
         /// </summary>
-        private readonly Dictionary<VABLC.CustomerField, VABLC.CustomerModification> _customerModificationsFieldDictionary;
+        private readonly Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification> _customerModificationsFieldDictionary;
         /// <summary>
         /// Sales-team-specific field modifications: outer key is SalesTeamInternalId, inner key is
         /// the modified field.
         /// </summary>
-        private Dictionary<Int32, Dictionary<VABLC.CustomerField, VABLC.CustomerModification>> _salesTeamCustomerModificationsFieldDictionary;
+        private Dictionary<Int32, Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification>> _salesTeamCustomerModificationsFieldDictionary;
         /// <summary>
         /// Sales-team-specific classification modifications: outer key is SalesTeamInternalId,
         /// inner key is ClassificationInternalId.
         /// </summary>
-        private Dictionary<Int32, Dictionary<Int32, VABLC.CustomerModificationOfTypeClassificationNode>> _salesTeamCustomerModificationsClassificationFieldDictionary;
+        private Dictionary<Int32, Dictionary<Int32, BlCustomers.CustomerModificationOfTypeClassificationNode>> _salesTeamCustomerModificationsClassificationFieldDictionary;
         /// <summary>
         /// Static, so one semaphore with a count of 1 is shared by every instance of this class.
         /// GetSTDataAsync calls are serialized across all requests, not just within one request.
         /// </summary>
         private static System.Threading.SemaphoreSlim _locker = new System.Threading.SemaphoreSlim(1, 1);
-        private VAF.FormAnswer _formAnswer;
+        private Forms.FormAnswer _formAnswer;
         /// <summary>
         /// Separate flag so that a request with no form answer is resolved only once. Otherwise a
         /// null _formAnswer would look the same as "not yet loaded".
@@ -127,7 +127,7 @@ namespace Ixritec.ApplicationLayer.Customers
         /// Protected so that instances are built through Create, which prepares the modification
         /// dictionaries and the merged sales team list that this constructor expects.
         /// </summary>
-        protected CustomerModificationRequest(Customer customerForEdit, IEnumerable<VAS.SalesTeam> initiallyAssignedSalesTeams, VABL.Users.SecurityPermissionCollection permissions, VABLC.CustomerModificationRequest customerModificationRequest, Dictionary<VABLC.CustomerField, VABLC.CustomerModification> customerModificationsFieldDictionary, Dictionary<Int32, Dictionary<VABLC.CustomerField, VABLC.CustomerModification>> salesTeamCustomerModificationsFieldDictionary, Dictionary<Int32, Dictionary<Int32, VABLC.CustomerModificationOfTypeClassificationNode>> salesTeamCustomerModificationsClassificationFieldDictionary)
+        protected CustomerModificationRequest(Customer customerForEdit, IEnumerable<SalesTeams.SalesTeam> initiallyAssignedSalesTeams, Bl.Users.SecurityPermissionCollection permissions, BlCustomers.CustomerModificationRequest customerModificationRequest, Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification> customerModificationsFieldDictionary, Dictionary<Int32, Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification>> salesTeamCustomerModificationsFieldDictionary, Dictionary<Int32, Dictionary<Int32, BlCustomers.CustomerModificationOfTypeClassificationNode>> salesTeamCustomerModificationsClassificationFieldDictionary)
         {
             _permissions = permissions;
             _customerModificationRequest = customerModificationRequest;
@@ -140,26 +140,26 @@ namespace Ixritec.ApplicationLayer.Customers
             // list is edited.
             _initiallyAssignedSalesTeams = initiallyAssignedSalesTeams.ToList();
             _currentlyAssignedSalesTeams = initiallyAssignedSalesTeams.ToList();
-            _stDataDictionary = new Dictionary<VAS.SalesTeam, CustomerModificationSTData>();
+            _stDataDictionary = new Dictionary<SalesTeams.SalesTeam, CustomerModificationSTData>();
 
             // Every field below uses this flag to choose between a new-customer value and the
             // existing customer's value, and to tell CustomerModificationProperty which case
             // applies.
             Boolean isNotNewCustomer = customerForEdit != null;
 
-            VABLC.CustomerModification noteModification = GetCustomerModificationRequest(VABLC.CustomerField.Note);
+            BlCustomers.CustomerModification noteModification = GetCustomerModificationRequest(BlCustomers.CustomerField.Note);
             _note = new CustomerModificationProperty<string>(
                 GetNote(customerForEdit, isNotNewCustomer, noteModification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateNotes, VABL.Users.SecurityPermissionId.ApmCustomerCanModifyNotes),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateNotes, Bl.Users.SecurityPermissionId.ApmCustomerCanModifyNotes),
                 noteModification,
                 isNotNewCustomer);
 
             // The name field is the one exception to the create/modify permission pair. A new
             // customer always gets Allow for the name, and only existing customers are checked
             // against ApmCustomerCanModifyName.
-            VABLC.CustomerModification name1Modification = GetCustomerModificationRequest(VABLC.CustomerField.Name);
+            BlCustomers.CustomerModification name1Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Name);
             _name = new CustomerModificationProperty<string>(
-                GetName(customerForEdit, isNotNewCustomer, name1Modification), isNotNewCustomer ? GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCanModifyName) : VA.SecurityPermissionAccessLevel.Allow,
+                GetName(customerForEdit, isNotNewCustomer, name1Modification), isNotNewCustomer ? GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCanModifyName) : Users.SecurityPermissionAccessLevel.Allow,
                 name1Modification,
                 isNotNewCustomer);
 
@@ -167,192 +167,192 @@ namespace Ixritec.ApplicationLayer.Customers
             // All other fields follow the same pattern. Look up the request-level modification,
             // derive the shown value from it (or from the customer), and take the create or modify
             // permission depending on whether _customer is null.
-            VABLC.CustomerModification name2Modification = GetCustomerModificationRequest(VABLC.CustomerField.Name2);
+            BlCustomers.CustomerModification name2Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Name2);
             _name2 = new CustomerModificationProperty<string>(
                 GetName2(customerForEdit, isNotNewCustomer, name2Modification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateName2, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyName2),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateName2, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyName2),
                 name2Modification,
                 isNotNewCustomer);
 
 
-            VABLC.CustomerModification name3Modification = GetCustomerModificationRequest(VABLC.CustomerField.Name3);
+            BlCustomers.CustomerModification name3Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Name3);
             _name3 = new CustomerModificationProperty<string>(
                 GetName3(customerForEdit, isNotNewCustomer, name3Modification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateName3, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyName3),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateName3, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyName3),
 
                 name3Modification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification name4Modification = GetCustomerModificationRequest(VABLC.CustomerField.Name4);
+            BlCustomers.CustomerModification name4Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Name4);
             _name4 = new CustomerModificationProperty<string>(
                 GetName4(customerForEdit, isNotNewCustomer, name4Modification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateName4, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyName4),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateName4, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyName4),
 
                 name4Modification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification address1Modification = GetCustomerModificationRequest(VABLC.CustomerField.Address);
+            BlCustomers.CustomerModification address1Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Address);
             _address = new CustomerModificationProperty<String>(
                 GetAddress1(customerForEdit, isNotNewCustomer, address1Modification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateAddress1, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyAddress1),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateAddress1, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyAddress1),
                 address1Modification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification address2Modification = GetCustomerModificationRequest(VABLC.CustomerField.Address2);
+            BlCustomers.CustomerModification address2Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Address2);
             _address2 = new CustomerModificationProperty<String>(
                 GetAddress2(customerForEdit, isNotNewCustomer, address2Modification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateAddress2, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyAddress2),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateAddress2, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyAddress2),
                 address2Modification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification cityModification = GetCustomerModificationRequest(VABLC.CustomerField.City);
+            BlCustomers.CustomerModification cityModification = GetCustomerModificationRequest(BlCustomers.CustomerField.City);
             _city = new CustomerModificationProperty<String>(
                 GetCity(customerForEdit, isNotNewCustomer, cityModification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCity, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCity),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCity, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCity),
                 cityModification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification zipModification = GetCustomerModificationRequest(VABLC.CustomerField.Zip);
+            BlCustomers.CustomerModification zipModification = GetCustomerModificationRequest(BlCustomers.CustomerField.Zip);
             _zip = new CustomerModificationProperty<String>(
                 GetZip(customerForEdit, isNotNewCustomer, zipModification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateZip, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyZip),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateZip, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyZip),
 
                 zipModification,
                 isNotNewCustomer);
 
             // The getter and permission names here are spelled "Distinct", but they feed the
             // District field and the CustomerField.District modification.
-            VABLC.CustomerModification districModification = GetCustomerModificationRequest(VABLC.CustomerField.District);
+            BlCustomers.CustomerModification districModification = GetCustomerModificationRequest(BlCustomers.CustomerField.District);
             _district = new CustomerModificationProperty<String>(
                 GetDistinct(customerForEdit, isNotNewCustomer, districModification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateDistinct, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyDistinct),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateDistinct, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyDistinct),
                 districModification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification countryModification = GetCustomerModificationRequest(VABLC.CustomerField.Country);
+            BlCustomers.CustomerModification countryModification = GetCustomerModificationRequest(BlCustomers.CustomerField.Country);
             _country = new CustomerModificationProperty<String>(
                 GetCountry(customerForEdit, isNotNewCustomer, countryModification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCountry, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCountry),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCountry, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCountry),
                 countryModification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification stateModification = GetCustomerModificationRequest(VABLC.CustomerField.State);
+            BlCustomers.CustomerModification stateModification = GetCustomerModificationRequest(BlCustomers.CustomerField.State);
             _state = new CustomerModificationProperty<String>(
                 GetState(customerForEdit, isNotNewCustomer, stateModification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateState, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyState),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateState, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyState),
                 stateModification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification phoneModification = GetCustomerModificationRequest(VABLC.CustomerField.Phone);
+            BlCustomers.CustomerModification phoneModification = GetCustomerModificationRequest(BlCustomers.CustomerField.Phone);
             _phone = new CustomerModificationProperty<String>(
                 GetPhone(customerForEdit, isNotNewCustomer, phoneModification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreatePhone, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyPhone),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreatePhone, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyPhone),
                 phoneModification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification mobileModification = GetCustomerModificationRequest(VABLC.CustomerField.MobilePhone);
+            BlCustomers.CustomerModification mobileModification = GetCustomerModificationRequest(BlCustomers.CustomerField.MobilePhone);
             _mobile = new CustomerModificationProperty<String>(
                 GetMobile(customerForEdit, isNotNewCustomer, mobileModification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateMobile, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyMobile),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateMobile, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyMobile),
                 mobileModification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification faxModification = GetCustomerModificationRequest(VABLC.CustomerField.Fax);
+            BlCustomers.CustomerModification faxModification = GetCustomerModificationRequest(BlCustomers.CustomerField.Fax);
             _fax = new CustomerModificationProperty<String>(
                 GetFax(customerForEdit, isNotNewCustomer, faxModification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateFax, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyFax),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateFax, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyFax),
                 faxModification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification emailModification = GetCustomerModificationRequest(VABLC.CustomerField.Email);
+            BlCustomers.CustomerModification emailModification = GetCustomerModificationRequest(BlCustomers.CustomerField.Email);
             _email = new CustomerModificationProperty<String>(
                 GetEmail(customerForEdit, isNotNewCustomer, emailModification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateEmail, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyEmail),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateEmail, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyEmail),
                 emailModification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification webPageModification = GetCustomerModificationRequest(VABLC.CustomerField.WebPage);
+            BlCustomers.CustomerModification webPageModification = GetCustomerModificationRequest(BlCustomers.CustomerField.WebPage);
             _webPage = new CustomerModificationProperty<String>(
-                GetWebPage(customerForEdit, isNotNewCustomer, webPageModification), GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateWebPage, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyWebPage),
+                GetWebPage(customerForEdit, isNotNewCustomer, webPageModification), GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateWebPage, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyWebPage),
                 webPageModification,
                 isNotNewCustomer);
 
             // The modify permission for this field is spelled
             // ApmCustomerCreationCanModifyEuRegistationCode. Keep that spelling when matching it.
-            VABLC.CustomerModification euRegCodeModification = GetCustomerModificationRequest(VABLC.CustomerField.EURegCode);
+            BlCustomers.CustomerModification euRegCodeModification = GetCustomerModificationRequest(BlCustomers.CustomerField.EURegCode);
             _euRegistrationCode = new CustomerModificationProperty<string>(
                 GetEuRegCode(customerForEdit, isNotNewCustomer, euRegCodeModification),
-                   GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateEuRegistrationCode, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyEuRegistationCode),
+                   GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateEuRegistrationCode, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyEuRegistationCode),
                 euRegCodeModification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification regCodeModification = GetCustomerModificationRequest(VABLC.CustomerField.RegCode);
+            BlCustomers.CustomerModification regCodeModification = GetCustomerModificationRequest(BlCustomers.CustomerField.RegCode);
             _registrationCode = new CustomerModificationProperty<string>(
                 GetRegCode(customerForEdit, isNotNewCustomer, regCodeModification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateRegistrationCode, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyRegistationCode),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateRegistrationCode, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyRegistationCode),
                 regCodeModification,
                 isNotNewCustomer);
 
             // Id is the customer number. Its permissions are the CanCreateNumber and
             // CanModifyNumber pair.
-            VABLC.CustomerModification idModification = GetCustomerModificationRequest(VABLC.CustomerField.Id);
+            BlCustomers.CustomerModification idModification = GetCustomerModificationRequest(BlCustomers.CustomerField.Id);
             _id = new CustomerModificationProperty<string>(
                 GetId(customerForEdit, isNotNewCustomer, idModification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateNumber, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyNumber),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateNumber, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyNumber),
                 idModification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification textField1Modification = GetCustomerModificationRequest(VABLC.CustomerField.TextiField1);
+            BlCustomers.CustomerModification textField1Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.TextiField1);
             _textField = new CustomerModificationProperty<string>(
                 GetTextField1(customerForEdit, isNotNewCustomer, textField1Modification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateTextField1, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyTextField1),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateTextField1, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyTextField1),
                 textField1Modification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification textField2Modification = GetCustomerModificationRequest(VABLC.CustomerField.TextiField2);
+            BlCustomers.CustomerModification textField2Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.TextiField2);
             _textField2 = new CustomerModificationProperty<string>(
                 GetTextField2(customerForEdit, isNotNewCustomer, textField2Modification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateTextField2, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyTextField2),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateTextField2, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyTextField2),
                 textField2Modification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification integerField1Modification = GetCustomerModificationRequest(VABLC.CustomerField.IntegerField1);
+            BlCustomers.CustomerModification integerField1Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.IntegerField1);
             _integerField = new CustomerModificationProperty<Int32?>(
                 GetIntegerField1(customerForEdit, isNotNewCustomer, integerField1Modification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateIntegerField1, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyIntegerField1),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateIntegerField1, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyIntegerField1),
                 integerField1Modification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification integerField2Modification = GetCustomerModificationRequest(VABLC.CustomerField.IntegerField2);
+            BlCustomers.CustomerModification integerField2Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.IntegerField2);
             _integerField2 = new CustomerModificationProperty<Int32?>(
                 GetIntegerField2(customerForEdit, isNotNewCustomer, integerField2Modification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateIntegerField2, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyIntegerField2),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateIntegerField2, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyIntegerField2),
                 integerField2Modification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification decimalField1Modification = GetCustomerModificationRequest(VABLC.CustomerField.DecimalField1);
+            BlCustomers.CustomerModification decimalField1Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.DecimalField1);
             _decimalField = new CustomerModificationProperty<Decimal?>(
                 GetDecimalField1(customerForEdit, isNotNewCustomer, decimalField1Modification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateDecimalField1, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyDecimalField1),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateDecimalField1, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyDecimalField1),
                 decimalField1Modification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification decimalField2Modification = GetCustomerModificationRequest(VABLC.CustomerField.DecimalField2);
+            BlCustomers.CustomerModification decimalField2Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.DecimalField2);
             _decimalField2 = new CustomerModificationProperty<Decimal?>(
                 GetDecimalField2(customerForEdit, isNotNewCustomer, decimalField2Modification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateDecimalField2, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyDecimalField2),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateDecimalField2, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyDecimalField2),
                 decimalField2Modification,
                 isNotNewCustomer);
 
-            VABLC.CustomerModification vatCodeField2Modification = GetCustomerModificationRequest(VABLC.CustomerField.VatCode);
+            BlCustomers.CustomerModification vatCodeField2Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.VatCode);
             _vatCode = new CustomerModificationProperty<String>(
                 GetVatCode(customerForEdit, isNotNewCustomer, vatCodeField2Modification),
-                GetPermissionAccessLevel(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateVatCode, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyVatCode),
+                GetPermissionAccessLevel(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateVatCode, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyVatCode),
                 vatCodeField2Modification,
                 isNotNewCustomer);
         }
 
-        internal VABLC.CustomerModificationRequest BlCustomerModificationRequest
+        internal BlCustomers.CustomerModificationRequest BlCustomerModificationRequest
         {
             get { return _customerModificationRequest; }
         }
@@ -360,7 +360,7 @@ namespace Ixritec.ApplicationLayer.Customers
         /// Filled on the first GetAvailableSalesTeamsAsync call and reused after that. Setting it
         /// back to null forces a reload.
         /// </summary>
-        protected List<VAS.SalesTeam> AvailableSalesTeams { get; set; }
+        protected List<SalesTeams.SalesTeam> AvailableSalesTeams { get; set; }
         /// <summary>
         /// Overridden by derived request kinds. This base class always reports a plain modification
         /// request.
@@ -607,67 +607,67 @@ namespace Ixritec.ApplicationLayer.Customers
         /// Protected, and only holds a value after the matching GetCodelistNValueAsync call. Before
         /// that it returns null.
         /// </summary>
-        protected CustomerModificationProperty<VAC.CodelistItem> Codelist1
+        protected CustomerModificationProperty<Codelists.CodelistItem> Codelist1
         {
             get { return _codelist1; }
         }
 
-        protected CustomerModificationProperty<VAC.CodelistItem> Codelist2
+        protected CustomerModificationProperty<Codelists.CodelistItem> Codelist2
         {
             get { return _codelist2; }
         }
 
-        protected CustomerModificationProperty<VAC.CodelistItem> Codelist3
+        protected CustomerModificationProperty<Codelists.CodelistItem> Codelist3
         {
             get { return _codelist3; }
         }
 
-        protected CustomerModificationProperty<VAC.CodelistItem> Codelist4
+        protected CustomerModificationProperty<Codelists.CodelistItem> Codelist4
         {
             get { return _codelist4; }
         }
 
-        protected CustomerModificationProperty<VAC.CodelistItem> Codelist5
+        protected CustomerModificationProperty<Codelists.CodelistItem> Codelist5
         {
             get { return _codelist5; }
         }
 
-        protected CustomerModificationProperty<VAC.CodelistItem> Codelist6
+        protected CustomerModificationProperty<Codelists.CodelistItem> Codelist6
         {
             get { return _codelist6; }
         }
 
-        protected CustomerModificationProperty<VAC.CodelistItem> Codelist7
+        protected CustomerModificationProperty<Codelists.CodelistItem> Codelist7
         {
             get { return _codelist7; }
         }
 
-        protected CustomerModificationProperty<VAC.CodelistItem> Codelist8
+        protected CustomerModificationProperty<Codelists.CodelistItem> Codelist8
         {
             get { return _codelist8; }
         }
 
-        protected CustomerModificationProperty<VAC.CodelistItem> Codelist9
+        protected CustomerModificationProperty<Codelists.CodelistItem> Codelist9
         {
             get { return _codelist9; }
         }
 
-        protected CustomerModificationProperty<VAC.CodelistItem> Codelist10
+        protected CustomerModificationProperty<Codelists.CodelistItem> Codelist10
         {
             get { return _codelist10; }
         }
 
-        protected CustomerModificationProperty<VAC.CodelistItem> Codelist11
+        protected CustomerModificationProperty<Codelists.CodelistItem> Codelist11
         {
             get { return _codelist11; }
         }
 
-        protected CustomerModificationProperty<VAC.CodelistItem> Codelist12
+        protected CustomerModificationProperty<Codelists.CodelistItem> Codelist12
         {
             get { return _codelist12; }
         }
 
-        protected List<VAS.SalesTeam> CurrentlyAssignedSalesTeams
+        protected List<SalesTeams.SalesTeam> CurrentlyAssignedSalesTeams
         {
             get
             {
@@ -683,7 +683,7 @@ namespace Ixritec.ApplicationLayer.Customers
         /// Read-only access to the cache. ClearAllSalesTeamData replaces the dictionary, so callers
         /// must not keep the returned instance across a clear.
         /// </summary>
-        protected Dictionary<VAS.SalesTeam, CustomerModificationSTData> STDataDictionary
+        protected Dictionary<SalesTeams.SalesTeam, CustomerModificationSTData> STDataDictionary
         {
             get
             {
@@ -691,19 +691,19 @@ namespace Ixritec.ApplicationLayer.Customers
             }
         }
 
-        protected List<VAS.SalesTeam> InitiallyAssignedSalesTeams
+        protected List<SalesTeams.SalesTeam> InitiallyAssignedSalesTeams
         {
             get { return _initiallyAssignedSalesTeams; }
             set { _initiallyAssignedSalesTeams = value; }
         }
 
-        protected Dictionary<Int32, Dictionary<VABLC.CustomerField, VABLC.CustomerModification>> SalesTeamCustomerModificationsFieldDictionary
+        protected Dictionary<Int32, Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification>> SalesTeamCustomerModificationsFieldDictionary
         {
             get { return _salesTeamCustomerModificationsFieldDictionary; }
             set { _salesTeamCustomerModificationsFieldDictionary = value; }
         }
 
-        protected Dictionary<Int32, Dictionary<Int32, VABLC.CustomerModificationOfTypeClassificationNode>> SalesTeamCustomerModificationsClassificationFieldDictionary
+        protected Dictionary<Int32, Dictionary<Int32, BlCustomers.CustomerModificationOfTypeClassificationNode>> SalesTeamCustomerModificationsClassificationFieldDictionary
         {
             get { return _salesTeamCustomerModificationsClassificationFieldDictionary; }
             set { _salesTeamCustomerModificationsClassificationFieldDictionary = value; }
@@ -716,164 +716,164 @@ namespace Ixritec.ApplicationLayer.Customers
         /// finishes can each build an instance, and whichever assigns last is kept. The same holds
         /// for Codelist2 through Codelist12 below.
         /// </summary>
-        public async Task<CustomerModificationProperty<VAC.CodelistItem>> GetCodelist1ValueAsync()
+        public async Task<CustomerModificationProperty<Codelists.CodelistItem>> GetCodelist1ValueAsync()
         {
             if (_codelist1 == null)
             {
-                VABLC.CustomerModification codelist1Modification = GetCustomerModificationRequest(VABLC.CustomerField.Codelist1);
+                BlCustomers.CustomerModification codelist1Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Codelist1);
                 // A new customer has no current codelist value, so the shown value comes only from
                 // the modification, or is null.
-                VAC.CodelistItem codelist1 = _customer == null ? null : await _customer.GetCodelist1ValueAsync();
-                Task<VA.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist1, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist1);
+                Codelists.CodelistItem codelist1 = _customer == null ? null : await _customer.GetCodelist1ValueAsync();
+                Task<Users.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist1, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist1);
                 // The permission lookup runs on the custom scheduler. Awaiting it twice is
                 // harmless, because a finished task returns the same result.
                 await Task.WhenAll(security);
                 // A modification wins over the customer's current value. A modification whose new
                 // value is null clears the item instead of falling back to the current value.
-                _codelist1 = new CustomerModificationProperty<VAC.CodelistItem>(GetCodelist(codelist1, codelist1Modification), await security, codelist1Modification, _customer != null);
+                _codelist1 = new CustomerModificationProperty<Codelists.CodelistItem>(GetCodelist(codelist1, codelist1Modification), await security, codelist1Modification, _customer != null);
             }
             return _codelist1;
         }
 
-        public async Task<CustomerModificationProperty<VAC.CodelistItem>> GetCodelist2ValueAsync()
+        public async Task<CustomerModificationProperty<Codelists.CodelistItem>> GetCodelist2ValueAsync()
         {
             if (_codelist2 == null)
             {
-                VABLC.CustomerModification codelist2Modification = GetCustomerModificationRequest(VABLC.CustomerField.Codelist2);
-                VAC.CodelistItem codelist2 = _customer == null ? null : await _customer.GetCodelist2ValueAsync();
-                Task<VA.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist2, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist2);
+                BlCustomers.CustomerModification codelist2Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Codelist2);
+                Codelists.CodelistItem codelist2 = _customer == null ? null : await _customer.GetCodelist2ValueAsync();
+                Task<Users.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist2, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist2);
                 await Task.WhenAll(security);
-                _codelist2 = new CustomerModificationProperty<VAC.CodelistItem>(GetCodelist(codelist2, codelist2Modification), await security, codelist2Modification, _customer != null);
+                _codelist2 = new CustomerModificationProperty<Codelists.CodelistItem>(GetCodelist(codelist2, codelist2Modification), await security, codelist2Modification, _customer != null);
             }
             return _codelist2;
         }
 
-        public async Task<CustomerModificationProperty<VAC.CodelistItem>> GetCodelist3ValueAsync()
+        public async Task<CustomerModificationProperty<Codelists.CodelistItem>> GetCodelist3ValueAsync()
         {
             if (_codelist3 == null)
             {
-                VABLC.CustomerModification codelist3Modification = GetCustomerModificationRequest(VABLC.CustomerField.Codelist3);
-                VAC.CodelistItem codelist3 = _customer == null ? null : await _customer.GetCodelist3ValueAsync();
-                Task<VA.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist3, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist3);
+                BlCustomers.CustomerModification codelist3Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Codelist3);
+                Codelists.CodelistItem codelist3 = _customer == null ? null : await _customer.GetCodelist3ValueAsync();
+                Task<Users.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist3, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist3);
                 await Task.WhenAll(security);
-                _codelist3 = new CustomerModificationProperty<VAC.CodelistItem>(GetCodelist(codelist3, codelist3Modification), await security, codelist3Modification, _customer != null);
+                _codelist3 = new CustomerModificationProperty<Codelists.CodelistItem>(GetCodelist(codelist3, codelist3Modification), await security, codelist3Modification, _customer != null);
             }
             return _codelist3;
         }
 
-        public async Task<CustomerModificationProperty<VAC.CodelistItem>> GetCodelist4ValueAsync()
+        public async Task<CustomerModificationProperty<Codelists.CodelistItem>> GetCodelist4ValueAsync()
         {
             if (_codelist4 == null)
             {
-                VABLC.CustomerModification codelist4Modification = GetCustomerModificationRequest(VABLC.CustomerField.Codelist4);
-                VAC.CodelistItem codelist4 = _customer == null ? null : await _customer.GetCodelist4ValueAsync();
-                Task<VA.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist4, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist4);
+                BlCustomers.CustomerModification codelist4Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Codelist4);
+                Codelists.CodelistItem codelist4 = _customer == null ? null : await _customer.GetCodelist4ValueAsync();
+                Task<Users.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist4, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist4);
                 await Task.WhenAll(security);
-                _codelist4 = new CustomerModificationProperty<VAC.CodelistItem>(GetCodelist(codelist4, codelist4Modification), await security, codelist4Modification, _customer != null);
+                _codelist4 = new CustomerModificationProperty<Codelists.CodelistItem>(GetCodelist(codelist4, codelist4Modification), await security, codelist4Modification, _customer != null);
             }
             return _codelist4;
         }
 
-        public async Task<CustomerModificationProperty<VAC.CodelistItem>> GetCodelist5ValueAsync()
+        public async Task<CustomerModificationProperty<Codelists.CodelistItem>> GetCodelist5ValueAsync()
         {
             if (_codelist5 == null)
             {
-                VABLC.CustomerModification codelist5Modification = GetCustomerModificationRequest(VABLC.CustomerField.Codelist5);
-                VAC.CodelistItem codelist5 = _customer == null ? null : await _customer.GetCodelist5ValueAsync();
-                Task<VA.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist5, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist5);
+                BlCustomers.CustomerModification codelist5Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Codelist5);
+                Codelists.CodelistItem codelist5 = _customer == null ? null : await _customer.GetCodelist5ValueAsync();
+                Task<Users.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist5, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist5);
                 await Task.WhenAll(security);
-                _codelist5 = new CustomerModificationProperty<VAC.CodelistItem>(GetCodelist(codelist5, codelist5Modification), await security, codelist5Modification, _customer != null);
+                _codelist5 = new CustomerModificationProperty<Codelists.CodelistItem>(GetCodelist(codelist5, codelist5Modification), await security, codelist5Modification, _customer != null);
             }
             return _codelist5;
         }
 
-        public async Task<CustomerModificationProperty<VAC.CodelistItem>> GetCodelist6ValueAsync()
+        public async Task<CustomerModificationProperty<Codelists.CodelistItem>> GetCodelist6ValueAsync()
         {
             if (_codelist6 == null)
             {
-                VABLC.CustomerModification codelist6Modification = GetCustomerModificationRequest(VABLC.CustomerField.Codelist6);
-                VAC.CodelistItem codelist6 = _customer == null ? null : await _customer.GetCodelist6ValueAsync();
-                Task<VA.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist6, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist6);
+                BlCustomers.CustomerModification codelist6Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Codelist6);
+                Codelists.CodelistItem codelist6 = _customer == null ? null : await _customer.GetCodelist6ValueAsync();
+                Task<Users.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist6, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist6);
                 await Task.WhenAll(security);
-                _codelist6 = new CustomerModificationProperty<VAC.CodelistItem>(GetCodelist(codelist6, codelist6Modification), await security, codelist6Modification, _customer != null);
+                _codelist6 = new CustomerModificationProperty<Codelists.CodelistItem>(GetCodelist(codelist6, codelist6Modification), await security, codelist6Modification, _customer != null);
             }
             return _codelist6;
         }
 
-        public async Task<CustomerModificationProperty<VAC.CodelistItem>> GetCodelist7ValueAsync()
+        public async Task<CustomerModificationProperty<Codelists.CodelistItem>> GetCodelist7ValueAsync()
         {
             if (_codelist7 == null)
             {
-                VABLC.CustomerModification codelist7Modification = GetCustomerModificationRequest(VABLC.CustomerField.Codelist7);
-                VAC.CodelistItem codelist7 = _customer == null ? null : await _customer.GetCodelist7ValueAsync();
-                Task<VA.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist7, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist7);
+                BlCustomers.CustomerModification codelist7Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Codelist7);
+                Codelists.CodelistItem codelist7 = _customer == null ? null : await _customer.GetCodelist7ValueAsync();
+                Task<Users.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist7, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist7);
                 await Task.WhenAll(security);
-                _codelist7 = new CustomerModificationProperty<VAC.CodelistItem>(GetCodelist(codelist7, codelist7Modification), await security, codelist7Modification, _customer != null);
+                _codelist7 = new CustomerModificationProperty<Codelists.CodelistItem>(GetCodelist(codelist7, codelist7Modification), await security, codelist7Modification, _customer != null);
             }
             return _codelist7;
         }
 
-        public async Task<CustomerModificationProperty<VAC.CodelistItem>> GetCodelist8ValueAsync()
+        public async Task<CustomerModificationProperty<Codelists.CodelistItem>> GetCodelist8ValueAsync()
         {
             if (_codelist8 == null)
             {
-                VABLC.CustomerModification codelist8Modification = GetCustomerModificationRequest(VABLC.CustomerField.Codelist8);
-                VAC.CodelistItem codelist8 = _customer == null ? null : await _customer.GetCodelist8ValueAsync();
-                Task<VA.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist8, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist8);
+                BlCustomers.CustomerModification codelist8Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Codelist8);
+                Codelists.CodelistItem codelist8 = _customer == null ? null : await _customer.GetCodelist8ValueAsync();
+                Task<Users.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist8, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist8);
                 await Task.WhenAll(security);
-                _codelist8 = new CustomerModificationProperty<VAC.CodelistItem>(GetCodelist(codelist8, codelist8Modification), await security, codelist8Modification, _customer != null);
+                _codelist8 = new CustomerModificationProperty<Codelists.CodelistItem>(GetCodelist(codelist8, codelist8Modification), await security, codelist8Modification, _customer != null);
             }
             return _codelist8;
         }
 
-        public async Task<CustomerModificationProperty<VAC.CodelistItem>> GetCodelist9ValueAsync()
+        public async Task<CustomerModificationProperty<Codelists.CodelistItem>> GetCodelist9ValueAsync()
         {
             if (_codelist9 == null)
             {
-                VABLC.CustomerModification codelist9Modification = GetCustomerModificationRequest(VABLC.CustomerField.Codelist9);
-                VAC.CodelistItem codelist9 = _customer == null ? null : await _customer.GetCodelist9ValueAsync();
-                Task<VA.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist9, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist9);
+                BlCustomers.CustomerModification codelist9Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Codelist9);
+                Codelists.CodelistItem codelist9 = _customer == null ? null : await _customer.GetCodelist9ValueAsync();
+                Task<Users.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist9, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist9);
                 await Task.WhenAll(security);
-                _codelist9 = new CustomerModificationProperty<VAC.CodelistItem>(GetCodelist(codelist9, codelist9Modification), await security, codelist9Modification, _customer != null);
+                _codelist9 = new CustomerModificationProperty<Codelists.CodelistItem>(GetCodelist(codelist9, codelist9Modification), await security, codelist9Modification, _customer != null);
             }
             return _codelist9;
         }
 
-        public async Task<CustomerModificationProperty<VAC.CodelistItem>> GetCodelist10ValueAsync()
+        public async Task<CustomerModificationProperty<Codelists.CodelistItem>> GetCodelist10ValueAsync()
         {
             if (_codelist10 == null)
             {
-                VABLC.CustomerModification codelist10Modification = GetCustomerModificationRequest(VABLC.CustomerField.Codelist10);
-                VAC.CodelistItem codelist10 = _customer == null ? null : await _customer.GetCodelist10ValueAsync();
-                Task<VA.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist10, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist10);
+                BlCustomers.CustomerModification codelist10Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Codelist10);
+                Codelists.CodelistItem codelist10 = _customer == null ? null : await _customer.GetCodelist10ValueAsync();
+                Task<Users.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist10, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist10);
                 await Task.WhenAll(security);
-                _codelist10 = new CustomerModificationProperty<VAC.CodelistItem>(GetCodelist(codelist10, codelist10Modification), await security, codelist10Modification, _customer != null);
+                _codelist10 = new CustomerModificationProperty<Codelists.CodelistItem>(GetCodelist(codelist10, codelist10Modification), await security, codelist10Modification, _customer != null);
             }
             return _codelist10;
         }
 
-        public async Task<CustomerModificationProperty<VAC.CodelistItem>> GetCodelist11ValueAsync()
+        public async Task<CustomerModificationProperty<Codelists.CodelistItem>> GetCodelist11ValueAsync()
         {
             if (_codelist11 == null)
             {
-                VABLC.CustomerModification codelist11Modification = GetCustomerModificationRequest(VABLC.CustomerField.Codelist11);
-                VAC.CodelistItem codelist11 = _customer == null ? null : await _customer.GetCodelist11ValueAsync();
-                Task<VA.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist11, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist11);
+                BlCustomers.CustomerModification codelist11Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Codelist11);
+                Codelists.CodelistItem codelist11 = _customer == null ? null : await _customer.GetCodelist11ValueAsync();
+                Task<Users.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist11, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist11);
                 await Task.WhenAll(security);
-                _codelist11 = new CustomerModificationProperty<VAC.CodelistItem>(GetCodelist(codelist11, codelist11Modification), await security, codelist11Modification, _customer != null);
+                _codelist11 = new CustomerModificationProperty<Codelists.CodelistItem>(GetCodelist(codelist11, codelist11Modification), await security, codelist11Modification, _customer != null);
             }
             return _codelist11;
         }
 
-        public async Task<CustomerModificationProperty<VAC.CodelistItem>> GetCodelist12ValueAsync()
+        public async Task<CustomerModificationProperty<Codelists.CodelistItem>> GetCodelist12ValueAsync()
         {
             if (_codelist12 == null)
             {
-                VABLC.CustomerModification codelist12Modification = GetCustomerModificationRequest(VABLC.CustomerField.Codelist12);
-                VAC.CodelistItem codelist12 = _customer == null ? null : await _customer.GetCodelist12ValueAsync();
-                Task<VA.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist12, VABL.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist12);
+                BlCustomers.CustomerModification codelist12Modification = GetCustomerModificationRequest(BlCustomers.CustomerField.Codelist12);
+                Codelists.CodelistItem codelist12 = _customer == null ? null : await _customer.GetCodelist12ValueAsync();
+                Task<Users.SecurityPermissionAccessLevel> security = GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateCodelist12, Bl.Users.SecurityPermissionId.ApmCustomerCreationCanModifyCodelist12);
                 await Task.WhenAll(security);
-                _codelist12 = new CustomerModificationProperty<VAC.CodelistItem>(GetCodelist(codelist12, codelist12Modification), await security, codelist12Modification, _customer != null);
+                _codelist12 = new CustomerModificationProperty<Codelists.CodelistItem>(GetCodelist(codelist12, codelist12Modification), await security, codelist12Modification, _customer != null);
             }
             return _codelist12;
         }
@@ -882,7 +882,7 @@ namespace Ixritec.ApplicationLayer.Customers
         /// Virtual so that derived request kinds can supply their form answer differently. The
         /// result is cached after the first call, including a null result.
         /// </summary>
-        public virtual async Task<VAF.FormAnswer> GetFormAnswerAsync()
+        public virtual async Task<Forms.FormAnswer> GetFormAnswerAsync()
         {
             if (!_isAnswerLoaded)
             {
@@ -892,7 +892,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 {
                     if (_customerModificationRequest.FormAnswer != null)
                     {
-                        _formAnswer = new VAF.ReadOnlyFormAnswer(_customerModificationRequest.FormAnswer, new VAF.FormDefinition(_customerModificationRequest.FormAnswer.FormDefinition));
+                        _formAnswer = new Forms.ReadOnlyFormAnswer(_customerModificationRequest.FormAnswer, new Forms.FormDefinition(_customerModificationRequest.FormAnswer.FormDefinition));
                     }
                 });
                 // Set even when no answer exists, so later calls return null without scheduling
@@ -914,14 +914,14 @@ namespace Ixritec.ApplicationLayer.Customers
             {
                 // A team with no recorded modifications gets an empty dictionary rather than null,
                 // so CustomerModificationSTData.Create always receives a dictionary.
-                var salesTeamCustomerModificationsFieldDictionary = new Dictionary<VABLC.CustomerField, VABLC.CustomerModification>();
+                var salesTeamCustomerModificationsFieldDictionary = new Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification>();
                 // Lookups use the business-layer internal id, while the cache below uses the
                 // SalesTeam object itself.
                 if (_salesTeamCustomerModificationsFieldDictionary.ContainsKey(salesTeam.BlSalesTeam.SalesTeamInternalId))
                 {
                     salesTeamCustomerModificationsFieldDictionary = _salesTeamCustomerModificationsFieldDictionary[salesTeam.BlSalesTeam.SalesTeamInternalId];
                 }
-                var customerModificationsClassificationDictionary = new Dictionary<Int32, VABLC.CustomerModificationOfTypeClassificationNode>();
+                var customerModificationsClassificationDictionary = new Dictionary<Int32, BlCustomers.CustomerModificationOfTypeClassificationNode>();
                 if (_salesTeamCustomerModificationsClassificationFieldDictionary.ContainsKey(salesTeam.BlSalesTeam.SalesTeamInternalId))
                 {
                     customerModificationsClassificationDictionary = _salesTeamCustomerModificationsClassificationFieldDictionary[salesTeam.BlSalesTeam.SalesTeamInternalId];
@@ -961,7 +961,7 @@ namespace Ixritec.ApplicationLayer.Customers
             }
         }
 
-        public async Task<Core.Presenters.CollectionPresenter<VAS.SalesTeam>> GetAvailableSalesTeamsAsync()
+        public async Task<Core.Presenters.CollectionPresenter<SalesTeams.SalesTeam>> GetAvailableSalesTeamsAsync()
         {
             if (AvailableSalesTeams == null)
             {
@@ -971,16 +971,16 @@ namespace Ixritec.ApplicationLayer.Customers
                 var salesTeams = await ApplicationSessionContext.Instance.CurrentUser.GetSalesTeamsForUserOnlyAsync();
                 AvailableSalesTeams = salesTeams.ToList();
             }
-            return new Core.Presenters.CollectionPresenter<VAS.SalesTeam>(AvailableSalesTeams);
+            return new Core.Presenters.CollectionPresenter<SalesTeams.SalesTeam>(AvailableSalesTeams);
         }
 
         /// <summary>
         /// No await inside, so this completes synchronously. The presenter wraps the live current
         /// list rather than a copy.
         /// </summary>
-        public async Task<Core.Presenters.CollectionPresenter<VAS.SalesTeam>> GetAssignedSalesTeamsAsync()
+        public async Task<Core.Presenters.CollectionPresenter<SalesTeams.SalesTeam>> GetAssignedSalesTeamsAsync()
         {
-            return new Core.Presenters.CollectionPresenter<VAS.SalesTeam>(_currentlyAssignedSalesTeams);
+            return new Core.Presenters.CollectionPresenter<SalesTeams.SalesTeam>(_currentlyAssignedSalesTeams);
         }
 
         /// <summary>
@@ -998,29 +998,29 @@ namespace Ixritec.ApplicationLayer.Customers
                 // on the custom scheduler together with the rest of the business-layer access.
                 customerModificationCollection.LoadItems();
 
-                foreach (VABLC.CustomerModification customerModification in customerModificationCollection)
+                foreach (BlCustomers.CustomerModification customerModification in customerModificationCollection)
                 {
                     // The cast in each branch relies on Type matching the concrete business-layer
                     // subtype. A mismatch throws InvalidCastException.
-                    if (customerModification.Type == VABLC.CustomerFieldType.Codelist)
+                    if (customerModification.Type == BlCustomers.CustomerFieldType.Codelist)
                     {
-                        resultCollection.Add(new CustomerModificationOfTypeCodelist((VABLC.CustomerModificationOfTypeCodelist)customerModification));
+                        resultCollection.Add(new CustomerModificationOfTypeCodelist((BlCustomers.CustomerModificationOfTypeCodelist)customerModification));
                     }
-                    else if (customerModification.Type == VABLC.CustomerFieldType.Decimal)
+                    else if (customerModification.Type == BlCustomers.CustomerFieldType.Decimal)
                     {
-                        resultCollection.Add(new CustomerModificationOfTypeDecimal((VABLC.CustomerModificationOfTypeDecimal)customerModification));
+                        resultCollection.Add(new CustomerModificationOfTypeDecimal((BlCustomers.CustomerModificationOfTypeDecimal)customerModification));
                     }
-                    else if (customerModification.Type == VABLC.CustomerFieldType.Integer)
+                    else if (customerModification.Type == BlCustomers.CustomerFieldType.Integer)
                     {
-                        resultCollection.Add(new CustomerModificationOfTypeInteger((VABLC.CustomerModificationOfTypeInteger)customerModification));
+                        resultCollection.Add(new CustomerModificationOfTypeInteger((BlCustomers.CustomerModificationOfTypeInteger)customerModification));
                     }
-                    else if (customerModification.Type == VABLC.CustomerFieldType.Text)
+                    else if (customerModification.Type == BlCustomers.CustomerFieldType.Text)
                     {
-                        resultCollection.Add(new CustomerModificationOfTypeText((VABLC.CustomerModificationOfTypeText)customerModification));
+                        resultCollection.Add(new CustomerModificationOfTypeText((BlCustomers.CustomerModificationOfTypeText)customerModification));
                     }
-                    else if (customerModification.Type == VABLC.CustomerFieldType.ClassificationNode)
+                    else if (customerModification.Type == BlCustomers.CustomerFieldType.ClassificationNode)
                     {
-                        resultCollection.Add(new CustomerModificationOfTypeClassificationNode((VABLC.CustomerModificationOfTypeClassificationNode)customerModification));
+                        resultCollection.Add(new CustomerModificationOfTypeClassificationNode((BlCustomers.CustomerModificationOfTypeClassificationNode)customerModification));
                     }
                 }
 
@@ -1071,106 +1071,106 @@ namespace Ixritec.ApplicationLayer.Customers
         /// </summary>
         public async Task<Boolean> CanCreateSTDataAsync()
         {
-            var access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCaptureSignatures);
+            var access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCaptureSignatures);
             Boolean canCreate = IsEditable(access);
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanBeFlagged);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanBeFlagged);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanChangeLatitude);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanChangeLatitude);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanChangeLongitude);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanChangeLongitude);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanValidateGpsData);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanValidateGpsData);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanAttachVisitingCards);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanAttachVisitingCards);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanConductCustomerSurvey);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanConductCustomerSurvey);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanCreateImages);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanCreateImages);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateAddresses);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateAddresses);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist1);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist1);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist2);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist2);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist3);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist3);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist4);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist4);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist5);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist5);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist6);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist6);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist7);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist7);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist8);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist8);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist9);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist9);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist10);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist10);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist11);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist11);
                 canCreate = IsEditable(access);
             }
             if (canCreate == false)
             {
-                access = await GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist12);
+                access = await GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId.ApmCustomerCreationCanUpdateAndCreateCodelist12);
                 canCreate = IsEditable(access);
             }
             return canCreate;
@@ -1180,9 +1180,9 @@ namespace Ixritec.ApplicationLayer.Customers
         /// AllowWithApproval counts as editable. Only Allow and AllowWithApproval pass, and Deny or
         /// any other level fails.
         /// </summary>
-        protected Boolean IsEditable(VA.SecurityPermissionAccessLevel accessLevel)
+        protected Boolean IsEditable(Users.SecurityPermissionAccessLevel accessLevel)
         {
-            return accessLevel == VA.SecurityPermissionAccessLevel.Allow || accessLevel == VA.SecurityPermissionAccessLevel.AllowWithApproval;
+            return accessLevel == Users.SecurityPermissionAccessLevel.Allow || accessLevel == Users.SecurityPermissionAccessLevel.AllowWithApproval;
         }
 
         /// <summary>
@@ -1191,7 +1191,7 @@ namespace Ixritec.ApplicationLayer.Customers
         /// </summary>
         protected void ClearAllSalesTeamData()
         {
-            _stDataDictionary = new Dictionary<VAS.SalesTeam, CustomerModificationSTData>();
+            _stDataDictionary = new Dictionary<SalesTeams.SalesTeam, CustomerModificationSTData>();
         }
 
         #region Factory
@@ -1200,30 +1200,30 @@ namespace Ixritec.ApplicationLayer.Customers
         /// Reads business-layer collections synchronously, so the attribute marks that it must be
         /// called from the scheduler context.
         /// </summary>
-        [VACR.SchedulerInvocationRequired]
-        internal static CustomerModificationRequest Create(Customer customer, VABL.Users.SecurityPermissionCollection permissions, VABLC.CustomerModificationRequest customerModificationRequest)
+        [CoreAttributes.SchedulerInvocationRequired]
+        internal static CustomerModificationRequest Create(Customer customer, Bl.Users.SecurityPermissionCollection permissions, BlCustomers.CustomerModificationRequest customerModificationRequest)
         {
 
             // A new customer starts with no sales teams. Teams are then added only from the
             // request's modifications and assignments.
-            var blSalesTeams = customer != null ? customer.GetAllBlSalesTeams() : new List<VABL.SalesTeams.SalesTeam>();
+            var blSalesTeams = customer != null ? customer.GetAllBlSalesTeams() : new List<Bl.SalesTeams.SalesTeam>();
 
-            Dictionary<VABLC.CustomerField, VABLC.CustomerModification> customerModificationsFieldDictionary = new Dictionary<VABLC.CustomerField, VABLC.CustomerModification>();
+            Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification> customerModificationsFieldDictionary = new Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification>();
 
-            Dictionary<Int32, Dictionary<VABLC.CustomerField, VABLC.CustomerModification>> salesTeamCustomerModificationsFieldDictionary =
-                new Dictionary<Int32, Dictionary<VABLC.CustomerField, VABLC.CustomerModification>>();
+            Dictionary<Int32, Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification>> salesTeamCustomerModificationsFieldDictionary =
+                new Dictionary<Int32, Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification>>();
 
-            Dictionary<Int32, Dictionary<Int32, VABLC.CustomerModificationOfTypeClassificationNode>> salesTeamCustomerModificationsClassificationFieldDictionary = new Dictionary<Int32, Dictionary<Int32, VABLC.CustomerModificationOfTypeClassificationNode>>();
+            Dictionary<Int32, Dictionary<Int32, BlCustomers.CustomerModificationOfTypeClassificationNode>> salesTeamCustomerModificationsClassificationFieldDictionary = new Dictionary<Int32, Dictionary<Int32, BlCustomers.CustomerModificationOfTypeClassificationNode>>();
 
             var customerModificationCollection = customerModificationRequest.Modifications;
             // Seeded with the customer's teams, keyed by internal id. ToDictionary throws if two
             // teams share an internal id. Because of the order below, the customer's teams come
             // first, then teams that appear only in modifications, then teams that appear only in
             // assignments.
-            Dictionary<Int32, VAS.SalesTeam> salesTeamDictionary = blSalesTeams.ToDictionary(x => x.SalesTeamInternalId, x => new VAS.SalesTeam(x));
+            Dictionary<Int32, SalesTeams.SalesTeam> salesTeamDictionary = blSalesTeams.ToDictionary(x => x.SalesTeamInternalId, x => new SalesTeams.SalesTeam(x));
             // LoadItems fills the collection before it is enumerated.
             customerModificationCollection.LoadItems();
-            foreach (VABLC.CustomerModification customerModification in customerModificationCollection)
+            foreach (BlCustomers.CustomerModification customerModification in customerModificationCollection)
             {
                 // A modification with a sales team belongs to that team's data. One without a
                 // sales team applies to the customer record itself.
@@ -1232,11 +1232,11 @@ namespace Ixritec.ApplicationLayer.Customers
                     // Classification modifications are split out by classification id because one
                     // team can carry several of them, while other fields are keyed by field and so
                     // hold at most one per team.
-                    if (customerModification.ModifiedField == VABLC.CustomerField.STClassificationNode)
+                    if (customerModification.ModifiedField == BlCustomers.CustomerField.STClassificationNode)
                     {
                         // The cast assumes every Classification field modification is of the
                         // classification node type.
-                        VABLC.CustomerModificationOfTypeClassificationNode customerModificationOfTypeClassification = (VABLC.CustomerModificationOfTypeClassificationNode)customerModification;
+                        BlCustomers.CustomerModificationOfTypeClassificationNode customerModificationOfTypeClassification = (BlCustomers.CustomerModificationOfTypeClassificationNode)customerModification;
                         //Create classification dictionary
                         if (salesTeamCustomerModificationsClassificationFieldDictionary.ContainsKey(customerModification.SalesTeam.SalesTeamInternalId))
                         {
@@ -1245,7 +1245,7 @@ namespace Ixritec.ApplicationLayer.Customers
                         }
                         else
                         {
-                            var classificationDictionaryData = new Dictionary<Int32, VABLC.CustomerModificationOfTypeClassificationNode>();
+                            var classificationDictionaryData = new Dictionary<Int32, BlCustomers.CustomerModificationOfTypeClassificationNode>();
                             classificationDictionaryData.Add(customerModificationOfTypeClassification.Classification.ClassificationInternalId, customerModificationOfTypeClassification);
                             salesTeamCustomerModificationsClassificationFieldDictionary.Add(customerModification.SalesTeam.SalesTeamInternalId, classificationDictionaryData);
                         }
@@ -1259,7 +1259,7 @@ namespace Ixritec.ApplicationLayer.Customers
                         }
                         else
                         {
-                            Dictionary<VABLC.CustomerField, VABLC.CustomerModification> initDictionary = new Dictionary<VABLC.CustomerField, VABLC.CustomerModification>();
+                            Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification> initDictionary = new Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification>();
                             initDictionary.Add(customerModification.ModifiedField, customerModification);
                             salesTeamCustomerModificationsFieldDictionary.Add(customerModification.SalesTeam.SalesTeamInternalId, initDictionary);
                         }
@@ -1269,7 +1269,7 @@ namespace Ixritec.ApplicationLayer.Customers
                     // shown even when the customer is not currently assigned to them.
                     if (salesTeamDictionary.ContainsKey(customerModification.SalesTeam.SalesTeamInternalId) == false)
                     {
-                        salesTeamDictionary.Add(customerModification.SalesTeam.SalesTeamInternalId, new VAS.SalesTeam(customerModification.SalesTeam));
+                        salesTeamDictionary.Add(customerModification.SalesTeam.SalesTeamInternalId, new SalesTeams.SalesTeam(customerModification.SalesTeam));
                     }
                 }
                 else
@@ -1288,13 +1288,13 @@ namespace Ixritec.ApplicationLayer.Customers
                 // added twice.
                 if (salesTeamModification.SalesTeam != null && salesTeamDictionary.ContainsKey(salesTeamModification.SalesTeam.SalesTeamInternalId) == false)
                 {
-                    salesTeamDictionary.Add(salesTeamModification.SalesTeam.SalesTeamInternalId, new VAS.SalesTeam(salesTeamModification.SalesTeam));
+                    salesTeamDictionary.Add(salesTeamModification.SalesTeam.SalesTeamInternalId, new SalesTeams.SalesTeam(salesTeamModification.SalesTeam));
                 }
             }
 
             // The merged team list becomes both the initial and the current assignment list in the
             // constructor.
-            if (customerModificationRequest is VABLC.CustomerModificationRequestDraft)
+            if (customerModificationRequest is BlCustomers.CustomerModificationRequestDraft)
             {
                 return new CustomerModificationRequestDraft(customer, salesTeamDictionary.Values.ToList(), permissions, customerModificationRequest, customerModificationsFieldDictionary, salesTeamCustomerModificationsFieldDictionary, salesTeamCustomerModificationsClassificationFieldDictionary);
             }
@@ -1305,15 +1305,15 @@ namespace Ixritec.ApplicationLayer.Customers
         /// Null when the request records no issuer. The business-layer read runs on the custom
         /// scheduler.
         /// </summary>
-        public async Task<VA.User> GetIssuedByAsync()
+        public async Task<Users.User> GetIssuedByAsync()
         {
-            VA.User result = null;
+            Users.User result = null;
             await Core.AyncSupport.CustomTaskScheduler.Schedule(() =>
             {
-                VABL.Users.User user = _customerModificationRequest.IssuedBy;
+                Bl.Users.User user = _customerModificationRequest.IssuedBy;
                 if (user != null)
                 {
-                    result = new VA.User(user);
+                    result = new Users.User(user);
                 }
             });
             return result;
@@ -1322,15 +1322,15 @@ namespace Ixritec.ApplicationLayer.Customers
         /// <summary>
         /// Null when the request records no approver, for example before approval.
         /// </summary>
-        public async Task<VA.User> GetApprovedByAsync()
+        public async Task<Users.User> GetApprovedByAsync()
         {
-            VA.User result = null;
+            Users.User result = null;
             await Core.AyncSupport.CustomTaskScheduler.Schedule(() =>
             {
-                VABL.Users.User user = _customerModificationRequest.ApprovedBy;
+                Bl.Users.User user = _customerModificationRequest.ApprovedBy;
                 if (user != null)
                 {
-                    result = new VA.User(user);
+                    result = new Users.User(user);
                 }
             });
             return result;
@@ -1344,9 +1344,9 @@ namespace Ixritec.ApplicationLayer.Customers
         /// Async wrapper that runs the lookup on the custom scheduler. Deny is returned only if the
         /// scheduled action never assigns a result.
         /// </summary>
-        protected async Task<VA.SecurityPermissionAccessLevel> GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId createPermission, VABL.Users.SecurityPermissionId changePermission)
+        protected async Task<Users.SecurityPermissionAccessLevel> GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId createPermission, Bl.Users.SecurityPermissionId changePermission)
         {
-            VA.SecurityPermissionAccessLevel result = VA.SecurityPermissionAccessLevel.Deny;
+            Users.SecurityPermissionAccessLevel result = Users.SecurityPermissionAccessLevel.Deny;
             await Core.AyncSupport.CustomTaskScheduler.Schedule(() =>
             {
                 result = GetPermissionAccessLevel(createPermission, changePermission);
@@ -1354,9 +1354,9 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        protected async Task<VA.SecurityPermissionAccessLevel> GetPermissionAccessLevelAsync(VABL.Users.SecurityPermissionId permission)
+        protected async Task<Users.SecurityPermissionAccessLevel> GetPermissionAccessLevelAsync(Bl.Users.SecurityPermissionId permission)
         {
-            VA.SecurityPermissionAccessLevel result = VA.SecurityPermissionAccessLevel.Deny;
+            Users.SecurityPermissionAccessLevel result = Users.SecurityPermissionAccessLevel.Deny;
             await Core.AyncSupport.CustomTaskScheduler.Schedule(() =>
             {
                 result = GetPermissionAccessLevel(permission);
@@ -1370,15 +1370,15 @@ namespace Ixritec.ApplicationLayer.Customers
         /// CanModifyPhone) checks CanCreatePhone. A missing permission collection or a missing
         /// permission entry both give Deny.
         /// </summary>
-        protected VA.SecurityPermissionAccessLevel GetPermissionAccessLevel(VABL.Users.SecurityPermissionId createPermission, VABL.Users.SecurityPermissionId changePermission)
+        protected Users.SecurityPermissionAccessLevel GetPermissionAccessLevel(Bl.Users.SecurityPermissionId createPermission, Bl.Users.SecurityPermissionId changePermission)
         {
-            VA.SecurityPermissionAccessLevel result = VA.SecurityPermissionAccessLevel.Deny;
+            Users.SecurityPermissionAccessLevel result = Users.SecurityPermissionAccessLevel.Deny;
             if (_permissions != null)
             {
-                VABL.Users.SecurityPermission permission = _permissions.GetSecurityPermission(_customer == null ? createPermission : changePermission);
+                Bl.Users.SecurityPermission permission = _permissions.GetSecurityPermission(_customer == null ? createPermission : changePermission);
                 if (permission != null)
                 {
-                    result = (VA.SecurityPermissionAccessLevel)permission.AccessLevel;
+                    result = (Users.SecurityPermissionAccessLevel)permission.AccessLevel;
                 }
             }
             return result;
@@ -1388,15 +1388,15 @@ namespace Ixritec.ApplicationLayer.Customers
         /// A single permission that does not depend on whether the customer is new. Missing data
         /// gives Deny.
         /// </summary>
-        protected VA.SecurityPermissionAccessLevel GetPermissionAccessLevel(VABL.Users.SecurityPermissionId permission)
+        protected Users.SecurityPermissionAccessLevel GetPermissionAccessLevel(Bl.Users.SecurityPermissionId permission)
         {
-            VA.SecurityPermissionAccessLevel result = VA.SecurityPermissionAccessLevel.Deny;
+            Users.SecurityPermissionAccessLevel result = Users.SecurityPermissionAccessLevel.Deny;
             if (_permissions != null)
             {
-                VABL.Users.SecurityPermission securityPermission = _permissions.GetSecurityPermission(permission);
+                Bl.Users.SecurityPermission securityPermission = _permissions.GetSecurityPermission(permission);
                 if (securityPermission != null)
                 {
-                    result = (VA.SecurityPermissionAccessLevel)securityPermission.AccessLevel;
+                    result = (Users.SecurityPermissionAccessLevel)securityPermission.AccessLevel;
                 }
             }
             return result;
@@ -1410,9 +1410,9 @@ namespace Ixritec.ApplicationLayer.Customers
         /// Returns the customer-level modification for a field, or null when the request leaves the
         /// field unchanged. Sales-team modifications are never returned here.
         /// </summary>
-        private VABLC.CustomerModification GetCustomerModificationRequest(VABLC.CustomerField field)
+        private BlCustomers.CustomerModification GetCustomerModificationRequest(BlCustomers.CustomerField field)
         {
-            VABLC.CustomerModification result = null;
+            BlCustomers.CustomerModification result = null;
             if (_customerModificationsFieldDictionary.ContainsKey(field))
             {
                 result = _customerModificationsFieldDictionary[field];
@@ -1424,14 +1424,14 @@ namespace Ixritec.ApplicationLayer.Customers
         /// an existing customer's value is shown, and a new customer gets String.Empty. The same
         /// rule applies to every text getter below.
         /// </summary>
-        private static String GetNote(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetNote(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
                 // The cast assumes text fields always carry a text-typed modification. Another
                 // type throws InvalidCastException.
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1440,12 +1440,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetName(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetName(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1454,12 +1454,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetName2(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetName2(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1468,12 +1468,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetName3(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetName3(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1482,12 +1482,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetName4(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetName4(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1496,12 +1496,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetAddress1(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetAddress1(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1510,12 +1510,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetAddress2(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetAddress2(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1524,12 +1524,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetCity(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetCity(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1538,12 +1538,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetZip(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetZip(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1552,12 +1552,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetDistinct(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetDistinct(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1566,12 +1566,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetCountry(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetCountry(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1580,12 +1580,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetState(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetState(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1594,12 +1594,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetPhone(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetPhone(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1608,12 +1608,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetMobile(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetMobile(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1622,12 +1622,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetFax(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetFax(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1636,12 +1636,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetEmail(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetEmail(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1650,12 +1650,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetWebPage(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetWebPage(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1664,12 +1664,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetEuRegCode(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetEuRegCode(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1678,12 +1678,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetRegCode(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetRegCode(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1692,12 +1692,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetId(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetId(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1706,12 +1706,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetTextField1(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetTextField1(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1720,12 +1720,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetTextField2(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetTextField2(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1738,12 +1738,12 @@ namespace Ixritec.ApplicationLayer.Customers
         /// Numeric getters default to null rather than zero for a new customer, so "not entered"
         /// stays different from 0.
         /// </summary>
-        private static Int32? GetIntegerField1(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static Int32? GetIntegerField1(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             Int32? result = null;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeInteger)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeInteger)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1752,12 +1752,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static Int32? GetIntegerField2(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static Int32? GetIntegerField2(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             Int32? result = null;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeInteger)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeInteger)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1766,12 +1766,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static Decimal? GetDecimalField1(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static Decimal? GetDecimalField1(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             Decimal? result = null;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeDecimal)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeDecimal)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1780,12 +1780,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static Decimal? GetDecimalField2(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static Decimal? GetDecimalField2(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             Decimal? result = null;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeDecimal)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeDecimal)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1794,12 +1794,12 @@ namespace Ixritec.ApplicationLayer.Customers
             return result;
         }
 
-        private static String GetVatCode(Customer customerForEdit, Boolean customerNotNull, VABLC.CustomerModification request)
+        private static String GetVatCode(Customer customerForEdit, Boolean customerNotNull, BlCustomers.CustomerModification request)
         {
             String result = String.Empty;
             if (request != null)
             {
-                result = ((VABLC.CustomerModificationOfTypeText)request).NewValue;
+                result = ((BlCustomers.CustomerModificationOfTypeText)request).NewValue;
             }
             else if (customerNotNull)
             {
@@ -1813,13 +1813,13 @@ namespace Ixritec.ApplicationLayer.Customers
         /// with a null item gives null, which clears the codelist. A non-null item is wrapped in a
         /// new application-layer CodelistItem.
         /// </summary>
-        private static VAC.CodelistItem GetCodelist(VAC.CodelistItem codelist, VABLC.CustomerModification request)
+        private static Codelists.CodelistItem GetCodelist(Codelists.CodelistItem codelist, BlCustomers.CustomerModification request)
         {
-            VAC.CodelistItem result = codelist;
+            Codelists.CodelistItem result = codelist;
             if (request != null)
             {
-                VABL.Codelists.CodelistItem blCodelistItem = ((VABLC.CustomerModificationOfTypeCodelist)request).NewValue;
-                result = blCodelistItem == null ? null : new VAC.CodelistItem(blCodelistItem);
+                Bl.Codelists.CodelistItem blCodelistItem = ((BlCustomers.CustomerModificationOfTypeCodelist)request).NewValue;
+                result = blCodelistItem == null ? null : new Codelists.CodelistItem(blCodelistItem);
             }
             return result;
         }

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-using VAS = Ixritec.ApplicationLayer.SalesTeams;
-using VAF = Ixritec.ApplicationLayer.Forms;
-using VAC = Ixritec.ApplicationLayer.Codelists;
-using VABL = Ixritec.BusinessLayer;
-using VABLC = Ixritec.BusinessLayer.Customers;
-using VACR = Ixritec.ApplicationLayer.Core.Attributes;
+using SalesTeams = Ixritec.ApplicationLayer.SalesTeams;
+using Forms = Ixritec.ApplicationLayer.Forms;
+using Codelists = Ixritec.ApplicationLayer.Codelists;
+using Bl = Ixritec.BusinessLayer;
+using BlCustomers = Ixritec.BusinessLayer.Customers;
+using CoreAttributes = Ixritec.ApplicationLayer.Core.Attributes;
 
 namespace Ixritec.ApplicationLayer.Customers
 {
@@ -19,11 +19,11 @@ namespace Ixritec.ApplicationLayer.Customers
     public class CustomerModificationRequestDraft : CustomerModificationRequest
     {
         private readonly Customer _customer;
-        private readonly VABL.Users.SecurityPermissionCollection _permissions;
-        private VAF.EditableFormAnswer _editableFormAnswer;
+        private readonly Bl.Users.SecurityPermissionCollection _permissions;
+        private Forms.EditableFormAnswer _editableFormAnswer;
         private Boolean _isEditableAnswerLoaded;
 
-        internal CustomerModificationRequestDraft(Customer customerForEdit, IEnumerable<VAS.SalesTeam> initiallyAssignedSalesTeams, VABL.Users.SecurityPermissionCollection permissions, VABLC.CustomerModificationRequest customerModificationRequest, Dictionary<VABLC.CustomerField, VABLC.CustomerModification> customerModificationsFieldDictionary, Dictionary<Int32, Dictionary<VABLC.CustomerField, VABLC.CustomerModification>> salesTeamCustomerModificationsFieldDictionary, Dictionary<Int32, Dictionary<Int32, VABLC.CustomerModificationOfTypeClassificationNode>> salesTeamCustomerModificationsClassificationFieldDictionary)
+        internal CustomerModificationRequestDraft(Customer customerForEdit, IEnumerable<SalesTeams.SalesTeam> initiallyAssignedSalesTeams, Bl.Users.SecurityPermissionCollection permissions, BlCustomers.CustomerModificationRequest customerModificationRequest, Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification> customerModificationsFieldDictionary, Dictionary<Int32, Dictionary<BlCustomers.CustomerField, BlCustomers.CustomerModification>> salesTeamCustomerModificationsFieldDictionary, Dictionary<Int32, Dictionary<Int32, BlCustomers.CustomerModificationOfTypeClassificationNode>> salesTeamCustomerModificationsClassificationFieldDictionary)
             : base(customerForEdit, initiallyAssignedSalesTeams, permissions, customerModificationRequest, customerModificationsFieldDictionary, salesTeamCustomerModificationsFieldDictionary, salesTeamCustomerModificationsClassificationFieldDictionary)
         {
             // Kept for the request the draft becomes when it is sent.
@@ -36,16 +36,16 @@ namespace Ixritec.ApplicationLayer.Customers
             get { return CustomerModificationRequestType.CustomerModificationRequestDraft; }
         }
 
-        private VABLC.CustomerModificationRequestDraft BlCustomerModificationRequestDraft
+        private BlCustomers.CustomerModificationRequestDraft BlCustomerModificationRequestDraft
         {
-            get { return (VABLC.CustomerModificationRequestDraft)BlCustomerModificationRequest; }
+            get { return (BlCustomers.CustomerModificationRequestDraft)BlCustomerModificationRequest; }
         }
 
         /// <summary>
         /// The draft's answer is editable: the stored one, or a new answer of the business layer's
         /// system form for customer modification requests. Null when there is neither.
         /// </summary>
-        public override async Task<VAF.FormAnswer> GetFormAnswerAsync()
+        public override async Task<Forms.FormAnswer> GetFormAnswerAsync()
         {
             if (!_isEditableAnswerLoaded)
             {
@@ -54,11 +54,11 @@ namespace Ixritec.ApplicationLayer.Customers
                     var draft = BlCustomerModificationRequestDraft;
                     if (draft.FormAnswer != null)
                     {
-                        _editableFormAnswer = new VAF.EditableFormAnswer(draft.FormAnswer, new VAF.FormDefinition(draft.FormAnswer.FormDefinition));
+                        _editableFormAnswer = new Forms.EditableFormAnswer(draft.FormAnswer, new Forms.FormDefinition(draft.FormAnswer.FormDefinition));
                     }
                     else if (draft.FormDefinition != null)
                     {
-                        _editableFormAnswer = new VAF.EditableFormAnswer(draft.FormDefinition.Fill(), new VAF.FormDefinition(draft.FormDefinition));
+                        _editableFormAnswer = new Forms.EditableFormAnswer(draft.FormDefinition.Fill(), new Forms.FormDefinition(draft.FormDefinition));
                     }
                 });
                 _isEditableAnswerLoaded = true;
@@ -84,8 +84,8 @@ namespace Ixritec.ApplicationLayer.Customers
                 failedValidations.Add(CustomerModificationRequestDraftValidationError.NoSalesTeamAssigned);
             }
 
-            var formAnswer = (VAF.EditableFormAnswer)await GetFormAnswerAsync();
-            if (formAnswer != null && await formAnswer.GetValidationStatusAsync() == VAF.Data.EditableFormAnswerValidationStatus.OneOrMoreErrorValidationsFailed)
+            var formAnswer = (Forms.EditableFormAnswer)await GetFormAnswerAsync();
+            if (formAnswer != null && await formAnswer.GetValidationStatusAsync() == Forms.Data.EditableFormAnswerValidationStatus.OneOrMoreErrorValidationsFailed)
             {
                 failedValidations.Add(CustomerModificationRequestDraftValidationError.FormAnswerContainsError);
             }
@@ -100,7 +100,7 @@ namespace Ixritec.ApplicationLayer.Customers
         public async Task SaveAsync()
         {
             await ThrowExceptionIfNotValidAsync();
-            var formAnswer = (VAF.EditableFormAnswer)await GetFormAnswerAsync();
+            var formAnswer = (Forms.EditableFormAnswer)await GetFormAnswerAsync();
 
             await Core.AyncSupport.CustomTaskScheduler.Schedule(() =>
             {
@@ -123,7 +123,7 @@ namespace Ixritec.ApplicationLayer.Customers
         public async Task<CustomerModificationRequest> SaveAsFinalAsync()
         {
             await ThrowExceptionIfNotValidAsync();
-            var formAnswer = (VAF.EditableFormAnswer)await GetFormAnswerAsync();
+            var formAnswer = (Forms.EditableFormAnswer)await GetFormAnswerAsync();
 
             CustomerModificationRequest result = null;
             await Core.AyncSupport.CustomTaskScheduler.Schedule(() =>
@@ -147,7 +147,7 @@ namespace Ixritec.ApplicationLayer.Customers
         /// Hands each changed field, of the customer and of each sales team's data, to the business
         /// layer's modifications; the field then counts its value as saved.
         /// </summary>
-        [VACR.SchedulerInvocationRequired]
+        [CoreAttributes.SchedulerInvocationRequired]
         private void AddModifications()
         {
             // The business layer's Save starts the request's modifications afresh and unloaded;
@@ -159,53 +159,53 @@ namespace Ixritec.ApplicationLayer.Customers
                 modifications.ToList();
             }
 
-            AddModification(VABLC.CustomerField.Note, Note);
-            AddModification(VABLC.CustomerField.Name, Name);
-            AddModification(VABLC.CustomerField.Name2, Name2);
-            AddModification(VABLC.CustomerField.Name3, Name3);
-            AddModification(VABLC.CustomerField.Name4, Name4);
-            AddModification(VABLC.CustomerField.Address, Address);
-            AddModification(VABLC.CustomerField.Address2, Address2);
-            AddModification(VABLC.CustomerField.City, City);
-            AddModification(VABLC.CustomerField.Zip, Zip);
-            AddModification(VABLC.CustomerField.District, District);
-            AddModification(VABLC.CustomerField.Country, Country);
-            AddModification(VABLC.CustomerField.State, State);
-            AddModification(VABLC.CustomerField.Phone, Phone);
-            AddModification(VABLC.CustomerField.MobilePhone, Mobile);
-            AddModification(VABLC.CustomerField.Fax, Fax);
-            AddModification(VABLC.CustomerField.Email, Email);
-            AddModification(VABLC.CustomerField.WebPage, WebPage);
-            AddModification(VABLC.CustomerField.EURegCode, EuRegistrationCode);
-            AddModification(VABLC.CustomerField.RegCode, RegistrationCode);
-            AddModification(VABLC.CustomerField.Id, Id);
-            AddModification(VABLC.CustomerField.TextiField1, TextField);
-            AddModification(VABLC.CustomerField.TextiField2, TextField2);
-            AddModification(VABLC.CustomerField.IntegerField1, IntegerField);
-            AddModification(VABLC.CustomerField.IntegerField2, IntegerField2);
-            AddModification(VABLC.CustomerField.DecimalField1, DecimalField);
-            AddModification(VABLC.CustomerField.DecimalField2, DecimalField2);
-            AddModification(VABLC.CustomerField.VatCode, VatCode);
+            AddModification(BlCustomers.CustomerField.Note, Note);
+            AddModification(BlCustomers.CustomerField.Name, Name);
+            AddModification(BlCustomers.CustomerField.Name2, Name2);
+            AddModification(BlCustomers.CustomerField.Name3, Name3);
+            AddModification(BlCustomers.CustomerField.Name4, Name4);
+            AddModification(BlCustomers.CustomerField.Address, Address);
+            AddModification(BlCustomers.CustomerField.Address2, Address2);
+            AddModification(BlCustomers.CustomerField.City, City);
+            AddModification(BlCustomers.CustomerField.Zip, Zip);
+            AddModification(BlCustomers.CustomerField.District, District);
+            AddModification(BlCustomers.CustomerField.Country, Country);
+            AddModification(BlCustomers.CustomerField.State, State);
+            AddModification(BlCustomers.CustomerField.Phone, Phone);
+            AddModification(BlCustomers.CustomerField.MobilePhone, Mobile);
+            AddModification(BlCustomers.CustomerField.Fax, Fax);
+            AddModification(BlCustomers.CustomerField.Email, Email);
+            AddModification(BlCustomers.CustomerField.WebPage, WebPage);
+            AddModification(BlCustomers.CustomerField.EURegCode, EuRegistrationCode);
+            AddModification(BlCustomers.CustomerField.RegCode, RegistrationCode);
+            AddModification(BlCustomers.CustomerField.Id, Id);
+            AddModification(BlCustomers.CustomerField.TextiField1, TextField);
+            AddModification(BlCustomers.CustomerField.TextiField2, TextField2);
+            AddModification(BlCustomers.CustomerField.IntegerField1, IntegerField);
+            AddModification(BlCustomers.CustomerField.IntegerField2, IntegerField2);
+            AddModification(BlCustomers.CustomerField.DecimalField1, DecimalField);
+            AddModification(BlCustomers.CustomerField.DecimalField2, DecimalField2);
+            AddModification(BlCustomers.CustomerField.VatCode, VatCode);
             var codelists = new[] { Codelist1, Codelist2, Codelist3, Codelist4, Codelist5, Codelist6, Codelist7, Codelist8, Codelist9, Codelist10, Codelist11, Codelist12 };
             for (Int32 i = 0; i < codelists.Length; i++)
             {
-                AddModification(VABLC.CustomerField.Codelist1 + i, codelists[i]);
+                AddModification(BlCustomers.CustomerField.Codelist1 + i, codelists[i]);
             }
 
             foreach (CustomerModificationSTData stData in STDataDictionary.Values)
             {
-                AddModification(VABLC.CustomerField.STNote, stData.Note, stData.SalesTeamInternalId);
-                AddModification(VABLC.CustomerField.STVisitFrequency, stData.VisitFrequency, stData.SalesTeamInternalId);
-                AddModification(VABLC.CustomerField.STTextField1, stData.TextField, stData.SalesTeamInternalId);
-                AddModification(VABLC.CustomerField.STTextField2, stData.TextField2, stData.SalesTeamInternalId);
-                AddModification(VABLC.CustomerField.STIntegerField1, stData.IntegerField, stData.SalesTeamInternalId);
-                AddModification(VABLC.CustomerField.STIntegerField2, stData.IntegerField2, stData.SalesTeamInternalId);
-                AddModification(VABLC.CustomerField.STDecimalField1, stData.DecimalField, stData.SalesTeamInternalId);
-                AddModification(VABLC.CustomerField.STDecimalField2, stData.DecimalField2, stData.SalesTeamInternalId);
+                AddModification(BlCustomers.CustomerField.STNote, stData.Note, stData.SalesTeamInternalId);
+                AddModification(BlCustomers.CustomerField.STVisitFrequency, stData.VisitFrequency, stData.SalesTeamInternalId);
+                AddModification(BlCustomers.CustomerField.STTextField1, stData.TextField, stData.SalesTeamInternalId);
+                AddModification(BlCustomers.CustomerField.STTextField2, stData.TextField2, stData.SalesTeamInternalId);
+                AddModification(BlCustomers.CustomerField.STIntegerField1, stData.IntegerField, stData.SalesTeamInternalId);
+                AddModification(BlCustomers.CustomerField.STIntegerField2, stData.IntegerField2, stData.SalesTeamInternalId);
+                AddModification(BlCustomers.CustomerField.STDecimalField1, stData.DecimalField, stData.SalesTeamInternalId);
+                AddModification(BlCustomers.CustomerField.STDecimalField2, stData.DecimalField2, stData.SalesTeamInternalId);
                 var stCodelists = new[] { stData.Codelist1, stData.Codelist2, stData.Codelist3, stData.Codelist4, stData.Codelist5, stData.Codelist6, stData.Codelist7, stData.Codelist8, stData.Codelist9, stData.Codelist10, stData.Codelist11, stData.Codelist12 };
                 for (Int32 i = 0; i < stCodelists.Length; i++)
                 {
-                    AddModification(VABLC.CustomerField.STCodelist1 + i, stCodelists[i], stData.SalesTeamInternalId);
+                    AddModification(BlCustomers.CustomerField.STCodelist1 + i, stCodelists[i], stData.SalesTeamInternalId);
                 }
 
                 // Classifications are only there once GetClassificationsAsync has run.
@@ -223,7 +223,7 @@ namespace Ixritec.ApplicationLayer.Customers
         /// <summary>
         /// A field left unchanged, or a codelist not read yet (null), adds nothing.
         /// </summary>
-        private void AddModification(VABLC.CustomerField field, CustomerModificationProperty<String> property, Int32? salesTeamId = null)
+        private void AddModification(BlCustomers.CustomerField field, CustomerModificationProperty<String> property, Int32? salesTeamId = null)
         {
             if (property != null && property.IsChanged)
             {
@@ -232,7 +232,7 @@ namespace Ixritec.ApplicationLayer.Customers
             }
         }
 
-        private void AddModification(VABLC.CustomerField field, CustomerModificationProperty<Int32?> property, Int32? salesTeamId = null)
+        private void AddModification(BlCustomers.CustomerField field, CustomerModificationProperty<Int32?> property, Int32? salesTeamId = null)
         {
             if (property != null && property.IsChanged)
             {
@@ -241,7 +241,7 @@ namespace Ixritec.ApplicationLayer.Customers
             }
         }
 
-        private void AddModification(VABLC.CustomerField field, CustomerModificationProperty<Decimal?> property, Int32? salesTeamId = null)
+        private void AddModification(BlCustomers.CustomerField field, CustomerModificationProperty<Decimal?> property, Int32? salesTeamId = null)
         {
             if (property != null && property.IsChanged)
             {
@@ -250,7 +250,7 @@ namespace Ixritec.ApplicationLayer.Customers
             }
         }
 
-        private void AddModification(VABLC.CustomerField field, CustomerModificationProperty<VAC.CodelistItem> property, Int32? salesTeamId = null)
+        private void AddModification(BlCustomers.CustomerField field, CustomerModificationProperty<Codelists.CodelistItem> property, Int32? salesTeamId = null)
         {
             if (property != null && property.IsChanged)
             {
@@ -260,8 +260,8 @@ namespace Ixritec.ApplicationLayer.Customers
             }
         }
 
-        [VACR.SchedulerInvocationRequired]
-        internal static CustomerModificationRequestDraft Create(Customer customer, VABL.Users.SecurityPermissionCollection permissions, VABLC.CustomerModificationRequestDraft customerModificationRequestDraft)
+        [CoreAttributes.SchedulerInvocationRequired]
+        internal static CustomerModificationRequestDraft Create(Customer customer, Bl.Users.SecurityPermissionCollection permissions, BlCustomers.CustomerModificationRequestDraft customerModificationRequestDraft)
         {
             return (CustomerModificationRequestDraft)CustomerModificationRequest.Create(customer, permissions, customerModificationRequestDraft);
         }
