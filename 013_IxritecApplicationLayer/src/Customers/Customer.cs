@@ -169,9 +169,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 throw new InvalidOperationException();
             }
 
-            var campaignPresenter = new CampaignPresenter(this);
-
-            return campaignPresenter;
+            return new CampaignPresenter(this);
         }
 
         /// <summary>
@@ -198,9 +196,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 throw new InvalidOperationException();
             }
 
-            var shelfAuditPresenter = new ShelfAuditPresenter(this);
-
-            return shelfAuditPresenter;
+            return new ShelfAuditPresenter(this);
         }
 
         /// <summary>
@@ -224,9 +220,7 @@ namespace Ixritec.ApplicationLayer.Customers
                     openItems = _customer.GetOpenItems(ApplicationSessionContext.Instance.CurrentUser.BlUser);
                 });
 
-            var result = new ReceivableListPresenter(openItems, this);
-
-            return result;
+            return new ReceivableListPresenter(openItems, this);
         }
 
         /// <summary>
@@ -458,9 +452,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 throw new InvalidOperationException();
             }
 
-            var bookingSheetsPresenter = new BookingSheetsPresenter(BlCustomer);
-
-            return bookingSheetsPresenter;
+            return new BookingSheetsPresenter(BlCustomer);
         }
 
         /// <summary>
@@ -484,9 +476,7 @@ namespace Ixritec.ApplicationLayer.Customers
                 throw new InvalidOperationException();
             }
 
-            var orderPresenter = new OrdersPresenter(this, true);
-
-            return orderPresenter;
+            return new OrdersPresenter(this, true);
         }
 
         /// <summary>
@@ -804,9 +794,7 @@ namespace Ixritec.ApplicationLayer.Customers
         /// <param name="fulltextSearch">Indicates if only monitorings filtered by full text should be loaded.</param>
         public async Task<CollectionPresenter<MonitoringDefinition>> GetAvailableMonitoringsAsync(CustomerActivity activity, bool digitalMerchandisingOnly = false, string fulltextSearch = null)
         {
-            var result = await GetAvailableCustomerMonitoringsAsync(activity, digitalMerchandisingOnly, fulltextSearch);
-
-            return result;
+            return await GetAvailableCustomerMonitoringsAsync(activity, digitalMerchandisingOnly, fulltextSearch);
         }
 
         /// <summary>

@@ -189,9 +189,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
 
             // This is reached even when nothing was loaded, so callers always get a collection,
             // possibly an empty one.
-            CollectionPresenter<CompensatedProduct> resCollection = new CollectionPresenter<CompensatedProduct>(compensatedProductsRange);
-
-            return resCollection;
+            return new CollectionPresenter<CompensatedProduct>(compensatedProductsRange);
         }
 
         /// <summary>

@@ -416,8 +416,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             // reached.
             await WaitForAllBarcodeOperationFinishedAsync();
             await WaitForInternalPricingFinishedAsync();
-            var result = await GetFailedValidationsAsync();
-            return result;
+            return await GetFailedValidationsAsync();
         }
 
         /// <summary>
@@ -559,8 +558,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         public async Task<ExcelImportResult> GetImportOrderResultsAsync(IFile file, IRapidOrderTakingMessageFormatter rapidOrderTakingMessageFormatter)
         {
-            var importResult = await _rapidOrderTaking.GetImportExcelResultsAsync(file, this, rapidOrderTakingMessageFormatter);
-            return importResult;
+            return await _rapidOrderTaking.GetImportExcelResultsAsync(file, this, rapidOrderTakingMessageFormatter);
         }
 
         public async Task ApplyImportOrderResultsAsync(ExcelValidImportResult excelImportResult)
@@ -570,14 +568,12 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         public async Task<IFile> GetImportTemplateAsync()
         {
-            var template = await _rapidOrderTaking.GetImportExcelTemplateAsync();
-            return template;
+            return await _rapidOrderTaking.GetImportExcelTemplateAsync();
         }
 
         public async Task<IFile> SaveOrderUploadResultsAsync(ExcelValidImportResult results, IRapidOrderTakingMessageFormatter rapidOrderTakingMessageFormatter)
         {
-            var mergedFile = await _rapidOrderTaking.SaveExcelImportResult(results, rapidOrderTakingMessageFormatter);
-            return mergedFile;
+            return await _rapidOrderTaking.SaveExcelImportResult(results, rapidOrderTakingMessageFormatter);
         }
 
         /// <summary>
@@ -820,8 +816,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         public ManualDiscountBulkUpdateOrderProducts CreateManualDiscountBulkUpdateOrderProducts(IEnumerable<OrderProduct> orderProducts)
         {
-            ManualDiscountBulkUpdateOrderProducts result = new ManualDiscountBulkUpdateOrderProducts(orderProducts);
-            return result;
+            return new ManualDiscountBulkUpdateOrderProducts(orderProducts);
         }
 
         public async Task<CollectionPresenter<Contact>?> GetAvailableContactsAsync(string? searchString = null)

@@ -207,8 +207,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         protected virtual async Task<CollectionPresenter<HistoricalProductOrderData>> GetHistoricalOrderProductDataAsync()
         {
-            var result = !(EditableOrderItem is null) ? await EditableOrderItem.GetHistoricalOrderDataAsync() : new CollectionPresenter<HistoricalProductOrderData>(new List<HistoricalProductOrderData>());
-            return result;
+            return !(EditableOrderItem is null) ? await EditableOrderItem.GetHistoricalOrderDataAsync() : new CollectionPresenter<HistoricalProductOrderData>(new List<HistoricalProductOrderData>());
         }
 
         protected virtual async Task<ApplicableManualDiscount> GetApplicableSpecialPriceManualDiscountAsync()

@@ -385,8 +385,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 }
             });
 
-            var collectionPresenter = new CollectionPresenter<ReadOnlyOrderItem>(orderItems);
-            return collectionPresenter;
+            return new CollectionPresenter<ReadOnlyOrderItem>(orderItems);
         }
 
         /// <summary>

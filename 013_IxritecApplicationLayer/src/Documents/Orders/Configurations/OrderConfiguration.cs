@@ -233,9 +233,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations
         (typeId, type) => type.GetField(typeId, editableOrderItem, editableOrderItem.ItemType.Type == OrderItemType.Rejected));
       var orderFieldsPresenters = new CollectionPresenter<FieldGroup>(availableFieldGroups);
 
-      var editableFieldsPresenter = new EditableOrderItemFieldsPresenter(orderFieldsPresenters, editableOrderItem);
-
-      return editableFieldsPresenter;
+      return new EditableOrderItemFieldsPresenter(orderFieldsPresenters, editableOrderItem);
     }
 
     internal async Task<FieldsPresenter> GetAvailableOrderItemFieldsAsReadOnlyAsync(

@@ -191,9 +191,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.RapidOrderTaking
             }
 
             var fileName = await GetFileNameAsync(tempFolder);
-            var importResultFile = await newExcelWorkbook.Save(tempFolder, fileName);
-
-            return importResultFile;
+            return await newExcelWorkbook.Save(tempFolder, fileName);
         }
 
         /// <summary>
