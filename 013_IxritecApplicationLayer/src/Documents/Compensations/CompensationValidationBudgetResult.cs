@@ -1,7 +1,7 @@
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Budgets;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
-using BlBudget = Ixritec.BusinessLayer.Documents.Compensations.CompensationValidationBudgetResult;
+using BlCompensationValidationBudgetResult = Ixritec.BusinessLayer.Documents.Compensations.CompensationValidationBudgetResult;
 
 namespace Ixritec.ApplicationLayer.Documents.Compensations
 {
@@ -12,12 +12,12 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
     public class CompensationValidationBudgetResult : CompensationValidationResult<CompensationValidationFailure>
     {
         #region Fields
-        private readonly BlBudget _compensationValidationBudgetResult;
+        private readonly BlCompensationValidationBudgetResult _compensationValidationBudgetResult;
         private Budget _budget;
         #endregion
 
         #region Constructor
-        internal CompensationValidationBudgetResult(BlBudget compensationValidationBudgetResult)
+        internal CompensationValidationBudgetResult(BlCompensationValidationBudgetResult compensationValidationBudgetResult)
             : base(compensationValidationBudgetResult.Type,
                 compensationValidationBudgetResult.Identification,
                 compensationValidationBudgetResult.CustomValidationText,

@@ -19,7 +19,7 @@ using BlCompensatedItemCollection = Ixritec.BusinessLayer.Documents.Compensation
 using BlCompensationItemCollection = Ixritec.BusinessLayer.Documents.Compensations.ReadOnlyCompensationItemCollection;
 using BlPrintTemplateCollection = Ixritec.BusinessLayer.PrintTemplates.PrintTemplateCollection;
 using BlPrintTemplateCollectionFilterBuilder = Ixritec.BusinessLayer.PrintTemplates.PrintTemplateCollectionFilterBuilder;
-using BlCompensationApprovalUser = Ixritec.BusinessLayer.Documents.Compensations.Repository.CompensationApprovalUserCollection;
+using BlCompensationApprovalUserCollection = Ixritec.BusinessLayer.Documents.Compensations.Repository.CompensationApprovalUserCollection;
 using BlCompensationApprovalStatus = Ixritec.BusinessLayer.Documents.Compensations.Repository.CompensationApprovalStatus;
 
 namespace Ixritec.ApplicationLayer.Documents.Compensations
@@ -242,7 +242,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
                 () =>
                 {
                     // A missing approver collection yields an empty presenter, not null.
-                    BlCompensationApprovalUser approvalUsersBl = _finalCompensation.ApprovalUsers;
+                    BlCompensationApprovalUserCollection approvalUsersBl = _finalCompensation.ApprovalUsers;
                     if (approvalUsersBl != null)
                     {
                         // Items are loaded inside the scheduled task so that the business-layer

@@ -5,7 +5,7 @@ using Ixritec.ApplicationLayer.Core.Presenters;
 using EditableOrderDraftConfiguration = Ixritec.ApplicationLayer.Documents.Orders.Configurations.EditableOrderDraftConfiguration;
 using OrderConfiguration = Ixritec.ApplicationLayer.Documents.Orders.Configurations.OrderConfiguration;
 using BlEditableOrderItem = Ixritec.BusinessLayer.Documents.Orders.EditableOrderItem;
-using BlEditableCampaignOrderItem = Ixritec.BusinessLayer.Documents.Orders.OrderCampaignItemType;
+using BlOrderCampaignItemType = Ixritec.BusinessLayer.Documents.Orders.OrderCampaignItemType;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders
 {
@@ -44,7 +44,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 // null.
                 if (BlEditableOrderItem.Type.Type == BusinessLayer.Documents.Orders.OrderItemTypeType.CampaignProduct)
                 {
-                    var type = (BlEditableCampaignOrderItem)BlEditableOrderItem.Type;
+                    var type = (BlOrderCampaignItemType)BlEditableOrderItem.Type;
                     // A missing group passes null as the group id.
                     result = CampaignProduct.GetInternalId(type.CampaignProductGroup?.CampaignProductGroupInternalId, BlEditableOrderItem.Product.ProductInternalId);
                 }

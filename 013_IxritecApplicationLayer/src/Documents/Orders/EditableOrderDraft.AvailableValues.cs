@@ -10,7 +10,7 @@ using Ixritec.ApplicationLayer.Documents.Orders.Configurations;
 using Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields;
 using Ixritec.ApplicationLayer.Documents.Orders.Data;
 using Ixritec.ApplicationLayer.PaymentTerms;
-using BlApplicationLayer = Ixritec.BusinessLayer;
+using Bl = Ixritec.BusinessLayer;
 using BlCore = Ixritec.BusinessLayer.Infrastructure;
 using BlCustomers = Ixritec.BusinessLayer.Customers;
 using BlDocumentsOrders = Ixritec.BusinessLayer.Documents.Orders;
@@ -37,7 +37,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         /// </summary>
         internal async Task<CollectionPresenter<Codelists.CodelistItem>> GetAvailableOrderRowTypesAsync(OrderProduct product)
         {
-            BlApplicationLayer.Codelists.CodelistItemCollection orderRowTypesBl = null;
+            Bl.Codelists.CodelistItemCollection orderRowTypesBl = null;
             await CustomTaskScheduler.Schedule(() =>
             {
                 orderRowTypesBl = BlOrderDraft.OrderItems.GetAvailableOrderItemTypesForProduct(product.BlProduct);
@@ -529,7 +529,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         {
             // The possible values are read on the scheduler and converted after the await; the
             // five methods below do the same for their codelists.
-            BlApplicationLayer.Codelists.CodelistItemCollection codelistItemsBl = null;
+            Bl.Codelists.CodelistItemCollection codelistItemsBl = null;
             await CustomTaskScheduler.Schedule(() =>
             {
                 codelistItemsBl = _orderDraft.Codelist1PossibleValues;
@@ -540,7 +540,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         internal async Task<CollectionPresenter<Codelists.CodelistItem>> GetCodelist2PossibleValuesAsync()
         {
-            BlApplicationLayer.Codelists.CodelistItemCollection codelistItemsBl = null;
+            Bl.Codelists.CodelistItemCollection codelistItemsBl = null;
             await CustomTaskScheduler.Schedule(() =>
             {
                 codelistItemsBl = _orderDraft.Codelist2PossibleValues;
@@ -551,7 +551,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         internal async Task<CollectionPresenter<Codelists.CodelistItem>> GetCodelist3PossibleValuesAsync()
         {
-            BlApplicationLayer.Codelists.CodelistItemCollection codelistItemsBl = null;
+            Bl.Codelists.CodelistItemCollection codelistItemsBl = null;
             await CustomTaskScheduler.Schedule(() =>
             {
                 codelistItemsBl = _orderDraft.Codelist3PossibleValues;
@@ -562,7 +562,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         internal async Task<CollectionPresenter<Codelists.CodelistItem>> GetCodelist4PossibleValuesAsync()
         {
-            BlApplicationLayer.Codelists.CodelistItemCollection codelistItemsBl = null;
+            Bl.Codelists.CodelistItemCollection codelistItemsBl = null;
             await CustomTaskScheduler.Schedule(() =>
             {
                 codelistItemsBl = _orderDraft.Codelist4PossibleValues;
@@ -573,7 +573,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         internal async Task<CollectionPresenter<Codelists.CodelistItem>> GetCodelist5PossibleValuesAsync()
         {
-            BlApplicationLayer.Codelists.CodelistItemCollection codelistItemsBl = null;
+            Bl.Codelists.CodelistItemCollection codelistItemsBl = null;
             await CustomTaskScheduler.Schedule(() =>
             {
                 codelistItemsBl = _orderDraft.Codelist5PossibleValues;
@@ -584,7 +584,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
         internal async Task<CollectionPresenter<Codelists.CodelistItem>> GetCodelist6PossibleValuesAsync()
         {
-            BlApplicationLayer.Codelists.CodelistItemCollection codelistItemsBl = null;
+            Bl.Codelists.CodelistItemCollection codelistItemsBl = null;
             await CustomTaskScheduler.Schedule(() =>
             {
                 codelistItemsBl = _orderDraft.Codelist6PossibleValues;

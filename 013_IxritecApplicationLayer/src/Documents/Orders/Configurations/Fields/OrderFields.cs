@@ -6,7 +6,7 @@ using Ixritec.ApplicationLayer.Core.Fields;
 using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Customers;
-using ManualDiscount = Ixritec.ApplicationLayer.Documents.Orders;
+using Orders = Ixritec.ApplicationLayer.Documents.Orders;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
 {
@@ -37,7 +37,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
         public override async Task<FieldBase> GetFieldAsync(OrderProductItemBase orderItem)
         {
             FieldBase result = null;
-            ManualDiscount.ApplicableManualDiscount applicableDiscount = await orderItem.GetSpecialPriceManualDiscountAsync();
+            Orders.ApplicableManualDiscount applicableDiscount = await orderItem.GetSpecialPriceManualDiscountAsync();
             if (applicableDiscount != null)
             {
                 // A discount with a set of allowed values is treated as
@@ -45,20 +45,20 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
                 // otherwise it is a free decimal entry.
                 if (applicableDiscount.HasSetOfAllowedValues)
                 {
-                    ManualDiscount.ApplicableManualSpecialPriceWithRestrictedValue discount = (ManualDiscount.ApplicableManualSpecialPriceWithRestrictedValue)applicableDiscount;
+                    Orders.ApplicableManualSpecialPriceWithRestrictedValue discount = (Orders.ApplicableManualSpecialPriceWithRestrictedValue)applicableDiscount;
                     if ((await discount.GetAllowedValuesAsync()).Count > 0)
                     {
                         // Only article lines get an editable field; other item types show the
                         // current value read-only.
                         if (orderItem.ItemType == OrderProductItemType.Standard)
                         {
-                            ManualDiscount.ApplicableManualDiscountValueOption discountValue = await discount.GetSpecialPriceAsync();
+                            Orders.ApplicableManualDiscountValueOption discountValue = await discount.GetSpecialPriceAsync();
                             result = new EditableDiscountOneFromManyField(discountValue, OneFromManyFieldName.SpecialPriceDiscount, applicableDiscount.ManualDiscountInternalId, orderItem.GetIsDiscountAppliedAsync, null, null, discount.SetSpecialPriceAsync, discount.GetAllowedValuesAsync);
                         }
                         else
                         {
-                            ManualDiscount.ApplicableManualDiscountValueOption discountValue = await discount.GetSpecialPriceAsync();
-                            result = new OneFromManyField<ManualDiscount.ApplicableManualDiscountValueOption>(discountValue, OneFromManyFieldName.SpecialPriceDiscount);
+                            Orders.ApplicableManualDiscountValueOption discountValue = await discount.GetSpecialPriceAsync();
+                            result = new OneFromManyField<Orders.ApplicableManualDiscountValueOption>(discountValue, OneFromManyFieldName.SpecialPriceDiscount);
                         }
                     }
 
@@ -66,7 +66,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields
                 }
                 else
                 {
-                    ManualDiscount.ApplicableManualSpecialPrice discount = (ManualDiscount.ApplicableManualSpecialPrice)applicableDiscount;
+                    Orders.ApplicableManualSpecialPrice discount = (Orders.ApplicableManualSpecialPrice)applicableDiscount;
                     if (orderItem.ItemType == OrderProductItemType.Standard)
                     {
                         CollectionPresenter<Ixritec.ApplicationLayer.Infrastructure.Range<decimal>> allowedValues = null;
