@@ -24,11 +24,10 @@ namespace Ixritec.ApplicationLayer.Customers.Filters
 
         internal override void SetNewValue(SerializedCustomerFilterValue value)
         {
-            // Type 0 is checked by raw number; for that type, a different saved territory id also
-            // counts as a change.
+            // For a specific territory, a different saved territory id also counts as a change.
             if (Value == null ||
                 value.TerritoryFilterType != Value.Type ||
-                (Value.Type == 0 &&
+                (Value.Type == TerritoryFilterType.Territory &&
                  !Equals(Value.Territory.BlTerritory.TerritoryInternalId, value.TerritoryInternalId)))
             {
                 // Non-territory choices reuse the matching preset from the available values, or
