@@ -135,7 +135,7 @@ public class CustomerCampaignFilter : CustomerFilter
 			Value.DisplayedDay = (value.CampaignFilterSettings.TimeRange.HasValue ? ((CampaignDisplayedDaysType)(int)value.CampaignFilterSettings.TimeRange.Value) : CampaignDisplayedDaysType.FourteenDays);
 			// Resolves the saved id against the offered campaign types; an unknown id leaves the
 			// type null.
-			Value.CampaignType = CampaignTypes.FirstOrDefault((CodelistItem x) => x.CodelistItemInternalId == (int?)value.CampaignFilterSettings.CampaignTypeId);
+			Value.CampaignType = CampaignTypes.FirstOrDefault((CodelistItem x) => x.CodelistItemInternalId == value.CampaignFilterSettings.CampaignTypeId);
 			// An empty saved period list means all three period kinds.
 			Value.PeriodTypes = (value.CampaignFilterSettings.CampaignPeriodTypes.Any() ? new List<CampaignPeriodType>(value.CampaignFilterSettings.CampaignPeriodTypes) : new List<CampaignPeriodType>
 			{

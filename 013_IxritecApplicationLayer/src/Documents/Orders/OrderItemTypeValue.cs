@@ -81,7 +81,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 {
                     // The condition campaign wins when both are set. Calling this on a standard
                     // item leaves both null and throws here.
-                    var orderItemType = _orderCampaignConditionItemType != null  ? (BusinessLayer.Campaigns.Campaign)_orderCampaignConditionItemType.Campaign  : _orderCampaignItemType.Campaign;
+                    var orderItemType = _orderCampaignConditionItemType != null  ? _orderCampaignConditionItemType.Campaign  : _orderCampaignItemType.Campaign;
 
                     if (orderItemType != null)
                     {

@@ -297,7 +297,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                                 productPackage.BlProductPackage,
                                 0)
                         });
-                    EditableOrderItem = (EditableStandardOrderItem)editableOrderItems.First();
+                    EditableOrderItem = editableOrderItems.First();
 
                     // Unhooking before hooking keeps exactly one subscription to the new line's
                     // events even if hooks were already attached.
