@@ -5,8 +5,8 @@ using System.Threading.Tasks;
 using Ixritec.BusinessLayer.Notices;
 using Ixritec.NetworkStorageHashing;
 using Blo = Ixritec.BusinessLayer.Notices;
-using Vpnai = Ixritec.ApplicationLayer.Infrastructure.Blobs;
-using Vpnam = Ixritec.ApplicationLayer.Notices.Data;
+using Blobs = Ixritec.ApplicationLayer.Infrastructure.Blobs;
+using NoticesData = Ixritec.ApplicationLayer.Notices.Data;
 
 namespace Ixritec.ApplicationLayer.Notices
 {
@@ -20,9 +20,9 @@ namespace Ixritec.ApplicationLayer.Notices
         private readonly ApplicationLayer.Messages.MessagesRepository _messagesRepository;
         private readonly ApplicationLayer.Infrastructure.Blobs.BlobUploader _blobUploader;
         private List<NoticeAttachment> _noticeAttachments;
-        private Action<Notice, Vpnam.NoticeCollectionAction> _action;
+        private Action<Notice, NoticesData.NoticeCollectionAction> _action;
 
-        internal Notice(Blo.Notice notice, Action<Notice, Vpnam.NoticeCollectionAction> action)
+        internal Notice(Blo.Notice notice, Action<Notice, NoticesData.NoticeCollectionAction> action)
         {
             _notice = notice;
             _action = action;
@@ -87,7 +87,7 @@ namespace Ixritec.ApplicationLayer.Notices
                     _notice.Read = true;
                 });
 
-                _action?.Invoke(this, Vpnam.NoticeCollectionAction.Change);
+                _action?.Invoke(this, NoticesData.NoticeCollectionAction.Change);
             }
         }
 
@@ -146,7 +146,7 @@ namespace Ixritec.ApplicationLayer.Notices
             var fileNameSplit = fileName.Split('.');
             var extension = fileNameSplit.Length > 1 ? fileNameSplit[fileNameSplit.Length - 1] : "";
             // The file is uploaded before the attachment record is created.
-            var blFile = await Vpnai.BlobFile.CreateNewFileAsync(_blobUploader, content,
+            var blFile = await Blobs.BlobFile.CreateNewFileAsync(_blobUploader, content,
                 extension, NetworkStorageHash.ObjectType.Attachment, copy: true);
 
             NoticeAttachmentCollection noticeAttachmentCollection = null;
@@ -212,7 +212,7 @@ namespace Ixritec.ApplicationLayer.Notices
             {
                 _notice.Save();
             });
-            _action?.Invoke(this, isNew ? Vpnam.NoticeCollectionAction.Add : Vpnam.NoticeCollectionAction.Change);
+            _action?.Invoke(this, isNew ? NoticesData.NoticeCollectionAction.Add : NoticesData.NoticeCollectionAction.Change);
         }
 
         public async Task RemoveAsync()
@@ -221,7 +221,7 @@ namespace Ixritec.ApplicationLayer.Notices
             {
                 _notice.Delete();
             });
-            _action?.Invoke(this, Vpnam.NoticeCollectionAction.Remove);
+            _action?.Invoke(this, NoticesData.NoticeCollectionAction.Remove);
         }
 
         /// <summary>

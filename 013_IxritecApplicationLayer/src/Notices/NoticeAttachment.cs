@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Attachments;
-using Vpnai = Ixritec.ApplicationLayer.Infrastructure.Blobs;
+using Blobs = Ixritec.ApplicationLayer.Infrastructure.Blobs;
 using Blo = Ixritec.BusinessLayer.Notices;
 
 namespace Ixritec.ApplicationLayer.Notices
@@ -16,9 +16,9 @@ namespace Ixritec.ApplicationLayer.Notices
         /// <summary>
         /// With loadData false, only the file reference is loaded, without the content.
         /// </summary>
-        public override async Task<Vpnai.BlobFile> GetAttachmentFileAsync(bool loadData = true)
+        public override async Task<Blobs.BlobFile> GetAttachmentFileAsync(bool loadData = true)
         {
-            return await Vpnai.BlobFile.LoadExistingFileAsync(NoticeAttachmentBl.FileName, loadData);
+            return await Blobs.BlobFile.LoadExistingFileAsync(NoticeAttachmentBl.FileName, loadData);
         }
 
         internal NoticeAttachment(Blo.NoticeAttachment noticeAttachment)

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Blo=Ixritec.BusinessLayer.Notices;
-using Vpnam = Ixritec.ApplicationLayer.Notices.Data;
+using NoticesData = Ixritec.ApplicationLayer.Notices.Data;
 
 namespace Ixritec.ApplicationLayer.Notices
 {
@@ -22,7 +22,7 @@ namespace Ixritec.ApplicationLayer.Notices
             _customer = customer;
         }
 
-        public event EventHandler<Vpnam.NoticeCollectionChangedEventArgs> CollectionChanged;
+        public event EventHandler<NoticesData.NoticeCollectionChangedEventArgs> CollectionChanged;
 
         /// <summary>
         /// Created on first use for the user who is current at that moment and kept after that.
@@ -74,14 +74,14 @@ namespace Ixritec.ApplicationLayer.Notices
             return noticeForm;
         }
 
-        private void RaiseCollectionChangedEvent(Notice notice, Vpnam.NoticeCollectionAction action)
+        private void RaiseCollectionChangedEvent(Notice notice, NoticesData.NoticeCollectionAction action)
         {
             var handler = CollectionChanged;
             if (handler != null)
             {
                 ApplicationSessionContext.Instance.PostInUiContext(() =>
                 {
-                    handler(this, new Vpnam.NoticeCollectionChangedEventArgs(notice, action));
+                    handler(this, new NoticesData.NoticeCollectionChangedEventArgs(notice, action));
                 });
             }
         }
