@@ -286,7 +286,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
                 throw new InvalidOperationException();
             }
 
-            BusinessLayer.ReceivablePayments.HistoricalReceivablePayment hsrpBl = _savedHistoricalReceivablePaymentBl;
+            BusinessLayer.ReceivablePayments.HistoricalReceivablePayment savedPaymentBl = _savedHistoricalReceivablePaymentBl;
             CustomerActivity activity = null;
 
             // Without a current customer visit, the payment is saved with a null activity.
@@ -298,7 +298,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
             await CustomTaskScheduler.Schedule(
                 () =>
             {
-                if (hsrpBl != null)
+                if (savedPaymentBl != null)
                 {
                     return;
                 }
@@ -307,8 +307,8 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
                 // before Save writes the payment.
                 UseCredits(_editableReceivablePayment);
                 PayReceivables(_editableReceivablePayment);
-                hsrpBl = _editableReceivablePayment.Save(activity);
-                _savedHistoricalReceivablePaymentBl = hsrpBl;
+                savedPaymentBl = _editableReceivablePayment.Save(activity);
+                _savedHistoricalReceivablePaymentBl = savedPaymentBl;
             });
 
             // Cheque photos are uploaded only after the payment has been saved.
@@ -329,7 +329,7 @@ namespace Ixritec.ApplicationLayer.ReceivablePayments
             // savable again.
             _isSaved = true;
 
-            return new HistoricalReceivablePayment(hsrpBl);
+            return new HistoricalReceivablePayment(savedPaymentBl);
         }
 
         /// <summary>
