@@ -1,20 +1,16 @@
-using BlReceivablePaymentPrintTemplate=Ixritec.BusinessLayer.PrintTemplates.RecommendationPrintTemplate;
+using BlRecommendationPrintTemplate=Ixritec.BusinessLayer.PrintTemplates.RecommendationPrintTemplate;
 
 namespace Ixritec.ApplicationLayer.PrintTemplates
 {
     public class RecommendationPrintTemplate : PrintTemplate
     {
-        /// <summary>
-        /// The alias name says receivable payment, but it points to the business-layer
-        /// recommendation template.
-        /// </summary>
-        private readonly BlReceivablePaymentPrintTemplate _recommendationPrintTemplate;
+        private readonly BlRecommendationPrintTemplate _recommendationPrintTemplate;
         
-        internal RecommendationPrintTemplate(BlReceivablePaymentPrintTemplate recommendationPrintTemplate) : base(recommendationPrintTemplate)
+        internal RecommendationPrintTemplate(BlRecommendationPrintTemplate recommendationPrintTemplate) : base(recommendationPrintTemplate)
         {
             _recommendationPrintTemplate = recommendationPrintTemplate;
         }
 
-        internal BlReceivablePaymentPrintTemplate BlRecommendationPrintTemplate => _recommendationPrintTemplate;
+        internal BlRecommendationPrintTemplate BlRecommendationPrintTemplate => _recommendationPrintTemplate;
     }
 }
