@@ -7,7 +7,7 @@ using Ixritec.ApplicationLayer.Products;
 using Ixritec.ApplicationLayer.StoreRatings.Exceptions;
 using BlKeyPerformanceIndicator = Ixritec.BusinessLayer.StoreRatings.KeyPerformanceIndicator;
 using BlKeyPerformanceIndicatorType = Ixritec.BusinessLayer.StoreRatings.KeyPerformanceIndicatorType;
-using BlTarget = Ixritec.BusinessLayer.StoreRatings.TargetOperator;
+using BlTargetOperator = Ixritec.BusinessLayer.StoreRatings.TargetOperator;
 using BlProductCategory = Ixritec.BusinessLayer.Products.ProductCategory;
 using BlProductCategoryCollection = Ixritec.BusinessLayer.Products.ProductCategoryCollection;
 using BlKpiProductException = Ixritec.BusinessLayer.StoreRatings.KpiProductException;
@@ -314,12 +314,12 @@ namespace Ixritec.ApplicationLayer.StoreRatings
             // the same TargetOperator, so callers cannot tell them apart.
             switch(keyPerformanceIndicator.TargetOperator)
             {
-                case BlTarget.LessThanOrEqual:
-                case BlTarget.LessThan:
+                case BlTargetOperator.LessThanOrEqual:
+                case BlTargetOperator.LessThan:
                     TargetOperator = TargetOperator.LessThan;
                     break;
-                case BlTarget.GreaterThanOrEqual:
-                case BlTarget.GreaterThan:
+                case BlTargetOperator.GreaterThanOrEqual:
+                case BlTargetOperator.GreaterThan:
                     TargetOperator = TargetOperator.GreaterThan;
                     // Any other business operator leaves TargetOperator at its default enum value.
                     break;
