@@ -23,8 +23,7 @@ namespace Ixritec.ApplicationLayer.OperationLogs
         /// </summary>
         protected override async Task<int?> GetDefinitionIdAsync()
         {
-            var documentTypeId = (await _orderDraft.GetTypeAsync()).Type.CodelistItemInternalId;
-            return documentTypeId;
+            return (await _orderDraft.GetTypeAsync()).Type.CodelistItemInternalId;
         }
     }
 }

@@ -948,9 +948,7 @@ namespace Ixritec.ApplicationLayer.Payments
         {
             var groups = FillDictionaryForBookingSheetDefinitionGroup(filter);
 
-            var result = GenerateEditablePaymentBookingSheetDefinitionGroupsFromDictionary(groups);
-
-            return result;
+            return GenerateEditablePaymentBookingSheetDefinitionGroupsFromDictionary(groups);
         }
 
         private Dictionary<int, Dictionary<int, EditablePaymentFinalBookingSheetOrder>> FillDictionaryForBookingSheetDefinitionGroup(IPaymentProductCollectionFilterBuilder filter)
@@ -1504,18 +1502,14 @@ namespace Ixritec.ApplicationLayer.Payments
         {
             var groups = FillDictionaryForOrderTypeGroup(filter);
 
-            var result = GenerateEditablePaymentOrderTypeGroupsFromDictionary(groups);
-
-            return result;
+            return GenerateEditablePaymentOrderTypeGroupsFromDictionary(groups);
         }
 
         private List<EditablePaymentCompensationTypeGroup> LoadEditablePaymentCompensationTypeGroups(IPaymentProductCollectionFilterBuilder filter)
         {
             var groups = FillDictionaryForCompensationTypeGroup(filter);
 
-            var result = GenerateEditablePaymentCompensationTypeGroupsFromDictionary(groups);
-
-            return result;
+            return GenerateEditablePaymentCompensationTypeGroupsFromDictionary(groups);
         }
 
         private Dictionary<int, Dictionary<int, EditablePaymentFinalOrder>> FillDictionaryForOrderTypeGroup(IPaymentProductCollectionFilterBuilder filter)

@@ -147,9 +147,7 @@ namespace Ixritec.ApplicationLayer.Plugins
             using (var pluginConfigurationStream = await pluginConfigurationFile.OpenStreamForReadAsync().ConfigureAwait(false))
             using (var streamReader = new StreamReader(pluginConfigurationStream))
             {
-                var rawXmlConfigurationContent = await streamReader.ReadToEndAsync().ConfigureAwait(false);
-
-                return rawXmlConfigurationContent;
+                return await streamReader.ReadToEndAsync().ConfigureAwait(false);
             }
         }
 

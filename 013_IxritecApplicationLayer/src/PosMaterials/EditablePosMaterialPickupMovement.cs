@@ -425,8 +425,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
                     }
                 }
             });
-            var itemsPresenter = new CollectionPresenter<EditablePosMaterialPickupMovementItem>(items);
-            return itemsPresenter;
+            return new CollectionPresenter<EditablePosMaterialPickupMovementItem>(items);
         }
 
         public async System.Threading.Tasks.Task<EditablePosMaterialPickupMovementItem> GetPickupItemAsync(PosMaterial product)
@@ -569,8 +568,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
                 }
             }
 
-            ValidationResult<PosMaterialPickupMovementFailedValidation> result = new ValidationResult<PosMaterialPickupMovementFailedValidation>(failedValidations);
-            return result;
+            return new ValidationResult<PosMaterialPickupMovementFailedValidation>(failedValidations);
         }
 
         public async System.Threading.Tasks.Task<PosMaterialPickupMovement> SaveAsync()
@@ -644,9 +642,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
                 }
             });
 
-            var collection = new CollectionPresenter<PosMaterial>(_currentPosMaterials);
-
-            return collection;
+            return new CollectionPresenter<PosMaterial>(_currentPosMaterials);
         }
 
         public async System.Threading.Tasks.Task<string> GetFollowingPosMaterialMovementNumberForUser()
@@ -713,8 +709,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
                 }
             });
 
-            var collection = new CollectionPresenter<PosMaterialMovementTakePrintTemplate>(printtemplates);
-            return collection;
+            return new CollectionPresenter<PosMaterialMovementTakePrintTemplate>(printtemplates);
         }
 
         /// <summary>

@@ -185,9 +185,7 @@ namespace Ixritec.ApplicationLayer.SalesFolder
         internal static AttachmentType GetAttachmentType(string filename)
         {
             var attachmentTypeConverter = new FileNameToAttachmentTypeConverter();
-            var attachmentType = attachmentTypeConverter.GetAttachmentType(filename);
-
-            return attachmentType;
+            return attachmentTypeConverter.GetAttachmentType(filename);
         }
 
         internal static async Task<BlobFile> GetThumbnailAsync(string filename)

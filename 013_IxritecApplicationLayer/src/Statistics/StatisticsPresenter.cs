@@ -538,8 +538,7 @@ namespace Ixritec.ApplicationLayer.Statistics
                 onActivityPrefix = OnActivitySettingPrefix;
             }
 
-            string statisticFilterSetting = onActivityPrefix + location.ToString() + settingKey;
-            return statisticFilterSetting;
+            return onActivityPrefix + location.ToString() + settingKey;
         }
 
         /// <summary>

@@ -292,11 +292,9 @@ namespace Ixritec.ApplicationLayer.Statistics
             var allUserTasks = LoadCustomerRelatedTasks(user, filter);
 
             // prepare
-            var filteredUserTasks = statisticsFilterSettings.TaskPriorities?.Any() == true ?
+            return statisticsFilterSettings.TaskPriorities?.Any() == true ?
                     allUserTasks.FindAll(task => statisticsFilterSettings.TaskPriorities.Contains(task.Priority)).ToList() :
                     allUserTasks;
-
-            return filteredUserTasks;
         }
 
         internal List<RecommendationLog> LoadRecommendationLogCollection(
@@ -326,9 +324,7 @@ namespace Ixritec.ApplicationLayer.Statistics
             var recommendationLogsFilter = CreateRecommendationLogsFilter(fulltextSearch, statisticsFilterSettings, from, till, activity);
 
             // load
-            var recommendationLogs = LoadRecommendationLogs(user, recommendationLogsFilter);
-
-            return recommendationLogs;
+            return LoadRecommendationLogs(user, recommendationLogsFilter);
         }
 
         private void LoadActivityCostCenters(IEnumerable<BusinessLayer.Activities.Activity> activities, List<ActivityCostCenter> result)
