@@ -328,7 +328,7 @@ namespace Ixritec.ApplicationLayer.PosMaterials
 
         PosMaterialSerialNumberType ToBlPosMaterialType(PosMaterialSerialNumberType posMaterialSerialNumberType)
         {
-            return (PosMaterialSerialNumberType)(posMaterialSerialNumberType);
+            return posMaterialSerialNumberType;
         }
 
         #region PosAudits creation

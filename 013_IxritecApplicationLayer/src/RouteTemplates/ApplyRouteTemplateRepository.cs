@@ -90,7 +90,7 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
         private static TimeSpan GetDefaultTravelTime(bool useTravelTimeForActivities, RouteTemplateItem routeTemplateItem)
         {
             return useTravelTimeForActivities
-                && routeTemplateItem.ActivityType != null && routeTemplateItem.ActivityType.Flags.IsSet((int)ActivityTypeFlags.StandardCustomerActivity)
+                && routeTemplateItem.ActivityType != null && routeTemplateItem.ActivityType.Flags.IsSet(ActivityTypeFlags.StandardCustomerActivity)
                 ? new TimeSpan(0, DefaultDuration, 0) : new TimeSpan(0, 0, 0);
         }
 
@@ -156,7 +156,7 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
 
                     var travelTimeForActivities = await _travelTimeProvider.GetUseTravelTimesAsync()
                         ? (routeTemplateItem.ActivityType != null
-                           && routeTemplateItem.ActivityType.Flags.IsSet((int)ActivityTypeFlags.StandardCustomerActivity)
+                           && routeTemplateItem.ActivityType.Flags.IsSet(ActivityTypeFlags.StandardCustomerActivity)
                            && (startTypeLocation.Equals(LocationTypePoint.Home) || (startTypeLocation.Equals(LocationTypePoint.Depot)))
                             ? new TimeSpan(0, DefaultDuration, 0) : new TimeSpan(0, 0, 0))
                         : new TimeSpan(0, 0, 0);

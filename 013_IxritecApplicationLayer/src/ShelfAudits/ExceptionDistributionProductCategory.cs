@@ -19,7 +19,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
             CurrentValue = distributionMonitoringTargetException.CurrentValue.GetValueOrDefault();
             // Difference is current as a percentage of target: 3 of 4 gives 75. A zero target
             // throws DivideByZeroException.
-            Difference = ((decimal)CurrentValue / distributionMonitoringTargetException.TargetValue) * 100;
+            Difference = (CurrentValue / distributionMonitoringTargetException.TargetValue) * 100;
             _productCategory = new Products.ProductCategory(productCategory);
             _monitoringDistributionTargetException = new Monitorings.MonitoringDistributionTargetException(distributionMonitoringTargetException);
             _monitoringAnswer = monitoringAnswer;

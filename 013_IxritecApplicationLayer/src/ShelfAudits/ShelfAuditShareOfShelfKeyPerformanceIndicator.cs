@@ -254,7 +254,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
 
             foreach (var historicalMonitoringProductCategory in historicalMonitoringProductCategoryCollection)
             {
-                var target = (ShareOfShelfMonitoringTarget)historicalMonitoringProductCategory.GetTarget(question);
+                var target = historicalMonitoringProductCategory.GetTarget(question);
 
                 // An exception is only listed when a current value was entered; exceptions without
                 // a value are skipped.
@@ -288,7 +288,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
 
             foreach (var editableMonitoringProductCategory in editableMonitoringProductCategoryCollection)
             {
-                var target = (ShareOfShelfMonitoringTarget)editableMonitoringProductCategory.GetTarget(question);
+                var target = editableMonitoringProductCategory.GetTarget(question);
 
                 if (target != null && target.IsException)
                 {

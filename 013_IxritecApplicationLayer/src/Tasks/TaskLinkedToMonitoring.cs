@@ -71,7 +71,7 @@ namespace Ixritec.ApplicationLayer.Tasks
                         // falling back to the log's monitoring.
                         if (temporaryInternalEditableMonitoringAnswer != null && !temporaryInternalEditableMonitoringAnswer.IsReadOnly)
                         {
-                            var temporaryEditableMonitoringAnswer = (BusinessLayer.Monitorings.EditableMonitoringAnswer)temporaryInternalEditableMonitoringAnswer;
+                            var temporaryEditableMonitoringAnswer = temporaryInternalEditableMonitoringAnswer;
                             var monitoringDefinition = new MonitoringDefinition(temporaryEditableMonitoringAnswer.MonitoringDefinition, _customer.BlCustomer);
 
                             result = new EditableMonitoringAnswer(temporaryEditableMonitoringAnswer, monitoringDefinition, this);

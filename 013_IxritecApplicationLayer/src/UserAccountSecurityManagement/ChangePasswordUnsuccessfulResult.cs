@@ -129,7 +129,7 @@ namespace Ixritec.ApplicationLayer.UserAccountSecurityManagement
                     // correctly with either text in its second slot.
                     message = string.Format(atLeastOneSpecificCharacterRequirementAndEitherLengthOrHistoryRequirementTemplate,
                                             listOfSpecificCharactersRequirementAsString,
-                                            (string)lengthRequirementAsString);
+                                            lengthRequirementAsString);
                 }
                 else if (historyRequirementAsString != null)
                 {
@@ -140,25 +140,25 @@ namespace Ixritec.ApplicationLayer.UserAccountSecurityManagement
                 else
                 {
                     message = string.Format(atLeastOneSpecificCharacterRequirement,
-                                            (string)listOfSpecificCharactersRequirementAsString);
+                                            listOfSpecificCharactersRequirementAsString);
                 }
             }
 
             else if (lengthRequirementAsString != null && historyRequirementAsString != null)
             {
                 message = string.Format(bothLengthAndHistoryRequirementsTemplate,
-                                        (string)lengthRequirementAsString,
-                                        (string)historyRequirementAsString);
+                                        lengthRequirementAsString,
+                                        historyRequirementAsString);
             }
             else if (lengthRequirementAsString != null)
             {
                 message = string.Format(eitherLengthOrHistoryRequirementTemplate,
-                                        (string)lengthRequirementAsString);
+                                        lengthRequirementAsString);
             }
             else if (historyRequirementAsString != null)
             {
                 message = string.Format(eitherLengthOrHistoryRequirementTemplate,
-                                        (string)historyRequirementAsString);
+                                        historyRequirementAsString);
             }
 
             return message;
