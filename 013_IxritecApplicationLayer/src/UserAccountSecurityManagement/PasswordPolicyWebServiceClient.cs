@@ -86,11 +86,11 @@ namespace Ixritec.ApplicationLayer.UserAccountSecurityManagement
                     {
                         throw new TokenInvalidChangedPasswordException();
                     }
-                    else if (response.StatusCode == (HttpStatusCode)422) // Unprocessable entity
+                    else if (response.StatusCode == HttpStatusCode.UnprocessableEntity)
                     {
                         return ChangePasswordUnsuccessfulResult.FromXmlString(await response.ReadAsStringAsync());
                     }
-                    else if (response.StatusCode == (HttpStatusCode)429) // Too many request
+                    else if (response.StatusCode == HttpStatusCode.TooManyRequests)
                     {
                         int accountLockedTimeInSecond = GetAccountLockedTimeInSecond(response);
 
@@ -201,7 +201,7 @@ namespace Ixritec.ApplicationLayer.UserAccountSecurityManagement
                     {
                         throw new NotSupportedConfigurationAuthenticationException();
                     }
-                    else if (response.StatusCode == (HttpStatusCode)429) // Too many request
+                    else if (response.StatusCode == HttpStatusCode.TooManyRequests)
                     {
                         int accountLockedTimeInSecond = GetAccountLockedTimeInSecond(response);
 
