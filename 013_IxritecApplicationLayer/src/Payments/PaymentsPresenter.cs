@@ -533,7 +533,7 @@ namespace Ixritec.ApplicationLayer.Payments
         /// Builds an unfiltered filter if the historical list was never loaded, so any saved
         /// payment present for the customer is found.
         /// </summary>
-        private async Task<bool> IsPaymentOrderInCollection(HistoricalPayment hirsHistoricalPayment)
+        private async Task<bool> IsPaymentOrderInCollection(HistoricalPayment historicalPayment)
         {
             bool result = false;
             if (_historicalPaymentCollectionFilterBuilder == null)
@@ -543,9 +543,9 @@ namespace Ixritec.ApplicationLayer.Payments
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                int hirsHistoricalPaymentInternalId = hirsHistoricalPayment.HistoricalPaymentBl.PaymentInternalId;
+                int historicalPaymentInternalId = historicalPayment.HistoricalPaymentBl.PaymentInternalId;
                 HistoricalPaymentCollection.LoadItems(_historicalPaymentCollectionFilterBuilder);
-                result = HistoricalPaymentCollection.GetPayment(hirsHistoricalPaymentInternalId) != null;
+                result = HistoricalPaymentCollection.GetPayment(historicalPaymentInternalId) != null;
             });
 
             return result;
