@@ -94,7 +94,7 @@ namespace Ixritec.ApplicationLayer.Payments
                 throw new InvalidOperationException("Cannot change value in unpaid item!");
             }
 
-            var rebajPerUnitIsSet = false;
+            var rebatePerUnitIsSet = false;
 
             // Only a different rebate rewrites the value and raises ValueChanged. For example,
             // 2.50 on 4 units stores 10.00.
@@ -103,10 +103,10 @@ namespace Ixritec.ApplicationLayer.Payments
                 _rebatePerUnit = rebatePerUnit;
                 EditablePaymentItem.Value = _rebatePerUnit * Quantity;
                 RaiseValueChangedEvent();
-                rebajPerUnitIsSet = true;
+                rebatePerUnitIsSet = true;
             }
 
-            return rebajPerUnitIsSet;
+            return rebatePerUnitIsSet;
         }
     }
 }
