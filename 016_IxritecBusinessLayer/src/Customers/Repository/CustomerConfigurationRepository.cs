@@ -530,12 +530,12 @@ namespace Ixritec.BusinessLayer.Customers.Repository
 			}
 			else
 			{
-				var actualZaebengsbedingungenVersion = _configurationDocument != null ? XmlConfigurationRepository.GetConfigurationVersion(_configurationDocument, "Configuration") : null;
-				if (actualZaebengsbedingungenVersion == null)
+				var configurationVersion = _configurationDocument != null ? XmlConfigurationRepository.GetConfigurationVersion(_configurationDocument, "Configuration") : null;
+				if (configurationVersion == null)
 				{
 					error = CustomerConfigurationAndCustomizationError.MissingConfigurationVersion;
 				}
-				else if (XmlConfigurationRepository.IsConfigurationVersionHigher(actualZaebengsbedingungenVersion, ActualVersion))
+				else if (XmlConfigurationRepository.IsConfigurationVersionHigher(configurationVersion, ActualVersion))
 				{
 					error = CustomerConfigurationAndCustomizationError.ConfigurationVersionHigherThanExpected;
 				}
