@@ -29,12 +29,12 @@ namespace Ixritec.BusinessLayer.BookingSheets
 		internal string GenerateFromGuid(Guid guid)
 		{
 			// Guid.Empty yields null and uses up no code.
-			string idenigicator = null;
+			string identificator = null;
 			if (guid != Guid.Empty)
 			{
-				idenigicator = _identificators.ContainsKey(guid) ? _identificators[guid] : CreateIdentificator(guid);
+				identificator = _identificators.ContainsKey(guid) ? _identificators[guid] : CreateIdentificator(guid);
 			}
-			return idenigicator;
+			return identificator;
 		}
 
 		private string CreateIdentificator(Guid guid)
