@@ -1202,12 +1202,12 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
 
             // A product group codelist value that is null leaves both its text column and its id
             // column null.
-            var bookingSheetactGroupCodelist1Item = bookingSheetProductGroup.Codelist1Value;
-            var bookingSheetactGroupCodelist2Item = bookingSheetProductGroup.Codelist2Value;
-            var bookingSheetactGroupCodelist3Item = bookingSheetProductGroup.Codelist3Value;
-            var bookingSheetactGroupCodelist4Item = bookingSheetProductGroup.Codelist4Value;
-            var bookingSheetactGroupCodelist5Item = bookingSheetProductGroup.Codelist5Value;
-            var bookingSheetactGroupCodelist6Item = bookingSheetProductGroup.Codelist6Value;
+            var bookingSheetProductGroupCodelist1Item = bookingSheetProductGroup.Codelist1Value;
+            var bookingSheetProductGroupCodelist2Item = bookingSheetProductGroup.Codelist2Value;
+            var bookingSheetProductGroupCodelist3Item = bookingSheetProductGroup.Codelist3Value;
+            var bookingSheetProductGroupCodelist4Item = bookingSheetProductGroup.Codelist4Value;
+            var bookingSheetProductGroupCodelist5Item = bookingSheetProductGroup.Codelist5Value;
+            var bookingSheetProductGroupCodelist6Item = bookingSheetProductGroup.Codelist6Value;
 
             // Group codelist ids use the header codelist list ids, in the same "list_item" shape
             // as the header, so, for example, list 12 and item 3 give "12_3".
@@ -1219,40 +1219,40 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
                                                              new DbDecimalParameter("quantity", quantity),
                                                              new DbDecimalParameter("discountValue", discountValue),
                                                              new DbStringParameter("bsProductGroupCodelist1",
-                                                             bookingSheetactGroupCodelist1Item != null ? bookingSheetactGroupCodelist1Item.Value : null, true),
+                                                             bookingSheetProductGroupCodelist1Item != null ? bookingSheetProductGroupCodelist1Item.Value : null, true),
                                                              new DbStringParameter("bsProductGroupCodelist1Id",
-                                                             bookingSheetactGroupCodelist1Item != null ? string.Format("{0}_{1}",
-                                                             (int)CodelistItemId.BookingSheetOrderCodelist1, bookingSheetactGroupCodelist1Item.CodelistItemInternalId) :
+                                                             bookingSheetProductGroupCodelist1Item != null ? string.Format("{0}_{1}",
+                                                             (int)CodelistItemId.BookingSheetOrderCodelist1, bookingSheetProductGroupCodelist1Item.CodelistItemInternalId) :
                                                              null, true),
                                                              new DbStringParameter("bsProductGroupCodelist2",
-                                                             bookingSheetactGroupCodelist2Item != null ? bookingSheetactGroupCodelist2Item.Value : null, true),
+                                                             bookingSheetProductGroupCodelist2Item != null ? bookingSheetProductGroupCodelist2Item.Value : null, true),
                                                              new DbStringParameter("bsProductGroupCodelist2Id",
-                                                             bookingSheetactGroupCodelist2Item != null ? string.Format("{0}_{1}",
-                                                             (int)CodelistItemId.BookingSheetOrderCodelist2, bookingSheetactGroupCodelist2Item.CodelistItemInternalId) :
+                                                             bookingSheetProductGroupCodelist2Item != null ? string.Format("{0}_{1}",
+                                                             (int)CodelistItemId.BookingSheetOrderCodelist2, bookingSheetProductGroupCodelist2Item.CodelistItemInternalId) :
                                                              null, true),
                                                              new DbStringParameter("bsProductGroupCodelist3",
-                                                             bookingSheetactGroupCodelist3Item != null ? bookingSheetactGroupCodelist3Item.Value : null, true),
+                                                             bookingSheetProductGroupCodelist3Item != null ? bookingSheetProductGroupCodelist3Item.Value : null, true),
                                                              new DbStringParameter("bsProductGroupCodelist3Id",
-                                                             bookingSheetactGroupCodelist3Item != null ? string.Format("{0}_{1}",
-                                                             (int)CodelistItemId.BookingSheetOrderCodelist3, bookingSheetactGroupCodelist3Item.CodelistItemInternalId) :
+                                                             bookingSheetProductGroupCodelist3Item != null ? string.Format("{0}_{1}",
+                                                             (int)CodelistItemId.BookingSheetOrderCodelist3, bookingSheetProductGroupCodelist3Item.CodelistItemInternalId) :
                                                              null, true),
                                                              new DbStringParameter("bsProductGroupCodelist4",
-                                                             bookingSheetactGroupCodelist4Item != null ? bookingSheetactGroupCodelist4Item.Value : null, true),
+                                                             bookingSheetProductGroupCodelist4Item != null ? bookingSheetProductGroupCodelist4Item.Value : null, true),
                                                              new DbStringParameter("bsProductGroupCodelist4Id",
-                                                             bookingSheetactGroupCodelist4Item != null ? string.Format("{0}_{1}",
-                                                             (int)CodelistItemId.BookingSheetOrderCodelist4, bookingSheetactGroupCodelist4Item.CodelistItemInternalId) :
+                                                             bookingSheetProductGroupCodelist4Item != null ? string.Format("{0}_{1}",
+                                                             (int)CodelistItemId.BookingSheetOrderCodelist4, bookingSheetProductGroupCodelist4Item.CodelistItemInternalId) :
                                                              null, true),
                                                              new DbStringParameter("bsProductGroupCodelist5",
-                                                             bookingSheetactGroupCodelist5Item != null ? bookingSheetactGroupCodelist5Item.Value : null, true),
+                                                             bookingSheetProductGroupCodelist5Item != null ? bookingSheetProductGroupCodelist5Item.Value : null, true),
                                                              new DbStringParameter("bsProductGroupCodelist5Id",
-                                                             bookingSheetactGroupCodelist5Item != null ? string.Format("{0}_{1}",
-                                                             (int)CodelistItemId.BookingSheetOrderCodelist5, bookingSheetactGroupCodelist5Item.CodelistItemInternalId) :
+                                                             bookingSheetProductGroupCodelist5Item != null ? string.Format("{0}_{1}",
+                                                             (int)CodelistItemId.BookingSheetOrderCodelist5, bookingSheetProductGroupCodelist5Item.CodelistItemInternalId) :
                                                              null, true),
                                                              new DbStringParameter("bsProductGroupCodelist6",
-                                                             bookingSheetactGroupCodelist6Item != null ? bookingSheetactGroupCodelist6Item.Value : null, true),
+                                                             bookingSheetProductGroupCodelist6Item != null ? bookingSheetProductGroupCodelist6Item.Value : null, true),
                                                              new DbStringParameter("bsProductGroupCodelist6Id",
-                                                             bookingSheetactGroupCodelist6Item != null ? string.Format("{0}_{1}",
-                                                             (int)CodelistItemId.BookingSheetOrderCodelist6, bookingSheetactGroupCodelist6Item.CodelistItemInternalId) :
+                                                             bookingSheetProductGroupCodelist6Item != null ? string.Format("{0}_{1}",
+                                                             (int)CodelistItemId.BookingSheetOrderCodelist6, bookingSheetProductGroupCodelist6Item.CodelistItemInternalId) :
                                                              null, true),
                                                              new DbStringParameter("bsProductGroupReservedText", bookingSheetProductGroup.TextField, true),
                                                              new DbIntParameter("bsProductGroupReservedNumber", bookingSheetProductGroup.IntegerField),
