@@ -340,8 +340,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
         {
             var productListCustomizationElements = GetAllElements(_customizationDocument.Descendants(Customization), CustomProductList);
             var customBasePriceElements = GetAllElements(productListCustomizationElements, CustomDefaultBasePrice);
-            var customBasePriceElement = customBasePriceElements.FirstOrDefault(x => GetAttributeValue(x.Attribute("Id")) == extensionId);
-            return customBasePriceElement;
+            return customBasePriceElements.FirstOrDefault(x => GetAttributeValue(x.Attribute("Id")) == extensionId);
         }
 
         
