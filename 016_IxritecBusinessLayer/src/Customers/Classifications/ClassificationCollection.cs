@@ -42,8 +42,7 @@ namespace Ixritec.BusinessLayer.Customers.Classifications
         /// </summary>
         public new IEnumerable<int> LoadItems(ClassificationCollectionFilterBuilder classificationFilterBuilder)
         {
-            var classificationInternalIds = base.LoadItems(classificationFilterBuilder);
-            return classificationInternalIds;
+            return base.LoadItems(classificationFilterBuilder);
         }
 
         #endregion

@@ -57,8 +57,7 @@ namespace Ixritec.BusinessLayer.Customers.Classifications
         /// </summary>
         public new IEnumerable<int> LoadItems(ClassificationNodeCollectionFilterBuilder classificationNodeFilterBuilder)
         {
-            var nodeInternalIds = base.LoadItems(classificationNodeFilterBuilder);
-            return nodeInternalIds;
+            return base.LoadItems(classificationNodeFilterBuilder);
         }
 
         #endregion
