@@ -47,8 +47,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
 		{
 			// Each batch is built with its owning compensation and row ids, so a batch never loads
 			// outside this collection's scope.
-			var readOnlyBatch = new ReadOnlyCompensationItemBatch( _compensationId, _conpensationRowId, primaryKey );
-			return readOnlyBatch;
+			return new ReadOnlyCompensationItemBatch( _compensationId, _conpensationRowId, primaryKey );
 		}
 	}
 }
