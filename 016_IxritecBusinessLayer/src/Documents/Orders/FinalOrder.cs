@@ -600,15 +600,13 @@ namespace Ixritec.BusinessLayer.Documents.Orders
     public OrderDraft CopyToDraft(CustomerActivity activity, CodelistItem orderType)
     {
       ChceckOrderTypeBeforeCopy(activity.User, activity.Customer, orderType);
-      var orderDraft = _copyOrderRepository.Value.OrderCopyToOrderDraft(this, orderType, activity);
-      return orderDraft;
+      return _copyOrderRepository.Value.OrderCopyToOrderDraft(this, orderType, activity);
     }
 
     public OrderDraft CopyToDraft(Customer customer, Trip trip, User user, CodelistItem orderType)
     {
       ChceckOrderTypeBeforeCopy(user, customer, orderType);
-      var orderDraft = _copyOrderRepository.Value.OrderCopyToOrderDraft(this, orderType, customer, trip, user);
-      return orderDraft;
+      return _copyOrderRepository.Value.OrderCopyToOrderDraft(this, orderType, customer, trip, user);
     }
 
     /// <summary>
@@ -762,8 +760,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
     public OrderEntryValidation ValidateBeforeEditAsDraft()
     {
-      var orderEntryValidation = _entryValidationRepository.GetOrderEntryValidation(this);
-      return orderEntryValidation;
+      return _entryValidationRepository.GetOrderEntryValidation(this);
     }
 
     /// <summary>
@@ -782,8 +779,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
         throw new InvalidOperationException("FinalOrder is not valid for edit as draft!");
       }
       // OrderInternalId.Value throws if the id is null. Loading always sets it from the row.
-      var orderDraft = new OrderDraft(customer, OrderInternalId.Value, true);
-      return orderDraft;
+      return new OrderDraft(customer, OrderInternalId.Value, true);
     }
 
     public OrderDraft EditAsDraft(CustomerActivity activity)
@@ -797,8 +793,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
       {
         throw new InvalidOperationException("FinalOrder is not valid for edit as draft!");
       }
-      var orderDraft = new OrderDraft(activity.Customer, OrderInternalId.Value, true);
-      return orderDraft;
+      return new OrderDraft(activity.Customer, OrderInternalId.Value, true);
     }
 
     internal BudgetSpendingCollection GetBudgetSpendings()
