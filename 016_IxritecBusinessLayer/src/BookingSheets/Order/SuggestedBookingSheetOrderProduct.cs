@@ -320,7 +320,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order
             // The unit is resolved by name on the product; a null product or null unit name leaves
             // the unit null.
             _unit = (this.Product != null && unitName != null)
-                ? this.Product.GetPackage((string)unitName)
+                ? this.Product.GetPackage(unitName)
                 : null;
 
             // A suggested quantity is kept only when the unit resolved, because the quantity is
