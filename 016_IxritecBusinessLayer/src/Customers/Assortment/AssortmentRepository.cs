@@ -5,6 +5,7 @@ using Ixritec.BusinessLayer.Devices;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Monitorings;
+using Ixritec.BusinessLayer.Products;
 using Ixritec.BusinessLayer.SalesTeams;
 using Ixritec.BusinessLayer.Users;
 
@@ -429,10 +430,10 @@ namespace Ixritec.BusinessLayer.Customers.Assortment
                     assortmentIntType = null;
                     break;
                 case AssortmentMode.BrandHierarchy:
-                    assortmentIntType = 10;
+                    assortmentIntType = ProductBrand.IntType;
                     break;
                 case AssortmentMode.AssortmentProductHierarchy:
-                    assortmentIntType = 11;
+                    assortmentIntType = AssortmentProductCategory.IntType;
                     break;
                 default:
                     assortmentIntType = null;
@@ -441,11 +442,11 @@ namespace Ixritec.BusinessLayer.Customers.Assortment
             DatabaseContext.Current.Database.ExecuteNonQuery(InsertAssortmentHistoryFeStatement, true,
                 new DbIntParameter("answerId", editableMonitoringAnswer.MonitoringAnswerInternalId),
                 new DbIntParameter("customerId", editableMonitoringAnswer.Customer.CustomerInternalId),
-                new DbIntParameter("typologyIntType", 12),
+                new DbIntParameter("typologyIntType", AssortmentTypology.IntType),
                 new DbDateParameter("currentDateTime", CurrentDateTime.Instance.Get()),
                 new DbIntParameter("hierarchyIntType", assortmentIntType),
-                new DbIntParameter("brandIntType", 10),
-                new DbIntParameter("assortmentProductIntType", 11),
+                new DbIntParameter("brandIntType", ProductBrand.IntType),
+                new DbIntParameter("assortmentProductIntType", AssortmentProductCategory.IntType),
                 new DbGuidParameter("temporaryAnswerId", Guid.Empty),
                 new DbIntParameter("salesTeamId", editableMonitoringAnswer.MonitoringSalesTeamId));
         }
