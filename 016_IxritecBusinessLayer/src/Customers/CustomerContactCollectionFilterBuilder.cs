@@ -42,7 +42,7 @@ namespace Ixritec.BusinessLayer.Customers
         public void FilterCustomerContactRelationship(CodelistItem relationship)
         {
             AddFilter(new Filter(OnlyCustomerContactWithRelationshipStatement,
-                    new DbIntParameter("Cusr_IntType", 200),
+                    new DbIntParameter("Cusr_IntType", (int)RelationType.CustomerContact),
                     new DbIntParameter("Cusr_Type", relationship.CodelistItemInternalId)));
         }
 

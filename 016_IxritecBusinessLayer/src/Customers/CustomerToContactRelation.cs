@@ -247,7 +247,7 @@ namespace Ixritec.BusinessLayer.Customers
             DatabaseContext.Current.Database.ExecuteNonQuery(
                 CustomerToContactRelation.InsertIntoCustomerRelationSqlStatement,
                 true,
-                new DbIntParameter("customerContactOrCustomer", 200),
+                new DbIntParameter("customerContactOrCustomer", (int)RelationType.CustomerContact),
                 new DbIntParameter("cusrType", Relationship?.CodelistItemInternalId),
                 new DbIntParameter("internalId", RelationInternalId), 
                 new DbIntParameter("cusId1", this._customer.CustomerInternalId),

@@ -203,7 +203,7 @@ namespace Ixritec.BusinessLayer.Customers
             DatabaseContext.Current.Database.ExecuteNonQuery(
                 CustomerToCustomerRelation.InsertIntoCustomerRelationSqlStatement,
                 true,
-                new DbIntParameter("customerContactOrCustomer", 100),
+                new DbIntParameter("customerContactOrCustomer", (int)RelationType.CustomerCustomer),
                 new DbIntParameter("cusrType", Relationship?.CodelistItemInternalId),
                 new DbIntParameter("internalId", RelationInternalId),
                 new DbIntParameter("cusId1", this._customer.CustomerInternalId),
