@@ -19,7 +19,7 @@ namespace Ixritec.BusinessLayer.Customers
         public CustomerCollection() : base(CustomerIdInSelect, CustomerTableInSelect, OnlyCustomerIntTypeShortStatement + OnlyCustomersWithSTStatement,
             new DbParameter[]
             {
-                new DbIntParameter(CustomerIntTypeConstraintParameter, 1)
+                new DbIntParameter(CustomerIntTypeConstraintParameter, CustomerByInternalIdConstraintValue)
             })
         {
         }
