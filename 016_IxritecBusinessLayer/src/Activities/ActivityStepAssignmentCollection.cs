@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
 using Ixritec.BusinessLayer.Activities;
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Forms;
 using Ixritec.BusinessLayer.Groups;
@@ -410,7 +411,7 @@ namespace Ixritec.BusinessLayer.Activities
                new DbIntParameter("userId", activity.User.UserInternalId),
                new DbIntParameter("SFSelectedRoute", activity.User.RouteInternalId),
                new DbIntParameter("groupTypeRoute", 5),
-               new DbIntParameter("orderTypeClId", 210),
+               new DbIntParameter("orderTypeClId", (int)CodelistItemId.OrderType),
                new DbIntParameter("task_NotStarted", 0),
                new DbIntParameter("task_InProgress", 10),
                new DbDateParameter("currentDateTimeSalesFolder", CurrentDateTime.Instance.Get())

@@ -3,6 +3,7 @@ namespace Ixritec.BusinessLayer.Campaigns
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using Codelists;
     using Customers;
     using Documents.Orders;
     using Documents.Orders.Repository;
@@ -224,9 +225,9 @@ namespace Ixritec.BusinessLayer.Campaigns
             if (orderDraft.OrderConfigurationRepository.Value.GetIsSpecificAvailableCampaignTypes())
             {
                 AddDefaultCondition(
-                    OnlySpecificAvailableCampaignTypesStatement, new DbIntParameter("orderTypeClId", 210),
+                    OnlySpecificAvailableCampaignTypesStatement, new DbIntParameter("orderTypeClId", (int)CodelistItemId.OrderType),
                     new DbIntParameter("orderTypeClKey", orderDraft.Type?.CodelistItemInternalId),
-                    new DbIntParameter("campaignTypeClId", 612));
+                    new DbIntParameter("campaignTypeClId", (int)CodelistItemId.CampaignType));
             }
 
             SetItemsOrder(new SortingDescription("MA_Name", SortingDirection.Ascending));

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
@@ -94,8 +95,8 @@ namespace Ixritec.BusinessLayer.Customers
               new DbIntParameter("cus_id", customer.CustomerInternalId),
               new DbIntParameter("customerCustomer", (int)RelationType.CustomerCustomer),
               new DbIntParameter("customerContact", (int)RelationType.CustomerContact),
-              new DbIntParameter("clIdTypeCustomerCustomer", 423),
-              new DbIntParameter("clIdTypeCustomerContact", 424),
+              new DbIntParameter("clIdTypeCustomerCustomer", (int)CodelistItemId.CustomerCustomerRelationship),
+              new DbIntParameter("clIdTypeCustomerContact", (int)CodelistItemId.CustomerContactRelationship),
               new DbDateParameter("@now", CurrentDateTime.Instance.Get()),
               new DbIntParameter("usr_id", user.UserInternalId),
               new DbIntParameter("defaultSalesTeamId", user.DefaultSalesTeam.SalesTeamInternalId))

@@ -155,7 +155,7 @@ namespace Ixritec.BusinessLayer.CostCenters.Repository
                , cacheCommand: true
                , parameters: new[]
                {
-                    new DbIntParameter("clId", 5),
+                    new DbIntParameter("clId", (int)CodelistItemId.CostCenter),
                     new DbIntParameter("defaultFlag", DefaultCostCenterFlag)
                }))
             {

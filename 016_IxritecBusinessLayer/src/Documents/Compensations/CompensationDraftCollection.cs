@@ -1,4 +1,5 @@
 using System.Linq;
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
@@ -79,7 +80,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
                new DbStringParameter("ordTypeCompensation", "Compensation", true), 
                new DbIntParameter("customerId", customer.CustomerInternalId), 
                new DbIntParameter("usrId", user.UserInternalId), 
-               new DbIntParameter("compensationTypeClId", 211), 
+               new DbIntParameter("compensationTypeClId", (int)CodelistItemId.CompensationType), 
                new DbDateParameter("currentDateTimeBs", CurrentDateTime.Instance.Get())
             }
          )

@@ -105,7 +105,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
                 using (DbDataReader reader = _compensationDraft.CompensationConfigurationRepository.GetDataReaderCustomSqlStatement(
                     ItemsWithInvalidReasonStatement,
                     new DbIntParameter("CompensatedEnumValue", 2),
-                    new DbIntParameter("CodelistId", 823)))
+                    new DbIntParameter("CodelistId", (int)CodelistItemId.CompensatedRowType)))
                 {
                     itemsRemoved = reader != null && reader.Any();
                 }

@@ -112,7 +112,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
                  and OrderRow.ORDR_Type is not null
                  and CodeListType.CL_KEY is null",
                     new DbIntParameter("CompensatedEnumValue", 2),
-                    new DbIntParameter("CodelistId", 824)))
+                    new DbIntParameter("CodelistId", (int)CodelistItemId.CompensationRowType)))
                 {
 
                     // A null reader is treated as no rows.

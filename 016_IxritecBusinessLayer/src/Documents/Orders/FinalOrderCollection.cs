@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
@@ -169,7 +170,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
                 new DbStringParameter("orderIntType", "Order"),
                 new DbStringParameter("ordStatusCreated",
                     orderStatusToDbValueConverter.Convert(OrderStatus.Created)),
-                new DbIntParameter("clId", 210),
+                new DbIntParameter("clId", (int)CodelistItemId.OrderType),
                 new DbStringParameter("ordStatusCancelled",
                     orderStatusToDbValueConverter.Convert(OrderStatus.Cancelled)),
                 new DbStringParameter("ordStatusAccepted",

@@ -1272,7 +1272,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
                     _isOfInTransitRelatedOrderType = DatabaseContext.Current.Database.ExecuteScalar<bool>(
                         InTransitDocumentType,
                         true,
-                        new DbIntParameter("clId", 210),
+                        new DbIntParameter("clId", (int)CodelistItemId.OrderType),
                         new DbIntParameter("clKey", Type.CodelistItemInternalId));
                 }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Ixritec.BusinessLayer.Activities;
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
@@ -28,7 +29,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
           new DbStringParameter("ordStatus", OrderDraft.StatusIdentifier),
           new DbIntParameter("customerId", customer.CustomerInternalId),
           new DbIntParameter("usrId", user.UserInternalId),
-          new DbIntParameter("orderTypeClId", 210),
+          new DbIntParameter("orderTypeClId", (int)CodelistItemId.OrderType),
           new DbDateParameter("date", CurrentDateTime.Instance.Get())
         })
     {

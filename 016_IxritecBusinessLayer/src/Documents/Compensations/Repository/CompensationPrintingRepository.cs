@@ -771,12 +771,12 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
                                                                 new DbIntParameter("activityInternalId", activity.ActivityInternalId),
                                                                 new DbIntParameter("orderType", (int)CodelistItemId.CompensationType),
                                                                 new DbStringParameter("compensationStatusDraft", new CompensationStatusToDbValueConverter().Convert(CompensationStatus.Draft)),
-                                                                new DbIntParameter("orderCodelist1", 186),
-                                                                new DbIntParameter("orderCodelist2", 187),
-                                                                new DbIntParameter("orderCodelist3", 188),
-                                                                new DbIntParameter("orderCodelist4", 189),
-                                                                new DbIntParameter("orderCodelist5", 190),
-                                                                new DbIntParameter("orderCodelist6", 191));
+                                                                new DbIntParameter("orderCodelist1", (int)CodelistItemId.CompensationCodelist1),
+                                                                new DbIntParameter("orderCodelist2", (int)CodelistItemId.CompensationCodelist2),
+                                                                new DbIntParameter("orderCodelist3", (int)CodelistItemId.CompensationCodelist3),
+                                                                new DbIntParameter("orderCodelist4", (int)CodelistItemId.CompensationCodelist4),
+                                                                new DbIntParameter("orderCodelist5", (int)CodelistItemId.CompensationCodelist5),
+                                                                new DbIntParameter("orderCodelist6", (int)CodelistItemId.CompensationCodelist6));
         }
 
         /// <summary>
@@ -790,12 +790,12 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
                                                                 true,
                                                                 new DbStringParameter("orderInternalId", compensationInternalId),
                                                                 new DbIntParameter("orderType", (int)CodelistItemId.CompensationType),
-                                                                new DbIntParameter("orderCodelist1", 186),
-                                                                new DbIntParameter("orderCodelist2", 187),
-                                                                new DbIntParameter("orderCodelist3", 188),
-                                                                new DbIntParameter("orderCodelist4", 189),
-                                                                new DbIntParameter("orderCodelist5", 190),
-                                                                new DbIntParameter("orderCodelist6", 191),
+                                                                new DbIntParameter("orderCodelist1", (int)CodelistItemId.CompensationCodelist1),
+                                                                new DbIntParameter("orderCodelist2", (int)CodelistItemId.CompensationCodelist2),
+                                                                new DbIntParameter("orderCodelist3", (int)CodelistItemId.CompensationCodelist3),
+                                                                new DbIntParameter("orderCodelist4", (int)CodelistItemId.CompensationCodelist4),
+                                                                new DbIntParameter("orderCodelist5", (int)CodelistItemId.CompensationCodelist5),
+                                                                new DbIntParameter("orderCodelist6", (int)CodelistItemId.CompensationCodelist6),
                                                                 new DbStringParameter("orderStatusCancelled", OrderStatusCancelled),
                                                                 new DbStringParameter("compensationOrderIntType", "Compensation"),
                                                                 new DbStringParameter("statusCreated", converter.Convert(CompensationStatus.Created)),
@@ -819,12 +819,12 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
                                                                 new DbIntParameter("compensationIntType", 3),
                                                                 new DbStringParameter("compensatedItemString", CompensatedItem),
                                                                 new DbStringParameter("compensatingItemString", CompensatingItem),
-                                                                new DbIntParameter("orderRowCodelist1", 226),
-                                                                new DbIntParameter("orderRowCodelist2", 227),
-                                                                new DbIntParameter("orderRowCodelist3", 228),
-                                                                new DbIntParameter("orderRowCodelist4", 229),
-                                                                new DbIntParameter("orderRowCodelist5", 230),
-                                                                new DbIntParameter("orderRowCodelist6", 231));
+                                                                new DbIntParameter("orderRowCodelist1", (int)CodelistItemId.CompensationItemCodelist1),
+                                                                new DbIntParameter("orderRowCodelist2", (int)CodelistItemId.CompensationItemCodelist2),
+                                                                new DbIntParameter("orderRowCodelist3", (int)CodelistItemId.CompensationItemCodelist3),
+                                                                new DbIntParameter("orderRowCodelist4", (int)CodelistItemId.CompensationItemCodelist4),
+                                                                new DbIntParameter("orderRowCodelist5", (int)CodelistItemId.CompensationItemCodelist5),
+                                                                new DbIntParameter("orderRowCodelist6", (int)CodelistItemId.CompensationItemCodelist6));
         }
 
         /// <summary>
@@ -843,12 +843,12 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
                                                                 new DbStringParameter("compensatedItemString", CompensatedItem),
                                                                 new DbStringParameter("compensatingItemString", CompensatingItem),
                                                                 new DbStringParameter("compensationOrderIntType", "Compensation"),
-                                                                new DbIntParameter("orderRowCodelist1", 226),
-                                                                new DbIntParameter("orderRowCodelist2", 227),
-                                                                new DbIntParameter("orderRowCodelist3", 228),
-                                                                new DbIntParameter("orderRowCodelist4", 229),
-                                                                new DbIntParameter("orderRowCodelist5", 230),
-                                                                new DbIntParameter("orderRowCodelist6", 231));
+                                                                new DbIntParameter("orderRowCodelist1", (int)CodelistItemId.CompensationItemCodelist1),
+                                                                new DbIntParameter("orderRowCodelist2", (int)CodelistItemId.CompensationItemCodelist2),
+                                                                new DbIntParameter("orderRowCodelist3", (int)CodelistItemId.CompensationItemCodelist3),
+                                                                new DbIntParameter("orderRowCodelist4", (int)CodelistItemId.CompensationItemCodelist4),
+                                                                new DbIntParameter("orderRowCodelist5", (int)CodelistItemId.CompensationItemCodelist5),
+                                                                new DbIntParameter("orderRowCodelist6", (int)CodelistItemId.CompensationItemCodelist6));
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Budgets.Repository;
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Configurations;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
@@ -178,7 +179,7 @@ where
         {
           using (var dataReader =
             DatabaseContext.Current.Database.ExecuteQueryTopOne(IsOrderAvailableForEditStatement, true,
-              new DbIntParameter("orderTypeClId", 210),
+              new DbIntParameter("orderTypeClId", (int)CodelistItemId.OrderType),
               new DbIntParameter("finalOrderInternalId", finalOrder.OrderInternalId ?? 0)))
           {
             isOrderEditable = dataReader != null;
@@ -229,7 +230,7 @@ where
       {
         using (var dataReader =
           DatabaseContext.Current.Database.ExecuteQueryTopOne(IsOrderAvailableForEditStatement, true,
-            new DbIntParameter("orderTypeClId", 210),
+            new DbIntParameter("orderTypeClId", (int)CodelistItemId.OrderType),
             new DbIntParameter("finalOrderInternalId", finalOrder.OrderInternalId ?? 0)))
         {
           isOrderCancellable = dataReader != null;

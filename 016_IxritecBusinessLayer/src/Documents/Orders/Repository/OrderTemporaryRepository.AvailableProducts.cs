@@ -52,7 +52,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                                                                                                      new DbIntParameter("flagService", Product.FlagService), 
                                                                                                      new DbIntParameter("flagVirtual", Product.FlagVirtual), 
                                                                                                      new DbDateParameter("validDeliveryDate", orderDraft.DeliveryDate), 
-                                                                                                     new DbIntParameter("codelistOrderItemType", 822) // available order row type
+                                                                                                     new DbIntParameter("codelistOrderItemType", (int)CodelistItemId.OrderRowType) // available order row type
                                                                                                  });
             }
 

@@ -444,7 +444,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 new DbIntParameter("flagService", Product.FlagService),
                 new DbIntParameter("flagVirtual", Product.FlagVirtual),
                 new DbDateParameter("validDeliveryDate", orderDraft.DeliveryDate),
-                new DbIntParameter("codelistOrderItemType", 822));
+                new DbIntParameter("codelistOrderItemType", (int)CodelistItemId.OrderRowType));
         }
 
         /// <summary>
@@ -485,7 +485,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 new DbIntParameter("flagService", Product.FlagService),
                 new DbIntParameter("flagVirtual", Product.FlagVirtual),
                 new DbDateParameter("validDeliveryDate", orderDraft.DeliveryDate),
-                new DbIntParameter("codelistOrderItemType", 822));
+                new DbIntParameter("codelistOrderItemType", (int)CodelistItemId.OrderRowType));
         }
 
         /// <summary>
@@ -529,7 +529,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 new DbIntParameter("flagService", Product.FlagService),
                 new DbIntParameter("flagVirtual", Product.FlagVirtual),
                 new DbDateParameter("validDeliveryDate", orderDraft.DeliveryDate),
-                new DbIntParameter("codelistOrderItemType", 822));
+                new DbIntParameter("codelistOrderItemType", (int)CodelistItemId.OrderRowType));
         }
 
         /// <summary>
@@ -562,7 +562,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 new DbIntParameter("flagService", Product.FlagService),
                 new DbIntParameter("flagVirtual", Product.FlagVirtual),
                 new DbDateParameter("validDeliveryDate", orderDraft.DeliveryDate),
-                new DbIntParameter("codelistOrderItemType", 822),
+                new DbIntParameter("codelistOrderItemType", (int)CodelistItemId.OrderRowType),
                 new DbIntParameter("grpId", initialSetOfProductsParameters.GroupInternalId),
                 new DbDateParameter("currentDateTimeBs", CurrentDateTime.Instance.Get()));
         }

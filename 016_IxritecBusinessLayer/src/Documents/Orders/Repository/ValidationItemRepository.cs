@@ -462,7 +462,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 new DbIntParameter("ListingStId", orderDraft.SalesTeam.SalesTeamInternalId),
                 new DbStringParameter("validOrderInternalId", orderDraft.TemporaryOrderInternalId),
                 new DbIntParameter("validOrderItemInternalId", itemId),
-                new DbIntParameter("rejectedReasonId", 487)
+                new DbIntParameter("rejectedReasonId", (int)CodelistItemId.OrderRowRejectionReason)
                 ))
                 {
                     if (result != null)

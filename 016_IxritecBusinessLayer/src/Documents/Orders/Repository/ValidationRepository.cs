@@ -212,7 +212,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 using (DbDataReader dr = DatabaseContext.Current.Database.ExecuteQuery(AllTemporaryOrderItemStatement
                     , true
                     , new DbStringParameter("OrderInternalId", orderDraft.TemporaryOrderInternalId, true)
-                    , new DbIntParameter("rejectedReasonId", 487)))
+                    , new DbIntParameter("rejectedReasonId", (int)CodelistItemId.OrderRowRejectionReason)))
                 {
                     // navezo na bazu nazaj in vsaki posamezni izdelek validiram        
                     foreach (var row in dr)
