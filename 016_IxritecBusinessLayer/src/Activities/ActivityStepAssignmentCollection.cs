@@ -410,10 +410,10 @@ namespace Ixritec.BusinessLayer.Activities
                new DbIntParameter("taskIntType", TaskCollection.IntTypeTask),
                new DbIntParameter("userId", activity.User.UserInternalId),
                new DbIntParameter("SFSelectedRoute", activity.User.RouteInternalId),
-               new DbIntParameter("groupTypeRoute", 5),
+               new DbIntParameter("groupTypeRoute", (int)GroupType.Route),
                new DbIntParameter("orderTypeClId", (int)CodelistItemId.OrderType),
-               new DbIntParameter("task_NotStarted", 0),
-               new DbIntParameter("task_InProgress", 10),
+               new DbIntParameter("task_NotStarted", (int)TaskStatus.NotStarted),
+               new DbIntParameter("task_InProgress", (int)TaskStatus.InProgress),
                new DbDateParameter("currentDateTimeSalesFolder", CurrentDateTime.Instance.Get())
             })
       {
