@@ -4,6 +4,7 @@ using Ixritec.BusinessLayer.Customers;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
+using Ixritec.BusinessLayer.Tasks;
 using Ixritec.BusinessLayer.Users;
 
 namespace Ixritec.BusinessLayer.BookingSheets.Definition
@@ -106,7 +107,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
                    new DbIntParameter("cusId", customer.CustomerInternalId),
                    new DbIntParameter("usrId", user.UserInternalId),
                    new DbDateParameter("currentDateTimeBs", CurrentDateTime.Instance.Get()),
-                   new DbIntParameter("taskCommandType", 12))
+                   new DbIntParameter("taskCommandType", (int)TaskCommand.BookingSheet))
         {
             _customer = customer;
             _user = user;
