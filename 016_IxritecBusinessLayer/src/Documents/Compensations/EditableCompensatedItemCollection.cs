@@ -78,7 +78,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
             : base(PrimaryKeyStatement, FromStatement, WhereStatement,
                 new DbIntParameter("stId", compensationDraft.SalesTeam.SalesTeamInternalId),
                 new DbStringParameter("guId", compensationDraft.TemporaryCompensationInternalId, true),
-                new DbIntParameter("IntItemType", 2))
+                new DbIntParameter("IntItemType", (int)CompensationItemType.Compensated))
         {
             _compensationDraft = compensationDraft;
             // Built lazily so the product list is only queried when an item is actually added.
@@ -104,7 +104,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
                 bool itemsRemoved = false;
                 using (DbDataReader reader = _compensationDraft.CompensationConfigurationRepository.GetDataReaderCustomSqlStatement(
                     ItemsWithInvalidReasonStatement,
-                    new DbIntParameter("CompensatedEnumValue", 2),
+                    new DbIntParameter("CompensatedEnumValue", (int)CompensationItemType.Compensated),
                     new DbIntParameter("CodelistId", (int)CodelistItemId.CompensatedRowType)))
                 {
                     itemsRemoved = reader != null && reader.Any();

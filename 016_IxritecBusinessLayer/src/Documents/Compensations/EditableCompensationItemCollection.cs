@@ -61,7 +61,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
                 Statement2,
                 new DbIntParameter("stId", compensationDraft.SalesTeam.SalesTeamInternalId),
                 new DbStringParameter("guId", compensationDraft.TemporaryCompensationInternalId, true),
-                new DbIntParameter("IntItemType", 3))
+                new DbIntParameter("IntItemType", (int)CompensationItemType.Compensation))
         {
             _compensationDraft = compensationDraft;
 
@@ -111,7 +111,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
                  and OrderRow.ORDR_IntType = @CompensatedEnumValue
                  and OrderRow.ORDR_Type is not null
                  and CodeListType.CL_KEY is null",
-                    new DbIntParameter("CompensatedEnumValue", 2),
+                    new DbIntParameter("CompensatedEnumValue", (int)CompensationItemType.Compensated),
                     new DbIntParameter("CodelistId", (int)CodelistItemId.CompensationRowType)))
                 {
 

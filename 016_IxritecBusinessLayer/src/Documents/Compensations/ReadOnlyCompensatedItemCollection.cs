@@ -25,7 +25,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
     #region Constructor
 
     internal ReadOnlyCompensatedItemCollection(FinalCompensation finalCompensation)
-      : base("ORDR_ID", "OrderRow", OnlyCompensatedRowStatement + OnlyCompensatedRowTypeStatement, new DbIntParameter("ordTid", finalCompensation.CompensationInternalId), new DbIntParameter("compensated", 2))
+      : base("ORDR_ID", "OrderRow", OnlyCompensatedRowStatement + OnlyCompensatedRowTypeStatement, new DbIntParameter("ordTid", finalCompensation.CompensationInternalId), new DbIntParameter("compensated", (int)CompensationItemType.Compensated))
     {
       SetItemsOrder(new SortingDescription("ORDR_SeqNo", SortingDirection.Ascending));
       _finalCompensation = finalCompensation;
