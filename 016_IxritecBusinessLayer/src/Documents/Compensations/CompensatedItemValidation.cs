@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Ixritec.BusinessLayer.Infrastructure;
 
 namespace Ixritec.BusinessLayer.Documents.Compensations
 {
@@ -16,10 +17,10 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
         }
 
         /// <summary>
-        /// True when every recorded result has a non-zero type, and also true when nothing was
+        /// True when no recorded result is an Error, and also true when nothing was
         /// recorded.
         /// </summary>
-        public bool Result => FailedValidations.All(x => x.Type != 0);
+        public bool Result => FailedValidations.All(x => x.Type != ValidationResultType.Error);
 
         public IEnumerable<CompensatedItemValidationResult> FailedValidations => _failedValidations;
 
