@@ -92,7 +92,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
         /// </summary>
         public void FilterBookingSheetDefinitionsWhereCodelist1ValueIs(CodelistItem codelist1Value)
         {
-            if (codelist1Value.CodelistInternalId != 840)
+            if (codelist1Value.CodelistInternalId != (int)CodelistItemId.BookingSheetDefinitionCodelist1)
                 throw new ArgumentException();
 
             AddFilter(new Filter(OnlyBookingSheetDefinitionsWhereCodelist1Statement,
@@ -101,7 +101,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
 
         public void FilterBookingSheetDefinitionsWhereCodelist2ValueIs(CodelistItem codelist2Value)
         {
-            if (codelist2Value.CodelistInternalId != 841)
+            if (codelist2Value.CodelistInternalId != (int)CodelistItemId.BookingSheetDefinitionCodelist2)
                 throw new ArgumentException();
             AddFilter(new Filter(OnlyBookingSheetDefinitionsWhereCodelist2Statement,
                                  new DbIntParameter("codelist2", codelist2Value.CodelistItemInternalId)));
@@ -109,7 +109,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
 
         public void FilterBookingSheetDefinitionsWhereCodelist3ValueIs(CodelistItem codelist3Value)
         {
-            if (codelist3Value.CodelistInternalId != 842)
+            if (codelist3Value.CodelistInternalId != (int)CodelistItemId.BookingSheetDefinitionCodelist3)
                 throw new ArgumentException();
             AddFilter(new Filter(OnlyBookingSheetDefinitionsWhereCodelist3Statement,
                                  new DbIntParameter("codelist3", codelist3Value.CodelistItemInternalId)));
@@ -117,7 +117,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
 
         public void FilterBookingSheetDefinitionsWhereCodelist4ValueIs(CodelistItem codelist4Value)
         {
-            if (codelist4Value.CodelistInternalId != 843)
+            if (codelist4Value.CodelistInternalId != (int)CodelistItemId.BookingSheetDefinitionCodelist4)
                 throw new ArgumentException();
             AddFilter(new Filter(OnlyBookingSheetDefinitionsWhereCodelist4Statement,
                                  new DbIntParameter("codelist4", codelist4Value.CodelistItemInternalId)));
@@ -125,7 +125,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
 
         public void FilterBookingSheetDefinitionsWhereCodelist5ValueIs(CodelistItem codelist5Value)
         {
-            if (codelist5Value.CodelistInternalId != 844)
+            if (codelist5Value.CodelistInternalId != (int)CodelistItemId.BookingSheetDefinitionCodelist5)
                 throw new ArgumentException();
             AddFilter(new Filter(OnlyBookingSheetDefinitionsWhereCodelist5Statement,
                                  new DbIntParameter("codelist5", codelist5Value.CodelistItemInternalId)));
@@ -133,7 +133,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
 
         public void FilterBookingSheetDefinitionsWhereCodelist6ValueIs(CodelistItem codelist6Value)
         {
-            if (codelist6Value.CodelistInternalId != 845)
+            if (codelist6Value.CodelistInternalId != (int)CodelistItemId.BookingSheetDefinitionCodelist6)
                 throw new ArgumentException();
             AddFilter(new Filter(OnlyBookingSheetDefinitionsWhereCodelist6Statement,
                                  new DbIntParameter("codelist6", codelist6Value.CodelistItemInternalId)));

@@ -40,7 +40,7 @@ namespace Ixritec.BusinessLayer.Customers.Repository
     public CustomerActivityType GetActivityType(CodelistItem type)
     {
       // Only items of codelist 106 are accepted. Any other item throws.
-      if (type.CodelistInternalId != 106)
+      if (type.CodelistInternalId != (int)CodelistItemId.ActivityType)
         throw new System.InvalidOperationException("CodelistItem is not ActivityType");
       CustomerActivityType result;
       if (_cache.ContainsKey(type.CodelistItemInternalId))

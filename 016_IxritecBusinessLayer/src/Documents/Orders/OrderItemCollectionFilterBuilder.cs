@@ -274,7 +274,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
         {
             // Each codelist filter accepts items only from its own codelist; an item from any
             // other codelist throws ArgumentException without adding a filter.
-            if (codelist1Value.CodelistInternalId != 240)
+            if (codelist1Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist1)
             {
                 throw new ArgumentException();
             }
@@ -285,7 +285,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsCodelist2ValueIs(CodelistItem codelist2Value)
         {
-            if (codelist2Value.CodelistInternalId != 241)
+            if (codelist2Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist2)
             {
                 throw new ArgumentException();
             }
@@ -296,7 +296,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsCodelist3ValueIs(CodelistItem codelist3Value)
         {
-            if (codelist3Value.CodelistInternalId != 242)
+            if (codelist3Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist3)
             {
                 throw new ArgumentException();
             }
@@ -307,7 +307,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsCodelist4ValueIs(CodelistItem codelist4Value)
         {
-            if (codelist4Value.CodelistInternalId != 243)
+            if (codelist4Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist4)
             {
                 throw new ArgumentException();
             }
@@ -318,7 +318,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsCodelist5ValueIs(CodelistItem codelist5Value)
         {
-            if (codelist5Value.CodelistInternalId != 244)
+            if (codelist5Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist5)
             {
                 throw new ArgumentException();
             }
@@ -329,7 +329,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsCodelist6ValueIs(CodelistItem codelist6Value)
         {
-            if (codelist6Value.CodelistInternalId != 245)
+            if (codelist6Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist6)
             {
                 throw new ArgumentException();
             }
@@ -340,7 +340,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsCodelist7ValueIs(CodelistItem codelist7Value)
         {
-            if (codelist7Value.CodelistInternalId != 253)
+            if (codelist7Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist7)
             {
                 throw new ArgumentException();
             }
@@ -351,7 +351,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsCodelist8ValueIs(CodelistItem codelist8Value)
         {
-            if (codelist8Value.CodelistInternalId != 254)
+            if (codelist8Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist8)
             {
                 throw new ArgumentException();
             }
@@ -362,7 +362,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
         
         public void FilterOrderItemsWhereProductsCodelist9ValueIs(CodelistItem codelist9Value)
         {
-            if (codelist9Value.CodelistInternalId != 255)
+            if (codelist9Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist9)
             {
                 throw new ArgumentException();
             }
@@ -373,7 +373,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
         
         public void FilterOrderItemsWhereProductsCodelist10ValueIs(CodelistItem codelist10Value)
         {
-            if (codelist10Value.CodelistInternalId != 256)
+            if (codelist10Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist10)
             {
                 throw new ArgumentException();
             }
@@ -384,7 +384,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
         
         public void FilterOrderItemsWhereProductsCodelist11ValueIs(CodelistItem codelist11Value)
         {
-            if (codelist11Value.CodelistInternalId != 257)
+            if (codelist11Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist11)
             {
                 throw new ArgumentException();
             }
@@ -395,7 +395,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsCodelist12ValueIs(CodelistItem codelist12Value)
         {
-            if (codelist12Value.CodelistInternalId != 258)
+            if (codelist12Value.CodelistInternalId != (int)CodelistItemId.ProductCodelist12)
             {
                 throw new ArgumentException();
             }
@@ -410,7 +410,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
         /// </summary>
         public void FilterOrderItemsWhereProductsSalesTeamCodelist1ValueIs(CodelistItem salesTeamCodelist1Value)
         {
-            if (salesTeamCodelist1Value.CodelistInternalId != 500)
+            if (salesTeamCodelist1Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist1)
             {
                 throw new ArgumentException();
             }
@@ -421,7 +421,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsSalesTeamCodelist2ValueIs(CodelistItem salesTeamCodelist2Value)
         {
-            if (salesTeamCodelist2Value.CodelistInternalId != 501)
+            if (salesTeamCodelist2Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist2)
             {
                 throw new ArgumentException();
             }
@@ -432,7 +432,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsSalesTeamCodelist3ValueIs(CodelistItem salesTeamCodelist3Value)
         {
-            if (salesTeamCodelist3Value.CodelistInternalId != 502)
+            if (salesTeamCodelist3Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist3)
             {
                 throw new ArgumentException();
             }
@@ -443,7 +443,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsSalesTeamCodelist4ValueIs(CodelistItem salesTeamCodelist4Value)
         {
-            if (salesTeamCodelist4Value.CodelistInternalId != 503)
+            if (salesTeamCodelist4Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist4)
             {
                 throw new ArgumentException();
             }
@@ -454,7 +454,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsSalesTeamCodelist5ValueIs(CodelistItem salesTeamCodelist5Value)
         {
-            if (salesTeamCodelist5Value.CodelistInternalId != 504)
+            if (salesTeamCodelist5Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist5)
             {
                 throw new ArgumentException();
             }
@@ -465,7 +465,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsSalesTeamCodelist6ValueIs(CodelistItem salesTeamCodelist6Value)
         {
-            if (salesTeamCodelist6Value.CodelistInternalId != 505)
+            if (salesTeamCodelist6Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist6)
             {
                 throw new ArgumentException();
             }
@@ -476,7 +476,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsSalesTeamCodelist7ValueIs(CodelistItem salesTeamCodelist7Value)
         {
-            if (salesTeamCodelist7Value.CodelistInternalId != 506)
+            if (salesTeamCodelist7Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist7)
             {
                 throw new ArgumentException();
             }
@@ -487,7 +487,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsSalesTeamCodelist8ValueIs(CodelistItem salesTeamCodelist8Value)
         {
-            if (salesTeamCodelist8Value.CodelistInternalId != 507)
+            if (salesTeamCodelist8Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist8)
             {
                 throw new ArgumentException();
             }
@@ -498,7 +498,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsSalesTeamCodelist9ValueIs(CodelistItem salesTeamCodelist9Value)
         {
-            if (salesTeamCodelist9Value.CodelistInternalId != 508)
+            if (salesTeamCodelist9Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist9)
             {
                 throw new ArgumentException();
             }
@@ -509,7 +509,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsSalesTeamCodelist10ValueIs(CodelistItem salesTeamCodelist10Value)
         {
-            if (salesTeamCodelist10Value.CodelistInternalId != 509)
+            if (salesTeamCodelist10Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist10)
             {
                 throw new ArgumentException();
             }
@@ -520,7 +520,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsSalesTeamCodelist11ValueIs(CodelistItem salesTeamCodelist11Value)
         {
-            if (salesTeamCodelist11Value.CodelistInternalId != 510)
+            if (salesTeamCodelist11Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist11)
             {
                 throw new ArgumentException();
             }
@@ -531,7 +531,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
         public void FilterOrderItemsWhereProductsSalesTeamCodelist12ValueIs(CodelistItem salesTeamCodelist12Value)
         {
-            if (salesTeamCodelist12Value.CodelistInternalId != 511)
+            if (salesTeamCodelist12Value.CodelistInternalId != (int)CodelistItemId.ProductSTCodelist12)
             {
                 throw new ArgumentException();
             }
