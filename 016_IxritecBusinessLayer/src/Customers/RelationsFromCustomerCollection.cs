@@ -204,8 +204,8 @@ namespace Ixritec.BusinessLayer.Customers
       {
         if (dataReader == null)
           throw new RecordNotFoundException();
-        var isCustomerRelationship = dataReader.GetIntValue("IntType").Equals(100);
-        var isContactRelationship = dataReader.GetIntValue("IntType").Equals(200);
+        var isCustomerRelationship = dataReader.GetIntValue("IntType").Equals((int)RelationType.CustomerCustomer);
+        var isContactRelationship = dataReader.GetIntValue("IntType").Equals((int)RelationType.CustomerContact);
         if (isCustomerRelationship)
         {
           relationship = new CustomerToCustomerRelation(primaryKey, _customer);
