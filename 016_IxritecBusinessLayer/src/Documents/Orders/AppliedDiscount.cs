@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Ixritec.BusinessLayer.Budgets;
+using Ixritec.BusinessLayer.Infrastructure.Pricing.Discounts;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Products;
@@ -369,7 +370,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
                 }
 
                 // Header means IntType equals 4; a null IntType counts as not a header.
-                isHeaderDiscount = row.GetIntValue("IntType") == 4;
+                isHeaderDiscount = row.GetIntValue("IntType") == (int)DiscountIntType.HeaderDiscount;
             }
 
             return isHeaderDiscount;
@@ -388,7 +389,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
 
                 // A header discount (IntType 4) never counts as initialized, and a null
                 // Initialized flag counts as false.
-                isInitializedDiscount = row.GetIntValue("IntType") != 4 && row.GetBoolValue("Initialized").GetValueOrDefault();
+                isInitializedDiscount = row.GetIntValue("IntType") != (int)DiscountIntType.HeaderDiscount && row.GetBoolValue("Initialized").GetValueOrDefault();
             }
 
             return isInitializedDiscount;
