@@ -89,7 +89,7 @@ namespace Ixritec.BusinessLayer.Codelists
             documentCustomConfigurationSqlParameters.SqlField,
             "(" + documentCustomConfigurationSqlParameters.SqlStatement + ")",
             string.Empty, defaultConditionParameters: new DbParameter[2] {
-                  new DbIntParameter("@clId", 822),
+                  new DbIntParameter("@clId", (int)CodelistItemId.OrderRowType),
                   new DbIntParameter("@codelistSalesTeamId", orderDraft.SalesTeam.SalesTeamInternalId)
                })
       {

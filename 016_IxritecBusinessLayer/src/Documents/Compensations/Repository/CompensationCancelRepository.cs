@@ -1,6 +1,7 @@
 using System;
 using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Budgets.Repository;
+using Ixritec.BusinessLayer.Codelists;
 using Ixritec.BusinessLayer.Configurations;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
@@ -104,7 +105,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations.Repository
 				using( var isCompensationAvailableForCancelResult = DatabaseContext.Current.Database.ExecuteQueryTopOne(
 					IsCompensationAvailableForCancelStatement,
 					true,
-					new DbIntParameter( "compensationTypeClId", 211 ),
+					new DbIntParameter( "compensationTypeClId", (int)CodelistItemId.CompensationType ),
 					new DbIntParameter( "compensationInternalId", finalCompensation.CompensationInternalId ) ) )
 				{
 					// Any returned row means allowed; no row means the type or group rule blocks

@@ -140,7 +140,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 }
                 else
                 {
-                    succesReadXml = _documentConfigurationRepository.InitConfiguration(210,
+                    succesReadXml = _documentConfigurationRepository.InitConfiguration((int)CodelistItemId.OrderType,
                         type.CodelistItemInternalId, out _configurationDocument, out _customizationDocument);
                     cacheOrderTypeConfigurationDocuments
                         .Add(type.CodelistItemInternalId, new Tuple<XDocument, XDocument, bool>(_configurationDocument, _customizationDocument, succesReadXml));

@@ -100,15 +100,15 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
 			switch (status)
 			{
 			case OrderRowQtyChangeStatus.Increase:
-				value = 485;
+				value = (int)CodelistItemId.OrderRowIncreaseReason;
 				changeReasonsCodelist = new CodelistItemCollection(CodelistItemId.OrderRowIncreaseReason, salesTeam);
 				break;
 			case OrderRowQtyChangeStatus.Decrease:
-				value = 486;
+				value = (int)CodelistItemId.OrderRowDecreaseReason;
 				changeReasonsCodelist = new CodelistItemCollection(CodelistItemId.OrderRowDecreaseReason, salesTeam);
 				break;
 			case OrderRowQtyChangeStatus.Rejected:
-				value = 487;
+				value = (int)CodelistItemId.OrderRowRejectionReason;
 				changeReasonsCodelist = new CodelistItemCollection(CodelistItemId.OrderRowRejectionReason, salesTeam);
 				break;
 			}
