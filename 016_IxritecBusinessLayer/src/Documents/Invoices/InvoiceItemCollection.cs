@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 
 using Ixritec.BusinessLayer.Documents.Invoices;
+using Ixritec.BusinessLayer.Documents.Orders;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database.AdditionalObjects.Tables;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
@@ -28,7 +29,7 @@ namespace Ixritec.BusinessLayer.Documents.Invoices
         internal InvoiceItemCollection(Invoice invoice) :
             base("ORDR_Id", "OrderRow", OnlyInvoiceRowStatement,
                  new DbIntParameter("documentInternalId", invoice.InvoiceInternalId),
-                 new DbIntParameter("invoiceItemIntTypes", 1))
+                 new DbIntParameter("invoiceItemIntTypes", (int)OrderItemIntType.Normal))
         {
             _invoice = invoice;
         }
