@@ -362,22 +362,22 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 {
                     // Pricing settings come from the order type. Any other Order subtype gets
                     // default settings, with only the campaign id set.
-                    DocumentSettings nachPricingSettings = new DocumentSettings();
+                    DocumentSettings pricingSettings = new DocumentSettings();
 
                     if (_order is OrderDraft)
                     {
-                        CommonPricingRepository.SetDocumentSettings(_order as OrderDraft, nachPricingSettings);
+                        CommonPricingRepository.SetDocumentSettings(_order as OrderDraft, pricingSettings);
                     }
                     else
                     {
                         if (_order is FinalOrder)
                         {
-                            CommonPricingRepository.SetDocumentSettings(_order as FinalOrder, nachPricingSettings);
+                            CommonPricingRepository.SetDocumentSettings(_order as FinalOrder, pricingSettings);
                         }
                     }
-                    nachPricingSettings.CampaignInternalId = campaignInternalId;
+                    pricingSettings.CampaignInternalId = campaignInternalId;
 
-                    campaign = new Campaign(campaignInternalId.Value, nachPricingSettings);
+                    campaign = new Campaign(campaignInternalId.Value, pricingSettings);
                     _campaigns.Add(campaign);
                 }
             }
