@@ -136,7 +136,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
                 // teams where the customer's ordering-blocked flag bit is clear.
                 AddDefaultCondition(OnlySalesTeamsWithoutOrderBlockStatement,
                     new DbIntParameter("flagOrderBlock",
-                        (int)CustomerSTData.FlagOrderingBlocked));
+                        CustomerSTData.FlagOrderingBlocked));
             }
 
             // Cancelled orders are dropped here, even those the base status filter would let
