@@ -955,7 +955,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
 
                       //SuggestedBy
                     suggestedBookingSheetOrder.SaveStatus == BookingSheetOrderStatus.Suggested ? user.UserInternalId : (suggestedBookingSheetOrder.SuggestedBy != null ? suggestedBookingSheetOrder.SuggestedBy.UserInternalId : (int?)null),
-                    suggestedBookingSheetOrder.SaveStatus == BookingSheetOrderStatus.Suggested ? now : (DateTime?)suggestedBookingSheetOrder.SuggestedDate,
+                    suggestedBookingSheetOrder.SaveStatus == BookingSheetOrderStatus.Suggested ? now : suggestedBookingSheetOrder.SuggestedDate,
                     suggestedBookingSheetOrder.ProductGroups.FilledSuggestedProductGroups.Any() ? suggestedBookingSheetOrder.SuggestedValue : null,
 
                     //Final
