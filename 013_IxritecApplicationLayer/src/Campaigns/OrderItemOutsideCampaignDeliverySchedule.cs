@@ -71,14 +71,14 @@ namespace Ixritec.ApplicationLayer.Campaigns
                     // itself.
                     if (_editableOrderItem.DeliverySchedules.Any())
                     {
-                        foreach (var mrs in _editableOrderItem.DeliverySchedules)
+                        foreach (var deliverySchedule in _editableOrderItem.DeliverySchedules)
                         {
                             _editableDeliverySchedules.Add(new OrderItemOutsideCampaignDeliveryScheduleItem(this,
                                 _editableOrderDraft, _editableCampaignConditionProduct, _editableOrderItem,
-                                mrs, _unit, _orderItemOutsideCampaignRepository,
+                                deliverySchedule, _unit, _orderItemOutsideCampaignRepository,
                                 _editableOrderItem.Unit != null ?
-                                    OrderItemListOutsideCampaignPresenter.GetRecalculateFromUnitToUnit(mrs.Quantity, _editableOrderItem.Unit, _unit.BlProductPackage) :
-                                    mrs.Quantity));
+                                    OrderItemListOutsideCampaignPresenter.GetRecalculateFromUnitToUnit(deliverySchedule.Quantity, _editableOrderItem.Unit, _unit.BlProductPackage) :
+                                    deliverySchedule.Quantity));
                         }
                     }
                     else

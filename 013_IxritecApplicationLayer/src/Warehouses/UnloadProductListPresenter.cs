@@ -60,16 +60,16 @@ namespace Ixritec.ApplicationLayer.Warehouses
 
         public async Task<CollectionPresenter<UnloadProduct>> GetProductsAsync(int startIndex, int length)
         {
-            var loadProducts = new System.Collections.Generic.List<UnloadProduct>();
+            var unloadProducts = new System.Collections.Generic.List<UnloadProduct>();
             await CustomTaskScheduler.Schedule(() =>
             {
                 // The id-to-item lookup is built once on first use, inside the scheduler,
                 // before any row needs it.
                 InitLoadItesIfNeeded();
-                loadProducts = GetAvailableProducts(startIndex, length);
+                unloadProducts = GetAvailableProducts(startIndex, length);
             });
 
-            return new CollectionPresenter<UnloadProduct>(loadProducts);
+            return new CollectionPresenter<UnloadProduct>(unloadProducts);
         }
 
         private System.Collections.Generic.List<UnloadProduct> GetAvailableProducts(int startIndex, int length)
@@ -232,13 +232,13 @@ namespace Ixritec.ApplicationLayer.Warehouses
             }
         }
 
-        private void HookEvent(UnloadProduct loadProduct)
+        private void HookEvent(UnloadProduct unloadProduct)
         {
-            loadProduct.IsToUnloadChanged += HandleOnIsToUnLoadChanged;
+            unloadProduct.IsToUnloadChanged += HandleOnIsToUnLoadChanged;
         }
-        private void UnhookEvent(UnloadProduct loadProduct)
+        private void UnhookEvent(UnloadProduct unloadProduct)
         {
-            loadProduct.IsToUnloadChanged -= HandleOnIsToUnLoadChanged;
+            unloadProduct.IsToUnloadChanged -= HandleOnIsToUnLoadChanged;
         }
         /// <summary>
         /// Only subscribed rows raise this, so the sender cast holds.
@@ -247,8 +247,8 @@ namespace Ixritec.ApplicationLayer.Warehouses
         {
             if (NumberOfUnloadProductsChanged != null)
             {
-                var loadProduct = (UnloadProduct)sender;
-                NumberOfUnloadProductsChanged(this, loadProduct);
+                var unloadProduct = (UnloadProduct)sender;
+                NumberOfUnloadProductsChanged(this, unloadProduct);
             }
         }
 
