@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.RegexFilters;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
-using BlMessageRecepient = Ixritec.BusinessLayer.DistributionLists;
+using BlDistributionLists = Ixritec.BusinessLayer.DistributionLists;
 using Ixritec.ApplicationLayer.Users;
 
 namespace Ixritec.ApplicationLayer.Messages
@@ -14,7 +14,7 @@ namespace Ixritec.ApplicationLayer.Messages
     /// </summary>
     public abstract class DistributionList : IRegexSearchable
     {
-        private readonly BlMessageRecepient.DistributionList _distributionList;
+        private readonly BlDistributionLists.DistributionList _distributionList;
 
         public abstract DistributionListType Type { get; }
 
@@ -22,7 +22,7 @@ namespace Ixritec.ApplicationLayer.Messages
 
         internal int? DistributionListInternalId { get { return _distributionList.DistributionListInternalId; } }
 
-        protected DistributionList(BlMessageRecepient.DistributionList distributionList)
+        protected DistributionList(BlDistributionLists.DistributionList distributionList)
         {
             _distributionList = distributionList;
         }

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using BlAttachment = Ixritec.BusinessLayer.Messages;
+using BlMessages = Ixritec.BusinessLayer.Messages;
 using Ixritec.ApplicationLayer.Attachments;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;
 
@@ -12,10 +12,10 @@ namespace Ixritec.ApplicationLayer.Messages
     /// </summary>
     public class MessageAttachment : AttachmentBase
     {
-        private readonly BlAttachment.MessageAttachment _messageAttachment;
+        private readonly BlMessages.MessageAttachment _messageAttachment;
         private BlobFile _attachmentBlobFile;
 
-        internal MessageAttachment(BlAttachment.MessageAttachment messageAttachment)
+        internal MessageAttachment(BlMessages.MessageAttachment messageAttachment)
         {
             _messageAttachment = messageAttachment;
         }
@@ -26,7 +26,7 @@ namespace Ixritec.ApplicationLayer.Messages
         /// </summary>
         internal MessageAttachment(string fileName, BlobFile file)
         {
-            _messageAttachment = new BlAttachment.MessageAttachment(fileName, file.Name);
+            _messageAttachment = new BlMessages.MessageAttachment(fileName, file.Name);
             _attachmentBlobFile = file;
         }
 
@@ -46,6 +46,6 @@ namespace Ixritec.ApplicationLayer.Messages
             return _attachmentBlobFile;
         }
 
-        internal BlAttachment.MessageAttachment MessageAttachmentBl { get { return _messageAttachment; } }
+        internal BlMessages.MessageAttachment MessageAttachmentBl { get { return _messageAttachment; } }
     }
 }

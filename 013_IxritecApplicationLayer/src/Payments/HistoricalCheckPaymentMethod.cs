@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using BusPaymentMethodType = Ixritec.ApplicationLayer.Payments.PaymentMethodType;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Infrastructure.Blobs;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using BusinessLayerProduct = Ixritec.BusinessLayer.Products;
 using Presenter = Ixritec.ApplicationLayer.Core.Presenters;
-using TaskSchedule = Ixritec.ApplicationLayer.Core.AyncSupport;
+using AyncSupport = Ixritec.ApplicationLayer.Core.AyncSupport;
 
 namespace Ixritec.ApplicationLayer.Products
 {
@@ -52,7 +52,7 @@ namespace Ixritec.ApplicationLayer.Products
             }
 
             List<Product> listedProducts = null;
-            await TaskSchedule.CustomTaskScheduler.Schedule(() =>
+            await AyncSupport.CustomTaskScheduler.Schedule(() =>
             {
                 listedProducts = GetLoadedProducts(startIndex, length);
             });

@@ -11,7 +11,7 @@ using Ixritec.ApplicationLayer.Documents.Orders.Configurations.Fields;
 using Ixritec.ApplicationLayer.Documents.Orders.Data;
 using Ixritec.ApplicationLayer.PaymentTerms;
 using Bl = Ixritec.BusinessLayer;
-using BlCore = Ixritec.BusinessLayer.Infrastructure;
+using BlInfrastructure = Ixritec.BusinessLayer.Infrastructure;
 using BlCustomers = Ixritec.BusinessLayer.Customers;
 using BlDocumentsOrders = Ixritec.BusinessLayer.Documents.Orders;
 using BlPaymentTerms = Ixritec.BusinessLayer.PaymentTerms;
@@ -122,7 +122,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             await CustomTaskScheduler.Schedule(() =>
             {
                 var sorting = new BlCustomers.CustomerSortingBuilder();
-                sorting.AddSortingByName(BlCore.SortingDirection.Ascending);
+                sorting.AddSortingByName(BlInfrastructure.SortingDirection.Ascending);
 
                 var customersBl = this._orderDraft.Customer.GetSTData(this._orderDraft.SalesTeam).Wholesalers;
 
@@ -152,7 +152,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             await CustomTaskScheduler.Schedule(() =>
             {
                 var sorting = new BlCustomers.CustomerSortingBuilder();
-                sorting.AddSortingByName(BlCore.SortingDirection.Ascending);
+                sorting.AddSortingByName(BlInfrastructure.SortingDirection.Ascending);
 
                 var customersBl = new BlCustomers.CustomerCollection();
 
@@ -185,7 +185,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 BlCustomers.CustomerCollectionFilterBuilder filter;
 
                 var sorting = new BlCustomers.CustomerSortingBuilder();
-                sorting.AddSortingByName(BlCore.SortingDirection.Ascending);
+                sorting.AddSortingByName(BlInfrastructure.SortingDirection.Ascending);
 
                 //Find if there are any related customers
                 if (_hasAnyRelatedPayer == null || _hasAnyRelatedPayer.Value)
@@ -243,7 +243,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 BlCustomers.CustomerCollectionFilterBuilder filter;
 
                 var sorting = new BlCustomers.CustomerSortingBuilder();
-                sorting.AddSortingByName(BlCore.SortingDirection.Ascending);
+                sorting.AddSortingByName(BlInfrastructure.SortingDirection.Ascending);
 
                 //Find if there are any related customers
                 if (_hasAnyRelatedShipTo == null || _hasAnyRelatedShipTo.Value)
@@ -295,7 +295,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 BlCustomers.CustomerCollectionFilterBuilder filter;
 
                 var sorting = new BlCustomers.CustomerSortingBuilder();
-                sorting.AddSortingByName(BlCore.SortingDirection.Ascending);
+                sorting.AddSortingByName(BlInfrastructure.SortingDirection.Ascending);
 
                 //Find if there are any related customers
                 if (_hasAnyRelatedBillTo == null || _hasAnyRelatedBillTo.Value)

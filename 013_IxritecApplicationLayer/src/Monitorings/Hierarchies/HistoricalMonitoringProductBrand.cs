@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using Ixritec.ApplicationLayer.Products;
-using BlCollection = Ixritec.BusinessLayer.Monitorings;
+using BlMonitorings = Ixritec.BusinessLayer.Monitorings;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Hierarchies
 {
@@ -50,7 +50,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Hierarchies
             var products = new List<HistoricalMonitoringProduct>();
 
             // The filter is built on the calling thread; only loading runs on the scheduler.
-            var filterBuilder = new BlCollection.MonitoringProductCollectionFilterBuilder();
+            var filterBuilder = new BlMonitorings.MonitoringProductCollectionFilterBuilder();
             filterBuilder.FilterMonitoringProductsWhereBrandIs(this._blBrand);
             filterBuilder.FilterMonitoringProductsInMonitoring();
 

@@ -6,7 +6,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Hierarchies
     using Core.AyncSupport;
     using Core.Presenters;
     using Products;
-    using BlCollection = Ixritec.BusinessLayer.Monitorings;
+    using BlMonitorings = Ixritec.BusinessLayer.Monitorings;
 
     /// <summary>
     /// Wraps a business-layer category with the audit answer it came from. Child categories and
@@ -48,7 +48,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Hierarchies
             var products = new List<HistoricalMonitoringProduct>();
 
             // Limits the products to those of this category that are part of the audit.
-            var filterBuilder = new BlCollection.MonitoringProductCollectionFilterBuilder();
+            var filterBuilder = new BlMonitorings.MonitoringProductCollectionFilterBuilder();
             filterBuilder.FilterMonitoringProductsWhereCategoryIs(this._blCategory);
             filterBuilder.FilterMonitoringProductsInMonitoring();
 

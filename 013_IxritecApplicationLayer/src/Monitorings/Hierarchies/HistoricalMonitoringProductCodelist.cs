@@ -5,7 +5,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Hierarchies
     using Codelists;
     using Core.AyncSupport;
     using Core.Presenters;
-    using BlCollection = Ixritec.BusinessLayer.Monitorings;
+    using BlMonitorings = Ixritec.BusinessLayer.Monitorings;
 
     /// <summary>
     /// Wraps a business-layer code-list item with its audit answer. It exposes products only, never
@@ -29,7 +29,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Hierarchies
         {
             var products = new List<HistoricalMonitoringProduct>();
 
-            var filters = new BlCollection.MonitoringProductCollectionFilterBuilder();
+            var filters = new BlMonitorings.MonitoringProductCollectionFilterBuilder();
 
             // The item's Type chooses which of the twelve code-list fields the products are
             // matched on.
