@@ -70,7 +70,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Definition
       /// </summary>
       public override IEnumerator<RebateDefinition> GetEnumerator()
       {
-         return (IEnumerator<RebateDefinition>)_allReadOnlyRebateDefinitions.GetEnumerator();
+         return _allReadOnlyRebateDefinitions.GetEnumerator();
       }
 
       private void InitProductGroup()

@@ -329,7 +329,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order
             {
                 // Any() needs only the first row, so it stops reading there; the reader is
                 // disposed by the using block either way.
-                some = ((IEnumerable<DbDataReaderData>)dataReader).Any();
+                some = dataReader.Any();
             }
 
             return some;

@@ -68,7 +68,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order
                                            _finalOfficialBookingSheetOrder.User,
                                            _finalOfficialBookingSheetOrder.BookingSheetDefinition.SalesTeam,
                                            _finalOfficialBookingSheetOrder.BookingSheetOrderInternalId);
-         return base.LoadItems((BusinessObjectCollectionFilterBuilder)filterBuilder);
+         return base.LoadItems(filterBuilder);
       }
 
       public FinalOfficialBookingSheetOrderProductGroup GetFinalBookingSheetOrderProductGroup(int productGroupInternalId)

@@ -85,7 +85,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
             var bookingSheetOrderValidation = new BookingSheetOrderValidation();
 
             SignatureValidation(bookingSheetOrderValidation, bookingSheetOrder, bookingSheetOrder.ContactSignature, bookingSheetOrder.ContactName);
-            ValidationBudgets(bookingSheetOrderValidation, GetBudgets((IConfirmedSuggestedBookingSheetOrder)bookingSheetOrder));
+            ValidationBudgets(bookingSheetOrderValidation, GetBudgets(bookingSheetOrder));
             AreAllRebateDefinitionsValid(bookingSheetOrderValidation, bookingSheetOrder);
             ValidationProducts(bookingSheetOrderValidation, bookingSheetOrder);
 
