@@ -546,7 +546,7 @@ namespace Ixritec.BusinessLayer.Budgets.Repository
                         null,
                         editablePaymentBookingSheetItem.Budget,
                         editablePaymentBookingSheetItem.Value.Value,
-                        editablePaymentBookingSheetItem.BookingSheetOrderProduct.ReadOnlyBookingSheetCommitment as ReadOnlyCommitment,
+                        editablePaymentBookingSheetItem.BookingSheetOrderProduct.ReadOnlyBookingSheetCommitment,
                         user);
                   }
                }
