@@ -71,7 +71,7 @@ namespace Ixritec.BusinessLayer.DistributionLists
 
         public IEnumerable<int> LoadItems(DistributionListCollectionFilterBuilder filterBuilder)
         {
-            return base.LoadItems((BusinessObjectCollectionFilterBuilder)filterBuilder);
+            return base.LoadItems(filterBuilder);
         }
 
         /// <summary>
