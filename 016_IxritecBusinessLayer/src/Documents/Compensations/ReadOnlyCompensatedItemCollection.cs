@@ -49,7 +49,7 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
       // The filter gets the compensation's customer and sales team before loading, so the caller's
       // builder is modified.
       filterBuilder.SetFilterParameters(_finalCompensation.Customer, _finalCompensation.SalesTeam);
-      return base.LoadItems((BusinessObjectCollectionFilterBuilder)filterBuilder);
+      return base.LoadItems(filterBuilder);
     }
     #endregion
 

@@ -218,7 +218,7 @@ namespace Ixritec.BusinessLayer.Documents.Orders
                 }
             }
 
-            return base.LoadItems((BusinessObjectCollectionFilterBuilder)finalOrderFilter);
+            return base.LoadItems(finalOrderFilter);
         }
 
         protected override FinalOrder Load(int primaryKey)
