@@ -25,7 +25,7 @@ namespace Ixritec.BusinessLayer.Groups
 
         public IEnumerable<int> LoadItems(GroupCollectionFilterBuilder filterBuilder)
         {
-            return base.LoadItems((BusinessObjectCollectionFilterBuilder)filterBuilder);
+            return base.LoadItems(filterBuilder);
         }
 
         protected override CustomerGroup Load(int primaryKey)

@@ -30,7 +30,7 @@ namespace Ixritec.BusinessLayer.Groups
 
         public IEnumerable<int> LoadItems(GroupCollectionFilterBuilder filterBuilder)
         {
-            return base.LoadItems((BusinessObjectCollectionFilterBuilder)filterBuilder);
+            return base.LoadItems(filterBuilder);
         }
 
         protected override UserGroup Load(int primaryKey)
