@@ -106,7 +106,7 @@ namespace Ixritec.BusinessLayer.Monitorings
 
         public IEnumerable<int> LoadItems(MonitoringProductCodelistCollectionFilterBuilder filterBuilder)
         {
-            return base.LoadItems((BusinessObjectCollectionFilterBuilder)filterBuilder);
+            return base.LoadItems(filterBuilder);
         }
 
         public override IEnumerable<int> LoadItems()

@@ -119,7 +119,7 @@ namespace Ixritec.BusinessLayer.Monitorings
       // The proxy is fetched on every load so that items created afterwards by Load read the
       // current answer storage; Load must not run before one of the LoadItems overloads.
       _monitoringAnswerStorageProxy = _monitoringAnswer.GetMonitoringReadOnlyAnswerStorageProxy();
-      return base.LoadItems((BusinessObjectCollectionFilterBuilder)filterBuilder);
+      return base.LoadItems(filterBuilder);
     }
 
     /// <summary>

@@ -132,7 +132,7 @@ namespace Ixritec.BusinessLayer.Monitorings
                 SetWithStatement(string.Empty);
             }
 
-            return LoadItems((BusinessObjectCollectionFilterBuilder)filterBuilder);
+            return LoadItems(filterBuilder);
         }
 
         public override IEnumerable<int> LoadItems()
