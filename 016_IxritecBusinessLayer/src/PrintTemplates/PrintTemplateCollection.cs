@@ -76,7 +76,7 @@ namespace Ixritec.BusinessLayer.PrintTemplates
 
         public IEnumerable<int> LoadItems(PrintTemplateCollectionFilterBuilder filterBuilder)
         {
-            return base.LoadItems((BusinessObjectCollectionFilterBuilder)filterBuilder);
+            return base.LoadItems(filterBuilder);
         }
 
         /// <summary>
