@@ -381,7 +381,7 @@ namespace Ixritec.BusinessLayer.SalesFolder
       /// </summary>
       public IEnumerable<int> LoadItems(SalesFolderLabelNodeCollectionFilterBuilder filterBuilder)
       {
-         return base.LoadItems((BusinessObjectCollectionFilterBuilder)filterBuilder);
+         return base.LoadItems(filterBuilder);
       }
 
       public SalesFolderLabelNode GetLabelNodeByInternalId(int internalId)
