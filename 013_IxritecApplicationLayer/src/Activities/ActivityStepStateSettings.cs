@@ -92,7 +92,7 @@ namespace Ixritec.ApplicationLayer.Activities
         internal void ClearActivityStepRelatedObjectStatesSettings(CustomerActivity customerActivity)
         {
             // Remove all states from settings for active activity
-            foreach (var key in _applicationSettings.GetSettingKeysStartingOn($"{ActivityStepsGroupCollapsedSettingsPrefix}_{((BusinessLayer.Activities.Activity)customerActivity.CustomerActivityBl).ActivityInternalId}_"))
+            foreach (var key in _applicationSettings.GetSettingKeysStartingOn($"{ActivityStepsGroupCollapsedSettingsPrefix}_{customerActivity.CustomerActivityBl.ActivityInternalId}_"))
             {
                 // The trailing '_' keeps activity 12 from matching the keys of activity 123.
                 _applicationSettings.DiscardSetting(key);
