@@ -562,7 +562,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
         {
             if (officialBookingSheetOrderDraftProduct.Unit == null)
             {
-                officialBookingSheetOrderDraftProduct.Unit = ((Ixritec.BusinessLayer.BookingSheets.Order.BookingSheetOrderProduct)officialBookingSheetOrderDraftProduct).DefaultUnit ?? result.GetFirstUnitFromAllProductPackages();
+                officialBookingSheetOrderDraftProduct.Unit = officialBookingSheetOrderDraftProduct.DefaultUnit ?? result.GetFirstUnitFromAllProductPackages();
             }
         }
 

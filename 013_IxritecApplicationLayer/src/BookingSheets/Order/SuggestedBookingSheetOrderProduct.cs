@@ -215,7 +215,7 @@ namespace Ixritec.ApplicationLayer.BookingSheets.Order
         /// <summary>
         /// Suggested order value in local prices.
         /// </summary>
-        public decimal? SuggestedValue => ((BlBookingSheetOrderProduct)_suggestedBookingSheetOrderProduct).SuggestedValue;
+        public decimal? SuggestedValue => _suggestedBookingSheetOrderProduct.SuggestedValue;
 
         /// <summary>
         /// Booking sheet type.
