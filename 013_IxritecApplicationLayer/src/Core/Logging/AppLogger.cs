@@ -47,7 +47,7 @@ namespace Ixritec.ApplicationLayer.Core.Logging
             {
                await ArchiveLogFile(applicationSettings, logFile, DateTime.Now);
             }
-            applicationSettings.SetSettingAsString(LogFileDateCreatedKey, CurrentDateTime.Instance.Get().ToString((IFormatProvider) CultureInfo.InvariantCulture));
+            applicationSettings.SetSettingAsString(LogFileDateCreatedKey, CurrentDateTime.Instance.Get().ToString(CultureInfo.InvariantCulture));
             logFile = await _logFolder.CreateFileAsync(FileName, true);
          }
 
@@ -79,7 +79,7 @@ namespace Ixritec.ApplicationLayer.Core.Logging
          await logFile.RenameAsync(string.Format("{0}_{1}{2}", logFileNameWithoutExtension, logFileDateCreated.ToString("yyyy-MM-dd"), logFileExtension), true);
 
          await _logFolder.CreateFileAsync(FileName, true);
-         applicationSettings.SetSettingAsString(LogFileDateCreatedKey, CurrentDateTime.Instance.Get().ToString((IFormatProvider)CultureInfo.InvariantCulture));
+         applicationSettings.SetSettingAsString(LogFileDateCreatedKey, CurrentDateTime.Instance.Get().ToString(CultureInfo.InvariantCulture));
       }
 
       private DateTime GetLogFileDateCreated(IApplicationSettings applicationSettings)

@@ -498,7 +498,7 @@ namespace Ixritec.ApplicationLayer.Core.ProductBasket
                 await CustomTaskScheduler.Schedule(() =>
                 {
                     var products = new BusinessLayer.Products.ProductCollection();
-                    productIds = ((BusinessLayer.Infrastructure.BusinessObjectCollection<int, BusinessLayer.Products.Product>)products).LoadItems();
+                    productIds = products.LoadItems();
                 });
 
                 // Example: stored ids {3, 5, 8} and loaded product ids {3, 8} delete the entry for

@@ -147,7 +147,7 @@ namespace Ixritec.ApplicationLayer.Core.ReportIssues
                     new IssueReporterAesEncryption(ApplicationSessionContext.Instance.AesEncryption),
                     ApplicationSessionContext.Instance.NetworkConnectivityFactory,
                     ApplicationSessionContext.Instance.ClientCertificateFactory,
-                    (Logger)ApplicationSessionContext.Instance.Logger);
+                    ApplicationSessionContext.Instance.Logger);
                 // Init removes this subscription before dropping the reporter, so a discarded
                 // reporter no longer forwards uploads.
                 _issueReporter.Uploaded += IssueReporterHandleOnUploaded;
