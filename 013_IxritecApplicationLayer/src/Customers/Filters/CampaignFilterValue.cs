@@ -35,7 +35,7 @@ namespace Ixritec.ApplicationLayer.Customers.Filters
 
         private bool EqualsPeriods(List<CampaignPeriodType> periods)
         {
-            return ((IEnumerable<CampaignPeriodType>)PeriodTypes).Except(periods).Any() || periods.Except(PeriodTypes).Any();
+            return PeriodTypes.Except(periods).Any() || periods.Except(PeriodTypes).Any();
         }
     }
 }
