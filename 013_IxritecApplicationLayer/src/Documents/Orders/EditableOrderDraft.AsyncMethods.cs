@@ -380,7 +380,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
             // Computed before the save, because it must reflect the id as it stood beforehand. A
             // custom copy counts as new even when it already has an id.
-            var isNew = ((BusinessLayer.Documents.Orders.Order) _orderDraft).OrderInternalId == null || IsCustomCopy;
+            var isNew = _orderDraft.OrderInternalId == null || IsCustomCopy;
 
             await CustomTaskScheduler.Schedule(() => _orderDraft.SaveAsDraft());
 

@@ -644,8 +644,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                     if (_orderDraft.Commitment != null)
                     {
                         commitment = EditableCommitment.Create(_orderDraft.Commitment,
-                            new SalesTeam(((Ixritec.BusinessLayer.Documents.Orders.Order)_orderDraft).SalesTeam),
-                            new Customer(((Ixritec.BusinessLayer.Documents.Orders.Order)_orderDraft).Customer),
+                            new SalesTeam(_orderDraft.SalesTeam),
+                            new Customer(_orderDraft.Customer),
                             RefreshAutomaticValidationIfNeeded);
                     }
                 }

@@ -167,7 +167,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                                                                  _editableOrderDraft.BlOrder.Customer,
                                                                  _editableOrderDraft.BlOrderDraft.Wholesaler,
                                                                  pricingDate,
-                                                                 ((BusinessLayer.Documents.Orders.Order) _editableOrderDraft.BlOrderDraft).SalesTeam));
+                                                                 _editableOrderDraft.BlOrderDraft.SalesTeam));
                                                    }    
                                                   );
             }
@@ -200,8 +200,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                GenInfoCollection genInfoCollection = ((BusinessLayer.Documents.Orders.Order)_editableOrderDraft
-                                                      .BlOrderDraft).GetGenInfoPerProduct(BlProduct);
+                GenInfoCollection genInfoCollection = _editableOrderDraft
+                                                      .BlOrderDraft.GetGenInfoPerProduct(BlProduct);
                 genInfoCollection.LoadItems(new GenInfoCollectionFilterBuilder(),
                                             new [] { GenInfoSorting.Group, GenInfoSorting.OrderPosition }
                                            );
@@ -325,7 +325,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         {
             // Unlike the wholesaler id, this assumes the draft is set. It has no null check on
             // _editableOrderDraft.
-            return _product.GetCustomerProductId(((BusinessLayer.Documents.Orders.Order)_editableOrderDraft.BlOrderDraft).Customer, _salesTeam);
+            return _product.GetCustomerProductId(_editableOrderDraft.BlOrderDraft.Customer, _salesTeam);
         }
 
         internal ProductSTData GetProductSTData()

@@ -670,7 +670,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                     // be retried on the next call.
                     await CustomTaskScheduler.Schedule(delegate
                     {
-                        ((BusinessObjectCollection<DateTime, BusinessLayer.Documents.Orders.EditableDeliverySchedule>)EditableOrderItem.BlEditableOrderItem.DeliverySchedules).LoadItems();
+                        EditableOrderItem.BlEditableOrderItem.DeliverySchedules.LoadItems();
                         EditableDeliverySchedule.Result = EditableOrderItem.BlEditableOrderItem.DeliverySchedules.FirstOrDefault();
                     });
                     EditableDeliverySchedule.IsInitialized = true;
@@ -1095,7 +1095,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
             // exists, else just the product id. For example, product 42 with item 7 gives "42_7",
             // and after removal it gives "42". Identifier lookups elsewhere depend on this exact
             // format.
-            _uniqueIdentifier = EditableOrderItem != null ? $"{((BusinessLayer.Products.Product)_orderProduct).ProductInternalId}_{EditableOrderItem.OrderItemInternalId}" : $"{((BusinessLayer.Products.Product)_orderProduct).ProductInternalId}";
+            _uniqueIdentifier = EditableOrderItem != null ? $"{_orderProduct.ProductInternalId}_{EditableOrderItem.OrderItemInternalId}" : $"{_orderProduct.ProductInternalId}";
         }
 
         #endregion
