@@ -139,7 +139,7 @@ namespace Ixritec.ApplicationLayer.Journeys
         public async Task<ExpenseListPresenter> GetExpensesAsync()
         {
             bool userIsAdmin = await ApplicationSessionContext.Instance.CurrentUser.Permissions.HasPermissionToViewExpensesAsync();
-            _actualExpenseListPresenter = new ExpenseListPresenter(() => ((DriversLog)_newDriversLog).Expenses, this, userIsAdmin);
+            _actualExpenseListPresenter = new ExpenseListPresenter(() => _newDriversLog.Expenses, this, userIsAdmin);
             return _actualExpenseListPresenter;
         }
 
