@@ -215,7 +215,7 @@ namespace Ixritec.ApplicationLayer.Locations
                 // The catalogue lookup is by internal id, so a stored product outside the user's
                 // default sales team is paired with whatever GetProductByInternalId returns for a
                 // missing id.
-                editableLocationProducts.Add(new EditableLocationProduct(locationProduct, productCollection.GetProductByInternalId(((Ixritec.BusinessLayer.Products.Product)locationProduct).ProductInternalId)));
+                editableLocationProducts.Add(new EditableLocationProduct(locationProduct, productCollection.GetProductByInternalId(locationProduct.ProductInternalId)));
             }
             return editableLocationProducts;
         }
