@@ -58,7 +58,7 @@ namespace Ixritec.ApplicationLayer.Messages
                                                    coll.LoadItems();
                                                    var list = new System.Collections.Generic.List<User>();
                                                    foreach (var user in coll)
-                                                       list.Add(new User((BusinessLayer.Users.User) user));
+                                                       list.Add(new User(user));
                                                    // An empty recipient set still yields an empty
                                                    // presenter, not null.
                                                    result = new CollectionPresenter<User>(list);
