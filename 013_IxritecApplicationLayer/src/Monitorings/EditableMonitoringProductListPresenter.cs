@@ -224,7 +224,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
                     await CustomTaskScheduler.Schedule(() =>
                 {
                     MonitoringProductCollectionFilterBuilder filters = new MonitoringProductCollectionFilterBuilder(_filters);
-                    filters.FilterMonitoringProductsWhereBrandIs((ProductBrand)((EditableBrandHierarchyNode)hierarchyNode).Brand.BlMonitoringProductBrand);
+                    filters.FilterMonitoringProductsWhereBrandIs(((EditableBrandHierarchyNode)hierarchyNode).Brand.BlMonitoringProductBrand);
 
                     if (onlyUpdatableItems)
                     {
@@ -240,7 +240,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
                     await CustomTaskScheduler.Schedule(() =>
                 {
                     MonitoringProductCollectionFilterBuilder filters = new MonitoringProductCollectionFilterBuilder(_filters);
-                    filters.FilterMonitoringProductsWhereCategoryIs((ProductCategory)((EditableCategoryHierarchyNode)hierarchyNode).Category.BlMonitoringProductCategory);
+                    filters.FilterMonitoringProductsWhereCategoryIs(((EditableCategoryHierarchyNode)hierarchyNode).Category.BlMonitoringProductCategory);
 
                     if (onlyUpdatableItems)
                     {
@@ -1460,7 +1460,7 @@ namespace Ixritec.ApplicationLayer.Monitorings
             MonitoringProductCollectionFilterBuilder filters = new MonitoringProductCollectionFilterBuilder(_filters);
             if (brand != null)
             {
-                filters.FilterMonitoringProductsWhereBrandIs((ProductBrand)brand.Brand.BlMonitoringProductBrand);
+                filters.FilterMonitoringProductsWhereBrandIs(brand.Brand.BlMonitoringProductBrand);
             }
             else
             {

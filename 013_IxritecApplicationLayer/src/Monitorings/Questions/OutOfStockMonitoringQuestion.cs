@@ -4,7 +4,6 @@ using Ixritec.ApplicationLayer.Codelists;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
 using BlOutOfStockMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.OutOfStockMonitoringQuestion;
-using BlMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.MonitoringQuestion;
 using BlOutOfStockMonitoringTargetException = Ixritec.BusinessLayer.Monitorings.OutOfStockMonitoringTargetException;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Questions
@@ -34,7 +33,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Questions
         /// <summary>
         /// Gets information whether positive value is positive
         /// </summary>
-        public bool PositiveValue { get { return ((BlMonitoringQuestion)_outOfStockMonitoringQuestion).PositiveValue; } }
+        public bool PositiveValue { get { return _outOfStockMonitoringQuestion.PositiveValue; } }
 
         /// <summary>
         /// Gets referenced BL oos monitoring question

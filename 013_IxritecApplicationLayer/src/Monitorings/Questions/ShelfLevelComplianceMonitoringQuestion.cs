@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using BlMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.MonitoringQuestion;
 using BlShelfLevelComplianceMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.ShelfLevelComplianceMonitoringQuestion;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Questions
@@ -29,7 +28,7 @@ namespace Ixritec.ApplicationLayer.Monitorings.Questions
         /// <summary>
         /// Gets information whether positive value is positive
         /// </summary>
-        public bool PositiveValue { get { return ((BlMonitoringQuestion)_shelfLevelComplianceMonitoringQuestion).PositiveValue; } }
+        public bool PositiveValue { get { return _shelfLevelComplianceMonitoringQuestion.PositiveValue; } }
 
         /// <summary>
         /// Gets monitoring question sortability

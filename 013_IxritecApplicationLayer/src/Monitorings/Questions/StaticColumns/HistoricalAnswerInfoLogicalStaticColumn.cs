@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Presenters;
-using BlMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.MonitoringQuestion;
 using BlLogicalHistoricalAnswerMonitoringQuestion = Ixritec.BusinessLayer.Monitorings.LogicalHistoricalAnswerMonitoringQuestion;
 
 namespace Ixritec.ApplicationLayer.Monitorings.Questions.StaticColumns
@@ -67,6 +66,6 @@ namespace Ixritec.ApplicationLayer.Monitorings.Questions.StaticColumns
         /// <summary>
         /// Gets information whether positive value is positive
         /// </summary>
-        public bool PositiveValue { get { return ((BlMonitoringQuestion)_logicalMonitoringQuestion).PositiveValue; } }
+        public bool PositiveValue { get { return _logicalMonitoringQuestion.PositiveValue; } }
     }
 }
