@@ -85,11 +85,11 @@ namespace AndroidPushNotificationService.Communication
 
         private static SSLContext GetSslContextForClientKeyManagers(IKeyManager[] clientKeyManagers, KeyStore clientCertificateKeyStore)
         {
-            TrustManagerFactory trufManagerFactory = TrustManagerFactory.GetInstance(TrustManagerFactory.DefaultAlgorithm);
+            TrustManagerFactory trustManagerFactory = TrustManagerFactory.GetInstance(TrustManagerFactory.DefaultAlgorithm);
             // Trust always comes from the default trust store; the client key store only supplies
             // the client key through the key managers.
-            trufManagerFactory.Init((KeyStore)null);
-            var trustManagers = trufManagerFactory.GetTrustManagers();
+            trustManagerFactory.Init((KeyStore)null);
+            var trustManagers = trustManagerFactory.GetTrustManagers();
 
             SSLContext sslContext = SSLContext.GetInstance("TLS");
             sslContext.Init(clientKeyManagers, trustManagers, new SecureRandom());
