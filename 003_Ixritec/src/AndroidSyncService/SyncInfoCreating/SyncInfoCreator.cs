@@ -132,7 +132,7 @@ namespace AndroidSyncService.SyncInfoCreating
         {
             SyncMode syncMode = this._onlyDownloadBlobs ? SyncMode.Full : this.ParseSyncMode(intent);
 
-            var syncInfo = new AndroidSyncInfo(intent.GetStringExtra(ServiceStartExtraDataName.ConnectionString),
+            return new AndroidSyncInfo(intent.GetStringExtra(ServiceStartExtraDataName.ConnectionString),
                 intent.Extras.ContainsKey("AccessKey") ? intent.GetStringExtra("AccessKey") : string.Empty,
                 $"{intent.GetStringExtra(ServiceStartExtraDataName.ServerUri)}/Synchronization/SyncService.svc",
                 intent.GetStringExtra(ServiceStartExtraDataName.ServerUri),
@@ -140,13 +140,11 @@ namespace AndroidSyncService.SyncInfoCreating
                 this.GetBasicHttpCredentials(intent.GetStringExtra(ServiceStartExtraDataName.BasicAuthLogin), intent.GetStringExtra(ServiceStartExtraDataName.BasicAuthPassword)),
                 this.GetCertificate(intent.GetStringExtra(ServiceStartExtraDataName.CertificateAlias)),
                 syncMode, intent.GetStringExtra(ServiceStartExtraDataName.UserId));
-
-            return syncInfo;
         }
 
         private AndroidSyncInfo GetSyncInfoWithMandatoryValues(ISharedPreferences sharedPreferences, SyncMode syncMode)
         {
-            var syncInfo = new AndroidSyncInfo(
+            return new AndroidSyncInfo(
                 sharedPreferences.GetString(SharedPreferencesKeys.ConnectionString, null),
                 string.Empty,
                 sharedPreferences.GetString(SharedPreferencesKeys.ServerUri, null),
@@ -156,8 +154,6 @@ namespace AndroidSyncService.SyncInfoCreating
                 GetCertificate(sharedPreferences.GetString(SharedPreferencesKeys.CertificateAlias, null)),
                 syncMode,
                 sharedPreferences.GetString(SharedPreferencesKeys.UserId, null));
-
-            return syncInfo;
         }
 
         private ServerCredential GetBasicHttpCredentials(string login, string password)
