@@ -219,13 +219,11 @@ namespace AndroidRallatoService.Monitorings
         {
             var clientCertificateFactory = new AndroidClientCertificateFactory(_connection.ConnectionInitSettings.Context);
             var clientCertificate = clientCertificateFactory.CreateAsync(_connection.ConnectionInitSettings.CertificateAlias).Result;
-            var networkCommunicationParams = new DalleZo.BlobSynchronization.Core.NetworkCommunicationParams
+            return new DalleZo.BlobSynchronization.Core.NetworkCommunicationParams
             {
                 Certificate = clientCertificate,
                 ServerCredential = _connection.ConnectionInitSettings.BasicHttpCredentials,
             };
-            
-            return networkCommunicationParams;
         }
         
         /// <summary>
