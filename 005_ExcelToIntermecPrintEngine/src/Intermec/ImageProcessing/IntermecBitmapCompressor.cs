@@ -93,9 +93,7 @@ namespace ExcelToIntermecPrintEngine.Intermec.ImageProcessing
             var doubleHeight = (((countRow - 1) * RowDelta) + source.Anchor.Dy2 - source.Anchor.Dy1) / (countRow * RowDelta) * resizedAspectRatio.Height;
 
             var resizedBitmap = source.Resize(new BitmapRect(0, 0, doubleLeft, doubleHeight * _config.PrinterSpecs.DotsPerMilimeter, _config.PrinterSpecs.PrintWidthInMilimeters, resizedAspectRatio.Height * _config.PrinterSpecs.DotsPerMilimeter));
-            var bitmap = resizedBitmap.ToMonochrome();
-
-            return bitmap;
+            return resizedBitmap.ToMonochrome();
         }
 
         private int GetColumnsWidth(Config config, int startColumn, int endColumn)
