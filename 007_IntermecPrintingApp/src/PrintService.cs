@@ -551,8 +551,7 @@ namespace IntermecPrintingApp
             new SqliteCommand("CREATE TABLE _dbinfo(DB_VERSION TEXT, SYNC_LAST_TIME DATETIME);", connection).ExecuteNonQuery();
             new SqliteCommand("INSERT INTO _dbinfo(DB_VERSION) VALUES('cold start test');", connection).ExecuteNonQuery();
 
-            var result = new SqliteDataAdapter(string.Empty, connection);
-            return result;
+            return new SqliteDataAdapter(string.Empty, connection);
         }
 
         /// <summary>

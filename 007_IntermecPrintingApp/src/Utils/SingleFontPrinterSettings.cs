@@ -71,14 +71,13 @@ namespace IntermecPrintingApp.Utils
                 // ignored
             }
 
-            var settings = new XlsPrinterSettings
+            return new XlsPrinterSettings
             {
                 EncodingCodepage = encodingCodePage,
                 FontChar = fontChar,
                 CharacterSet = characterSet,
                 CharsPerDotLine = charsPerDotLine
             };
-            return settings;
         }
 
         /// <summary>
