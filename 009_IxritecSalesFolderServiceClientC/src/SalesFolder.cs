@@ -71,10 +71,8 @@ namespace Ixritec.SalesFolderService.Client.Core
             var uri = _salesFolderUriCreator.CreateDownloadUri(salesFolderParams);
             var networkParams = CreateNetworkParams(uri, salesFolderParams);
             // The returned flag is true when the transfer was cancelled, not when it succeeded.
-            var isCancelled = _downloader.Download(networkParams, salesFolderParams.Stream, (processedLength, totalLength) => 
+            return _downloader.Download(networkParams, salesFolderParams.Stream, (processedLength, totalLength) => 
                 InvokeProgressOfDownloadChangedEvent(salesFolderParams.FileName, processedLength, totalLength));
-
-            return isCancelled;
         }
 
         public void CancelDownlad()
@@ -88,10 +86,8 @@ namespace Ixritec.SalesFolderService.Client.Core
 
             var uri = _salesFolderUriCreator.CreateUploadUri(salesFolderParams);
             var networkParams = CreateNetworkParams(uri, salesFolderParams);
-            var isCancelled = _uploader.Upload(networkParams, salesFolderParams.Stream, (processedLength, totalLength) => 
+            return _uploader.Upload(networkParams, salesFolderParams.Stream, (processedLength, totalLength) => 
                 InvokeProgressOfUploadChangedEvent(salesFolderParams.FileName, processedLength, totalLength));
-
-            return isCancelled;
         }
 
         public void CancelUpload()
@@ -109,9 +105,7 @@ namespace Ixritec.SalesFolderService.Client.Core
 
             var uri = _salesFolderUriCreator.CreateDeleteUri(salesFolderParams);
             var networkParams = CreateNetworkParams(uri, salesFolderParams);
-            var result = _deleter.Delete(networkParams, salesFolderParams.FileName);
-
-            return result;
+            return _deleter.Delete(networkParams, salesFolderParams.FileName);
         }
 
         /// <summary>

@@ -21,11 +21,9 @@ namespace Ixritec.SalesFolderService.Client.Core.Deleting
         public bool Delete(NetworkParams networkParams, string fileName)
         {
             // The file name length is passed as content length but the HTTP deleter ignores it.
-            var result = networkCommunication
+            return networkCommunication
                 .GetDeleter(networkParams, fileName.Length)
                 .Delete(fileName);
-
-            return result;
         }
     }
 }

@@ -63,9 +63,8 @@ namespace Ixritec.SalesFolderService.Client.Core.UriCreating
                 salesFolderParams.StorageType = blobStorage.Type;
                 // The file name is escaped so characters like spaces or slashes stay inside one
                 // path segment.
-                var downloadUrl = new UrlLinkCreatorFactory().Create(blobStorage.Type, salesFolderParams.BaseServerUri)
+                return new UrlLinkCreatorFactory().Create(blobStorage.Type, salesFolderParams.BaseServerUri)
                     .CreateDownloadUrl(blobStorage.Url, Uri.EscapeDataString(salesFolderParams.FileName));
-                return downloadUrl;
             }
             catch (NetworkCommunicationException)
             {
