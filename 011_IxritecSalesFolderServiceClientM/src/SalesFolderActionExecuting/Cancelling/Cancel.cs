@@ -26,17 +26,15 @@ namespace Ixritec.SalesFolderService.Client.MonoAndroid.SalesFolderActionExecuti
 
         public string[] GetStringMandatoryParamsNames()
         {
-            var mandatoryParamsNames = new[]
+            return new[]
                                                {
                                                    "intentId"
                                                };
-            return mandatoryParamsNames;
         }
 
         public string[] GetIntMandatoryParamsNames()
         {
-            var mandatoryParamsNames = new string[0];
-            return mandatoryParamsNames;
+            return new string[0];
         }
         
         public EndBroadcastInfo Execute(Intent intent)
@@ -51,8 +49,7 @@ namespace Ixritec.SalesFolderService.Client.MonoAndroid.SalesFolderActionExecuti
             // Only undoes the store entry; downloads already removed or cancelled are not
             // restored.
             cancelActionStore.Remove(fileId);
-            var endBroadcastInfo = CreateEndCancelBroadcastInfo(exception, intent);
-            return endBroadcastInfo;
+            return CreateEndCancelBroadcastInfo(exception, intent);
         }
 
         private void CancelDownload(Intent intent)
@@ -85,13 +82,12 @@ namespace Ixritec.SalesFolderService.Client.MonoAndroid.SalesFolderActionExecuti
                 returnCode = 1;
             }
 
-            var endBroadcastInfo = new EndBroadcastInfo("ixritec.salesFolderService.client.cancelEnd")
+            return new EndBroadcastInfo("ixritec.salesFolderService.client.cancelEnd")
                                        {
                                            IntentId = intent.GetStringExtra("intentId"), 
                                            ReturnCode = returnCode, 
                                            ReturnCodeDetails = exception.ToString()
                                        };
-            return endBroadcastInfo;
         }
 
         private static bool IsFileIdSpecified(int fileId)

@@ -31,10 +31,9 @@ namespace Ixritec.SalesFolderService.Client.MonoAndroid.SalesFolderActionExecuti
         /// </summary>
         public string GetActionId(int fileId)
         {
-            var actionId = cancelActionStore.ContainsKey(fileId)
+            return cancelActionStore.ContainsKey(fileId)
                 ? cancelActionStore[fileId]
                 : cancelActionStore[CancelAllId];
-            return actionId;
         }
 
         /// <summary>
