@@ -29,8 +29,7 @@ namespace Ixritec.ApplicationLayer.Android
 								encryptStreem.Write(chipherBinary, 0, chipherBinary.Length);
 								encryptStreem.FlushFinalBlock();
 
-								var result = memoryStream.ToArray();
-								return result;
+								return memoryStream.ToArray();
 							}
 						}
 					}

@@ -21,8 +21,7 @@ namespace Ixritec.ApplicationLayer.Android
 			{
 				get
 				{
-					var result = BusinessLayerState.Instance.PrintingConnectionString;
-					return result;
+					return BusinessLayerState.Instance.PrintingConnectionString;
 				}
 			}
 

@@ -104,9 +104,7 @@ namespace Ixritec.ApplicationLayer.Android.Android
         {
             var assembly = Assembly.Load(new AssemblyName("Ixritec.ApplicationLayer"));
             var resourceFileName = assembly.GetManifestResourceNames().Single(x => x.EndsWith(audioFileName));
-            var streamValue = assembly.GetManifestResourceStream(resourceFileName);
-
-            return streamValue;
+            return assembly.GetManifestResourceStream(resourceFileName);
         }
     }
 }

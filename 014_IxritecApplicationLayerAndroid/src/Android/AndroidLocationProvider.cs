@@ -59,12 +59,11 @@ namespace Ixritec.ApplicationLayer.Android.Android
         /// </summary>
         private Criteria GetCriteria(GeographicCoordinatesProviderAccuracy accuracy)
         {
-            var result = new Criteria
+            return new Criteria
             {
                 Accuracy = accuracy == GeographicCoordinatesProviderAccuracy.High ? Accuracy.High : Accuracy.Medium,
                 PowerRequirement = Power.Medium
             };
-            return result;
         }
     }
 }

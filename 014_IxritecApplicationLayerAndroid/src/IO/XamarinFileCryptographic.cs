@@ -33,9 +33,7 @@ namespace Ixritec.ApplicationLayer.Android.IO
             var decryptor = new AndroidAesEncryption();
 
             var encryptedData = await System.IO.File.ReadAllBytesAsync(file.Path);
-            var decryptedData = decryptor.Decrypt(encryptedData, password, salt);
-
-            return decryptedData;
+            return decryptor.Decrypt(encryptedData, password, salt);
         }
     }
 }

@@ -30,9 +30,7 @@ namespace Ixritec.ApplicationLayer.Android.Android.Sync
 
             // Each call builds a new engine with new dependencies; nothing is shared between
             // engines.
-            var result = new Ixritec.Sync.Client.Core.Synchronization(bufferedStreamFactory, databaseConnectionFactory, httpCommunication, compressionStream, syncWorkingFolder, logLevel);
-
-            return result;
+            return new Ixritec.Sync.Client.Core.Synchronization(bufferedStreamFactory, databaseConnectionFactory, httpCommunication, compressionStream, syncWorkingFolder, logLevel);
 
         }
     }

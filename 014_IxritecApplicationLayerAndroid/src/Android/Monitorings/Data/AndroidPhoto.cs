@@ -39,9 +39,7 @@ namespace Ixritec.ApplicationLayer.Android.Android.Monitorings.Data
         /// <returns>Scaled photograph data</returns>
         public async Task<byte[]> ScaleAsync(int longSide)
         {
-            byte[] resizedImageByte = await ResizeImageAndroidAsync(Data, longSide);
-
-            return resizedImageByte;
+            return await ResizeImageAndroidAsync(Data, longSide);
         }
 
         /// <summary>
