@@ -137,8 +137,7 @@ namespace Ixritec.SQLite
 		{
             // Any result other than a row, including done or an error code, ends reading with
             // false.
-            var toReturn = SQLiteInterface.Step(_stmt) == SQLiteMessage.Row;
-			return toReturn;
+            return SQLiteInterface.Step(_stmt) == SQLiteMessage.Row;
 		}
 		
 		/// <summary>
