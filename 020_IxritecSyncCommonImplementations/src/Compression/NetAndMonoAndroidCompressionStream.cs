@@ -14,16 +14,14 @@ namespace Ixritec.Sync.CommonImplementations.Compression
 
         public Stream GetStreamToDeccompress (Stream source)
         {
-            Stream result = new GZipStream (new BufferedStream (source, BufferSize), CompressionMode.Decompress);
-            return result;
+            return new GZipStream (new BufferedStream (source, BufferSize), CompressionMode.Decompress);
         }
 
         public Stream GetStreamToCompress (Stream source)
         {
             // Output is written straight to source without buffering. Compressed data is complete
             // only once the returned stream is disposed.
-            Stream result = new GZipStream (source, CompressionMode.Compress);
-            return result;
+            return new GZipStream (source, CompressionMode.Compress);
         }
     }
 }

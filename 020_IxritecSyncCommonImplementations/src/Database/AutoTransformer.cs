@@ -39,9 +39,7 @@ namespace Ixritec.Sync.CommonImplementations.Database
             where T : new ()
         {
             string fieldName = dataRecord.GetName (fieldIndex);
-            PropertyInfo property = GetPropertyFor <T> (fieldName);
-
-            return property;
+            return GetPropertyFor <T> (fieldName);
         }
 
         private PropertyInfo GetPropertyFor <T> (string propertyName)

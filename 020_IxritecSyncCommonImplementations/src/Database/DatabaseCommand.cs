@@ -44,9 +44,7 @@ namespace Ixritec.Sync.CommonImplementations.Database
     {
       IDataParameter dataParameter = (IDataParameter)dbCommand.Parameters[index];
 
-      IDatabaseCommandParameter commandParameter = new DatabaseCommandParameter(dataParameter);
-
-      return commandParameter;
+      return new DatabaseCommandParameter(dataParameter);
     }
 
     public void AddParameter(IDatabaseCommandParameter databaseCommandParameter)
@@ -82,9 +80,7 @@ namespace Ixritec.Sync.CommonImplementations.Database
 
       dataParameter.DbType = dbType;
 
-      IDatabaseCommandParameter parameter = new DatabaseCommandParameter(dataParameter);
-        
-      return parameter;
+      return new DatabaseCommandParameter(dataParameter);
     }
 
     public void ExecuteNonQuery()

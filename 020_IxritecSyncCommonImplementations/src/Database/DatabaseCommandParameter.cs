@@ -55,8 +55,7 @@ namespace Ixritec.Sync.CommonImplementations.Database
     {
       get
       {
-        bool result = dataParameter.DbType == DbType.Binary;
-        return result;
+        return dataParameter.DbType == DbType.Binary;
       }
       // Setting false forces String even when the parameter had some other non-binary DbType.
       set

@@ -26,9 +26,7 @@ namespace Ixritec.Sync.CommonImplementations.Database
 
     public IDatabaseTransaction BeginTransaction()
     {
-      IDatabaseTransaction transaction = new DatabaseTransaction(connection.BeginTransaction());
-
-      return transaction;
+      return new DatabaseTransaction(connection.BeginTransaction());
     }
 
     public IEnumerable<DatabaseField> GetTableSchema(string tableName)
@@ -149,9 +147,7 @@ namespace Ixritec.Sync.CommonImplementations.Database
         var returnValue = command.ExecuteScalar();
         // ChangeType on null or DBNull throws for value types; an empty result cannot come back as
         // default(T).
-        var result = (T)Convert.ChangeType(returnValue, typeof(T));
-
-        return result;
+        return (T)Convert.ChangeType(returnValue, typeof(T));
       }
     }
 

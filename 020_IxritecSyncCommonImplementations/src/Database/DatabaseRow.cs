@@ -57,9 +57,7 @@ namespace Ixritec.Sync.CommonImplementations.Database
 
     public string GetFieldName(int index)
     {
-      var result = dataRecord.GetName(index);
-
-      return result;
+      return dataRecord.GetName(index);
     }
   }
 }

@@ -32,9 +32,7 @@ namespace Ixritec.Sync.CommonImplementations.Database
       // transaction.
       IDbCommand dbCommand = transaction.Connection.CreateCommand();
       dbCommand.Transaction = transaction;
-      IDatabaseCommand databaseCommand = new DatabaseCommand(dbCommand);
-
-      return databaseCommand;
+      return new DatabaseCommand(dbCommand);
     }
   }
 }

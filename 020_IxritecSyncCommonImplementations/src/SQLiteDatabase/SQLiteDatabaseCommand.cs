@@ -54,9 +54,7 @@ namespace Ixritec.Sync.CommonImplementations.SQLiteDatabase
       SQLiteParameter sqLiteParameter = dbCommand.Parameters[index];
       bool isBinary = sqLiteParameter is SQLiteBlobParameter;
 
-      IDatabaseCommandParameter databaseCommandParameter = new SQLiteDatabaseCommandParameter(sqLiteParameter, isBinary);
-
-      return databaseCommandParameter;
+      return new SQLiteDatabaseCommandParameter(sqLiteParameter, isBinary);
     }
 
     public void AddParameter(IDatabaseCommandParameter databaseCommandParameter)
@@ -93,9 +91,7 @@ namespace Ixritec.Sync.CommonImplementations.SQLiteDatabase
         // The value must already be a byte array or null; any other type throws on the cast.
         SQLiteParameter parameter = new SQLiteBlobParameter(databaseParameter.Name, (byte[])databaseParameter.Value);
 
-        var sqliteCommandParameter = new SQLiteDatabaseCommandParameter(parameter, true);
-
-        return sqliteCommandParameter;
+        return new SQLiteDatabaseCommandParameter(parameter, true);
       }
 
       {
@@ -105,9 +101,7 @@ namespace Ixritec.Sync.CommonImplementations.SQLiteDatabase
           databaseParameter.Name,
           databaseParameter.Value == null ? null : databaseParameter.Value.ToString());
 
-        var sqliteCommandParameter = new SQLiteDatabaseCommandParameter(parameter, false);
-
-        return sqliteCommandParameter;
+        return new SQLiteDatabaseCommandParameter(parameter, false);
       }
     }
 

@@ -50,9 +50,7 @@ namespace Ixritec.Sync.CommonImplementations.SQLiteDatabase
 
     public IDatabaseTransaction BeginTransaction()
     {
-      IDatabaseTransaction transaction = new SQLiteDatabaseTransaction(sqliteConnection);
-
-      return transaction;
+      return new SQLiteDatabaseTransaction(sqliteConnection);
     }
     
     public void Dispose()

@@ -26,16 +26,12 @@ namespace Ixritec.Sync.CommonImplementations.SQLiteDatabase
 
     public object GetFieldValue(int index)
     {
-      var result = dataRecord[index];
-
-      return result;
+      return dataRecord[index];
     }
 
     public string GetFieldName(int index)
     {
-      var result = dataRecord.GetName(index);
-
-      return result;
+      return dataRecord.GetName(index);
     }
 
     public DbFieldType GetDbType(int index)

@@ -35,9 +35,7 @@ namespace Ixritec.Sync.CommonImplementations.SQLiteDatabase
     public IDatabaseCommand CreateCommand()
     {
       SQLiteCommand dbCommand = sqLiteConnection.CreateCommand();
-      IDatabaseCommand databaseCommand = new SQLiteDatabaseCommand(dbCommand);
-
-      return databaseCommand;
+      return new SQLiteDatabaseCommand(dbCommand);
     }
   }
 }
