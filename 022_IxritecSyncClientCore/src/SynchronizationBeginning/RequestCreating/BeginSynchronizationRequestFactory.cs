@@ -13,7 +13,7 @@ namespace Ixritec.Sync.Client.Core.SynchronizationBeginning.RequestCreating
         /// </summary>
         public BeginSynchronizationRequest Create(SyncInfo syncInfo, Guid? sessionId)
         {
-            var results = new BeginSynchronizationRequest()
+            return new BeginSynchronizationRequest()
             {
                 UserId = syncInfo.UserId,
                 SyncMode = syncInfo.SyncMode,
@@ -21,8 +21,6 @@ namespace Ixritec.Sync.Client.Core.SynchronizationBeginning.RequestCreating
                 Parameters = syncInfo.Parameters,
                 SessionId = sessionId
             };
-
-            return results;
         }
     }
 }

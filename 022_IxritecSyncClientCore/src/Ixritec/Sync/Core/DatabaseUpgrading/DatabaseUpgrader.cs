@@ -305,7 +305,7 @@ namespace Ixritec.Sync.Core.DatabaseUpgrading
         private static string CreateScriptFileName(SyncInfo syncInfo, UpgradeDefinition upgradeDefinition)
         {
             var currentDate = DateTime.Now.ToString("yyyyMMddHHmmss");
-            var fileName = string.Format(
+            return string.Format(
                 ScriptFilePattern,
                 upgradeDefinition.FeDbVersion,
                 '_',
@@ -316,7 +316,6 @@ namespace Ixritec.Sync.Core.DatabaseUpgrading
                 syncInfo.SyncMode,
                 currentDate,
                 ".dat");
-            return fileName;
         }
 
         private UpgradeResponse ReadScript(IFile upgradeScript)

@@ -54,12 +54,11 @@ namespace Ixritec.Sync.Core.DatabaseUpgrading.UpgradeDbDataGetting
 
             var customUpgradeDefinitions = GetCustomUpgradeDefinitions(syncDefinitions, upgradeDefinitions);
 
-            var upgradeDbData = new UpgradeDbData()
+            return new UpgradeDbData()
                                     {
                                         DefaultUpgradeDefinition = defaultUpgradeDefinition,
                                         CustomUpgradeDefinitions = customUpgradeDefinitions
                                     };
-            return upgradeDbData;
         }
 
         private List<UpgradeDefinition> GetUpgradeDefinitionsFromDb(string connectionString, string key)
