@@ -142,14 +142,12 @@ namespace Ixritec.Sync.DataReading
                 resultData.Add(_reader.Name, new ValueInfo { Value = _reader.Value });
             }
 
-            var row = new SyncRow
+            return new SyncRow
             {
                 Action = _tableAction,
                 SyncTable = _syncTable,
                 Data = resultData
             };
-
-            return row;
         }
 
         private void ClearTableName()

@@ -27,9 +27,7 @@ namespace Ixritec.Sync.DataReading.SyncTablesStoring
             {
                 syncTables = this._syncTablesGroupBySyncDefinitions[syncDefinition];
             }
-            var result = syncTables.FirstOrDefault(x => x.Name == tableName && x.Schema == tableSchema);
-
-            return result;
+            return syncTables.FirstOrDefault(x => x.Name == tableName && x.Schema == tableSchema);
         }
 
         public void Dispose()
