@@ -65,9 +65,7 @@ namespace DalleZo.Core.Implementations.Xml
                 throw new XmlDocumentException(exMsg);
             }
             var xmlNodeElements = elements.Select(x => new XmlNodeElement(x)).ToList();
-            var result = new XmlNodeList(xmlNodeElements);
-
-            return result;
+            return new XmlNodeList(xmlNodeElements);
         }
 
         /// <summary>

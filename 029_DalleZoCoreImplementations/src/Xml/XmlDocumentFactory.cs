@@ -8,9 +8,7 @@ namespace DalleZo.Core.Implementations.Xml
         public IXmlDocument Create(string xmlData)
         {
             // XDocument.Parse throws XmlException on malformed input.
-            var result = new XmlDocument(XDocument.Parse(xmlData));
-
-            return result;
+            return new XmlDocument(XDocument.Parse(xmlData));
         }
     }
 }

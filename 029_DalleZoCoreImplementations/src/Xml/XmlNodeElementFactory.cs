@@ -11,16 +11,12 @@ namespace DalleZo.Core.Implementations.Xml
         /// </summary>
         public IXmlNodeElement Create(string name)
         {
-            var result = new XmlNodeElement(new Xml.XElement(name));
-
-            return result;
+            return new XmlNodeElement(new Xml.XElement(name));
         }
 
         public IXmlNodeElement Create(string name, string content)
         {
-            var result = new XmlNodeElement(new Xml.XElement(name, content));
-
-            return result;
+            return new XmlNodeElement(new Xml.XElement(name, content));
         }
     }
 }

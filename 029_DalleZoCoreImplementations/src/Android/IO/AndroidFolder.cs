@@ -32,9 +32,7 @@ namespace DalleZo.Core.Implementations.Android.IO
 
         public long CalculateSize()
         {
-            var result = CalculateFolderSize(Path);
-
-            return result;
+            return CalculateFolderSize(Path);
         }
 
         /// <summary>
@@ -188,10 +186,8 @@ namespace DalleZo.Core.Implementations.Android.IO
         /// </summary>
         private static long CalculateFolderSize(string path)
         {
-            var result = Directory.EnumerateFiles(path).Sum(x => new FileInfo(x).Length) +
+            return Directory.EnumerateFiles(path).Sum(x => new FileInfo(x).Length) +
                          Directory.EnumerateDirectories(path).Sum(x => CalculateFolderSize(x));
-
-            return result;
         }
     }
 }

@@ -625,8 +625,7 @@ namespace DalleZo.Core.Implementations.Android.NetworkCommunication
 			// Basic auth value: "user:pass" in UTF-8, then Base64; for example "a:b" becomes
 			// "YTpi".
 			string credentials = System.Convert.ToBase64String(Encoding.UTF8.GetBytes(serverCredential.UserName + ":" + serverCredential.Password));
-			string authParameters = "Basic " + credentials;
-			return authParameters;
+			return "Basic " + credentials;
 		}
 
 		public static void CopyStream(Stream input, Stream output, CancellationToken cancellationToken)

@@ -9,8 +9,7 @@ namespace DalleZo.Core.Implementations.Android.NetworkCommunication
 		/// </summary>
 		public INetworkClient Create(ClientCertificate certificate, ServerCredential serverCredential)
 		{
-			INetworkClient client = new AndroidNetworkClient(certificate, serverCredential);
-			return client;
+			return new AndroidNetworkClient(certificate, serverCredential);
 		}
 	}
 }

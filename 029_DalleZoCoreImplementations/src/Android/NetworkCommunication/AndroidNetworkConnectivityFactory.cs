@@ -10,8 +10,7 @@ namespace DalleZo.Core.Implementations.Android.NetworkCommunication
 		/// </summary>
 		public INetworkConnectivity Create()
 		{
-			INetworkConnectivity client = new AndroidNetworkConnectivity();
-			return client;
+			return new AndroidNetworkConnectivity();
 		}
 	}
 }
