@@ -64,8 +64,7 @@ namespace DalleZo.Dir.Contract
         {
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(UploadScenePhotoRequest));
             TextReader textReader = new StringReader(uploadScenePhotoRequest);
-            UploadScenePhotoRequest request = (UploadScenePhotoRequest)xmlSerializer.Deserialize(textReader);
-            return request;
+            return (UploadScenePhotoRequest)xmlSerializer.Deserialize(textReader);
         }
     }
 }
