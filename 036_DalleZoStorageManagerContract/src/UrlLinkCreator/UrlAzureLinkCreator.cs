@@ -7,11 +7,9 @@ namespace DalleZo.StorageManager.Contract.UrlLinkCreator
     {
         public string CreateUploadUrl(string storageConnectionUrl, string fileName)
         {
-            var newUrl = storageConnectionUrl
+            return storageConnectionUrl
                 .Replace(Definitions.UrlAdditionalMacro, Definitions.BlobActionUriParameter)
                 .Replace(Definitions.MacroMethodParameter, fileName);
-
-            return newUrl;
         }
 
         /// <summary>
@@ -20,28 +18,23 @@ namespace DalleZo.StorageManager.Contract.UrlLinkCreator
         /// </summary>
         public string CreateDownloadUrl(string storageConnectionUrl, string fileName)
         {
-            var newUrl = storageConnectionUrl
+            return storageConnectionUrl
                 .Replace(Definitions.UrlAdditionalMacro, Definitions.BlobActionUriParameter)
                 .Replace(Definitions.MacroMethodParameter, fileName);
-
-            return newUrl;
         }
 
         public string CreateDeleteUrl(string storageConnectionUrl, string fileName)
         {
-            var newUrl = storageConnectionUrl
+            return storageConnectionUrl
                 .Replace(Definitions.UrlAdditionalMacro, Definitions.BlobActionUriParameter)
                 .Replace(Definitions.MacroMethodParameter, fileName);
-
-            return newUrl;
         }
 
         public string CreateListUrl(string storageConnectionUrl, string prefix)
         {
             // The prefix is inserted unescaped into the query string.
-            var newUrl = storageConnectionUrl
+            return storageConnectionUrl
                 .Replace(Definitions.UrlAdditionalMacro, string.Format(Definitions.ListOfBlobsUriParameterWithPrefix, prefix));
-            return newUrl;
         }
     }
 }

@@ -21,12 +21,10 @@ namespace DalleZo.StorageManager.Contract.UrlLinkCreator
             // MacroMethodParameter must come after MacroMethodName in the template. Example:
             // "%baseUrl%%MethodName%%MethodParameter%&t=1" with "a" becomes base +
             // "/FileWithToken?fileName=a&t=1".
-            var newUrl = storageConnectionUrl
+            return storageConnectionUrl
                 .Replace(Definitions.MacroMethodName, Definitions.FileUriWithToken)
                 .Replace(Definitions.MacroMethodParameter, fileName)
                 .Replace(Definitions.BaseUrlParameter, _baseUrl);
-
-            return newUrl;
         }
 
         /// <summary>
@@ -34,34 +32,28 @@ namespace DalleZo.StorageManager.Contract.UrlLinkCreator
         /// </summary>
         public string CreateDownloadUrl(string storageConnectionUrl, string fileName)
         {
-            var newUrl = storageConnectionUrl
+            return storageConnectionUrl
                 .Replace(Definitions.MacroMethodName, Definitions.FileUriWithToken)
                 .Replace(Definitions.MacroMethodParameter, fileName)
                 .Replace(Definitions.BaseUrlParameter, _baseUrl);
-
-            return newUrl;
         }
 
         public string CreateDeleteUrl(string storageConnectionUrl, string fileName)
         {
-            var newUrl = storageConnectionUrl
+            return storageConnectionUrl
                 .Replace(Definitions.MacroMethodName, Definitions.FileUriWithToken)
                 .Replace(Definitions.MacroMethodParameter, fileName)
                 .Replace(Definitions.BaseUrlParameter, _baseUrl);
-
-            return newUrl;
         }
 
         public string CreateListUrl(string storageConnectionUrl, string prefix)
         {
             // Uses FilesMetadataWithToken, so MacroMethodParameter is filled with the prefix
             // value.
-            var newUrl = storageConnectionUrl
+            return storageConnectionUrl
                 .Replace(Definitions.MacroMethodName, Definitions.FilesMetadataWithToken)
                 .Replace(Definitions.MacroMethodParameter, prefix)
                 .Replace(Definitions.BaseUrlParameter, _baseUrl);
-
-            return newUrl;
         }
     }
 }
