@@ -218,7 +218,7 @@ namespace AndroidSyncService.SyncInfoCreating
         {
             IEnumerable<string> expectedSharedPreferencesKeys = GetExpectedSharedPreferencesKeys();
 
-            foreach (KeyValuePair<string, object> item in (IDictionary<string, object>)sharedPreferences.All)
+            foreach (KeyValuePair<string, object> item in sharedPreferences.All)
             {
                 if (!expectedSharedPreferencesKeys.Contains(item.Key))
                 {
