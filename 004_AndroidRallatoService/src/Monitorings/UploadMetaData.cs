@@ -161,7 +161,7 @@ namespace AndroidRallatoService.Monitorings
 
                 foreach (UploadMetaDataScene scene in scenes)
                 {
-                    List<BlobDirScenePhoto> tempPhotos = scene.Photos.Select(x => (BlobDirScenePhoto)x.Photo).ToList();
+                    List<BlobDirScenePhoto> tempPhotos = scene.Photos.Select(x => x.Photo).ToList();
                     blobDirPhotos.AddRange(tempPhotos);
                     if(scene.StitchedPhoto != null)
                     {
