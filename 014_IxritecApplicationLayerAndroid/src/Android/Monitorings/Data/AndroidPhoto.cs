@@ -98,7 +98,7 @@ namespace Ixritec.ApplicationLayer.Android.Android.Monitorings.Data
             var provider = ApplicationSessionContext.Instance.ImageMetadataProvider;
             // A missing or unknown orientation is treated as normal, meaning no rotation.
             return (await provider!.GetOrientationAsync(imageData)
-                   ?? (int)ExifInterface.OrientationNormal);
+                   ?? ExifInterface.OrientationNormal);
         }
 
         private static async Task<Bitmap> ProcessImageAsync(byte[] imageData, Bitmap originalImage, int width, int height)
@@ -111,15 +111,15 @@ namespace Ixritec.ApplicationLayer.Android.Android.Monitorings.Data
             Matrix rotationMatrix = new Matrix();
 
             // Mirrored EXIF orientations fall through and get no transform.
-            if (orientation == (int)ExifInterface.OrientationRotate90)
+            if (orientation == ExifInterface.OrientationRotate90)
             {
                 rotationMatrix.PostRotate(90);
             }
-            else if (orientation == (int)ExifInterface.OrientationRotate270)
+            else if (orientation == ExifInterface.OrientationRotate270)
             {
                 rotationMatrix.PostRotate(270);
             }
-            else if (orientation == (int)ExifInterface.OrientationRotate180)
+            else if (orientation == ExifInterface.OrientationRotate180)
             {
                 rotationMatrix.PostRotate(180);
             }
