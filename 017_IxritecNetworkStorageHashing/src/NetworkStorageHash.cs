@@ -126,7 +126,7 @@ namespace Ixritec.NetworkStorageHashing
             parts[MonthIndex] = fileDescriptorPieces[UTCDateIndex].Substring(4, 2);
             // Bucket: first four GUID bytes read as a little-endian uint, mod 1000, padded to 3
             // digits; e.g. 12345 gives "345", 7 gives "007".
-            parts[ModuloGuidIndex] = ((uint) BitConverter.ToUInt32(guid.ToByteArray(), 0) % ModuloSize).ToString().PadLeft((int) Math.Log10(ModuloSize), '0');
+            parts[ModuloGuidIndex] = (BitConverter.ToUInt32(guid.ToByteArray(), 0) % ModuloSize).ToString().PadLeft((int) Math.Log10(ModuloSize), '0');
 
             return parts;
         }
