@@ -86,7 +86,7 @@ namespace AndroidRemuiService.Tests
                 var compensations = await visit.GetCompensationsPresenterAsync();
                 var type = (await compensations.GetAvailableCompensationTypesSTDataAsync((await compensations.GetAvailableCompensationTypesAsync()).Single(x => x.Value == "J26 return"))).Single();
                 var draft = await (await compensations.CreateNewCompensationDraftAsync(type)).PrepareForEditAsync(type);
-                var product = (CompensationProduct)Assert.Single(await (await draft.GetAvailableCompensationProductsAsync()).GetProductCollectionAsync(0, 10));
+                var product = Assert.Single(await (await draft.GetAvailableCompensationProductsAsync()).GetProductCollectionAsync(0, 10));
                 var items = product.EditableCompensationItemListPresenter;
                 var item = await items.CreateNewEditableCompensationItemAsync(null);
                 Assert.Equal("PCS", (await item.GetUnitAsync()).Name);
