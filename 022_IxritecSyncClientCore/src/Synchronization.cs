@@ -121,7 +121,7 @@ namespace Ixritec.Sync.Client.Core
         /// 600 = while upgrade scripts download ex
         /// 900 = maintenance
         /// </summary>
-        private int _returnCode = 0;
+        private int _returnCode = CoreReturnCode.Success;
 
         private SyncInfo _currentSyncInfo;
         private Guid? _currentSessionId;
@@ -385,7 +385,7 @@ namespace Ixritec.Sync.Client.Core
                         // _returnCode is set before each phase. The catch blocks below report the
                         // code of the phase that was running when the exception occurred: 100
                         // while beginning, then 200, 600 and 300 in ProceedWithCreatedSession.
-                        _returnCode = 100;
+                        _returnCode = CoreReturnCode.SynchronizationBeginningFailure;
                         InvokeEvent(SynchronizationBeginning);
                         if (!_isCanceled)
                         {
@@ -457,7 +457,7 @@ namespace Ixritec.Sync.Client.Core
                         // Code 100 means the failure happened while beginning the session. The
                         // HTTP status is then mapped to a begin result instead of being reported
                         // as a phase code.
-                        if (_returnCode == 100)
+                        if (_returnCode == CoreReturnCode.SynchronizationBeginningFailure)
                         {
                             result = GetResultBasedOnHttExceptionWhenBeginningSynchronization(ex);
                         }
@@ -485,7 +485,7 @@ namespace Ixritec.Sync.Client.Core
                     if (_isCanceled || result == null)
                     {
                         // We have to cancel the work manualy
-                        result = new SyncResult(5000, _currentSessionId, null, null);
+                        result = new SyncResult(CoreReturnCode.Canceled, _currentSessionId, null, null);
                     }
 
                     // A non-empty detail string is the only signal used here to decide whether to
@@ -516,7 +516,7 @@ namespace Ixritec.Sync.Client.Core
             }
             else
             {
-                result = new SyncResult(50, _currentSessionId, null, null);
+                result = new SyncResult(CoreReturnCode.SynchronizationRunning, _currentSessionId, null, null);
             }
 
             return result;
@@ -827,7 +827,7 @@ namespace Ixritec.Sync.Client.Core
                 // A full sync skips upload and only downloads.
                 if (IsNotFullSync(syncInfo.SyncMode))
                 {
-                    _returnCode = 200;
+                    _returnCode = CoreReturnCode.UploadFailure;
                     Upload(sessionId, syncInfo, uploadPackagesFolder);
                 }
 
@@ -843,11 +843,11 @@ namespace Ixritec.Sync.Client.Core
                 {
                     if (allowUpgrade)
                     {
-                        _returnCode = 600;
+                        _returnCode = CoreReturnCode.DownloadUpgradeScriptFailure;
                         DownloadUpgradeScripts(sessionId, syncInfo, upgradeScriptsFolder, tempFolder, dataFolder);
                     }
 
-                    _returnCode = 300;
+                    _returnCode = CoreReturnCode.DownloadFailure;
                     // Automatic and Manual modes, or runs with upgrades disabled, only download.
                     // Otherwise the download and the database upgrade run in parallel on the
                     // thread pool.
@@ -923,7 +923,7 @@ namespace Ixritec.Sync.Client.Core
                         // A failure while ending after successful work is reported as code 400.
                         if (endSyncMode == SyncResultType.Success)
                         {
-                            _returnCode = 400;
+                            _returnCode = CoreReturnCode.SynchronizationEndingFailure;
                         }
 
                         throw;
