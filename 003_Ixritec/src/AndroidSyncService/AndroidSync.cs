@@ -198,7 +198,7 @@ namespace AndroidSyncService
             catch (ArgumentException argumentException)
             {
                 ClientSyncService.Logger.LogNotice("Synchronize failed: {0}", argumentException.ToString());
-                SendSyncEndBroadcast(false, 1, argumentException.ToString());
+                SendSyncEndBroadcast(false, AndroidReturnCode.MandatoryParametersMissing, argumentException.ToString());
             }
 
             catch (Exception exception)
@@ -207,11 +207,11 @@ namespace AndroidSyncService
 
                 if (intent == null)
                 {
-                    SendSyncEndBroadcast(false, 15, "SynService killed.");
+                    SendSyncEndBroadcast(false, AndroidReturnCode.SynServiceKilled, "SynService killed.");
                 }
                 else
                 {
-                    SendSyncEndBroadcast(false, 16, exception.ToString());
+                    SendSyncEndBroadcast(false, AndroidReturnCode.UnknownError, exception.ToString());
                 }
             }
 
@@ -252,14 +252,14 @@ namespace AndroidSyncService
                     {
                         AndroidSyncInfo syncInfo = syncInfoCreator.Create(intent);
                         ProccessNotProcessedDownloadPackageAsync(syncInfo, allowMobileConnectionForBlobs, debugMode, false, executeUpgrade);
-                        SendProcessDownloadPackageEndBroadcast(0, null);
+                        SendProcessDownloadPackageEndBroadcast(CoreReturnCode.Success, null);
                         ClientSyncService.Logger.LogNotice("ProcessDownloadPackage finished");
                     });
                 }
                 else
                 {
                     ClientSyncService.Logger.LogNotice("SynchronizeBackground failed: Missing AllowMobileConnectionForBlobs!");
-                    SendProcessDownloadPackageEndBroadcast(1, "Missing AllowMobileConnectionForBlobs!");
+                    SendProcessDownloadPackageEndBroadcast(AndroidReturnCode.MandatoryParametersMissing, "Missing AllowMobileConnectionForBlobs!");
                 }
             }
             catch (SyncInfoCreatingException exception)
@@ -270,7 +270,7 @@ namespace AndroidSyncService
             catch (Exception exception)
             {
                 ClientSyncService.Logger.LogNotice("ProcessDownloadPackage failed: {0}", exception.ToString());
-                SendProcessDownloadPackageEndBroadcast(16, exception.ToString());
+                SendProcessDownloadPackageEndBroadcast(AndroidReturnCode.UnknownError, exception.ToString());
             }
             finally
             {
@@ -379,14 +379,14 @@ namespace AndroidSyncService
                     else
                     {
                         ClientSyncService.Logger.LogNotice("SynchronizeBackground failed: Missing AllowMobileConnectionForData!");
-                        SendBackgroundSyncFailedBroadcast(1, "Missing AllowMobileConnectionForData!");
+                        SendBackgroundSyncFailedBroadcast(AndroidReturnCode.MandatoryParametersMissing, "Missing AllowMobileConnectionForData!");
                         return;
                     }
                 }
                 else
                 {
                     ClientSyncService.Logger.LogNotice("SynchronizeBackground failed: Missing AllowMobileConnectionForBlobs!");
-                    SendBackgroundSyncFailedBroadcast(1, "Missing AllowMobileConnectionForBlobs!");
+                    SendBackgroundSyncFailedBroadcast(AndroidReturnCode.MandatoryParametersMissing, "Missing AllowMobileConnectionForBlobs!");
                     return;
                 }
             }
@@ -398,7 +398,7 @@ namespace AndroidSyncService
             catch (Exception exception)
             {
                 ClientSyncService.Logger.LogNotice("SynchronizeBackground failed: {0}", exception.ToString());
-                SendBackgroundSyncFailedBroadcast(16, exception.ToString());
+                SendBackgroundSyncFailedBroadcast(AndroidReturnCode.UnknownError, exception.ToString());
             }
             finally
             {
@@ -531,7 +531,7 @@ namespace AndroidSyncService
             catch (System.Exception exception)
             {
                 ClientSyncService.Logger.LogNotice("ProcessUploadPackages failed: {0}", exception.ToString());
-                SendBackgroundSyncFailedBroadcast(16, exception.ToString());
+                SendBackgroundSyncFailedBroadcast(AndroidReturnCode.UnknownError, exception.ToString());
             }
             finally
             {
@@ -594,14 +594,14 @@ namespace AndroidSyncService
                     else
                     {
                         ClientSyncService.Logger.LogNotice("BackgroundUploadBlob failed: Missing BlobFilePath!");
-                        SendBackgroundUploadBlobFailedBroadcast(1, "Missing BlobFilePath!");
+                        SendBackgroundUploadBlobFailedBroadcast(AndroidReturnCode.MandatoryParametersMissing, "Missing BlobFilePath!");
                         return;
                     }
                 }
                 else
                 {
                     ClientSyncService.Logger.LogNotice("BackgroundUploadBlob failed: Missing AllowMobileConnectionForBlobs!");
-                    SendBackgroundUploadBlobFailedBroadcast(1, "Missing AllowMobileConnectionForBlobs!");
+                    SendBackgroundUploadBlobFailedBroadcast(AndroidReturnCode.MandatoryParametersMissing, "Missing AllowMobileConnectionForBlobs!");
                     return;
                 }
             }
@@ -613,7 +613,7 @@ namespace AndroidSyncService
             catch (Exception exception)
             {
                 ClientSyncService.Logger.LogNotice("BackgroundUploadBlob failed: {0}", exception.ToString());
-                SendBackgroundUploadBlobFailedBroadcast(16, exception.ToString());
+                SendBackgroundUploadBlobFailedBroadcast(AndroidReturnCode.UnknownError, exception.ToString());
             }
             finally
             {
@@ -633,7 +633,7 @@ namespace AndroidSyncService
             }
             else if (shouldSendBroadcastIfNotRunning)
             {
-                SendSyncEndBroadcast(false, 16, "Not running synchronization canceled.");
+                SendSyncEndBroadcast(false, AndroidReturnCode.UnknownError, "Not running synchronization canceled.");
             }
 
             _isCancelled = true;
@@ -702,12 +702,12 @@ namespace AndroidSyncService
             if (intent.Action == "ixritec.sync.client.DownloadBlobs")
             {
                 ClientSyncService.Logger.LogNotice("Synchronize failed: {0}", exception.ToString());
-                SendSyncEndBroadcast(true, 16, exception.ToString());
+                SendSyncEndBroadcast(true, AndroidReturnCode.UnknownError, exception.ToString());
             }
             else if (intent.Action == "ixritec.sync.client.Synchronize")
             {
                 ClientSyncService.Logger.LogNotice("Synchronize failed: {0}", exception.ToString());
-                SendSyncEndBroadcast(false, 16, exception.ToString());
+                SendSyncEndBroadcast(false, AndroidReturnCode.UnknownError, exception.ToString());
             }
             else if (intent.Action == "ixritec.sync.client.cancelSynchronization")
             {
@@ -716,22 +716,22 @@ namespace AndroidSyncService
             else if (intent.Action == "ixritec.sync.client.ProcessDownloadPackage")
             {
                 ClientSyncService.Logger.LogNotice("ProcessDownloadPackage failed: {0}", exception.ToString());
-                SendProcessDownloadPackageEndBroadcast(16, exception.ToString());
+                SendProcessDownloadPackageEndBroadcast(AndroidReturnCode.UnknownError, exception.ToString());
             }
             else if (intent.Action == "ixritec.sync.client.SynchronizeBackground")
             {
                 ClientSyncService.Logger.LogNotice("SynchronizeBackground failed: {0}", exception.ToString());
-                SendBackgroundSyncFailedBroadcast(16, exception.ToString());
+                SendBackgroundSyncFailedBroadcast(AndroidReturnCode.UnknownError, exception.ToString());
             }
             else if (intent.Action == "ixritec.sync.client.ProcessUploadPackages")
             {
                 ClientSyncService.Logger.LogNotice("ProcessUploadPackages failed: {0}", exception.ToString());
-                SendBackgroundSyncFailedBroadcast(16, exception.ToString());
+                SendBackgroundSyncFailedBroadcast(AndroidReturnCode.UnknownError, exception.ToString());
             }
             else if (intent.Action == "ixritec.sync.client.BackgroundUploadBlob")
             {
                 ClientSyncService.Logger.LogNotice("BackgroundUploadBlob failed: {0}", exception.ToString());
-                SendBackgroundUploadBlobFailedBroadcast(16, exception.ToString());
+                SendBackgroundUploadBlobFailedBroadcast(AndroidReturnCode.UnknownError, exception.ToString());
             }
             else if (intent.Action == "ixritec.sync.client.SynchronizationRunning")
             {
@@ -886,7 +886,7 @@ namespace AndroidSyncService
 
         private void SendSyncDownloadBlobsCanceledBroadcast()
         {
-            var returnCode = 5002;
+            var returnCode = AndroidReturnCode.DownloadBlobsCanceled;
 
             ClientSyncService.Logger.LogNotice("SendSyncDownloadBlobsCanceledBroadcast send started: EndDownloadingBlobs with returnCode: " + returnCode);
 
@@ -973,7 +973,7 @@ namespace AndroidSyncService
 
             _isEndBroadcastSent = false;
             _downloadUploadBlobsCancellationToken = new CancellationTokenSource();
-            var result = new SyncResult(100, null, null, null);
+            var result = new SyncResult(CoreReturnCode.SynchronizationBeginningFailure, null, null, null);
             var debugMode = GetDebugMode(intent);
 
             IFolder folderWithBlobs =  new AndroidFolder(syncInfo.BlobsFolderPath);
@@ -987,7 +987,7 @@ namespace AndroidSyncService
                     if (_synchronization.ExistsNotProcessedDownloadPackage())
                     {
                         RemuiStartupDispatcher.Instance.ExecuteAsync(async cancellationToken => _synchronization.ProcessDownloadPackage(syncInfo.ConnectionString, syncInfo.Key, executeUpgrade, false)).Wait();
-                        SendProcessDownloadPackageEndBroadcast(0, null);
+                        SendProcessDownloadPackageEndBroadcast(CoreReturnCode.Success, null);
                     }
 
                 if (syncInfo.SyncMode == SyncMode.Automatic && !onlyDownloadBlobs)
@@ -1021,7 +1021,7 @@ namespace AndroidSyncService
 
                     if (DownloadBlobs(blobSynchronization, blobsForDownload, syncInfo.BaseUri, syncInfo, folderWithBlobs, debugMode, _downloadUploadBlobsCancellationToken.Token))
                     {
-                        SendSyncEndBroadcast(true, 0, null);
+                        SendSyncEndBroadcast(true, CoreReturnCode.Success, null);
                         ClientSyncService.Logger.LogNotice("StartSynchronization finished successfully (onlyDownloadBlobs = true)");
                         return;
                     }
@@ -1045,7 +1045,7 @@ namespace AndroidSyncService
                             catch (Exception exception)
                             {
                                 ClientSyncService.Logger.LogNotice("StartSynchronization failed: {0}", exception.ToString());
-                                SendSyncEndBroadcast(false, 200, exception.ToString());
+                                SendSyncEndBroadcast(false, CoreReturnCode.UploadFailure, exception.ToString());
                                 throw;
                             }
                         }
@@ -1056,7 +1056,7 @@ namespace AndroidSyncService
                     {
                         result = _synchronization.Start(syncInfo, false, executeUpgrade);
 
-                        if (result.ReturnCode == 0)
+                        if (result.ReturnCode == CoreReturnCode.Success)
                         {
                             LastSyncDate.Save(DateTime.Now);
 
@@ -1068,7 +1068,7 @@ namespace AndroidSyncService
                             }
                         }
 
-                        if(result.ReturnCode == 0 && syncInfo.SyncMode != SyncMode.Incremental)
+                        if(result.ReturnCode == CoreReturnCode.Success && syncInfo.SyncMode != SyncMode.Incremental)
                         {
                             BlobSynchronization blobSynchronization;
                             var blobsForDownload = new HashSet<string>();
@@ -1081,12 +1081,12 @@ namespace AndroidSyncService
 
                                 RemuiStartupDispatcher.Instance.ExecuteAsync(async cancellationToken =>  blobsForDownload = blobSynchronization.GetBlobsForDownload(syncInfo.ConnectionString, syncInfo.Key), _downloadUploadBlobsCancellationToken.Token).Wait(_downloadUploadBlobsCancellationToken.Token);
 
-                                SendSyncDataSuccessEndBroadcast(0, null);
+                                SendSyncDataSuccessEndBroadcast(CoreReturnCode.Success, null);
                             }
                             catch (Exception exception)
                             {
                                 ClientSyncService.Logger.LogNotice("StartSynchronization failed: {0}", exception.ToString());
-                                SendSyncEndBroadcast(false, 300, exception.ToString());
+                                SendSyncEndBroadcast(false, CoreReturnCode.DownloadFailure, exception.ToString());
                                 throw;
                             }
 
@@ -1105,17 +1105,17 @@ namespace AndroidSyncService
                             if(result.NetworkCommunicationException.HttpStatusCode != null)
                             {
                                 networkErrorDetails = ConvertReturnCodeDetailsToMessage(result);
-                                SendSyncEndBroadcast(false, 560, networkErrorDetails);
+                                SendSyncEndBroadcast(false, AndroidReturnCode.ServerError, networkErrorDetails);
                             }
                             else
                             {
                                 networkErrorDetails = ConvertReturnCodeDetailsToMessage(result);
-                                SendSyncEndBroadcast(false, 550, networkErrorDetails);
+                                SendSyncEndBroadcast(false, AndroidReturnCode.NoInternetConnection, networkErrorDetails);
                             }
                         }
                         else
                         {
-                            bool isSuccessEnded = result.ReturnCode == 0 && syncInfo.SyncMode != SyncMode.Incremental;
+                            bool isSuccessEnded = result.ReturnCode == CoreReturnCode.Success && syncInfo.SyncMode != SyncMode.Incremental;
                             SendSyncEndBroadcast(isSuccessEnded, result.ReturnCode, result.ReturnCodeDetails);
                         }
                         
@@ -1131,7 +1131,7 @@ namespace AndroidSyncService
                     
                     if (_isCancelled)
                     {
-                        SendSyncEndBroadcast(false, 5000, null);
+                        SendSyncEndBroadcast(false, CoreReturnCode.Canceled, null);
                     }
                 }
 
@@ -1232,7 +1232,7 @@ namespace AndroidSyncService
                     var reutrnDataJson = new JObject(new JProperty("numOfFailedBlobs", failedBlobsCount));
                     ClientSyncService.Logger.LogNotice("DownloadBlobs of {0} blobs failed: {1}", failedBlobsCount, exception.ToString());
                     SendSyncStatusChangedBroadcast(SyncStatusAction.DownloadBlobs, SyncStatus.Failed);
-                    SendSyncEndBroadcast(true, 20, $"Download images and documents of {failedBlobsCount} blobs failed: {exception}", reutrnDataJson.ToString());
+                    SendSyncEndBroadcast(true, AndroidReturnCode.DownloadingBlobsFailure, $"Download images and documents of {failedBlobsCount} blobs failed: {exception}", reutrnDataJson.ToString());
                 }
 
                 blobSynchronization.BlobDownloaded -= HandleOnBlobDownloaded;
@@ -1241,7 +1241,7 @@ namespace AndroidSyncService
             }
             else
             {
-                SendSyncEndBroadcast(true, 5002, null);
+                SendSyncEndBroadcast(true, AndroidReturnCode.DownloadBlobsCanceled, null);
             }
 
             return result;
@@ -1279,27 +1279,27 @@ namespace AndroidSyncService
                 {
                     result = false;
                     ClientSyncService.Logger.LogNotice("UploadBlobs failed: {0}", exception.ToString());
-                     SendSyncEndBroadcast(false, 5001, null);
+                     SendSyncEndBroadcast(false, AndroidReturnCode.UploadBlobsCanceled, null);
                 }
                 catch (OperationCanceledException exception)
                 {
                     result = false;
                     ClientSyncService.Logger.LogNotice("UploadBlobs failed: {0}", exception.ToString());
-                    SendSyncEndBroadcast(false, 5001, null);
+                    SendSyncEndBroadcast(false, AndroidReturnCode.UploadBlobsCanceled, null);
                 }
                 catch (Exception exception)
                 {
                     SendSyncStatusChangedBroadcast(SyncStatusAction.UploadBlobs, SyncStatus.Failed);
                     result = false;
                     ClientSyncService.Logger.LogNotice("UploadBlobs failed: {0}", exception.ToString());
-                     SendSyncEndBroadcast( false, 21, $"Upload images and documents failed: {exception}");
+                     SendSyncEndBroadcast( false, AndroidReturnCode.UploadingBlobsFailure, $"Upload images and documents failed: {exception}");
                 }
 
                 ClientSyncService.Logger.LogNotice("UploadBlobs finished");
             }
             else
             {
-                SendSyncEndBroadcast(false, 5001, null);
+                SendSyncEndBroadcast(false, AndroidReturnCode.UploadBlobsCanceled, null);
             }
 
             return result;
@@ -1537,20 +1537,20 @@ namespace AndroidSyncService
 
                 var result = _synchronization.Start(androidSyncInfo, false, executeUpgrade);
 
-                if (androidSyncInfo.SyncMode != SyncMode.AutomaticIncremental && result.ReturnCode == 0)
+                if (androidSyncInfo.SyncMode != SyncMode.AutomaticIncremental && result.ReturnCode == CoreReturnCode.Success)
                 {
                     HandleOnPackageDownloaded();
                 }
 
-                if (result.ReturnCode != 5000 
-                    && result.ReturnCode != 50
-                    && result.ReturnCode != 0 
+                if (result.ReturnCode != CoreReturnCode.Canceled 
+                    && result.ReturnCode != CoreReturnCode.SynchronizationRunning
+                    && result.ReturnCode != CoreReturnCode.Success 
                     && !IsNetworkError(result))
                 {
                     SendBackgroundSyncFailedBroadcast( result.ReturnCode, result.ReturnCodeDetails);
                 }
 
-                if (result.ReturnCode == 0)
+                if (result.ReturnCode == CoreReturnCode.Success)
                 {
                     SendSyncStatusChangedBroadcast(SyncStatusAction.Data, SyncStatus.Success);
                 }
@@ -1920,7 +1920,7 @@ namespace AndroidSyncService
 
                 if (sendProcessedBroadcast)
                 {
-                    SendProcessDownloadPackageEndBroadcast(0, null);
+                    SendProcessDownloadPackageEndBroadcast(CoreReturnCode.Success, null);
                 }
 
                 IFolder folderWithBlobs = new AndroidFolder(syncInfo.BlobsFolderPath);
@@ -2007,7 +2007,7 @@ namespace AndroidSyncService
                 SaveLastSynchronizationDataErrorSessionId(syncSessionId);
                 SaveLastSynchronizationDataErrorDetails(messageToSend);
             }
-            else if (result.ReturnCode == 0)
+            else if (result.ReturnCode == CoreReturnCode.Success)
             {
                 DeleteLastSynchronizationDataErrorSessionIdAndDetails();
             }
@@ -2015,7 +2015,7 @@ namespace AndroidSyncService
 
         private bool IsErrorToSendInNexetSync(SyncResult syncResult)
         {
-            return syncResult.NetworkCommunicationException != null || syncResult.ReturnCode == 300 || syncResult.ReturnCode == 200;
+            return syncResult.NetworkCommunicationException != null || syncResult.ReturnCode == CoreReturnCode.DownloadFailure || syncResult.ReturnCode == CoreReturnCode.UploadFailure;
         }
 
         internal string ConvertReturnCodeDetailsToMessage(SyncResult syncResult)
@@ -2032,11 +2032,11 @@ namespace AndroidSyncService
                     errorMessage = "No Internet connection.";
                 }
             }
-            else if (syncResult.ReturnCode == 300)
+            else if (syncResult.ReturnCode == CoreReturnCode.DownloadFailure)
             {
                 errorMessage = "Problem with downloading data.";
             }
-            else if (syncResult.ReturnCode == 200)
+            else if (syncResult.ReturnCode == CoreReturnCode.UploadFailure)
             {
                 errorMessage = "Problem with uploading data.";
             }
