@@ -55,7 +55,7 @@ namespace Ixritec.SalesFolderService.Client.MonoAndroid.SalesFolderActionExecuti
         private void CancelDownload(Intent intent)
         {
             // A missing "fileId" extra yields -1, which selects cancelling every download.
-            fileId = intent.GetIntExtra("fileId", -1);
+            fileId = intent.GetIntExtra("fileId", Constants.UndefinedFileId);
             var intentId = intent.GetStringExtra("intentId");
             if (IsFileIdSpecified(fileId))
             {
@@ -76,10 +76,10 @@ namespace Ixritec.SalesFolderService.Client.MonoAndroid.SalesFolderActionExecuti
         private static EndBroadcastInfo CreateEndCancelBroadcastInfo(Exception exception, Intent intent)
         {
             // 999 is the generic failure code; only CancelFileNotFoundException maps to 1.
-            var returnCode = 999;
+            var returnCode = ReturnCode.CancelFailed;
             if (exception is CancelFileNotFoundException)
             {
-                returnCode = 1;
+                returnCode = ReturnCode.CancelFileNotFound;
             }
 
             return new EndBroadcastInfo("ixritec.salesFolderService.client.cancelEnd")
@@ -92,7 +92,7 @@ namespace Ixritec.SalesFolderService.Client.MonoAndroid.SalesFolderActionExecuti
 
         private static bool IsFileIdSpecified(int fileId)
         {
-            return fileId != -1;
+            return fileId != Constants.UndefinedFileId;
         }
     }
 }

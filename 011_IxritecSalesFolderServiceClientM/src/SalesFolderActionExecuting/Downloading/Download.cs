@@ -17,7 +17,7 @@ namespace Ixritec.SalesFolderService.Client.MonoAndroid.SalesFolderActionExecuti
             _logger = logger;
             this._downloadActionStore = downloadActionStore;
             this._downloadManager = downloadManager;
-            _fileId = -1;
+            _fileId = Constants.UndefinedFileId;
         }
 
         public string[] GetStringMandatoryParamsNames()
@@ -40,7 +40,7 @@ namespace Ixritec.SalesFolderService.Client.MonoAndroid.SalesFolderActionExecuti
         {
             _logger.LogNotice("Download Execute start");
             var intentId = intent.GetStringExtra(ServiceStartExtraDataName.IntentId);
-            _fileId = intent.GetIntExtra(ServiceStartExtraDataName.FileId, -1);
+            _fileId = intent.GetIntExtra(ServiceStartExtraDataName.FileId, Constants.UndefinedFileId);
             this._downloadActionStore.Add(_fileId, intentId);
 
             var downloadTask = GetDownloadTaskInfo(intent);
@@ -59,7 +59,7 @@ namespace Ixritec.SalesFolderService.Client.MonoAndroid.SalesFolderActionExecuti
 
         private static IDownloadTaskInfo GetDownloadTaskInfo(Intent intent)
         {
-            var fileId = intent.GetIntExtra(ServiceStartExtraDataName.FileId, -1);
+            var fileId = intent.GetIntExtra(ServiceStartExtraDataName.FileId, Constants.UndefinedFileId);
             var fileUpdated = intent.GetStringExtra(ServiceStartExtraDataName.FileUpdated);
             var fileName = intent.GetStringExtra(ServiceStartExtraDataName.FileName);
             var storageRoot = intent.GetStringExtra(ServiceStartExtraDataName.StorageRoot);
@@ -98,7 +98,7 @@ namespace Ixritec.SalesFolderService.Client.MonoAndroid.SalesFolderActionExecuti
 
         private Boolean FileIdIsSet()
         {
-            return !(this._fileId == -1);
+            return !(this._fileId == Constants.UndefinedFileId);
         }
     }
 }

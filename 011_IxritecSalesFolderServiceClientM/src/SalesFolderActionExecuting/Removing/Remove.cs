@@ -66,7 +66,7 @@ namespace Ixritec.SalesFolderService.Client.MonoAndroid.SalesFolderActionExecuti
         private static string GetFileIdSubfolder(Intent intent)
         {
             var storageRoot = intent.GetStringExtra(ServiceStartExtraDataName.StorageRoot);
-            var fileId = intent.GetIntExtra(ServiceStartExtraDataName.FileId, -1).ToString(CultureInfo.InvariantCulture);
+            var fileId = intent.GetIntExtra(ServiceStartExtraDataName.FileId, Constants.UndefinedFileId).ToString(CultureInfo.InvariantCulture);
             return Path.Combine(storageRoot, fileId);
         }
     }
