@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Net;
 using AndroidRallatoService.Communication;
 using REMUI.Android.Lib;
 using REMUI.Android.Lib.Infrastructure;
@@ -300,7 +301,7 @@ namespace AndroidRallatoService.Monitorings
             {
                 await ProcessSuccesfullUploadMetaDataAsync(MonitoringDirStatus.Analyzing, sendMultipleScenesResult.Item1);
             }
-            else if ((exception is NetworkCommunicationException ex) && (ex.HttpStatusCode == 500))
+            else if ((exception is NetworkCommunicationException ex) && (ex.HttpStatusCode == (int)HttpStatusCode.InternalServerError))
             {
                 await ProcessSuccesfullUploadMetaDataAsync(MonitoringDirStatus.FinishedVerification, sendMultipleScenesResult.Item1);
             }
