@@ -4,6 +4,7 @@ using Android.Content.PM;
 using Android.Net.Wifi;
 using Android.OS;
 using System;
+using System.Net;
 using Ixritec.SalesFolderService.Client.Core;
 using Ixritec.SalesFolderService.Client.DownloadManaging;
 using Ixritec.SalesFolderService.Client.DownloadManaging.DownloadTaskExecuting;
@@ -235,7 +236,7 @@ namespace Ixritec.SalesFolderService.Client.MonoAndroid
                 NetworkCommunicationException networkCommunicationException = (NetworkCommunicationException)exception;
                 if (networkCommunicationException.HttpStatusCode != null)
                 {
-                    if (networkCommunicationException.HttpStatusCode == 404)
+                    if (networkCommunicationException.HttpStatusCode == (int)HttpStatusCode.NotFound)
                     {
                         returnCode = ReturnCode.DownloadFileNotFound;
                     }
