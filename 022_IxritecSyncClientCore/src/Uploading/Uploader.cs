@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using Ixritec.Sync.Client.Core.Logging;
 using Ixritec.Sync.Client.Core.Uploading.FileSending;
 using Ixritec.Sync.Client.Core.Uploading.UploadFileGetting;
@@ -56,7 +57,7 @@ namespace Ixritec.Sync.Client.Core.Uploading
                         {
                             // Only HTTP 500 raises the failure event; any other status just
                             // rethrows.
-                            if (ex.HttpStatusCode == 500)
+                            if (ex.HttpStatusCode == (int)HttpStatusCode.InternalServerError)
                                 OnUploadingPackageFailed(new SyncUploadPackageEventArgs(GetCreatedDateTime(uploadPackage)));
                         }
 
