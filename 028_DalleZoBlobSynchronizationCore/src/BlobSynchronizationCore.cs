@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Net;
 using DalleZo.Core.Interfaces.Database;
 using DalleZo.Core.Interfaces.IO;
 using DalleZo.Core.Implementations.Logging;
@@ -306,7 +307,7 @@ namespace DalleZo.BlobSynchronization.Core
             var httpStatus = exception.HttpStatusCode;
             // Only 403 counts as an expired grant. A missing status, which means no HTTP response,
             // does not count.
-            return httpStatus.HasValue && (int)httpStatus == 403;
+            return httpStatus.HasValue && (int)httpStatus == (int)HttpStatusCode.Forbidden;
         }
     }
 }
