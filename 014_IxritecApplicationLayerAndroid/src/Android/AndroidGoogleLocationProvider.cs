@@ -49,8 +49,8 @@ namespace Ixritec.ApplicationLayer.Android.Android
 
             var request = new LocationRequest()
             .SetPriority(accuracy == GeographicCoordinatesProviderAccuracy.High ? LocationRequest.PriorityHighAccuracy : LocationRequest.PriorityBalancedPowerAccuracy)
-            .SetInterval(1000 * 36) //36 seconds
-            .SetSmallestDisplacement(100); // 100 meters
+            .SetInterval(AndroidGeographicCoordinateProvider.MinTimeMs) //36 seconds
+            .SetSmallestDisplacement(AndroidGeographicCoordinateProvider.MinDistanceM); // 100 meters
 
             _fusedLocationProviderClient.RequestLocationUpdates(request, _androidLocationCallback, Looper.MainLooper);
         }

@@ -42,7 +42,7 @@ namespace Ixritec.ApplicationLayer.Android.Android
             var provider = _locationManager.GetBestProvider(GetCriteria(accuracy), true);
             // Updates are requested at a minimum interval of 36000 ms and minimum distance of 100
             // metres, delivered on the main looper.
-            _locationManager.RequestLocationUpdates(provider, 36000, 100, _androidLocationListener, Looper.MainLooper);
+            _locationManager.RequestLocationUpdates(provider, AndroidGeographicCoordinateProvider.MinTimeMs, AndroidGeographicCoordinateProvider.MinDistanceM, _androidLocationListener, Looper.MainLooper);
         }
 
         public void StopGeolocation()
