@@ -30,15 +30,15 @@ namespace Ixritec.ApplicationLayer.Payments
         /// Each rule property casts the wrapped type to HistoricalCheckPaymentMethodType; the cast
         /// throws if the wrapped object is any other type.
         /// </summary>
-        public int? MinCheckDigit => ((BusinessLayer.Payments.HistoricalCheckPaymentMethodType) _checkPaymentMethodType).MinCheckDigit;
+        public int? MinCheckDigit => _checkPaymentMethodType.MinCheckDigit;
 
-        public int? MaxCheckDigit => ((BusinessLayer.Payments.HistoricalCheckPaymentMethodType) _checkPaymentMethodType).MaxCheckDigit;
+        public int? MaxCheckDigit => _checkPaymentMethodType.MaxCheckDigit;
 
-        public PaymentFieldRequirementType NumberRequirementType => (Ixritec.ApplicationLayer.Payments.PaymentFieldRequirementType)((BusinessLayer.Payments.HistoricalCheckPaymentMethodType)_checkPaymentMethodType).NumberRequirementType;
+        public PaymentFieldRequirementType NumberRequirementType => (Ixritec.ApplicationLayer.Payments.PaymentFieldRequirementType)_checkPaymentMethodType.NumberRequirementType;
 
-        public PaymentFieldRequirementType BankRequirementType => (Ixritec.ApplicationLayer.Payments.PaymentFieldRequirementType)((BusinessLayer.Payments.HistoricalCheckPaymentMethodType)_checkPaymentMethodType).BankRequirementType;
+        public PaymentFieldRequirementType BankRequirementType => (Ixritec.ApplicationLayer.Payments.PaymentFieldRequirementType)_checkPaymentMethodType.BankRequirementType;
 
-        public PaymentFieldRequirementType PhotoRequirementType => (Ixritec.ApplicationLayer.Payments.PaymentFieldRequirementType)((BusinessLayer.Payments.HistoricalCheckPaymentMethodType)_checkPaymentMethodType).PhotoRequirementType;
+        public PaymentFieldRequirementType PhotoRequirementType => (Ixritec.ApplicationLayer.Payments.PaymentFieldRequirementType)_checkPaymentMethodType.PhotoRequirementType;
 
         /// <summary>
         /// Reads the history on the custom scheduler; the list starts empty so the presenter still
@@ -47,7 +47,7 @@ namespace Ixritec.ApplicationLayer.Payments
         public async Task<CollectionPresenter<string>> GetHistoryNumbersAsync()
         {
             IEnumerable<string> numbers = new List<string>();
-            await CustomTaskScheduler.Schedule(() => numbers = ((BusinessLayer.Payments.HistoricalCheckPaymentMethodType)_checkPaymentMethodType).HistoryNumbers);
+            await CustomTaskScheduler.Schedule(() => numbers = _checkPaymentMethodType.HistoryNumbers);
             // The count enumerates the numbers once more than the presenter does.
             return new CollectionPresenter<string>(numbers, numbers.Count());
         }

@@ -948,7 +948,7 @@ namespace Ixritec.ApplicationLayer.Payments
         {
             // OrderInternalId is nullable; .Value throws InvalidOperationException for an order
             // that has no internal id.
-            Int32 orderId = ((BlOrders.Order)historicalPaymentItem.FinalOrder).OrderInternalId.Value;
+            Int32 orderId = historicalPaymentItem.FinalOrder.OrderInternalId.Value;
 
             HistoricalPaymentFinalOrder order;
 
