@@ -227,14 +227,14 @@ namespace Ixritec.ApplicationLayer.Tasks
             // Handlers run later on the UI context, so the raise returns before any handler has
             // run.
             if (handler != null)
-                ApplicationSessionContext.Instance.PostInUiContext((Action)(() => handler((object)this, new FillBookingSheetOrderNeededEventArgs(bookingSheetOrderToFill, isOrderingBlocked, saveFilledBookingSheetOrderAsync))));
+                ApplicationSessionContext.Instance.PostInUiContext((Action)(() => handler(this, new FillBookingSheetOrderNeededEventArgs(bookingSheetOrderToFill, isOrderingBlocked, saveFilledBookingSheetOrderAsync))));
         }
 
         private void RaisePreviewBookingSheetOrderNeeded(BookingSheetOrder bookingSheetOrder)
         {
             EventHandler<PreviewBookingSheetOrderNeededEventArgs> handler = this.PreviewBookingSheetOrderNeeded;
             if (handler != null)
-                ApplicationSessionContext.Instance.PostInUiContext((Action)(() => handler((object)this, new PreviewBookingSheetOrderNeededEventArgs(bookingSheetOrder))));
+                ApplicationSessionContext.Instance.PostInUiContext((Action)(() => handler(this, new PreviewBookingSheetOrderNeededEventArgs(bookingSheetOrder))));
         }
 
         private void RaiseStatusChangedEvent(TaskStatusChangetEventArgs taskStatusChangeEventArgs)

@@ -121,14 +121,14 @@ namespace Ixritec.ApplicationLayer.Tasks
             // The form answer's own SaveAsync is passed as the callback that saves the filled
             // form.
             if (handler != null)
-                ApplicationSessionContext.Instance.PostInUiContext((Action)(() => handler((object)this, new FillFormNeededEventArgs(editableFormAnswer, new Func<System.Threading.Tasks.Task>(editableFormAnswer.SaveAsync)))));
+                ApplicationSessionContext.Instance.PostInUiContext((Action)(() => handler(this, new FillFormNeededEventArgs(editableFormAnswer, new Func<System.Threading.Tasks.Task>(editableFormAnswer.SaveAsync)))));
         }
 
         private void RaisePreviewMonitoringNeeded(ReadOnlyFormAnswer readOnlyFormAnswer)
         {
             EventHandler<PreviewFormNeededEventArgs> handler = this.PreviewFormNeeded;
             if (handler != null)
-                ApplicationSessionContext.Instance.PostInUiContext((Action)(() => handler((object)this, new PreviewFormNeededEventArgs(readOnlyFormAnswer))));
+                ApplicationSessionContext.Instance.PostInUiContext((Action)(() => handler(this, new PreviewFormNeededEventArgs(readOnlyFormAnswer))));
         }
 
         /// <summary>

@@ -83,7 +83,7 @@ namespace Ixritec.ApplicationLayer.Tasks
                     {
                         // Without an activity the log's own monitoring is used; otherwise the
                         // answer tied to that activity.
-                        var internalMonitoringAnswer = _activity == null ? ((TaskLog)_editableTaskLog).GetMonitoring() : _editableTaskLog.GetMonitoring(_activity.CustomerActivityBl);
+                        var internalMonitoringAnswer = _activity == null ? _editableTaskLog.GetMonitoring() : _editableTaskLog.GetMonitoring(_activity.CustomerActivityBl);
 
                         if (internalMonitoringAnswer != null)
                         {
@@ -161,7 +161,7 @@ namespace Ixritec.ApplicationLayer.Tasks
             {
                 await CustomTaskScheduler.Schedule(() =>
                 {
-                    var internalMonitoringAnswer = _activity == null ? ((TaskLog)_editableTaskLog).GetMonitoring() : _editableTaskLog.GetMonitoring(_activity.CustomerActivityBl);
+                    var internalMonitoringAnswer = _activity == null ? _editableTaskLog.GetMonitoring() : _editableTaskLog.GetMonitoring(_activity.CustomerActivityBl);
 
                     if (internalMonitoringAnswer != null)
                     {
@@ -200,7 +200,7 @@ namespace Ixritec.ApplicationLayer.Tasks
 
         public override TaskStatus GetStatus()
         {
-            return (TaskStatus)((TaskLog)_editableTaskLog).Status;
+            return (TaskStatus)_editableTaskLog.Status;
         }
 
         public override async System.Threading.Tasks.Task<bool> GetIsEnabledAsync()
@@ -272,7 +272,7 @@ namespace Ixritec.ApplicationLayer.Tasks
         {
             var editableTaskLog = (EditableTaskLog)sender;
 
-            RaiseStatusChangedEvent(new TaskStatusChangetEventArgs((TaskStatus)((TaskLog)editableTaskLog).Status));
+            RaiseStatusChangedEvent(new TaskStatusChangetEventArgs((TaskStatus)editableTaskLog.Status));
 
             if (_saveFunc != null)
             {

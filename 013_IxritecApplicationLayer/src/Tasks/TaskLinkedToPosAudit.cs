@@ -73,7 +73,7 @@ namespace Ixritec.ApplicationLayer.Tasks
 
         public override TaskStatus GetStatus()
         {
-            return (TaskStatus)((TaskLog)_editableTaskLog).Status;
+            return (TaskStatus)_editableTaskLog.Status;
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace Ixritec.ApplicationLayer.Tasks
         {
             var editableTaskLog = (EditableTaskLog)sender;
 
-            RaiseStatusChangedEvent(new TaskStatusChangetEventArgs((TaskStatus)((TaskLog)editableTaskLog).Status));
+            RaiseStatusChangedEvent(new TaskStatusChangetEventArgs((TaskStatus)editableTaskLog.Status));
 
             if (_saveFunc != null)
             {
