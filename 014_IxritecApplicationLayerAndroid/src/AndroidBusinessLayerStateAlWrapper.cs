@@ -41,7 +41,7 @@ namespace Ixritec.ApplicationLayer.Android
 					dispatcher,
 					printEngine,
 					externalPricing,
-					(Logger) ApplicationSessionContext.Instance.Logger,
+					ApplicationSessionContext.Instance.Logger,
 					checkSingleThreadAccesToDbFunc);
 			}
 
@@ -57,7 +57,7 @@ namespace Ixritec.ApplicationLayer.Android
 
 			public void DropStructures(Database database)
 			{
-				BusinessLayerState.Instance.DropStructures(database, (Logger) ApplicationSessionContext.Instance.Logger);
+				BusinessLayerState.Instance.DropStructures(database, ApplicationSessionContext.Instance.Logger);
 			}
 
 			public void Stop()
