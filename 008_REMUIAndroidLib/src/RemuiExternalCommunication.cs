@@ -31,7 +31,7 @@ namespace REMUI.Android.Lib.Infrastructure
                 // before a session exists.
                 if (ApplicationSessionContext.Instance.IsAvailableLogger)
                 {
-                    await ((Logger)ApplicationSessionContext.Instance.Logger).LogNoticeAsync(string.Format("SalesFolderFileDownloaded start : {0}",
+                    await ApplicationSessionContext.Instance.Logger.LogNoticeAsync(string.Format("SalesFolderFileDownloaded start : {0}",
                                                                                                            documentInternalId));
                 }
 
@@ -56,7 +56,7 @@ namespace REMUI.Android.Lib.Infrastructure
             {
                 if (ApplicationSessionContext.Instance.IsAvailableLogger)
                 {
-                    await ((Logger)ApplicationSessionContext.Instance.Logger).LogNoticeAsync(string.Format("SetDirStatus start : {0},{1},{2}",
+                    await ApplicationSessionContext.Instance.Logger.LogNoticeAsync(string.Format("SetDirStatus start : {0},{1},{2}",
                                                                                                            monitoringDefinitionInternalId,
                                                                                                            monitoringAnswerInternalId,
                                                                                                            monitoringDirStatus));
@@ -108,7 +108,7 @@ namespace REMUI.Android.Lib.Infrastructure
                 {
                     // Unlike the other entry points, this logs without checking IsAvailableLogger,
                     // relying on a started layer.
-                    await ((Logger)ApplicationSessionContext.Instance.Logger).LogNoticeAsync("ProcessDirPushNotificationAsync");
+                    await ApplicationSessionContext.Instance.Logger.LogNoticeAsync("ProcessDirPushNotificationAsync");
 
                     await DirRepository.Instance.ProcessDirPushNotificationAsync(storedPushNotification, null);
 
