@@ -16,7 +16,6 @@ using Ixritec.ApplicationLayer.SalesTeams;
 using Ixritec.ApplicationLayer.Users;
 using Ixritec.BusinessLayer.BookingSheets.Definition;
 using BlBookingSheetOrders = Ixritec.BusinessLayer.BookingSheets.Order;
-using BlOrders = Ixritec.BusinessLayer.Documents.Orders;
 using BlPayments = Ixritec.BusinessLayer.Payments;
 using BlPrinting = Ixritec.BusinessLayer.Infrastructure.Printing;
 using BlPrintTemplates = Ixritec.BusinessLayer.PrintTemplates;
