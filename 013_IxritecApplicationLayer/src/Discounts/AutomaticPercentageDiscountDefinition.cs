@@ -17,12 +17,8 @@ namespace Ixritec.ApplicationLayer.Discounts
 
         public override Documents.Orders.DiscountType Type => Documents.Orders.DiscountType.PercentageDiscount;
 
-        /// <summary>
-        /// The cast reads the base class member, so a hiding member on the derived business type is
-        /// not used.
-        /// </summary>
         public override bool HasSetOfAllowedValues =>
-            ((BusinessLayer.Discounts.DiscountDefinition)_automaticPercentageDiscountDefinition).HasSetOfAllowedValues;
+            _automaticPercentageDiscountDefinition.HasSetOfAllowedValues;
 
         public override DiscountMode Mode => DiscountMode.Automatic;
 

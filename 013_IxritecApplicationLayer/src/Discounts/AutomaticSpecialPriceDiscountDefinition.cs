@@ -17,11 +17,8 @@ namespace Ixritec.ApplicationLayer.Discounts
 
         public override Documents.Orders.DiscountType Type => Documents.Orders.DiscountType.SpecialPrice;
 
-        /// <summary>
-        /// Read through the base business type, as in the other definitions.
-        /// </summary>
         public override bool HasSetOfAllowedValues =>
-            ((BusinessLayer.Discounts.DiscountDefinition)_automaticSpecialPriceDiscountDefinition).HasSetOfAllowedValues;
+            _automaticSpecialPriceDiscountDefinition.HasSetOfAllowedValues;
 
         public override DiscountMode Mode => DiscountMode.Automatic;
 

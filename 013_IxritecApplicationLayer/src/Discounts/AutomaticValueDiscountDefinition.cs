@@ -17,11 +17,8 @@ namespace Ixritec.ApplicationLayer.Discounts
 
         public override Documents.Orders.DiscountType Type => Documents.Orders.DiscountType.ValueDiscount;
 
-        /// <summary>
-        /// Read through the base business type, as in the other definitions.
-        /// </summary>
         public override bool HasSetOfAllowedValues =>
-            ((BusinessLayer.Discounts.DiscountDefinition)_automaticValueDiscountDefinition).HasSetOfAllowedValues;
+            _automaticValueDiscountDefinition.HasSetOfAllowedValues;
 
         public override DiscountMode Mode => DiscountMode.Automatic;
 

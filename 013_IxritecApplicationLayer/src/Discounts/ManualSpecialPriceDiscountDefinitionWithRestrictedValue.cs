@@ -20,11 +20,8 @@ namespace Ixritec.ApplicationLayer.Discounts
 
         public override Documents.Orders.DiscountType Type => Documents.Orders.DiscountType.SpecialPrice;
 
-        /// <summary>
-        /// Read through the base business type, as in the other definitions.
-        /// </summary>
         public override bool HasSetOfAllowedValues =>
-            ((BusinessLayer.Discounts.DiscountDefinition)_manualSpecialPriceDiscountDefinitionWithRestrictedValue).HasSetOfAllowedValues;
+            _manualSpecialPriceDiscountDefinitionWithRestrictedValue.HasSetOfAllowedValues;
 
         public override DiscountMode Mode => DiscountMode.Manual;
 

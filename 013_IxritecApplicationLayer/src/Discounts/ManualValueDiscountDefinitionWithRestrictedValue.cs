@@ -20,11 +20,8 @@ namespace Ixritec.ApplicationLayer.Discounts
 
         public override Documents.Orders.DiscountType Type => Documents.Orders.DiscountType.ValueDiscount;
 
-        /// <summary>
-        /// Read through the base business type, as in the other definitions.
-        /// </summary>
         public override bool HasSetOfAllowedValues =>
-            ((BusinessLayer.Discounts.DiscountDefinition)_manualValueDiscountDefinitionWithRestrictedValue).HasSetOfAllowedValues;
+            _manualValueDiscountDefinitionWithRestrictedValue.HasSetOfAllowedValues;
 
         public override DiscountMode Mode => DiscountMode.Manual;
 
