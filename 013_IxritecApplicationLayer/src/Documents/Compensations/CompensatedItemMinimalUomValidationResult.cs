@@ -1,5 +1,4 @@
 using BlCompensatedItemMinimalUomValidationResult = Ixritec.BusinessLayer.Documents.Compensations.CompensatedItemMinimalUomValidationResult;
-using BlCompensatedItemValidationResult = Ixritec.BusinessLayer.Documents.Compensations.CompensatedItemValidationResult;
 
 namespace Ixritec.ApplicationLayer.Documents.Compensations
 {
@@ -8,11 +7,7 @@ namespace Ixritec.ApplicationLayer.Documents.Compensations
     /// </summary>
     public class CompensatedItemMinimalUomValidationResult : CompensatedItemValidationResult
     {
-        /// <summary>
-        /// The explicit upcast selects the base constructor that takes the general business-layer
-        /// result.
-        /// </summary>
-        internal CompensatedItemMinimalUomValidationResult(BlCompensatedItemMinimalUomValidationResult compensatedItemValidationResult) : base((BlCompensatedItemValidationResult)compensatedItemValidationResult)
+        internal CompensatedItemMinimalUomValidationResult(BlCompensatedItemMinimalUomValidationResult compensatedItemValidationResult) : base(compensatedItemValidationResult)
         {
             // Copied once at construction, so later changes on the source result are not reflected
             // here.

@@ -63,10 +63,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         {
             _product         = product;
             _editableOrderDraft = editableOrderDraft;
-            // The draft's business object is cast to Order, so a draft of another type throws
-            // InvalidCastException here. The sales team is read once and used for the customer
-            // product id and ST data.
-            _salesTeam = ((BusinessLayer.Documents.Orders.Order)editableOrderDraft.BlOrderDraft).SalesTeam;
+            // The sales team is read once and used for the customer product id and ST data.
+            _salesTeam = editableOrderDraft.BlOrderDraft.SalesTeam;
             _isDispose = false;
             _genInfoFieldRepository                    = new GenInfoFieldRepository();
             BlOrderProduct                             = product;

@@ -441,9 +441,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         {
             var result = default(decimal);
             var pricingDate = await _editableOrderDraft.GetPricingDateAsync();
-            // The pricing date is read before the scheduled work. The draft must be an Order for
-            // the SalesTeam cast to succeed.
-            await CustomTaskScheduler.Schedule(() => result = BlProduct.GetBasePrice(_editableOrderDraft.BlOrder.Customer, _editableOrderDraft.BlOrderDraft.Wholesaler, pricingDate, ((BusinessLayer.Documents.Orders.Order)_editableOrderDraft.BlOrderDraft).SalesTeam));
+            // The pricing date is read before the scheduled work.
+            await CustomTaskScheduler.Schedule(() => result = BlProduct.GetBasePrice(_editableOrderDraft.BlOrder.Customer, _editableOrderDraft.BlOrderDraft.Wholesaler, pricingDate, _editableOrderDraft.BlOrderDraft.SalesTeam));
 
             return result;
         }

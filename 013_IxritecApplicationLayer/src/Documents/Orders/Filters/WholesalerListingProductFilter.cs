@@ -7,7 +7,6 @@ using Ixritec.BusinessLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
 {
-    using Order = Ixritec.BusinessLayer.Documents.Orders.Order;
     using OrderDraft = Ixritec.BusinessLayer.Documents.Orders.OrderDraft;
 
     /// <summary>
@@ -50,10 +49,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Filters
             {
                 await CustomTaskScheduler.Schedule(() =>
                 {
-                    // The order must be an Order at runtime; any other OrderDraft throws
-                    // InvalidCastException at this cast. Only the order's own sales team is
-                    // passed.
-                    filter.FilterProductsListedAtWholesaler(order.Wholesaler, new[] { ((Order)order).SalesTeam });
+                    // Only the order's own sales team is passed.
+                    filter.FilterProductsListedAtWholesaler(order.Wholesaler, new[] { order.SalesTeam });
                 });
             }
         }

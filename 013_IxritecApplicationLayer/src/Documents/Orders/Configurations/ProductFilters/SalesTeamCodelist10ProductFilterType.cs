@@ -39,10 +39,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFilter
         {
             var items = ProductSTData.STCodelist10PossibleValues;
             var codelistItemCollectionFilterBuilder = new CodelistItemCollectionFilterBuilder();
-            // The draft's business-layer order is cast to BlOrder, so a draft whose BlOrderDraft
-            // is not a BlOrder throws an InvalidCastException here. Only values tied to this one
-            // sales team are kept.
-            codelistItemCollectionFilterBuilder.FilterCodelistItemForSalesTeams(new[] { ((BlOrder)editableOrderDraft.BlOrderDraft).SalesTeam });
+            // Only values tied to this one sales team are kept.
+            codelistItemCollectionFilterBuilder.FilterCodelistItemForSalesTeams(new[] { editableOrderDraft.BlOrderDraft.SalesTeam });
             // The builder is fully configured before loading, so the loaded items are already
             // limited to the sales team.
             items.LoadItems(codelistItemCollectionFilterBuilder);

@@ -39,9 +39,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders.Configurations.ProductFilter
         {
             var items = ProductSTData.STCodelist12PossibleValues;
             var codelistItemCollectionFilterBuilder = new CodelistItemCollectionFilterBuilder();
-            // The cast to BlOrder throws if the draft's business order is another type. The values
-            // are limited to that single sales team.
-            codelistItemCollectionFilterBuilder.FilterCodelistItemForSalesTeams(new[] { ((BlOrder)editableOrderDraft.BlOrderDraft).SalesTeam });
+            // The values are limited to that single sales team.
+            codelistItemCollectionFilterBuilder.FilterCodelistItemForSalesTeams(new[] { editableOrderDraft.BlOrderDraft.SalesTeam });
             // Loading happens after the builder is set up, so the collection is restricted to the
             // sales team.
             items.LoadItems(codelistItemCollectionFilterBuilder);
