@@ -52,9 +52,7 @@ namespace Ixritec.ApplicationLayer.Activities
             // completes.
             await CustomTaskScheduler.Schedule(() =>
             {
-                // The cast picks the base ActivityStep.Description, in case the command type hides
-                // that member.
-                description = ((BusinessLayer.Activities.ActivityStep)_activityStepWithCommand).Description;
+                description = _activityStepWithCommand.Description;
             });
 
             return description;
