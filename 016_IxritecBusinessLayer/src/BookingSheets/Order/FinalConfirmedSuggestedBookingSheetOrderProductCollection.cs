@@ -119,8 +119,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order
             // The filter builder must not be null here, because it is dereferenced before loading.
             // Its parameters are set from the order's customer, user and sales team.
             filterBuilder.SetFilterParameters(_finalConfirmedSuggestedBookingSheetOrder.Customer, _finalConfirmedSuggestedBookingSheetOrder.User, _finalConfirmedSuggestedBookingSheetOrder.BookingSheetDefinition.SalesTeam);
-            // The cast selects the base overload and avoids a recursive call to this method.
-            return base.LoadItems((BusinessObjectCollectionFilterBuilder) filterBuilder);
+            return base.LoadItems(filterBuilder);
         }
 
         /// <summary>

@@ -1262,9 +1262,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
                 SaveRebateDefinitions(finalSuggestedBookingSheetOrder);
             });
 
-            // The cast picks the IConfirmedSuggestedBookingSheetOrder overload of
-            // ReloadBudgetTotals, which walks the confirmed-suggested products.
-            ReloadBudgetTotals((IConfirmedSuggestedBookingSheetOrder)finalSuggestedBookingSheetOrder);
+            ReloadBudgetTotals(finalSuggestedBookingSheetOrder);
             // A new confirmed order is built from the stored id rather than returning the passed
             // object.
             return new ConfirmedSuggestedBookingSheetOrder(
@@ -1412,9 +1410,8 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
                 SaveRebateDefinitions(confirmedSuggestedBookingSheetOrder);
             });
 
-            // The cast selects the confirmed-suggested overload of ReloadBudgetTotals. Totals are
-            // reloaded after the commit.
-            ReloadBudgetTotals((IConfirmedSuggestedBookingSheetOrder)confirmedSuggestedBookingSheetOrder);
+            // Totals are reloaded after the commit.
+            ReloadBudgetTotals(confirmedSuggestedBookingSheetOrder);
             // Returns the same object, updated.
             return confirmedSuggestedBookingSheetOrder;
         }

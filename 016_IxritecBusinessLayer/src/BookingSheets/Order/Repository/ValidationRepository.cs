@@ -71,9 +71,7 @@ namespace Ixritec.BusinessLayer.BookingSheets.Order.Repository
             var bookingSheetOrderValidation = new BookingSheetOrderValidation();
 
             SignatureValidation(bookingSheetOrderValidation, bookingSheetOrder, bookingSheetOrder.ContactSignature, bookingSheetOrder.ContactName);
-            // The cast selects the GetBudgets overload for confirmed suggested orders, which reads
-            // ConfirmedSuggestedBookingSheetOrderProducts.
-            ValidationBudgets(bookingSheetOrderValidation, GetBudgets((IConfirmedSuggestedBookingSheetOrder)bookingSheetOrder));
+            ValidationBudgets(bookingSheetOrderValidation, GetBudgets(bookingSheetOrder));
             AreAllRebateDefinitionsValid(bookingSheetOrderValidation, bookingSheetOrder);
             ValidationProducts(bookingSheetOrderValidation, bookingSheetOrder);
 
