@@ -113,12 +113,12 @@ namespace Ixritec.BusinessLayer.Documents.Compensations
 
 
         /// <summary>
-        /// activity must not be null; its id is cast to int.
+        /// activity must not be null.
         /// </summary>
         public void FilterFinalCompensationsCreatedOnActivity(CustomerActivity activity)
         {
             AddFilter(new Filter(OnlyActivityStatement,
-                                 new DbIntParameter("activityId", (int)activity.GetActivityInternalId())
+                                 new DbIntParameter("activityId", activity.GetActivityInternalId())
                                  )
                      );
         }
