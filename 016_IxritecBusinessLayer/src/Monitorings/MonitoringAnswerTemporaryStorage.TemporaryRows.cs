@@ -15,9 +15,8 @@ namespace Ixritec.BusinessLayer.Monitorings
 		{
 			_monitoringDefaultHierarchyType = monitoringDefaultHierarchyType;
 			_monitoringTargetTypeToDbValueConvertor = new MonitoringTargetTypeToDbValueConvertor();
-			// The product repository needs the answer through its internal interface. The cast
-			// throws if editableMonitoringAnswer does not implement IMonitoringAnswerInternal.
-			_monitoringProductRepository = new MonitoringProductRepository((IMonitoringAnswerInternal) editableMonitoringAnswer);
+			// The product repository needs the answer through its internal interface.
+			_monitoringProductRepository = new MonitoringProductRepository(editableMonitoringAnswer);
 		}
 
 		/// <summary>

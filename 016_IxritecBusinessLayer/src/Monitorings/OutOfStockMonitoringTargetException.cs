@@ -40,14 +40,11 @@ namespace Ixritec.BusinessLayer.Monitorings
         public CodelistItem GetUserAction()
         {
             CodelistItem result = null;
-            // The editable category's storage proxy is cast to the historical proxy, which throws
-            // if it is another kind.
             var editableProductCategory = _productCategory as EditableMonitoringProductCategory;
             if (editableProductCategory != null)
                 result =
                     editableProductCategory.MonitoringProductCategoryRepository.GetUserAction(
-                        (HistoricalMonitoringAnswerStorageProxy)
-                            editableProductCategory.MonitoringAnswerStorageProxy,
+                        editableProductCategory.MonitoringAnswerStorageProxy,
                         editableProductCategory.ProductCategoryInternalId, _outOfStockMonitoringQuestion);
             // Any other kind of category gives null.
             var historicalProductCategory = _productCategory as HistoricalMonitoringProductCategory;

@@ -42,13 +42,10 @@ namespace Ixritec.BusinessLayer.Monitorings
         {
             CodelistItem result = null;
             var editableProductCategory = _productCategory as EditableMonitoringProductCategory;
-            // Cast to the historical proxy; throws InvalidCastException if the editable category
-            // holds a different proxy type.
             if (editableProductCategory != null)
                 result =
                     editableProductCategory.MonitoringProductCategoryRepository.GetUserAction(
-                        (HistoricalMonitoringAnswerStorageProxy)
-                            editableProductCategory.MonitoringAnswerStorageProxy,
+                        editableProductCategory.MonitoringAnswerStorageProxy,
                         editableProductCategory.ProductCategoryInternalId, _shareOfShelfMonitoringCategoryQuestion);
             var historicalProductCategory = _productCategory as HistoricalMonitoringProductCategory;
             if (historicalProductCategory != null)
