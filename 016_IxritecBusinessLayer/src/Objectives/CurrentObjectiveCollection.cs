@@ -86,8 +86,7 @@ namespace Ixritec.BusinessLayer.Objectives
 
       internal IEnumerable<int> LoadItems(ObjectiveCollectionFilterBuilder filterBuilder)
       {
-         // The cast passes the objective filter on to the base collection loader.
-         return base.LoadItems((BusinessLayer.Infrastructure.BusinessObjectCollectionFilterBuilder)filterBuilder);
+         return base.LoadItems(filterBuilder);
       }
 
       protected override CurrentObjective Load(int primaryKey)
