@@ -414,13 +414,13 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                     // The pieces missing to fill the next whole target package. It equals
                     // newUnitQty when the pieces already fill whole packages exactly. Example: 7
                     // pieces with a 10-piece target gives 10 - 7 % 10 = 3.
-                    int binalityDifference = newUnitQty - atomQty % newUnitQty; // after next step
-                    if (binalityDifference != newUnitQty)
+                    int missingPieces = newUnitQty - atomQty % newUnitQty; // after next step
+                    if (missingPieces != newUnitQty)
                     {
                         int nextPackagingNotificationPercentage = orderDraft.GetNextPackagingNotificationPercentage();
                         // How full the last target package already is. Example: (10 - 3) / 10 *
                         // 100 = 70%.
-                        double idealeNextPackagingNotificationPercentage = (double)(newUnitQty - binalityDifference) / (double)newUnitQty * 100.0;
+                        double idealeNextPackagingNotificationPercentage = (double)(newUnitQty - missingPieces) / (double)newUnitQty * 100.0;
                         // The fill level reached with a single current unit. The smaller of this
                         // and the configured threshold is used, so a large current unit is never
                         // held to a threshold it cannot meet. Example: going from 1 to 10 pieces
@@ -434,13 +434,13 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                             // The missing pieces must be a whole number of current units,
                             // otherwise no suggestion is made. Example: a 6-piece unit missing 4
                             // pieces to reach 10 is skipped.
-                            if (binalityDifference % oldUnitQty == 0)
+                            if (missingPieces % oldUnitQty == 0)
                             {
                                 // Target package count after topping up. Example: (3 + 7) / 10 =
                                 // 1, suggested by adding 3 / 1 = 3 current units.
-                                int newQty = (binalityDifference + atomQty) / newUnitQty;
+                                int newQty = (missingPieces + atomQty) / newUnitQty;
                                 // add validation
-                                OrderItemValidationResult validation = new OrderItemNextPackagingNotificationPercentageValidationResult(binalityDifference / oldUnitQty, new ProductPackage(productId, oldUnitName), newQty, new ProductPackage(productId, newUnitName));
+                                OrderItemValidationResult validation = new OrderItemNextPackagingNotificationPercentageValidationResult(missingPieces / oldUnitQty, new ProductPackage(productId, oldUnitName), newQty, new ProductPackage(productId, newUnitName));
                                 orderItemValidation.AddFailedValidation(validation);
                             }
                         }
