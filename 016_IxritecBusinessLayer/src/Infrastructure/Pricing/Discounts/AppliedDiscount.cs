@@ -68,7 +68,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Discounts
                 case DiscountValueType.Absolute:
                     // Divides the money value below, so a zero atomic-quantity price here throws
                     // DivideByZeroException.
-                    decimal obasePrice = Discount.GetPriceAtomicQty(_documentItem.Product);
+                    decimal priceAtomicQty = Discount.GetPriceAtomicQty(_documentItem.Product);
                     DiscountValueInMoney = DiscountValue * _documentItem.EachesPerUoM;
 
                     //Add qty, otherwise division by qty at the end will return desired discount regardless quantity
@@ -80,7 +80,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Discounts
 
                     // For Absolute this result becomes the new price itself rather than an amount
                     // to subtract.
-                    DiscountValueInMoney = DiscountValueInMoney / obasePrice;
+                    DiscountValueInMoney = DiscountValueInMoney / priceAtomicQty;
                     break;
                 default:
                     DiscountValueInMoney = 0;
