@@ -485,10 +485,10 @@ namespace Ixritec.BusinessLayer.Monitorings
             _campaign = new Lazy<Campaign>(() => CampaignId == null ? null : new Campaign(CampaignId.Value));
             ProductGroupId = readerRow.GetIntValue("ProductGroupId");
 
-            var sla = new SLAPriorityToDbValueConverter();
+            var slaConverter = new SLAPriorityToDbValueConverter();
             var slaValue = readerRow.GetStringValue("SLAPriority");
             // A null column gives a null SLA. Non-null values go through the converter.
-            SLA = slaValue == null ? null : (SLAPriority?)sla.Convert(slaValue);
+            SLA = slaValue == null ? null : (SLAPriority?)slaConverter.Convert(slaValue);
             TextField = readerRow.GetStringValue("TReserved");
             IntegerField = readerRow.GetIntValue("LReserved");
             DecimalField = readerRow.GetDecimalValue("NReserved");

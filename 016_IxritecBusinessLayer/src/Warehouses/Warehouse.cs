@@ -120,8 +120,8 @@ namespace Ixritec.BusinessLayer.Warehouses
             Id = newReaderRow.GetStringValue("Id", true);
             Name = newReaderRow.GetStringValue("Name", true);
             string dbType = newReaderRow.GetStringValue("Type", true);
-            var type = new WarehouseTypeToDbValueConverter();
-            Type = type.Convert(dbType);
+            var typeConverter = new WarehouseTypeToDbValueConverter();
+            Type = typeConverter.Convert(dbType);
             // The wholesaler and user are loaded only on first access. A null key gives a null
             // property rather than a lookup.
             var wholesalerId = newReaderRow.GetIntValue("WholesalerId");
