@@ -43,7 +43,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
             var sqlData = await _sqlFactory.GetSqlAsync(gameKpi);
             // Queries for a single object need an object id, which this overload has none of, so
             // it gives null for them as it does when no query exists.
-            if (sqlData == null || sqlData.IsCalcuisCaclulateForSingleObject) return null;
+            if (sqlData == null || sqlData.IsCalculatedForSingleObject) return null;
 
             return await CalculateNewKpiValue(gameKpi, game, sqlData, null, null);
         }
@@ -143,7 +143,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
             decimal rawValue = default(decimal);
             await CustomTaskScheduler.Schedule(() =>
             {
-                if (sqlData.IsCalcuisCaclulateForSingleObject)
+                if (sqlData.IsCalculatedForSingleObject)
                 {
                     // Single-object queries also get the object id and the calculator's
                     // thresholds; a missing calculator sends null for both thresholds.
@@ -160,7 +160,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
             });
             
             decimal lastValue;
-            if (sqlData.IsCalcuisCaclulateForSingleObject)
+            if (sqlData.IsCalculatedForSingleObject)
             {
                 // A missing stored value counts as 0, so the first run adds the whole raw result
                 // to the quest value.
@@ -177,7 +177,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
             if (lastValue != rawValue)
             {
                 // save the changed raw value to DB for the next calculation cycle
-                if (sqlData.IsCalcuisCaclulateForSingleObject)
+                if (sqlData.IsCalculatedForSingleObject)
                 {
                     // objectId.Value throws when a single-object query is called without an id.
                     await _gamificationKpiLastValueRepository.SaveKpiValueCacheAsync(gameKpi.Id, objectType, objectId.Value, rawValue);

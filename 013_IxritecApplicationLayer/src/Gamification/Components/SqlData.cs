@@ -11,14 +11,14 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
         internal CalculationMode CalculationMode { get; }
         internal string Sql { get; }
         internal List<SqlParameter> SqlParameters { get; }
-        internal bool IsCalcuisCaclulateForSingleObject { get; }
+        internal bool IsCalculatedForSingleObject { get; }
 
-        internal SqlData(CalculationMode calculationMode, string sql, List<SqlParameter> sqlParameters, bool isCalcuisCaclulateForSingleObject)
+        internal SqlData(CalculationMode calculationMode, string sql, List<SqlParameter> sqlParameters, bool isCalculatedForSingleObject)
         {
             CalculationMode = calculationMode;
             Sql = sql;
             SqlParameters = sqlParameters;
-            IsCalcuisCaclulateForSingleObject = isCalcuisCaclulateForSingleObject;
+            IsCalculatedForSingleObject = isCalculatedForSingleObject;
         }
     }
 }
