@@ -421,8 +421,8 @@ namespace Ixritec.ApplicationLayer.Campaigns
                         // right after the last one with a smaller amount, or at the front if there
                         // is none. For example, with [10, 20, 30], 25 is inserted at index 2. A
                         // new budget equal to an existing one goes before it.
-                        CampaignBudget foundGre = budgets.LastOrDefault(x => x.AvailableAmount < budgetForUser.AvailableAmount);
-                        budgets.Insert((foundGre != null ? budgets.IndexOf(foundGre) + 1 : 0), budgetForUser);
+                        CampaignBudget lastSmallerBudget = budgets.LastOrDefault(x => x.AvailableAmount < budgetForUser.AvailableAmount);
+                        budgets.Insert((lastSmallerBudget != null ? budgets.IndexOf(lastSmallerBudget) + 1 : 0), budgetForUser);
                     }
                 });
             }
