@@ -124,12 +124,12 @@ namespace Ixritec.ApplicationLayer.Customers
         /// <returns>List of validation errors in <see cref="CustomerRelationshipValidationResult"/> class object</returns>
         public async Task<CustomerRelationshipValidationResult> ValidateAsync()
         {
-            BusinessLayer.Customers.RelationshipValidationResult bRelSalesRepsValidationResults = null;
+            BusinessLayer.Customers.RelationshipValidationResult blValidationResult = null;
             // Validation runs on the business scheduler, and the result is mapped after the await
             // returns.
-            await CustomTaskScheduler.Schedule(() => { bRelSalesRepsValidationResults = GetValidationResult(); });
+            await CustomTaskScheduler.Schedule(() => { blValidationResult = GetValidationResult(); });
 
-            return ToCustomerRelationshipValidationResult(bRelSalesRepsValidationResults);
+            return ToCustomerRelationshipValidationResult(blValidationResult);
         }
 
         /// <summary>

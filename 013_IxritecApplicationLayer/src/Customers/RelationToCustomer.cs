@@ -121,12 +121,12 @@ namespace Ixritec.ApplicationLayer.Customers
         /// <returns>List of validation errors in <see cref="CustomerRelationshipValidationResult"/> class object</returns>
         public async Task<CustomerRelationshipValidationResult> ValidateAsync()
         {
-            BusinessLayer.Customers.RelationshipValidationResult bRelSalesRepsValidationResults = null;
+            BusinessLayer.Customers.RelationshipValidationResult blValidationResult = null;
             // The business-layer validation runs on the scheduler; mapping happens afterwards on
             // the caller's context.
-            await CustomTaskScheduler.Schedule(() => { bRelSalesRepsValidationResults = GetValidationResult(); });
+            await CustomTaskScheduler.Schedule(() => { blValidationResult = GetValidationResult(); });
 
-            return ToCustomerRelationshipValidationResult(bRelSalesRepsValidationResults);
+            return ToCustomerRelationshipValidationResult(blValidationResult);
         }
 
         /// <summary>
