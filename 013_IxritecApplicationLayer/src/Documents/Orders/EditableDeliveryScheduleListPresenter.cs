@@ -121,7 +121,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
 
                 // The change reason and quantity-change status are captured before the schedule is
                 // replaced, because replacing it may alter both.
-                var changeReasonba = _editableOrderItem.ChangeReason;
+                var savedChangeReason = _editableOrderItem.ChangeReason;
                 var orderRowQtyReasonStan = _editableOrderItem.GetOrderRowQtyChangeStatus();
                 // All previously saved entries are removed before the merged ones are added, so
                 // the saved schedule is replaced rather than extended.
@@ -137,7 +137,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 // only if the quantity-change status had changed and is unchanged by this save.
                 if (_editableOrderDraft.BlOrderDraft.IsCreatedFromFinal && orderRowQtyReasonStan != BusinessLayer.Documents.Orders.OrderRowQtyChangeStatus.NotChange && _editableOrderItem.GetOrderRowQtyChangeStatus() == orderRowQtyReasonStan)
                 {
-                    _editableOrderItem.ChangeReason = changeReasonba;
+                    _editableOrderItem.ChangeReason = savedChangeReason;
                 }
 
 
