@@ -75,8 +75,10 @@ namespace AndroidRemuiService.Tests
                 var cancelled = new TaskCompletionSource<DocumentUpdatingCancelledEventArgs>();
                 list.DocumentUpdatingCancelled += (s, e) => cancelled.TrySetResult(e);
 
+                var download = server.HoldRequestsContaining("j9-training");
                 list.UpdateDocument(document);
                 list.CancelUpdatingDocument(document);
+                download.SetResult(true);
 
                 Assert.Same(cancelled.Task, await Task.WhenAny(cancelled.Task, Task.Delay(10000)));
                 Assert.Equal(9002, cancelled.Task.Result.Document.SalesFolderDocumentInternalId);

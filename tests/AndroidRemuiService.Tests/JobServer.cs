@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.Security;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
@@ -22,6 +23,10 @@ namespace AndroidRemuiService.Tests
 
         private readonly string _databaseCopy;
 
+        private string _heldText;
+
+        private Task _hold = Task.CompletedTask;
+
         /// <summary>
         /// With keepDatabase the program's database is copied aside while the program is stopped
         /// and put back at the end (a synchronization replaces or upgrades it).
@@ -40,6 +45,14 @@ namespace AndroidRemuiService.Tests
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             _app = Servers.ServersHost.Create(new[] { "--Port=" + port, "--DataFolder=" + DataFolder });
+            _app.Use(async (context, next) =>
+            {
+                if (_heldText != null && (context.Request.Path.ToString() + context.Request.QueryString).Contains(_heldText))
+                {
+                    await _hold;
+                }
+                await next();
+            });
             _app.StartAsync().Wait();
             ApplicationLayerFixture.WriteGlobalConfig(fixture.ConfigFolderPath, "http://127.0.0.1:" + port);
             // The language manager reads (and a synchronization sends) the UI language from GlobalCfg.
@@ -55,6 +68,18 @@ namespace AndroidRemuiService.Tests
         }
 
         public string DataFolder { get; }
+
+        /// <summary>
+        /// Holds every request whose address contains the text until the returned source is set,
+        /// so that a test can act while a transfer is still running.
+        /// </summary>
+        public TaskCompletionSource<bool> HoldRequestsContaining(string text)
+        {
+            var hold = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            _hold = hold.Task;
+            _heldText = text;
+            return hold;
+        }
 
         /// <summary>
         /// The sync server's data: user 7 with its synchronized device, customers and storage file
