@@ -236,6 +236,8 @@ namespace AndroidSyncService.Tests
             intent.PutExtra("UserSessionId", _userSessionId);
             intent.PutExtra("allowMobileConnectionForBlobs", true);
             intent.PutExtra("allowMobileConnectionForData", true);
+            intent.PutExtra(ServiceStartExtraDataName.BasicAuthLogin, "proxy user");
+            intent.PutExtra(ServiceStartExtraDataName.BasicAuthPassword, "proxy password");
             var status = new TaskCompletionSource<Intent>(TaskCreationOptions.RunContinuationsAsynchronously);
             Action<Intent> listener = x =>
             {
@@ -252,6 +254,8 @@ namespace AndroidSyncService.Tests
                 Assert.True(await Task.WhenAny(status.Task, Task.Delay(TimeSpan.FromSeconds(60))) == status.Task, "the background run did not end");
 
                 Assert.True(SpinWait.SpinUntil(() => !Application.Components.IsAnyRunning, TimeSpan.FromSeconds(30)), "the service still runs");
+                // The saved settings keep the basic-auth password out of the plain preferences.
+                Assert.Null(Application.Context.GetSharedPreferences(AndroidSync.AndroidSyncSharedPreferencesName, FileCreationMode.Private).GetString("ServerAuthPassKey", null));
             }
             finally
             {

@@ -1763,6 +1763,7 @@ namespace AndroidSyncService
                         prefEditor.Remove("BlobsFolderPathKey");
                         prefEditor.Remove("ServerAuthLoginKey");
                         prefEditor.Remove("ServerAuthPassKey");
+                        await _securityKeysHandler.RemoveValueAsync("ServerAuthPassKey");
                         prefEditor.Remove("CertificateAliasKey");
                         prefEditor.Remove("UserIdKey");
                         prefEditor.Remove("UserSessionId");

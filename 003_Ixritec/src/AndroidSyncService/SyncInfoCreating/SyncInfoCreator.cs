@@ -72,7 +72,7 @@ namespace AndroidSyncService.SyncInfoCreating
         {
             EnsureMandatoryExtraDataArePresent(sharedPreferences);
 
-            AndroidSyncInfo syncInfo = GetSyncInfoWithMandatoryValues(sharedPreferences, syncMode);
+            AndroidSyncInfo syncInfo = GetSyncInfoWithMandatoryValues(sharedPreferences, syncMode, await securityKeysHandler.GetValueAsync(SharedPreferencesKeys.ServerAuthPass));
 
             await this.AddCustomParametersAsync(syncInfo, sharedPreferences, securityKeysHandler);
 
@@ -142,7 +142,7 @@ namespace AndroidSyncService.SyncInfoCreating
                 syncMode, intent.GetStringExtra(ServiceStartExtraDataName.UserId));
         }
 
-        private AndroidSyncInfo GetSyncInfoWithMandatoryValues(ISharedPreferences sharedPreferences, SyncMode syncMode)
+        private AndroidSyncInfo GetSyncInfoWithMandatoryValues(ISharedPreferences sharedPreferences, SyncMode syncMode, string serverAuthPassword)
         {
             return new AndroidSyncInfo(
                 sharedPreferences.GetString(SharedPreferencesKeys.ConnectionString, null),
@@ -150,7 +150,7 @@ namespace AndroidSyncService.SyncInfoCreating
                 sharedPreferences.GetString(SharedPreferencesKeys.ServerUri, null),
                 sharedPreferences.GetString(SharedPreferencesKeys.BaseUri, null),
                 sharedPreferences.GetString(SharedPreferencesKeys.BlobsFolderPath, null),
-                GetBasicHttpCredentials(sharedPreferences.GetString(SharedPreferencesKeys.ServerAuthLogin, null), sharedPreferences.GetString(SharedPreferencesKeys.ServerAuthPass, null)),
+                GetBasicHttpCredentials(sharedPreferences.GetString(SharedPreferencesKeys.ServerAuthLogin, null), serverAuthPassword),
                 GetCertificate(sharedPreferences.GetString(SharedPreferencesKeys.CertificateAlias, null)),
                 syncMode,
                 sharedPreferences.GetString(SharedPreferencesKeys.UserId, null));

@@ -45,8 +45,8 @@ namespace Ixritec.Sync.Client.MonoAndroid.SyncInfoCreating
 		}
 
 		/// <summary>
-		/// Writes the settings to shared preferences. The session id goes to secure storage
-		/// instead, and all other parameters are written under their own keys.
+		/// Writes the settings to shared preferences. The session id and the basic-auth password go
+		/// to secure storage instead, and all other parameters are written under their own keys.
 		/// </summary>
 		public async Task SaveAsync(ISharedPreferences prefs, SecurityKeysHandler securityKeysHandler)
 		{
@@ -66,7 +66,7 @@ namespace Ixritec.Sync.Client.MonoAndroid.SyncInfoCreating
 					}
 					if (!String.IsNullOrEmpty(ServerCredential.Password))
 					{
-						editor.PutString("ServerAuthPassKey", ServerCredential.Password);
+						await securityKeysHandler.SetValueAsync("ServerAuthPassKey", ServerCredential.Password);
 					}
 				}
 				if (ClientCertificate != null)
