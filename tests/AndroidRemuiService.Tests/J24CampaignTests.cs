@@ -80,6 +80,7 @@ namespace AndroidRemuiService.Tests
                 _fixture.Insert("MarkActRow", ("MA_ID", 24100), ("MAG_ID", 24100), ("PRD_ID", id));
                 _fixture.Insert("MarkActConditionGroupProduct", ("MA_ID", 24100), ("MACG_ID", 24100), ("PRD_ID", id));
             }
+            _fixture.Insert("ProdPackU", ("PPU_ID", 24113), ("PRD_ID", 24111), ("PPU_Name", "CRT"), ("PPU_Qty", 3m));
             _fixture.Insert("ProductST", ("PRD_ID", 24111), ("ST_ID", 24100), ("PST_Flags", 0));
             _fixture.Restart();
             var customer = await J46DraftAndPermissionTests.GetCustomerAsync(24101);
@@ -112,6 +113,11 @@ namespace AndroidRemuiService.Tests
                 var conditions = wizard.EditableCampaignConditionPresenter;
                 var conditionGroup = Assert.Single(await conditions.GetCampaignConditionGroupsAsync());
                 Assert.Equal(new[] { 24112, 24111 }, (await conditionGroup.GetCampaignConditionProductsAsync()).Select(x => x.ProductInternalId).ToArray());
+                // The 3 pieces ordered outside the conditions, shown in cartons of 3 instead, are one carton.
+                var conditionProduct = (EditableCampaignConditionProduct)(await conditionGroup.GetCampaignConditionProductsAsync()).Single(x => x.ProductInternalId == 24111);
+                var outside = new OrderItemOutsideCampaignDeliverySchedule(draft, conditionProduct, Assert.Single(await conditions.GetOutsideCampaignItemsAsync(conditionProduct.BlProduct)), await product.GetDefaultPackageAsync(), true);
+                outside.UnitChanged(await product.GetPackageAsync("24113"));
+                Assert.Equal(1, Assert.Single(await outside.GetDeliverySchedulesAsync()).Quantity);
                 conditions.SetProductSorting((await conditions.GetAvailableSortingsAsync()).Single(x => x.SortingType == OrderProductSorting.ProductIdAscending));
                 Assert.Equal(new[] { 24111, 24112 }, (await conditionGroup.GetCampaignConditionProductsAsync()).Select(x => x.ProductInternalId).ToArray());
                 await draft.RevertChangesAsync();

@@ -24,7 +24,6 @@ namespace Ixritec.ApplicationLayer.Campaigns
 
         readonly OrderItemOutsideCampaignRepository _orderItemOutsideCampaignRepository;
 
-        ProductPackage _unit;
         /// <summary>
         /// Built lazily by GetDeliverySchedulesAsync and stays null until then; ApplyAsync iterates
         /// it directly, so it must have been loaded first.
@@ -39,7 +38,6 @@ namespace Ixritec.ApplicationLayer.Campaigns
             _editableOrderDraft = editableOrderDraft;
             _editableCampaignConditionProduct = editableCampaignConditionProduct;
             _editableOrderItem = editableOrderItem;
-            _unit = unit;
 
             _orderItemOutsideCampaignRepository = new OrderItemOutsideCampaignRepository();
         }
@@ -75,9 +73,9 @@ namespace Ixritec.ApplicationLayer.Campaigns
                         {
                             _editableDeliverySchedules.Add(new OrderItemOutsideCampaignDeliveryScheduleItem(this,
                                 _editableOrderDraft, _editableCampaignConditionProduct, _editableOrderItem,
-                                deliverySchedule, _unit, _orderItemOutsideCampaignRepository,
+                                deliverySchedule, Unit, _orderItemOutsideCampaignRepository,
                                 _editableOrderItem.Unit != null ?
-                                    OrderItemListOutsideCampaignPresenter.GetRecalculateFromUnitToUnit(deliverySchedule.Quantity, _editableOrderItem.Unit, _unit.BlProductPackage) :
+                                    OrderItemListOutsideCampaignPresenter.GetRecalculateFromUnitToUnit(deliverySchedule.Quantity, _editableOrderItem.Unit, Unit.BlProductPackage) :
                                     deliverySchedule.Quantity));
                         }
                     }
@@ -85,9 +83,9 @@ namespace Ixritec.ApplicationLayer.Campaigns
                     {
                         _editableDeliverySchedules.Add(new OrderItemOutsideCampaignDeliveryScheduleItem(this,
                             _editableOrderDraft, _editableCampaignConditionProduct, _editableOrderItem,
-                            null, _unit, _orderItemOutsideCampaignRepository,
+                            null, Unit, _orderItemOutsideCampaignRepository,
                             _editableOrderItem.Unit != null ?
-                                OrderItemListOutsideCampaignPresenter.GetRecalculateFromUnitToUnit(_editableOrderItem.Quantity, _editableOrderItem.Unit, _unit.BlProductPackage) :
+                                OrderItemListOutsideCampaignPresenter.GetRecalculateFromUnitToUnit(_editableOrderItem.Quantity, _editableOrderItem.Unit, Unit.BlProductPackage) :
                                 _editableOrderItem.Quantity));
                     }
                 });
@@ -116,7 +114,7 @@ namespace Ixritec.ApplicationLayer.Campaigns
                 {
                     if (ds.Quantity != null)
                     {
-                        var quantity = OrderItemListOutsideCampaignPresenter.GetRecalculateFromUnitToUnit(ds.Quantity.Value, _unit.BlProductPackage, _editableOrderItem.Unit);
+                        var quantity = OrderItemListOutsideCampaignPresenter.GetRecalculateFromUnitToUnit(ds.Quantity.Value, Unit.BlProductPackage, _editableOrderItem.Unit);
 
                         // Flooring after conversion means only whole line units are moved, e.g. 7
                         // pieces into cartons of 6 gives 1 carton.
