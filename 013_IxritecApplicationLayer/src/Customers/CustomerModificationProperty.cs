@@ -19,8 +19,8 @@ namespace Ixritec.ApplicationLayer.Customers
 
 		internal CustomerModificationProperty(T value, SecurityPermissionAccessLevel permission, BlCustomers.CustomerModification customerModification, bool isEditingCustomer)
 		{
-			// Goes through the setter, so construction throws when permission is Deny, and an
-			// empty string is stored as null.
+			// Goes through the setter before the permission is assigned, so a denied field still
+			// takes its initial value, and an empty string is stored as null.
 			Value = value;
 			_permission = permission;
 			_customerModification = customerModification;
@@ -33,8 +33,7 @@ namespace Ixritec.ApplicationLayer.Customers
 			get => _newValue;
 			set
 			{
-				// Denied permission forbids every set, including the initial value set by the
-				// constructor.
+				// Denied permission forbids every set after the constructor's initial value.
 				if (Permission == SecurityPermissionAccessLevel.Deny)
 				{
 					throw new InvalidOperationException("Unable set property without permission");
