@@ -113,6 +113,26 @@ namespace AndroidRallatoService.Tests
         }
 
         [Fact]
+        public async Task AScenePhotoTheServerKeepsRejectingDoesNotHoldUpTheNextScene()
+        {
+            await InitializeAsync();
+            // The server refuses an empty photo every time.
+            var rejected = Path.Combine(_root, "empty.jpg");
+            File.WriteAllBytes(rejected, new byte[0]);
+            var photo = Path.Combine(_root, "shelf3.jpg");
+            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 7, 8, 9, 0xFF, 0xD9 });
+            Func<int, string, string> scene = (answerId, path) => new XElement("SceneInfo",
+                new XElement("SceneTypeId", 3), new XElement("MonitoringDefinitionId", 11), new XElement("MonitoringAnswerId", answerId), new XElement("CustomerId", 5),
+                new XElement("Images", new XElement("Image", new XElement("FilePath", path), new XElement("StitchX", 0), new XElement("StitchY", 0)))).ToString();
+            Start("ixritec.rallato.client.submitScene", ("SceneInfo", scene(46, rejected)));
+
+            var uploaded = await WaitForBroadcastAsync("ixritec.rallato.client.sceneTypeUploaded", x => true,
+                () => Start("ixritec.rallato.client.submitScene", ("SceneInfo", scene(47, photo))));
+
+            Assert.Equal("47", XElement.Parse(uploaded.GetStringExtra("FiredEventMessage")).Element("MonitoringAnswerId").Value);
+        }
+
+        [Fact]
         public async Task SubmittedMonitoringPhotosAndMetaDataAreUploadedWithProgress()
         {
             await InitializeAsync();

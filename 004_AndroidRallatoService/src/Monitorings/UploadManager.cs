@@ -124,14 +124,19 @@ namespace AndroidRallatoService.Monitorings
         private bool UploadAllPhotos(UploadScene uploadScene)
         {
             var result = true; 
-            // The loop ends only when photos are removed; a failed upload leaves the first photo
-            // in place, so it is tried again.
+            // Each uploaded photo leaves the queue; a failed upload leaves the photo in place and
+            // ends the loop, so it is tried again on the next run.
             while (uploadScene.UploadScenePhotos.Any())
             {
                 var uploadScenePhoto = uploadScene.UploadScenePhotos.First();
                 if (System.IO.File.Exists(uploadScenePhoto.FilePath))
                 {
                     UploadPhoto(uploadScene, uploadScenePhoto);
+                    if (uploadScene.UploadScenePhotos.Contains(uploadScenePhoto))
+                    {
+                        result = false;
+                        break;
+                    }
                 }
                 else
                 {
