@@ -144,6 +144,17 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
+        public async Task TheFrontendVersionSetThroughTheActivityUserIsStoredOnItsDevice()
+        {
+            var user = new Ixritec.ApplicationLayer.Activities.ExternalActivitySupport.BlWrapperUser(_fixture.Context.CurrentUser.BlUser);
+
+            await Ixritec.ApplicationLayer.Core.AyncSupport.CustomTaskScheduler.Schedule(() => user.SetFrontendVersion("16.4.2"));
+
+            Assert.Equal("16.4.2", JobServer.Scalar(_fixture.DatabasePath, ApplicationLayerFixture.Key,
+                "SELECT DEV_FEVersion FROM Devices WHERE USR_ID = " + ApplicationLayerFixture.UserId));
+        }
+
+        [Fact]
         public async Task AnEventOfTheDevicesCalendarShowsInItsDay()
         {
             var day = DateTime.Today.AddDays(42);

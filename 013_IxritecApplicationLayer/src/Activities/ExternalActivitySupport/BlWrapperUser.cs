@@ -126,7 +126,7 @@ namespace Ixritec.ApplicationLayer.Activities.ExternalActivitySupport
 
         public void SetFrontendVersion(string frontendVersion)
         {
-            User.GetAllContacts(true);
+            User.SetDeviceInformationFrontendVersion(frontendVersion, User.Device.Type, User.Device.Model, User.Device.OperationSystem);
         }
 
         /// <summary>
