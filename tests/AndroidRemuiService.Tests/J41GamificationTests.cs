@@ -3,6 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Gamification;
+using Ixritec.ApplicationLayer.Gamification.Components;
+using Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Get;
+using Ixritec.ApplicationLayer.Gamification.Repositories;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace AndroidRemuiService.Tests
@@ -71,6 +75,23 @@ namespace AndroidRemuiService.Tests
                 Assert.Null(game.GetCurrentLevel());
                 Assert.Equal(0m, game.GetPointsToNextLevel());
             }
+        }
+
+        [Fact]
+        public async Task TheCustomersInAQuestAreThoseWhoseCityIsTheQuestsFilterValue()
+        {
+            _fixture.Insert("Config", ("CFG_Name", "GamificationKpiDefinitions"), ("CFG_Kind", "Configuration"), ("CFG_DATASD",
+                "{\"definitions\":{\"J41 City\":{\"customDataContext\":{\"context\":\"customer\",\"select\":\"select 1 from Customer c\"},\"filters\":[{\"id\":\"city\",\"customDataContext\":{\"context\":\"customer\",\"where\":\"c.CUS_ID = {{context}} and c.CUS_City {{operator}} {{value}}\",\"valueType\":\"string\"}}]}}}"));
+            _fixture.Insert("Customer", ("CUS_ID", 41011), ("CUS_INTTYPE", 1), ("CUS_Name", "J41 Abruzzo Market"), ("CUS_City", "L'Aquila"), ("CUS_Distrib", 0), ("CUS_Flags", 0));
+            _fixture.Insert("Customer", ("CUS_ID", 41012), ("CUS_INTTYPE", 1), ("CUS_Name", "J41 Apulia Market"), ("CUS_City", "Lecce"), ("CUS_Distrib", 0), ("CUS_Flags", 0));
+            _fixture.Insert("CustomerST", ("CUS_ID", 41011), ("ST_ID", 41010));
+            _fixture.Insert("CustomerST", ("CUS_ID", 41012), ("ST_ID", 41010));
+            var gameKpi = JsonConvert.DeserializeObject<GameKpi>("{\"id\":41101,\"metricName\":\"J41 City\",\"kpiData\":{\"filter\":{\"id\":\"city\",\"operator\":\"=\",\"value\":\"L'Aquila\"}}}");
+
+            var customers = await new KpiValueCalculator(new GamificationKpiLastValueRepository()).GetCustomersInQuest(gameKpi);
+
+            Assert.Equal(1, customers.Count);
+            Assert.NotNull(await customers.GetCustomerAsync(41011));
         }
     }
 }

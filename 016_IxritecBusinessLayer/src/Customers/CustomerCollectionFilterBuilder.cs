@@ -1028,17 +1028,17 @@ namespace Ixritec.BusinessLayer.Customers
          AddFilter(new Filter(OnlyCustomerDefaultPayersStatement, new DbIntParameter("parentCustomerId", parentCustomer.CustomerInternalId)));
       }
 
-      public void FilterCustomersByGameQuests(string query)
+      public void FilterCustomersByGameQuests(string query, params DbParameter[] parameters)
       {
-         // The query text is added as-is with no parameters, so it must begin with its own AND.
-         AddFilter(new Filter(query));
+         // The query text is added as-is with its parameters, so it must begin with its own AND.
+         AddFilter(new Filter(query, parameters));
       }
 
-      public void FilterCustomWhereCondition(string @where)
+      public void FilterCustomWhereCondition(string @where, params DbParameter[] parameters)
       {
-         // The condition text is added as-is with no parameters, so it must begin with its own
+         // The condition text is added as-is with its parameters, so it must begin with its own
          // AND.
-         AddFilter(new Filter(@where));
+         AddFilter(new Filter(@where, parameters));
       }
 
       internal const string UserIdMacro = "%@userId%";

@@ -6,6 +6,7 @@ namespace Ixritec.ApplicationLayer.Customers.Filters
     using Ixritec.ApplicationLayer.Gamification;
     using Ixritec.ApplicationLayer.Gamification.Filters;
     using Ixritec.BusinessLayer.Customers;
+    using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
     /// <summary>
     /// A one-from-many filter over true/false/null: null means inactive, and true or false selects
@@ -36,18 +37,20 @@ namespace Ixritec.ApplicationLayer.Customers.Filters
 
         /// <summary>
         /// Only called for an active value, so value.Value is not null here. The SQL is built for
-        /// the customer id column and handed to the builder as a whole.
+        /// the customer id column and handed to the builder as a whole, with its parameters.
         /// </summary>
         private static async Task ExecuteSetFilter(CustomerCollectionFilterBuilder filter, bool? value)
         {
             CustomerFilterProvider customerFilterProvider = GamificationManager.Instance.CustomerFilterProvider;
+            var filterParameters = new List<DbParameter>();
             string filterSql =
                 await
                 customerFilterProvider.GetFilterSqlAsync(
                     GameContext.CreateGameContextForCustomerFilter("Customer.CUS_ID"),
-                    value.Value);
+                    value.Value,
+                    filterParameters);
 
-            filter.FilterCustomersByGameQuests(filterSql);
+            filter.FilterCustomersByGameQuests(filterSql, filterParameters.ToArray());
         }
 
         private static bool GetIsActive(bool? value)

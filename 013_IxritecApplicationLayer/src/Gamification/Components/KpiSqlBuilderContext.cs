@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Ixritec.ApplicationLayer.Gamification.Filters;
 using Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Config;
 using Ixritec.ApplicationLayer.Gamification.JsonSerializableData.Get;
+using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 
 namespace Ixritec.ApplicationLayer.Gamification.Components
 {
@@ -10,6 +11,12 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
         protected const string PlaceholderContext = "{{context}}";
 
         protected readonly GameContext GameContext;
+
+        /// <summary>
+        /// The filter values of the built SQL, passed with it; queries joined into one statement
+        /// share one list, so the parameter names stay distinct.
+        /// </summary>
+        internal List<DbParameter> Parameters { get; set; } = new List<DbParameter>();
 
         internal KpiSqlBuilderContext(KpiData kpiData, KpiDefinition kpiDefinition, GameContext gameContext) :
             base(kpiData, kpiDefinition)
@@ -55,7 +62,9 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
 
         internal override string ReplaceValuePlaceholder(IKpiFilter filter, SqlParameterType valueType)
         {
-            return filter.Value;
+            DbParameter parameter = new SqlParameter($"@kpiFilterValue{Parameters.Count}", filter.Value, filter.Json, valueType).GetAsDbParameter();
+            Parameters.Add(parameter);
+            return "@" + parameter.Name;
         }
 
         internal override bool ShouldAddToConditions(KpiCustomSqlData kpiCustomSqlData)

@@ -60,7 +60,8 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
                 return false;
             }
 
-            var sqlWrapper = new KpiSqlBuilderContextWithSqlParameter(gameKpi.KpiData, kpiDefinition, context).BuildSql();
+            var builder = new KpiSqlBuilderContextWithSqlParameter(gameKpi.KpiData, kpiDefinition, context);
+            var sqlWrapper = builder.BuildSql();
             if (sqlWrapper.IsEmpty())
             {
                 return true;
@@ -68,6 +69,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
 
             int? belongs = null;
             var parameters = context.GameContextFields.Select(x => x.DbParameter).ToList();
+            parameters.AddRange(builder.Parameters);
             await CustomTaskScheduler.Schedule(() => belongs = new KpiValueQueryExecutor().GetKpiBelongsToContext(sqlWrapper.Build(), parameters));
 
             return belongs.GetValueOrDefault() > 0;
@@ -92,21 +94,23 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
 
         /// <summary>
         /// A condition, starting with "and", on the objects of the context for which the quest
-        /// counts; empty when the quest puts no condition on them.
+        /// counts; empty when the quest puts no condition on them. Its filter values are added to
+        /// the parameters.
         /// </summary>
-        internal async Task<string> GetFilterForCustomersKpiAsync(GameKpi gameKpi, GameContext gameContext)
+        internal async Task<string> GetFilterForCustomersKpiAsync(GameKpi gameKpi, GameContext gameContext, List<DbParameter> parameters)
         {
-            var existsQuery = await GetExistsQueryAsync(gameKpi, gameContext);
+            var existsQuery = await GetExistsQueryAsync(gameKpi, gameContext, parameters);
             return existsQuery != null ? " and " + existsQuery : string.Empty;
         }
 
         /// <summary>
         /// A condition, starting with "and", on the objects of the context with (positive) or
-        /// without any quest of the active games.
+        /// without any quest of the active games. The quests' filter values are added to the
+        /// parameters.
         /// </summary>
-        internal async Task<string> GetFilterSqlAsync(UserGamificationData gamificationData, GameContext context, bool positive)
+        internal async Task<string> GetFilterSqlAsync(UserGamificationData gamificationData, GameContext context, bool positive, List<DbParameter> parameters)
         {
-            var existsQueries = (await GetExistsQueriesAsync(gamificationData, context)).Select(x => x.Item2).ToList();
+            var existsQueries = (await GetExistsQueriesAsync(gamificationData, context, parameters)).Select(x => x.Item2).ToList();
             string result;
             if (existsQueries.Any())
             {
@@ -122,12 +126,13 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
 
         /// <summary>
         /// An expression giving the points an object of the context can still collect in the active
-        /// games; it is sorted on descending. The points of each quest are added to the parameters.
+        /// games; it is sorted on descending. The points and filter values of each quest are added
+        /// to the parameters.
         /// </summary>
         internal async Task<string> GetSortBySqlAsync(UserGamificationData gamificationData, GameContext context, List<DbParameter> parameters)
         {
             var sortBy = new StringBuilder("(0");
-            foreach (var existsQuery in await GetExistsQueriesAsync(gamificationData, context))
+            foreach (var existsQuery in await GetExistsQueriesAsync(gamificationData, context, parameters))
             {
                 var points = new DbIntParameter("questPoints" + parameters.Count, existsQuery.Item1.GetDisplayPoints());
                 parameters.Add(points);
@@ -146,7 +151,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
             }
         }
 
-        private async Task<List<System.Tuple<GameKpi, string>>> GetExistsQueriesAsync(UserGamificationData gamificationData, GameContext context)
+        private async Task<List<System.Tuple<GameKpi, string>>> GetExistsQueriesAsync(UserGamificationData gamificationData, GameContext context, List<DbParameter> parameters)
         {
             var result = new List<System.Tuple<GameKpi, string>>();
             if (gamificationData != null)
@@ -155,7 +160,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
                 {
                     foreach (var gameKpi in game.Kpis.Where(x => context.GetIsKpiValidForContext(x, game)))
                     {
-                        var existsQuery = await GetExistsQueryAsync(gameKpi, context);
+                        var existsQuery = await GetExistsQueryAsync(gameKpi, context, parameters);
                         if (existsQuery != null)
                         {
                             result.Add(System.Tuple.Create(gameKpi, existsQuery));
@@ -169,9 +174,9 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
 
         /// <summary>
         /// The context query of the quest with the context values put in place, as "exists (...)";
-        /// null when there is none.
+        /// null when there is none. Its filter values are added to the parameters.
         /// </summary>
-        private async Task<string> GetExistsQueryAsync(GameKpi gameKpi, GameContext gameContext)
+        private async Task<string> GetExistsQueryAsync(GameKpi gameKpi, GameContext gameContext, List<DbParameter> parameters)
         {
             var kpiDefinition = await GetKpiDefinitionAsync(gameKpi);
             if (kpiDefinition == null)
@@ -179,7 +184,7 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
                 return null;
             }
 
-            var sqlWrapper = new KpiSqlBuilderContextWithValue(gameKpi.KpiData, kpiDefinition, gameContext).BuildSql();
+            var sqlWrapper = new KpiSqlBuilderContextWithValue(gameKpi.KpiData, kpiDefinition, gameContext) { Parameters = parameters }.BuildSql();
             return sqlWrapper.IsEmpty() ? null : "exists (" + sqlWrapper.Build() + ")";
         }
 

@@ -196,10 +196,11 @@ namespace Ixritec.ApplicationLayer.Gamification.Components
 
         public async Task<CustomerListPresenter> GetCustomersInQuest(GameKpi gameKpi)
         {
+            var filterParameters = new List<DbParameter>();
             var filterQuery = await GamificationManager.Instance.CustomerFilterProvider
-                .GetFilterCustomersSqlAsync(gameKpi, GameContext.CreateGameContextForCustomerFilter("Customer.CUS_ID"));
+                .GetFilterCustomersSqlAsync(gameKpi, GameContext.CreateGameContextForCustomerFilter("Customer.CUS_ID"), filterParameters);
             var filterBuilder = new CustomerCollectionFilterBuilder();
-            filterBuilder.FilterCustomWhereCondition(filterQuery);
+            filterBuilder.FilterCustomWhereCondition(filterQuery, filterParameters.ToArray());
 
             var customerCollection = new CustomerCollection();
 

@@ -33,14 +33,14 @@ namespace Ixritec.ApplicationLayer.Gamification.Filters
             return await _kpiSqlFactory.TestKpiTemporaryObject(gameKpi, tempObjectId);
         }
 
-        internal async Task<string> GetFilterSqlAsync(GameContext context, bool positive)
+        internal async Task<string> GetFilterSqlAsync(GameContext context, bool positive, List<DbParameter> parameters)
         {
-            return await _kpiSqlFactory.GetFilterSqlAsync(_gamificationData, context, positive);
+            return await _kpiSqlFactory.GetFilterSqlAsync(_gamificationData, context, positive, parameters);
         }
 
-        internal async Task<string> GetFilterCustomersSqlAsync(GameKpi gameKpi, GameContext gameContext)
+        internal async Task<string> GetFilterCustomersSqlAsync(GameKpi gameKpi, GameContext gameContext, List<DbParameter> parameters)
         {
-            return await _kpiSqlFactory.GetFilterForCustomersKpiAsync(gameKpi, gameContext);
+            return await _kpiSqlFactory.GetFilterForCustomersKpiAsync(gameKpi, gameContext, parameters);
         }
 
         internal async Task<string> GetSortBySqlAsync(GameContext context, List<DbParameter> parameters)
