@@ -216,5 +216,45 @@ namespace AndroidRemuiService.Tests
                 await new TripPresenter().EndCurrentTripAsync();
             }
         }
+
+        [Fact]
+        public async Task ABulkSurchargeValueIsStoredAsASurcharge()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            InsertOrderingCustomer(_fixture, 23300, "J23S");
+            _fixture.Insert("Product", ("prd_id", 23300), ("prd_realid", "P23300"), ("prd_name", "J23S Juice"), ("prd_price", 2), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0), ("PRD_DefaultPackagingUnit", "PCS"));
+            _fixture.Insert("ProductST", ("PRD_ID", 23300), ("ST_ID", 23300), ("PST_Flags", 0));
+            _fixture.Insert("ProdPackU", ("PPU_ID", 23300), ("PRD_ID", 23300), ("PPU_Name", "PCS"), ("PPU_Qty", 1m));
+            _fixture.Insert("ProdDiscount", ("PRDD_ID", 23300), ("PRDD_INTTYPE", 1), ("PRDD_FLAGS", 12), ("PRDD_Desc", "J23S surcharge"), ("PRDD_ProductAssignment", "AllProducts"), ("PRDD_OtherLimitation", -10m), ("PRDD_Price", 0m));
+            _fixture.Insert("ProdDiscountST", ("PRDD_ID", 23300), ("ST_ID", 23300));
+            _fixture.Insert("HamOptionDef", ("HOD_ID", 23310), ("HOD_Global", 1), ("HOD_IntID", "GB_PRCDATE"));
+            _fixture.Insert("HamOptionItemDef", ("HOD_ID", 23310), ("HOID_ID", 23311), ("HOID_IntID", "GB_PRCDATE.CREATION_DATE"), ("HOID_Default", 0));
+            _fixture.Insert("HamOptGlbConfig", ("HOD_ID", 23310), ("HOID_ID", 23311));
+            await RestartClearingCachesAsync();
+            await new TripPresenter().StartNewTripAsync();
+            try
+            {
+                var orders = await (await J46DraftAndPermissionTests.GetCustomerAsync(23301)).GetOrdersPresenterAsync();
+                var draft = await orders.CreateNewOrderDraftAsync((await orders.GetAvailableOrderTypesSTDataForNewDraftAsync((await orders.GetAvailableOrderTypesAsync()).Single(x => x.Value == "J23S standard order"))).Single());
+                var product = (OrderProductAggregated)Assert.Single(await (await draft.GetAvailableProductsAsync()).GetProductCollectionAsync(0, 10));
+                var items = product.GetEditableOrderItemListPresenter();
+                var item = await items.CreateNewEditableOrderItemAsync((await items.GetAvailableTypesAsync()).First(), 1, null);
+                var bulk = draft.CreateManualDiscountBulkUpdateOrderProducts(new[] { product });
+                var type = Assert.Single(await bulk.GetAvailableOrderItemTypesAsync());
+                ((BulkUpdateApplicableManualValueDiscount)Assert.Single(type.AplicableManualDiscounts)).ValueDiscount = 5;
+
+                await bulk.ApplyManualDiscountAsync(type);
+
+                var surcharge = (ApplicableManualValueDiscount)Assert.Single(await item.GetApplicableManualDiscountsAsync().WaitAsync(TimeSpan.FromSeconds(30)));
+                Assert.Equal(5, surcharge.ValueDiscount);
+                await draft.RevertChangesAsync();
+            }
+            finally
+            {
+                await new TripPresenter().EndCurrentTripAsync();
+                JobServer.Execute(_fixture.DatabasePath, ApplicationLayerFixture.Key, "delete from HamOptGlbConfig where HOD_ID = 23310");
+                await RestartClearingCachesAsync();
+            }
+        }
     }
 }

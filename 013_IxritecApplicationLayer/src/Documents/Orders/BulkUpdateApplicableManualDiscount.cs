@@ -96,8 +96,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
         /// </summary>
         private void UpdateDicountValue(BusinessLayer.Documents.Orders.ApplicableManualDiscount applicableManualDiscount)
         {
-            // Surcharges are stored as negative percentages: a surcharge entered as 5 is written
-            // as -5.
+            // Surcharges are stored as negative percentages and values: a surcharge entered as 5
+            // is written as -5.
             int surchargeQtyFactor = -1;
             // Restricted discounts map the chosen option onto each target's own option object;
             // free discounts copy the raw value.
@@ -131,7 +131,8 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                         ((BusinessLayer.Documents.Orders.ApplicableManualSpecialPrice)applicableManualDiscount).SpecialPrice = ((BulkUpdateApplicableManualSpecialPrice)this).SpecialPrice;
                         break;
                     case DiscountType.ValueDiscount:
-                        ((BusinessLayer.Documents.Orders.ApplicableManualValueDiscount)applicableManualDiscount).ValueDiscount = ((BulkUpdateApplicableManualValueDiscount)this).ValueDiscount;
+                        var basicValueDiscount = ((BulkUpdateApplicableManualValueDiscount)this).ValueDiscount;
+                        ((BusinessLayer.Documents.Orders.ApplicableManualValueDiscount)applicableManualDiscount).ValueDiscount = IsSurcharge ? (basicValueDiscount * surchargeQtyFactor) : basicValueDiscount;
                         break;
                 }
             }
