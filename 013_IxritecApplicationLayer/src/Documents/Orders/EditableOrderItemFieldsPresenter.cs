@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Ixritec.ApplicationLayer.Core.AyncSupport;
 using Ixritec.ApplicationLayer.Core.Fields;
 using Ixritec.ApplicationLayer.Core.Presenters;
+using Ixritec.ApplicationLayer.Products;
 
 namespace Ixritec.ApplicationLayer.Documents.Orders
 {
@@ -103,6 +104,12 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                                 // A reverted quantity has follow-up work that must run outside the
                                 // scheduled task.
                                 quantityChanged = editableField.RevertChanges();
+                            }
+                            else if (editableField is OneFromManyEditableField<ProductPackage> productPackageField &&
+                                productPackageField.FieldName == OneFromManyFieldName.ProductPackage)
+                            {
+                                // A reverted unit likewise has its follow-up run after the task.
+                                productPackageChanged = editableField.RevertChanges();
                             }
                             else
                             {
