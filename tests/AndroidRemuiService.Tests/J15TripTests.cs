@@ -55,6 +55,8 @@ namespace AndroidRemuiService.Tests
         {
             InsertTripIds(15100);
             var start = DateTime.Now.AddMinutes(-5);
+            // Kept on today's list when the test runs just after midnight.
+            start = start < DateTime.Today ? DateTime.Today : start;
             _fixture.Insert("SalesTeam", ("ST_ID", 15101), ("ST_Name", "Team 15101"), ("ST_RealID", "ST15101"));
             _fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", 15101));
             _fixture.Insert("Customer", ("CUS_ID", 15101), ("CUS_INTTYPE", 1), ("CUS_Name", "J15 Shop"), ("CUS_Distrib", 0), ("CUS_Flags", 0));

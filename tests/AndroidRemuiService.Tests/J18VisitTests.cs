@@ -27,6 +27,8 @@ namespace AndroidRemuiService.Tests
         private async Task<CustomerActivity> InsertTodaysVisitAsync(int id)
         {
             var start = DateTime.Now.AddMinutes(-10);
+            // Kept on today's list when the test runs just after midnight.
+            start = start < DateTime.Today ? DateTime.Today : start;
             _fixture.Insert("SalesTeam", ("ST_ID", id), ("ST_Name", "Team " + id), ("ST_RealID", "ST" + id));
             _fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", id));
             _fixture.Insert("Customer", ("CUS_ID", id), ("CUS_INTTYPE", 1), ("CUS_Name", "J18 Shop " + id), ("CUS_Distrib", 0), ("CUS_Flags", 0));

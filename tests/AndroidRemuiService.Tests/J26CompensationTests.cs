@@ -54,6 +54,8 @@ namespace AndroidRemuiService.Tests
         {
             J46DraftAndPermissionTests.AllowAll(_fixture);
             var start = DateTime.Now.AddMinutes(-10);
+            // Kept on today's list when the test runs just after midnight.
+            start = start < DateTime.Today ? DateTime.Today : start;
             _fixture.Insert("SalesTeam", ("ST_ID", 26100), ("ST_Name", "J26 team"), ("ST_RealID", "ST26100"));
             _fixture.Insert("User_TabST", ("USR_ID", ApplicationLayerFixture.UserId), ("ST_ID", 26100));
             _fixture.Insert("Customer", ("CUS_ID", 26101), ("CUS_INTTYPE", 1), ("CUS_Distrib", 0), ("CUS_Flags", 0), ("CUS_Name", "J26 Market"), ("CUS_RealID", "C26101"));

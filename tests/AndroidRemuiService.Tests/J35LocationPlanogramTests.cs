@@ -49,6 +49,8 @@ namespace AndroidRemuiService.Tests
             _fixture.Insert("Codelist", ("CL_ID", 106), ("CL_KEY", 35100), ("CL_TParam", "J35 visit"), ("CL_SeqNo", 1), ("CL_Flags", 0));
             _fixture.Insert("CodelistST", ("CL_ID", 106), ("CL_KEY", 35100), ("ST_ID", 35100));
             var start = System.DateTime.Now.AddMinutes(-10);
+            // Kept on today's list when the test runs just after midnight.
+            start = start < System.DateTime.Today ? System.DateTime.Today : start;
             _fixture.Insert("Appointment", ("APP_ID", 35100), ("APP_Type", 35100), ("USR_ID", ApplicationLayerFixture.UserId), ("CUS_ID", 35100),
                 ("APP_Start", start.ToString("yyyy-MM-dd HH:mm:sszzz")), ("APP_End", start.AddHours(1).ToString("yyyy-MM-dd HH:mm:sszzz")), ("APP_Status", 1), ("APP_Priority", 1), ("APP_Flags", 0));
             _fixture.Insert("Planogram", ("PLG_ID", 35101), ("PLG_RealID", "PLG35101"), ("PLG_Name", "J35 Chiller"), ("ST_ID", 35100), ("PLG_ValidFrom", "2020-01-01"));
