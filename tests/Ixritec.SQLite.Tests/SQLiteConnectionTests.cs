@@ -137,6 +137,23 @@ namespace Ixritec.SQLite.Tests
         }
 
         [Fact]
+        public void AnInt64ParameterBindsAValueBeyondTheInt32Range()
+        {
+            using (var connection = Open(null))
+            using (var command = connection.CreateCommand())
+            {
+                Execute(connection, "CREATE TABLE Visit (Ticks INTEGER)");
+                Execute(connection, "INSERT INTO Visit (Ticks) VALUES (@ticks)", new SQLiteInt64Parameter("ticks", 5000000000L));
+                command.CommandText = "SELECT Ticks FROM Visit";
+                using (var reader = command.ExecuteQuery())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(5000000000L, reader["Ticks"]);
+                }
+            }
+        }
+
+        [Fact]
         public void ABackupIntoALockedDatabaseThrows()
         {
             var copyPath = _path + ".copy";

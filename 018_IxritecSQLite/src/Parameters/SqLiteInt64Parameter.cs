@@ -8,10 +8,7 @@ namespace Ixritec.SQLite.Parameters
 	/// </summary>
 	public class SQLiteInt64Parameter : SQLiteParameter
 	{
-		/// <summary>
-		/// Stored as int, so values are limited to Int32 range although they bind as 64-bit.
-		/// </summary>
-		private int? _value = null;
+		private long? _value = null;
 		
 		/// <summary>
 		/// Initializes a new instance of the <see cref="SQLiteInt64Parameter"/> class.
@@ -22,7 +19,7 @@ namespace Ixritec.SQLite.Parameters
 		/// <param name='value'>
 		/// Value.
 		/// </param>
-		public SQLiteInt64Parameter (string name, int? value) : base(name)
+		public SQLiteInt64Parameter (string name, long? value) : base(name)
 		{
 		    Value = value;
 		}
@@ -31,7 +28,7 @@ namespace Ixritec.SQLite.Parameters
         /// Gets or sets int64 value
         /// </summary>
         /// <value>The value.</value>
-		public int? Value
+		public long? Value
 		{
 			get
             {
@@ -79,7 +76,6 @@ namespace Ixritec.SQLite.Parameters
 					}
 					else
 					{
-						// The int widens to a 64-bit integer for the native bind.
 						r = SQLiteInterface.BindInt64(stmt, index, _value.Value);
 					}
 

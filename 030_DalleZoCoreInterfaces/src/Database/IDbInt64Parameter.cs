@@ -1,10 +1,10 @@
 namespace DalleZo.Core.Interfaces.Database
 {
     /// <summary>
-    /// Created by CreateInt64Parameter, which takes the same int? value type.
+    /// Created by CreateInt64Parameter, which takes the same long? value type.
     /// </summary>
     public interface IDbInt64Parameter : IDbParameter
     {
-        int? Value { get; set; }
+        long? Value { get; set; }
     }
 }

@@ -16,7 +16,7 @@ namespace DalleZo.Core.Interfaces.Database
         void Add(IDbParameter parameter);
         void Remove(IDbParameter parameter);
 
-        IDbInt64Parameter CreateInt64Parameter(string name, int? value);
+        IDbInt64Parameter CreateInt64Parameter(string name, long? value);
         IDbIntParameter CreateIntParameter(string name, int? value);
         IDbTextParameter CreateTextParameter(string name, string value);
         IDbDoubleParameter CreateDoubleParameter(string name, double? value);

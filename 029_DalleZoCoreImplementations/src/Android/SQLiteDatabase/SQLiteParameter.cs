@@ -71,7 +71,7 @@ namespace DalleZo.Core.Implementations.Android.SQLiteDatabase
             _parameter = parameter;
         }
 
-        public int? Value
+        public long? Value
         {
             get { return _parameter.Value; }
             set { _parameter.Value = value; }

@@ -43,7 +43,7 @@ namespace DalleZo.Core.Implementations.Android.SQLiteDatabase
             _parameters.Remove(((SQLiteParameter)parameter).Parameter);
         }
 
-        public IDbInt64Parameter CreateInt64Parameter(string name, int? value)
+        public IDbInt64Parameter CreateInt64Parameter(string name, long? value)
         {
             return new SQLiteInt64Parameter(new Ixritec.SQLite.Parameters.SQLiteInt64Parameter(name, value));
         }
