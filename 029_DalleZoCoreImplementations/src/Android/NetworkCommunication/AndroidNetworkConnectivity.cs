@@ -77,8 +77,8 @@ namespace DalleZo.Core.Implementations.Android.NetworkCommunication
 
 		protected override void Dispose(bool disposing)
 		{
-			base.Dispose(disposing);
 			global::Android.App.Application.Context.UnregisterReceiver(this);
+			base.Dispose(disposing);
 		}
 
 		private NetworkState GetNetworkStatus()
