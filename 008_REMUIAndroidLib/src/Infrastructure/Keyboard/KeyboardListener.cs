@@ -118,8 +118,6 @@ internal class KeyboardListener : Object, ViewTreeObserver.IOnGlobalLayoutListen
 
     protected override void Dispose(bool disposing)
     {
-        base.Dispose(disposing);
-
         // The layout listener is removed so the activity's view tree no longer holds this object.
         if (disposing)
         {
@@ -132,5 +130,7 @@ internal class KeyboardListener : Object, ViewTreeObserver.IOnGlobalLayoutListen
 
             _actualKeyboardHeight = 0;
         }
+
+        base.Dispose(disposing);
     }
 }
