@@ -113,11 +113,11 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
             await CustomTaskScheduler.Schedule(
                 () =>
                     {
-                        // An answer counts unless it is a digital-merchandising answer in
-                        // Completed status; every non-digital answer always counts.
+                        // Every non-digital answer counts; a digital-merchandising answer counts
+                        // only once its digital processing is Completed.
                         result =
                             this._analyzedMonitoringAnswerBl.Count(
-                                x => !x.MonitoringDefinition.IsDigitalMerchandising || !x.DigitalProcessStatus.Equals(DigitalProcessStatus.Completed));
+                                x => !x.MonitoringDefinition.IsDigitalMerchandising || x.DigitalProcessStatus.Equals(DigitalProcessStatus.Completed));
                     }); 
             return result;
         }
