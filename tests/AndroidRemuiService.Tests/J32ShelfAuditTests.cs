@@ -54,6 +54,19 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task AKeyFigureCountsItsDigitalAnswerCompletedOnlyOnceItsProcessingIsFinished()
+        {
+            var counts = new System.Collections.Generic.List<int>();
+            foreach (var audit in await InsertDigitalAuditsAsync(32200))
+            {
+                var facings = (await audit.GetShelfAuditQuestionsAsync()).Single();
+                counts.Add(await facings.GetMonitoringCompletedAnalysedCountAsync());
+            }
+
+            Assert.Equal(new[] { 1, 0 }, counts);
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task RecentClosedVisitsWithAKeyFigureMonitoringAreShelfAuditsNewestFirst()
         {
             J46DraftAndPermissionTests.AllowAll(_fixture);

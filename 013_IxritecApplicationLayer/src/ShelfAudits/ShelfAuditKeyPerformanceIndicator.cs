@@ -40,9 +40,9 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
             await
                 CustomTaskScheduler.Schedule(() =>
                 {
-                    // Counts all non-digital-merchandising answers, and digital ones only while
-                    // their digital processing is not Completed.
-                    result = _analysedMonitoringAnswer.Count(x => !x.MonitoringDefinition.IsDigitalMerchandising || !x.DigitalProcessStatus.Equals(DigitalProcessStatus.Completed));
+                    // Counts all non-digital-merchandising answers, and digital ones only once
+                    // their digital processing is Completed.
+                    result = _analysedMonitoringAnswer.Count(x => !x.MonitoringDefinition.IsDigitalMerchandising || x.DigitalProcessStatus.Equals(DigitalProcessStatus.Completed));
 
                 });
 
