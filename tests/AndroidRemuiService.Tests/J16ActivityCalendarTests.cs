@@ -129,6 +129,27 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
+        public async Task TheTypeOfTheUsersOwnVisitIsChangedAndSaved()
+        {
+            var day = DateTime.Today.AddDays(46);
+            InsertVisit(16010, day.AddHours(9));
+            _fixture.Insert("Codelist", ("CL_ID", 106), ("CL_KEY", 16010), ("CL_TParam", "J16 visit"), ("CL_SeqNo", 1), ("CL_Flags", 0));
+            _fixture.Insert("Codelist", ("CL_ID", 106), ("CL_KEY", 16011), ("CL_TParam", "J16 call"), ("CL_SeqNo", 2), ("CL_Flags", 0));
+            _fixture.Insert("CodelistST", ("CL_ID", 106), ("CL_KEY", 16010), ("ST_ID", 16010));
+            _fixture.Insert("CodelistST", ("CL_ID", 106), ("CL_KEY", 16011), ("ST_ID", 16010));
+            JobServer.Execute(_fixture.DatabasePath, ApplicationLayerFixture.Key, "UPDATE Appointment SET APP_Type = 16010 WHERE APP_ID = 16010");
+            var presenter = new ActivitiesPresenter();
+            var list = (await presenter.GetActivitiesListPresenterAsync(day, day, true, new ActivitySubordinateSource[0], new ActivityExternalCalendarSource[0])).Value;
+            var visit = Assert.IsType<CustomerActivity>((await list.GetAllActivitiesAsync()).Single());
+
+            var data = await visit.GetEditableActivityDataAsync();
+            data.Type = (await presenter.GetAvailableTypesForUserAndCustomerAsync(_fixture.Context.CurrentUser, await visit.GetCustomerAsync())).Single(x => x.CodelistItemInternalId == 16011);
+            Assert.Equal(RequestActivityServiceResultType.Successful, await visit.SaveEditableActivityDataAsync(data));
+
+            Assert.Equal("16011", JobServer.Scalar(_fixture.DatabasePath, ApplicationLayerFixture.Key, "SELECT APP_Type FROM Appointment WHERE APP_ID = 16010"));
+        }
+
+        [Fact]
         public async Task AVisitAtACustomerOfAnotherSalesTeamIsNotListed()
         {
             var day = DateTime.Today.AddDays(44);

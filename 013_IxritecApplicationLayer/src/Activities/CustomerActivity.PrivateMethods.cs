@@ -580,6 +580,17 @@ namespace Ixritec.ApplicationLayer.Activities
                 CustomerActivityBl!.DecimalField = editableActivityData.DecimalField;
             }
 
+            await CustomTaskScheduler.Schedule(delegate ()
+            {
+                // The type is compared and set inside the scheduler because it is read from
+                // business-layer data.
+                changeActType = !EqualsCodelist(CustomerActivityBl!.Type, editableActivityData.Type);
+                if (changeActType)
+                {
+                    CustomerActivityBl!.Type = editableActivityData.Type?.BlCodelistItem;
+                }
+            });
+
             // Uploads when the stored proof name differs from the edited blob name, or when there
             // is no proof yet but a new photo was supplied.
             if (CustomerActivityBl!.CancelReasonProof != editableActivityData.CancelPhotoBlobFile?.Name || (CustomerActivityBl!.CancelReasonProof == null && editableActivityData.CancelPhoto != null))
@@ -617,7 +628,7 @@ namespace Ixritec.ApplicationLayer.Activities
                 {
                     await _activityChanged(this, false, oldStart);
                 }
-                // After any time change, the activity's hidden trip entries are removed.
+                // After any time or type change, the activity's hidden trip entries are removed.
                 await HiddenTripItemStorage.Instance.DeleteHiddenActivitiesAsync(new List<Activity> { this });
             }
         }
