@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using DalleZo.Core.Implementations.Android.SQLiteDatabase;
 using Ixritec.BusinessLayer.Absences;
+using Ixritec.BusinessLayer.Activities;
 using Ixritec.BusinessLayer.Android;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
 using Ixritec.BusinessLayer.Users;
@@ -48,6 +49,29 @@ namespace Ixritec.BusinessLayer.Tests
 
             Assert.True(BusinessLayerState.Instance.IsStarted);
             Assert.NotEqual("SQLite format 3", Encoding.ASCII.GetString(File.ReadAllBytes(_path), 0, 15));
+        }
+
+        [Fact]
+        public void ADailyPointIsReadFromTheUsersOwnRowOfThatDate()
+        {
+            using (var database = CreateDatabase())
+            {
+                database.ExecuteNonQuery("insert into User_tab (USR_ID, USR_LastName) values (@id, @name)",
+                    new DbStringParameter("id", "7", false), new DbStringParameter("name", "Novak", false));
+                foreach (var point in new[] { new[] { "8", "Home", "400" }, new[] { "7", "Depot", "450" } })
+                {
+                    database.ExecuteNonQuery("insert into DailyStartEndPoint (DSEP_Date, USR_ID, DSEP_StartPoint, DSEP_DayStartInMinutes) values (@date, @user, @start, @minutes)",
+                        new DbStringParameter("date", "2026-03-02", false), new DbStringParameter("user", point[0], false),
+                        new DbStringParameter("start", point[1], false), new DbStringParameter("minutes", point[2], false));
+                }
+            }
+            BusinessLayerState.Instance.Start(_path, Key, null, null, null, null, null, null);
+
+            var points = new DailyPointCollection(new User(7));
+            points.LoadItems();
+
+            Assert.Equal((LocationTypePoint?)LocationTypePoint.Depot, points.GetDailyPointAtIndex(0).StartLocationTypePoint);
+            Assert.Equal(new TimeSpan(7, 30, 0), points.GetDailyPointAtIndex(0).StartTime);
         }
 
         [Fact]

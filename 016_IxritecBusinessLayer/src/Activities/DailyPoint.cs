@@ -2,6 +2,7 @@ using System;
 using Ixritec.BusinessLayer.Infrastructure;
 using Ixritec.BusinessLayer.Infrastructure.Database;
 using Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers;
+using Ixritec.BusinessLayer.Users;
 
 namespace Ixritec.BusinessLayer.Activities
 {
@@ -16,20 +17,21 @@ namespace Ixritec.BusinessLayer.Activities
                 DailyStartEndPoint.DSEP_EndPoint as EndPoint,
                 DailyStartEndPoint.DSEP_DayStartInMinutes as DayStartInMinutes
            from DailyStartEndPoint
-          where  date(DailyStartEndPoint.DSEP_Date) = date(@dailyPointDate)";
+          where  date(DailyStartEndPoint.DSEP_Date) = date(@dailyPointDate)
+            and DailyStartEndPoint.USR_ID = @userId";
 
         /// <summary>
         /// Names stored in the database are mapped to LocationTypePoint without regard to case.
         /// </summary>
         private readonly LocationTypePointToDbValueConverter _locationTypePointToDbValueConverter;
 
-        internal DailyPoint(DateTime date)
+        internal DailyPoint(DateTime date, User user)
         {
             _locationTypePointToDbValueConverter = new LocationTypePointToDbValueConverter();
             Date = date;
             // Only the date part is compared in the query, so any time of day on that date loads
-            // the same record. If no row exists, RecordNotFoundException is thrown.
-            using (var dataReaderRow = DatabaseContext.Current.Database.ExecuteQueryTopOne(DailyPointStatement, true, new DbDateParameter("dailyPointDate", date.Date)))
+            // the same record of the user. If no row exists, RecordNotFoundException is thrown.
+            using (var dataReaderRow = DatabaseContext.Current.Database.ExecuteQueryTopOne(DailyPointStatement, true, new DbDateParameter("dailyPointDate", date.Date), new DbIntParameter("userId", user.UserInternalId)))
             {
                 if (dataReaderRow == null)
                 {

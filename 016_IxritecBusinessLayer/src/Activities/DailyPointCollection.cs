@@ -17,6 +17,7 @@ namespace Ixritec.BusinessLayer.Activities
          and DailyStartEndPoint.USR_ID = @userId ";
 
         private readonly DailyPointRepository _dailyPointRepository;
+        private readonly User _user;
 
        public DailyPointCollection(User user)
             : base(
@@ -26,6 +27,7 @@ namespace Ixritec.BusinessLayer.Activities
             new DbIntParameter("userId", user.UserInternalId))
         {
             _dailyPointRepository = new DailyPointRepository(user);
+            _user = user;
              SetItemsOrder(new[] { new SortingDescription("datetime(DailyStartEndPoint.DSEP_Date,'localtime')", SortingDirection.Ascending) });
         }
 
@@ -76,7 +78,7 @@ namespace Ixritec.BusinessLayer.Activities
 
         protected override DailyPoint Load(DateTime primaryKey)
         {
-            return new DailyPoint(primaryKey);
+            return new DailyPoint(primaryKey, _user);
         }
     }
 }
