@@ -60,6 +60,54 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
+        public async Task ItemsOfTwoCampaignsWhoseConditionGroupsShareAnIdKeepTheirOwnCampaignsGroup()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            J23OrderTests.InsertOrderingCustomer(_fixture, 24200, "J24G");
+            // Group ids are counted per campaign, so both campaigns have a condition group 1.
+            foreach (var (id, name) in new[] { (24210, "J24 Tea"), (24220, "J24 Coffee") })
+            {
+                _fixture.Insert("MarkAct", ("MA_ID", id), ("MA_Name", name), ("MA_Type", 1), ("MA_Flags", 1), ("MA_ScaledCampaign", 0), ("MA_AssignedToSubterritories", 0), ("MA_FulfillmentUsage", "OneGroup"), ("MA_ConditionsMetBy", "EitherGroup"),
+                    ("MA_WholesalerBuyingPeriodStart", DateTime.Today.AddDays(-3).ToString("yyyy-MM-dd")), ("MA_WholesalerBuyingPeriodEnd", DateTime.Today.AddDays(3).ToString("yyyy-MM-dd")));
+                _fixture.Insert("MarkActGroup", ("MA_ID", id), ("MAG_ID", 1), ("MAG_Name", name + " group"));
+                _fixture.Insert("MarkActConditionGroup", ("MA_ID", id), ("MACG_ID", 1), ("MACG_Name", name + " conditions"));
+                _fixture.Insert("Product", ("prd_id", id + 1), ("prd_realid", "P" + (id + 1)), ("prd_name", name + " pack"), ("prd_price", 2), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0), ("PRD_DefaultPackagingUnit", "PCS"));
+                _fixture.Insert("ProdPackU", ("PPU_ID", id + 1), ("PRD_ID", id + 1), ("PPU_Name", "PCS"), ("PPU_Qty", 1m));
+                _fixture.Insert("MarkActRow", ("MA_ID", id), ("MAG_ID", 1), ("PRD_ID", id + 1));
+                _fixture.Insert("MarkActConditionGroupProduct", ("MA_ID", id), ("MACG_ID", 1), ("PRD_ID", id + 1));
+                _fixture.Insert("ProductST", ("PRD_ID", id + 1), ("ST_ID", 24200), ("PST_Flags", 0));
+            }
+            _fixture.Restart();
+            var customer = await J46DraftAndPermissionTests.GetCustomerAsync(24201);
+            await new TripPresenter().StartNewTripAsync();
+            try
+            {
+                var orders = await customer.GetOrdersPresenterAsync();
+                var type = (await orders.GetAvailableOrderTypesAsync()).Single(x => x.Value == "J24G standard order");
+                var draft = await orders.CreateNewOrderDraftAsync((await orders.GetAvailableOrderTypesSTDataForNewDraftAsync(type)).Single());
+                var campaigns = await (await (await draft.GetCampaignsPresenterAsync()).GetCampaignListPresenterAsync()).GetCampaignCollectionAsync();
+                foreach (var name in new[] { "J24 Tea", "J24 Coffee" })
+                {
+                    var wizard = await campaigns.Single(x => x.Name == name).PrepareForEditCampaignOrderAsync();
+                    var group = Assert.Single(await wizard.EditableCampaignConditionPresenter.GetCampaignConditionGroupsAsync());
+                    var product = (EditableCampaignConditionProduct)Assert.Single(await group.GetCampaignConditionProductsAsync());
+                    await product.SetQuantityAsync(2);
+                    await product.SetUnitAsync(await product.GetDefaultPackageAsync());
+                }
+
+                var items = (await draft.GetOrderItemsAsync()).OrderBy(x => x.BlEditableOrderItem.Product.ProductInternalId).ToList();
+
+                Assert.Equal(new[] { "J24 Tea conditions", "J24 Coffee conditions" },
+                    items.Select(x => ((Ixritec.BusinessLayer.Documents.Orders.OrderCampaignConditionItemType)x.BlEditableOrderItem.Type).CampaignConditionGroup.Name).ToArray());
+                await draft.RevertChangesAsync();
+            }
+            finally
+            {
+                await new TripPresenter().EndCurrentTripAsync();
+            }
+        }
+
+        [Fact]
         public async Task TheCampaignWizardFiltersAndSortsItsProductsAndConditionProducts()
         {
             J46DraftAndPermissionTests.AllowAll(_fixture);

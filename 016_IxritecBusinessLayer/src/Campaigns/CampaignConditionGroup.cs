@@ -54,6 +54,8 @@ namespace Ixritec.BusinessLayer.Campaigns
 			_campaignConditionGroupScaleCollection = new Lazy<CampaignConditionGroupScaleCollection>(() => new CampaignConditionGroupScaleCollection(campaign, this));
 		}
 
+		internal Campaign Campaign => _campaign;
+
 		public int CampaignConditionGroupInternalId { get; }
 
 		public string Name { get; private set; }

@@ -112,6 +112,8 @@ namespace Ixritec.BusinessLayer.Campaigns
             }
         }
 
+        internal Campaign Campaign => _campaign;
+
         public int CampaignProductGroupInternalId { get; }
 
         public string Name { get; private set; }

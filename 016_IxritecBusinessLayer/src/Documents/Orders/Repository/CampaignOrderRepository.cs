@@ -395,9 +395,9 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 var campaign = GetCampaign(campaignInternalId);
                 if (campaign != null)
                 {
-                    // The cache is searched by group id alone, not paired with the campaign id, so
-                    // equal group ids from different campaigns would share an entry.
-                    campaignConditionGroup = _campaignConditionGroups.FirstOrDefault(x => x.CampaignConditionGroupInternalId.Equals(campaignConditionGroupInternalId));
+                    // The cache is searched by group id paired with the campaign id, as group ids
+                    // repeat across campaigns.
+                    campaignConditionGroup = _campaignConditionGroups.FirstOrDefault(x => x.Campaign.CampaignInternalId == campaign.CampaignInternalId && x.CampaignConditionGroupInternalId.Equals(campaignConditionGroupInternalId));
 
                     if (campaignConditionGroup == null
                         && CampaignConditionGroup.CheckIfExists(campaign, campaignConditionGroupInternalId.Value))
@@ -421,8 +421,8 @@ namespace Ixritec.BusinessLayer.Documents.Orders.Repository
                 var campaign = GetCampaign(campaignInternalId);
                 if (campaign != null)
                 {
-                    // As with condition groups, the cache is keyed by group id only.
-                    campaignProductGroup = _campaignProductGroups.FirstOrDefault(x => x.CampaignProductGroupInternalId.Equals(campaignGroupInternalId));
+                    // As with condition groups, the cache is keyed by campaign and group id.
+                    campaignProductGroup = _campaignProductGroups.FirstOrDefault(x => x.Campaign.CampaignInternalId == campaign.CampaignInternalId && x.CampaignProductGroupInternalId.Equals(campaignGroupInternalId));
 
                     if (campaignProductGroup == null
                         && CampaignProductGroup.CheckIfExists(campaign, campaignGroupInternalId.Value))
