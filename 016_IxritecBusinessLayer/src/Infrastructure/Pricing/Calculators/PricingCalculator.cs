@@ -237,7 +237,9 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Calculators
 
                 var taskInitialized = _actualTaskInitialized;
                 var cancelTokenSource = _cancelTokenSource;
-                _actualTaskManualDiscounts = Task.Run(() => AvailableManualDiscounts(taskInitialized, cancelTokenSource), _cancelTokenSource.Token);
+                // Not started with the token: an item-only cancel cancels it too, yet manual
+                // discounts go on; the task itself stops on a full cancel.
+                _actualTaskManualDiscounts = Task.Run(() => AvailableManualDiscounts(taskInitialized, cancelTokenSource));
 
                 var taskManualDiscounts = _actualTaskManualDiscounts;
                 var continuation = _actualTaskManualDiscounts.ConfigureAwait(false).GetAwaiter();
