@@ -79,5 +79,31 @@ namespace AndroidRemuiService.Tests
 
             Assert.Equal(25m, await payment.GetTotalValueAsync());
         }
+
+        [Fact]
+        public void RemovingAnOrderItemTwiceTakesItsValueOffTheTotalOnce()
+        {
+            _fixture.Insert("SalesTeam", ("ST_ID", 28400), ("ST_Name", "Team 28400"), ("ST_RealID", "ST28400"));
+            _fixture.Insert("Customer", ("CUS_ID", 28400), ("CUS_INTTYPE", 1), ("CUS_Distrib", 0), ("CUS_Flags", 0), ("CUS_Name", "Customer 28400"));
+            _fixture.Insert("CustomerST", ("CUS_ID", 28400), ("ST_ID", 28400), ("CST_FLAGS", 0));
+            _fixture.Insert("Order_tab", ("ORD_TID", 28401), ("CUS_ID", 28400), ("ST_ID", 28400), ("USR_ID", ApplicationLayerFixture.UserId), ("ORD_IntType", "Order"),
+                ("ORD_Status", "Created"), ("ORD_OrderID", "J28-28401"), ("ORD_Flags", 0), ("ORD_Total", 10), ("ORD_ExternalyPriced", 0), ("ORD_MarkedForSettlement", 1));
+            _fixture.Insert("OrderRow", ("ORD_TID", 28401), ("ORDR_ID", 1), ("ORDR_SeqNo", 1), ("ORDR_IntType", 1), ("ORDR_Qty", 1), ("ORDR_Total", 10), ("ORDR_TaxS", 2));
+            _fixture.Insert("OrderRow", ("ORD_TID", 28401), ("ORDR_ID", 2), ("ORDR_SeqNo", 2), ("ORDR_IntType", 1), ("ORDR_Qty", 1), ("ORDR_Total", 5), ("ORDR_TaxS", 1));
+
+            var payment = new Ixritec.BusinessLayer.Customers.Customer(28400).AddPayment(new Ixritec.BusinessLayer.Users.User(ApplicationLayerFixture.UserId));
+            payment.AvailableFinalOrders.LoadItems();
+            var order = payment.AvailableFinalOrders.GetFinalOrderAtIndex(0);
+            order.OrderItems.LoadItems();
+            payment.PaymentItems.LoadItems();
+            var first = payment.PaymentItems.AddOrderItem(order.OrderItems.GetOrderItemAtIndex(0));
+            payment.PaymentItems.AddOrderItem(order.OrderItems.GetOrderItemAtIndex(1));
+
+            payment.PaymentItems.RemoveItem(first);
+            payment.PaymentItems.RemoveItem(first);
+
+            Assert.Equal(6m, payment.TotalValue);
+            Assert.Equal(5m, payment.TotalValueWithoutVAT);
+        }
     }
 }

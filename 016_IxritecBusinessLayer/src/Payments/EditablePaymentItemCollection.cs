@@ -181,11 +181,15 @@ namespace Ixritec.BusinessLayer.Payments
                 throw new InvalidOperationException();
             }
 
-            // Removal is tolerant: an item not present in either list raises no error, yet its
-            // value is still subtracted from the totals.
+            // Removal is tolerant: an item not present in the list raises no error and leaves the
+            // totals as they are.
             if (_allEditablePaymentItems.Contains(editablePaymentItem))
             {
                 _allEditablePaymentItems.Remove(editablePaymentItem);
+            }
+            else
+            {
+                return;
             }
 
             if (_editablePaymentItems.Contains(editablePaymentItem))
