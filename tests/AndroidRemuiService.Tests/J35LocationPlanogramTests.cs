@@ -97,6 +97,41 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task ANonCompliancePlanogramAnswerThatFailedValidationIsSavedWhenCorrected()
+        {
+            await J46DraftAndPermissionTests.InsertCustomerAsync(_fixture, 35200, 35200);
+            JobServer.Execute(_fixture.DatabasePath, ApplicationLayerFixture.Key, "update CustomerST set CST_HardListing = 0, CST_DocumentSignatureIsMandatory = 0, CST_DocumentPONumberIsMandatory = 0 where CUS_ID = 35200");
+            _fixture.Insert("Form", ("FRM_ID", 35200), ("FRM_RealID", "F35200"), ("FRM_Name", "J35 Non-compliance"), ("FRM_AvailableAt", "Visit"), ("FRM_HiddenInList", 1),
+                ("FRM_Enabled", 1), ("FRM_Mandatory", 0), ("FRM_SignatureRequired", 1), ("FRM_AllowUseHistoricalAnswer", 0), ("FRM_AllowCopyHistoricalAnswer", 0), ("FRM_Placed", "2026-01-01"));
+            _fixture.Insert("PlanogramCompSurvey2ST", ("FRM_ID", 35200), ("ST_ID", 35200));
+            _fixture.Insert("Planogram", ("PLG_ID", 35201), ("PLG_RealID", "PLG35201"), ("PLG_Name", "J35 Shelf end"), ("ST_ID", 35200));
+            _fixture.Insert("TABID", ("DEV_ID", 1), ("TB_ID", 35200), ("TB_NAME", "FA_ID"), ("TB_MINID", 35200), ("TB_ACTUALID", 35200), ("TB_MAXID", 35299));
+            _fixture.Insert("TABID", ("DEV_ID", 1), ("TB_ID", 35201), ("TB_NAME", "PLGF_ID"), ("TB_MINID", 35200), ("TB_ACTUALID", 35200), ("TB_MAXID", 35299));
+            _fixture.Insert("Codelist", ("CL_ID", 106), ("CL_KEY", 35200), ("CL_TParam", "J35 audit visit"), ("CL_SeqNo", 1), ("CL_Flags", 0));
+            _fixture.Insert("Appointment", ("APP_ID", 35200), ("APP_Type", 35200), ("CUS_ID", 35200), ("USR_ID", ApplicationLayerFixture.UserId), ("APP_Status", 6),
+                ("APP_Start", "2026-01-05 09:00:00"), ("APP_End", "2026-01-05 10:00:00"));
+            Ixritec.BusinessLayer.Planograms.Planogram planogram = null;
+
+            await CustomTaskScheduler.Schedule(() =>
+            {
+                var activities = new Ixritec.BusinessLayer.Activities.ActivityCollection(_fixture.Context.CurrentUser.BlUser);
+                activities.LoadItems();
+                var visit = (Ixritec.BusinessLayer.Activities.CustomerActivity)activities.GetActivity(35200);
+                var planograms = visit.Customer.GetPlanograms(visit);
+                planograms.LoadItems();
+                planogram = planograms.GetPlanogram(35201);
+                var answer = planogram.GetFormToFillForNonCompliantPlanogram();
+                // Not signed yet: nothing is saved and the planogram keeps its status.
+                Assert.False(planogram.MarkAsNonCompliant(answer).Result);
+                answer.Signature = new byte[] { 1 };
+                Assert.True(planogram.MarkAsNonCompliant(answer).Result);
+            });
+
+            Assert.Equal(Ixritec.BusinessLayer.Planograms.PlanogramStatus.NonCompliant, planogram.Status);
+            Assert.Equal("1", JobServer.Scalar(_fixture.DatabasePath, ApplicationLayerFixture.Key, "select count(*) from PlanogramFulFillment where PLG_ID = 35201 and FA_ID is not null"));
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task AClosedVisitListsTheCustomersLocationsReadOnlyAndNoPlanograms()
         {
             J46DraftAndPermissionTests.AllowAll(_fixture);

@@ -423,9 +423,6 @@ namespace Ixritec.BusinessLayer.Planograms
       {
         throw new ArgumentException();
       }
-      // Status is changed in memory before validation runs inside the transaction.
-      this.Status = PlanogramStatus.NonCompliant;
-
       DatabaseContext.Current.Database.ExecuteWithinTransaction(() =>
       {
         // Validation happens inside the transaction so that saving the answer and writing the
@@ -441,6 +438,8 @@ namespace Ixritec.BusinessLayer.Planograms
           // through FA_ID.
           _answerInternalId = nonCompliantSurveyFormAnswer.AnswerInternalId;
           _nonCompliantSurveyFormAnswer = nonCompliantSurveyFormAnswer;
+          // Status changes in memory only for an answer that passed validation and was saved.
+          this.Status = PlanogramStatus.NonCompliant;
 
           if(_planogramFulfillmentInternalId != null)
           {
