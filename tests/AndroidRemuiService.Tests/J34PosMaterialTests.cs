@@ -36,5 +36,32 @@ namespace AndroidRemuiService.Tests
             Assert.IsType<PosMaterialWithoutSerialNumber>(materials[0]);
             Assert.Equal("SN-1", Assert.IsType<PosMaterialWithSerialNumber>(materials[1]).SerialNumber);
         }
+
+        [Fact]
+        public async System.Threading.Tasks.Task AnAuditWhoseSaveFailedIsWrittenWhenSavedAgain()
+        {
+            await J46DraftAndPermissionTests.InsertCustomerAsync(_fixture, 34700, 34700);
+            _fixture.Insert("HamOptionDef", ("HOD_ID", 34700), ("HOD_IntID", "SR_TRADE_ASSET_AUDIT"), ("HOD_Global", 1));
+            _fixture.Insert("HamOptionItemDef", ("HOID_ID", 34701), ("HOD_ID", 34700), ("HOID_IntID", "SR_TRADE_ASSET_AUDIT.NORMAL"), ("HOID_Default", 0));
+            _fixture.Insert("HamOptGlbConfig", ("HOD_ID", 34700), ("HOID_ID", 34701));
+            _fixture.Insert("TABID", ("DEV_ID", 1), ("TB_ID", 34700), ("TB_NAME", "PA_ID"), ("TB_MINID", 34700), ("TB_ACTUALID", 34700), ("TB_MAXID", 34799));
+            // An audit received from the server already holds the first id of the range, so the first save fails.
+            _fixture.Insert("POSAudit", ("PA_ID", 34700), ("CUS_ID", 34999), ("USR_ID", ApplicationLayerFixture.UserId), ("PA_Placed", "2026-01-01 10:00:00"));
+            _fixture.Insert("Appointment", ("APP_ID", 34700), ("CUS_ID", 34700), ("USR_ID", ApplicationLayerFixture.UserId), ("APP_Status", 6),
+                ("APP_Start", "2026-01-05 09:00:00"), ("APP_End", "2026-01-05 10:00:00"));
+            _fixture.Restart();
+
+            await Ixritec.ApplicationLayer.Core.AyncSupport.CustomTaskScheduler.Schedule(() =>
+            {
+                var activities = new Ixritec.BusinessLayer.Activities.ActivityCollection(_fixture.Context.CurrentUser.BlUser);
+                activities.LoadItems();
+                var visit = (Ixritec.BusinessLayer.Activities.CustomerActivity)activities.GetActivity(34700);
+                var audit = visit.Customer.AddFullPosAudit(visit);
+                Assert.ThrowsAny<System.Exception>(() => audit.Save());
+                audit.Save();
+            });
+
+            Assert.Equal("1", JobServer.Scalar(_fixture.DatabasePath, ApplicationLayerFixture.Key, "select count(*) from POSAudit where CUS_ID = 34700"));
+        }
     }
 }

@@ -84,11 +84,9 @@ namespace Ixritec.BusinessLayer.PosMaterials.PosAudits.Repository
             {
                 var items = editablePosAudit.PosAuditItems.AllPosAuditItems;
                 var generator = new DatabaseIdGenerator(editablePosAudit.Activity.User.Device);
-                // The id is generated and stored on the audit before the transaction starts. If
-                // the transaction fails, the audit still holds the id, and a later call will treat
-                // it as already saved.
+                // The id is generated before the transaction starts, but it is stored on the audit
+                // only after the transaction succeeds, so a failed save can be retried.
                 posAuditInternalId = generator.GenerateTabId(DatabaseTable.POSAuditInternalId);
-                editablePosAudit.PosDetailInternalId = posAuditInternalId;
 
                 DatabaseContext.Current.Database.ExecuteWithinTransaction(() =>
                 {
@@ -122,6 +120,7 @@ namespace Ixritec.BusinessLayer.PosMaterials.PosAudits.Repository
                         AdjustPosMaterialsAfterAudit(editablePosAudit);
                     }
                 });
+                editablePosAudit.PosDetailInternalId = posAuditInternalId;
             }
 
             return new FinalPosAudit(posAuditInternalId);
