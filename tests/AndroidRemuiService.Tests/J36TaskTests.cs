@@ -104,6 +104,21 @@ namespace AndroidRemuiService.Tests
             Assert.DoesNotContain(task.TaskInternalId, (await list.GetExecutionTasksAsync()).Select(x => x.TaskInternalId));
         }
 
+        [Fact]
+        public async System.Threading.Tasks.Task AMandatoryTaskPastItsDeadlineIsAmongTheMandatoryTaskLogs()
+        {
+            InsertTask(36400, ApplicationLayerFixture.UserId);
+            JobServer.Execute(_fixture.DatabasePath, ApplicationLayerFixture.Key, "update TaskDefinition set TD_Mandatory = 1, TD_Deadline = '2020-06-01' where TD_ID = 36400");
+            _fixture.Insert("TaskLog", ("TL_ID", 36400), ("TD_ID", 36400), ("USR_ID", ApplicationLayerFixture.UserId), ("TL_Postponed", 0), ("TL_Status", 20), ("TL_Datetime", "2020-06-02 10:00:00"));
+            var filter = new Ixritec.BusinessLayer.Tasks.UserTaskLogCollectionFilterBuilder();
+            filter.FilterOnlyMandatoryTasks();
+
+            System.Collections.Generic.List<int> logs = null;
+            await CustomTaskScheduler.Schedule(() => logs = _fixture.Context.CurrentUser.BlUser.TaskLogCollection.LoadItems(filter).ToList());
+
+            Assert.Contains(36400, logs);
+        }
+
         private void InsertTask(int id, int userId, int salesTeamId = 36000)
         {
             _fixture.Insert("TaskDefinition", ("TD_ID", id), ("TD_INTTYPE", 1), ("ST_ID", salesTeamId), ("USR_ID", userId), ("TD_Subject", "Task " + id),

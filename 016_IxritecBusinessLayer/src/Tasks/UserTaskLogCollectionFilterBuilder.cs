@@ -100,6 +100,7 @@ namespace Ixritec.BusinessLayer.Tasks
         public void FilterOnlyMandatoryTasks()
         {
             AddFilter(new Filter(OnlyMandatoryStatement,
+                new DbDateParameter("currentDateTimeTask", CurrentDateTime.Instance.Get()),
                 new DbIntParameter("cmdMonitoring", (int)TaskCommand.MonitoringAnswer),
                 new DbIntParameter("cmdForm", (int)TaskCommand.FormAnswer),
                 new DbIntParameter("cmdBookingSheet", (int)TaskCommand.BookingSheet)));
@@ -108,6 +109,7 @@ namespace Ixritec.BusinessLayer.Tasks
         public void FilterOnlyNotMandatoryTasks()
         {
             AddFilter(new Filter(OnlyNotMandatoryStatement,
+                new DbDateParameter("currentDateTimeTask", CurrentDateTime.Instance.Get()),
                 new DbIntParameter("cmdMonitoring", (int)TaskCommand.MonitoringAnswer),
                 new DbIntParameter("cmdForm", (int)TaskCommand.FormAnswer),
                 new DbIntParameter("cmdBookingSheet", (int)TaskCommand.BookingSheet)));
