@@ -132,6 +132,27 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task APlanogramMarkedNonCompliantInAVisitIsReadBackNonCompliant()
+        {
+            await J46DraftAndPermissionTests.InsertCustomerAsync(_fixture, 35300, 35300);
+            _fixture.Insert("Planogram", ("PLG_ID", 35301), ("PLG_RealID", "PLG35301"), ("PLG_Name", "J35 Checkout"), ("ST_ID", 35300));
+            var visit = await InsertVisitAsync(35300, 35300);
+            // The verdict row as MarkAsNonCompliant writes it: the status is the member's number.
+            _fixture.Insert("PlanogramFulFillment", ("PLGF_ID", 35300), ("PLG_ID", 35301), ("PLGF_Status", (int)Ixritec.BusinessLayer.Planograms.PlanogramStatus.NonCompliant),
+                ("APP_ID", 35300), ("USR_ID", ApplicationLayerFixture.UserId), ("CUS_ID", 35300), ("PLGF_Created", "2026-01-05 09:30:00"));
+            var status = Ixritec.BusinessLayer.Planograms.PlanogramStatus.NotYetEvaluated;
+
+            await CustomTaskScheduler.Schedule(() =>
+            {
+                var planograms = visit.CustomerActivityBl.Customer.GetPlanograms(visit.CustomerActivityBl);
+                planograms.LoadItems();
+                status = planograms.GetPlanogram(35301).Status;
+            });
+
+            Assert.Equal(Ixritec.BusinessLayer.Planograms.PlanogramStatus.NonCompliant, status);
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task AClosedVisitListsTheCustomersLocationsReadOnlyAndNoPlanograms()
         {
             J46DraftAndPermissionTests.AllowAll(_fixture);

@@ -494,15 +494,15 @@ namespace Ixritec.BusinessLayer.Planograms
       this.PlangoramInternalId = dataReader.GetIntValue("PlangoramInternalId").GetValueOrDefault();
       this.Name = dataReader.GetStringValue("Name", true);
       this.Id = dataReader.GetStringValue("Id", true);
-      // The stored status is mapped as follows: null means no verdict in this activity yet, 0
-      // means non-compliant, and any other value counts as compliant. The writers store the
-      // integer value of the PlanogramStatus member.
+      // The stored status is mapped as follows: null means no verdict in this activity yet, the
+      // NonCompliant value means non-compliant, and any other value counts as compliant. The
+      // writers store the integer value of the PlanogramStatus member.
       var statusValue = dataReader.GetIntValue("Status");
       if(statusValue == null)
       {
         this.Status = PlanogramStatus.NotYetEvaluated;
       }
-      else if(statusValue == 0)
+      else if(statusValue == (int)PlanogramStatus.NonCompliant)
       {
         this.Status = PlanogramStatus.NonCompliant;
       }
