@@ -119,6 +119,35 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
+        public async Task ATemplateSavedBeforeTheListIsReadIsListed()
+        {
+            _fixture.Insert("TABID", ("TB_ID", 17500), ("DEV_ID", 1), ("TB_NAME", "RT_ID"), ("TB_MINID", 17500), ("TB_ACTUALID", 17500), ("TB_MAXID", 17599));
+            var presenter = _fixture.Context.CurrentUser.RouteTemplatePresenter;
+            var template = await presenter.CreateNewRouteTemplateAsync();
+            template.Name = "J17 First";
+            var page = new PageContext();
+            var previous = SynchronizationContext.Current;
+            Task save;
+            Task<CollectionPresenter<RouteTemplate>> read;
+            SynchronizationContext.SetSynchronizationContext(page);
+            try
+            {
+                // The save's handler goes on on the page's thread, before and while the page reads.
+                save = template.SaveAsync();
+                page.RunUntil(save);
+                read = presenter.GetRouteTemplatesAsync();
+                page.RunUntil(read);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+
+            await save;
+            Assert.Single(await read, x => x.Name == "J17 First");
+        }
+
+        [Fact]
         public async Task ApplyingARouteTemplatePlansItsVisitsFromTheStartDate()
         {
             var template = await SaveTemplateAsync(17200, "J17 Applied");

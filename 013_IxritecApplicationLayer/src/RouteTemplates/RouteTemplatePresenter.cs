@@ -132,8 +132,9 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
 
     private void RemoveRouteTemplate(RouteTemplate template)
     {
-      int index = _routeTemplates.IndexOf(template);
-      // Templates missing from the list, such as unsaved new ones, raise no removal event.
+      int index = _routeTemplates?.IndexOf(template) ?? -1;
+      // Templates missing from the list, such as unsaved new ones, or any template before the
+      // list is first read, raise no removal event.
       if (index != -1)
       {
         _routeTemplates.Remove(template);
@@ -207,9 +208,9 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
     {
       var template = (RouteTemplate)sender;
       // Index before saving. It is -1 when the template is not yet in the list, such as a newly
-      // created one.
+      // created one, or when no list has been read yet.
       var routeTemplates = _routeTemplates;
-      int oldIndex = _routeTemplates.IndexOf(template);
+      int oldIndex = routeTemplates?.IndexOf(template) ?? -1;
       int newIndex = oldIndex;
 
       // find out if a new index should be applied since items are sorted in the collection
@@ -222,8 +223,9 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
       // The collection is sorted, so a save can move a template. Remove and re-insert raise
       // removed and added events with the right indexes. For a new template the removal is skipped
       // and only the add fires. A list GetRouteTemplatesAsync has replaced meanwhile is loaded
-      // with the saved template already and is left as it is.
-      if (oldIndex != newIndex && routeTemplates == _routeTemplates)
+      // with the saved template already and is left as it is, and with no list read there is
+      // nothing to move.
+      if (oldIndex != newIndex && routeTemplates != null && routeTemplates == _routeTemplates)
       {
         RemoveRouteTemplate(template);
         AddRouteTemplate(template, newIndex);
@@ -256,7 +258,8 @@ namespace Ixritec.ApplicationLayer.RouteTemplates
     [SchedulerInvocationRequired]
     private void ReassignBlObjects()
     {
-      foreach (var routeTemplate in _routeTemplates)
+      // Before the list is first read there are no wrappers to point anywhere.
+      foreach (var routeTemplate in _routeTemplates ?? Enumerable.Empty<RouteTemplate>())
       {
         routeTemplate.RouteTemplateBl = RouteTemplateCollection
           .First(x => x.RouteTemplateInternalId == routeTemplate.RouteTemplateInternalId);
