@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -84,6 +85,42 @@ namespace AndroidRemuiService.Tests
                 Assert.Equal(9002, cancelled.Task.Result.Document.SalesFolderDocumentInternalId);
                 Assert.Equal(SalesFolderDocumentStatus.NotExists, await document.GetStatusAsync(true));
                 Assert.Equal(0, list.GetDocumentForUpdateCount());
+            }
+        }
+
+        [Fact]
+        public async Task ADocumentAskedForWhileACancelledOneEndsIsDownloadedOnce()
+        {
+            InsertDocument(9003, "j9-old-offer.pdf");
+            InsertDocument(9004, "j9-new-offer.pdf");
+            using (var server = new JobServer(_fixture, prepare: dir =>
+            {
+                Directory.CreateDirectory(Path.Combine(dir, "storage", "SalesFolder"));
+                File.WriteAllText(Path.Combine(dir, "storage", "SalesFolder", "9004_20260102030405_j9-new-offer.pdf"), "new offer");
+            }))
+            {
+                await server.SignInAsync();
+                var (list, cancelledDocument) = await GetDocumentAsync(9003);
+                var document = list.OfType<SalesFolderFileDocument>().Single(x => x.SalesFolderDocumentInternalId == 9004);
+                var cancelled = new TaskCompletionSource<bool>();
+                var finished = new TaskCompletionSource<bool>();
+                var starts = 0;
+                EventHandler<DownloadingStartedEventArgs> started = (s, e) => starts += e.SalesFolderDocument.SalesFolderDocumentInternalId == 9004 ? 1 : 0;
+                SalesFolderDownloadManager.Instance.DownloadingStarted += started;
+                list.DocumentUpdatingCancelled += (s, e) => cancelled.TrySetResult(true);
+                list.DocumentUpdateFinished += (s, e) => finished.TrySetResult(true);
+
+                var download = server.HoldRequestsContaining("j9-new-offer");
+                list.UpdateDocument(cancelledDocument);
+                list.CancelUpdatingDocument(cancelledDocument);
+                list.UpdateDocument(document);
+                Assert.Same(cancelled.Task, await Task.WhenAny(cancelled.Task, Task.Delay(10000)));
+                download.SetResult(true);
+
+                Assert.Same(finished.Task, await Task.WhenAny(finished.Task, Task.Delay(10000)));
+                SalesFolderDownloadManager.Instance.DownloadingStarted -= started;
+                Assert.Equal(1, starts);
+                Assert.Equal("new offer", File.ReadAllText((await document.GetFileAsync()).Path));
             }
         }
     }

@@ -147,11 +147,12 @@ namespace Ixritec.ApplicationLayer.SalesFolder
 
                 // если очередь не пуста - документ попадет в очередь загрузки
                 // в противном случае он сразу начнет загружаться
-                if (_queue.Count > 0)
+                if (_queue.Count > 0 || _currentDowloadingTask != null)
                 {
                     // Another download is already running, because the running task stays in the
-                    // queue until it completes. The document is only added here; the Execute chain
-                    // picks it up when the current one ends.
+                    // queue until it completes, and a cancelled one, already out of the queue,
+                    // stays current until its Execute ends. The document is only added here; the
+                    // Execute chain picks it up when the current one ends.
                     _queue[salesFolderDocument.SalesFolderDocumentInternalId] = task;
                     return;
                 }
@@ -364,8 +365,8 @@ namespace Ixritec.ApplicationLayer.SalesFolder
                 downloadTask.Finished();
 
                 // The task leaves the queue only after its action completes. So while a document
-                // downloads, the queue is never empty, which DownloadDocument relies on to decide
-                // between queueing and starting.
+                // downloads, the queue is never empty unless it was cancelled, which DownloadDocument
+                // relies on, with the current task, to decide between queueing and starting.
                 _queue.TryRemove(downloadTask.SalesFolderDocument.SalesFolderDocumentInternalId, out var _);
 
                 // Only a network exception is counted. When no network is available, nothing is
