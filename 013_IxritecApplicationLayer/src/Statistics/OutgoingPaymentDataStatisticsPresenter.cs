@@ -66,8 +66,8 @@ namespace Ixritec.ApplicationLayer.Statistics
 
         /// <summary>
         /// Walks payments in list order. Payments are kept as named groups while fewer than
-        /// numberOfStatistics groups exist. Once full, every later payment goes to Other, even one
-        /// whose method already has a group.
+        /// numberOfStatistics groups exist. Once full, a later payment still goes to its method's
+        /// group if it has one, and otherwise to Other.
         /// </summary>
         private async Task<List<OutgoingPaymentStatisticsGroupData>> SumPaymentTypesLessThanCount(int numberOfStatistics)
         {
@@ -77,23 +77,24 @@ namespace Ixritec.ApplicationLayer.Statistics
 
             for (int i = 0; i < _historicalPayments.Count; i++)
             {
-                if (paymentStatisticsGroupDatas.Count < numberOfStatistics)
+                PaymentMethodType paymentMethodType = null;
+
+                // Check and non-check methods resolve their type through different calls, so
+                // the cast must match Type.
+                if (_historicalPayments[i].PaymentMethod.Type == PaymentMethodTypes.Check)
                 {
-                    PaymentMethodType paymentMethodType = null;
+                    paymentMethodType =
+                        await ((HistoricalCheckPaymentMethod) _historicalPayments[i].PaymentMethod).GetPaymentMethodTypeCheckAsync();
+                }
+                else
+                {
+                    paymentMethodType =
+                        await ((HistoricalNonCheckPaymentMethod)_historicalPayments[i].PaymentMethod).GetPaymentMethodTypeNonCheckAsync();
+                }
 
-                    // Check and non-check methods resolve their type through different calls, so
-                    // the cast must match Type.
-                    if (_historicalPayments[i].PaymentMethod.Type == PaymentMethodTypes.Check)
-                    {
-                        paymentMethodType =
-                            await ((HistoricalCheckPaymentMethod) _historicalPayments[i].PaymentMethod).GetPaymentMethodTypeCheckAsync();
-                    }
-                    else
-                    {
-                        paymentMethodType =
-                            await ((HistoricalNonCheckPaymentMethod)_historicalPayments[i].PaymentMethod).GetPaymentMethodTypeNonCheckAsync();
-                    }
-
+                if (paymentStatisticsGroupDatas.Count < numberOfStatistics ||
+                    paymentStatisticsGroupDatas.ContainsKey(paymentMethodType.BlPaymentMethodType.PaymentTypeInternalId))
+                {
                     // Groups are keyed by the internal payment type id, so two method objects with
                     // the same id merge.
                     if (!paymentStatisticsGroupDatas.ContainsKey(paymentMethodType.BlPaymentMethodType.PaymentTypeInternalId))
