@@ -77,10 +77,9 @@ namespace Ixritec.ApplicationLayer.StoreRatings
 
                 storeRatingBls.LoadItems();
 
-                // Takes the last loaded rating, assuming the collection's load order puts the
-                // latest last; null when there are none. The activity argument is not used by this
-                // method.
-                StoreRatingBl storeRatingBl = storeRatingBls.LastOrDefault();
+                // Takes the last loaded rating of a visit that started before the given activity,
+                // the collection's load order putting the latest last; null when there is none.
+                StoreRatingBl storeRatingBl = storeRatingBls.LastOrDefault(x => x.Date < activity.Start);
 
                 if (storeRatingBl != null)
                 {
