@@ -129,7 +129,7 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
-        public async Task TheTypeOfTheUsersOwnVisitIsChangedAndSaved()
+        public async Task TheTypePurposeAndPriorityOfTheUsersOwnVisitAreChangedAndSaved()
         {
             var day = DateTime.Today.AddDays(46);
             InsertVisit(16010, day.AddHours(9));
@@ -137,6 +137,7 @@ namespace AndroidRemuiService.Tests
             _fixture.Insert("Codelist", ("CL_ID", 106), ("CL_KEY", 16011), ("CL_TParam", "J16 call"), ("CL_SeqNo", 2), ("CL_Flags", 0));
             _fixture.Insert("CodelistST", ("CL_ID", 106), ("CL_KEY", 16010), ("ST_ID", 16010));
             _fixture.Insert("CodelistST", ("CL_ID", 106), ("CL_KEY", 16011), ("ST_ID", 16010));
+            _fixture.Insert("Codelist", ("CL_ID", 109), ("CL_KEY", 16012), ("CL_TParam", "J16 listing"), ("CL_SeqNo", 1), ("CL_Flags", 0));
             JobServer.Execute(_fixture.DatabasePath, ApplicationLayerFixture.Key, "UPDATE Appointment SET APP_Type = 16010 WHERE APP_ID = 16010");
             var presenter = new ActivitiesPresenter();
             var list = (await presenter.GetActivitiesListPresenterAsync(day, day, true, new ActivitySubordinateSource[0], new ActivityExternalCalendarSource[0])).Value;
@@ -144,9 +145,12 @@ namespace AndroidRemuiService.Tests
 
             var data = await visit.GetEditableActivityDataAsync();
             data.Type = (await presenter.GetAvailableTypesForUserAndCustomerAsync(_fixture.Context.CurrentUser, await visit.GetCustomerAsync())).Single(x => x.CodelistItemInternalId == 16011);
+            data.Purpose = (await presenter.GetPurposePossibleValuesAsync()).Single(x => x.CodelistItemInternalId == 16012);
+            data.Priority = ActivityPriority.High;
             Assert.Equal(RequestActivityServiceResultType.Successful, await visit.SaveEditableActivityDataAsync(data));
 
             Assert.Equal("16011", JobServer.Scalar(_fixture.DatabasePath, ApplicationLayerFixture.Key, "SELECT APP_Type FROM Appointment WHERE APP_ID = 16010"));
+            Assert.Equal("16012|9", JobServer.Scalar(_fixture.DatabasePath, ApplicationLayerFixture.Key, "SELECT APP_Purpose || '|' || APP_Priority FROM Appointment WHERE APP_ID = 16010"));
         }
 
         [Fact]

@@ -582,13 +582,24 @@ namespace Ixritec.ApplicationLayer.Activities
 
             await CustomTaskScheduler.Schedule(delegate ()
             {
-                // The type is compared and set inside the scheduler because it is read from
-                // business-layer data.
+                // The type, purpose, priority and codelist values are set inside the scheduler
+                // because they are read from business-layer data.
                 changeActType = !EqualsCodelist(CustomerActivityBl!.Type, editableActivityData.Type);
                 if (changeActType)
                 {
                     CustomerActivityBl!.Type = editableActivityData.Type?.BlCodelistItem;
                 }
+                if (!EqualsCodelist(CustomerActivityBl!.Purpose, editableActivityData.Purpose))
+                {
+                    CustomerActivityBl!.Purpose = editableActivityData.Purpose?.BlCodelistItem;
+                }
+                CustomerActivityBl!.Priority = (BusinessLayer.Activities.ActivityPriority)editableActivityData.Priority;
+                CustomerActivityBl!.Codelist1Value = editableActivityData.Codelist1Value?.BlCodelistItem;
+                CustomerActivityBl!.Codelist2Value = editableActivityData.Codelist2Value?.BlCodelistItem;
+                CustomerActivityBl!.Codelist3Value = editableActivityData.Codelist3Value?.BlCodelistItem;
+                CustomerActivityBl!.Codelist4Value = editableActivityData.Codelist4Value?.BlCodelistItem;
+                CustomerActivityBl!.Codelist5Value = editableActivityData.Codelist5Value?.BlCodelistItem;
+                CustomerActivityBl!.Codelist6Value = editableActivityData.Codelist6Value?.BlCodelistItem;
             });
 
             // Uploads when the stored proof name differs from the edited blob name, or when there
