@@ -19,9 +19,9 @@ namespace AndroidRemuiService.Tests
         /// <summary>
         /// A closed visit of the customer, as the activity list hands it on (no visit is running).
         /// </summary>
-        private async System.Threading.Tasks.Task<CustomerActivity> InsertVisitAsync(int id, int customerId)
+        private async System.Threading.Tasks.Task<CustomerActivity> InsertVisitAsync(int id, int customerId, int? type = null)
         {
-            _fixture.Insert("Appointment", ("APP_ID", id), ("CUS_ID", customerId), ("USR_ID", ApplicationLayerFixture.UserId), ("APP_Status", 6),
+            _fixture.Insert("Appointment", ("APP_ID", id), ("APP_Type", type), ("CUS_ID", customerId), ("USR_ID", ApplicationLayerFixture.UserId), ("APP_Status", 6),
                 ("APP_Start", "2026-01-05 09:00:00"), ("APP_End", "2026-01-05 10:00:00"));
             CustomerActivity activity = null;
             await CustomTaskScheduler.Schedule(() =>
@@ -108,16 +108,12 @@ namespace AndroidRemuiService.Tests
             _fixture.Insert("TABID", ("DEV_ID", 1), ("TB_ID", 35200), ("TB_NAME", "FA_ID"), ("TB_MINID", 35200), ("TB_ACTUALID", 35200), ("TB_MAXID", 35299));
             _fixture.Insert("TABID", ("DEV_ID", 1), ("TB_ID", 35201), ("TB_NAME", "PLGF_ID"), ("TB_MINID", 35200), ("TB_ACTUALID", 35200), ("TB_MAXID", 35299));
             _fixture.Insert("Codelist", ("CL_ID", 106), ("CL_KEY", 35200), ("CL_TParam", "J35 audit visit"), ("CL_SeqNo", 1), ("CL_Flags", 0));
-            _fixture.Insert("Appointment", ("APP_ID", 35200), ("APP_Type", 35200), ("CUS_ID", 35200), ("USR_ID", ApplicationLayerFixture.UserId), ("APP_Status", 6),
-                ("APP_Start", "2026-01-05 09:00:00"), ("APP_End", "2026-01-05 10:00:00"));
+            var visit = await InsertVisitAsync(35200, 35200, 35200);
             Ixritec.BusinessLayer.Planograms.Planogram planogram = null;
 
             await CustomTaskScheduler.Schedule(() =>
             {
-                var activities = new Ixritec.BusinessLayer.Activities.ActivityCollection(_fixture.Context.CurrentUser.BlUser);
-                activities.LoadItems();
-                var visit = (Ixritec.BusinessLayer.Activities.CustomerActivity)activities.GetActivity(35200);
-                var planograms = visit.Customer.GetPlanograms(visit);
+                var planograms = visit.CustomerActivityBl.Customer.GetPlanograms(visit.CustomerActivityBl);
                 planograms.LoadItems();
                 planogram = planograms.GetPlanogram(35201);
                 var answer = planogram.GetFormToFillForNonCompliantPlanogram();
