@@ -23,16 +23,16 @@ namespace Ixritec.ApplicationLayer.Android.PushNotifications
             _restrictedHeadersSet = new Dictionary<string, Action<HttpsURLConnection, string>>()
             {
                 { HttpRequestHeader.Accept.ToString(), (request, value) => request.SetRequestProperty("Accept", value) },
-                { HttpRequestHeader.ContentType.ToString(), (request, value) => request.SetRequestProperty("ContentType", value) },
-                { HttpRequestHeader.ContentLength.ToString(), (request, value) => request.SetRequestProperty("ContentLength", value) },
-                { HttpRequestHeader.UserAgent.ToString(), (request, value) => request.SetRequestProperty("UserAgent", value) },
+                { HttpRequestHeader.ContentType.ToString(), (request, value) => request.SetRequestProperty("Content-Type", value) },
+                { HttpRequestHeader.ContentLength.ToString(), (request, value) => request.SetRequestProperty("Content-Length", value) },
+                { HttpRequestHeader.UserAgent.ToString(), (request, value) => request.SetRequestProperty("User-Agent", value) },
                 { HttpRequestHeader.Connection.ToString(), (request, value) => request.SetRequestProperty("Connection", value) },
                 { HttpRequestHeader.Date.ToString(), (request, value) => request.SetRequestProperty("Date", value) },
                 { HttpRequestHeader.Expect.ToString(), (request, value) => request.SetRequestProperty("Expect", value) },
                 { HttpRequestHeader.Host.ToString(), (request, value) => request.SetRequestProperty("Host", value) },
-                { HttpRequestHeader.IfModifiedSince.ToString(), (request, value) => request.SetRequestProperty("IfModifiedSince", value) },
+                { HttpRequestHeader.IfModifiedSince.ToString(), (request, value) => request.SetRequestProperty("If-Modified-Since", value) },
                 { HttpRequestHeader.Referer.ToString(), (request, value) => request.SetRequestProperty("Referer", value) },
-                { HttpRequestHeader.TransferEncoding.ToString(), (request, value) => request.SetRequestProperty("TransferEncoding", value) }
+                { HttpRequestHeader.TransferEncoding.ToString(), (request, value) => request.SetRequestProperty("Transfer-Encoding", value) }
             };
             _connection = connection;
         }
