@@ -66,8 +66,8 @@ namespace DalleZo.Core.Implementations.Android.NetworkCommunication
 
 		protected override void Dispose(bool disposing)
 		{
-			base.Dispose(disposing);
 			global::Android.App.Application.Context.UnregisterReceiver(this);
+			base.Dispose(disposing);
 		}
 	}
 }
