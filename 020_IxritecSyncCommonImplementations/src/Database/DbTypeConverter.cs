@@ -119,7 +119,7 @@ namespace Ixritec.Sync.CommonImplementations.Database
             }
             else if (typeName.Equals("tinyint", StringComparison.OrdinalIgnoreCase))
             {
-                resultType = DbFieldType.SByte;
+                resultType = DbFieldType.TinyInt;
             }
             else if (typeName.Equals("blob", StringComparison.OrdinalIgnoreCase)
                      || typeName.StartsWith("varbinary", StringComparison.OrdinalIgnoreCase))
