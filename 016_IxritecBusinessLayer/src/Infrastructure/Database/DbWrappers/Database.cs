@@ -241,7 +241,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers
         }
 
         /// <summary>
-        /// Reads only the first column of the first row. A null value gives default(TValue).
+        /// Reads only the first column of the first row. A null value, or no row, gives default(TValue).
         /// </summary>
         public TValue ExecuteScalar<TValue>(string statement, bool cacheCommand, params DbParameter[] parameters)
         {
@@ -252,7 +252,10 @@ namespace Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers
             {
                 using (var reader = commandToExecute.ExecuteQuery())
                 {
-                    reader.Read();
+                    if (!reader.Read())
+                    {
+                        return default(TValue);
+                    }
                     return new DbDataReaderRow(reader).GetFirstValue<TValue>();
                 }
             }
