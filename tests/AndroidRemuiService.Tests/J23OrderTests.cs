@@ -256,5 +256,44 @@ namespace AndroidRemuiService.Tests
                 await RestartClearingCachesAsync();
             }
         }
+
+        /// <summary>
+        /// A row removed on the ordered list of a standard order lowers the ordered count, also
+        /// when the available list was built anew since the row was ordered.
+        /// </summary>
+        [Fact]
+        public async Task ARowRemovedOnTheOrderedListLowersTheOrderedCount()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            InsertOrderingCustomer(_fixture, 23400, "J23R");
+            _fixture.Insert("Product", ("prd_id", 23400), ("prd_realid", "P23400"), ("prd_name", "J23R Tea"), ("prd_price", 2), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0), ("PRD_DefaultPackagingUnit", "PCS"));
+            _fixture.Insert("ProdPackU", ("PPU_ID", 23400), ("PRD_ID", 23400), ("PPU_Name", "PCS"), ("PPU_Qty", 1m));
+            _fixture.Insert("ProductST", ("PRD_ID", 23400), ("ST_ID", 23400), ("PST_Flags", 0));
+            _fixture.Restart();
+            await new TripPresenter().StartNewTripAsync();
+            try
+            {
+                var orders = await (await J46DraftAndPermissionTests.GetCustomerAsync(23401)).GetOrdersPresenterAsync();
+                var draft = await orders.CreateNewOrderDraftAsync((await orders.GetAvailableOrderTypesSTDataForNewDraftAsync((await orders.GetAvailableOrderTypesAsync()).Single(x => x.Value == "J23R standard order"))).Single());
+                var product = (OrderProductAggregated)Assert.Single(await (await draft.GetAvailableProductsAsync()).GetProductCollectionAsync(0, 10));
+                var items = product.GetEditableOrderItemListPresenter();
+                await items.CreateNewEditableOrderItemAsync((await items.GetAvailableTypesAsync()).First(), 1, null);
+                Assert.Equal(1, await draft.GetOrderedItemsCountAsync());
+                await draft.GetAvailableProductsAsync();
+                var row = (OrderProductAggregated)Assert.Single(await (await draft.GetAllOrderedProductsAsync()).GetProductCollectionAsync(0, 10));
+                var countChanged = new TaskCompletionSource<int>();
+                draft.OrderedItemsCountChanged += (sender, e) => countChanged.TrySetResult(e.CurrentCount);
+
+                var rowItems = row.GetEditableOrderItemListPresenter();
+                await rowItems.RemoveEditableOrderItemAsync(Assert.Single(await rowItems.GetEditableOrderItemsAsync()));
+
+                Assert.Equal(0, await countChanged.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+                await draft.RevertChangesAsync();
+            }
+            finally
+            {
+                await new TripPresenter().EndCurrentTripAsync();
+            }
+        }
     }
 }

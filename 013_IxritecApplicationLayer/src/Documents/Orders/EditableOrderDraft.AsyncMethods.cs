@@ -601,13 +601,12 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 var productIds = result[0];
                 var itemProductIds = result[1];
                 _orderedProducts = new QuickOrderProductListPresenter(loadedProductsCollection.Item1, this, isAnyFilterActive, itemProductIds, productIds, OrderProductListPresenterType.Ordered);
-                // The change handler is attached to the ordered presenter only in quick order
-                // mode.
                 _orderedProducts.OrderedProductsChanged += HandleOrderProductListPresenterOrderedProductsChanged;
             }
             else
             {
                 _orderedProducts = new StandardOrderProductListPresenter(loadedProductsCollection.Item1, this, isAnyFilterActive, orderedProductIdsMatchesFilter?.Select(x => x.ProductInternalId.ToString()).ToList(), loadedProductsCollection.Item2.Select(x => x.ToString()).ToList(), OrderProductListPresenterType.Ordered);
+                _orderedProducts.OrderedProductsChanged += HandleOrderProductListPresenterOrderedProductsChanged;
             }
 
             return _orderedProducts;

@@ -98,6 +98,7 @@ namespace Ixritec.ApplicationLayer.Documents.Orders
                 _orderedProducts = new StandardOrderProductListPresenter(loadedProductsCollection.Item1, this, false,
                     orderedProductIdsMatchesFilter?.Select(x => x.ProductInternalId.ToString()).ToList(),
                     loadedProductsCollection.Item2.Select(x => x.ToString()).ToList(), OrderProductListPresenterType.Ordered);
+                _orderedProducts.OrderedProductsChanged += HandleOrderProductListPresenterOrderedProductsChanged;
             }
 
             return _orderedProducts;
