@@ -69,5 +69,36 @@ namespace AndroidRemuiService.Tests
             Assert.Contains("(J30 answer 30102 price 12.5)", text);
             Assert.DoesNotContain("30101", text);
         }
+
+        [Fact]
+        public async System.Threading.Tasks.Task LastLinearSpaceAnswerReadsTheSameUnderACommaCulture()
+        {
+            J46DraftAndPermissionTests.AllowAll(_fixture);
+            var customer = await J46DraftAndPermissionTests.InsertCustomerAsync(_fixture, 30200, 30200);
+            InsertMonitoring(_fixture, 30201, "J30 Linear space");
+            JobServer.Execute(_fixture.DatabasePath, ApplicationLayerFixture.Key, "UPDATE MonitoringDef SET GRP_IDPrd = 30201, ST_ID = 30200 WHERE MTD_ID = 30201");
+            _fixture.Insert("GroupDefinition", ("GRP_ID", 30201));
+            _fixture.Insert("ProdGroup", ("GRP_ID", 30201), ("PRD_ID", 30201));
+            _fixture.Insert("MonitoringDefRow", ("MTDR_ID", 30201), ("MTD_ID", 30201), ("MTDR_AnsType", 12), ("MTDR_Name", "Shelf length"));
+            _fixture.Insert("Product", ("prd_id", 30201), ("prd_realid", "P30201"), ("prd_name", "J30 Juice"), ("prd_price", 1), ("prd_flags", 0), ("prd_comboproduct", 0), ("PRD_BarcodeDefault", 0));
+            // Stored as the question writes it: four decimals, invariant.
+            _fixture.Insert("MonitoringLastAnswer", ("MTD_ID", 30201), ("MTDR_ID", 30201), ("USR_ID", ApplicationLayerFixture.UserId), ("CUS_ID", 30200), ("PRD_ID", 30201),
+                ("MLA_LastAnswer", "12.5000"), ("MLA_LastAnswerDate", "2026-01-05 10:00:00"));
+
+            var definition = (await customer.GetMonitoringDefinitionsForPreviewAsync()).Single(x => x.Name == "J30 Linear space");
+            var answer = await definition.FillMonitoringAsync();
+            var question = (await definition.GetQuestionsAsync()).OfType<Ixritec.ApplicationLayer.Monitorings.Questions.LinearSpaceMonitoringQuestion>().Single();
+            var product = await (await answer.GetEditableMonitoringProductListPresenterAsync()).GetProductAsync(30201);
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(12.5m, await product.GetLastAnswerAsync(question));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
     }
 }

@@ -438,10 +438,9 @@ namespace Ixritec.BusinessLayer.Monitorings
             var value = _editableMonitoringAnswerStorageProxy.GetLastDbAnswer(this.ProductInternalId, question.MonitoringQuestionInternalId);
             if (!string.IsNullOrWhiteSpace(value))
             {
-                // Parsed with the current culture, unlike the decimal and price overloads, so a
-                // decimal separator saved under another culture can fail to parse or parse wrongly
-                // here.
-                answer = decimal.Parse(value);
+                // Parsed invariant, as the question writes it and like the decimal and price
+                // overloads.
+                answer = decimal.Parse(value, CultureInfo.InvariantCulture);
             }
 
             return answer;
