@@ -77,6 +77,37 @@ namespace AndroidRemuiService.Tests
             await repository.StartApplicationLayerAsync(false, true);
         }
 
+        private const string Calculators = "Ixritec.BusinessLayer.Infrastructure.Pricing.Calculators.";
+
+        /// <summary>
+        /// An internal type of the business layer (the order's pricing), built with its internal
+        /// constructor.
+        /// </summary>
+        private static object CreateInternal(string typeName, params object[] args) =>
+            Activator.CreateInstance(typeof(Ixritec.BusinessLayer.Infrastructure.Database.DbWrappers.Database).Assembly.GetType(typeName), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, args, null);
+
+        private static object CallInternal(object target, string method, params object[] args) =>
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
+
+        private static FieldInfo InternalField(object target, string name) =>
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
+
+        private static object CreatePricingCalculator() =>
+            CreateInternal(Calculators + "PricingCalculator", CreateInternal("Ixritec.BusinessLayer.Infrastructure.Pricing.Settings.PricingSettings"));
+
+        private static void SetLoaded(TaskCompletionSource<object> loaded, object sender, EventArgs args) => loaded.TrySetResult(args);
+
+        /// <summary>
+        /// Completes with the next manual discounts the calculator hands out.
+        /// </summary>
+        private static Task<object> ManualDiscountsLoaded(object calculator)
+        {
+            var loaded = new TaskCompletionSource<object>();
+            var loadedEvent = calculator.GetType().GetEvent("ManualDiscountsLoaded", BindingFlags.Instance | BindingFlags.NonPublic);
+            loadedEvent.GetAddMethod(true).Invoke(calculator, new object[] { Delegate.CreateDelegate(loadedEvent.EventHandlerType, loaded, typeof(J23OrderTests).GetMethod(nameof(SetLoaded), BindingFlags.Static | BindingFlags.NonPublic)) });
+            return loaded.Task;
+        }
+
         [Fact]
         public async Task OrderHistoryOfACustomerHoldsItsSentOrders()
         {
@@ -294,6 +325,27 @@ namespace AndroidRemuiService.Tests
             {
                 await new TripPresenter().EndCurrentTripAsync();
             }
+        }
+
+        /// <summary>
+        /// Pricing: a manual discount load that fails (a row whose id is no number) ends only that
+        /// load; the next request is still loaded.
+        /// </summary>
+        [Fact]
+        public async Task AFailedManualDiscountLoadLeavesTheNextRequestLoaded()
+        {
+            var calculator = CreatePricingCalculator();
+            var loaded = ManualDiscountsLoaded(calculator);
+            CallInternal(calculator, "Initialize", CreateInternal("Ixritec.BusinessLayer.Infrastructure.Pricing.Settings.DocumentSettings"));
+            await loaded.WaitAsync(TimeSpan.FromSeconds(30));
+            CallInternal(calculator, "RequestManualDiscounts", CreateInternal(Calculators + "ManualDiscountPricingRowItem", "J23"));
+            var failed = (Task)InternalField(calculator, "_actualTaskManualDiscounts").GetValue(calculator);
+            await Assert.ThrowsAsync<FormatException>(() => failed.WaitAsync(TimeSpan.FromSeconds(30)));
+
+            loaded = ManualDiscountsLoaded(calculator);
+            CallInternal(calculator, "RequestManualDiscounts", new object[] { null });
+
+            await loaded.WaitAsync(TimeSpan.FromSeconds(30));
         }
     }
 }

@@ -248,6 +248,13 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Calculators
                     // A task cancelled before it ran has no result; GetResult would throw.
                     if (taskManualDiscounts.Status == TaskStatus.Canceled)
                         return;
+                    // A faulted task would rethrow here, outside any caller; it is logged as
+                    // Recalculate logs its faults.
+                    if (taskManualDiscounts.IsFaulted)
+                    {
+                        BusinessLayerStateInternal.Instance.Log(taskManualDiscounts.Exception.ToString());
+                        return;
+                    }
                     HandleOnManualDiscountsLoaded(continuation.GetResult());
                 });
             }
