@@ -347,5 +347,27 @@ namespace AndroidRemuiService.Tests
 
             await loaded.WaitAsync(TimeSpan.FromSeconds(30));
         }
+
+        /// <summary>
+        /// Pricing: a manual discount request made after the running load has emptied its queue,
+        /// but before that load has ended, is loaded.
+        /// </summary>
+        [Fact]
+        public async Task AManualDiscountRequestMadeAsTheRunningLoadEndsIsLoaded()
+        {
+            var calculator = CreatePricingCalculator();
+            var loaded = ManualDiscountsLoaded(calculator);
+            CallInternal(calculator, "Initialize", CreateInternal("Ixritec.BusinessLayer.Infrastructure.Pricing.Settings.DocumentSettings"));
+            await loaded.WaitAsync(TimeSpan.FromSeconds(30));
+            // The load that emptied the queue is kept running, as between its last dequeue and its end.
+            var task = InternalField(calculator, "_actualTaskManualDiscounts");
+            var running = Activator.CreateInstance(typeof(TaskCompletionSource<>).MakeGenericType(task.FieldType.GetGenericArguments()));
+            task.SetValue(calculator, running.GetType().GetProperty("Task").GetValue(running));
+
+            loaded = ManualDiscountsLoaded(calculator);
+            CallInternal(calculator, "RequestManualDiscounts", new object[] { null });
+
+            await loaded.WaitAsync(TimeSpan.FromSeconds(10));
+        }
     }
 }

@@ -219,9 +219,9 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Calculators
 
         #region ManualDiscounts
         /// <summary>
-        /// Always enqueues; a new task is started only when none is running, so a request arriving
-        /// while the running task is between its last dequeue and completion stays queued until the
-        /// next request.
+        /// Always enqueues; a new task is started only when none is running, or when the running one
+        /// has already found the queue empty and set the flag; otherwise the running task picks the
+        /// request up.
         /// </summary>
         private void LoadAvailableManualDiscounts(ManualDiscountPricingItem pricingItem)
         {
@@ -232,8 +232,11 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Calculators
 
             lock (_allowedRequestManualDiscountsLock)
             {
-                if (TaskManualDiscountsRunning)
+                if (TaskManualDiscountsRunning && !_allowedRequestManualDiscounts)
                     return;
+                // Cleared so further requests during this run only enqueue, until the run finds the
+                // queue empty and sets it again.
+                _allowedRequestManualDiscounts = false;
 
                 var taskInitialized = _actualTaskInitialized;
                 var cancelTokenSource = _cancelTokenSource;
@@ -306,6 +309,13 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Calculators
                     }
 
                     LoadAvailableManualDiscounts(manualDiscountTask, documentItem, result);
+                }
+
+                // Set while the empty queue is still held, so a request queued after this starts
+                // a new task instead of waiting for one that has ended.
+                lock (_allowedRequestManualDiscountsLock)
+                {
+                    _allowedRequestManualDiscounts = true;
                 }
             }
 
@@ -499,6 +509,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Calculators
 
         private bool _allowedCreateRecalculate;
         private readonly object _allowedCreateRecalculateLock = new object();
+        private bool _allowedRequestManualDiscounts;
         private readonly object _allowedRequestManualDiscountsLock;
         private readonly object _listRequestManualDiscountsLock;
         private readonly object _listRequestDocumentItemIdLock;
