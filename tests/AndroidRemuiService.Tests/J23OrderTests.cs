@@ -369,5 +369,24 @@ namespace AndroidRemuiService.Tests
 
             await loaded.WaitAsync(TimeSpan.FromSeconds(10));
         }
+
+        /// <summary>
+        /// Pricing: a new document after an item-only cancel stops the previous document's
+        /// initialization and manual discount loading, as it does without that cancel.
+        /// </summary>
+        [Fact]
+        public void ANewDocumentAfterAnItemOnlyCancelStopsThePreviousDocumentsLoading()
+        {
+            var calculator = CreatePricingCalculator();
+            var documentSettings = CreateInternal("Ixritec.BusinessLayer.Infrastructure.Pricing.Settings.DocumentSettings");
+            CallInternal(calculator, "Initialize", documentSettings);
+            var previous = InternalField(calculator, "_cancelTokenSource").GetValue(calculator);
+            CallInternal(calculator, "CancelRunningOperations", true);
+
+            CallInternal(calculator, "Initialize", documentSettings);
+
+            Assert.True((bool)previous.GetType().GetProperty("IsCancellationInitializeRequested", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(previous));
+            Assert.True((bool)previous.GetType().GetProperty("IsCancellationManualDiscountsRequested", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(previous));
+        }
     }
 }

@@ -349,7 +349,7 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Calculators
                 if (onlyDocumentItemOperations)
                     _cancelTokenSource.CancelDocumentItemRecalculationOnly();
                 else
-                    _cancelTokenSource.Cancel();
+                    _cancelTokenSource.CancelAll();
             }
 
             lock (_listRequestDocumentItemIdLock)
@@ -532,6 +532,15 @@ namespace Ixritec.BusinessLayer.Infrastructure.Pricing.Calculators
         {
             // Set before Cancel so no reader sees the cancel without knowing it is item-only.
             _onlyCancelingDocumentItemRecalculation = true;
+            Cancel();
+        }
+
+        /// <summary>
+        /// Also after an item-only cancel, a full cancel stops initialization and manual discounts.
+        /// </summary>
+        internal void CancelAll()
+        {
+            _onlyCancelingDocumentItemRecalculation = false;
             Cancel();
         }
 
