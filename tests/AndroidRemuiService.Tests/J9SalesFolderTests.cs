@@ -123,5 +123,38 @@ namespace AndroidRemuiService.Tests
                 Assert.Equal("new offer", File.ReadAllText((await document.GetFileAsync()).Path));
             }
         }
+
+        [Fact]
+        public async Task ADocumentThatCannotBeSavedIsReportedAsFailedAndTheNextOneStillDownloads()
+        {
+            InsertDocument(9005, "j9-blocked.pdf");
+            InsertDocument(9006, "j9-after-blocked.pdf");
+            using (var server = new JobServer(_fixture, prepare: dir =>
+            {
+                Directory.CreateDirectory(Path.Combine(dir, "storage", "SalesFolder"));
+                File.WriteAllText(Path.Combine(dir, "storage", "SalesFolder", "9005_20260102030405_j9-blocked.pdf"), "blocked");
+                File.WriteAllText(Path.Combine(dir, "storage", "SalesFolder", "9006_20260102030405_j9-after-blocked.pdf"), "after blocked");
+            }))
+            {
+                await server.SignInAsync();
+                var (list, blocked) = await GetDocumentAsync(9005);
+                var document = list.OfType<SalesFolderFileDocument>().Single(x => x.SalesFolderDocumentInternalId == 9006);
+                // A file where the document's folder goes makes saving it fail.
+                Directory.CreateDirectory(Path.Combine(_fixture.Root, "salesfolder"));
+                File.WriteAllText(Path.Combine(_fixture.Root, "salesfolder", "9005"), "");
+                var blockedFinished = new TaskCompletionSource<DocumentUpdateFinishedEventArgs>();
+                var finished = new TaskCompletionSource<DocumentUpdateFinishedEventArgs>();
+                list.DocumentUpdateFinished += (s, e) => (e.Document.SalesFolderDocumentInternalId == 9005 ? blockedFinished : finished).TrySetResult(e);
+
+                list.UpdateDocument(blocked);
+                list.UpdateDocument(document);
+
+                Assert.Same(blockedFinished.Task, await Task.WhenAny(blockedFinished.Task, Task.Delay(10000)));
+                Assert.Same(finished.Task, await Task.WhenAny(finished.Task, Task.Delay(10000)));
+                Assert.NotNull(blockedFinished.Task.Result.NetworkError);
+                Assert.Equal("after blocked", File.ReadAllText((await document.GetFileAsync()).Path));
+                Assert.Equal(0, list.GetDocumentForUpdateCount());
+            }
+        }
     }
 }

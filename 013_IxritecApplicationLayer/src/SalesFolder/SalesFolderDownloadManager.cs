@@ -380,6 +380,17 @@ namespace Ixritec.ApplicationLayer.SalesFolder
             {
                 isCancelled = true;
             }
+            catch (Exception ex)
+            {
+                // Any other failure, such as a file error while saving, ends the task as a network
+                // error does: it leaves the queue, counts as not downloaded and is reported with
+                // the error, and the next document still starts.
+                downloadTask.Finished();
+                _queue.TryRemove(downloadTask.SalesFolderDocument.SalesFolderDocumentInternalId, out var _);
+                _networkException = new NetworkCommunicationException(ex);
+                NotDownloadedDocumentsCount++;
+                await ApplicationSessionContext.Instance.Logger.LogErrorAsync($"SalesFolderDownloadManager : {ex.ToString()}");
+            }
 
             // Cleared before the events are raised, so handlers calling IsDownloading get false
             // for this document.
