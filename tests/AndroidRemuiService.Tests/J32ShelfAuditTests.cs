@@ -67,6 +67,17 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task TwoCountsAskedForTogetherBothWaitForTheAnswersToLoad()
+        {
+            var audit = (await InsertDigitalAuditsAsync(32300)).First();
+
+            var count = audit.GetMonitoringAnalysedCountAsync();
+            var secondCount = audit.GetMonitoringAnalysedCountAsync();
+
+            Assert.Equal(new[] { 1, 1 }, await System.Threading.Tasks.Task.WhenAll(count, secondCount));
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task RecentClosedVisitsWithAKeyFigureMonitoringAreShelfAuditsNewestFirst()
         {
             J46DraftAndPermissionTests.AllowAll(_fixture);

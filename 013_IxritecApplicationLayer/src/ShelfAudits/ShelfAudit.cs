@@ -42,6 +42,11 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
         private List<IMonitoringAnswer> _analyzedMonitoringAnswerBl;
 
         /// <summary>
+        ///     The load that fills _analyzedMonitoringAnswerBl; null until it starts. Every call awaits this same load.
+        /// </summary>
+        private Task _analyzedMonitoringAnswerBlLoading;
+
+        /// <summary>
         ///     A list of analyzed monitoring answers associated with this monitoring. These monitoring answers are real answers which are completed and can be sorted and filtered in the Realogram application.
         /// </summary>
         private List<MonitoringAnswer> _analyzedMonitoringAnswerAl;
@@ -289,9 +294,9 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
         /// </returns>
         private async Task SetAnalyzedMonitoringAnswerBl()
         {
-            // The list is created before the awaited load, so a later call made while the load is
-            // still running returns without waiting and may see a partial list.
-            if (this._analyzedMonitoringAnswerBl == null)
+            // The load is kept, so a later call made while it is still running waits for the same
+            // load instead of reading the list while it is being filled.
+            if (this._analyzedMonitoringAnswerBlLoading == null)
             {
                 this._analyzedMonitoringAnswerBl = new List<IMonitoringAnswer>();
                 // The audit is editable only when it belongs to the activity that is currently
@@ -305,7 +310,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                     // Current Activity editable monitoring view
                     this._isReadOnly = false;
 
-                    await CustomTaskScheduler.Schedule(
+                    this._analyzedMonitoringAnswerBlLoading = CustomTaskScheduler.Schedule(
                         () =>
                             {
                                 // The available monitorings depend on this activity. The
@@ -377,7 +382,7 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                                                                                                           });
                     // The filters are built on the calling thread, and the loading runs inside the
                     // scheduler.
-                    await CustomTaskScheduler.Schedule(
+                    this._analyzedMonitoringAnswerBlLoading = CustomTaskScheduler.Schedule(
                         () =>
                             {
                                 var monitoringDefinitionCollection = _customer.BlCustomer.GetHistoricalMonitorings();
@@ -389,6 +394,8 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
                             });
                 }
             }
+
+            await this._analyzedMonitoringAnswerBlLoading;
         }
         #endregion
     }
