@@ -78,6 +78,19 @@ namespace AndroidRemuiService.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task TwoAnswerListsAskedForTogetherAreTheSameFullList()
+        {
+            foreach (var audit in await InsertDigitalAuditsAsync(32400))
+            {
+                var answers = audit.GetAnalyzedMonitoringAnswersAsync();
+                var secondAnswers = audit.GetAnalyzedMonitoringAnswersAsync();
+
+                Assert.Same(await answers, await secondAnswers);
+                Assert.Single(await answers);
+            }
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task RecentClosedVisitsWithAKeyFigureMonitoringAreShelfAuditsNewestFirst()
         {
             J46DraftAndPermissionTests.AllowAll(_fixture);

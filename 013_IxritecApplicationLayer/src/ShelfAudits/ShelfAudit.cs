@@ -51,6 +51,11 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
         /// </summary>
         private List<MonitoringAnswer> _analyzedMonitoringAnswerAl;
 
+        /// <summary>
+        ///     The build of _analyzedMonitoringAnswerAl; null until it starts. Every call awaits this same build.
+        /// </summary>
+        private Task _analyzedMonitoringAnswerAlLoading;
+
         #endregion
 
         #region Constructors and Destructors
@@ -231,8 +236,8 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
         public async Task<List<MonitoringAnswer>> GetAnalyzedMonitoringAnswersAsync()
         {
             // The wrappers are built once and cached, so every call returns the same list
-            // instance.
-            await this.SetAnalyzedMonitoringAnswerAl();
+            // instance. The build is kept, so a call made while it is still running waits for it.
+            await (this._analyzedMonitoringAnswerAlLoading ?? (this._analyzedMonitoringAnswerAlLoading = this.SetAnalyzedMonitoringAnswerAl()));
             return this._analyzedMonitoringAnswerAl;
         }
 
@@ -249,8 +254,8 @@ namespace Ixritec.ApplicationLayer.ShelfAudits
         private async Task SetAnalyzedMonitoringAnswerAl()
         {
             // A null list is the marker for "not built yet". The list is assigned before the
-            // scheduled fill runs, so a second call made while the first is still running sees a
-            // list that is not yet complete.
+            // scheduled fill runs; the getter keeps and awaits this build, so no second call reads
+            // the list while it is being filled.
             if (this._analyzedMonitoringAnswerAl == null)
             {
                 await this.SetAnalyzedMonitoringAnswerBl();
